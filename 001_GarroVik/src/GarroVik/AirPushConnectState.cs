@@ -1,0 +1,13 @@
+namespace GarroVik
+{
+	/// <summary>
+	/// default(AirPushConnectState) is NotConnected.
+	/// </summary>
+	public enum AirPushConnectState
+	{
+		NotConnected = 0,
+		Connecting,
+		ReConnecting,
+		Connected
+	}
+}

@@ -1,0 +1,9 @@
+using AppKit;
+
+namespace GarroVik
+{
+    /// <summary>
+    /// Returns the row view to use for the given row index.
+    /// </summary>
+    public delegate NSTableRowView GetCoreGetRowViewHandler(NSTableView tableView, int row);
+}

@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("Knockout")]
+    partial class Knockout
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

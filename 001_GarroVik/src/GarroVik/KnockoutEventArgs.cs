@@ -1,0 +1,13 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// Posted without payload; carries no fields.
+    /// </summary>
+    public class KnockoutEventArgs
+    {
+        public KnockoutEventArgs()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace GarroVik
+{
+    public enum MenubarTabItemEnum
+    {
+        Transfer = 0,
+        Notification = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace GarroVik
+{
+    /// <summary>
+    /// The email details travel in args.
+    /// </summary>
+    public delegate void SendEmailDelegate(SendEmailEventArgs args);
+}

@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("ShowLogin")]
+    partial class ShowLogin
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

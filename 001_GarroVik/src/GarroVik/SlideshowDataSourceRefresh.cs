@@ -1,0 +1,9 @@
+using System;
+
+namespace GarroVik
+{
+    /// <summary>
+    /// index is the slide position, as an nint.
+    /// </summary>
+    public delegate void SlideshowDataSourceRefresh(nint index);
+}

@@ -1,0 +1,16 @@
+using XPlatUtils;
+using XPlatInterface;
+
+namespace GarroVik
+{
+    /// <summary>
+    /// Default is 0, so an unset field reads as Default rather than any explicit choice.
+    /// </summary>
+    public enum StreamQualityEnum
+    {
+        Default = 0,
+        BestQuality = 1,
+        AutoSelect = 2,
+        BestSpeed = 3,
+    }
+}

@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+	[Register("ThirdParty")]
+	partial class ThirdParty
+	{
+		void ReleaseDesignerOutlets()
+		{
+		}
+	}
+}

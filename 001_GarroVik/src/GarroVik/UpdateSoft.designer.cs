@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("UpdateSoft")]
+    partial class UpdateSoft
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using System.Net.Sockets;
+using System.Timers;
+using System.Web.Script.Serialization;
+using System.Collections.Concurrent;
+
+using MonoMac.Foundation;
+using MonoMac.AppKit;
+using MonoMac.ObjCRuntime;
+
+using quameVik.Android;
+using quameVik.Device;
+using WebSocket4Net;
+
+namespace GarroVik
+{
+    /// <summary>
+    /// Base menu delegate whose MenuDidClose does nothing, so subclasses override only what they
+    /// need.
+    /// </summary>
+    public abstract class tbNSMenuDelegate : NSMenuDelegate
+    {
+        protected tbNSMenuDelegate() { }
+        public override void MenuDidClose(NSMenu menu)
+        {
+
+        }
+    }
+}

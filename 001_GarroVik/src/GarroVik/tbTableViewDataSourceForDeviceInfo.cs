@@ -1,0 +1,15 @@
+using AppKit;
+using Foundation;
+using Serilog;
+using CSUtility;
+
+namespace GarroVik
+{
+    /// <summary>
+    /// Table data source typed to device detail rows.
+    /// </summary>
+    public class TBTableViewDataSourceForDeviceInfo : TBTableViewDataSource<AirDeviceInfo>
+    {
+
+    }
+}

@@ -1,0 +1,8 @@
+using Foundation;
+
+namespace GarroVik
+{
+    public partial class AirSocket : NSObject
+    {
+    }
+}

@@ -1,0 +1,547 @@
+using GarroVik;
+using SeldeVia;
+using Serilog.Events;
+
+namespace Contacts
+{
+	internal class ContactTypeConverter
+	{
+		/// <summary>
+		/// Maps a phone number kind to the app's label. Any kind without a case here, including
+		/// CUSTOM, becomes LabelType.Custom.
+		/// </summary>
+		public static LabelType PhoneTypeToLabel(eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg value)
+		{
+			// This initial value is always overwritten by the switch, since the default branch
+			// also assigns.
+			LabelType result = LabelType.Home;
+			switch (value)
+			{
+			// Each case must have a matching case in LabelToPhoneType, or a label will not survive
+			// a round trip and comes back as CUSTOM.
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ASSISTANT:
+				result = LabelType.Assistant;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CALLBACK:
+				result = LabelType.CALLBACK;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CAR:
+				result = LabelType.CAR;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.COMPANY_MAIN:
+				result = LabelType.COMPANY_MAIN;
+				break;
+			// The phone's FAX_HOME and FAX_WORK map to HomeFax and WorkFax, so the names differ
+			// between the two enums.
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_HOME:
+				result = LabelType.HomeFax;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_WORK:
+				result = LabelType.WorkFax;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.HOME:
+				result = LabelType.Home;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ISDN:
+				result = LabelType.ISDN;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MAIN:
+				result = LabelType.Main;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MMS:
+				result = LabelType.MMS;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MOBILE:
+				result = LabelType.Mobile;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER:
+				result = LabelType.Other;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER_FAX:
+				result = LabelType.OTHER_FAX;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.PAGER:
+				result = LabelType.Pager;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.RADIO:
+				result = LabelType.RADIO;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TELEX:
+				result = LabelType.TELEX;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TTY_TDD:
+				result = LabelType.TTY_TDD;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK:
+				result = LabelType.Work;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_MOBILE:
+				result = LabelType.WORK_MOBILE;
+				break;
+			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_PAGER:
+				result = LabelType.WORK_PAGER;
+				break;
+			default:
+				result = LabelType.Custom;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Reverse of PhoneTypeToLabel. Labels meant for other kinds, such as Birthday or Spouse,
+		/// fall to CUSTOM rather than failing.
+		/// </summary>
+		public static eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg LabelToPhoneType(LabelType value)
+		{
+			eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.HOME;
+			switch (value)
+			{
+			case LabelType.Assistant:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ASSISTANT;
+				break;
+			case LabelType.CALLBACK:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CALLBACK;
+				break;
+			case LabelType.CAR:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CAR;
+				break;
+			case LabelType.COMPANY_MAIN:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.COMPANY_MAIN;
+				break;
+			case LabelType.HomeFax:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_HOME;
+				break;
+			case LabelType.WorkFax:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_WORK;
+				break;
+			case LabelType.Home:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.HOME;
+				break;
+			case LabelType.ISDN:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ISDN;
+				break;
+			case LabelType.Main:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MAIN;
+				break;
+			case LabelType.MMS:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MMS;
+				break;
+			case LabelType.Mobile:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MOBILE;
+				break;
+			case LabelType.Other:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER;
+				break;
+			case LabelType.OTHER_FAX:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER_FAX;
+				break;
+			case LabelType.Pager:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.PAGER;
+				break;
+			case LabelType.RADIO:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.RADIO;
+				break;
+			case LabelType.TELEX:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TELEX;
+				break;
+			case LabelType.TTY_TDD:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TTY_TDD;
+				break;
+			case LabelType.Work:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK;
+				break;
+			case LabelType.WORK_MOBILE:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_MOBILE;
+				break;
+			case LabelType.WORK_PAGER:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_PAGER;
+				break;
+			default:
+				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CUSTOM;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Only four email kinds are known; all others become Custom. A phone-only label such as
+		/// Pager is never produced here.
+		/// </summary>
+		public static LabelType EmailTypeToLabel(PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc value)
+		{
+			LabelType result = LabelType.Home;
+			switch (value)
+			{
+			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.HOME:
+				result = LabelType.Home;
+				break;
+			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.MOBILE:
+				result = LabelType.Mobile;
+				break;
+			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.OTHER:
+				result = LabelType.Other;
+				break;
+			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.WORK:
+				result = LabelType.Work;
+				break;
+			default:
+				result = LabelType.Custom;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Labels outside Home, Mobile, Other and Work become CUSTOM, so a phone label like WorkFax
+		/// cannot be stored on an email.
+		/// </summary>
+		public static PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc LabelToEmailType(LabelType value)
+		{
+			PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.HOME;
+			switch (value)
+			{
+			case LabelType.Home:
+				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.HOME;
+				break;
+			case LabelType.Mobile:
+				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.MOBILE;
+				break;
+			case LabelType.Other:
+				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.OTHER;
+				break;
+			case LabelType.Work:
+				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.WORK;
+				break;
+			default:
+				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.CUSTOM;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Event kinds map to Anniversary, Birthday or Other; anything else becomes Custom.
+		/// </summary>
+		public static LabelType EventTypeToLabel(IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly value)
+		{
+			LabelType result = LabelType.Anniversary;
+			switch (value)
+			{
+			case IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.ANNIVERSARY:
+				result = LabelType.Anniversary;
+				break;
+			case IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.BIRTHDAY:
+				result = LabelType.Birthday;
+				break;
+			case IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.OTHER:
+				result = LabelType.Other;
+				break;
+			default:
+				result = LabelType.Custom;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Labels other than Anniversary, Birthday and Other give CUSTOM; Home or Work, for
+		/// example, do not carry over to events.
+		/// </summary>
+		public static IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly LabelToEventType(LabelType value)
+		{
+			IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.ANNIVERSARY;
+			switch (value)
+			{
+			case LabelType.Anniversary:
+				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.ANNIVERSARY;
+				break;
+			case LabelType.Birthday:
+				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.BIRTHDAY;
+				break;
+			case LabelType.Other:
+				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.OTHER;
+				break;
+			default:
+				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.CUSTOM;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Converts the phone's messenger protocol to the app's IMType; an unknown protocol becomes
+		/// IMType.Custom, not AIM.
+		/// </summary>
+		public static IMType ImProtocolToImType(jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf value)
+		{
+			IMType result = IMType.AIM;
+			switch (value)
+			{
+			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.AIM:
+				result = IMType.AIM;
+				break;
+			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.GOOGLE_TALK:
+				result = IMType.GoogleTalk;
+				break;
+			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.ICQ:
+				result = IMType.ICQ;
+				break;
+			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.JABBER:
+				result = IMType.Jabber;
+				break;
+			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.MSN:
+				result = IMType.MSN;
+				break;
+			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.NETMEETING:
+				result = IMType.NetMeeting;
+				break;
+			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.QQ:
+				result = IMType.QQ;
+				break;
+			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.SKYPE:
+				result = IMType.Skype;
+				break;
+			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.YAHOO:
+				result = IMType.Yahoo;
+				break;
+			default:
+				result = IMType.Custom;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Reverse of ImProtocolToImType. Adding a protocol means adding a case in both methods to
+		/// keep the mapping symmetric.
+		/// </summary>
+		public static jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf ImTypeToImProtocol(IMType value)
+		{
+			jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.AIM;
+			switch (value)
+			{
+			case IMType.AIM:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.AIM;
+				break;
+			case IMType.GoogleTalk:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.GOOGLE_TALK;
+				break;
+			case IMType.ICQ:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.ICQ;
+				break;
+			case IMType.Jabber:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.JABBER;
+				break;
+			case IMType.MSN:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.MSN;
+				break;
+			case IMType.NetMeeting:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.NETMEETING;
+				break;
+			case IMType.QQ:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.QQ;
+				break;
+			case IMType.Skype:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.SKYPE;
+				break;
+			case IMType.Yahoo:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.YAHOO;
+				break;
+			default:
+				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.CUSTOM;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Relation kinds map one to one onto labels; Assistant is shared with the phone kinds, so
+		/// the same label value can mean either.
+		/// </summary>
+		public static LabelType RelationTypeToLabel(M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH value)
+		{
+			LabelType result = LabelType.Parent;
+			switch (value)
+			{
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.ASSISTANT:
+				result = LabelType.Assistant;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.BROTHER:
+				result = LabelType.Brother;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.CHILD:
+				result = LabelType.Child;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.DOMESTIC_PARTNER:
+				result = LabelType.DOMESTIC_PARTNER;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FATHER:
+				result = LabelType.Father;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FRIEND:
+				result = LabelType.Friend;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MANAGER:
+				result = LabelType.Manager;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MOTHER:
+				result = LabelType.Mother;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARENT:
+				result = LabelType.Parent;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARTNER:
+				result = LabelType.Partner;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.REFERRED_BY:
+				result = LabelType.REFERRED_BY;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.RELATIVE:
+				result = LabelType.RELATIVE;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SISTER:
+				result = LabelType.Sister;
+				break;
+			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SPOUSE:
+				result = LabelType.Spouse;
+				break;
+			default:
+				result = LabelType.Custom;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Reverse of RelationTypeToLabel. Labels not listed, including Home and Work, become
+		/// CUSTOM.
+		/// </summary>
+		public static M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH LabelToRelationType(LabelType value)
+		{
+			M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARENT;
+			switch (value)
+			{
+			case LabelType.Assistant:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.ASSISTANT;
+				break;
+			case LabelType.Brother:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.BROTHER;
+				break;
+			case LabelType.Child:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.CHILD;
+				break;
+			case LabelType.DOMESTIC_PARTNER:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.DOMESTIC_PARTNER;
+				break;
+			case LabelType.Father:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FATHER;
+				break;
+			case LabelType.Friend:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FRIEND;
+				break;
+			case LabelType.Manager:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MANAGER;
+				break;
+			case LabelType.Mother:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MOTHER;
+				break;
+			case LabelType.Parent:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARENT;
+				break;
+			case LabelType.Partner:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARTNER;
+				break;
+			case LabelType.REFERRED_BY:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.REFERRED_BY;
+				break;
+			case LabelType.RELATIVE:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.RELATIVE;
+				break;
+			case LabelType.Sister:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SISTER;
+				break;
+			case LabelType.Spouse:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SPOUSE;
+				break;
+			default:
+				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.CUSTOM;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// HOME and HOMEPAGE are separate website kinds and map to separate labels, Home and
+		/// HomePage; merging them would lose one on the way back.
+		/// </summary>
+		public static LabelType WebsiteTypeToLabel(ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL value)
+		{
+			LabelType result = LabelType.HomePage;
+			switch (value)
+			{
+			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.BLOG:
+				result = LabelType.BLOG;
+				break;
+			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.FTP:
+				result = LabelType.FTP;
+				break;
+			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOME:
+				result = LabelType.Home;
+				break;
+			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOMEPAGE:
+				result = LabelType.HomePage;
+				break;
+			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.OTHER:
+				result = LabelType.Other;
+				break;
+			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.PROFILE:
+				result = LabelType.PROFILE;
+				break;
+			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.WORK:
+				result = LabelType.Work;
+				break;
+			default:
+				result = LabelType.Custom;
+				break;
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// Reverse of WebsiteTypeToLabel; unlisted labels become CUSTOM.
+		/// </summary>
+		public static ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL LabelToWebsiteType(LabelType value)
+		{
+			ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOMEPAGE;
+			switch (value)
+			{
+			case LabelType.BLOG:
+				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.BLOG;
+				break;
+			case LabelType.FTP:
+				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.FTP;
+				break;
+			case LabelType.Home:
+				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOME;
+				break;
+			case LabelType.HomePage:
+				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOMEPAGE;
+				break;
+			case LabelType.Other:
+				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.OTHER;
+				break;
+			case LabelType.PROFILE:
+				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.PROFILE;
+				break;
+			case LabelType.Work:
+				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.WORK;
+				break;
+			default:
+				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.CUSTOM;
+				break;
+			}
+			return result;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+namespace GarroVik
+{
+	/// <summary>
+	/// None is 0 and means no outcome has been set.
+	/// </summary>
+	public enum FunctionSucceed
+	{
+		None,
+		Succeed,
+		Failure
+	}
+}

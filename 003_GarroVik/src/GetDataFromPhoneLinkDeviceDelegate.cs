@@ -1,0 +1,7 @@
+namespace GarroVik
+{
+	/// <summary>
+	/// Returns whether data was fetched from the linked phone.
+	/// </summary>
+	public delegate bool GetDataFromPhoneLinkDeviceDelegate();
+}

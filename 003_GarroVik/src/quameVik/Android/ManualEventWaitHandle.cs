@@ -1,0 +1,10 @@
+using System.Threading;
+
+namespace quameVik.Android
+{
+    public partial class ManualEventWaitHandle : EventWaitHandle
+    {
+        // Properties
+        public bool IsWaiting { get; set; } = false;
+    }
+}
