@@ -1,5 +1,5 @@
 using System;
-using MonoMac.Foundation;
+using Foundation;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace quameVik.CoreFoundation

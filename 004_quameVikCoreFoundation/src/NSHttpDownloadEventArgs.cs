@@ -1,6 +1,6 @@
 using System;
-using MonoMac.Foundation ;
-using MonoMac.ObjCRuntime ;
+using Foundation ;
+using ObjCRuntime ;
 
 namespace quameVik.CoreFoundation
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using MonoMac.SystemConfiguration;
+using SystemConfiguration;
 using System.Net;
 
 namespace quameVik.CoreFoundation

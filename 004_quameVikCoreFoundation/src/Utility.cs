@@ -3,7 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 
-using MonoMac.Foundation;
+using Foundation;
 using ICSharpCode.SharpZipLib.Zip;
 
 
@@ -245,7 +245,7 @@ namespace quameVik.CoreFoundation
 				}) + "/";
 				do
 				{
-					theEntry = zis.GetNextEntry(true);
+					theEntry = zis.GetNextEntry();
 					// __MACOSX entries hold Finder metadata and are skipped.
 					if (theEntry != null && !theEntry.Name.Contains("__MACOSX"))
 					{

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using MonoMac.Foundation;
+using Foundation;
 
 namespace quameVik.CoreFoundation
 {

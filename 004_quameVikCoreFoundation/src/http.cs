@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Web;
-using MonoMac.Foundation;
+using Foundation;
 
 namespace quameVik.CoreFoundation
 {

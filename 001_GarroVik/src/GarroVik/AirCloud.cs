@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using quameVik.CoreFoundation;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using MonoMac.Foundation;
-using MonoMac.AppKit;
+using Foundation;
+using AppKit;
 using System.Threading;
 using SuperSocket.ClientEngine;
 

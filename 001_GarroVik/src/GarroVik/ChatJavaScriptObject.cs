@@ -1,10 +1,10 @@
 using System;
 using System.Xml.Xsl;
 using System.Web;
-using MonoMac.Foundation;
-using MonoMac.WebKit;
-using MonoMac.AppKit;
-using MonoMac.ObjCRuntime;
+using Foundation;
+using WebKit;
+using AppKit;
+using ObjCRuntime;
 using quameVik.CoreFoundation;
 
 namespace GarroVik

@@ -1,10 +1,10 @@
 using System;
 using System.Xml.Xsl;
-using MonoMac.Foundation;
-using MonoMac.WebKit;
+using Foundation;
+using WebKit;
 using quameVik.CoreFoundation;
 using quameVik.Android;
-using MonoMac.AppKit;
+using AppKit;
 
 namespace GarroVik
 {

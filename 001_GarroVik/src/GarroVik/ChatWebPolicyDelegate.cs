@@ -1,7 +1,7 @@
 using System.Xml.Xsl;
-using MonoMac.Foundation;
-using MonoMac.WebKit;
-using MonoMac.AppKit;
+using Foundation;
+using WebKit;
+using AppKit;
 
 namespace GarroVik
 {

@@ -1,8 +1,8 @@
 using System.Web;
 using System;
-using MonoMac.Foundation;
-using MonoMac.WebKit;
-using MonoMac.AppKit;
+using Foundation;
+using WebKit;
+using AppKit;
 using quameVik.CoreFoundation;
 using quameVik.CoreFoundation.Log;
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using MonoMac.Foundation;
-using MonoMac.AppKit;
-using MonoMac.WebKit;
+using Foundation;
+using AppKit;
+using WebKit;
 using System.Drawing;
 using quameVik.CoreFoundation;
 using quameVik.CoreFoundation.Log;

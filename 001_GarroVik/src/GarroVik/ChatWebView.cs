@@ -1,12 +1,12 @@
 using System;
 using System.Linq;
-using MonoMac.Foundation;
+using Foundation;
 using System.ComponentModel;
 using quameVik.CoreFoundation;
-using MonoMac.WebKit;
-using MonoMac.ObjCRuntime;
-using MonoMac.WebKit;
-using MonoMac.ObjCRuntime;
+using WebKit;
+using ObjCRuntime;
+using WebKit;
+using ObjCRuntime;
 using System.Drawing;
 using System.ComponentModel;
 using quameVik.CoreUtility;
@@ -18,7 +18,7 @@ namespace GarroVik
     /// buffered in the _initial fields and replayed once _loaded is true.
     /// </summary>
     [Register("ChatWebView")]
-    public class ChatWebView : MonoMac.AppKit.NSView
+    public class ChatWebView : AppKit.NSView
     {
         #region private types and fields
         private WebView _webViewChat;
@@ -357,7 +357,7 @@ namespace GarroVik
             _webViewChat.SetFrameOrigin(new PointF(0, 0));
             _webViewChat.SetFrameSize(this.Frame.Size);
             _webViewChat.AutoresizesSubviews = true;
-            _webViewChat.AutoresizingMask = (MonoMac.AppKit.NSViewResizingMask.WidthSizable | MonoMac.AppKit.NSViewResizingMask.HeightSizable);
+            _webViewChat.AutoresizingMask = (AppKit.NSViewResizingMask.WidthSizable | AppKit.NSViewResizingMask.HeightSizable);
             _webViewChat.GroupName = "WebViewGroup";
             _webViewChat.Preferences.JavaScriptCanOpenWindowsAutomatically = true;
             _webViewChat.Preferences.JavaEnabled = true;

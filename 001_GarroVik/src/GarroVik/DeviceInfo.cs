@@ -1,6 +1,6 @@
-using MonoMac.AppKit;
+using AppKit;
 using quameVik.Device;
-using MonoMac.Foundation;
+using Foundation;
 
 
 namespace GarroVik

@@ -2,9 +2,9 @@ namespace GarroVik
 {
 	using System.Linq;
 	using System.Collections.Generic;
-    using MonoMac.Foundation;
-    using MonoMac.AppKit;
-    using MonoMac.ObjCRuntime;
+    using Foundation;
+    using AppKit;
+    using ObjCRuntime;
     using System;
     using System.Drawing;
     using quameVik.CoreFoundation;

@@ -1,7 +1,7 @@
 using System;
 using System.Drawing;
-using MonoMac.Foundation;
-using MonoMac.AppKit;
+using Foundation;
+using AppKit;
 
 namespace GarroVik
 {
@@ -216,8 +216,8 @@ namespace GarroVik
         NSMutableDictionary getTextAttrible(NSColor textColor)
         {
             var dic = new NSMutableDictionary();
-            dic.SetValueForKey(textColor, MonoMac.Foundation.NSAttributedString.ForegroundColorAttributeName);
-            dic.SetValueForKey(this.Font, MonoMac.Foundation.NSAttributedString.FontAttributeName);
+            dic.SetValueForKey(textColor, Foundation.NSAttributedString.ForegroundColorAttributeName);
+            dic.SetValueForKey(this.Font, Foundation.NSAttributedString.FontAttributeName);
             return dic;
         }
 
@@ -256,7 +256,7 @@ namespace GarroVik
         {
             // Delayed half a second, presumably so a draw has set _buttonRect before the cursor
             // rectangle is added.
-            this.PerformSelector(new MonoMac.ObjCRuntime.Selector("addHandCursor"), null, 0.5);
+            this.PerformSelector(new ObjCRuntime.Selector("addHandCursor"), null, 0.5);
         }
         [Export("addHandCursor")]
         private void AddHandCursor()

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using MonoMac.Foundation;
-using MonoMac.AppKit;
+using Foundation;
+using AppKit;
 using quameVik.Android;
 using System.Timers;
 using System.Reflection;

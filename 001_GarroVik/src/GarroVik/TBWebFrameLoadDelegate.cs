@@ -1,7 +1,7 @@
 using System;
 
-using MonoMac.WebKit;
-using MonoMac.Foundation;
+using WebKit;
+using Foundation;
 
 using quameVik.CoreFoundation;
 using System.Web;

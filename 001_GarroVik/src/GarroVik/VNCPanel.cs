@@ -1,8 +1,8 @@
 using System;
 
 
-using MonoMac.Foundation;
-using MonoMac.AppKit;
+using Foundation;
+using AppKit;
 
 namespace GarroVik
 {

@@ -6,9 +6,9 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 
-using MonoMac.AppKit;
-using MonoMac.Foundation;
-using MonoMac.ObjCRuntime;
+using AppKit;
+using Foundation;
+using ObjCRuntime;
 
 using quameVik.CoreFoundation;
 using quameVik.Android;
@@ -1012,7 +1012,7 @@ namespace GarroVik
 				// 1.
 				if (maxscreenHeight < _rtScreenshot.Height) {
 					//窗口可能是在較小分辨率的屏幕上按最大高度創建的，這裏按主窗口的高度進行修正
-					var ad = MonoMac.AppKit.NSApplication.SharedApplication.Delegate as AppDelegate;
+					var ad = AppKit.NSApplication.SharedApplication.Delegate as AppDelegate;
 					var vpcMC = ad.MCController;
 					if (vpcMC != null && vpcMC.Window != null) {
 						if (maxscreenHeight < vpcMC.Window.Frame.Height-toolTitleHeight-toolFunctionHeight) {
@@ -1352,7 +1352,7 @@ namespace GarroVik
 		void btnChangeDevice_Action (NSButton sender)
 		{
 			// This brings the device list back to the front and closes this per-device window.
-			var ad = MonoMac.AppKit.NSApplication.SharedApplication.Delegate as AppDelegate;
+			var ad = AppKit.NSApplication.SharedApplication.Delegate as AppDelegate;
 			var vpcLPS = ad.VNCPancelController;
 			if (vpcLPS != null) {
 				vpcLPS.Window.MakeKeyAndOrderFront (ad);

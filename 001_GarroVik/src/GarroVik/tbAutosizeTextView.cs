@@ -1,6 +1,6 @@
 using System;
-using MonoMac.Foundation;
-using MonoMac.AppKit;
+using Foundation;
+using AppKit;
 
 namespace GarroVik
 {

@@ -1,14 +1,14 @@
 using System;
 using System.Drawing;
-using MonoMac.AppKit;
-using MonoMac.Foundation;
+using AppKit;
+using Foundation;
 namespace GarroVik
 {
     /// <summary>
     /// Cell that draws an icon, a title and a right-aligned Online or Offline label. It draws only
     /// when Image is set.
     /// </summary>
-    [MonoMac.Foundation.Register("tbDeviceCell")]
+    [Foundation.Register("tbDeviceCell")]
     public class tbDeviceCell : NSTextFieldCell
     {
         /// <summary>

@@ -3,9 +3,9 @@ using System.Timers;
 using System.Web.Script.Serialization;
 using System.Collections.Concurrent;
 
-using MonoMac.Foundation;
-using MonoMac.AppKit;
-using MonoMac.ObjCRuntime;
+using Foundation;
+using AppKit;
+using ObjCRuntime;
 
 using quameVik.Android;
 using quameVik.Device;

@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Threading;
-using MonoMac.AppKit;
+using AppKit;
 using quameVik.CoreFoundation;
 namespace GarroVik
 {
@@ -10,7 +10,7 @@ namespace GarroVik
     {
         public static string GetResourceImageFile(string filename)
         {
-            return GetResourceImageFile(MonoMac.Foundation.NSBundle.MainBundle.ResourcePath, filename);
+            return GetResourceImageFile(Foundation.NSBundle.MainBundle.ResourcePath, filename);
         }
 
         public static string GetResourceImageFile(string path, string filename)
@@ -28,7 +28,7 @@ namespace GarroVik
         {
             // Both parts are joined into one relative segment, so ("Script", "garrovik") gives
             // ResourcePath/Script/garrovik.
-            return Path.Combine(MonoMac.Foundation.NSBundle.MainBundle.ResourcePath,string.Format("{0}/{1}", subPath, filename));
+            return Path.Combine(Foundation.NSBundle.MainBundle.ResourcePath,string.Format("{0}/{1}", subPath, filename));
         }
 
         public static NSImage GetResourceImage(string filename)
@@ -69,7 +69,7 @@ namespace GarroVik
                     filename += ".gif";
                 }
 
-                img = Path.Combine(MonoMac.Foundation.NSBundle.MainBundle.ResourcePath, filename).GetNSImage();
+                img = Path.Combine(Foundation.NSBundle.MainBundle.ResourcePath, filename).GetNSImage();
             }
             catch (Exception ex)
             {
@@ -218,8 +218,8 @@ namespace GarroVik
             string resultStr = key;
             try
             {
-                string path = MonoMac.Foundation.NSBundle.MainBundle.PathForResource(locale, "lproj");
-                MonoMac.Foundation.NSBundle bundle = MonoMac.Foundation.NSBundle.FromPath(path) ?? MonoMac.Foundation.NSBundle.FromPath(MonoMac.Foundation.NSBundle.MainBundle.PathForResource("en", "lproj"));
+                string path = Foundation.NSBundle.MainBundle.PathForResource(locale, "lproj");
+                Foundation.NSBundle bundle = Foundation.NSBundle.FromPath(path) ?? Foundation.NSBundle.FromPath(Foundation.NSBundle.MainBundle.PathForResource("en", "lproj"));
                 if (bundle != null)
                 {
                     resultStr = bundle.LocalizedString(key, string.Empty, string.Empty);

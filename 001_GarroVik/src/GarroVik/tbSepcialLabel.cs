@@ -1,12 +1,12 @@
 using System;
 using System.Drawing;
-using MonoMac.AppKit;
-using MonoMac.CoreGraphics;
-using MonoMac.Foundation;
+using AppKit;
+using CoreGraphics;
+using Foundation;
 
 namespace GarroVik
 {
-	[MonoMac.Foundation.Register("tbSepcialLabel")]
+	[Foundation.Register("tbSepcialLabel")]
 	public class tbSepcialLabel : NSTextField
 	{
 		public tbSepcialLabel ()

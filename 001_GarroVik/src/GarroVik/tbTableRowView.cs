@@ -1,11 +1,11 @@
-using MonoMac.AppKit;
+using AppKit;
 
 namespace GarroVik
 {
-    using MonoMac.CoreAnimation;
-    using MonoMac.CoreGraphics;
-    using MonoMac.Foundation;
-    using MonoMac.ObjCRuntime;
+    using CoreAnimation;
+    using CoreGraphics;
+    using Foundation;
+    using ObjCRuntime;
     using System.Drawing;
 
     public class tbTableRowView : NSTableRowView

@@ -1,11 +1,11 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using MonoMac.AppKit;
-using MonoMac.Foundation;
-using MonoMac.CoreAnimation;
-using MonoMac.ObjCRuntime;
-using MonoMac.CoreGraphics;
+using AppKit;
+using Foundation;
+using CoreAnimation;
+using ObjCRuntime;
+using CoreGraphics;
 using quameVik.CoreFoundation;
 using quameVik.Android;
 

@@ -1,5 +1,5 @@
 using System;
-using MonoMac.AppKit;
+using AppKit;
 using GarroVik;
 
 namespace quameVik.Android

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using MonoMac.AppKit;
+using AppKit;
 using GarroVik;
-using MonoMac.Foundation;
+using Foundation;
 using System.Collections.Specialized;
 using System.Web;
 using System.IO;

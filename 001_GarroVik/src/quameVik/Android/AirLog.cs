@@ -1,4 +1,4 @@
-using MonoMac.Foundation;
+using Foundation;
 using quameVik.CoreFoundation;
 using GarroVik;
 using System.Diagnostics;

@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using MonoMac.Foundation;
+using Foundation;
 using System.Collections.Generic;
 using quameVik.CoreFoundation;
 using System.IO;

@@ -1,6 +1,6 @@
 using System;
 using quameVik.CoreFoundation;
-using MonoMac.AppKit;
+using AppKit;
 
 namespace quameVik.Android
 {

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 
-using MonoMac.AppKit;
-using MonoMac.Foundation;
+using AppKit;
+using Foundation;
 
 using GarroVik;
 
@@ -676,7 +676,7 @@ namespace quameVik.Android
                     if (File.Exists(path))
                     {
                         NSMutableDictionary dict = NSMutableDictionary.FromFile(path);
-                        NSString value = dict.ValueForKey(new NSString(key)) as MonoMac.Foundation.NSString;
+                        NSString value = dict.ValueForKey(new NSString(key)) as Foundation.NSString;
                         if (value != null)
                         {
                             strValue = value.ToString();

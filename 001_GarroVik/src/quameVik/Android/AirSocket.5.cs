@@ -1,5 +1,5 @@
 using System;
-using MonoMac.Foundation;
+using Foundation;
 using quameVik.CoreFoundation;
 using System.Collections.Generic;
 using System.Text;

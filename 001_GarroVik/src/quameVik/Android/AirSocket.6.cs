@@ -4,7 +4,7 @@ using System.Text;
 using quameVik.CoreFoundation;
 using quameVik.Android;
 using GarroVik;
-using MonoMac.Foundation;
+using Foundation;
 using Newtonsoft.Json.Linq;
 using System.Timers;
 using System.Threading;

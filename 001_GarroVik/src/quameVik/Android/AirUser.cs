@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using GarroVik;
 
 using quameVik.CoreFoundation;
-using MonoMac.Foundation;
+using Foundation;
 using Newtonsoft.Json.Linq;
 
 namespace quameVik.Android

@@ -1,6 +1,6 @@
 using System;
 
-using MonoMac.AppKit;
+using AppKit;
 
 namespace quameVik.Android
 {    

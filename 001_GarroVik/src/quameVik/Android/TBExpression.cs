@@ -1,6 +1,6 @@
 using System;
-using MonoMac.Foundation;
-using MonoMac.CoreFoundation;
+using Foundation;
+using CoreFoundation;
 
 namespace quameVik.Android
 {

@@ -1,6 +1,6 @@
 using System;
 using System.Drawing;
-using MonoMac.Foundation;
+using Foundation;
 
 namespace quameVik.Android
 {

@@ -3,7 +3,7 @@ using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
 using quameVik.CoreFoundation;
-using MonoMac.Foundation;
+using Foundation;
 
 namespace quameVik.Android
 {
