@@ -1,5 +1,6 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): CoreGraphics' points, sizes and rectangles.
 using System;
+using System.Drawing;
 
 namespace CoreGraphics
 {
@@ -9,6 +10,7 @@ namespace CoreGraphics
 
 		public CGPoint (nfloat x, nfloat y) { X = x; Y = y; }
 		public CGPoint (double x, double y) { X = x; Y = y; }
+		public CGPoint (float x, float y) { X = x; Y = y; }
 
 		public nfloat X { get; set; }
 		public nfloat Y { get; set; }
@@ -20,6 +22,9 @@ namespace CoreGraphics
 		public override bool Equals (object obj) { return obj is CGPoint && this == (CGPoint)obj; }
 		public override int GetHashCode () { return X.GetHashCode () ^ (Y.GetHashCode () << 7); }
 		public override string ToString () { return string.Format ("{{X={0}, Y={1}}}", X, Y); }
+
+		public static implicit operator CGPoint (PointF point) { return new CGPoint (point.X, point.Y); }
+		public static implicit operator PointF (CGPoint point) { return new PointF ((float)point.X, (float)point.Y); }
 	}
 
 	public partial struct CGSize : IEquatable<CGSize>
@@ -28,6 +33,7 @@ namespace CoreGraphics
 
 		public CGSize (nfloat width, nfloat height) { Width = width; Height = height; }
 		public CGSize (double width, double height) { Width = width; Height = height; }
+		public CGSize (float width, float height) { Width = width; Height = height; }
 
 		public nfloat Width { get; set; }
 		public nfloat Height { get; set; }
@@ -39,6 +45,9 @@ namespace CoreGraphics
 		public override bool Equals (object obj) { return obj is CGSize && this == (CGSize)obj; }
 		public override int GetHashCode () { return Width.GetHashCode () ^ (Height.GetHashCode () << 7); }
 		public override string ToString () { return string.Format ("{{Width={0}, Height={1}}}", Width, Height); }
+
+		public static implicit operator CGSize (SizeF size) { return new CGSize (size.Width, size.Height); }
+		public static implicit operator SizeF (CGSize size) { return new SizeF ((float)size.Width, (float)size.Height); }
 	}
 
 	public partial struct CGRect : IEquatable<CGRect>
@@ -47,6 +56,7 @@ namespace CoreGraphics
 
 		public CGRect (nfloat x, nfloat y, nfloat width, nfloat height) { Location = new CGPoint (x, y); Size = new CGSize (width, height); }
 		public CGRect (double x, double y, double width, double height) : this ((nfloat)x, (nfloat)y, (nfloat)width, (nfloat)height) { }
+		public CGRect (float x, float y, float width, float height) : this ((nfloat)x, (nfloat)y, (nfloat)width, (nfloat)height) { }
 		public CGRect (CGPoint location, CGSize size) { Location = location; Size = size; }
 
 		public CGPoint Location { get; set; }
@@ -72,11 +82,39 @@ namespace CoreGraphics
 		public bool Contains (CGRect r) { return r.X >= X && r.Y >= Y && r.Right <= Right && r.Bottom <= Bottom; }
 		public bool IntersectsWith (CGRect r) { return r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom; }
 
+		// Grows the rectangle by x on the left and right and by y on the top and bottom (shrinks it when negative).
+		public void Inflate (nfloat x, nfloat y) { this = new CGRect (X - x, Y - y, Width + 2 * x, Height + 2 * y); }
+		public static CGRect Inflate (CGRect rect, nfloat x, nfloat y) { rect.Inflate (x, y); return rect; }
+		public void Offset (nfloat dx, nfloat dy) { Location = new CGPoint (X + dx, Y + dy); }
+
+		public static CGRect Intersect (CGRect a, CGRect b)
+		{
+			if (!a.IntersectsWith (b))
+				return Empty;
+			var x = a.X > b.X ? a.X : b.X;
+			var y = a.Y > b.Y ? a.Y : b.Y;
+			var right = a.Right < b.Right ? a.Right : b.Right;
+			var bottom = a.Bottom < b.Bottom ? a.Bottom : b.Bottom;
+			return new CGRect (x, y, right - x, bottom - y);
+		}
+
+		public static CGRect Union (CGRect a, CGRect b)
+		{
+			var x = a.X < b.X ? a.X : b.X;
+			var y = a.Y < b.Y ? a.Y : b.Y;
+			var right = a.Right > b.Right ? a.Right : b.Right;
+			var bottom = a.Bottom > b.Bottom ? a.Bottom : b.Bottom;
+			return new CGRect (x, y, right - x, bottom - y);
+		}
+
 		public static bool operator == (CGRect a, CGRect b) { return a.Location == b.Location && a.Size == b.Size; }
 		public static bool operator != (CGRect a, CGRect b) { return !(a == b); }
 		public bool Equals (CGRect other) { return this == other; }
 		public override bool Equals (object obj) { return obj is CGRect && this == (CGRect)obj; }
 		public override int GetHashCode () { return Location.GetHashCode () ^ (Size.GetHashCode () << 3); }
 		public override string ToString () { return string.Format ("{{X={0},Y={1},Width={2},Height={3}}}", X, Y, Width, Height); }
+
+		public static implicit operator CGRect (RectangleF rect) { return new CGRect (rect.X, rect.Y, rect.Width, rect.Height); }
+		public static implicit operator RectangleF (CGRect rect) { return new RectangleF ((float)rect.X, (float)rect.Y, (float)rect.Width, (float)rect.Height); }
 	}
 }
