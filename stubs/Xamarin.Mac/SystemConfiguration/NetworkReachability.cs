@@ -56,6 +56,9 @@ namespace SystemConfiguration
 			return true;
 		}
 
+		// The run loop only names where Apple delivers; here the notification comes from the address-change event.
+		public bool Schedule (CoreFoundation.CFRunLoop runLoop, string mode) { return Schedule (); }
+
 		public bool Unschedule ()
 		{
 			if (scheduled) {
