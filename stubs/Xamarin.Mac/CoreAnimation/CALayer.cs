@@ -14,4 +14,15 @@ namespace CoreAnimation
 		public virtual CGColor BackgroundColor { get; set; }
 		public virtual float Opacity { get; set; } = 1;
 	}
+
+	public interface ICAMetalDrawable : Metal.IMTLDrawable
+	{
+		Metal.IMTLTexture Texture { get; }
+	}
+
+	// The layer of a Metal view. With no Metal device there is nothing to draw into, so it gives no drawable.
+	public partial class CAMetalLayer : CALayer
+	{
+		public ICAMetalDrawable NextDrawable () { return null; }
+	}
 }
