@@ -37,6 +37,8 @@ namespace WebKit
 		Any = uint.MaxValue,
 	}
 
+	public delegate WebView CreateWebViewFromRequest (WebView sender, NSUrlRequest request);
+
 	public partial class WebFrameLoadDelegate : NSObject
 	{
 		public WebFrameLoadDelegate () { }
