@@ -9,7 +9,7 @@ namespace CoreGraphics
 		public static readonly CGPoint Empty;
 
 		public CGPoint (nfloat x, nfloat y) { X = x; Y = y; }
-		public CGPoint (double x, double y) { X = x; Y = y; }
+		public CGPoint (double x, double y) { X = (nfloat)x; Y = (nfloat)y; }
 		public CGPoint (float x, float y) { X = x; Y = y; }
 
 		public nfloat X { get; set; }
@@ -32,8 +32,9 @@ namespace CoreGraphics
 		public static readonly CGSize Empty;
 
 		public CGSize (nfloat width, nfloat height) { Width = width; Height = height; }
-		public CGSize (double width, double height) { Width = width; Height = height; }
+		public CGSize (double width, double height) { Width = (nfloat)width; Height = (nfloat)height; }
 		public CGSize (float width, float height) { Width = width; Height = height; }
+		public CGSize (CGSize size) { Width = size.Width; Height = size.Height; }
 
 		public nfloat Width { get; set; }
 		public nfloat Height { get; set; }
@@ -83,27 +84,15 @@ namespace CoreGraphics
 		public bool IntersectsWith (CGRect r) { return r.X < Right && X < r.Right && r.Y < Bottom && Y < r.Bottom; }
 
 		// Grows the rectangle by x on the left and right and by y on the top and bottom (shrinks it when negative).
-		public void Inflate (nfloat x, nfloat y) { this = new CGRect (X - x, Y - y, Width + 2 * x, Height + 2 * y); }
-		public static CGRect Inflate (CGRect rect, nfloat x, nfloat y) { rect.Inflate (x, y); return rect; }
-		public void Offset (nfloat dx, nfloat dy) { Location = new CGPoint (X + dx, Y + dy); }
+		public static CGRect Inflate (CGRect rect, nfloat x, nfloat y) { return new CGRect (rect.X - x, rect.Y - y, rect.Width + 2 * x, rect.Height + 2 * y); }
 
-		public static CGRect Intersect (CGRect a, CGRect b)
+		// The smallest rectangle that holds both.
+		public CGRect UnionWith (CGRect r)
 		{
-			if (!a.IntersectsWith (b))
-				return Empty;
-			var x = a.X > b.X ? a.X : b.X;
-			var y = a.Y > b.Y ? a.Y : b.Y;
-			var right = a.Right < b.Right ? a.Right : b.Right;
-			var bottom = a.Bottom < b.Bottom ? a.Bottom : b.Bottom;
-			return new CGRect (x, y, right - x, bottom - y);
-		}
-
-		public static CGRect Union (CGRect a, CGRect b)
-		{
-			var x = a.X < b.X ? a.X : b.X;
-			var y = a.Y < b.Y ? a.Y : b.Y;
-			var right = a.Right > b.Right ? a.Right : b.Right;
-			var bottom = a.Bottom > b.Bottom ? a.Bottom : b.Bottom;
+			var x = X < r.X ? X : r.X;
+			var y = Y < r.Y ? Y : r.Y;
+			var right = Right > r.Right ? Right : r.Right;
+			var bottom = Bottom > r.Bottom ? Bottom : r.Bottom;
 			return new CGRect (x, y, right - x, bottom - y);
 		}
 
