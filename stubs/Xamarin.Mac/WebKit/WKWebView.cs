@@ -42,6 +42,7 @@ namespace WebKit
 		public WKNavigationDelegate NavigationDelegate { get; set; }
 		public WKUIDelegate UIDelegate { get; set; }
 		public string CustomUserAgent { get; set; }
+		public bool AllowsLinkPreview { get; set; } = true;
 
 		// The last URL asked for; nothing is fetched.
 		public NSUrl Url { get; private set; }
