@@ -65,7 +65,6 @@ namespace ImageKit
 
 		public virtual nint ItemCount (IKImageBrowserView aBrowser) { return 0; }
 		public virtual IIKImageBrowserItem GetItem (IKImageBrowserView aBrowser, nint index) { return null; }
-		public virtual nint WriteItemsToPasteboard (IKImageBrowserView aBrowser, NSIndexSet itemIndexes, NSPasteboard pasteboard) { return 0; }
 		public virtual nint GroupCount (IKImageBrowserView aBrowser) { return 0; }
 		public virtual NSDictionary GetGroup (IKImageBrowserView aBrowser, nint index) { return null; }
 	}
@@ -85,19 +84,11 @@ namespace ImageKit
 		public IKCellsStyle CellsStyleMask { get; set; }
 		public CGSize CellSize { get; set; } = new CGSize (100, 100);
 		public float ZoomValue { get; set; }
-		public NSIndexSet SelectionIndexes { get; private set; } = new NSIndexSet ();
 
 		public virtual IKImageBrowserCell NewCell (IIKImageBrowserItem representedItem) { return new IKImageBrowserCell (); }
 
 		public void ReloadData () { }
 		public void ScrollIndexToVisible (nint index) { }
-
-		public void SelectItemsAt (NSIndexSet indexes, bool extendSelection)
-		{
-			SelectionIndexes = indexes;
-			if (SelectionDidChange != null)
-				SelectionDidChange (this, EventArgs.Empty);
-		}
 	}
 
 	public partial class IKSlideshowDataSource : NSObject

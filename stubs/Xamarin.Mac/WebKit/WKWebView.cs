@@ -132,7 +132,6 @@ namespace WebKit
 		public virtual void DidCommitNavigation (WKWebView webView, WKNavigation navigation) { }
 		public virtual void DidFinishNavigation (WKWebView webView, WKNavigation navigation) { }
 		public virtual void DidFailNavigation (WKWebView webView, WKNavigation navigation, NSError error) { }
-		public virtual void DidReceiveAuthenticationChallenge (WKWebView webView, NSUrlAuthenticationChallenge challenge, Action<NSUrlSessionAuthChallengeDisposition, NSUrlCredential> completionHandler) { completionHandler (NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null); }
 		public virtual void ContentProcessDidTerminate (WKWebView webView) { }
 	}
 }

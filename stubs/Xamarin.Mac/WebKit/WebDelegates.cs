@@ -1,7 +1,5 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): the delegates of WebKit's legacy WebView and their enums. Since the web view loads nothing, WebKit calls none of them; the defaults do nothing.
 using System;
-using System.Drawing;
-using AppKit;
 using Foundation;
 
 namespace WebKit
@@ -47,7 +45,6 @@ namespace WebKit
 		public virtual void FailedProvisionalLoad (WebView sender, NSError error, WebFrame forFrame) { }
 		public virtual void FinishedLoad (WebView sender, WebFrame forFrame) { }
 		public virtual void FailedLoadWithError (WebView sender, NSError error, WebFrame forFrame) { }
-		public virtual void WillPerformClientRedirect (WebView sender, NSUrl toUrl, double secondsDelay, NSDate fireDate, WebFrame forFrame) { }
 		public virtual void WindowScriptObjectAvailable (WebView webView, WebScriptObject windowScriptObject) { }
 		public virtual void ClearedWindowObject (WebView webView, WebScriptObject windowObject, WebFrame forFrame) { }
 	}
@@ -57,9 +54,6 @@ namespace WebKit
 		public WebUIDelegate () { }
 
 		public virtual WebView UICreateWebView (WebView sender, NSUrlRequest request) { return null; }
-		public virtual NSMenuItem [] UIGetContextMenuItems (WebView sender, NSDictionary forElement, NSMenuItem [] defaultMenuItems) { return defaultMenuItems; }
-		public virtual void UIWillPerformDragDestination (WebView webView, WebDragDestinationAction action, NSDraggingInfo draggingInfo) { }
-		public virtual void UIWillPerformDragSource (WebView webView, WebDragSourceAction action, PointF sourcePoint, NSPasteboard pasteboard) { }
 	}
 
 	public partial class WebPolicyDelegate : NSObject

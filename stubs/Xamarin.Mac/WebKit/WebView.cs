@@ -39,9 +39,6 @@ namespace WebKit
 		public bool GoBack () { return CanGoBack (); }
 		public bool GoForward () { return CanGoForward (); }
 		public void Reload (NSObject sender) { MainFrame.Reload (); }
-
-		// The element is not written: the stand-in has no page to copy from.
-		public void WriteElement (NSDictionary element, NSObject [] pasteboardTypes, NSPasteboard pasteboard) { }
 	}
 
 	public partial class WebFrame : NSObject
