@@ -22,7 +22,7 @@ namespace System
 		public static int Size { get { return 8; } }
 
 		public static implicit operator nfloat (float value) { return new nfloat (value); }
-		public static implicit operator nfloat (double value) { return new nfloat (value); }
+		public static explicit operator nfloat (double value) { return new nfloat (value); }
 		public static implicit operator nfloat (int value) { return new nfloat (value); }
 		public static implicit operator nfloat (long value) { return new nfloat (value); }
 		public static implicit operator nfloat (uint value) { return new nfloat (value); }
