@@ -1,8 +1,9 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): NSApplication. Main does what the main nib does:
 // it creates the NSApplicationDelegate subclass that the entry assembly registers as
-// "AppDelegate", calls WillFinishLaunching and DidFinishLaunching, then runs the main loop until
-// Terminate.
+// "AppDelegate", reads the main menu from MainMenu.xib and fills the delegate's outlets, calls
+// WillFinishLaunching and DidFinishLaunching, then runs the main loop until Terminate.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Foundation;
@@ -14,6 +15,13 @@ namespace AppKit
 		Cancel = 0,
 		Now = 1,
 		Later = 2,
+	}
+
+	public enum NSApplicationActivationPolicy : long
+	{
+		Regular = 0,
+		Accessory = 1,
+		Prohibited = 2,
 	}
 
 	public partial class NSApplication : NSResponder
@@ -34,6 +42,9 @@ namespace AppKit
 			var app = SharedApplication;
 			if (app.Delegate == null)
 				app.Delegate = CreateRegisteredDelegate ();
+			app.MainMenu = Nib.LoadMainMenu (app.Delegate);
+			if (app.Delegate != null)
+				Nib.Load (app.Delegate, null, null);
 			MainLoop.Post (() => app.FinishLaunching ());
 			MainLoop.Run ();
 		}
@@ -58,6 +69,48 @@ namespace AppKit
 		}
 
 		public NSApplicationDelegate Delegate { get; set; }
+		public NSMenu MainMenu { get; set; }
+		public NSApplicationActivationPolicy ActivationPolicy { get; set; }
+
+		public static readonly NSString DidBecomeActiveNotification = new NSString ("NSApplicationDidBecomeActiveNotification");
+		public static readonly NSString DidResignActiveNotification = new NSString ("NSApplicationDidResignActiveNotification");
+		public static readonly NSString DidFinishLaunchingNotification = new NSString ("NSApplicationDidFinishLaunchingNotification");
+
+		readonly List<NSWindow> windows = new List<NSWindow> ();
+
+		// The windows that have been ordered in and not closed.
+		public NSWindow [] Windows { get { return windows.ToArray (); } }
+
+		internal void AddWindow (NSWindow window)
+		{
+			if (!windows.Contains (window))
+				windows.Add (window);
+		}
+
+		internal void RemoveWindow (NSWindow window) { windows.Remove (window); }
+
+		public void ActivateIgnoringOtherApps (bool flag) { }
+		public void Hide (NSObject sender) { }
+		public void ChangeWindowsItem (NSWindow win, string title, bool isFilename = false) { }
+
+		// Modal sessions and sheets show the window and return at once: nothing here waits for a user.
+		public nint RunModalForWindow (NSWindow theWindow)
+		{
+			theWindow.MakeKeyAndOrderFront (this);
+			return (nint)(-1000);
+		}
+
+		public IntPtr BeginModalSession (NSWindow theWindow)
+		{
+			theWindow.MakeKeyAndOrderFront (this);
+			return IntPtr.Zero;
+		}
+
+		public void StopModal () { }
+
+		public void BeginSheet (NSWindow sheet, NSWindow docWindow) { sheet.MakeKeyAndOrderFront (this); }
+
+		public void EndSheet (NSWindow sheet) { }
 
 		public virtual void Terminate (NSObject sender)
 		{
@@ -77,6 +130,10 @@ namespace AppKit
 		public virtual void DidFinishLaunching (NSNotification notification) { }
 		public virtual NSApplicationTerminateReply ApplicationShouldTerminate (NSApplication sender) { return NSApplicationTerminateReply.Now; }
 		public virtual void WillTerminate (NSNotification notification) { }
+		public virtual bool ApplicationShouldHandleReopen (NSApplication sender, bool hasVisibleWindows) { return true; }
+		public virtual void DidBecomeActive (NSNotification notification) { }
+		public virtual void DidHide (NSNotification notification) { }
+		public virtual void DidUnhide (NSNotification notification) { }
 	}
 
 	public partial class NSResponder : NSObject

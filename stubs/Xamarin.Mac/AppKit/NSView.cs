@@ -1,6 +1,7 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): the bases of AppKit's views, windows and their
 // controllers. Other files of this folder add their members.
 using System;
+using System.Collections.Generic;
 using CoreGraphics;
 using Foundation;
 
@@ -15,6 +16,152 @@ namespace AppKit
 		protected NSView (NSObjectFlag t) : base (t) { }
 
 		public virtual CGRect Frame { get; set; }
+
+		public static readonly NSString BoundsChangedNotification = new NSString ("NSViewBoundsDidChangeNotification");
+
+		readonly List<NSView> subviews = new List<NSView> ();
+		readonly List<NSTrackingArea> trackingAreas = new List<NSTrackingArea> ();
+
+		public virtual CGRect Bounds {
+			get { return new CGRect (CGPoint.Empty, Frame.Size); }
+			set { Frame = new CGRect (Frame.Location, value.Size); }
+		}
+
+		public virtual CGRect VisibleRect () { return Bounds; }
+
+		public virtual void SetFrameOrigin (CGPoint newOrigin) { Frame = new CGRect (newOrigin, Frame.Size); }
+
+		public virtual void SetFrameSize (CGSize newSize)
+		{
+			var old = Frame.Size;
+			Frame = new CGRect (Frame.Location, newSize);
+			ResizeSubviewsWithOldSize (old);
+		}
+
+		public virtual void ResizeSubviewsWithOldSize (CGSize oldSize)
+		{
+			foreach (var v in subviews.ToArray ())
+				v.ResizeWithOldSuperviewSize (oldSize);
+		}
+
+		public virtual void ResizeWithOldSuperviewSize (CGSize oldSize) { }
+
+		public virtual bool Hidden { get; set; }
+		public virtual string Identifier { get; set; }
+		public virtual string ToolTip { get; set; }
+		public virtual nfloat AlphaValue { get; set; } = 1;
+		public virtual bool WantsLayer { get; set; }
+		public virtual bool NeedsDisplay { get; set; }
+		public virtual bool IsOpaque { get { return false; } }
+		public virtual bool MouseDownCanMoveWindow { get { return !IsOpaque; } }
+		public virtual NSAppearance Appearance { get; set; }
+		public virtual NSFocusRingType FocusRingType { get; set; }
+
+		// Changes made through the animator take effect at once.
+		public virtual NSView Animator { get { return this; } }
+
+		public virtual NSView Superview { get; private set; }
+
+		NSWindow window;
+		public virtual NSWindow Window {
+			get { return window ?? (Superview == null ? null : Superview.Window); }
+			internal set { window = value; }
+		}
+
+		public virtual NSView [] Subviews {
+			get { return subviews.ToArray (); }
+			set {
+				foreach (var v in subviews.ToArray ())
+					v.RemoveFromSuperview ();
+				foreach (var v in value)
+					AddSubview (v);
+			}
+		}
+
+		public virtual void AddSubview (NSView aView)
+		{
+			if (aView == null)
+				return;
+			aView.RemoveFromSuperview ();
+			subviews.Add (aView);
+			aView.Superview = this;
+		}
+
+		public virtual void AddSubview (NSView aView, NSWindowOrderingMode place, NSView otherView)
+		{
+			if (aView == null)
+				return;
+			aView.RemoveFromSuperview ();
+			var i = otherView == null ? -1 : subviews.IndexOf (otherView);
+			if (i < 0)
+				i = place == NSWindowOrderingMode.Below ? 0 : subviews.Count;
+			else if (place == NSWindowOrderingMode.Above)
+				i++;
+			subviews.Insert (i, aView);
+			aView.Superview = this;
+		}
+
+		public virtual void RemoveFromSuperview ()
+		{
+			if (Superview != null)
+				Superview.subviews.Remove (this);
+			Superview = null;
+		}
+
+		public virtual void SetNeedsDisplayInRect (CGRect invalidRect) { NeedsDisplay = true; }
+		public virtual void DrawRect (CGRect dirtyRect) { }
+		public virtual void RemoveAllToolTips () { ToolTip = null; }
+
+		public virtual NSView HitTest (CGPoint aPoint) { return Frame.Contains (aPoint) ? this : null; }
+		public virtual NSMenu MenuForEvent (NSEvent theEvent) { return null; }
+
+		public virtual NSTrackingArea [] TrackingAreas () { return trackingAreas.ToArray (); }
+		public virtual void AddTrackingArea (NSTrackingArea trackingArea) { trackingAreas.Add (trackingArea); }
+		public virtual void RemoveTrackingArea (NSTrackingArea trackingArea) { trackingAreas.Remove (trackingArea); }
+		public virtual void UpdateTrackingAreas () { }
+
+		// Points and rectangles between views: each view's frame origin is within its superview.
+		CGPoint OriginInWindow ()
+		{
+			var p = CGPoint.Empty;
+			for (var v = this; v != null; v = v.Superview)
+				p = new CGPoint (p.X + v.Frame.X, p.Y + v.Frame.Y);
+			return p;
+		}
+
+		public virtual CGPoint ConvertPointToView (CGPoint aPoint, NSView aView)
+		{
+			var from = OriginInWindow ();
+			var to = aView == null ? CGPoint.Empty : aView.OriginInWindow ();
+			return new CGPoint (aPoint.X + from.X - to.X, aPoint.Y + from.Y - to.Y);
+		}
+
+		public virtual CGPoint ConvertPointFromView (CGPoint aPoint, NSView aView)
+		{
+			var from = aView == null ? CGPoint.Empty : aView.OriginInWindow ();
+			var to = OriginInWindow ();
+			return new CGPoint (aPoint.X + from.X - to.X, aPoint.Y + from.Y - to.Y);
+		}
+
+		public virtual CGRect ConvertRectToView (CGRect aRect, NSView aView)
+		{
+			return new CGRect (ConvertPointToView (aRect.Location, aView), aRect.Size);
+		}
+
+		public virtual void RegisterForDraggedTypes (string [] newTypes) { }
+		public virtual void UnregisterDraggedTypes () { }
+
+		public virtual NSDragOperation DraggingEntered (NSDraggingInfo sender) { return NSDragOperation.None; }
+		public virtual NSDragOperation DraggingUpdated (NSDraggingInfo sender) { return NSDragOperation.None; }
+		public virtual void DraggingExited (NSDraggingInfo sender) { }
+		public virtual bool PerformDragOperation (NSDraggingInfo sender) { return false; }
+	}
+
+	public enum NSFocusRingType : ulong
+	{
+		Default = 0,
+		None = 1,
+		Exterior = 2,
 	}
 
 	public partial class NSControl : NSView

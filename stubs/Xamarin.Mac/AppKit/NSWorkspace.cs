@@ -67,6 +67,11 @@ namespace AppKit
 			}
 		}
 
+		public static readonly NSString ActiveSpaceDidChangeNotification = new NSString ("NSWorkspaceActiveSpaceDidChangeNotification");
+
+		// Icons are blank placeholders.
+		public NSImage IconForFileType (string fileType) { return new NSImage (); }
+
 		public bool OpenUrl (NSUrl url)
 		{
 			Console.Error.WriteLine ("NSWorkspace: open " + url);
