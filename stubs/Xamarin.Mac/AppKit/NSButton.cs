@@ -1,0 +1,83 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's buttons. They keep what is set; a click
+// raises Activated.
+using System;
+using CoreGraphics;
+using Foundation;
+
+namespace AppKit
+{
+	public partial class NSButton : NSControl
+	{
+		public NSButton () { }
+		public NSButton (CGRect frameRect) : base (frameRect) { }
+		public NSButton (IntPtr handle) : base (handle) { }
+		public NSButton (NSCoder coder) : base (coder) { }
+		protected NSButton (NSObjectFlag t) : base (t) { }
+
+		public new NSButtonCell Cell {
+			get {
+				if (!(base.Cell is NSButtonCell))
+					base.Cell = new NSButtonCell ();
+				return (NSButtonCell)base.Cell;
+			}
+			set { base.Cell = value; }
+		}
+
+		string title = "";
+
+		public virtual string Title {
+			get { return title; }
+			set { title = value ?? ""; }
+		}
+
+		public virtual NSImage Image { get; set; }
+		public virtual NSImage AlternateImage { get; set; }
+		public virtual NSCellStateValue State { get; set; }
+		public virtual bool Bordered { get; set; } = true;
+		public virtual NSBezelStyle BezelStyle { get; set; }
+		public virtual NSCellImagePosition ImagePosition { get; set; }
+
+		public virtual void SetButtonType (NSButtonType aType) { }
+	}
+
+	public partial class NSButtonCell : NSActionCell
+	{
+		public NSButtonCell () { }
+		public NSButtonCell (IntPtr handle) : base (handle) { }
+		public NSButtonCell (NSCoder coder) : base (coder) { }
+		protected NSButtonCell (NSObjectFlag t) : base (t) { }
+
+		public virtual NSCellImagePosition ImagePosition { get; set; }
+	}
+
+	public enum NSButtonType : ulong
+	{
+		MomentaryLightButton,
+		PushOnPushOff,
+		Toggle,
+		Switch,
+		Radio,
+		MomentaryChange,
+		OnOff,
+		MomentaryPushIn,
+	}
+
+	public enum NSBezelStyle : ulong
+	{
+		Rounded = 1,
+		RegularSquare,
+		ThickSquare,
+		ThickerSquare,
+		Disclosure,
+		ShadowlessSquare,
+		Circular,
+		TexturedSquare,
+		HelpButton,
+		SmallSquare,
+		TexturedRounded,
+		RoundRect,
+		Recessed,
+		RoundedDisclosure,
+		Inline,
+	}
+}

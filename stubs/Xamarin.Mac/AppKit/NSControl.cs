@@ -1,0 +1,50 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's NSControl members. Values keep what is set
+// and the action can be raised.
+using System;
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+	public partial class NSControl
+	{
+		string stringValue = "";
+		bool enabled = true;
+
+		public virtual string StringValue {
+			get { return stringValue; }
+			set { stringValue = value ?? ""; }
+		}
+
+		public virtual double DoubleValue {
+			get { double v; double.TryParse (StringValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v); return v; }
+			set { StringValue = value.ToString (System.Globalization.CultureInfo.InvariantCulture); }
+		}
+
+		public virtual bool Enabled {
+			get { return enabled; }
+			set { enabled = value; }
+		}
+
+		public virtual NSObject Target { get; set; }
+		public virtual Selector Action { get; set; }
+		public virtual nint Tag { get; set; }
+		public virtual NSFont Font { get; set; }
+		public virtual NSTextAlignment Alignment { get; set; }
+		public virtual NSCell Cell { get; set; }
+		public virtual NSControlSize ControlSize { get; set; }
+
+		public event EventHandler Activated;
+
+		public virtual void SizeToFit () { }
+
+		public virtual void PerformClick (NSObject sender)
+		{
+			if (Activated != null)
+				Activated (this, EventArgs.Empty);
+			if (Action != null && Target != null)
+				Target.PerformSelector (Action, this, false);
+		}
+	}
+}

@@ -1,0 +1,24 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's path controls.
+using System;
+using CoreGraphics;
+using Foundation;
+
+namespace AppKit
+{
+	public partial class NSPathControl : NSControl
+	{
+		public NSPathControl () { }
+		public NSPathControl (CGRect frameRect) : base (frameRect) { }
+		public NSPathControl (IntPtr handle) : base (handle) { }
+		public NSPathControl (NSCoder coder) : base (coder) { }
+		protected NSPathControl (NSObjectFlag t) : base (t) { }
+	}
+
+	public partial class NSPathComponentCell : NSTextFieldCell
+	{
+		public NSPathComponentCell () { }
+		public NSPathComponentCell (IntPtr handle) : base (handle) { }
+		public NSPathComponentCell (NSCoder coder) : base (coder) { }
+		protected NSPathComponentCell (NSObjectFlag t) : base (t) { }
+	}
+}

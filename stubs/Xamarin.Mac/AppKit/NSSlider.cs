@@ -1,0 +1,16 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's sliders.
+using System;
+using CoreGraphics;
+using Foundation;
+
+namespace AppKit
+{
+	public partial class NSSlider : NSControl
+	{
+		public NSSlider () { }
+		public NSSlider (CGRect frameRect) : base (frameRect) { }
+		public NSSlider (IntPtr handle) : base (handle) { }
+		public NSSlider (NSCoder coder) : base (coder) { }
+		protected NSSlider (NSObjectFlag t) : base (t) { }
+	}
+}

@@ -1,0 +1,230 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's table views. The table asks its data source
+// for the rows and its delegate for the views, as AppKit does; selection is kept as a set of rows.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CoreGraphics;
+using Foundation;
+
+namespace AppKit
+{
+	public partial class NSTableView : NSControl
+	{
+		public NSTableView () { }
+		public NSTableView (CGRect frameRect) : base (frameRect) { }
+		public NSTableView (IntPtr handle) : base (handle) { }
+		public NSTableView (NSCoder coder) : base (coder) { }
+		protected NSTableView (NSObjectFlag t) : base (t) { }
+
+		readonly List<NSTableColumn> columns = new List<NSTableColumn> ();
+		readonly SortedSet<nint> selectedRows = new SortedSet<nint> ();
+		readonly Dictionary<nint, NSTableRowView> rowViews = new Dictionary<nint, NSTableRowView> ();
+		readonly Dictionary<Tuple<nint, nint>, NSView> cellViews = new Dictionary<Tuple<nint, nint>, NSView> ();
+		NSTableViewSource source;
+
+		public virtual NSTableViewDataSource DataSource { get; set; }
+		public virtual NSTableViewDelegate Delegate { get; set; }
+		public virtual nfloat RowHeight { get; set; } = 17;
+		public virtual NSTableHeaderView HeaderView { get; set; }
+		public virtual bool AllowsEmptySelection { get; set; } = true;
+		public virtual bool AllowsMultipleSelection { get; set; }
+		public virtual nint ClickedRow { get; set; } = -1;
+		public virtual nint ClickedColumn { get; set; } = -1;
+
+		public event EventHandler DoubleClick;
+
+		public NSTableViewSource Source {
+			get { return source; }
+			set {
+				source = value;
+				DataSource = null;
+				Delegate = null;
+			}
+		}
+
+		public virtual nint RowCount {
+			get {
+				if (source != null)
+					return source.GetRowCount (this);
+				return DataSource == null ? 0 : DataSource.GetRowCount (this);
+			}
+		}
+
+		public virtual nint ColumnCount { get { return columns.Count; } }
+
+		public virtual NSTableColumn [] TableColumns () { return columns.ToArray (); }
+
+		public virtual void AddColumn (NSTableColumn tableColumn)
+		{
+			columns.Add (tableColumn);
+			tableColumn.TableView = this;
+		}
+
+		public virtual void ReloadData ()
+		{
+			rowViews.Clear ();
+			cellViews.Clear ();
+			nint count = RowCount;
+			selectedRows.RemoveWhere (r => r >= count);
+		}
+
+		public virtual nint SelectedRow {
+			get { return selectedRows.Count == 0 ? -1 : selectedRows.Min; }
+		}
+
+		public virtual bool IsRowSelected (nint row) { return selectedRows.Contains (row); }
+
+		public virtual void SelectRow (nint row, bool byExtendingSelection)
+		{
+			if (!ShouldSelectRow (row))
+				return;
+			if (!byExtendingSelection)
+				selectedRows.Clear ();
+			selectedRows.Add (row);
+			SelectionDidChange ();
+		}
+
+		public virtual void DeselectRow (nint row)
+		{
+			if (selectedRows.Remove (row))
+				SelectionDidChange ();
+		}
+
+		public virtual void DeselectAll (NSObject sender)
+		{
+			if (selectedRows.Count == 0)
+				return;
+			selectedRows.Clear ();
+			SelectionDidChange ();
+		}
+
+		public virtual void SelectAll (NSObject sender)
+		{
+			for (nint row = 0; row < RowCount; row++)
+				selectedRows.Add (row);
+			SelectionDidChange ();
+		}
+
+		public virtual void ScrollRowToVisible (nint row) { }
+
+		public virtual NSView MakeView (string identifier, NSObject owner)
+		{
+			if (!columns.Any (c => c.Identifier == identifier))
+				return null;
+			return new NSTableCellView { TextField = new NSTextField (), ImageView = new NSImageView () };
+		}
+
+		public virtual NSView GetView (nint column, nint row, bool makeIfNecessary)
+		{
+			var key = Tuple.Create (column, row);
+			NSView view;
+			if (cellViews.TryGetValue (key, out view) || !makeIfNecessary || row < 0 || row >= RowCount)
+				return view;
+			NSTableColumn tableColumn = column >= 0 && column < columns.Count ? columns [(int)column] : null;
+			if (source != null)
+				view = source.GetViewForItem (this, tableColumn, row);
+			else if (Delegate != null)
+				view = Delegate.GetViewForItem (this, tableColumn, row);
+			if (view != null)
+				cellViews [key] = view;
+			return view;
+		}
+
+		public virtual NSTableRowView GetRowView (nint row, bool makeIfNecessary)
+		{
+			NSTableRowView view;
+			if (rowViews.TryGetValue (row, out view) || !makeIfNecessary || row < 0 || row >= RowCount)
+				return view;
+			if (source != null)
+				view = source.CoreGetRowView (this, row);
+			else if (Delegate != null)
+				view = Delegate.CoreGetRowView (this, row);
+			rowViews [row] = view ?? new NSTableRowView ();
+			return rowViews [row];
+		}
+
+		public virtual nint RowForView (NSView view)
+		{
+			foreach (var pair in rowViews)
+				if (pair.Value == view)
+					return pair.Key;
+			foreach (var pair in cellViews)
+				if (pair.Value == view)
+					return pair.Key.Item2;
+			return -1;
+		}
+
+		public virtual nint GetRow (CGPoint point)
+		{
+			if (RowHeight <= 0 || point.Y < 0)
+				return -1;
+			nint row = (nint)(point.Y / RowHeight);
+			return row < RowCount ? row : -1;
+		}
+
+		public virtual nint GetColumn (CGPoint point)
+		{
+			return columns.Count == 0 || point.X < 0 ? -1 : 0;
+		}
+
+		bool ShouldSelectRow (nint row)
+		{
+			if (source != null)
+				return source.ShouldSelectRow (this, row);
+			return Delegate == null || Delegate.ShouldSelectRow (this, row);
+		}
+
+		void SelectionDidChange ()
+		{
+			var notification = NSNotification.FromName ("NSTableViewSelectionDidChangeNotification", this);
+			if (source != null)
+				source.SelectionDidChange (notification);
+			else if (Delegate != null)
+				Delegate.SelectionDidChange (notification);
+		}
+	}
+
+	public partial class NSTableViewDelegate : NSObject
+	{
+		public NSTableViewDelegate () { }
+		public NSTableViewDelegate (IntPtr handle) : base (handle) { }
+		protected NSTableViewDelegate (NSObjectFlag t) : base (t) { }
+
+		public virtual NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
+		public virtual NSTableRowView CoreGetRowView (NSTableView tableView, nint row) { return null; }
+		public virtual nfloat GetRowHeight (NSTableView tableView, nint row) { return tableView.RowHeight; }
+		public virtual bool IsGroupRow (NSTableView tableView, nint row) { return false; }
+		public virtual bool ShouldSelectRow (NSTableView tableView, nint row) { return true; }
+		public virtual bool SelectionShouldChange (NSTableView tableView) { return true; }
+		public virtual void SelectionDidChange (NSNotification notification) { }
+	}
+
+	public partial class NSTableViewDataSource : NSObject
+	{
+		public NSTableViewDataSource () { }
+		public NSTableViewDataSource (IntPtr handle) : base (handle) { }
+		protected NSTableViewDataSource (NSObjectFlag t) : base (t) { }
+
+		public virtual nint GetRowCount (NSTableView tableView) { return 0; }
+		public virtual NSObject GetObjectValue (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
+	}
+
+	public partial class NSTableViewSource : NSObject
+	{
+		public NSTableViewSource () { }
+		public NSTableViewSource (IntPtr handle) : base (handle) { }
+		protected NSTableViewSource (NSObjectFlag t) : base (t) { }
+
+		public virtual nint GetRowCount (NSTableView tableView) { return 0; }
+		public virtual NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
+		public virtual NSTableRowView CoreGetRowView (NSTableView tableView, nint row) { return null; }
+		public virtual bool ShouldSelectRow (NSTableView tableView, nint row) { return true; }
+		public virtual void SelectionDidChange (NSNotification notification) { }
+	}
+
+	public enum NSTableViewDropOperation : ulong
+	{
+		On,
+		Above,
+	}
+}

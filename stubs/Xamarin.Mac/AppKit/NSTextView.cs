@@ -1,0 +1,80 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's text views. The text is kept in Value;
+// inserted text is appended and the delegate is told of the change.
+using System;
+using CoreGraphics;
+using Foundation;
+using ObjCRuntime;
+
+namespace AppKit
+{
+	public partial class NSTextView : NSText
+	{
+		public NSTextView () { }
+		public NSTextView (CGRect frameRect) : base (frameRect) { }
+		public NSTextView (IntPtr handle) : base (handle) { }
+		public NSTextView (NSCoder coder) : base (coder) { }
+		protected NSTextView (NSObjectFlag t) : base (t) { }
+
+		NSTextStorage textStorage;
+		NSTextContainer textContainer;
+
+		public virtual NSTextViewDelegate Delegate { get; set; }
+		public virtual NSParagraphStyle DefaultParagraphStyle { get; set; }
+		public virtual NSDictionary TypingAttributes { get; set; }
+		public virtual NSDictionary LinkTextAttributes { get; set; }
+		public virtual bool ContinuousSpellCheckingEnabled { get; set; }
+		public virtual bool ShouldDrawInsertionPoint { get { return Editable; } }
+
+		public virtual NSTextStorage TextStorage {
+			get {
+				if (textStorage == null)
+					textStorage = new NSTextStorage ();
+				return textStorage;
+			}
+		}
+
+		public virtual NSTextContainer TextContainer {
+			get {
+				if (textContainer == null)
+					textContainer = new NSTextContainer (Frame.Size);
+				return textContainer;
+			}
+			set { textContainer = value; }
+		}
+
+		public virtual NSLayoutManager LayoutManager {
+			get { return TextContainer.LayoutManager; }
+		}
+
+		public virtual void InsertText (NSObject insertString)
+		{
+			Value += insertString == null ? "" : insertString.ToString ();
+			DidChangeText ();
+		}
+
+		public virtual void DidChangeText ()
+		{
+			if (Delegate != null)
+				Delegate.TextDidChange (NSNotification.FromName ("NSTextDidChangeNotification", this));
+		}
+	}
+
+	public partial class NSTextViewDelegate : NSObject
+	{
+		public NSTextViewDelegate () { }
+		public NSTextViewDelegate (IntPtr handle) : base (handle) { }
+		protected NSTextViewDelegate (NSObjectFlag t) : base (t) { }
+
+		public virtual void TextDidChange (NSNotification notification) { }
+		public virtual void DidChangeTypingAttributes (NSNotification notification) { }
+		public virtual bool LinkClicked (NSTextView textView, NSObject link, nuint charIndex) { return false; }
+		public virtual bool DoCommandBySelector (NSTextView textView, Selector commandSelector) { return false; }
+	}
+
+	public enum NSSelectionGranularity : ulong
+	{
+		Character,
+		Word,
+		Paragraph,
+	}
+}

@@ -1,0 +1,19 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's the autoresizing mask.
+using System;
+using CoreGraphics;
+using Foundation;
+
+namespace AppKit
+{
+	[Flags]
+	public enum NSViewResizingMask : ulong
+	{
+		NotSizable = 0,
+		MinXMargin = 1,
+		WidthSizable = 2,
+		MaxXMargin = 4,
+		MinYMargin = 8,
+		HeightSizable = 16,
+		MaxYMargin = 32,
+	}
+}
