@@ -1,5 +1,7 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's browsers.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's browsers. Column 0 holds the children of the
+// delegate's root item, each next column the children of the row selected in the one before.
 using System;
+using System.Collections.Generic;
 using CoreGraphics;
 using Foundation;
 
@@ -12,14 +14,83 @@ namespace AppKit
 		public NSBrowser (IntPtr handle) : base (handle) { }
 		public NSBrowser (NSCoder coder) : base (coder) { }
 		protected NSBrowser (NSObjectFlag t) : base (t) { }
+
+		readonly List<nint> selectedRows = new List<nint> ();
+
+		public virtual NSBrowserDelegate Delegate { get; set; }
+
+		public virtual nint LastColumn { get { return selectedRows.Count; } }
+
+		public virtual nint SelectedColumn {
+			get {
+				for (int column = selectedRows.Count - 1; column >= 0; column--)
+					if (selectedRows [column] >= 0)
+						return column;
+				return -1;
+			}
+		}
+
+		public virtual nint SelectedRow (nint column)
+		{
+			return column >= 0 && column < selectedRows.Count ? selectedRows [(int)column] : -1;
+		}
+
+		public virtual void SelectRow (nint row, nint column)
+		{
+			while (selectedRows.Count > column)
+				selectedRows.RemoveAt (selectedRows.Count - 1);
+			while (selectedRows.Count < column)
+				selectedRows.Add (-1);
+			selectedRows.Add (row);
+		}
+
+		NSObject ParentItem (nint column)
+		{
+			if (Delegate == null)
+				return null;
+			if (column == 0)
+				return Delegate.RootItemForBrowser (this);
+			return GetItem (SelectedRow (column - 1), column - 1);
+		}
+
+		public virtual NSObject GetItem (nint row, nint column)
+		{
+			if (Delegate == null || row < 0 || column < 0 || column > LastColumn)
+				return null;
+			var parent = ParentItem (column);
+			if (row >= Delegate.CountChildren (this, parent))
+				return null;
+			return Delegate.GetChild (this, row, parent);
+		}
+
+		public virtual void LoadColumnZero ()
+		{
+			selectedRows.Clear ();
+		}
+
+		public virtual void ReloadColumn (nint column)
+		{
+			if (Delegate != null && column >= 0 && column < selectedRows.Count && selectedRows [(int)column] >= Delegate.CountChildren (this, ParentItem (column)))
+				selectedRows [(int)column] = -1;
+		}
 	}
 
 	public partial class NSBrowserDelegate : NSObject
 	{
 		public NSBrowserDelegate () { }
 		public NSBrowserDelegate (IntPtr handle) : base (handle) { }
-		public NSBrowserDelegate (NSCoder coder) : base (coder) { }
 		protected NSBrowserDelegate (NSObjectFlag t) : base (t) { }
+
+		public virtual NSObject RootItemForBrowser (NSBrowser browser) { return null; }
+		public virtual nint CountChildren (NSBrowser browser, NSObject item) { return 0; }
+		public virtual NSObject GetChild (NSBrowser browser, nint index, NSObject item) { return null; }
+		public virtual bool IsLeafItem (NSBrowser browser, NSObject item) { return true; }
+		public virtual NSObject ObjectValueForItem (NSBrowser browser, NSObject item) { return null; }
+		public virtual void WillDisplayCell (NSBrowser sender, NSObject cell, nint row, nint column) { }
+		public virtual nint RowsInColumn (NSBrowser sender, nint column) { return 0; }
+		public virtual nfloat RowHeight (NSBrowser browser, nint row, nint columnIndex) { return 17; }
+		public virtual bool IsColumnValid (NSBrowser sender, nint column) { return true; }
+		public virtual NSViewController PreviewViewControllerForLeafItem (NSBrowser browser, NSObject item) { return null; }
 	}
 
 	public enum NSBrowserDropOperation : ulong

@@ -1,4 +1,5 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's collection views.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's collection views and their items. Content
+// keeps the represented objects; nothing is laid out.
 using System;
 using CoreGraphics;
 using Foundation;
@@ -12,13 +13,35 @@ namespace AppKit
 		public NSCollectionView (IntPtr handle) : base (handle) { }
 		public NSCollectionView (NSCoder coder) : base (coder) { }
 		protected NSCollectionView (NSObjectFlag t) : base (t) { }
+
+		public virtual NSObject [] Content { get; set; } = new NSObject [0];
+		public virtual NSCollectionViewItem ItemPrototype { get; set; }
+		public virtual CGSize MaxItemSize { get; set; }
+		public virtual CGSize MinItemSize { get; set; }
+		public virtual bool Selectable { get; set; }
+		public virtual NSCollectionViewDelegate Delegate { get; set; }
+		public virtual NSCollectionViewDataSource DataSource { get; set; }
+
+		public virtual NSCollectionViewItem NewItemForRepresentedObject (NSObject obj)
+		{
+			return new NSCollectionViewItem ();
+		}
+	}
+
+	public partial class NSCollectionViewItem : NSViewController
+	{
+		public NSCollectionViewItem () { }
+		public NSCollectionViewItem (IntPtr handle) : base (handle) { }
+		public NSCollectionViewItem (NSCoder coder) : base (coder) { }
+		protected NSCollectionViewItem (NSObjectFlag t) : base (t) { }
+
+		public virtual bool Selected { get; set; }
 	}
 
 	public partial class NSCollectionViewDelegate : NSObject
 	{
 		public NSCollectionViewDelegate () { }
 		public NSCollectionViewDelegate (IntPtr handle) : base (handle) { }
-		public NSCollectionViewDelegate (NSCoder coder) : base (coder) { }
 		protected NSCollectionViewDelegate (NSObjectFlag t) : base (t) { }
 	}
 
@@ -26,8 +49,10 @@ namespace AppKit
 	{
 		public NSCollectionViewDataSource () { }
 		public NSCollectionViewDataSource (IntPtr handle) : base (handle) { }
-		public NSCollectionViewDataSource (NSCoder coder) : base (coder) { }
 		protected NSCollectionViewDataSource (NSObjectFlag t) : base (t) { }
+
+		public virtual nint GetNumberOfSections (NSCollectionView collectionView) { return 1; }
+		public virtual nint GetNumberofItems (NSCollectionView collectionView, nint section) { return 0; }
 	}
 
 	public enum NSCollectionViewDropOperation : long

@@ -1,6 +1,6 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's the font manager.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's font manager. A font asked of it keeps the
+// family name and size.
 using System;
-using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -11,6 +11,15 @@ namespace AppKit
 		public NSFontManager (IntPtr handle) : base (handle) { }
 		public NSFontManager (NSCoder coder) : base (coder) { }
 		protected NSFontManager (NSObjectFlag t) : base (t) { }
+
+		static readonly NSFontManager shared = new NSFontManager ();
+
+		public static NSFontManager SharedFontManager { get { return shared; } }
+
+		public virtual NSFont FontWithFamily (string family, NSFontTraitMask traits, nint weight, nfloat size)
+		{
+			return string.IsNullOrEmpty (family) ? null : new NSFont (family, family, size);
+		}
 	}
 
 	[Flags]

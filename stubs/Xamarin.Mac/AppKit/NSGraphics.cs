@@ -1,12 +1,13 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's drawing helpers.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's drawing functions. They draw nothing.
 using System;
 using CoreGraphics;
-using Foundation;
 
 namespace AppKit
 {
 	public static partial class NSGraphics
 	{
+		public static void RectFill (CGRect rect) { }
+		public static void FrameRect (CGRect rect, nfloat frameWidth) { }
 	}
 
 	public enum NSRectEdge : ulong
@@ -15,5 +16,12 @@ namespace AppKit
 		MinYEdge,
 		MaxXEdge,
 		MaxYEdge,
+	}
+
+	public enum NSFocusRingType : ulong
+	{
+		Default,
+		None,
+		Exterior,
 	}
 }

@@ -1,6 +1,6 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's graphics contexts.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's graphics context. It keeps its settings;
+// nothing is drawn.
 using System;
-using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -11,6 +11,16 @@ namespace AppKit
 		public NSGraphicsContext (IntPtr handle) : base (handle) { }
 		public NSGraphicsContext (NSCoder coder) : base (coder) { }
 		protected NSGraphicsContext (NSObjectFlag t) : base (t) { }
+
+		static readonly NSGraphicsContext current = new NSGraphicsContext ();
+
+		public static NSGraphicsContext CurrentContext { get { return current; } }
+
+		public virtual NSImageInterpolation ImageInterpolation { get; set; }
+		public virtual bool ShouldAntialias { get; set; } = true;
+
+		public virtual void SaveGraphicsState () { }
+		public virtual void RestoreGraphicsState () { }
 	}
 
 	public enum NSImageInterpolation : ulong

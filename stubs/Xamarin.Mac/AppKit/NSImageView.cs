@@ -1,4 +1,4 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's image views.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's image views. They keep their image.
 using System;
 using CoreGraphics;
 using Foundation;
@@ -12,6 +12,12 @@ namespace AppKit
 		public NSImageView (IntPtr handle) : base (handle) { }
 		public NSImageView (NSCoder coder) : base (coder) { }
 		protected NSImageView (NSObjectFlag t) : base (t) { }
+
+		public virtual NSImage Image { get; set; }
+		public virtual bool Animates { get; set; }
+		public virtual bool Editable { get; set; }
+		public virtual NSImageScale ImageScaling { get; set; }
+		public virtual NSImageAlignment ImageAlignment { get; set; }
 	}
 
 	public enum NSImageAlignment : ulong

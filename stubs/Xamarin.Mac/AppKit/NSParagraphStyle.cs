@@ -1,6 +1,5 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's paragraph styles.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's paragraph styles. They keep what is set.
 using System;
-using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -11,6 +10,29 @@ namespace AppKit
 		public NSParagraphStyle (IntPtr handle) : base (handle) { }
 		public NSParagraphStyle (NSCoder coder) : base (coder) { }
 		protected NSParagraphStyle (NSObjectFlag t) : base (t) { }
+
+		public static NSParagraphStyle DefaultParagraphStyle { get { return new NSParagraphStyle (); } }
+
+		public virtual NSTextAlignment Alignment { get; set; } = NSTextAlignment.Natural;
+		public virtual NSLineBreakMode LineBreakMode { get; set; }
+		public virtual nfloat LineSpacing { get; set; }
+		public virtual nfloat ParagraphSpacing { get; set; }
+		public virtual nfloat HeadIndent { get; set; }
+		public virtual nfloat MinimumLineHeight { get; set; }
+		public virtual nfloat MaximumLineHeight { get; set; }
+
+		public override NSObject MutableCopy ()
+		{
+			return new NSMutableParagraphStyle {
+				Alignment = Alignment,
+				LineBreakMode = LineBreakMode,
+				LineSpacing = LineSpacing,
+				ParagraphSpacing = ParagraphSpacing,
+				HeadIndent = HeadIndent,
+				MinimumLineHeight = MinimumLineHeight,
+				MaximumLineHeight = MaximumLineHeight,
+			};
+		}
 	}
 
 	public partial class NSMutableParagraphStyle : NSParagraphStyle

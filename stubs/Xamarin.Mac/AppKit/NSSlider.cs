@@ -1,4 +1,4 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's sliders.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's sliders. The value is the control's.
 using System;
 using CoreGraphics;
 using Foundation;
@@ -12,5 +12,8 @@ namespace AppKit
 		public NSSlider (IntPtr handle) : base (handle) { }
 		public NSSlider (NSCoder coder) : base (coder) { }
 		protected NSSlider (NSObjectFlag t) : base (t) { }
+
+		public virtual double MinValue { get; set; }
+		public virtual double MaxValue { get; set; } = 1;
 	}
 }

@@ -43,11 +43,7 @@ namespace AppKit
 		}
 
 		public virtual nint RowCount {
-			get {
-				if (source != null)
-					return source.GetRowCount (this);
-				return DataSource == null ? 0 : DataSource.GetRowCount (this);
-			}
+			get { return RowCountCore (); }
 		}
 
 		public virtual nint ColumnCount { get { return columns.Count; } }
@@ -120,11 +116,7 @@ namespace AppKit
 			NSView view;
 			if (cellViews.TryGetValue (key, out view) || !makeIfNecessary || row < 0 || row >= RowCount)
 				return view;
-			NSTableColumn tableColumn = column >= 0 && column < columns.Count ? columns [(int)column] : null;
-			if (source != null)
-				view = source.GetViewForItem (this, tableColumn, row);
-			else if (Delegate != null)
-				view = Delegate.GetViewForItem (this, tableColumn, row);
+			view = ViewCore (column >= 0 && column < columns.Count ? columns [(int)column] : null, row);
 			if (view != null)
 				cellViews [key] = view;
 			return view;
@@ -135,11 +127,7 @@ namespace AppKit
 			NSTableRowView view;
 			if (rowViews.TryGetValue (row, out view) || !makeIfNecessary || row < 0 || row >= RowCount)
 				return view;
-			if (source != null)
-				view = source.CoreGetRowView (this, row);
-			else if (Delegate != null)
-				view = Delegate.CoreGetRowView (this, row);
-			rowViews [row] = view ?? new NSTableRowView ();
+			rowViews [row] = RowViewCore (row) ?? new NSTableRowView ();
 			return rowViews [row];
 		}
 
@@ -167,16 +155,42 @@ namespace AppKit
 			return columns.Count == 0 || point.X < 0 ? -1 : 0;
 		}
 
-		bool ShouldSelectRow (nint row)
+		void SelectionDidChange ()
+		{
+			SelectionDidChangeCore (NSNotification.FromName ("NSTableViewSelectionDidChangeNotification", this));
+		}
+
+		// What the table asks of its data source and delegate; an outline view asks its own.
+		internal virtual nint RowCountCore ()
+		{
+			if (source != null)
+				return source.GetRowCount (this);
+			return DataSource == null ? 0 : DataSource.GetRowCount (this);
+		}
+
+		internal virtual NSView ViewCore (NSTableColumn tableColumn, nint row)
+		{
+			if (source != null)
+				return source.GetViewForItem (this, tableColumn, row);
+			return Delegate == null ? null : Delegate.GetViewForItem (this, tableColumn, row);
+		}
+
+		internal virtual NSTableRowView RowViewCore (nint row)
+		{
+			if (source != null)
+				return source.CoreGetRowView (this, row);
+			return Delegate == null ? null : Delegate.CoreGetRowView (this, row);
+		}
+
+		internal virtual bool ShouldSelectRow (nint row)
 		{
 			if (source != null)
 				return source.ShouldSelectRow (this, row);
 			return Delegate == null || Delegate.ShouldSelectRow (this, row);
 		}
 
-		void SelectionDidChange ()
+		internal virtual void SelectionDidChangeCore (NSNotification notification)
 		{
-			var notification = NSNotification.FromName ("NSTableViewSelectionDidChangeNotification", this);
 			if (source != null)
 				source.SelectionDidChange (notification);
 			else if (Delegate != null)
