@@ -21,13 +21,12 @@ namespace AppKit
 
 		public virtual nint LastColumn { get { return selectedRows.Count; } }
 
-		public virtual nint SelectedColumn {
-			get {
-				for (int column = selectedRows.Count - 1; column >= 0; column--)
-					if (selectedRows [column] >= 0)
-						return column;
-				return -1;
-			}
+		public virtual nint SelectedColumn ()
+		{
+			for (int column = selectedRows.Count - 1; column >= 0; column--)
+				if (selectedRows [column] >= 0)
+					return column;
+			return -1;
 		}
 
 		public virtual nint SelectedRow (nint column)

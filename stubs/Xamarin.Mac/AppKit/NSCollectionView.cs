@@ -36,6 +36,8 @@ namespace AppKit
 		protected NSCollectionViewItem (NSObjectFlag t) : base (t) { }
 
 		public virtual bool Selected { get; set; }
+		public virtual NSImageView ImageView { get; set; }
+		public virtual NSTextField TextField { get; set; }
 	}
 
 	public partial class NSCollectionViewDelegate : NSObject

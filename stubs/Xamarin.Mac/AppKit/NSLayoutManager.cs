@@ -27,6 +27,8 @@ namespace AppKit
 
 		public virtual void EnsureLayoutForTextContainer (NSTextContainer container) { }
 
+		public virtual CGRect GetUsedRectForTextContainer (NSTextContainer container) { return CGRect.Empty; }
+
 		public virtual nuint GlyphIndexForPoint (CGPoint point, NSTextContainer container) { return 0; }
 
 		public virtual nuint CharacterIndexForGlyphAtIndex (nint glyphIndex) { return (nuint)(ulong)(long)glyphIndex; }

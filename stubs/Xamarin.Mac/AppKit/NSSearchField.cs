@@ -24,6 +24,8 @@ namespace AppKit
 		}
 
 		public virtual NSSearchFieldDelegate Delegate { get; set; }
+
+		public virtual void DrawWithExpansionFrame (CGRect cellFrame, NSView view) { }
 	}
 
 	public partial class NSSearchFieldCell : NSTextFieldCell
@@ -32,6 +34,9 @@ namespace AppKit
 		public NSSearchFieldCell (IntPtr handle) : base (handle) { }
 		public NSSearchFieldCell (NSCoder coder) : base (coder) { }
 		protected NSSearchFieldCell (NSObjectFlag t) : base (t) { }
+
+		public virtual NSButtonCell SearchButtonCell { get; set; } = new NSButtonCell ();
+		public virtual NSButtonCell CancelButtonCell { get; set; } = new NSButtonCell ();
 	}
 
 	public partial class NSSearchFieldDelegate : NSObject

@@ -22,8 +22,8 @@ namespace AppKit
 		readonly Dictionary<Tuple<nint, nint>, NSView> cellViews = new Dictionary<Tuple<nint, nint>, NSView> ();
 		NSTableViewSource source;
 
-		public virtual NSTableViewDataSource DataSource { get; set; }
-		public virtual NSTableViewDelegate Delegate { get; set; }
+		public virtual INSTableViewDataSource DataSource { get; set; }
+		public virtual INSTableViewDelegate Delegate { get; set; }
 		public virtual nfloat RowHeight { get; set; } = 17;
 		public virtual NSTableHeaderView HeaderView { get; set; }
 		public virtual bool AllowsEmptySelection { get; set; } = true;
@@ -165,40 +165,52 @@ namespace AppKit
 		{
 			if (source != null)
 				return source.GetRowCount (this);
-			return DataSource == null ? 0 : DataSource.GetRowCount (this);
+			var dataSource = DataSource as NSTableViewDataSource;
+			return dataSource == null ? 0 : dataSource.GetRowCount (this);
 		}
 
 		internal virtual NSView ViewCore (NSTableColumn tableColumn, nint row)
 		{
 			if (source != null)
 				return source.GetViewForItem (this, tableColumn, row);
-			return Delegate == null ? null : Delegate.GetViewForItem (this, tableColumn, row);
+			var tableDelegate = Delegate as NSTableViewDelegate;
+			return tableDelegate == null ? null : tableDelegate.GetViewForItem (this, tableColumn, row);
 		}
 
 		internal virtual NSTableRowView RowViewCore (nint row)
 		{
 			if (source != null)
 				return source.CoreGetRowView (this, row);
-			return Delegate == null ? null : Delegate.CoreGetRowView (this, row);
+			var tableDelegate = Delegate as NSTableViewDelegate;
+			return tableDelegate == null ? null : tableDelegate.CoreGetRowView (this, row);
 		}
 
 		internal virtual bool ShouldSelectRow (nint row)
 		{
 			if (source != null)
 				return source.ShouldSelectRow (this, row);
-			return Delegate == null || Delegate.ShouldSelectRow (this, row);
+			var tableDelegate = Delegate as NSTableViewDelegate;
+			return tableDelegate == null || tableDelegate.ShouldSelectRow (this, row);
 		}
 
 		internal virtual void SelectionDidChangeCore (NSNotification notification)
 		{
 			if (source != null)
 				source.SelectionDidChange (notification);
-			else if (Delegate != null)
-				Delegate.SelectionDidChange (notification);
+			else if (Delegate is NSTableViewDelegate)
+				((NSTableViewDelegate)Delegate).SelectionDidChange (notification);
 		}
 	}
 
-	public partial class NSTableViewDelegate : NSObject
+	public interface INSTableViewDataSource
+	{
+	}
+
+	public interface INSTableViewDelegate
+	{
+	}
+
+	public partial class NSTableViewDelegate : NSObject, INSTableViewDelegate
 	{
 		public NSTableViewDelegate () { }
 		public NSTableViewDelegate (IntPtr handle) : base (handle) { }
@@ -211,9 +223,10 @@ namespace AppKit
 		public virtual bool ShouldSelectRow (NSTableView tableView, nint row) { return true; }
 		public virtual bool SelectionShouldChange (NSTableView tableView) { return true; }
 		public virtual void SelectionDidChange (NSNotification notification) { }
+		public virtual void DidClickTableColumn (NSTableView tableView, NSTableColumn tableColumn) { }
 	}
 
-	public partial class NSTableViewDataSource : NSObject
+	public partial class NSTableViewDataSource : NSObject, INSTableViewDataSource
 	{
 		public NSTableViewDataSource () { }
 		public NSTableViewDataSource (IntPtr handle) : base (handle) { }

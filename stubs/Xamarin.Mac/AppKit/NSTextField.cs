@@ -3,6 +3,7 @@
 using System;
 using CoreGraphics;
 using Foundation;
+using ObjCRuntime;
 
 namespace AppKit
 {
@@ -35,10 +36,14 @@ namespace AppKit
 		public virtual NSLineBreakMode LineBreakMode { get; set; }
 		public virtual NSText CurrentEditor { get { return null; } }
 
+		public NSControlCommand DoCommandBySelector { get; set; }
+
 		public virtual void SelectText (NSObject sender) { }
 		public virtual void DidChange (NSNotification notification) { }
 		public virtual void DidEndEditing (NSNotification notification) { }
 	}
+
+	public delegate bool NSControlCommand (NSControl control, NSTextView textView, Selector commandSelector);
 
 	public partial class NSSecureTextField : NSTextField
 	{

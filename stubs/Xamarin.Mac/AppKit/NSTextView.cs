@@ -52,10 +52,14 @@ namespace AppKit
 			DidChangeText ();
 		}
 
+		public event EventHandler TextDidChange;
+
 		public virtual void DidChangeText ()
 		{
 			if (Delegate != null)
 				Delegate.TextDidChange (NSNotification.FromName ("NSTextDidChangeNotification", this));
+			if (TextDidChange != null)
+				TextDidChange (this, EventArgs.Empty);
 		}
 	}
 

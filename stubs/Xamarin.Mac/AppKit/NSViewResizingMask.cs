@@ -1,7 +1,5 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's the autoresizing mask.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's autoresizing mask of views.
 using System;
-using CoreGraphics;
-using Foundation;
 
 namespace AppKit
 {
