@@ -59,6 +59,8 @@ namespace AppKit
 		protected NSActionCell (NSObjectFlag t) : base (t) { }
 		public NSActionCell (string aString) : base (aString) { }
 		public NSActionCell (NSImage image) : base (image) { }
+
+		public event EventHandler Activated;
 	}
 
 	public partial class NSImageCell : NSCell
