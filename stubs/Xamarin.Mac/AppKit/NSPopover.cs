@@ -24,6 +24,9 @@ namespace AppKit
 		public virtual bool Animates { get; set; } = true;
 		public virtual bool Shown { get; private set; }
 
+		// Nothing is drawn: showing only marks the popover shown.
+		public virtual void Show (CGRect relativeToRect, NSView positioningView, NSRectEdge preferredEdge) { Shown = true; }
+
 		public virtual void Close () { Shown = false; }
 		public virtual void PerformClose (NSObject sender) { Close (); }
 	}

@@ -7,6 +7,9 @@ namespace AppKit
 {
 	public partial class NSResponder
 	{
+		public virtual NSResponder NextResponder { get; set; }
+		public virtual NSMenu Menu { get; set; }
+
 		public virtual bool AcceptsFirstResponder () { return false; }
 		public virtual bool BecomeFirstResponder () { return true; }
 		public virtual bool ResignFirstResponder () { return true; }
@@ -18,12 +21,15 @@ namespace AppKit
 		public virtual void MouseExited (NSEvent theEvent) { }
 		public virtual void MouseMoved (NSEvent theEvent) { }
 		public virtual void RightMouseDown (NSEvent theEvent) { }
+		public virtual void OtherMouseUp (NSEvent theEvent) { }
 		public virtual void ScrollWheel (NSEvent theEvent) { }
 		public virtual void KeyDown (NSEvent theEvent) { }
 		public virtual void KeyUp (NSEvent theEvent) { }
 		public virtual void FlagsChanged (NSEvent theEvent) { }
 		public virtual void CursorUpdate (NSEvent theEvent) { }
 		public virtual void TouchesBeganWithEvent (NSEvent theEvent) { }
+		public virtual void TouchesMovedWithEvent (NSEvent theEvent) { }
+		public virtual void TouchesEndedWithEvent (NSEvent theEvent) { }
 		public virtual bool PerformKeyEquivalent (NSEvent theEvent) { return false; }
 	}
 }

@@ -46,6 +46,8 @@ namespace AppKit
 
 		public virtual void ResizeWithOldSuperviewSize (CGSize oldSize) { }
 
+		public virtual void SetBoundsOrigin (CGPoint newOrigin) { }
+
 		public virtual bool Hidden { get; set; }
 		public virtual string Identifier { get; set; }
 		public virtual string ToolTip { get; set; }
@@ -56,6 +58,14 @@ namespace AppKit
 		public virtual bool MouseDownCanMoveWindow { get { return !IsOpaque; } }
 		public virtual NSAppearance Appearance { get; set; }
 		public virtual NSFocusRingType FocusRingType { get; set; }
+		public virtual NSViewResizingMask AutoresizingMask { get; set; }
+		public virtual NSView NextKeyView { get; set; }
+		public virtual bool AutoresizesSubviews { get; set; } = true;
+		public virtual bool IsFlipped { get { return false; } }
+		public virtual bool AcceptsTouchEvents { get; set; }
+
+		// Views are not laid out here: no view has a size of its own.
+		public virtual CGSize IntrinsicContentSize { get { return CGSize.Empty; } }
 
 		// Changes made through the animator take effect at once.
 		public virtual NSView Animator { get { return this; } }
@@ -111,6 +121,24 @@ namespace AppKit
 		public virtual void SetNeedsDisplayInRect (CGRect invalidRect) { NeedsDisplay = true; }
 		public virtual void DrawRect (CGRect dirtyRect) { }
 		public virtual void RemoveAllToolTips () { ToolTip = null; }
+		public virtual void ViewDidHide () { }
+		public virtual void WillOpenMenu (NSMenu menu, NSEvent theEvent) { }
+		public virtual void AddCursorRect (CGRect aRect, NSCursor cursor) { }
+		public virtual void RemoveCursorRect (CGRect aRect, NSCursor cursor) { }
+
+		// Nothing scrolls here: the enclosing scroll view, if any, keeps its place.
+		public virtual NSScrollView EnclosingScrollView {
+			get {
+				for (var v = Superview; v != null; v = v.Superview)
+					if (v is NSScrollView)
+						return (NSScrollView)v;
+				return null;
+			}
+		}
+
+		public virtual CGRect AdjustScroll (CGRect newVisible) { return newVisible; }
+		public virtual void ScrollPoint (CGPoint aPoint) { }
+		public virtual bool ScrollRectToVisible (CGRect aRect) { return false; }
 
 		public virtual NSView HitTest (CGPoint aPoint) { return Frame.Contains (aPoint) ? this : null; }
 		public virtual NSMenu MenuForEvent (NSEvent theEvent) { return null; }
@@ -155,13 +183,6 @@ namespace AppKit
 		public virtual NSDragOperation DraggingUpdated (NSDraggingInfo sender) { return NSDragOperation.None; }
 		public virtual void DraggingExited (NSDraggingInfo sender) { }
 		public virtual bool PerformDragOperation (NSDraggingInfo sender) { return false; }
-	}
-
-	public enum NSFocusRingType : ulong
-	{
-		Default = 0,
-		None = 1,
-		Exterior = 2,
 	}
 
 	public partial class NSControl : NSView
