@@ -6,29 +6,14 @@ using Foundation;
 
 namespace AppKit
 {
-	public enum NSAlertStyle : ulong
-	{
-		Warning = 0,
-		Informational = 1,
-		Critical = 2,
-	}
-
-	public enum NSAlertButtonReturn : long
-	{
-		First = 1000,
-		Second = 1001,
-		Third = 1002,
-	}
-
 	public partial class NSAlert : NSObject
 	{
 		// The code the first button answers with: 1000, or 1 (the default button) for an alert
 		// made with WithMessage.
-		nint firstButton = (nint)(long)NSAlertButtonReturn.First;
+		nint firstButton = 1000;
 
 		public virtual string MessageText { get; set; } = string.Empty;
 		public virtual string InformativeText { get; set; } = string.Empty;
-		public virtual NSAlertStyle AlertStyle { get; set; }
 		public virtual NSImage Icon { get; set; }
 
 		public virtual NSButton AddButton (string title) { return new NSButton (); }

@@ -24,7 +24,5 @@ namespace AppKit
 	{
 		public virtual NSPasteboard DraggingPasteboard { get; set; }
 		public virtual CGPoint DraggingLocation { get; set; }
-		public virtual NSObject DraggingSource { get; set; }
-		public virtual NSDragOperation DraggingSourceOperationMask { get; set; }
 	}
 }

@@ -78,9 +78,6 @@ namespace AppKit
 		public virtual NSEventModifierMask ModifierFlags { get; private set; }
 		public virtual double Timestamp { get; private set; }
 		public virtual nint WindowNumber { get; private set; }
-		public virtual short Subtype { get; private set; }
-		public virtual nint Data1 { get; private set; }
-		public virtual nint Data2 { get; private set; }
 		public virtual nint ClickCount { get; private set; }
 		public virtual ushort KeyCode { get; private set; }
 		public virtual string Characters { get; private set; }
@@ -95,7 +92,7 @@ namespace AppKit
 
 		public static NSEvent OtherEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wnum, NSGraphicsContext context, short subtype, nint d1, nint d2)
 		{
-			return new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wnum, Subtype = subtype, Data1 = d1, Data2 = d2 };
+			return new NSEvent { Type = type, LocationInWindow = location, ModifierFlags = flags, Timestamp = time, WindowNumber = wnum };
 		}
 
 		public static NSEvent MouseEvent (NSEventType type, CGPoint location, NSEventModifierMask flags, double time, nint wnum, NSGraphicsContext context, nint eNum, nint cCount, float pressure)

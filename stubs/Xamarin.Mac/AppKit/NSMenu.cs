@@ -30,21 +30,17 @@ namespace AppKit
 		public virtual NSMenuItem [] ItemArray () { return items.ToArray (); }
 		public virtual NSMenuItem ItemAt (nint index) { return index >= 0 && index < items.Count ? items [(int)index] : null; }
 
-		public virtual void AddItem (NSMenuItem newItem) { InsertItem (newItem, items.Count); }
-
-		public virtual void InsertItem (NSMenuItem newItem, nint index)
+		public virtual void AddItem (NSMenuItem newItem)
 		{
-			items.Insert ((int)index, newItem);
+			items.Add (newItem);
 			newItem.Menu = this;
 		}
 
-		public virtual void RemoveItem (NSMenuItem item)
+		public virtual void RemoveItemAt (nint index)
 		{
-			if (items.Remove (item))
-				item.Menu = null;
+			items [(int)index].Menu = null;
+			items.RemoveAt ((int)index);
 		}
-
-		public virtual void RemoveItemAt (nint index) { RemoveItem (items [(int)index]); }
 
 		public virtual void RemoveAllItems ()
 		{

@@ -23,7 +23,7 @@ namespace AppKit
 		public static readonly NSString NSUrlType = new NSString ("public.url");
 		public static readonly NSString NSDragPasteboardName = new NSString ("Apple CFPasteboard drag");
 
-		// Counts the times the contents were cleared.
+		// Counts the times new contents were declared.
 		public virtual nint ChangeCount { get; private set; }
 
 		public virtual NSPasteboardItem [] PasteboardItems { get { return items.ToArray (); } }
@@ -38,13 +38,11 @@ namespace AppKit
 			}
 		}
 
-		public virtual nint ClearContents ()
+		public virtual nint DeclareTypes (string [] newTypes, NSObject newOwner)
 		{
 			items.Clear ();
 			return ++ChangeCount;
 		}
-
-		public virtual nint DeclareTypes (string [] newTypes, NSObject newOwner) { return ClearContents (); }
 
 		public virtual bool SetStringForType (string str, string dataType) { return First.SetStringForType (str, dataType); }
 		public virtual string GetStringForType (string dataType) { return items.Count == 0 ? null : items [0].GetStringForType (dataType); }

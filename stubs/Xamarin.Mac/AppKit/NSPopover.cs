@@ -20,7 +20,6 @@ namespace AppKit
 
 		public virtual NSPopoverBehavior Behavior { get; set; }
 		public virtual NSViewController ContentViewController { get; set; }
-		public virtual CGSize ContentSize { get; set; }
 		public virtual bool Animates { get; set; } = true;
 		public virtual bool Shown { get; private set; }
 
@@ -28,6 +27,5 @@ namespace AppKit
 		public virtual void Show (CGRect relativeToRect, NSView positioningView, NSRectEdge preferredEdge) { Shown = true; }
 
 		public virtual void Close () { Shown = false; }
-		public virtual void PerformClose (NSObject sender) { Close (); }
 	}
 }

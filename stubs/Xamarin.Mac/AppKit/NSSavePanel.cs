@@ -16,10 +16,7 @@ namespace AppKit
 		public NSSavePanel () { }
 		public NSSavePanel (IntPtr handle) : base (handle) { }
 
-		public static NSSavePanel SavePanel { get { return new NSSavePanel (); } }
-
 		public virtual NSUrl Url { get; set; }
-		public virtual NSUrl DirectoryUrl { get; set; }
 		public virtual string NameFieldStringValue { get; set; }
 		public virtual string Prompt { get; set; }
 		public virtual string Message { get; set; }

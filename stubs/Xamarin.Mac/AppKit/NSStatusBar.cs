@@ -22,7 +22,6 @@ namespace AppKit
 			return item;
 		}
 
-		public virtual void RemoveStatusItem (NSStatusItem item) { }
 	}
 
 	public partial class NSStatusItem : NSObject
@@ -32,7 +31,6 @@ namespace AppKit
 		public virtual string ToolTip { get; set; }
 		public virtual NSView View { get; set; }
 		public virtual NSMenu Menu { get; set; }
-		public virtual bool HighlightMode { get; set; }
 
 		public virtual void DrawStatusBarBackground (CGRect rect, bool highlight) { }
 	}

@@ -26,13 +26,11 @@ namespace AppKit
 		public NSTrackingArea (CGRect rect, NSTrackingAreaOptions options, NSObject owner, NSDictionary userInfo)
 		{
 			Rect = rect;
-			Options = options;
 			Owner = owner;
 			UserInfo = userInfo;
 		}
 
 		public virtual CGRect Rect { get; private set; }
-		public virtual NSTrackingAreaOptions Options { get; private set; }
 		public virtual NSObject Owner { get; private set; }
 		public virtual NSDictionary UserInfo { get; private set; }
 	}

@@ -20,7 +20,6 @@ namespace AppKit
 		public static readonly NSString BoundsChangedNotification = new NSString ("NSViewBoundsDidChangeNotification");
 
 		readonly List<NSView> subviews = new List<NSView> ();
-		readonly List<NSTrackingArea> trackingAreas = new List<NSTrackingArea> ();
 
 		public virtual CGRect Bounds {
 			get { return new CGRect (CGPoint.Empty, Frame.Size); }
@@ -143,9 +142,8 @@ namespace AppKit
 		public virtual NSView HitTest (CGPoint aPoint) { return Frame.Contains (aPoint) ? this : null; }
 		public virtual NSMenu MenuForEvent (NSEvent theEvent) { return null; }
 
-		public virtual NSTrackingArea [] TrackingAreas () { return trackingAreas.ToArray (); }
-		public virtual void AddTrackingArea (NSTrackingArea trackingArea) { trackingAreas.Add (trackingArea); }
-		public virtual void RemoveTrackingArea (NSTrackingArea trackingArea) { trackingAreas.Remove (trackingArea); }
+		public virtual void AddTrackingArea (NSTrackingArea trackingArea) { }
+		public virtual void RemoveTrackingArea (NSTrackingArea trackingArea) { }
 		public virtual void UpdateTrackingAreas () { }
 
 		// Points and rectangles between views: each view's frame origin is within its superview.
@@ -181,7 +179,6 @@ namespace AppKit
 
 		public virtual NSDragOperation DraggingEntered (NSDraggingInfo sender) { return NSDragOperation.None; }
 		public virtual NSDragOperation DraggingUpdated (NSDraggingInfo sender) { return NSDragOperation.None; }
-		public virtual void DraggingExited (NSDraggingInfo sender) { }
 		public virtual bool PerformDragOperation (NSDraggingInfo sender) { return false; }
 	}
 

@@ -11,28 +11,19 @@ namespace AppKit
 		NSView view;
 		bool nibLoaded;
 
-		public NSViewController (string nibNameOrNull, NSBundle nibBundleOrNull)
-		{
-			NibName = nibNameOrNull;
-			NibBundle = nibBundleOrNull;
-		}
-
-		public virtual string NibName { get; private set; }
-		public virtual NSBundle NibBundle { get; private set; }
-		public virtual NSObject RepresentedObject { get; set; }
-		public virtual string Title { get; set; }
-		public virtual bool IsViewLoaded { get { return view != null; } }
+		// No nib is read: the view is made the first time it is asked for.
+		public NSViewController (string nibNameOrNull, NSBundle nibBundleOrNull) { }
 
 		public virtual NSView View {
 			get {
 				if (view == null && !nibLoaded)
-					LoadView ();
+					LoadViewFromNib ();
 				return view;
 			}
 			set { view = value; }
 		}
 
-		public virtual void LoadView ()
+		void LoadViewFromNib ()
 		{
 			nibLoaded = true;
 			var v = (NSView)Nib.Create (Nib.DeclaredType (GetType (), "View", typeof (NSView))) ?? new NSView ();

@@ -133,9 +133,7 @@ namespace AppKit
 		public virtual NSWindowDelegate Delegate { get; set; }
 		public virtual NSWindowController WindowController { get; set; }
 		public virtual NSView InitialFirstResponder { get; set; }
-		public virtual NSResponder FirstResponder { get; private set; }
 		public virtual bool CanBecomeKeyWindow { get { return true; } }
-		public virtual bool IsKeyWindow { get; private set; }
 		public virtual NSScreen Screen { get { return NSScreen.MainScreen; } }
 		public virtual nint WindowNumber { get { return GetHashCode (); } }
 
@@ -198,25 +196,10 @@ namespace AppKit
 			NSApplication.SharedApplication.AddWindow (this);
 		}
 
-		public virtual void MakeKeyAndOrderFront (NSObject sender)
-		{
-			Show ();
-			IsKeyWindow = true;
-		}
-
+		public virtual void MakeKeyAndOrderFront (NSObject sender) { Show (); }
 		public virtual void OrderFront (NSObject sender) { Show (); }
-		public virtual void OrderFrontRegardless () { Show (); }
 		public virtual void OrderOut (NSObject sender) { IsVisible = false; }
-
-		public virtual void OrderWindow (NSWindowOrderingMode place, nint relativeTo)
-		{
-			if (place == NSWindowOrderingMode.Out)
-				OrderOut (null);
-			else
-				Show ();
-		}
-
-		public virtual void BecomeKeyWindow () { IsKeyWindow = true; }
+		public virtual void BecomeKeyWindow () { }
 
 		public virtual void Close ()
 		{
@@ -227,26 +210,15 @@ namespace AppKit
 				WillClose (this, EventArgs.Empty);
 			Console.Error.WriteLine ("NSWindow closed: " + LogName);
 			IsVisible = false;
-			IsKeyWindow = false;
 			NSApplication.SharedApplication.RemoveWindow (this);
 		}
 
-		public virtual void PerformClose (NSObject sender) { Close (); }
-
-		public virtual bool MakeFirstResponder (NSResponder aResponder)
-		{
-			FirstResponder = aResponder;
-			return true;
-		}
+		public virtual bool MakeFirstResponder (NSResponder aResponder) { return true; }
 
 		public virtual void ToggleFullScreen (NSObject sender) { }
 		public virtual void PerformZoom (NSObject sender) { }
 
-		readonly List<NSWindow> childWindows = new List<NSWindow> ();
-
-		public virtual void AddChildWindow (NSWindow childWin, NSWindowOrderingMode place) { childWindows.Add (childWin); }
-		public virtual void RemoveChildWindow (NSWindow childWin) { childWindows.Remove (childWin); }
-		public virtual NSWindow [] ChildWindows { get { return childWindows.ToArray (); } }
+		public virtual void AddChildWindow (NSWindow childWin, NSWindowOrderingMode place) { }
 
 		// No events come from a screen here: there is never a next event.
 		public virtual NSEvent NextEventMatchingMask (NSEventMask mask) { return null; }
@@ -264,7 +236,6 @@ namespace AppKit
 		}
 
 		public virtual bool BecomesKeyOnlyIfNeeded { get; set; }
-		public virtual bool FloatingPanel { get; set; }
 	}
 
 	public partial class NSWindowDelegate : NSObject

@@ -11,18 +11,18 @@ namespace AppKit
 		NSWindow window;
 		bool nibLoaded;
 
-		public NSWindowController (string windowNibName) { WindowNibName = windowNibName; }
-		public NSWindowController (string windowNibName, NSObject owner) { WindowNibName = windowNibName; }
+		// No nib is read: the window is made the first time it is asked for.
+		public NSWindowController (string windowNibName) { }
+		public NSWindowController (string windowNibName, NSObject owner) { }
 		public NSWindowController (NSWindow window) { Window = window; }
 
-		public virtual string WindowNibName { get; private set; }
 		public virtual bool ShouldCascadeWindows { get; set; } = true;
 		public virtual bool IsWindowLoaded { get { return window != null; } }
 
 		public virtual NSWindow Window {
 			get {
 				if (window == null && !nibLoaded)
-					LoadWindow ();
+					LoadWindowFromNib ();
 				return window;
 			}
 			set {
@@ -32,7 +32,7 @@ namespace AppKit
 			}
 		}
 
-		public virtual void LoadWindow ()
+		void LoadWindowFromNib ()
 		{
 			nibLoaded = true;
 			var w = (NSWindow)Nib.Create (Nib.DeclaredType (GetType (), "Window", typeof (NSWindow))) ?? new NSWindow ();
