@@ -165,10 +165,17 @@ namespace AppKit
 
 		public virtual void SetFrame (CGRect frameRect, bool display)
 		{
+			var moved = frameRect.Location != Frame.Location;
 			var resized = frameRect.Size != Frame.Size;
 			Frame = frameRect;
-			if (resized && DidResize != null)
-				DidResize (this, EventArgs.Empty);
+			if (moved && Delegate != null)
+				Delegate.DidMove (NSNotification.FromName ("NSWindowDidMoveNotification", this));
+			if (resized) {
+				if (Delegate != null)
+					Delegate.DidResize (NSNotification.FromName ("NSWindowDidResizeNotification", this));
+				if (DidResize != null)
+					DidResize (this, EventArgs.Empty);
+			}
 		}
 
 		public virtual void SetFrame (CGRect frameRect, bool display, bool animate) { SetFrame (frameRect, display); }
