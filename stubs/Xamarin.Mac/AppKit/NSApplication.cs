@@ -108,9 +108,26 @@ namespace AppKit
 
 		public void StopModal () { }
 
+		readonly Dictionary<NSWindow, Action> sheetEnds = new Dictionary<NSWindow, Action> ();
+
 		public void BeginSheet (NSWindow sheet, NSWindow docWindow) { sheet.MakeKeyAndOrderFront (this); }
 
-		public void EndSheet (NSWindow sheet) { }
+		// onEnded runs when the sheet is ended.
+		public void BeginSheet (NSWindow sheet, NSWindow docWindow, Action onEnded)
+		{
+			sheetEnds [sheet] = onEnded;
+			BeginSheet (sheet, docWindow);
+		}
+
+		public void EndSheet (NSWindow sheet)
+		{
+			Action onEnded;
+			if (sheetEnds.TryGetValue (sheet, out onEnded)) {
+				sheetEnds.Remove (sheet);
+				if (onEnded != null)
+					onEnded ();
+			}
+		}
 
 		public virtual void Terminate (NSObject sender)
 		{

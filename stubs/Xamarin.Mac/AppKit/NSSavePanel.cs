@@ -18,6 +18,9 @@ namespace AppKit
 
 		public virtual NSUrl Url { get; set; }
 		public virtual string NameFieldStringValue { get; set; }
+		public virtual string NameFieldLabel { get; set; }
+		public virtual string Directory { get; set; }
+		public virtual bool ExtensionHidden { get; set; }
 		public virtual string Prompt { get; set; }
 		public virtual string Message { get; set; }
 		public virtual string [] AllowedFileTypes { get; set; }
@@ -52,6 +55,9 @@ namespace AppKit
 			get { return urls; }
 			set { urls = value ?? new NSUrl [0]; }
 		}
+
+		// Attaching the panel as a sheet shows nothing; RunModal then answers.
+		public virtual void BeginSheet (string directory, string fileName, string [] fileTypes, NSWindow modalForWindow) { }
 
 		public override NSUrl Url {
 			get { return urls.Length > 0 ? urls [0] : null; }
