@@ -1,0 +1,26 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): user notifications. Delivering one writes one line
+// to standard error (NSUserNotification shown: <Class> "<title>").
+using System;
+using Foundation;
+
+namespace AppKit
+{
+	public partial class NSUserNotification : NSObject
+	{
+		public virtual string Title { get; set; } = string.Empty;
+		public virtual string InformativeText { get; set; }
+		public virtual string SoundName { get; set; }
+	}
+
+	public partial class NSUserNotificationCenter : NSObject
+	{
+		static readonly NSUserNotificationCenter defaultCenter = new NSUserNotificationCenter ();
+
+		public static NSUserNotificationCenter DefaultUserNotificationCenter { get { return defaultCenter; } }
+
+		public virtual void DeliverNotification (NSUserNotification notification)
+		{
+			Console.Error.WriteLine ("NSUserNotification shown: " + notification.GetType ().Name + " \"" + notification.Title + "\"");
+		}
+	}
+}
