@@ -32,6 +32,11 @@ namespace Foundation
 
 		public static NSDictionary FromObjectAndKey (NSObject obj, NSObject key) { return new NSDictionary (key, obj); }
 
+		// Reads an XML property list whose root is a dictionary; null when there is none.
+		public static NSDictionary FromFile (string path) { return PropertyList.ReadFile (path) as NSDictionary; }
+
+		public bool WriteToFile (string path, bool useAuxiliaryFile) { return PropertyList.WriteFile (this, path, useAuxiliaryFile); }
+
 		internal void Put (NSObject key, NSObject value)
 		{
 			int i = IndexOf (key);
@@ -86,6 +91,8 @@ namespace Foundation
 	public partial class NSMutableDictionary : NSDictionary
 	{
 		public NSMutableDictionary () { }
+
+		public static new NSMutableDictionary FromFile (string path) { return PropertyList.ReadFile (path) as NSMutableDictionary; }
 
 		public void Add (NSObject key, NSObject value) { Put (key, value); }
 		public void SetValueForKey (NSObject value, NSObject key) { Put (key, value); }

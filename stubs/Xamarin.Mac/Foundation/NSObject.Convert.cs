@@ -27,6 +27,8 @@ namespace Foundation
 
 		public NSNumber (object value) { this.value = value; }
 
+		internal object Value { get { return value; } }
+
 		internal static new NSNumber FromObject (object value)
 		{
 			if (value is nint)

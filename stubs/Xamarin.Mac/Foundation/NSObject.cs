@@ -46,7 +46,7 @@ namespace Foundation
 		}
 
 		// Calls the method of this object whose [Export] name is the selector's name.
-		object CallExported (Selector selector, NSObject withObject)
+		internal object CallExported (Selector selector, NSObject withObject)
 		{
 			var method = FindExported (GetType (), selector.Name);
 			if (method == null)

@@ -202,7 +202,7 @@ namespace Foundation
 
 		// Sends the request. An HTTP error status still counts as a response, as Cocoa has it;
 		// only a failure to get any response sets error.
-		static HttpWebResponse Send (NSUrlRequest request, out NSError error)
+		internal static HttpWebResponse Send (NSUrlRequest request, out NSError error)
 		{
 			error = null;
 			try {
@@ -240,7 +240,7 @@ namespace Foundation
 			}
 		}
 
-		static NSHttpUrlResponse ToResponse (HttpWebResponse web, NSUrlRequest request)
+		internal static NSHttpUrlResponse ToResponse (HttpWebResponse web, NSUrlRequest request)
 		{
 			var headers = new NSMutableDictionary ();
 			foreach (string key in web.Headers.AllKeys)
@@ -254,14 +254,5 @@ namespace Foundation
 				SuggestedFilename = Path.GetFileName (web.ResponseUri.AbsolutePath),
 			};
 		}
-	}
-
-	public partial class NSRunLoop : NSObject
-	{
-		static readonly NSRunLoop main = new NSRunLoop ();
-		public static NSRunLoop Main { get { return main; } }
-		public static NSRunLoop Current { get { return main; } }
-		public static NSString NSDefaultRunLoopMode { get { return new NSString ("kCFRunLoopDefaultMode"); } }
-		public static NSString NSRunLoopCommonModes { get { return new NSString ("kCFRunLoopCommonModes"); } }
 	}
 }

@@ -1,0 +1,77 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): NSArray, NSMutableArray and NSSet, lists of
+// NSObjects.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Foundation
+{
+	public partial class NSArray : NSObject, IEnumerable<NSObject>
+	{
+		internal readonly List<NSObject> items = new List<NSObject> ();
+
+		public NSArray () { }
+
+		public static NSArray FromStrings (params string [] items)
+		{
+			var a = new NSArray ();
+			foreach (var s in items)
+				a.items.Add (s == null ? null : new NSString (s));
+			return a;
+		}
+
+		public static NSArray FromObjects (params object [] items)
+		{
+			var a = new NSArray ();
+			foreach (var o in items)
+				a.items.Add (NSObject.FromObject (o));
+			return a;
+		}
+
+		public static NSArray FromNSObjects (params NSObject [] items)
+		{
+			var a = new NSArray ();
+			a.items.AddRange (items);
+			return a;
+		}
+
+		public static NSArray FromArray<T> (T [] items) where T : NSObject { return FromNSObjects (items); }
+
+		public nuint Count { get { return (nuint)(ulong)items.Count; } }
+
+		public T GetItem<T> (nuint index) where T : class { return items [(int)(ulong)index] as T; }
+
+		public IEnumerator<NSObject> GetEnumerator () { return items.ToList ().GetEnumerator (); }
+		IEnumerator IEnumerable.GetEnumerator () { return GetEnumerator (); }
+	}
+
+	public partial class NSMutableArray : NSArray
+	{
+		public NSMutableArray () { }
+
+		public void Add (NSObject obj) { items.Add (obj); }
+		public void RemoveAllObjects () { items.Clear (); }
+	}
+
+	public partial class NSSet : NSObject, IEnumerable<NSObject>
+	{
+		internal readonly List<NSObject> items = new List<NSObject> ();
+
+		public NSSet () { }
+
+		public NSSet (params NSObject [] objs)
+		{
+			foreach (var o in objs)
+				if (!items.Contains (o))
+					items.Add (o);
+		}
+
+		public nuint Count { get { return (nuint)(ulong)items.Count; } }
+
+		public T [] ToArray<T> () where T : NSObject { return items.OfType<T> ().ToArray (); }
+
+		public IEnumerator<NSObject> GetEnumerator () { return items.ToList ().GetEnumerator (); }
+		IEnumerator IEnumerable.GetEnumerator () { return GetEnumerator (); }
+	}
+}

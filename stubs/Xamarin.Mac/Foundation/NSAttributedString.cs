@@ -1,0 +1,133 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): NSAttributedString and NSMutableAttributedString
+// keep their text and, for each character, the dictionary of its attributes. Drawing does nothing.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using CoreGraphics;
+
+namespace Foundation
+{
+	public partial class NSAttributedString : NSObject
+	{
+		internal string text = string.Empty;
+		// The attributes of each character; neighbours with the same attributes share one dictionary.
+		internal List<NSDictionary> attributes = new List<NSDictionary> ();
+
+		public static readonly NSString FontAttributeName = new NSString ("NSFont");
+		public static readonly NSString ForegroundColorAttributeName = new NSString ("NSColor");
+		public static readonly NSString ParagraphStyleAttributeName = new NSString ("NSParagraphStyle");
+		public static readonly NSString UnderlineStyleAttributeName = new NSString ("NSUnderline");
+		public static readonly NSString StrokeWidthAttributeName = new NSString ("NSStrokeWidth");
+		public static readonly NSString LinkAttributeName = new NSString ("NSLink");
+
+		public NSAttributedString () { }
+
+		public NSAttributedString (string str) : this (str, (NSDictionary)null) { }
+
+		public NSAttributedString (string str, NSDictionary attributes)
+		{
+			text = str ?? string.Empty;
+			var shared = attributes ?? new NSDictionary ();
+			this.attributes = Enumerable.Repeat (shared, text.Length).ToList ();
+		}
+
+		public NSAttributedString (NSAttributedString other)
+		{
+			if (other != null) {
+				text = other.text;
+				attributes = new List<NSDictionary> (other.attributes);
+			}
+		}
+
+		public string Value { get { return text; } }
+		public nint Length { get { return text.Length; } }
+
+		public NSDictionary GetAttributes (nint location, out NSRange effectiveRange)
+		{
+			int i = (int)location;
+			if (i < 0 || i >= text.Length) {
+				effectiveRange = new NSRange (location, 0);
+				return new NSDictionary ();
+			}
+			var d = attributes [i];
+			int start = i, end = i;
+			while (start > 0 && attributes [start - 1] == d)
+				start--;
+			while (end + 1 < text.Length && attributes [end + 1] == d)
+				end++;
+			effectiveRange = new NSRange (start, end - start + 1);
+			return d;
+		}
+
+		public NSAttributedString Substring (nint start, nint len)
+		{
+			var sub = new NSAttributedString ();
+			sub.text = text.Substring ((int)start, (int)len);
+			sub.attributes = attributes.GetRange ((int)start, (int)len);
+			return sub;
+		}
+
+		// The size that the text takes up: about 7 points a character, 17 points a line.
+		public CGSize Size {
+			get {
+				var lines = text.Split ('\n');
+				return new CGSize (lines.Max (l => l.Length) * 7.0, lines.Length * 17.0);
+			}
+		}
+
+		public void DrawString (CGPoint point) { }
+		public void DrawString (CGRect rect) { }
+
+		public override string ToString () { return text; }
+	}
+
+	public partial class NSMutableAttributedString : NSAttributedString
+	{
+		public NSMutableAttributedString () { }
+		public NSMutableAttributedString (string str) : base (str) { }
+		public NSMutableAttributedString (string str, NSDictionary attributes) : base (str, attributes) { }
+		public NSMutableAttributedString (NSAttributedString other) : base (other) { }
+
+		public void AddAttribute (NSString attributeName, NSObject value, NSRange range)
+		{
+			var changed = new Dictionary<NSDictionary, NSDictionary> ();
+			for (int i = (int)range.Location; i < (int)range.Location + (int)range.Length && i < text.Length; i++) {
+				var old = attributes [i];
+				NSDictionary updated;
+				if (!changed.TryGetValue (old, out updated)) {
+					var d = new NSMutableDictionary ();
+					foreach (var p in old)
+						d.Add (p.Key, p.Value);
+					d.Add (attributeName, value);
+					changed [old] = updated = d;
+				}
+				attributes [i] = updated;
+			}
+		}
+
+		public void Append (NSAttributedString attrString)
+		{
+			text += attrString.text;
+			attributes.AddRange (attrString.attributes);
+		}
+
+		public void Insert (NSAttributedString attrString, nint location)
+		{
+			text = text.Insert ((int)location, attrString.text);
+			attributes.InsertRange ((int)location, attrString.attributes);
+		}
+
+		// The new text takes the attributes of the first character it replaces.
+		public void Replace (NSRange range, string value)
+		{
+			int start = (int)range.Location, len = (int)range.Length;
+			var d = start < attributes.Count ? attributes [start] : (start > 0 ? attributes [start - 1] : new NSDictionary ());
+			text = text.Remove (start, len).Insert (start, value);
+			attributes.RemoveRange (start, len);
+			attributes.InsertRange (start, Enumerable.Repeat (d, value.Length));
+		}
+
+		public void BeginEditing () { }
+		public void EndEditing () { }
+	}
+}
