@@ -36,7 +36,18 @@ namespace Foundation
 			return a;
 		}
 
-		public static NSArray FromArray<T> (T [] items) where T : NSObject { return FromNSObjects (items); }
+		public static T [] FromArray<T> (NSArray weakArray) where T : NSObject
+		{
+			return weakArray == null ? null : weakArray.items.Cast<T> ().ToArray ();
+		}
+
+		public static T [] ArrayFromHandle<T> (IntPtr handle) where T : class
+		{
+			var array = ObjCRuntime.Runtime.GetNSObject (handle) as NSArray;
+			return array == null ? null : array.items.Cast<T> ().ToArray ();
+		}
+
+		public IntPtr ValueAt (nuint idx) { return items [(int)(ulong)idx].Handle; }
 
 		public nuint Count { get { return (nuint)(ulong)items.Count; } }
 

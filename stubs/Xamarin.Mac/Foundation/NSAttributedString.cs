@@ -19,6 +19,7 @@ namespace Foundation
 		public static readonly NSString UnderlineStyleAttributeName = new NSString ("NSUnderline");
 		public static readonly NSString StrokeWidthAttributeName = new NSString ("NSStrokeWidth");
 		public static readonly NSString LinkAttributeName = new NSString ("NSLink");
+		public static readonly NSString AttachmentAttributeName = new NSString ("NSAttachment");
 
 		public NSAttributedString () { }
 
@@ -67,16 +68,13 @@ namespace Foundation
 			return sub;
 		}
 
-		// The size that the text takes up: about 7 points a character, 17 points a line.
-		public CGSize Size {
-			get {
-				var lines = text.Split ('\n');
-				return new CGSize (lines.Max (l => l.Length) * 7.0, lines.Length * 17.0);
-			}
-		}
+		// The size that the text takes up, measured with the attributes of its first character.
+		public CGSize Size { get { return TextMetrics.Measure (text, attributes.Count > 0 ? attributes [0] : null); } }
 
 		public void DrawString (CGPoint point) { }
 		public void DrawString (CGRect rect) { }
+		public void DrawAtPoint (CGPoint point) { }
+		public void DrawInRect (CGRect rect) { }
 
 		public override string ToString () { return text; }
 	}
@@ -126,6 +124,9 @@ namespace Foundation
 			attributes.RemoveRange (start, len);
 			attributes.InsertRange (start, Enumerable.Repeat (d, value.Length));
 		}
+
+		// The stand-in draws no glyph, so no font has to be put in place of another.
+		public void FixFontAttributeInRange (NSRange range) { }
 
 		public void BeginEditing () { }
 		public void EndEditing () { }

@@ -31,6 +31,7 @@ namespace Foundation
 			return d;
 		}
 
+		public static NSData FromData (NSData source) { return FromArray (source.ToArray ()); }
 		public static NSData FromString (string s) { return FromArray (Encoding.UTF8.GetBytes (s ?? string.Empty)); }
 		public static NSData FromString (string s, NSStringEncoding encoding) { return FromString (s); }
 		public static NSData FromFile (string path) { return File.Exists (path) ? FromArray (File.ReadAllBytes (path)) : null; }
@@ -86,6 +87,11 @@ namespace Foundation
 			}
 		}
 
+		public bool Save (string file, bool auxiliaryFile, out NSError error)
+		{
+			return Save (file, auxiliaryFile ? NSDataWritingOptions.Atomic : 0, out error);
+		}
+
 		public bool Save (string file, NSDataWritingOptions options, out NSError error)
 		{
 			error = null;
@@ -128,6 +134,12 @@ namespace Foundation
 	{
 		public NSMutableData () { }
 		public NSMutableData (nuint capacity) { data = new byte [(int)(ulong)capacity]; }
+
+		public void SetData (NSData aData)
+		{
+			data = aData.ToArray ();
+			count = data.Length;
+		}
 
 		public void AppendData (NSData other)
 		{

@@ -7,7 +7,7 @@ namespace Foundation
 
 		public NSError () { Domain = string.Empty; }
 
-		public NSError (NSString domain, nint code, NSDictionary userInfo)
+		public NSError (NSString domain, nint code, NSDictionary userInfo = null)
 			: this (domain, code, userInfo, null)
 		{
 		}

@@ -35,5 +35,6 @@ namespace Foundation
 
 	public partial class NSIndexPath : NSObject
 	{
+		public nint Item { get; internal set; }
 	}
 }

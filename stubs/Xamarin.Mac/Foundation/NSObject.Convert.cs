@@ -39,6 +39,7 @@ namespace Foundation
 		}
 
 		public static NSNumber FromBoolean (bool value) { return new NSNumber (value); }
+		public static NSNumber FromInt16 (short value) { return new NSNumber (value); }
 		public static NSNumber FromInt32 (int value) { return new NSNumber (value); }
 		public static NSNumber FromInt64 (long value) { return new NSNumber (value); }
 		public static NSNumber FromDouble (double value) { return new NSNumber (value); }

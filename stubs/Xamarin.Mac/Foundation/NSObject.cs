@@ -14,7 +14,17 @@ namespace Foundation
 		public NSObject (NSCoder coder) { }
 		protected NSObject (NSObjectFlag t) { }
 
-		public IntPtr Handle { get; protected set; }
+		IntPtr handle;
+
+		// An object gets its handle when one is first asked for; Runtime.GetNSObject finds it by it.
+		public IntPtr Handle {
+			get {
+				if (handle == IntPtr.Zero)
+					handle = Runtime.Register (this);
+				return handle;
+			}
+			protected set { handle = value; }
+		}
 
 		public static bool IsNewRefcountEnabled () { return true; }
 

@@ -16,6 +16,12 @@ namespace Foundation
 
 		public nint Length { get { return value.Length; } }
 
+		public static string FromHandle (IntPtr usrhandle)
+		{
+			var str = ObjCRuntime.Runtime.GetNSObject (usrhandle);
+			return str == null ? null : str.ToString ();
+		}
+
 		public static implicit operator string (NSString str) { return str == null ? null : str.value; }
 		public static explicit operator NSString (string str) { return str == null ? null : new NSString (str); }
 

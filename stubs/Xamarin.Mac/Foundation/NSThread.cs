@@ -26,6 +26,10 @@ namespace Foundation
 
 		public static void SleepFor (double timeInterval) { Thread.Sleep (TimeSpan.FromSeconds (timeInterval)); }
 
+		public bool IsCancelled { get; private set; }
+
+		public void Cancel () { IsCancelled = true; }
+
 		public void Start ()
 		{
 			if (action != null)

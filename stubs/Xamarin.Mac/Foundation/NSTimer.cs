@@ -61,6 +61,10 @@ namespace Foundation
 
 		public bool IsValid { get; private set; }
 
+		// Adds the timer to the current thread's run loop for that mode too; a timer already on a
+		// run loop stays there.
+		public void Run (NSRunLoopMode mode) { NSRunLoop.Current.AddTimer (this, mode); }
+
 		public void Invalidate ()
 		{
 			IsValid = false;

@@ -31,6 +31,7 @@ namespace Foundation
 		public static NSUrl FromFilename (string path) { return new NSUrl (path, false); }
 		public static NSUrl CreateFileUrl (string [] pathComponents) { return new NSUrl (System.IO.Path.Combine (pathComponents), false); }
 
+		public NSUrl AbsoluteUrl { get { return this; } }
 		public string AbsoluteString { get { return uri.IsAbsoluteUri ? uri.AbsoluteUri : text; } }
 		public bool IsFileUrl { get { return uri.IsAbsoluteUri && uri.IsFile; } }
 		public string Path { get { return uri.IsAbsoluteUri ? (uri.IsFile ? uri.LocalPath : Uri.UnescapeDataString (uri.AbsolutePath)) : text; } }

@@ -13,6 +13,7 @@ namespace Foundation
 	{
 		UseProtocolCachePolicy = 0,
 		ReloadIgnoringCacheData = 1,
+		ReloadIgnoringLocalCacheData = 1,
 		ReturnCacheDataElseLoad = 2,
 		ReturnCacheDataDoNotLoad = 3,
 		ReloadIgnoringLocalAndRemoteCacheData = 4,
@@ -60,6 +61,13 @@ namespace Foundation
 		public NSMutableUrlRequest (NSUrl url) : base (url) { }
 		public NSMutableUrlRequest (NSUrl url, NSUrlRequestCachePolicy cachePolicy, double timeoutInterval) : base (url, cachePolicy, timeoutInterval) { }
 
+		// A second value for a header is joined to the first with a comma, as HTTP has it.
+		public void AddValue (string value, string field)
+		{
+			string old;
+			headers [field] = headers.TryGetValue (field, out old) ? old + "," + value : value;
+		}
+
 		public NSDictionary Headers {
 			get { return base.Headers; }
 			set {
@@ -105,10 +113,15 @@ namespace Foundation
 		public virtual void ReceivedData (NSUrlConnection connection, NSData data) { }
 		public virtual void FinishedLoading (NSUrlConnection connection) { }
 		public virtual void FailedWithError (NSUrlConnection connection, NSError error) { }
+
+		// System.Net checks the server's certificate itself, so no challenge is ever passed on.
+		public virtual bool CanAuthenticateAgainstProtectionSpace (NSUrlConnection connection, NSUrlProtectionSpace protectionSpace) { return false; }
+		public virtual void ReceivedAuthenticationChallenge (NSUrlConnection connection, NSUrlAuthenticationChallenge challenge) { }
 	}
 
 	public partial class NSUrlConnectionDataDelegate : NSUrlConnectionDelegate
 	{
+		public virtual void SentBodyData (NSUrlConnection connection, nint bytesWritten, nint totalBytesWritten, nint totalBytesExpectedToWrite) { }
 	}
 
 	public partial class NSUrlConnection : NSObject
@@ -150,7 +163,11 @@ namespace Foundation
 			HttpWebResponse web = null;
 			try {
 				NSError error;
-				web = Send (request, out error);
+				web = Send (request, out error, (written, total, expected) => Report (() => {
+					var dd = d as NSUrlConnectionDataDelegate;
+					if (dd != null)
+						dd.SentBodyData (this, (nint)written, (nint)total, (nint)expected);
+				}));
 				if (error != null) {
 					Report (() => { if (d != null) d.FailedWithError (this, error); });
 					return;
@@ -202,7 +219,8 @@ namespace Foundation
 
 		// Sends the request. An HTTP error status still counts as a response, as Cocoa has it;
 		// only a failure to get any response sets error.
-		internal static HttpWebResponse Send (NSUrlRequest request, out NSError error)
+		// sent, when given, hears of each piece of the body written: its size, the size so far and the whole.
+		internal static HttpWebResponse Send (NSUrlRequest request, out NSError error, Action<long, long, long> sent = null)
 		{
 			error = null;
 			try {
@@ -224,8 +242,15 @@ namespace Foundation
 				if (request.Body != null && web.Method != "GET") {
 					var body = request.Body.ToArray ();
 					web.ContentLength = body.Length;
-					using (var s = web.GetRequestStream ())
-						s.Write (body, 0, body.Length);
+					using (var s = web.GetRequestStream ()) {
+						for (int done = 0; done < body.Length; ) {
+							int n = Math.Min (64 * 1024, body.Length - done);
+							s.Write (body, done, n);
+							done += n;
+							if (sent != null)
+								sent (n, done, body.Length);
+						}
+					}
 				}
 				try {
 					return (HttpWebResponse)web.GetResponse ();

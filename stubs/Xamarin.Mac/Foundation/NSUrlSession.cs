@@ -139,9 +139,17 @@ namespace Foundation
 		}
 	}
 
+	public interface INSUrlAuthenticationChallengeSender
+	{
+		void UseCredential (NSUrlCredential credential, NSUrlAuthenticationChallenge challenge);
+		void ContinueWithoutCredential (NSUrlAuthenticationChallenge challenge);
+		void PerformDefaultHandling (NSUrlAuthenticationChallenge challenge);
+	}
+
 	public partial class NSUrlAuthenticationChallenge : NSObject
 	{
 		public NSUrlProtectionSpace ProtectionSpace { get; internal set; }
+		public INSUrlAuthenticationChallengeSender Sender { get; internal set; }
 	}
 
 	public partial class NSUrlProtectionSpace : NSObject
