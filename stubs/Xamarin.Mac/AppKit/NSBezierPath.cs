@@ -77,6 +77,16 @@ namespace AppKit
 			Add (rect);
 		}
 
+		public virtual void TransformUsingAffineTransform (NSAffineTransform transform)
+		{
+			if (empty)
+				return;
+			var corners = new [] { bounds.Location, new CGPoint (bounds.Right, bounds.Y), new CGPoint (bounds.X, bounds.Bottom), new CGPoint (bounds.Right, bounds.Bottom) };
+			empty = true;
+			foreach (var corner in corners)
+				Add (transform.TransformPoint (corner));
+		}
+
 		public virtual void ClosePath () { }
 		public virtual void Fill () { }
 		public virtual void Stroke () { }

@@ -43,6 +43,17 @@ namespace AppKit
 			selectedRows.Add (row);
 		}
 
+		public virtual NSIndexSet SelectedRowIndexes (nint column)
+		{
+			nint row = SelectedRow (column);
+			return row < 0 ? new NSIndexSet () : NSIndexSet.FromIndex (row);
+		}
+
+		public virtual void SelectRowIndexes (NSIndexSet indexes, nint column)
+		{
+			SelectRow (indexes.Count == 0 ? -1 : (nint)(long)(ulong)indexes.FirstIndex, column);
+		}
+
 		NSObject ParentItem (nint column)
 		{
 			if (Delegate == null)

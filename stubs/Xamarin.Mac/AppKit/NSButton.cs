@@ -24,10 +24,23 @@ namespace AppKit
 		}
 
 		string title = "";
+		NSAttributedString attributedTitle;
 
 		public virtual string Title {
 			get { return title; }
 			set { title = value ?? ""; }
+		}
+
+		public virtual NSAttributedString AttributedTitle {
+			get {
+				if (attributedTitle == null || attributedTitle.Value != Title)
+					return new NSAttributedString (Title);
+				return attributedTitle;
+			}
+			set {
+				attributedTitle = value;
+				Title = value == null ? "" : value.Value;
+			}
 		}
 
 		public virtual NSImage Image { get; set; }

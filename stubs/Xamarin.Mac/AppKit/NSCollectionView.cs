@@ -19,10 +19,16 @@ namespace AppKit
 		public virtual CGSize MaxItemSize { get; set; }
 		public virtual CGSize MinItemSize { get; set; }
 		public virtual bool Selectable { get; set; }
+		public virtual NSIndexSet SelectionIndexes { get; set; } = new NSIndexSet ();
 		public virtual NSCollectionViewDelegate Delegate { get; set; }
 		public virtual NSCollectionViewDataSource DataSource { get; set; }
 
 		public virtual NSCollectionViewItem NewItemForRepresentedObject (NSObject obj)
+		{
+			return new NSCollectionViewItem ();
+		}
+
+		public virtual NSCollectionViewItem MakeItem (string identifier, NSIndexPath indexPath)
 		{
 			return new NSCollectionViewItem ();
 		}
@@ -55,6 +61,8 @@ namespace AppKit
 
 		public virtual nint GetNumberOfSections (NSCollectionView collectionView) { return 1; }
 		public virtual nint GetNumberofItems (NSCollectionView collectionView, nint section) { return 0; }
+		public virtual NSCollectionViewItem GetItem (NSCollectionView collectionView, NSIndexPath indexPath) { return null; }
+		public virtual NSView GetView (NSCollectionView collectionView, NSString kind, NSIndexPath indexPath) { return null; }
 	}
 
 	public enum NSCollectionViewDropOperation : long

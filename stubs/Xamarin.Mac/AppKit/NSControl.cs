@@ -11,10 +11,24 @@ namespace AppKit
 	{
 		string stringValue = "";
 		bool enabled = true;
+		NSAttributedString attributedStringValue;
 
 		public virtual string StringValue {
 			get { return stringValue; }
 			set { stringValue = value ?? ""; }
+		}
+
+		// The attributed value is kept while the plain value stays its text.
+		public virtual NSAttributedString AttributedStringValue {
+			get {
+				if (attributedStringValue == null || attributedStringValue.Value != StringValue)
+					return new NSAttributedString (StringValue);
+				return attributedStringValue;
+			}
+			set {
+				attributedStringValue = value;
+				StringValue = value == null ? "" : value.Value;
+			}
 		}
 
 		public virtual double DoubleValue {

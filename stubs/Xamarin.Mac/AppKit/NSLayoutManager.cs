@@ -27,6 +27,8 @@ namespace AppKit
 
 		public virtual void EnsureLayoutForTextContainer (NSTextContainer container) { }
 
+		public virtual CGRect BoundingRectForGlyphRange (NSRange glyphRange, NSTextContainer container) { return CGRect.Empty; }
+
 		public virtual CGRect GetUsedRectForTextContainer (NSTextContainer container) { return CGRect.Empty; }
 
 		public virtual nuint GlyphIndexForPoint (CGPoint point, NSTextContainer container) { return 0; }

@@ -18,6 +18,7 @@ namespace AppKit
 		public virtual string Identifier { get; set; }
 		public virtual nfloat Width { get; set; } = 100;
 		public virtual NSTableView TableView { get; set; }
+		public virtual NSSortDescriptor SortDescriptorPrototype { get; set; }
 
 		public virtual NSCell HeaderCell {
 			get {

@@ -30,6 +30,7 @@ namespace AppKit
 		public virtual bool AllowsMultipleSelection { get; set; }
 		public virtual nint ClickedRow { get; set; } = -1;
 		public virtual nint ClickedColumn { get; set; } = -1;
+		public virtual NSSortDescriptor [] SortDescriptors { get; set; } = new NSSortDescriptor [0];
 
 		public event EventHandler DoubleClick;
 
@@ -69,6 +70,20 @@ namespace AppKit
 		}
 
 		public virtual bool IsRowSelected (nint row) { return selectedRows.Contains (row); }
+
+		public virtual NSIndexSet SelectedRows {
+			get { return NSIndexSet.FromArray (selectedRows.Select (r => (nuint)(ulong)(long)r).ToArray ()); }
+		}
+
+		public virtual void SelectRows (NSIndexSet indexes, bool byExtendingSelection)
+		{
+			if (!byExtendingSelection)
+				selectedRows.Clear ();
+			foreach (var row in indexes)
+				if (ShouldSelectRow ((nint)(long)(ulong)row))
+					selectedRows.Add ((nint)(long)(ulong)row);
+			SelectionDidChange ();
+		}
 
 		public virtual void SelectRow (nint row, bool byExtendingSelection)
 		{

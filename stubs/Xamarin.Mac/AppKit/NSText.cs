@@ -27,6 +27,9 @@ namespace AppKit
 		public virtual bool Editable { get; set; } = true;
 		public virtual bool Selectable { get; set; } = true;
 		public virtual bool UsesFontPanel { get; set; }
+		public virtual NSRange SelectedRange { get; set; }
+
+		public virtual void ScrollRangeToVisible (NSRange range) { }
 	}
 
 	public enum NSTextAlignment : ulong

@@ -34,6 +34,7 @@ namespace AppKit
 		public virtual bool AllowsEditingTextAttributes { get; set; }
 		public virtual string PlaceholderString { get; set; }
 		public virtual NSLineBreakMode LineBreakMode { get; set; }
+		public virtual NSFormatter Formatter { get; set; }
 		public virtual NSText CurrentEditor { get { return null; } }
 
 		public NSControlCommand DoCommandBySelector { get; set; }
@@ -67,5 +68,6 @@ namespace AppKit
 		public virtual NSColor BackgroundColor { get; set; }
 		public virtual bool DrawsBackground { get; set; }
 		public virtual string PlaceholderString { get; set; }
+		public virtual NSAttributedString PlaceholderAttributedString { get; set; }
 	}
 }

@@ -25,6 +25,17 @@ namespace AppKit
 		public virtual bool ContinuousSpellCheckingEnabled { get; set; }
 		public virtual bool ShouldDrawInsertionPoint { get { return Editable; } }
 
+		// The text is the text storage's.
+		public override string Value {
+			get { return TextStorage.Value; }
+			set { TextStorage.Replace (new NSRange (0, TextStorage.Length), value ?? ""); }
+		}
+
+		public virtual NSRange SelectionRange (NSRange proposedCharRange, NSSelectionGranularity granularity)
+		{
+			return proposedCharRange;
+		}
+
 		public virtual NSTextStorage TextStorage {
 			get {
 				if (textStorage == null)
