@@ -60,6 +60,11 @@ namespace Foundation
 			return d;
 		}
 
+		public NSObject GetAttribute (string attribute, nint location, out NSRange effectiveRange)
+		{
+			return GetAttributes (location, out effectiveRange).ObjectForKey (new NSString (attribute));
+		}
+
 		public NSAttributedString Substring (nint start, nint len)
 		{
 			var sub = new NSAttributedString ();
@@ -88,6 +93,18 @@ namespace Foundation
 
 		public void AddAttribute (NSString attributeName, NSObject value, NSRange range)
 		{
+			Change (range, d => d.Add (attributeName, value));
+		}
+
+		public void RemoveAttribute (string name, NSRange range)
+		{
+			Change (range, d => d.Remove (new NSString (name)));
+		}
+
+		// Changes a copy of the attributes of each character in range; characters that shared
+		// attributes go on sharing the changed copy.
+		void Change (NSRange range, Action<NSMutableDictionary> change)
+		{
 			var changed = new Dictionary<NSDictionary, NSDictionary> ();
 			for (int i = (int)range.Location; i < (int)range.Location + (int)range.Length && i < text.Length; i++) {
 				var old = attributes [i];
@@ -96,7 +113,7 @@ namespace Foundation
 					var d = new NSMutableDictionary ();
 					foreach (var p in old)
 						d.Add (p.Key, p.Value);
-					d.Add (attributeName, value);
+					change (d);
 					changed [old] = updated = d;
 				}
 				attributes [i] = updated;

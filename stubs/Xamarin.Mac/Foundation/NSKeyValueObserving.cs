@@ -17,6 +17,7 @@ namespace Foundation
 	public partial class NSObject
 	{
 		public void AddObserver (NSObject observer, NSString keyPath, NSKeyValueObservingOptions options, IntPtr context) { }
+		public void RemoveObserver (NSObject observer, string keyPath) { }
 
 		public virtual void ObserveValue (NSString keyPath, NSObject ofObject, NSDictionary change, IntPtr context) { }
 	}

@@ -87,6 +87,7 @@ namespace Foundation
 		public virtual NSObject MutableCopy () { return (NSObject)MemberwiseClone (); }
 
 		public bool Equals (NSObject other) { return Equals ((object)other); }
+		public virtual bool IsEqual (NSObject anObject) { return Equals ((object)anObject); }
 
 		public void Dispose ()
 		{
