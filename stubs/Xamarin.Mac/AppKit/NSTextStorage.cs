@@ -20,22 +20,5 @@ namespace AppKit
 			layoutManagers.Add (obj);
 		}
 
-		public virtual void RemoveAttribute (string name, NSRange range)
-		{
-			var key = new NSString (name);
-			var changed = new Dictionary<NSDictionary, NSDictionary> ();
-			for (int i = (int)range.Location; i < (int)range.Location + (int)range.Length && i < text.Length; i++) {
-				var old = attributes [i];
-				NSDictionary updated;
-				if (!changed.TryGetValue (old, out updated)) {
-					var d = new NSMutableDictionary ();
-					foreach (var p in old)
-						if (!key.Equals (p.Key))
-							d.Add (p.Key, p.Value);
-					changed [old] = updated = d;
-				}
-				attributes [i] = updated;
-			}
-		}
 	}
 }
