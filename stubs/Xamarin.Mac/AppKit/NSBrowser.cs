@@ -101,6 +101,11 @@ namespace AppKit
 		public virtual nfloat RowHeight (NSBrowser browser, nint row, nint columnIndex) { return 17; }
 		public virtual bool IsColumnValid (NSBrowser sender, nint column) { return true; }
 		public virtual NSViewController PreviewViewControllerForLeafItem (NSBrowser browser, NSObject item) { return null; }
+		public virtual NSIndexSet SelectionIndexesForProposedSelection (NSBrowser browser, NSIndexSet proposedSelectionIndexes, nint inColumn) { return proposedSelectionIndexes; }
+		public virtual NSDragOperation ValidateDrop (NSBrowser browser, NSDraggingInfo info, ref nint row, ref nint column, ref NSBrowserDropOperation dropOperation) { return NSDragOperation.None; }
+		public virtual bool AcceptDrop (NSBrowser browser, NSDraggingInfo info, nint row, nint column, NSBrowserDropOperation dropOperation) { return false; }
+		public virtual bool WriteRowsWithIndexesToPasteboard (NSBrowser browser, NSIndexSet rowIndexes, nint column, NSPasteboard pasteboard) { return false; }
+		public virtual string [] PromisedFilesDroppedAtDestination (NSBrowser browser, NSUrl dropDestination, NSIndexSet rowIndexes, nint column) { return new string [0]; }
 	}
 
 	public enum NSBrowserDropOperation : ulong

@@ -49,6 +49,7 @@ namespace AppKit
 		public virtual CGRect TitleRectForBounds (CGRect theRect) { return theRect; }
 		public virtual CGRect ImageRectForBounds (CGRect theRect) { return theRect; }
 		public virtual CGSize CellSizeForBounds (CGRect bounds) { return bounds.Size; }
+		public virtual void EditWithFrame (CGRect aRect, NSView inView, NSText editor, NSObject delegateObject, NSEvent theEvent) { }
 	}
 
 	public partial class NSActionCell : NSCell

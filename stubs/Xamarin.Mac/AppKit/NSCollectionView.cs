@@ -51,6 +51,14 @@ namespace AppKit
 		public NSCollectionViewDelegate () { }
 		public NSCollectionViewDelegate (IntPtr handle) : base (handle) { }
 		protected NSCollectionViewDelegate (NSObjectFlag t) : base (t) { }
+
+		public virtual bool CanDragItems (NSCollectionView collectionView, NSIndexSet indexes, NSEvent evt) { return false; }
+		public virtual bool CanDragItems (NSCollectionView collectionView, NSSet indexPaths, NSEvent theEvent) { return false; }
+		public virtual bool WriteItems (NSCollectionView collectionView, NSIndexSet indexes, NSPasteboard toPasteboard) { return false; }
+		public virtual bool WriteItems (NSCollectionView collectionView, NSSet indexPaths, NSPasteboard pasteboard) { return false; }
+		public virtual NSDragOperation ValidateDrop (NSCollectionView collectionView, NSDraggingInfo draggingInfo, ref nint dropIndex, ref NSCollectionViewDropOperation dropOperation) { return NSDragOperation.None; }
+		public virtual bool AcceptDrop (NSCollectionView collectionView, NSDraggingInfo draggingInfo, nint index, NSCollectionViewDropOperation dropOperation) { return false; }
+		public virtual bool AcceptDrop (NSCollectionView collectionView, NSDraggingInfo draggingInfo, NSIndexPath indexPath, NSCollectionViewDropOperation dropOperation) { return false; }
 	}
 
 	public partial class NSCollectionViewDataSource : NSObject

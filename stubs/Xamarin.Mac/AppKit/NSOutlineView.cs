@@ -137,6 +137,10 @@ namespace AppKit
 		public virtual nint GetChildrenCount (NSOutlineView outlineView, NSObject item) { return 0; }
 		public virtual NSObject GetChild (NSOutlineView outlineView, nint childIndex, NSObject item) { return null; }
 		public virtual bool ItemExpandable (NSOutlineView outlineView, NSObject item) { return false; }
+		public virtual NSDragOperation ValidateDrop (NSOutlineView outlineView, NSDraggingInfo info, NSObject item, nint index) { return NSDragOperation.None; }
+		public virtual bool AcceptDrop (NSOutlineView outlineView, NSDraggingInfo info, NSObject item, nint index) { return false; }
+		public virtual bool OutlineViewwriteItemstoPasteboard (NSOutlineView outlineView, NSArray items, NSPasteboard pboard) { return false; }
+		public virtual string [] FilesDropped (NSOutlineView outlineView, NSUrl dropDestination, NSArray items) { return new string [0]; }
 	}
 
 	public partial class NSOutlineViewDelegate : NSObject

@@ -65,6 +65,16 @@ namespace AppKit
 			selectedRows.RemoveWhere (r => r >= count);
 		}
 
+		public virtual void ReloadData (NSIndexSet rowIndexes, NSIndexSet columnIndexes)
+		{
+			foreach (var index in rowIndexes) {
+				nint row = (nint)(long)(ulong)index;
+				rowViews.Remove (row);
+				foreach (var key in cellViews.Keys.Where (k => k.Item2 == row).ToList ())
+					cellViews.Remove (key);
+			}
+		}
+
 		public virtual nint SelectedRow {
 			get { return selectedRows.Count == 0 ? -1 : selectedRows.Min; }
 		}
@@ -249,6 +259,8 @@ namespace AppKit
 
 		public virtual nint GetRowCount (NSTableView tableView) { return 0; }
 		public virtual NSObject GetObjectValue (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
+		public virtual NSDragOperation ValidateDrop (NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) { return NSDragOperation.None; }
+		public virtual bool AcceptDrop (NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) { return false; }
 	}
 
 	public partial class NSTableViewSource : NSObject
