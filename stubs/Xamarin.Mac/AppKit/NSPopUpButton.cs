@@ -1,7 +1,6 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's pop-up buttons. They keep a list of item
-// titles and the selected one.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's pop-up buttons. Their items are those of
+// their menu; they keep which one is selected.
 using System;
-using System.Collections.Generic;
 using CoreGraphics;
 using Foundation;
 
@@ -15,22 +14,28 @@ namespace AppKit
 		public NSPopUpButton (NSCoder coder) : base (coder) { }
 		protected NSPopUpButton (NSObjectFlag t) : base (t) { }
 
-		readonly List<string> itemTitles = new List<string> ();
 		nint selected = -1;
 
-		public virtual nint ItemCount { get { return itemTitles.Count; } }
-		public virtual string [] ItemTitles () { return itemTitles.ToArray (); }
-		public virtual nint IndexOfSelectedItem { get { return selected; } }
-
-		public virtual string TitleOfSelectedItem {
-			get { return selected < 0 ? null : itemTitles [(int)selected]; }
+		public override NSMenu Menu {
+			get {
+				if (base.Menu == null)
+					base.Menu = new NSMenu ();
+				return base.Menu;
+			}
+			set { base.Menu = value; }
 		}
+
+		public virtual nint ItemCount { get { return Menu.Count; } }
+
+		public virtual nint IndexOfSelectedItem {
+			get { return selected < ItemCount ? selected : (ItemCount > 0 ? 0 : -1); }
+		}
+
+		public virtual NSMenuItem ItemAtIndex (nint index) { return Menu.ItemAt (index); }
 
 		public virtual void AddItem (string title)
 		{
-			itemTitles.Add (title);
-			if (selected < 0)
-				selected = 0;
+			Menu.AddItem (new NSMenuItem (title));
 		}
 
 		public virtual void AddItems (string [] itemTitles)
@@ -41,18 +46,13 @@ namespace AppKit
 
 		public virtual void RemoveAllItems ()
 		{
-			itemTitles.Clear ();
+			Menu.RemoveAllItems ();
 			selected = -1;
 		}
 
 		public virtual void SelectItem (nint index)
 		{
-			selected = index >= 0 && index < itemTitles.Count ? index : -1;
-		}
-
-		public virtual void SelectItem (string title)
-		{
-			selected = itemTitles.IndexOf (title);
+			selected = index >= 0 && index < ItemCount ? index : -1;
 		}
 	}
 }

@@ -36,6 +36,7 @@ namespace AppKit
 		public virtual bool HasVerticalScroller { get; set; }
 		public virtual bool HasHorizontalScroller { get; set; }
 		public virtual bool AutohidesScrollers { get; set; }
+		public virtual NSScroller VerticalScroller { get; set; } = new NSScroller ();
 	}
 
 	public partial class NSClipView : NSView
@@ -53,6 +54,20 @@ namespace AppKit
 		public virtual CGRect DocumentRect {
 			get { return DocumentView == null ? CGRect.Empty : DocumentView.Frame; }
 		}
+
+		public virtual CGRect DocumentVisibleRect ()
+		{
+			return Bounds;
+		}
+	}
+
+	public partial class NSScroller : NSControl
+	{
+		public NSScroller () { }
+		public NSScroller (CGRect frameRect) : base (frameRect) { }
+		public NSScroller (IntPtr handle) : base (handle) { }
+		public NSScroller (NSCoder coder) : base (coder) { }
+		protected NSScroller (NSObjectFlag t) : base (t) { }
 	}
 
 	public enum NSBorderType : ulong

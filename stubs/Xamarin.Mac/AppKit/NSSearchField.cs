@@ -37,6 +37,7 @@ namespace AppKit
 
 		public virtual NSButtonCell SearchButtonCell { get; set; } = new NSButtonCell ();
 		public virtual NSButtonCell CancelButtonCell { get; set; } = new NSButtonCell ();
+		public virtual NSMenu SearchMenuTemplate { get; set; }
 	}
 
 	public partial class NSSearchFieldDelegate : NSObject

@@ -84,6 +84,7 @@ namespace AppKit
 		public virtual void DidChangeTypingAttributes (NSNotification notification) { }
 		public virtual bool LinkClicked (NSTextView textView, NSObject link, nuint charIndex) { return false; }
 		public virtual bool DoCommandBySelector (NSTextView textView, Selector commandSelector) { return false; }
+		public virtual NSMenu MenuForEvent (NSTextView view, NSMenu menu, NSEvent theEvent, nuint charIndex) { return menu; }
 	}
 
 	public enum NSSelectionGranularity : ulong
