@@ -1,6 +1,7 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's colours. A colour keeps its red, green, blue
 // and alpha components; setting it for drawing does nothing.
 using System;
+using CoreGraphics;
 using Foundation;
 
 namespace AppKit
@@ -51,6 +52,10 @@ namespace AppKit
 			green = GreenComponent;
 			blue = BlueComponent;
 			alpha = AlphaComponent;
+		}
+
+		public virtual CGColor CGColor {
+			get { return new CGColor (RedComponent, GreenComponent, BlueComponent, AlphaComponent); }
 		}
 
 		public virtual void Set () { }

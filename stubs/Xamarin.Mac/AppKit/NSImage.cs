@@ -29,10 +29,23 @@ namespace AppKit
 				ReadSize (data.ToArray ());
 		}
 
+		public NSImage (CGImage cgImage, CGSize size)
+		{
+			this.cgImage = cgImage;
+			Size = size;
+		}
+
+		CGImage cgImage;
+
 		public virtual CGSize Size { get; set; }
 		public virtual string Name { get; set; }
 		public virtual bool Template { get; set; }
 		public virtual bool IsValid { get { return Size.Width > 0 && Size.Height > 0; } }
+
+		// The image it was made from, else a blank one of its size.
+		public virtual CGImage CGImage {
+			get { return cgImage ?? new CGImage ((nint)(long)Math.Round ((double)Size.Width), (nint)(long)Math.Round ((double)Size.Height)); }
+		}
 
 		public static NSImage ImageNamed (string name)
 		{

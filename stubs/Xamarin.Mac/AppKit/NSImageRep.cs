@@ -28,6 +28,11 @@ namespace AppKit
 			Size = new NSImage (data).Size;
 		}
 
+		public NSBitmapImageRep (CGImage cgImage)
+		{
+			Size = new CGSize ((nfloat)cgImage.Width, (nfloat)cgImage.Height);
+		}
+
 		public virtual NSColor ColorAt (nint x, nint y)
 		{
 			return NSColor.Clear;
