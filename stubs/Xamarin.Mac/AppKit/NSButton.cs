@@ -47,7 +47,6 @@ namespace AppKit
 		public virtual NSImage AlternateImage { get; set; }
 		public virtual NSCellStateValue State { get; set; }
 		public virtual bool Bordered { get; set; } = true;
-		public virtual NSBezelStyle BezelStyle { get; set; }
 		public virtual NSCellImagePosition ImagePosition { get; set; }
 
 		public virtual void SetButtonType (NSButtonType aType) { }
@@ -73,24 +72,5 @@ namespace AppKit
 		MomentaryChange,
 		OnOff,
 		MomentaryPushIn,
-	}
-
-	public enum NSBezelStyle : ulong
-	{
-		Rounded = 1,
-		RegularSquare,
-		ThickSquare,
-		ThickerSquare,
-		Disclosure,
-		ShadowlessSquare,
-		Circular,
-		TexturedSquare,
-		HelpButton,
-		SmallSquare,
-		TexturedRounded,
-		RoundRect,
-		Recessed,
-		RoundedDisclosure,
-		Inline,
 	}
 }

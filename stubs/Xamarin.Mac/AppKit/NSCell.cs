@@ -34,11 +34,8 @@ namespace AppKit
 		public virtual NSCellStateValue State { get; set; }
 		public virtual bool Enabled { get; set; } = true;
 		public virtual bool Bordered { get; set; }
-		public virtual bool Highlighted { get; set; }
 		public virtual bool Editable { get; set; }
 		public virtual bool Selectable { get; set; }
-		public virtual bool Wraps { get; set; }
-		public virtual bool Scrollable { get; set; }
 		public virtual NSLineBreakMode LineBreakMode { get; set; }
 		public virtual NSControlSize ControlSize { get; set; }
 		public virtual nint Tag { get; set; }
@@ -62,14 +59,6 @@ namespace AppKit
 		public NSActionCell (NSImage image) : base (image) { }
 
 		public event EventHandler Activated;
-	}
-
-	public partial class NSImageCell : NSCell
-	{
-		public NSImageCell () { }
-		public NSImageCell (IntPtr handle) : base (handle) { }
-		public NSImageCell (NSCoder coder) : base (coder) { }
-		protected NSImageCell (NSObjectFlag t) : base (t) { }
 	}
 
 	public enum NSCellStateValue : long

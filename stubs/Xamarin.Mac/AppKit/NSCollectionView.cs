@@ -15,7 +15,6 @@ namespace AppKit
 		protected NSCollectionView (NSObjectFlag t) : base (t) { }
 
 		public virtual NSObject [] Content { get; set; } = new NSObject [0];
-		public virtual NSCollectionViewItem ItemPrototype { get; set; }
 		public virtual CGSize MaxItemSize { get; set; }
 		public virtual CGSize MinItemSize { get; set; }
 		public virtual bool Selectable { get; set; }
@@ -41,7 +40,6 @@ namespace AppKit
 		public NSCollectionViewItem (NSCoder coder) : base (coder) { }
 		protected NSCollectionViewItem (NSObjectFlag t) : base (t) { }
 
-		public virtual bool Selected { get; set; }
 		public virtual NSImageView ImageView { get; set; }
 		public virtual NSTextField TextField { get; set; }
 	}

@@ -15,16 +15,13 @@ namespace AppKit
 
 		NSColor (nfloat red, nfloat green, nfloat blue, nfloat alpha)
 		{
-			RedComponent = red;
-			GreenComponent = green;
-			BlueComponent = blue;
-			AlphaComponent = alpha;
+			this.red = red;
+			this.green = green;
+			this.blue = blue;
+			this.alpha = alpha;
 		}
 
-		public virtual nfloat RedComponent { get; private set; }
-		public virtual nfloat GreenComponent { get; private set; }
-		public virtual nfloat BlueComponent { get; private set; }
-		public virtual nfloat AlphaComponent { get; private set; }
+		readonly nfloat red, green, blue, alpha;
 
 		public static NSColor FromDeviceRgba (nfloat red, nfloat green, nfloat blue, nfloat alpha) { return new NSColor (red, green, blue, alpha); }
 		public static NSColor FromDeviceWhite (nfloat white, nfloat alpha) { return new NSColor (white, white, white, alpha); }
@@ -43,19 +40,19 @@ namespace AppKit
 
 		public virtual NSColor ColorWithAlphaComponent (nfloat alpha)
 		{
-			return new NSColor (RedComponent, GreenComponent, BlueComponent, alpha);
+			return new NSColor (red, green, blue, alpha);
 		}
 
 		public virtual void GetRgba (out nfloat red, out nfloat green, out nfloat blue, out nfloat alpha)
 		{
-			red = RedComponent;
-			green = GreenComponent;
-			blue = BlueComponent;
-			alpha = AlphaComponent;
+			red = this.red;
+			green = this.green;
+			blue = this.blue;
+			alpha = this.alpha;
 		}
 
 		public virtual CGColor CGColor {
-			get { return new CGColor (RedComponent, GreenComponent, BlueComponent, AlphaComponent); }
+			get { return new CGColor (red, green, blue, alpha); }
 		}
 
 		public virtual void Set () { }

@@ -39,7 +39,6 @@ namespace AppKit
 
 		public virtual CGSize Size { get; set; }
 		public virtual string Name { get; set; }
-		public virtual bool Template { get; set; }
 		public virtual bool IsValid { get { return Size.Width > 0 && Size.Height > 0; } }
 
 		// The image it was made from, else a blank one of its size.

@@ -17,7 +17,6 @@ namespace AppKit
 		public virtual bool Animates { get; set; }
 		public virtual bool Editable { get; set; }
 		public virtual NSImageScale ImageScaling { get; set; }
-		public virtual NSImageAlignment ImageAlignment { get; set; }
 	}
 
 	public enum NSImageAlignment : ulong

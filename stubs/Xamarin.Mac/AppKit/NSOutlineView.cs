@@ -60,8 +60,6 @@ namespace AppKit
 			ReloadData ();
 		}
 
-		public virtual bool IsItemExpanded (NSObject item) { return item != null && expanded.Contains (item); }
-
 		public virtual void ExpandItem (NSObject item, bool expandChildren)
 		{
 			if (item == null || DataSource == null || !DataSource.ItemExpandable (this, item))

@@ -17,7 +17,6 @@ namespace AppKit
 		public virtual double DoubleValue { get; set; }
 		public virtual double MinValue { get; set; }
 		public virtual double MaxValue { get; set; } = 100;
-		public virtual bool Indeterminate { get; set; } = true;
 
 		public virtual void StartAnimation (NSObject sender) { }
 		public virtual void StopAnimation (NSObject sender) { }

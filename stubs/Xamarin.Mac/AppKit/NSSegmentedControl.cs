@@ -1,7 +1,6 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's segmented controls. They keep the selected
-// segment and each segment's image.
+// segment; segment images are not drawn.
 using System;
-using System.Collections.Generic;
 using CoreGraphics;
 using Foundation;
 
@@ -15,29 +14,16 @@ namespace AppKit
 		public NSSegmentedControl (NSCoder coder) : base (coder) { }
 		protected NSSegmentedControl (NSObjectFlag t) : base (t) { }
 
-		readonly Dictionary<nint, NSImage> images = new Dictionary<nint, NSImage> ();
-
-		public virtual nint SegmentCount { get; set; }
 		public virtual nint SelectedSegment { get; set; } = -1;
 
 		public virtual bool SelectSegment (nint tag)
 		{
-			if (tag < 0 || tag >= SegmentCount)
+			if (tag < 0)
 				return false;
 			SelectedSegment = tag;
 			return true;
 		}
 
-		public virtual void SetImage (NSImage image, nint segment)
-		{
-			images [segment] = image;
-		}
-
-		public virtual NSImage GetImage (nint segment)
-		{
-			NSImage image;
-			images.TryGetValue (segment, out image);
-			return image;
-		}
+		public virtual void SetImage (NSImage image, nint segment) { }
 	}
 }

@@ -13,12 +13,8 @@ namespace AppKit
 		public NSTableRowView (NSCoder coder) : base (coder) { }
 		protected NSTableRowView (NSObjectFlag t) : base (t) { }
 
-		public virtual bool Selected { get; set; }
-		public virtual bool Emphasized { get; set; }
-		public virtual bool GroupRowStyle { get; set; }
 		public virtual NSColor BackgroundColor { get; set; }
 
 		public virtual void DrawBackground (CGRect dirtyRect) { }
-		public virtual void DrawSelection (CGRect dirtyRect) { }
 	}
 }

@@ -20,7 +20,6 @@ namespace AppKit
 		readonly SortedSet<nint> selectedRows = new SortedSet<nint> ();
 		readonly Dictionary<nint, NSTableRowView> rowViews = new Dictionary<nint, NSTableRowView> ();
 		readonly Dictionary<Tuple<nint, nint>, NSView> cellViews = new Dictionary<Tuple<nint, nint>, NSView> ();
-		NSTableViewSource source;
 
 		public virtual INSTableViewDataSource DataSource { get; set; }
 		public virtual INSTableViewDelegate Delegate { get; set; }
@@ -34,14 +33,6 @@ namespace AppKit
 
 		public event EventHandler DoubleClick;
 
-		public NSTableViewSource Source {
-			get { return source; }
-			set {
-				source = value;
-				DataSource = null;
-				Delegate = null;
-			}
-		}
 
 		public virtual nint RowCount {
 			get { return RowCountCore (); }
@@ -85,15 +76,6 @@ namespace AppKit
 			get { return NSIndexSet.FromArray (selectedRows.Select (r => (nuint)(ulong)(long)r).ToArray ()); }
 		}
 
-		public virtual void SelectRows (NSIndexSet indexes, bool byExtendingSelection)
-		{
-			if (!byExtendingSelection)
-				selectedRows.Clear ();
-			foreach (var row in indexes)
-				if (ShouldSelectRow ((nint)(long)(ulong)row))
-					selectedRows.Add ((nint)(long)(ulong)row);
-			SelectionDidChange ();
-		}
 
 		public virtual void SelectRow (nint row, bool byExtendingSelection)
 		{
@@ -188,41 +170,31 @@ namespace AppKit
 		// What the table asks of its data source and delegate; an outline view asks its own.
 		internal virtual nint RowCountCore ()
 		{
-			if (source != null)
-				return source.GetRowCount (this);
 			var dataSource = DataSource as NSTableViewDataSource;
 			return dataSource == null ? 0 : dataSource.GetRowCount (this);
 		}
 
 		internal virtual NSView ViewCore (NSTableColumn tableColumn, nint row)
 		{
-			if (source != null)
-				return source.GetViewForItem (this, tableColumn, row);
 			var tableDelegate = Delegate as NSTableViewDelegate;
 			return tableDelegate == null ? null : tableDelegate.GetViewForItem (this, tableColumn, row);
 		}
 
 		internal virtual NSTableRowView RowViewCore (nint row)
 		{
-			if (source != null)
-				return source.CoreGetRowView (this, row);
 			var tableDelegate = Delegate as NSTableViewDelegate;
 			return tableDelegate == null ? null : tableDelegate.CoreGetRowView (this, row);
 		}
 
 		internal virtual bool ShouldSelectRow (nint row)
 		{
-			if (source != null)
-				return source.ShouldSelectRow (this, row);
 			var tableDelegate = Delegate as NSTableViewDelegate;
-			return tableDelegate == null || tableDelegate.ShouldSelectRow (this, row);
+			return tableDelegate == null || (tableDelegate.SelectionShouldChange (this) && tableDelegate.ShouldSelectRow (this, row));
 		}
 
 		internal virtual void SelectionDidChangeCore (NSNotification notification)
 		{
-			if (source != null)
-				source.SelectionDidChange (notification);
-			else if (Delegate is NSTableViewDelegate)
+			if (Delegate is NSTableViewDelegate)
 				((NSTableViewDelegate)Delegate).SelectionDidChange (notification);
 		}
 	}
@@ -261,19 +233,6 @@ namespace AppKit
 		public virtual NSObject GetObjectValue (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
 		public virtual NSDragOperation ValidateDrop (NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) { return NSDragOperation.None; }
 		public virtual bool AcceptDrop (NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) { return false; }
-	}
-
-	public partial class NSTableViewSource : NSObject
-	{
-		public NSTableViewSource () { }
-		public NSTableViewSource (IntPtr handle) : base (handle) { }
-		protected NSTableViewSource (NSObjectFlag t) : base (t) { }
-
-		public virtual nint GetRowCount (NSTableView tableView) { return 0; }
-		public virtual NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
-		public virtual NSTableRowView CoreGetRowView (NSTableView tableView, nint row) { return null; }
-		public virtual bool ShouldSelectRow (NSTableView tableView, nint row) { return true; }
-		public virtual void SelectionDidChange (NSNotification notification) { }
 	}
 
 	public enum NSTableViewDropOperation : ulong

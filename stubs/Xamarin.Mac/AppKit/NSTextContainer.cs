@@ -11,9 +11,8 @@ namespace AppKit
 		public NSTextContainer (IntPtr handle) : base (handle) { }
 		public NSTextContainer (NSCoder coder) : base (coder) { }
 		protected NSTextContainer (NSObjectFlag t) : base (t) { }
-		public NSTextContainer (CGSize size) { ContainerSize = size; }
+		public NSTextContainer (CGSize size) { }
 
-		public virtual CGSize ContainerSize { get; set; }
 		public virtual nfloat LineFragmentPadding { get; set; } = 5;
 		public virtual NSLayoutManager LayoutManager { get; set; }
 	}

@@ -28,7 +28,6 @@ namespace AppKit
 		public virtual NSColor BackgroundColor { get; set; }
 		public virtual bool DrawsBackground { get; set; }
 		public virtual bool Bordered { get; set; }
-		public virtual bool Bezeled { get; set; }
 		public virtual bool Editable { get; set; }
 		public virtual bool Selectable { get; set; }
 		public virtual bool AllowsEditingTextAttributes { get; set; }

@@ -13,8 +13,6 @@ namespace AppKit
 
 		readonly List<NSLayoutManager> layoutManagers = new List<NSLayoutManager> ();
 
-		public virtual NSLayoutManager [] LayoutManagers { get { return layoutManagers.ToArray (); } }
-
 		public virtual void AddLayoutManager (NSLayoutManager obj)
 		{
 			layoutManagers.Add (obj);
