@@ -66,10 +66,10 @@ namespace AppKit
 				return;
 			if (expanded.Add (item)) {
 				if (Delegate != null)
-					Delegate.ItemWillExpand (NSNotification.FromName ("NSOutlineViewItemWillExpandNotification", this));
+					Delegate.ItemWillExpand (ItemNotification ("NSOutlineViewItemWillExpandNotification", item));
 				ReloadData ();
 				if (Delegate != null)
-					Delegate.ItemDidExpand (NSNotification.FromName ("NSOutlineViewItemDidExpandNotification", this));
+					Delegate.ItemDidExpand (ItemNotification ("NSOutlineViewItemDidExpandNotification", item));
 			}
 			if (expandChildren) {
 				nint count = DataSource.GetChildrenCount (this, item);
@@ -89,7 +89,15 @@ namespace AppKit
 				return;
 			ReloadData ();
 			if (Delegate != null)
-				Delegate.ItemDidCollapse (NSNotification.FromName ("NSOutlineViewItemDidCollapseNotification", this));
+				Delegate.ItemDidCollapse (ItemNotification ("NSOutlineViewItemDidCollapseNotification", item));
+		}
+
+		// As AppKit does, the item is in the user info under "NSObject".
+		NSNotification ItemNotification (string name, NSObject item)
+		{
+			var userInfo = new NSMutableDictionary ();
+			userInfo.Add (new NSString ("NSObject"), item);
+			return NSNotification.FromName (name, this, userInfo);
 		}
 
 		public virtual nint RowForItem (NSObject item)
