@@ -24,17 +24,29 @@ namespace AppKit
 		}
 
 		string title = "";
+		NSAttributedString attributedTitle;
 
 		public virtual string Title {
 			get { return title; }
 			set { title = value ?? ""; }
 		}
 
+		public virtual NSAttributedString AttributedTitle {
+			get {
+				if (attributedTitle == null || attributedTitle.Value != Title)
+					return new NSAttributedString (Title);
+				return attributedTitle;
+			}
+			set {
+				attributedTitle = value;
+				Title = value == null ? "" : value.Value;
+			}
+		}
+
 		public virtual NSImage Image { get; set; }
 		public virtual NSImage AlternateImage { get; set; }
 		public virtual NSCellStateValue State { get; set; }
 		public virtual bool Bordered { get; set; } = true;
-		public virtual NSBezelStyle BezelStyle { get; set; }
 		public virtual NSCellImagePosition ImagePosition { get; set; }
 
 		public virtual void SetButtonType (NSButtonType aType) { }
@@ -60,24 +72,5 @@ namespace AppKit
 		MomentaryChange,
 		OnOff,
 		MomentaryPushIn,
-	}
-
-	public enum NSBezelStyle : ulong
-	{
-		Rounded = 1,
-		RegularSquare,
-		ThickSquare,
-		ThickerSquare,
-		Disclosure,
-		ShadowlessSquare,
-		Circular,
-		TexturedSquare,
-		HelpButton,
-		SmallSquare,
-		TexturedRounded,
-		RoundRect,
-		Recessed,
-		RoundedDisclosure,
-		Inline,
 	}
 }

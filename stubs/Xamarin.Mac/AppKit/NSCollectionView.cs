@@ -15,14 +15,19 @@ namespace AppKit
 		protected NSCollectionView (NSObjectFlag t) : base (t) { }
 
 		public virtual NSObject [] Content { get; set; } = new NSObject [0];
-		public virtual NSCollectionViewItem ItemPrototype { get; set; }
 		public virtual CGSize MaxItemSize { get; set; }
 		public virtual CGSize MinItemSize { get; set; }
 		public virtual bool Selectable { get; set; }
+		public virtual NSIndexSet SelectionIndexes { get; set; } = new NSIndexSet ();
 		public virtual NSCollectionViewDelegate Delegate { get; set; }
 		public virtual NSCollectionViewDataSource DataSource { get; set; }
 
 		public virtual NSCollectionViewItem NewItemForRepresentedObject (NSObject obj)
+		{
+			return new NSCollectionViewItem ();
+		}
+
+		public virtual NSCollectionViewItem MakeItem (string identifier, NSIndexPath indexPath)
 		{
 			return new NSCollectionViewItem ();
 		}
@@ -35,7 +40,6 @@ namespace AppKit
 		public NSCollectionViewItem (NSCoder coder) : base (coder) { }
 		protected NSCollectionViewItem (NSObjectFlag t) : base (t) { }
 
-		public virtual bool Selected { get; set; }
 		public virtual NSImageView ImageView { get; set; }
 		public virtual NSTextField TextField { get; set; }
 	}
@@ -45,6 +49,14 @@ namespace AppKit
 		public NSCollectionViewDelegate () { }
 		public NSCollectionViewDelegate (IntPtr handle) : base (handle) { }
 		protected NSCollectionViewDelegate (NSObjectFlag t) : base (t) { }
+
+		public virtual bool CanDragItems (NSCollectionView collectionView, NSIndexSet indexes, NSEvent evt) { return false; }
+		public virtual bool CanDragItems (NSCollectionView collectionView, NSSet indexPaths, NSEvent theEvent) { return false; }
+		public virtual bool WriteItems (NSCollectionView collectionView, NSIndexSet indexes, NSPasteboard toPasteboard) { return false; }
+		public virtual bool WriteItems (NSCollectionView collectionView, NSSet indexPaths, NSPasteboard pasteboard) { return false; }
+		public virtual NSDragOperation ValidateDrop (NSCollectionView collectionView, NSDraggingInfo draggingInfo, ref nint dropIndex, ref NSCollectionViewDropOperation dropOperation) { return NSDragOperation.None; }
+		public virtual bool AcceptDrop (NSCollectionView collectionView, NSDraggingInfo draggingInfo, nint index, NSCollectionViewDropOperation dropOperation) { return false; }
+		public virtual bool AcceptDrop (NSCollectionView collectionView, NSDraggingInfo draggingInfo, NSIndexPath indexPath, NSCollectionViewDropOperation dropOperation) { return false; }
 	}
 
 	public partial class NSCollectionViewDataSource : NSObject
@@ -55,6 +67,8 @@ namespace AppKit
 
 		public virtual nint GetNumberOfSections (NSCollectionView collectionView) { return 1; }
 		public virtual nint GetNumberofItems (NSCollectionView collectionView, nint section) { return 0; }
+		public virtual NSCollectionViewItem GetItem (NSCollectionView collectionView, NSIndexPath indexPath) { return null; }
+		public virtual NSView GetView (NSCollectionView collectionView, NSString kind, NSIndexPath indexPath) { return null; }
 	}
 
 	public enum NSCollectionViewDropOperation : long

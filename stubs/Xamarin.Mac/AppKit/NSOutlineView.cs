@@ -60,18 +60,16 @@ namespace AppKit
 			ReloadData ();
 		}
 
-		public virtual bool IsItemExpanded (NSObject item) { return item != null && expanded.Contains (item); }
-
 		public virtual void ExpandItem (NSObject item, bool expandChildren)
 		{
 			if (item == null || DataSource == null || !DataSource.ItemExpandable (this, item))
 				return;
 			if (expanded.Add (item)) {
 				if (Delegate != null)
-					Delegate.ItemWillExpand (NSNotification.FromName ("NSOutlineViewItemWillExpandNotification", this));
+					Delegate.ItemWillExpand (ItemNotification ("NSOutlineViewItemWillExpandNotification", item));
 				ReloadData ();
 				if (Delegate != null)
-					Delegate.ItemDidExpand (NSNotification.FromName ("NSOutlineViewItemDidExpandNotification", this));
+					Delegate.ItemDidExpand (ItemNotification ("NSOutlineViewItemDidExpandNotification", item));
 			}
 			if (expandChildren) {
 				nint count = DataSource.GetChildrenCount (this, item);
@@ -91,7 +89,15 @@ namespace AppKit
 				return;
 			ReloadData ();
 			if (Delegate != null)
-				Delegate.ItemDidCollapse (NSNotification.FromName ("NSOutlineViewItemDidCollapseNotification", this));
+				Delegate.ItemDidCollapse (ItemNotification ("NSOutlineViewItemDidCollapseNotification", item));
+		}
+
+		// As AppKit does, the item is in the user info under "NSObject".
+		NSNotification ItemNotification (string name, NSObject item)
+		{
+			var userInfo = new NSMutableDictionary ();
+			userInfo.Add (new NSString ("NSObject"), item);
+			return NSNotification.FromName (name, this, userInfo);
 		}
 
 		public virtual nint RowForItem (NSObject item)
@@ -137,6 +143,10 @@ namespace AppKit
 		public virtual nint GetChildrenCount (NSOutlineView outlineView, NSObject item) { return 0; }
 		public virtual NSObject GetChild (NSOutlineView outlineView, nint childIndex, NSObject item) { return null; }
 		public virtual bool ItemExpandable (NSOutlineView outlineView, NSObject item) { return false; }
+		public virtual NSDragOperation ValidateDrop (NSOutlineView outlineView, NSDraggingInfo info, NSObject item, nint index) { return NSDragOperation.None; }
+		public virtual bool AcceptDrop (NSOutlineView outlineView, NSDraggingInfo info, NSObject item, nint index) { return false; }
+		public virtual bool OutlineViewwriteItemstoPasteboard (NSOutlineView outlineView, NSArray items, NSPasteboard pboard) { return false; }
+		public virtual string [] FilesDropped (NSOutlineView outlineView, NSUrl dropDestination, NSArray items) { return new string [0]; }
 	}
 
 	public partial class NSOutlineViewDelegate : NSObject

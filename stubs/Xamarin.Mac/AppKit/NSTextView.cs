@@ -25,6 +25,17 @@ namespace AppKit
 		public virtual bool ContinuousSpellCheckingEnabled { get; set; }
 		public virtual bool ShouldDrawInsertionPoint { get { return Editable; } }
 
+		// The text is the text storage's.
+		public override string Value {
+			get { return TextStorage.Value; }
+			set { TextStorage.Replace (new NSRange (0, TextStorage.Length), value ?? ""); }
+		}
+
+		public virtual NSRange SelectionRange (NSRange proposedCharRange, NSSelectionGranularity granularity)
+		{
+			return proposedCharRange;
+		}
+
 		public virtual NSTextStorage TextStorage {
 			get {
 				if (textStorage == null)
@@ -73,6 +84,7 @@ namespace AppKit
 		public virtual void DidChangeTypingAttributes (NSNotification notification) { }
 		public virtual bool LinkClicked (NSTextView textView, NSObject link, nuint charIndex) { return false; }
 		public virtual bool DoCommandBySelector (NSTextView textView, Selector commandSelector) { return false; }
+		public virtual NSMenu MenuForEvent (NSTextView view, NSMenu menu, NSEvent theEvent, nuint charIndex) { return menu; }
 	}
 
 	public enum NSSelectionGranularity : ulong
