@@ -14,8 +14,6 @@ using Mono.Zeroconf;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json;
 
-using JsonObject = System.Collections.Generic.IDictionary<string, object>;
-using JsonArray = System.Collections.Generic.IList<object>;
 using Org.Phprpc;
 using System.Runtime.CompilerServices;
 using Ude;
