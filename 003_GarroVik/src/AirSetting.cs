@@ -1,6 +1,5 @@
 using SeldeVia;
 using Foundation;
-using quameVik.CoreFoundation;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,6 +1,7 @@
 using System;
 using Foundation;
 using System.Threading;
+using SeldeVia;
 
 namespace GarroVik
 {

@@ -12,6 +12,7 @@ namespace quameVik.CoreModule
         }
         public static void LogException(string strText)
         {
+            Serilog.Log.Error("{Text}", strText);
         }
 
         /// <summary>
@@ -20,6 +21,7 @@ namespace quameVik.CoreModule
         /// </summary>
         public static void LogException(string strText, [CallerMemberName] string funcTitle = "")
         {
+            Serilog.Log.Error("{Title}: {Text}", funcTitle, strText);
         }
     }
 
