@@ -1,4 +1,3 @@
-using quameVik.Android;
 using quameVik.CoreFoundation;
 using Xunit;
 
@@ -6,19 +5,19 @@ namespace GarroVik.Tests
 {
 	public class JsonTests
 	{
-		// A phone-style message: parsed, written back, parsed again, and read through the app's getters.
+		// A phone-style message: parsed, written back, parsed again, and read as the app's handlers read it.
 		[Fact]
 		public void RoundTripKeepsNestingEscapesNumbersBooleansAndNull ()
 		{
 			var text = "{\"type\":\"sms\",\"body\":{\"text\":\"line1\\nsaid \\\"hi\\\" \\u4f60\\u597d \\\\ /\",\"ids\":[1,-2.5,12345678901],\"read\":true,\"addr\":null}}";
 			var json = JsonParser.ParseString (JsonParser.SaveString (JsonParser.ParseString (text)));
-			var body = (JsonObject)json ["body"];
-			Assert.Equal ("sms", JsonGetValue.GetJsonString (json, "type"));
-			Assert.Equal ("line1\nsaid \"hi\" 你好 \\ /", JsonGetValue.GetJsonString (body, "text"));
+			var body = json ["body"] as JsonObject;
+			Assert.Equal ("sms", (json ["type"] as JsonString).Value);
+			Assert.Equal ("line1\nsaid \"hi\" 你好 \\ /", body ["text"].ToString ());
 			Assert.Equal (new [] { 1, -2.5, 12345678901 }, ((JsonArray)body ["ids"]).ConvertAll (n => ((JsonNumber)n).Value));
-			Assert.True (JsonGetValue.GetJsonBool (body, "read"));
-			Assert.Equal (GarroVik.JsonTypeCode.Null, body ["addr"].JsonTypeCode);
-			Assert.Equal (JsonParser.SaveString (JsonParser.ParseString (text)), JsonParser.SaveString (json));
+			Assert.True ((body ["read"] as JsonBoolean).Value);
+			Assert.Equal (JsonTypeCode.Null, body ["addr"].JsonTypeCode);
+			Assert.Equal (JsonParser.SaveString (JsonParser.ParseString (text)), json.ToString ());
 			Assert.Null (JsonParser.ParseString ("{\"a\":1"));
 		}
 	}
