@@ -174,11 +174,11 @@ namespace GarroVik
 				if (string.IsNullOrEmpty(_serialNumber))
 				{
 					// 后加权限，先从配置查找，若没有则生成后写到配置
-					_serialNumber = Read(AirStatKey.SerialNumber, true);
+					_serialNumber = Read(AirConfigKey.UIDKey, true);
 					if (string.IsNullOrEmpty(_serialNumber))
 					{
 						_serialNumber = SeldeVia.Common.GetMacSerialNumber();
-						Write(AirStatKey.SerialNumber, _serialNumber, true);
+						Write(AirConfigKey.UIDKey, _serialNumber, true);
 					}
 				}
 				return _serialNumber;
@@ -189,7 +189,7 @@ namespace GarroVik
 		{
 			get
 			{
-				string v = Read(AirStatKey.BugType);
+				string v = Read(AirConfigKey.BugTypeKey);
 				if (string.IsNullOrEmpty(v))
 				{
 					v = AirStatValue.Mirror_FromShowBug; // 默认值为从Bug模块
@@ -198,7 +198,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(AirStatKey.BugType, value, false, false, true);
+				Write(AirConfigKey.BugTypeKey, value, false, false, true);
 			}
 		}
 
@@ -206,7 +206,7 @@ namespace GarroVik
 		{
 			get
 			{
-				string v = Read(AirStatKey.Mirror_BugID);
+				string v = Read(AirConfigKey.BugIDKey);
 				if (string.IsNullOrEmpty(v))
 				{
 					v = AirStatValue.Value_None; // 默认值无
@@ -215,7 +215,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(AirStatKey.Mirror_BugID, value, false, false, true);
+				Write(AirConfigKey.BugIDKey, value, false, false, true);
 			}
 		}
 
@@ -252,11 +252,11 @@ namespace GarroVik
 		{
 			get
 			{
-				return Read(AirStatKey.IconUpdateDate);
+				return Read(AirConfigKey.IconUpdateDateKey);
 			}
 			set
 			{
-				Write(AirStatKey.IconUpdateDate, value);
+				Write(AirConfigKey.IconUpdateDateKey, value);
 			}
 		}
 
@@ -279,7 +279,7 @@ namespace GarroVik
 			get
 			{
 				long tmpBlockSize;
-				if (!long.TryParse(Read(AirStatKey.AWSBlockSize), out tmpBlockSize))
+				if (!long.TryParse(Read(AirConfigKey.AWSBlockSizeKey), out tmpBlockSize))
 				{
 					tmpBlockSize = 5242880;
 				}
@@ -287,7 +287,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(AirStatKey.AWSBlockSize, value.ToString());
+				Write(AirConfigKey.AWSBlockSizeKey, value.ToString());
 			}
 		}
 
@@ -299,7 +299,7 @@ namespace GarroVik
 			get
 			{
 				long tmpBlockSize;
-				if (!long.TryParse(Read(AirStatKey.QiniuBlockSize), out tmpBlockSize))
+				if (!long.TryParse(Read(AirConfigKey.QiniuBlockSizeKey), out tmpBlockSize))
 				{
 					tmpBlockSize = 4194304;
 				}
@@ -307,7 +307,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(AirStatKey.QiniuBlockSize, value.ToString());
+				Write(AirConfigKey.QiniuBlockSizeKey, value.ToString());
 			}
 		}
 
@@ -319,7 +319,7 @@ namespace GarroVik
 			get
 			{
 				int tmpBufferSize;
-				if (!int.TryParse(Read(AirStatKey.TransferBufferSize), out tmpBufferSize))
+				if (!int.TryParse(Read(AirConfigKey.TransferBufferSizeKey), out tmpBufferSize))
 				{
 					tmpBufferSize = 2048;
 				}
@@ -327,7 +327,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(AirStatKey.TransferBufferSize, value.ToString());
+				Write(AirConfigKey.TransferBufferSizeKey, value.ToString());
 			}
 		}
 
@@ -395,7 +395,7 @@ namespace GarroVik
 			get
 			{
 				long ltime = 0;
-				string time = Read(AirStatKey.RunTime);
+				string time = Read(AirConfigKey.LaunchTimeKey);
 				if (!string.IsNullOrEmpty(time))
 				{
 					long.TryParse(time, out ltime);
@@ -404,7 +404,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(AirStatKey.RunTime, value.ToString());
+				Write(AirConfigKey.LaunchTimeKey, value.ToString());
 			}
 		}
 
@@ -425,7 +425,7 @@ namespace GarroVik
 			get
 			{
 				long ltime = 0;
-				string time = Read(AirStatKey.TerminateTime);
+				string time = Read(AirConfigKey.TerminateTimeKey);
 				if (!string.IsNullOrEmpty(time))
 				{
 					long.TryParse(time, out ltime);
@@ -434,7 +434,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(AirStatKey.TerminateTime, value.ToString());
+				Write(AirConfigKey.TerminateTimeKey, value.ToString());
 			}
 		}
 
@@ -447,7 +447,7 @@ namespace GarroVik
 			get
 			{
 				long ltime = 0;
-				string time = Read(AirStatKey.OtherDayTime);
+				string time = Read(AirConfigKey.OtherDayTimeKey);
 				if (!string.IsNullOrEmpty(time))
 				{
 					long.TryParse(time, out ltime);
@@ -456,7 +456,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(AirStatKey.OtherDayTime, value.ToString());
+				Write(AirConfigKey.OtherDayTimeKey, value.ToString());
 			}
 		}
 
@@ -507,7 +507,7 @@ namespace GarroVik
 			get
 			{
 				int r = 0;
-				string str = Read(AirStatKey.SendTextType);
+				string str = Read(AirConfigKey.SendTextTypeKey);
 				if (!string.IsNullOrEmpty(str))
 				{
 					int.TryParse(str, out r);
@@ -516,7 +516,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(AirStatKey.SendTextType, value.ToString(), false, true, true);
+				Write(AirConfigKey.SendTextTypeKey, value.ToString(), false, true, true);
 			}
 		}
 
@@ -688,9 +688,9 @@ namespace GarroVik
 					{
 						return true;
 					}
-					if (Exists(SharedKeyConstant.UseStream))
+					if (Exists(AirConfigKey.UseStreamKey))
 					{
-						return Read(SharedKeyConstant.UseStream) == "1";
+						return Read(AirConfigKey.UseStreamKey) == "1";
 					}
 					else
 					{
@@ -704,7 +704,7 @@ namespace GarroVik
 			set
 			{
 				_useStream = value;
-				Write(SharedKeyConstant.UseStream, value ? "1" : "0", false);
+				Write(AirConfigKey.UseStreamKey, value ? "1" : "0", false);
 			}
 		}
 
@@ -956,6 +956,7 @@ namespace GarroVik
 				return _shared;
 			}
 		}
+		public static AirConfig Share { get { return Shares; } }
 
 		public AirConfig()
 		{
@@ -1691,7 +1692,7 @@ namespace GarroVik
 			{
 				if (_airMirrorCloseType == AirMirrorCloseType.Unknow)
 				{
-					_airMirrorCloseType = (AirMirrorCloseType)Read(SharedKeyConstant.AirMirrorCloseType).ToInt32();
+					_airMirrorCloseType = (AirMirrorCloseType)Read(AirConfigKey.AirMirrorCloseTypeKey).ToInt32();
 					if (_airMirrorCloseType == AirMirrorCloseType.Unknow2)
 					{
 						_airMirrorCloseType = AirMirrorCloseType.Close;
@@ -1706,7 +1707,7 @@ namespace GarroVik
 				if (_airMirrorCloseType != value)
 				{
 					_airMirrorCloseType = value;
-					Write(SharedKeyConstant.AirMirrorCloseType, ((int)value).ToString());
+					Write(AirConfigKey.AirMirrorCloseTypeKey, ((int)value).ToString());
 				}
 			}
 		}
@@ -1752,11 +1753,11 @@ namespace GarroVik
 		{
 			get
 			{
-				return Read(ConfigKeyConstant.notShowPushFailure).Compare("1");
+				return Read(AirConfigKey.NotShowPushFailureKey).Compare("1");
 			}
 			set
 			{
-				Write(ConfigKeyConstant.notShowPushFailure, value ? "1" : "0");
+				Write(AirConfigKey.NotShowPushFailureKey, value ? "1" : "0");
 			}
 		}
 		//是否开启备注功能
@@ -1764,11 +1765,11 @@ namespace GarroVik
 		{
 			get
 			{
-				return Read(ConfigKeyConstant.HasRename).Compare("1");
+				return Read(AirConfigKey.HasRenameKey).Compare("1");
 			}
 			set
 			{
-				Write(ConfigKeyConstant.HasRename, value ? "1" : "0");
+				Write(AirConfigKey.HasRenameKey, value ? "1" : "0");
 			}
 		}
 
@@ -1801,11 +1802,11 @@ namespace GarroVik
 		{
 			get
 			{
-				return this.Read(ConfigKeyConstant.lastTimeOS);
+				return this.Read(AirConfigKey.LastTimeOSKey);
 			}
 			set
 			{
-				this.Write(ConfigKeyConstant.lastTimeOS, value);
+				this.Write(AirConfigKey.LastTimeOSKey, value);
 			}
 		}
 
@@ -1831,12 +1832,12 @@ namespace GarroVik
 			get
 			{
 				long t;
-				long.TryParse(Read(ConfigKeyConstant.TempRunSeconds), out t);
+				long.TryParse(Read(AirConfigKey.TmpRunSecondsKey), out t);
 				return t;
 			}
 			set
 			{
-				Write(ConfigKeyConstant.TempRunSeconds, value.ToString());
+				Write(AirConfigKey.TmpRunSecondsKey, value.ToString());
 			}
 		}
 
@@ -1847,11 +1848,11 @@ namespace GarroVik
 		{
 			get
 			{
-				return Read(ConfigKeyConstant.ExtendCreationTime);
+				return Read(AirConfigKey.ExtendCreationTimeKey);
 			}
 			set
 			{
-				Write(ConfigKeyConstant.ExtendCreationTime, value);
+				Write(AirConfigKey.ExtendCreationTimeKey, value);
 			}
 		}
 
@@ -1865,12 +1866,12 @@ namespace GarroVik
 			get
 			{
 				int iv;
-				int.TryParse(Read(ConfigKeyConstant.IgnoreVersion), out iv);
+				int.TryParse(Read(AirConfigKey.IgnoreVersionKey), out iv);
 				return iv;
 			}
 			set
 			{
-				Write(ConfigKeyConstant.IgnoreVersion, value.ToString());
+				Write(AirConfigKey.IgnoreVersionKey, value.ToString());
 			}
 		}
 		/// <summary>
@@ -1880,11 +1881,11 @@ namespace GarroVik
 		{
 			get
 			{
-				return Read(ConfigKeyConstant.EmailGuideNotTip).Compare("1");
+				return Read(AirConfigKey.IsEmailGuideNotTipKey).Compare("1");
 			}
 			set
 			{
-				Write(ConfigKeyConstant.EmailGuideNotTip, value ? "1" : "0");
+				Write(AirConfigKey.IsEmailGuideNotTipKey, value ? "1" : "0");
 			}
 		}
 
@@ -1898,7 +1899,7 @@ namespace GarroVik
 			get
 			{
 				long tmpBlockSize;
-				if (!long.TryParse(Read(ConfigKeyConstant.StartBlockSize), out tmpBlockSize))
+				if (!long.TryParse(Read(AirConfigKey.StartBlockSizeKey), out tmpBlockSize))
 				{
 					tmpBlockSize = 314572800; // 300M
 				}
@@ -1906,7 +1907,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(ConfigKeyConstant.StartBlockSize, value.ToString());
+				Write(AirConfigKey.StartBlockSizeKey, value.ToString());
 			}
 		}
 
@@ -1918,11 +1919,11 @@ namespace GarroVik
 		{
 			get
 			{
-				if (_xGDUID == 0 && !long.TryParse(Read(ConfigKeyConstant.GACID), out _xGDUID))
+				if (_xGDUID == 0 && !long.TryParse(Read(AirConfigKey.GACIDKey), out _xGDUID))
 				{
 					// 纯数字
 					_xGDUID = DateTimeHelper.CurrentUnixMilliseconds;
-					Write(ConfigKeyConstant.GACID, _xGDUID.ToString());
+					Write(AirConfigKey.GACIDKey, _xGDUID.ToString());
 				}
 				return _xGDUID;
 			}
@@ -2428,7 +2429,7 @@ namespace GarroVik
         void InitUserInfo()
         {
             string userInfo = "";
-            userInfo = Read(SharedKeyConstant.USERINFO, true);
+            userInfo = Read(AirConfigKey.AirConfig, true);
 
             if (!userInfo.IsNotEmpty()) return;
 
@@ -2452,7 +2453,7 @@ namespace GarroVik
             o.Add(JYCommon.PublicKey, PublicKey);
             o.Add(JYCommon.PrivateKey, PrivateKey);
 
-            Write(SharedKeyConstant.USERINFO, o.ToString(Newtonsoft.Json.Formatting.None), true, false, false);
+            Write(AirConfigKey.AirConfig, o.ToString(Newtonsoft.Json.Formatting.None), true, false, false);
         }
 
 		private Dictionary<string, string> apkUrlKeys = new Dictionary<string, string>();
@@ -2500,7 +2501,7 @@ namespace GarroVik
                 LanguageEnum language = LanguageEnum.EN;
                 if (_language == -1)
                 {
-                    string tempLang = Read(AirStatKey.Language);
+                    string tempLang = Read(AirConfigKey.LanguageKey);
                     int lanInt;
                     if (int.TryParse(tempLang, out lanInt))
                     {
@@ -2558,7 +2559,7 @@ namespace GarroVik
                 {
                     _language = (int)value;
 
-                    Write(AirStatKey.Language, value.ToString(), false, true, true);
+                    Write(AirConfigKey.LanguageKey, value.ToString(), false, true, true);
                 }
             }
         }
@@ -2609,7 +2610,7 @@ namespace GarroVik
 		{
 			get
 			{
-				string lastUpdateVersion = this.Read(AirStatKey.LastUpdateVersion);
+				string lastUpdateVersion = this.Read(AirConfigKey.LastUpdateVersionKey);
 				if (String.IsNullOrEmpty(lastUpdateVersion))
 				{
 					_lastUpdateVersion = "";
@@ -2627,7 +2628,7 @@ namespace GarroVik
 				if (!_lastUpdateVersion.Compare(value))
 				{
 					_lastUpdateVersion = value;
-					this.Write(AirStatKey.LastUpdateVersion, value);
+					this.Write(AirConfigKey.LastUpdateVersionKey, value);
 				}
 			}
 		}
@@ -2642,7 +2643,7 @@ namespace GarroVik
 		{
 			get
 			{
-				string v = Read(AirStatKey.Version);
+				string v = Read(AirConfigKey.VersionKey);
 				if (string.IsNullOrEmpty(v))
 				{
 					_version = "0";
@@ -2658,7 +2659,7 @@ namespace GarroVik
 				if (!_version.Compare(value))
 				{
 					_version = value;
-					Write(AirStatKey.Version, value);
+					Write(AirConfigKey.VersionKey, value);
 				}
 			}
 		}
@@ -2668,7 +2669,7 @@ namespace GarroVik
 		{
 			get
 			{
-				string v = Read(AirStatKey.AllowPromptVersion);
+				string v = Read(AirConfigKey.VersionPromptKey);
 				if (string.IsNullOrEmpty(v))
 				{
 					_allowPromptVersion = "2.2.0";
@@ -2685,7 +2686,7 @@ namespace GarroVik
 				if (!_allowPromptVersion.Compare(value))
 				{
 					_allowPromptVersion = value;
-					Write(AirStatKey.AllowPromptVersion, value);
+					Write(AirConfigKey.VersionPromptKey, value);
 				}
 			}
 		}
@@ -2786,14 +2787,14 @@ namespace GarroVik
 
 		public String GetStoreConfig(String strUserID)
 		{           
-			String StrReturn = this.Read(ConfigKeyConstant.StoreConfig,
+			String StrReturn = this.Read(AirConfigKey.StoreKey,
                 strUserID + "_" + AirConfig.Shares.CurrentUILanguage);
 			return StrReturn;
 		}
 
 		public void SetStoreConfig(String strUserID, String strStoreConfig)
 		{            
-			this.Write(ConfigKeyConstant.StoreConfig, strUserID + "_" + AirConfig.Shares.CurrentUILanguage, strStoreConfig);
+			this.Write(AirConfigKey.StoreKey, strUserID + "_" + AirConfig.Shares.CurrentUILanguage, strStoreConfig);
 		}
 
 		private int _smallestCacheDays = -1;
@@ -2807,10 +2808,10 @@ namespace GarroVik
 			{
 				if (_smallestCacheDays == -1)
 				{
-					if (this.Exists(SharedKeyConstant.SmallestCacheDays))
+					if (this.Exists(AirConfigKey.SmallestCacheDaysKey))
 					{
 						int temp;
-						if (int.TryParse(this.Read(SharedKeyConstant.SmallestCacheDays), out temp))
+						if (int.TryParse(this.Read(AirConfigKey.SmallestCacheDaysKey), out temp))
 						{
 							_smallestCacheDays = temp;
 						}
@@ -2819,7 +2820,7 @@ namespace GarroVik
 					// 不设置时默认30天
 					else
 					{
-						Write(SharedKeyConstant.SmallestCacheDays, "30");
+						Write(AirConfigKey.SmallestCacheDaysKey, "30");
 					}
 
 					// 读到值为0或异常赋值为30
@@ -2846,7 +2847,7 @@ namespace GarroVik
 
 				if (_screenshotPath.IsEmpty())
 				{
-					string folder = this.Read(AirStatKey.ScreenshotPath);
+					string folder = this.Read(AirConfigKey.ScreenshotPathKey);
 					if (folder.IsEmpty())
 					{
 						folder = SeldeVia.Folder.GetChildFolder(SeldeVia.Folder.SystemDocumentFolder, "GarroVik_Screenshots");
@@ -2867,7 +2868,7 @@ namespace GarroVik
 				if (string.Compare(_screenshotPath, value, true) != 0)
 				{
 					_screenshotPath = value;
-					this.Write(AirStatKey.ScreenshotPath, value);
+					this.Write(AirConfigKey.ScreenshotPathKey, value);
 				}
 			}
 		}
@@ -2880,7 +2881,7 @@ namespace GarroVik
 		{
 			get
 			{
-				string timerStr = this.Read(AirStatKey.AutoDialTimer);
+				string timerStr = this.Read(AirConfigKey.AutoDialTimerKey);
 				int timer;
 
 				if (timerStr.IsNotEmpty())
@@ -2895,7 +2896,7 @@ namespace GarroVik
 			}
 			set
 			{
-				this.Write(AirStatKey.AutoDialTimer, value.ToString());
+				this.Write(AirConfigKey.AutoDialTimerKey, value.ToString());
 			}
 		}
 
@@ -2907,7 +2908,7 @@ namespace GarroVik
 		/// <returns>The repair air cloud.</returns>
 		public int GetRepairAirCloud(string acctId)
 		{
-			string timerStr = this.Read(ConfigKeyConstant.RepairAirCloudView, acctId);
+			string timerStr = this.Read(AirConfigKey.RepairAirCloudKey, acctId);
 			int timer;
 
 			if (timerStr.IsNotEmpty())
@@ -2928,7 +2929,7 @@ namespace GarroVik
 		/// <param name="type">Type.</param>
 		public void SetRepairAirCloud(string acctId, int value)
 		{
-			Write(ConfigKeyConstant.RepairAirCloudView, acctId, Convert.ToString(value));
+			Write(AirConfigKey.RepairAirCloudKey, acctId, Convert.ToString(value));
 		}
 
 		private string _airCloudPath = null;
@@ -2944,7 +2945,7 @@ namespace GarroVik
 
 				if (_airCloudPath.IsEmpty())
 				{
-					string folder = this.Read(AirStatKey.AirCloudPath);
+					string folder = this.Read(AirConfigKey.AirCloudPathKey);
 					if (folder.IsEmpty())
 					{
 						folder = SeldeVia.Folder.GetChildFolder(SeldeVia.Folder.SystemDocumentFolder, "AirCloud");
@@ -2961,7 +2962,7 @@ namespace GarroVik
 				if (string.Compare(_airCloudPath, value, true) != 0)
 				{
 					_airCloudPath = value;
-					this.Write(AirStatKey.AirCloudPath, value);
+					this.Write(AirConfigKey.AirCloudPathKey, value);
 				}
 			}
 		}
@@ -2979,7 +2980,7 @@ namespace GarroVik
 
 				if (_receivedFilePath.IsEmpty())
 				{
-					string transferFolder = this.Read(AirStatKey.ReceivedFilePath);
+					string transferFolder = this.Read(AirConfigKey.ReceivedFilePathKey);
 					if (transferFolder.IsEmpty())
 					{
 						transferFolder = SeldeVia.Folder.GetChildFolder(SeldeVia.Folder.DownloadFolder, "GarroVik");
@@ -3000,7 +3001,7 @@ namespace GarroVik
 				if (string.Compare(_receivedFilePath, value, true) != 0)
 				{
 					_receivedFilePath = value;
-					this.Write(AirStatKey.ReceivedFilePath, value);
+					this.Write(AirConfigKey.ReceivedFilePathKey, value);
 				}
 			}
 		}
@@ -3022,7 +3023,7 @@ namespace GarroVik
 				if (_transferFailedAlert != value)
 				{
 					_transferFailedAlert = value;
-					this.Write(AirStatKey.TransferAlert, value.ToString());
+					this.Write(AirConfigKey.TransferFailedAlertKey, value.ToString());
 				}
 			}
 		}
@@ -3039,7 +3040,7 @@ namespace GarroVik
 				if (_userExperience == -1)
 				{
 					int ue;
-					int.TryParse(this.Read(AirStatKey.UserExperience), out ue);
+					int.TryParse(this.Read(AirConfigKey.UseExperienceKey), out ue);
 					_userExperience = ue;
 				}
 				return _userExperience;
@@ -3049,7 +3050,7 @@ namespace GarroVik
 				if (_userExperience != value)
 				{
 					_userExperience = value;
-					this.Write(AirStatKey.UserExperience, value.ToString());
+					this.Write(AirConfigKey.UseExperienceKey, value.ToString());
 				}
 			}
 		}
@@ -3063,7 +3064,7 @@ namespace GarroVik
 				if (_autoCloseNotify == -1)
 				{
 					int ue;
-					int.TryParse(this.Read(AirStatKey.AutoCloseNotify), out ue);
+					int.TryParse(this.Read(AirConfigKey.AutoCloseNotifyKey), out ue);
 					_autoCloseNotify = ue;
 				}
 				return _autoCloseNotify;
@@ -3073,7 +3074,7 @@ namespace GarroVik
 				if (_autoCloseNotify != value)
 				{
 					_autoCloseNotify = value;
-					this.Write(AirStatKey.AutoCloseNotify, value.ToString());
+					this.Write(AirConfigKey.AutoCloseNotifyKey, value.ToString());
 				}
 			}
 		}
@@ -3091,7 +3092,7 @@ namespace GarroVik
 				if (_useAirMirror == -1)
 				{
 					int ue;
-					int.TryParse(this.Read(AirStatKey.UseAirMirror), out ue);
+					int.TryParse(this.Read(AirConfigKey.UseAirMirrorKey), out ue);
 					_useAirMirror = ue;
 				}
 				return _useAirMirror;
@@ -3101,7 +3102,7 @@ namespace GarroVik
 				if (_useAirMirror != value)
 				{
 					_useAirMirror = value;
-					this.Write(AirStatKey.UseAirMirror, value.ToString());
+					this.Write(AirConfigKey.UseAirMirrorKey, value.ToString());
 				}
 			}
 		}
@@ -3115,7 +3116,7 @@ namespace GarroVik
 			get
 			{
 				int ed;
-				if (!int.TryParse(this.Read(AirStatKey.HideDock), out ed))
+				if (!int.TryParse(this.Read(AirConfigKey.HideDockKey), out ed))
 				{
 					ed = 0;
 				}
@@ -3124,7 +3125,7 @@ namespace GarroVik
 
 			set
 			{
-				this.Write(AirStatKey.HideDock, value ? "1" : "0");
+				this.Write(AirConfigKey.HideDockKey, value ? "1" : "0");
 			}
 		}
 
@@ -3141,7 +3142,7 @@ namespace GarroVik
 				if (_fileShowMode == -1)
 				{
 					int ue = 0;
-					string str = this.Read(AirStatKey.FileShowMode);
+					string str = this.Read(AirConfigKey.FileShowModeKey);
 					if (str.IsEmpty())
 					{
 						ue = 1;
@@ -3162,7 +3163,7 @@ namespace GarroVik
 				if (_fileShowMode != value)
 				{
 					_fileShowMode = value;
-					this.Write(AirStatKey.FileShowMode, value.ToString());
+					this.Write(AirConfigKey.FileShowModeKey, value.ToString());
 				}
 			}
 		}
@@ -3179,7 +3180,7 @@ namespace GarroVik
 				if (_filterContactMode == -1)
 				{
 					int mode;
-					if (int.TryParse(this.Read(AirStatKey.FilterContact), out mode))
+					if (int.TryParse(this.Read(AirConfigKey.FilterContactModeKey), out mode))
 					{
 						_filterContactMode = mode;
 					}
@@ -3195,7 +3196,7 @@ namespace GarroVik
 				if (_filterContactMode != value)
 				{
 					_filterContactMode = value;
-					this.Write(AirStatKey.FilterContact, value.ToString());
+					this.Write(AirConfigKey.FilterContactModeKey, value.ToString());
 				}
 			}
 		}
@@ -3212,7 +3213,7 @@ namespace GarroVik
 				if (_dontShowSMSContent == -1)
 				{
 					int mode = 0;
-					string dontShowSMSContentStr = this.Read(AirStatKey.DontShowSMSContent);
+					string dontShowSMSContentStr = this.Read(AirConfigKey.DontShowSMSContentKey);
 					if (dontShowSMSContentStr.IsEmpty())
 					{
 						mode = 0;
@@ -3234,7 +3235,7 @@ namespace GarroVik
 				if (_dontShowSMSContent != value)
 				{
 					_dontShowSMSContent = value;
-					this.Write(AirStatKey.DontShowSMSContent, value.ToString());
+					this.Write(AirConfigKey.DontShowSMSContentKey, value.ToString());
 				}
 			}
 		}
@@ -3251,7 +3252,7 @@ namespace GarroVik
 				if (_normalImageQuality == -1)
 				{
 					int mode = 3;
-					string str = this.Read(AirStatKey.ImageQuality);
+					string str = this.Read(AirConfigKey.NormalImageQualityKey);
 					if (str.IsEmpty())
 					{
 						mode = 3;
@@ -3289,7 +3290,7 @@ namespace GarroVik
 					}
 
 					_normalImageQuality = (int)value;
-					this.Write(AirStatKey.ImageQuality, _normalImageQuality.ToString());
+					this.Write(AirConfigKey.NormalImageQualityKey, _normalImageQuality.ToString());
 				}
 			}
 		}
@@ -3348,7 +3349,7 @@ namespace GarroVik
 				if (_dynamicImageQuality == -1)
 				{
 					int mode = 3;
-					string str = this.Read(AirStatKey.DynamicImageQuality);
+					string str = this.Read(AirConfigKey.DynamicImageQualityKey);
 					if (str.IsEmpty())
 					{
 						mode = 3;
@@ -3389,7 +3390,7 @@ namespace GarroVik
 							break;
 					}
 
-					this.Write(AirStatKey.DynamicImageQuality, _dynamicImageQuality.ToString());
+					this.Write(AirConfigKey.DynamicImageQualityKey, _dynamicImageQuality.ToString());
 				}
 			}
 		}
@@ -3406,7 +3407,7 @@ namespace GarroVik
 				if (_fullScreenDND == -1)
 				{
 					int mode;
-					string str = this.Read(AirStatKey.FullScreenDND);
+					string str = this.Read(AirConfigKey.FullScreenDNDKey);
 					if (str.IsEmpty())
 					{
 						mode = 1;
@@ -3425,7 +3426,7 @@ namespace GarroVik
 				if (_fullScreenDND != value)
 				{
 					_fullScreenDND = value;
-					this.Write(AirStatKey.FullScreenDND, value.ToString());
+					this.Write(AirConfigKey.FullScreenDNDKey, value.ToString());
 				}
 			}
 		}
@@ -3450,7 +3451,7 @@ namespace GarroVik
 			{
 				if (_autoLogin.IsEmpty())
 				{
-					_autoLogin = Read(SharedKeyConstant.AutoLogin);
+					_autoLogin = Read(AirConfigKey.AutoLoginKey);
 				}
 				if (string.Compare(_autoLogin, "1") == 0)
 				{
@@ -3469,7 +3470,7 @@ namespace GarroVik
 				{
 					_autoLogin = autologinStr;
 
-					this.Write(SharedKeyConstant.AutoLogin, autologinStr);
+					this.Write(AirConfigKey.AutoLoginKey, autologinStr);
 				}
 			}
 		}
@@ -3502,7 +3503,7 @@ namespace GarroVik
 			{
 				int state = -1;
 
-				string str = this.Read(SharedKeyConstant.LaunchAtLogin);
+				string str = this.Read(AirConfigKey.LaunchAtLoginKey);
 				if (!str.IsEmpty())
 				{
 					int.TryParse(str, out state);
@@ -3512,7 +3513,7 @@ namespace GarroVik
 			}
 			set
 			{
-				this.Write(SharedKeyConstant.LaunchAtLogin, value.ToString());
+				this.Write(AirConfigKey.LaunchAtLoginKey, value.ToString());
 			}
 		}
 
@@ -3523,7 +3524,7 @@ namespace GarroVik
 		{
 			get
 			{
-				string str = this.Read(SharedKeyConstant.ShowDialTip);
+				string str = this.Read(AirConfigKey.ShowDialTipKey);
 				if (str.IsEmpty() || string.Compare(str, "1") == 0)
 				{
 					return true;
@@ -3532,7 +3533,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(SharedKeyConstant.ShowDialTip, value ? "1" : "0", false, false, true);
+				Write(AirConfigKey.ShowDialTipKey, value ? "1" : "0", false, false, true);
 			}
 		}
 
@@ -3543,7 +3544,7 @@ namespace GarroVik
 		{
 			get
 			{
-				string s = this.Read(SharedKeyConstant.FirstStartup);
+				string s = this.Read(AirConfigKey.FirstStartupKey);
 				if (s.IsEmpty() || string.Compare(s, "1") == 0)
 				{
 					return true;
@@ -3552,7 +3553,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(SharedKeyConstant.FirstStartup, value ? "1" : "0");
+				Write(AirConfigKey.FirstStartupKey, value ? "1" : "0");
 			}
 		}
 
@@ -3563,12 +3564,12 @@ namespace GarroVik
 		{
 			get
 			{
-				string s = this.Read(SharedKeyConstant.FirstStartCamera);
+				string s = this.Read(AirConfigKey.IsFirstStartCameraKey);
 				if (s.IsEmpty() || string.Compare(s, "1") == 0)
 				{
 					if (s.IsEmpty())
 					{
-						this.Write(SharedKeyConstant.FirstStartCamera, "0");
+						this.Write(AirConfigKey.IsFirstStartCameraKey, "0");
 					}
 					return true;
 				}
@@ -3577,7 +3578,7 @@ namespace GarroVik
 			}
 			set
 			{
-				Write(SharedKeyConstant.FirstStartCamera, value ? "1" : "0");
+				Write(AirConfigKey.IsFirstStartCameraKey, value ? "1" : "0");
 			}
 		}
 
@@ -3612,7 +3613,7 @@ namespace GarroVik
 			{
 				long r = 0;
 
-				string str = this.Read(AirStatKey.CloudIndex);
+				string str = this.Read(AirConfigKey.CloudIndexKey);
 				if (!string.IsNullOrEmpty(str))
 				{
 					long.TryParse(str, out r);
@@ -3621,14 +3622,14 @@ namespace GarroVik
 			}
 			set
 			{
-				this.Write(AirStatKey.CloudIndex, value.ToString());
+				this.Write(AirConfigKey.CloudIndexKey, value.ToString());
 			}
 		}
 
 		public long GetCloudIndex(string userId)
 		{
 			long r = 0;
-			string str = Read(ConfigKeyConstant.UserCloudIndex, userId);
+			string str = Read(AirConfigKey.NewCloudIndexKey, userId);
 			if (str.IsNotEmpty())
 			{
 				long.TryParse(str, out r);
@@ -3641,7 +3642,7 @@ namespace GarroVik
 		}
 		public void SetCloudIndex(string userId, long cloudIndex)
 		{
-			Write(ConfigKeyConstant.UserCloudIndex, userId, cloudIndex.ToString());
+			Write(AirConfigKey.NewCloudIndexKey, userId, cloudIndex.ToString());
 		}
 
 		/// <summary>
@@ -3654,7 +3655,7 @@ namespace GarroVik
 			{
 				long r = 0;
 
-				string str = this.Read(AirStatKey.LatestPushMid);
+				string str = this.Read(AirConfigKey.LatestPushMidKey);
 				if (!string.IsNullOrEmpty(str))
 				{
 					long.TryParse(str, out r);
@@ -3663,7 +3664,7 @@ namespace GarroVik
 			}
 			set
 			{
-				this.Write(AirStatKey.LatestPushMid, value.ToString());
+				this.Write(AirConfigKey.LatestPushMidKey, value.ToString());
 			}
 		}
 
@@ -3697,7 +3698,7 @@ namespace GarroVik
 			if (_latestContactTimestamp == -1)
 			{
 				long r = 0;
-				string str = Shares.Read(SharedKeyConstant.LatestContactTime, deviceId);
+				string str = Shares.Read(AirConfigKey.LatestContactKey, deviceId);
 				if (!str.IsEmpty())
 				{
 					long.TryParse(str, out r);
@@ -3710,7 +3711,7 @@ namespace GarroVik
 		public void SetLatestContactTime(string deviceId, string value)
 		{
 			long.TryParse(value, out _latestContactTimestamp);
-			Shares.Write(SharedKeyConstant.LatestContactTime, deviceId, value);
+			Shares.Write(AirConfigKey.LatestContactKey, deviceId, value);
 		}
 		#endregion
 
@@ -3720,7 +3721,7 @@ namespace GarroVik
 		/// </summary>
 		public string GetMyFavorites(string accountId)
 		{
-			return Read(ConfigKeyConstant.MyFavorites, accountId);
+			return Read(AirConfigKey.MyFavoritesKey, accountId);
 		}
 
 		/// <summary>
@@ -3728,7 +3729,7 @@ namespace GarroVik
 		/// </summary>
 		public void SetMyFavorites(string accountId, string value)
 		{
-			Write(ConfigKeyConstant.MyFavorites, accountId, value);
+			Write(AirConfigKey.MyFavoritesKey, accountId, value);
 		}
 		#endregion
 
@@ -3741,7 +3742,7 @@ namespace GarroVik
 		public long GetButtonClick(string buttonKey)
 		{
 			long r = 0;
-			string str = Shares.Read(ConfigKeyConstant.ButtonClick, buttonKey);
+			string str = Shares.Read(AirConfigKey.MCButtonClickKey, buttonKey);
 			if (!str.IsEmpty())
 			{
 				long.TryParse(str, out r);
@@ -3751,7 +3752,7 @@ namespace GarroVik
 
 		public void SetButtonClick(string buttonKey, string value)
 		{
-			Shares.Write(ConfigKeyConstant.ButtonClick, buttonKey, value);
+			Shares.Write(AirConfigKey.MCButtonClickKey, buttonKey, value);
 		}
 		#endregion
 		#region AirCloudViewController
@@ -3763,7 +3764,7 @@ namespace GarroVik
 		public int GetAirCloudPhoneSettingGuid(string deviceId)
 		{
 			int r = 0;
-			string str = Shares.Read(ConfigKeyConstant.AirCloudPhoneSettingGuid, deviceId);
+			string str = Shares.Read(AirConfigKey.AirCloudPhoneSettingGuidKey, deviceId);
 			if (!str.IsEmpty())
 			{
 				int.TryParse(str, out r);
@@ -3773,7 +3774,7 @@ namespace GarroVik
 
 		public void SetAirCloudPhoneSettingGuid(string deviceId, string value)
 		{
-			Shares.Write(ConfigKeyConstant.AirCloudPhoneSettingGuid, deviceId, value);
+			Shares.Write(AirConfigKey.AirCloudPhoneSettingGuidKey, deviceId, value);
 		}
 		#endregion
 
@@ -3787,7 +3788,7 @@ namespace GarroVik
 		public int GetFileManager4x4Guid(string deviceId)
 		{
 			int r = 0;
-			string str = Shares.Read(ConfigKeyConstant.fileManager4x4Guid, deviceId);
+			string str = Shares.Read(AirConfigKey.FileManager4x4GuidKey, deviceId);
 			if (!str.IsEmpty())
 			{
 				int.TryParse(str, out r);
@@ -3796,7 +3797,7 @@ namespace GarroVik
 		}
 		public void SetFileManager4x4Guid(string deviceId, string value)
 		{
-			Shares.Write(ConfigKeyConstant.fileManager4x4Guid, deviceId, value);
+			Shares.Write(AirConfigKey.FileManager4x4GuidKey, deviceId, value);
 		}
 		#endregion
 		#region 4.2长连接页码
@@ -3807,7 +3808,7 @@ namespace GarroVik
 		public int GetContactPageCount()
 		{
 			int r = 100;
-			string str = Shares.Read(ConfigKeyConstant.ContactPageCount);
+			string str = Shares.Read(AirConfigKey.ContactPageCountKey);
 			if (!str.IsEmpty())
 			{
 				if (!int.TryParse(str, out r))
@@ -3833,7 +3834,7 @@ namespace GarroVik
 		/// <param name="value">Value.</param>
 		public void SetContactPageCount(string value)
 		{
-			Shares.Write(ConfigKeyConstant.ContactPageCount, value);
+			Shares.Write(AirConfigKey.ContactPageCountKey, value);
 		}
 		#endregion
 
@@ -4112,14 +4113,14 @@ namespace GarroVik
 			{
 				
 				if (_deleteLogFilePrefixName.IsEmpty()){
-					string clearlogFilter = this.Read(AirStatKey.DeleteLogFilePrefixName);
+					string clearlogFilter = this.Read(AirConfigKey.DeleteLogFileNameKey);
 					_deleteLogFilePrefixName = clearlogFilter;
 				}
 				return _deleteLogFilePrefixName; 
 			
 			}
 			set { _deleteLogFilePrefixName = value;
-				this.Write(AirStatKey.DeleteLogFilePrefixName, value); }
+				this.Write(AirConfigKey.DeleteLogFileNameKey, value); }
 		}
 
 		private int _logStorageDays = 7;
@@ -4132,7 +4133,7 @@ namespace GarroVik
 		{
 			get {
 				int days = 0;
-				if (int.TryParse(this.Read(AirStatKey.LogStorageDays), out days))
+				if (int.TryParse(this.Read(AirConfigKey.LogStorageDaysKey), out days))
 				{
 					_logStorageDays = days;
 				}
@@ -4140,7 +4141,7 @@ namespace GarroVik
 			}
 			set { 
 				_logStorageDays = value;
-				this.Write(AirStatKey.LogStorageDays, value.ToString());
+				this.Write(AirConfigKey.LogStorageDaysKey, value.ToString());
 			}
 		}
 		#endregion

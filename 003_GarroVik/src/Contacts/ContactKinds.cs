@@ -1,0 +1,113 @@
+// The kinds of the phone's contact fields, under the names that ContactTypeConverter uses.
+// The numbers are the ones the phone sends for each kind.
+
+namespace eHpGC2ZSPskW8ade6mN
+{
+	// Phone number kind
+	internal enum OF5SBAZ7ww1gulWRspg
+	{
+		CUSTOM = 0,
+		HOME = 1,
+		MOBILE = 2,
+		WORK = 3,
+		FAX_WORK = 4,
+		FAX_HOME = 5,
+		PAGER = 6,
+		OTHER = 7,
+		CALLBACK = 8,
+		CAR = 9,
+		COMPANY_MAIN = 10,
+		ISDN = 11,
+		MAIN = 12,
+		OTHER_FAX = 13,
+		RADIO = 14,
+		TELEX = 15,
+		TTY_TDD = 16,
+		WORK_MOBILE = 17,
+		WORK_PAGER = 18,
+		ASSISTANT = 19,
+		MMS = 20
+	}
+}
+
+namespace PTkO7kZlSBftOjFuMlD
+{
+	// Email kind
+	internal enum cQ1UI3ZdX6IfNkegNqc
+	{
+		CUSTOM = 0,
+		HOME = 1,
+		WORK = 2,
+		OTHER = 3,
+		MOBILE = 4
+	}
+}
+
+namespace IY4FCTZM0yAO2kK1mXx
+{
+	// Event kind
+	internal enum aM6QPwZfKhwCOGqnWly
+	{
+		CUSTOM = 0,
+		ANNIVERSARY = 1,
+		OTHER = 2,
+		BIRTHDAY = 3
+	}
+}
+
+namespace jJYM32ZztwN8tlMgxY5
+{
+	// Instant messaging protocol
+	internal enum GHjFbtZN76Jx2kcgaFf
+	{
+		CUSTOM = -1,
+		AIM = 0,
+		MSN = 1,
+		YAHOO = 2,
+		SKYPE = 3,
+		QQ = 4,
+		GOOGLE_TALK = 5,
+		ICQ = 6,
+		JABBER = 7,
+		NETMEETING = 8
+	}
+}
+
+namespace M75QCAcIsNAqbPPuwtd
+{
+	// Relation kind
+	internal enum dch9aJcOp1Jj9FcqjtH
+	{
+		CUSTOM = 0,
+		ASSISTANT = 1,
+		BROTHER = 2,
+		CHILD = 3,
+		DOMESTIC_PARTNER = 4,
+		FATHER = 5,
+		FRIEND = 6,
+		MANAGER = 7,
+		MOTHER = 8,
+		PARENT = 9,
+		PARTNER = 10,
+		REFERRED_BY = 11,
+		RELATIVE = 12,
+		SISTER = 13,
+		SPOUSE = 14
+	}
+}
+
+namespace ax7Vdtcyma8N8kdFuCx
+{
+	// Website kind
+	internal enum U0fZVEc2N2XxKePbhPL
+	{
+		CUSTOM = 0,
+		HOMEPAGE = 1,
+		BLOG = 2,
+		PROFILE = 3,
+		HOME = 4,
+		WORK = 5,
+		FTP = 6,
+		OTHER = 7
+	}
+}
