@@ -10,6 +10,9 @@ namespace GarroVik
         EndCall,
         MissCall,
         MuteResult,
-        EndcallResult
+        EndcallResult,
+        Calling,
+        Connected,
+        Hangup
     }
 }

@@ -10,6 +10,7 @@ namespace GarroVik
         Mail,
         SoftUpdate = 5,
         AirIME = 8,
-        WebRTC
+        WebRTC,
+        AirMirrorStreaming
     }
 }

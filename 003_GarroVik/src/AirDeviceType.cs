@@ -21,6 +21,7 @@ namespace GarroVik
 		iOS_Attended_RemoteSupport,
 		Win_Attended_RemoteSupport,
 		Unattended_RemoteSupport = 95,
-		Win_Unattended_RemoteSupport = 97
+		Win_Unattended_RemoteSupport = 97,
+		madroid = Mac
 	}
 }

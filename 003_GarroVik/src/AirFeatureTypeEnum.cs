@@ -7,6 +7,7 @@ namespace GarroVik
         /// </summary>
         AirMirror = 24,
         Camera = 25,
-        VirtualDisplay = 26
+        VirtualDisplay = 26,
+        RealVirtualDisplay
     }
 }

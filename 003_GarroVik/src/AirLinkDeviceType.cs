@@ -16,6 +16,8 @@ namespace GarroVik
         /// are equal; StartManager is 9.
         /// </summary>
         StartConnect = 8,
-        StartManager
+        StartManager,
+        CreateTcpSocketFailed,
+        RefreshStatus
     }
 }

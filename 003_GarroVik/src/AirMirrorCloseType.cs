@@ -7,6 +7,8 @@ namespace GarroVik
         /// </summary>
         Unknow = -1,
         AskEveryTime,
-        Close
+        Close,
+        None = AskEveryTime,
+        Unknow2 = 2
     }
 }

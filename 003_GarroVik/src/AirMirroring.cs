@@ -60,7 +60,9 @@ namespace GarroVik
 		LinkDeviceFail = 49,
 		InitTimeoutButUnlinked = 50,
 		Addon_Uninstall = 51,
-		Addon_UnPermission = 52
+		Addon_UnPermission = 52,
+		ScreenshotDiffX,
+		ScreenshotDiffY
 	}
 	/// <summary>
 	/// The negative run counts up from -6 to GetUrlFailed at -2 and meets the explicit Unknow = -1.

@@ -207,5 +207,13 @@ namespace GarroVik
         /// unchanged.
         /// </summary>
         Bind_Phone,
+        DeviceOn,
+        DeviceOff,
+        Camera_Stop,
+        Camera_pause,
+        Invalid,
+        LoadContactNeedFresh,
+        Message,
+        RefreshDevices
     }
 }

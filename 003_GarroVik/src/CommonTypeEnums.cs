@@ -576,6 +576,7 @@ namespace GarroVik
         Connecting = 1,
         ReConnecting = 2,
         Connected = 3,
+        None = NotConnected
     }
 
     public enum AirNotifyType
@@ -651,5 +652,7 @@ namespace GarroVik
         AirMirrorUpgrade = 512,
         DialCallUpgrade = 513,
         DialInputUpgrade = 514,
+        RemoteControl,
+        RemoteFlow
     }
 }

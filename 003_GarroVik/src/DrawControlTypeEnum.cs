@@ -9,6 +9,7 @@ namespace GarroVik
 		Text = 1,
 		Button = 2,
 		ProgressIndicator = 3,
-		Gif = 4
+		Gif = 4,
+		Progress = ProgressIndicator
 	}
 }

@@ -10,6 +10,7 @@ namespace GarroVik
 		Left = 0x2,
 		Right = 0x4,
 		Bottom = 0x8,
-		All = 0xF
+		All = 0xF,
+		AllLine = All
 	}
 }

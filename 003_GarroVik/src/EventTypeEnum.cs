@@ -16,6 +16,7 @@ namespace GarroVik
 		MouseDown,
 		None,
 		EndEditing,
-		KeyUp
+		KeyUp,
+		TextStorageActivated
 	}
 }

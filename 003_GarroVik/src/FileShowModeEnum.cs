@@ -16,6 +16,10 @@ namespace GarroVik
 		/// <summary>
 		/// icon 视图
 		/// </summary>
-		IconView
+		IconView,
+		Gallery = ListView,
+		OutLineView = ListView,
+		TableView = ListView,
+		FileList = ListView
 	}
 }

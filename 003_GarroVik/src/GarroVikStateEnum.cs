@@ -9,6 +9,8 @@ namespace GarroVik
         Connected,
         Knockout,
         Terminate,
-        Login
+        Login,
+        ClientNetWorkError,
+        TimeOut
     }
 }

@@ -7,6 +7,7 @@ namespace GarroVik
 		/// </summary>
 		NotInstall = 0,//需要安装
 		NeedUpgrade = -1,//需要升级
-		Normal = 1//正常
+		Normal = 1, //正常
+		NotInstalled = NotInstall
 	}
 }

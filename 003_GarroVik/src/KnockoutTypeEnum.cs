@@ -10,6 +10,7 @@ namespace GarroVik
 		UnBind = 2,
 		RefreshTokenFail = 3,
 		ViolationsAccount = 4,
-		DeleteAccount = 5
+		DeleteAccount = 5,
+		KickOut = Normal
 	}
 }

@@ -10,6 +10,8 @@ namespace GarroVik
 		Normal = 0,
 		Left = 1,
 		Bottom = 2,
-		Right = 3
+		Right = 3,
+		ROTATION_0 = Normal,
+		Unknown = -1
 	}
 }

@@ -14,5 +14,7 @@ namespace GarroVik
 		Verifying,	//正在验证
 		Cancelled,	//取消
 		Allows,		//接收方允许传输(只判断可以接收，不作逻辑处理)
+		Rejected = -3,
+		Rejects = Rejected
 	}
 }

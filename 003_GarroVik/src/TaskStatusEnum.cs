@@ -19,5 +19,8 @@ namespace GarroVik
 		NotPermissions, //主叫没有RemoteAccess权限
 		NotRemoteAccess, //被叫无许可开关
 		Playing,//播放音频中
+		None = Wait,
+		Queue = Wait,
+		WatingDownload = Wait
 	}
 }

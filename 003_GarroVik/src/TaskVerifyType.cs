@@ -9,6 +9,9 @@ namespace GarroVik
 		Refuse,//被叫拒绝
 		NoNeedVerify,//不需要验证
 		Cancelled, //被叫取消
-		NearbyRetry //免配置时，对方接受任务后，超过30s未连接时，需要重试消息
+		NearbyRetry, //免配置时，对方接受任务后，超过30s未连接时，需要重试消息
+		Request = RequestVerify,
+		Rejected = Refuse,
+		Rejects = Refuse
 	}
 }

@@ -76,5 +76,7 @@ namespace GarroVik
         ServiceStateNotCorrect = 19,
 
         NoRemoteAccess = 20,
+        Ok = None,
+        Successful = None
     }
 }

@@ -191,6 +191,14 @@ namespace GarroVik
 
 		//用户的手机绑定
 		AlreadyPhoneVerify,
-		Bind_Phone
+		Bind_Phone,
+		DeviceOn,
+		DeviceOff,
+		Camera_Stop,
+		Camera_pause,
+		Invalid,
+		LoadContactNeedFresh,
+		Message,
+		RefreshDevices
 	}
 }

@@ -21,6 +21,8 @@ namespace GarroVik
 		RemoteVoice = 511,
 		AirMirrorUpgrade = 512,
 		DialCallUpgrade = 513,
-		DialInputUpgrade = 514
+		DialInputUpgrade = 514,
+		RemoteControl,
+		RemoteFlow
 	}
 }

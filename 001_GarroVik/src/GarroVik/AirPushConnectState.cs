@@ -8,6 +8,7 @@ namespace GarroVik
 		NotConnected = 0,
 		Connecting,
 		ReConnecting,
-		Connected
+		Connected,
+		None = NotConnected
 	}
 }

@@ -143,7 +143,8 @@ namespace GarroVik
 		/// <summary>
 		/// The ma c_ remote support.
 		/// </summary>
-		Mac_RemoteSupport
+		Mac_RemoteSupport,
+		madroid = Mac
 
 	}
 
@@ -276,7 +277,10 @@ namespace GarroVik
 		/// <summary>
 		/// The endcall result.
 		/// </summary>
-		EndcallResult
+		EndcallResult,
+		Calling,
+		Connected,
+		Hangup
 
 	}
 
@@ -722,7 +726,8 @@ namespace GarroVik
 
 		AirIME = 8,
         
-        WebRTC = 9
+        WebRTC = 9,
+        AirMirrorStreaming
 	}
 
 
@@ -931,7 +936,9 @@ namespace GarroVik
         /// <summary>
         /// MobileView
         /// </summary>
-        StartManager = 9
+        StartManager = 9,
+        CreateTcpSocketFailed,
+        RefreshStatus
 	}
 
 	/// <summary>
@@ -951,7 +958,9 @@ namespace GarroVik
 		Connected,
 		Knockout,
 		Terminate,
-		Login
+		Login,
+		ClientNetWorkError,
+		TimeOut
 	}
 
 	/// <summary>
@@ -995,7 +1004,9 @@ namespace GarroVik
         RefreshMenu,
         DownloadPhoto,
         DownloadThumbnail,
-        OrientationChanged
+        OrientationChanged,
+        CheckFileName,
+        CheckFilePath
     }
 
 	/// <summary>
@@ -1008,7 +1019,8 @@ namespace GarroVik
 		/// </summary>
 		AirMirror = 24,
 		Camera = 25,
-		VirtualDisplay = 26
+		VirtualDisplay = 26,
+		RealVirtualDisplay
 		
 	}
 
@@ -1083,7 +1095,9 @@ namespace GarroVik
     {
         Unknow = -1,
         AskEveryTime = 0,
-        Close = 1
+        Close = 1,
+        None = AskEveryTime,
+        Unknow2 = 2
     }
 
     public enum AirMirrorState
@@ -1343,7 +1357,9 @@ namespace GarroVik
 
         Addon_Uninstall,
 
-        Addon_UnPermission
+        Addon_UnPermission,
+        ScreenshotDiffX,
+        ScreenshotDiffY
 
 
     }

@@ -13,6 +13,8 @@ namespace GarroVik
         Link = 5,
         Socket = 6,
         FIFO = 7,
-        Other = 8
+        Other = 8,
+        FILE = File,
+        FOLDER = Directory
     }
 }

@@ -11,6 +11,8 @@ namespace GarroVik
         Success = 1,
         PermissionDenied = 2,
         Permissioned = 4,
-        Close = 8
+        Close = 8,
+        Opened = Success,
+        Closed = Close
     }
 }

@@ -4,7 +4,8 @@ namespace GarroVik
     {
         unknown = -1,
         beforeTime = 0,
-        afterTime = 1
+        afterTime = 1,
+        beforTime = beforeTime
     }
 
     public enum ChatFileAction

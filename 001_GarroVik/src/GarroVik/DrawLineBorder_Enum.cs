@@ -10,6 +10,7 @@ namespace GarroVik
         /// <summary>
         /// All is 1|2|4|8 = 15.
         /// </summary>
-        All = Top | Left | Right | Bottom
+        All = Top | Left | Right | Bottom,
+        AllLine = All
     }
 }

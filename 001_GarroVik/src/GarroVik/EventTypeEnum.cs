@@ -10,6 +10,7 @@ namespace GarroVik
         MouseDown = 2,
         None = 3,
         EndEditing = 4,
-        KeyUp = 5
+        KeyUp = 5,
+        TextStorageActivated
     }
 }

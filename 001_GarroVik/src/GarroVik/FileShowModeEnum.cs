@@ -7,6 +7,10 @@ namespace GarroVik
         /// </summary>
         ListView = 0,
         ColumnView = 1,
-        IconView = 2
+        IconView = 2,
+        Gallery = ListView,
+        OutLineView = ListView,
+        TableView = ListView,
+        FileList = ListView
     }
 }

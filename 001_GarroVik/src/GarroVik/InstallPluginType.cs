@@ -8,5 +8,6 @@ namespace GarroVik
         NotInstall = 0,
         NeedUpgrade = -1,
         Normal = 1,
+        NotInstalled = NotInstall
     }
 }

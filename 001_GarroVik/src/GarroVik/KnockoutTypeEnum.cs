@@ -37,6 +37,7 @@ namespace GarroVik
         /// <summary>
         /// 删除账户
         /// </summary>
-        DeleteAccount = 5
+        DeleteAccount = 5,
+        KickOut = Normal
     }
 }

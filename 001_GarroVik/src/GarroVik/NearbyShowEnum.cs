@@ -7,6 +7,7 @@ namespace GarroVik
         /// </summary>
         Unknow = -1,
         Normal = 0,
-        Nearby = 1
+        Nearby = 1,
+        Friend = 2
     }
 }

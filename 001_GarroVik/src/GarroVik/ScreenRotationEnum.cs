@@ -8,6 +8,8 @@ namespace GarroVik
         Normal = 0,
         Left = 1, //顺时针旋转90
         Bottom = 2, //顺时针旋转180
-        Right = 3 //顺时针旋转270
+        Right = 3, //顺时针旋转270
+        ROTATION_0 = Normal,
+        Unknown = -1
     }
 }

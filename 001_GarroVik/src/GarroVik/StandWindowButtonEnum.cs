@@ -9,6 +9,8 @@ namespace GarroVik
         Close = 1 << 0,
         Minimize = 1 << 1,
         Zoom = 1 << 2,
-        FullScreen = 1 << 3
+        FullScreen = 1 << 3,
+        Mini = Minimize,
+        All = Close | Minimize | Zoom | FullScreen
     }
 }

@@ -17,5 +17,7 @@ namespace GarroVik
         Verifying = 2,
         Cancelled = 3,
         Allows = 4,
+        Rejected = -3,
+        Rejects = Rejected
     }
 }

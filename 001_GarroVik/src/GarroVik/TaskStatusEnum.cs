@@ -63,5 +63,8 @@ namespace GarroVik
         NotRemoteAccess = 12,
 
         Playing = 13,
+        None = Wait,
+        Queue = Wait,
+        WatingDownload = Wait
     }
 }

@@ -36,5 +36,8 @@ namespace GarroVik
         /// 与对方在同一个网络中，先尝试用内网发
         /// </summary>
         NearbyRetry = 6,
+        Request = RequestVerify,
+        Rejected = Refuse,
+        Rejects = Refuse
     }
 }

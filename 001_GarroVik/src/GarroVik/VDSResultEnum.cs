@@ -75,6 +75,8 @@ namespace GarroVik
 		/// 为开启远程访问
 		/// </summary>
 		NoRemoteAccess = 20,
+		Ok = None,
+		Successful = None
 
 	}
 }
