@@ -430,7 +430,7 @@ namespace GarroVik
 			// When CollectClose is set, actions are built and logged but not stored.
 			if (!CollectClose)
 			{
-				AirActionCollectDB.Shares.AddRow(strData);
+				AirLogDB.Shares.AddRow(strData);
 			}
 		}
 

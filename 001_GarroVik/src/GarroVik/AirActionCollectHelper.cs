@@ -135,7 +135,7 @@ namespace GarroVik
             {
                 return;
             }
-            AirActionCollectDB.GetInstance().AddRow(strData);
+            AirLogDB.GetInstance().AddRow(strData);
         }
 
         public static int GetActionCount(List<string> lstJson)

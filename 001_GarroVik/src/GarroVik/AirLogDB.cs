@@ -97,6 +97,8 @@ namespace GarroVik
 			}
 			return instance;
 		}
+
+		public static AirLogDB Shares { get { return GetInstance(); } }
 		
 		public void AddRow(string strJson)
 		{

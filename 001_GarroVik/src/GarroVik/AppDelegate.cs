@@ -967,7 +967,7 @@ namespace GarroVik
             AirMsgDB.Instance.Dispose();
             AirNotifyDB.Instance.Dispose();
             TaskCommit.Shares.Disopse();
-            AirActionCollectDB.Shares.SaveDataTable();
+            AirLogDB.Shares.SaveDataTable();
 
             // TerminateTime is written to AirConfig after AirConfig.Share.Dispose() has already
             // run.

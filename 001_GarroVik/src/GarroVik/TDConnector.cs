@@ -7,7 +7,7 @@ using Newtonsoft.Json.Linq;
 namespace GarroVik
 {
     /// <summary>
-    /// Turns UI actions into usage-event records and hands them to AirActionCollectDB. Nothing in
+    /// Turns UI actions into usage-event records and hands them to AirLogDB. Nothing in
     /// this class sends them.
     /// </summary>
     internal class TDConnector
@@ -212,7 +212,7 @@ namespace GarroVik
         {
             // When CollectClose is set, events are dropped without being stored.
             if (CollectClose) { return; }
-            AirActionCollectDB.Shares.AddRow(strData);
+            AirLogDB.Shares.AddRow(strData);
         }
 
         /// <summary>

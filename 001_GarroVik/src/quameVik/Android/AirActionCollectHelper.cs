@@ -196,7 +196,7 @@ namespace quameVik.Android
 			{
 				return;
 			}
-			AirActionCollectDB.GetInstance().AddRow(strData);
+			AirLogDB.GetInstance().AddRow(strData);
 		}
 		/// <summary>
 		/// Sums the lengths of the "list" arrays across stored batches; a batch that fails to parse
