@@ -1,5 +1,4 @@
 using System;
-using quameVik.CoreUtil;
 using System.IO;
 using System.Collections.Generic;
 using quameVik.CoreFoundation;

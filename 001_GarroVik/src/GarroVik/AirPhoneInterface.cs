@@ -1,5 +1,4 @@
 using AirServer;
-using quameVik.CoreUtil;
 using SuperSocket.ClientEngine;
 using Newtonsoft.Json.Linq;
 

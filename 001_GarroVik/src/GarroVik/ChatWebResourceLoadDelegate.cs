@@ -4,7 +4,6 @@ using Foundation;
 using WebKit;
 using AppKit;
 using quameVik.CoreFoundation;
-using quameVik.CoreFoundation.Log;
 
 namespace GarroVik
 {

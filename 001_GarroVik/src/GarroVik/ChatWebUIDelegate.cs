@@ -5,7 +5,6 @@ using AppKit;
 using WebKit;
 using System.Drawing;
 using quameVik.CoreFoundation;
-using quameVik.CoreFoundation.Log;
 using System.Threading;
 
 namespace GarroVik

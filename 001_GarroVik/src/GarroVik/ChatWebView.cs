@@ -9,7 +9,6 @@ using WebKit;
 using ObjCRuntime;
 using System.Drawing;
 using System.ComponentModel;
-using quameVik.CoreUtility;
 
 namespace GarroVik
 {

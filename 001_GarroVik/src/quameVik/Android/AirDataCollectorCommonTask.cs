@@ -1,5 +1,4 @@
 using quameVik.CoreFoundation;
-using quameVik.CoreFoundation.Log;
 
 namespace quameVik.Android
 {

@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using WebSocket4Net;
 using quameVik.CoreFoundation;
-using quameVik.CoreSocket;
 using System.Threading;
 
 namespace quameVik.Android

@@ -4,9 +4,7 @@ using System.Diagnostics;
 using WebSocket4Net;
 using Newtonsoft.Json;
 using System.Collections.Generic;
-using CoreUtil;
 using quameVik.CoreFoundation;
-using quameVik.CoreSocket;
 
 namespace quameVik.Android
 {

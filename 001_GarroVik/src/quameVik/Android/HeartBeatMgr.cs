@@ -1,9 +1,7 @@
 using System.Threading;
 using WebSocket4Net;
 using Newtonsoft.Json;
-using CoreUtil;
 using quameVik.CoreFoundation;
-using quameVik.CoreSocket;
 
 namespace quameVik.Android
 {
