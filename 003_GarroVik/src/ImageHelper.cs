@@ -45,14 +45,16 @@ namespace GarroVik
 			NSImage result = null;
 			try
 			{
-				var rect = new CGRect(0, 0, size, size);
+				nfloat diameter = size;
+				var rect = new CGRect(CGPoint.Empty, new CGSize(diameter, diameter));
 				result = new NSImage(rect.Size);
 				result.LockFocus();
-				NSBezierPath.FromRoundedRect(rect, size / 2, size / 2).AddClip();
+				NSBezierPath.FromRoundedRect(rect, diameter / 2, diameter / 2).AddClip();
 				image.DrawInRect(rect, new CGRect(CGPoint.Empty, image.Size), NSCompositingOperation.SourceOver, disconnected ? 0.4f : 1f);
 				if (borderColor != null)
 				{
-					var ring = NSBezierPath.FromRoundedRect(new CGRect(0.5f, 0.5f, size - 1, size - 1), size / 2 - 0.5f, size / 2 - 0.5f);
+					nfloat inset = 0.5f;
+					var ring = NSBezierPath.FromRoundedRect(new CGRect(new CGPoint(inset, inset), new CGSize(diameter - 2 * inset, diameter - 2 * inset)), diameter / 2 - inset, diameter / 2 - inset);
 					ring.LineWidth = 1;
 					borderColor.SetStroke();
 					ring.Stroke();
@@ -146,7 +148,7 @@ namespace GarroVik
 				CGSize textSize = text.StringSize(attributes);
 				nfloat height = 16;
 				nfloat width = (nfloat)Math.Max(height, Math.Ceiling(textSize.Width) + 8);
-				var rect = new CGRect(0, 0, width, height);
+				var rect = new CGRect(CGPoint.Empty, new CGSize(width, height));
 
 				result = new NSImage(rect.Size);
 				result.LockFocus();
