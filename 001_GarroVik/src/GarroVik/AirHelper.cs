@@ -13,7 +13,7 @@ using Serilog;
 
 namespace GarroVik
 {
-    public struct AirHelper
+    public class AirHelper
     {
         public enum PushKeyEnum
         {

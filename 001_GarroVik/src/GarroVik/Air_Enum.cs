@@ -8,8 +8,6 @@ namespace GarroVik
 
 	public delegate void AcceptDropHandler(NSObject sender, AcceptDropEventArg e);
 
-	public delegate void ActionViewHandler(object sender, ActionViewEventArgs e);
-
 	public delegate void AddRecipientDelegate(string args);
 
 	public delegate bool AirDataCollectorTaskHandler(object objData);

@@ -5,10 +5,6 @@ using System.Collections.Generic;
 using CoreGraphics;
 namespace GarroVik
 {
-    public delegate void AcceptDropHandler(object sender,AcceptDropEventArg args);
-
-    public delegate void FileDropHandler(object sender, FileDropEventArg args);
-
     /// <summary>
     /// Acts as both delegate and data source for an NSBrowser, using the AirFileNode tree under
     /// RootNode as the item-based browser model. Loading of children is not done here; it is asked

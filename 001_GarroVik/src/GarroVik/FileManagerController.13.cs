@@ -25,7 +25,8 @@ namespace GarroVik
             Favorite = 32,
             TurnLeft = 64,
             TurnRight = 128,
-            Edit = 256
+            Edit = 256,
+            All = Upload | Download | NewFolder | Refresh | Delete | Favorite | TurnLeft | TurnRight | Edit
         }
 
         /// <summary>

@@ -8,32 +8,8 @@ using SeldeVia;
 
 namespace GarroVik
 {
-	[Register("FileManagerController")]
 	public partial class FileManagerController : NSViewController, ICWindow
 	{
-
-		AirDevice _device;
-
-		AirFileAdapter _fileAdapter;
-
-		#region data source and delegate
-		FileBrowserViewDelegate _browserFileDelegate;
-		FileOutlineViewDelegate _outlineFileDelegate;
-		#endregion
-
-		#region private field
-		AirFileNode _currCatalogNode;
-		bool _isDisposed;
-		Dictionary<string/*catalog*/, FileOutlineViewDataSource> _dictDataSource;
-		#endregion
-
-		#region private properties
-		FileShowModeEnum showFileMode { get; set; }
-		NSBrowser browserFile { get; set; }
-        ImageKit.IKImageBrowserView browserPhoto { get; set; }
-		NSOutlineView outlineFile { get; set; }
-		NSView viewContent { get; set; }
-		#endregion
 
 		#region upload file send to server
 		void postUploadDataToServer(AirFileOperateArgs e)

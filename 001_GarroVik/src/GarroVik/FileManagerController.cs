@@ -20,14 +20,6 @@ namespace GarroVik
         private FileOutlineViewDelegate _outlineCatalogDelegate;
         private FileTransTableViewDelegate _fileTransTableViewDelegate;
 
-        public enum OperateButtonEnum
-        {
-            None,           //无
-            All,            //全部
-            DeleteAndUpload,//只能删除和上传
-            Envaluate       //评估
-        }
-
         private OperateButtonEnum _enabledButtons = OperateButtonEnum.None;
         private AirFileNode _currCatalogNode = null;
         private bool _isActivated = false;

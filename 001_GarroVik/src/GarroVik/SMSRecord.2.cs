@@ -13,43 +13,6 @@ using WebKit;
 
 namespace GarroVik
 {
-    public enum DisplayStatusEnum
-    {
-        FirstLoad,
-        SelectDevice,
-        Authorized,
-        NoRecord,
-        Loading,
-        SelectRecord,
-        DisplayRecord,
-        LoadFail,
-        Display,
-        RepeatLoad,
-        NewMessage,
-        SystemNoRecord,
-        FriendNoVerify,
-        NoPermission,
-        Search,
-        //删除模式
-        DeleteMode,
-        //无权限操作
-        UnOperation,
-        QueryLoading,
-        QueryNoRecord,
-        QueryDisplay,
-        IsiOSDevice,
-        LostConnect,
-        Sharing,
-        /// <summary>
-        /// 不存在任意一台设备
-        /// </summary>
-        NoExistsDevice,
-        UpdateDevice,
-        DeviceNoRemoteAccess,
-        NotRemoteAccess
-    }
-
-
     public partial class SMSRecordController : NSViewController, ICWindow
     {
         bool _isShowContentView;

@@ -16,7 +16,7 @@ namespace GarroVik
 	using SC = ResourcesHelper;
 	using static NSImage_Extension;
 
-	public struct WinHelper
+	public class WinHelper
 	{
 		/// <summary>
 		/// These tracking options keep enter, exit and move events coming while the app is
