@@ -157,14 +157,6 @@ namespace GarroVik
         }
 
 
-        /// <summary>
-        /// 登录回调
-        /// </summary>
-        public event EventHandler<AirEventArgs> LoginCallBack;
-        /// <summary>
-        /// 注册回调
-        /// </summary>
-        public event EventHandler<AirEventArgs> RegisterCallBack;
 
         public event EventHandler<AirEventArgs> CallBack;
 

@@ -12,7 +12,6 @@ using CoreGraphics;
 
 namespace GarroVik
 {
-    [Register("AirMirrorViewController")]
     public partial class AirMirrorViewController : NSViewController
 
     {

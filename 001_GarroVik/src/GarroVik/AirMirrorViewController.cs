@@ -297,7 +297,6 @@ namespace GarroVik
         bool _isScreenshotView = false;
         NSView _currentView;
         bool _isInline;
-        tbScreenshotImageView _imgView;
 
         #region Outlets
         [Outlet]

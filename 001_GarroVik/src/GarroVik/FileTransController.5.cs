@@ -308,7 +308,7 @@ namespace GarroVik
 			}
 		}
 
-		void askContactData()
+		void amg()
 		{
 			try
 			{
