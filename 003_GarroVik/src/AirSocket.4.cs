@@ -19,6 +19,11 @@ namespace GarroVik
 {
 	public partial class AirSocket : NSObject
 	{
+		public ExecuteResult GetDataFromPhone(AirDevice dev, String url, bool canRetry)
+		{
+			return GetDataFromPhone(dev, url, LAN_DATA_TIMEOUT, WAN_DATA_TIMEOUT, canRetry);
+		}
+
 		public ExecuteResult GetDataFromPhone(AirDevice dev, String url, int inLanTimeOut = LAN_DATA_TIMEOUT, int inWanTimeOut = WAN_DATA_TIMEOUT, bool canRetry = true, bool ignoreVerify7bb = false, NameValueCollection postData = null, String jsonParam = "", string wanUrl = "", bool allowLinkDevice = true, GetDataFromPhoneLinkDeviceDelegate linkDeviceDelegate = null, string fromModule = "")
 		{
 			ExecuteResult result = new ExecuteResult { Code = 0, Message = "", Value = "" };

@@ -168,6 +168,8 @@ namespace GarroVik
 
         private static AirSocket instance;
         private static readonly object padlock = new object();
+        public static AirSocket ShareInstance { get { return Shares; } }
+
         public static AirSocket Shares {
             get {
                 // The null check is done outside the lock and not repeated inside it, so two

@@ -26,6 +26,8 @@ namespace GarroVik
         private static WebHelper _share = null;
         private static readonly object WriteLock = new object();
 
+        public static WebHelper ShareInstance { get { return Share; } }
+
         public static WebHelper Share
         {
             get

@@ -270,7 +270,7 @@ namespace GarroVik
         /// <summary>
         /// Runs are keyed per device, and nothing starts while one is Running.
         /// </summary>
-        public void Start(long uts)
+        public void Start(long uts = 0)
         {
             if (State != AirCloudStateEnum.Running)
             {

@@ -889,7 +889,7 @@ namespace GarroVik
 		/// 检查更新
 		/// </summary>
 		/// <param name="showPrompt">Show prompt.</param>
-		public static void CheckSoftUpdate(bool showPrompt, string upgradeUrl, bool isForceCheck, bool allowsForceUpdate)
+		public static void CheckSoftUpdate(bool showPrompt = true, string upgradeUrl = null, bool isForceCheck = false, bool allowsForceUpdate = true)
 		{
 			AirConfig.Share.CheckSoftUpdateWhenExitFullScreenAppSpace = AirConfig.Share.IsOnFullScreenAppSpace;
 			// 若所处的应用程序为全屏状态则取消检查更新，并且在退出全屏状态的时候进行检查更新。所有特意设置了一个全局的配置

@@ -12,6 +12,8 @@ namespace GarroVik
 				AirSocket _socket = AirSocket.Shares;
 				private List<AirMirrorViewController> _lstAirMirror;
 
+				public static AirMirrorManager ShareInstance { get { return Shares; } }
+
 				/// <summary>
 				/// Created once under the lock, so threads asking at the same time get the same
 				/// instance.

@@ -927,7 +927,7 @@ namespace GarroVik
                 json.Add("unique_id", socket.UniqueID);
                 json.Add("device_id", socket.DeviceID);
                 json.Add("device_type", AirHelper.Device_Type);
-                json.Add("language", AirConfig.ShareInstance.CurrentUILanguage);
+                json.Add("language", AirConfig.Shares.CurrentUILanguage);
                 json.Add("country", socket.User.Country);
                 json.Add("model", SeldeVia.Common.GetMacOSVersion());
                 json.Add("manu", "");

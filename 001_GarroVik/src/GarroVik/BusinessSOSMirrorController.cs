@@ -839,7 +839,7 @@ namespace GarroVik
                 if (!args.IsInit)
                 {
                     var lst = new JObject();
-                    lst.Add("lang", AirConfig.ShareInstance.CLanguageName);
+                    lst.Add("lang", AirConfig.Shares.CLanguageName);
                     lst.Add("deviceCount", AirSocket.ShareInstance.DeviceCount);
                     lst.Add("height", (float)this.webChat.Frame.Height);
                     lst.Add("width", (float)this.webChat.Frame.Width);
@@ -1231,7 +1231,7 @@ namespace GarroVik
             AirAudioPlayTask.ShareInstance.Stop(_device.DeviceID);
             // Clears this device's hold on the shared microphone so other windows can record or
             // call.
-            AirConfig.ShareInstance.MicrophoneState.Set(_device.DeviceID, false);
+            AirConfig.Shares.MicrophoneState.Set(_device.DeviceID, false);
 
             invalidtmrVoipTicker();
 
@@ -1414,7 +1414,7 @@ namespace GarroVik
                     case VoipStateEnum.Refuse:
                     case VoipStateEnum.Finish:
                     case VoipStateEnum.Timeout:
-                        AirConfig.ShareInstance.MicrophoneState.Set(_device.DeviceID, false);
+                        AirConfig.Shares.MicrophoneState.Set(_device.DeviceID, false);
                         setviewVoidState(true);
                         setviewVoiceStateBackgroundColor(ThemeColor.BackgroundColor);
                         lblVoipStatus.TextColor = ThemeColor.BlackTextColor;
@@ -1841,7 +1841,7 @@ namespace GarroVik
                 return;
             }
 
-            if (AirConfig.ShareInstance.MicrophoneState.IsUsing)
+            if (AirConfig.Shares.MicrophoneState.IsUsing)
             {
                 showOkAlert("SOS_Window_CantVoip_Text".LocalString(), true);
                 return;
@@ -1850,7 +1850,7 @@ namespace GarroVik
             // Any voice clip playing for this device is stopped so its sound does not go into the
             // call.
             AirAudioPlayTask.ShareInstance.Stop(_device.DeviceID);
-            AirConfig.ShareInstance.MicrophoneState.Set(_device.DeviceID, true);
+            AirConfig.Shares.MicrophoneState.Set(_device.DeviceID, true);
             setVoipStatus(VoipStateEnum.Call);
 
             ThreadManager.ShareInstance.Start(_cntSendVoipStateKey, () =>
@@ -2011,7 +2011,7 @@ namespace GarroVik
                         }
 
                          // The shared microphone is held only if recording really started.
-                         AirConfig.ShareInstance.MicrophoneState.Set(_device.DeviceID, _audioRecorder.Recording);
+                         AirConfig.Shares.MicrophoneState.Set(_device.DeviceID, _audioRecorder.Recording);
                         // Removing before adding keeps one handler if this recorder instance is
                         // reused.
                         _audioRecorder.FinishedRecording -= audioRecorder_FinishedRecording;
@@ -2083,7 +2083,7 @@ namespace GarroVik
         /// </summary>
         void audioRecorder_FinishedRecording(object s1, AVStatusEventArgs e1)
         {
-            AirConfig.ShareInstance.MicrophoneState.Set(_device.DeviceID, false);
+            AirConfig.Shares.MicrophoneState.Set(_device.DeviceID, false);
             setVoiceStatus(false);
             if (_audioRecTime != -1 && _tmpFileOfAudioRec.IsNotEmpty() && File.Exists(_tmpFileOfAudioRec))
             {
@@ -2264,7 +2264,7 @@ namespace GarroVik
             if (invalidMicrophone)
             {
                 showlblCheckRecording(true);
-                AirConfig.ShareInstance.MicrophoneState.Set(_device.DeviceID, false);
+                AirConfig.Shares.MicrophoneState.Set(_device.DeviceID, false);
             }
 
             setbtnSendAudioEnabled(true);
@@ -2291,7 +2291,7 @@ namespace GarroVik
                         throw new Exception("no input audio device!");
                     }
 
-                    if (AirConfig.ShareInstance.MicrophoneState.IsUsing)
+                    if (AirConfig.Shares.MicrophoneState.IsUsing)
                     {
                         showOkAlert("SOS_Window_CantRecording_Text".LocalString(), true);
                         throw new Exception("microphone in use!");
@@ -2299,7 +2299,7 @@ namespace GarroVik
 
                     // The microphone is claimed before asking permission so a call cannot take it
                     // in the meantime; the denied path and a failed test release it again.
-                    AirConfig.ShareInstance.MicrophoneState.Set(_device.DeviceID, true);
+                    AirConfig.Shares.MicrophoneState.Set(_device.DeviceID, true);
                     if (SeldeVia.Common.IsLessMacOS10x14())
                     {
                         startVoiceRecording(startVoiceRecordingException);
@@ -2349,7 +2349,7 @@ namespace GarroVik
                 return;
             }
 
-            AirConfig.ShareInstance.MicrophoneState.Set(_device.DeviceID, false);
+            AirConfig.Shares.MicrophoneState.Set(_device.DeviceID, false);
             setbtnSendAudioEnabled(true);
             AirAlert alert = new AirAlert("", "Common_OK".LocalString(), "Common_Cancel".LocalString(), msg);
             alert.Action = delegate(nint code)

@@ -2351,7 +2351,7 @@ namespace GarroVik
 					// The callback lets the request be refused up front when a free user is
 					// connected over WAN.
 					ExecuteResult result = _socket?.GetDataFromPhone(
-						_device, relativeUri, () => ((_socket?.User.IsFree == true) && _device.IsWan()));
+						_device, relativeUri, linkDeviceDelegate: () => ((_socket?.User.IsFree == true) && _device.IsWan()));
 
 					if (_isDisposed)
 					{

@@ -11,6 +11,8 @@ namespace GarroVik
         static readonly object _locker = new object();
 
         static SCNetworkReachability _instance = null;
+        public static SCNetworkReachability ShareInstance { get { return Shares; } }
+
         /// <summary>
         /// Created lazily under a lock; the run loop of the first caller's thread receives the
         /// notices.

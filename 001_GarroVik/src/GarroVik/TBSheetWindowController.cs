@@ -153,7 +153,7 @@ namespace GarroVik
                         // same words appearing earlier would be linked instead.
                         location = newContent.IndexOf(link);
                         range = new NSRange(location, link.Length);
-                        strUrl = WebHelper.Share.AppendBasicInfoToUrl(strUrl, isPCLink: true, isAttachAccount: true);
+                        strUrl = WebHelper.Share.AppendBasicInfoToUrl(strUrl, addJtoken: true, addBasicUrl: true);
                         url = new NSUrl(strUrl.CheckDomain());
                         txtContent.TextStorage.AddAttribute(NSAttributedString.LinkAttributeName, url, range);
                     }

@@ -112,6 +112,8 @@ namespace GarroVik
 
 		public TaskAction TaskAction { get; set; }
 
+		public TaskTransferViewController ViewController { get; set; }
+
 		public bool IsDownload { get; set; }
 
 		public bool IsUpload

@@ -27,6 +27,8 @@ namespace GarroVik
         }
         private int _ThreadIndex;
 
+        public static ThreadManager ShareInstance { get { return Shares; } }
+
         /// <summary>
         /// Created lazily on first access; the second null check inside the lock stops two racing
         /// callers from building two instances.

@@ -6,6 +6,7 @@ using System.Text;
 using System.Threading;
 using Foundation;
 using Serilog;
+using Qiniu;
 
 namespace GarroVik.Qiniu
 {

@@ -31,6 +31,10 @@ namespace quameVik.Android
             Reload();
         }
 
+        public static AirFileTransferDB Shares { get { return GetInstance(); } }
+
+        public static AirFileTransferDB ShareInstance { get { return GetInstance(); } }
+
         public static AirFileTransferDB GetInstance()
         {
             lock (locker)
