@@ -141,7 +141,12 @@ namespace GarroVik
 		/// <summary>
 		/// The ma c_ remote support.
 		/// </summary>
-		Mac_RemoteSupport
+		Mac_RemoteSupport,
+		Android_Attended_RemoteSupport = 91,
+		iOS_Attended_RemoteSupport,
+		Win_Attended_RemoteSupport,
+		Unattended_RemoteSupport = 95,
+		Win_Unattended_RemoteSupport = 97
 
 	}
 
@@ -1119,6 +1124,7 @@ namespace GarroVik
         RtcNetworkFail = 20,
         RtcGetConfigFail=21,
         Vnc_alive = 22,
+        UseAddon,
     }
 
     /// <summary>
