@@ -47,6 +47,11 @@ namespace GarroVik
             GW6BzmTwsIT = NSTimer.CreateScheduledTimer(10, a93BcxFWQ1t);
         }
 
+        void a93BcxFWQ1t(NSTimer timer)
+        {
+            CheckNearbyDeviceConnect();
+        }
+
         /// <summary>
         /// The export name is the selector the timer fires, so renaming it here breaks the periodic
         /// check.

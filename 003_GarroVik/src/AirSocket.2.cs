@@ -588,6 +588,15 @@ namespace GarroVik {
 		            a();
 		    }
 		}
+
+		/// <summary>
+		/// Refreshes the device list on a worker thread, then calls callBack. One refresh runs at a
+		/// time: a call made while one runs is dropped.
+		/// </summary>
+		public void RefreshDevicesThread(EventHandler callBack, bool needClearReconnectCount = true, bool notifyDevicesChanged = true)
+		{
+			ThreadManager.Shares.Add("RefreshDevicesThread", () => DevicesInfo(() => callBack?.Invoke(this, EventArgs.Empty), needClearReconnectCount, notifyDevicesChanged));
+		}
 		
 		public List<AirDevice> UserDevices{
 			// Never returns null: without an account or device list it returns a new empty list.

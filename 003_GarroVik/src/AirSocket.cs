@@ -47,6 +47,14 @@ namespace GarroVik
             get => token;
         }
 
+        /// <summary>
+        /// The account's token for the web pages opened with it.
+        /// </summary>
+        public string GetToken()
+        {
+            return User?.JToken ?? string.Empty;
+        }
+
         public string DeviceID {
             get {
                 // Without an account login the machine serial number is the device ID; KGarroVikID
@@ -140,6 +148,48 @@ namespace GarroVik
 
         Action<AirMsgType, AirSMS> smsChanged;
 
+        // The fields above under the names that the other pieces use.
+        AirUser DgkBzU7APgZ { get { return user; } set { user = value; } }
+        EventHandler<AirEventArgs> DVTBz6P6FGk { get { return CallBack; } }
+        string XpqBzEpI6Fi { get { return token; } set { token = value; } }
+        string FcjBzgPm0gc { get { return KGarroVikID; } set { KGarroVikID = value; } }
+        string Q1OBzTkkmDu { get { return UserUniqueID; } set { UserUniqueID = value; } }
+        WebSocket xF8Bz8A0QL5 { get { return xSocket; } set { xSocket = value; } }
+        NSNetService o9MBzZVVmny { get { return PublishedNetService; } set { PublishedNetService = value; } }
+        NSNetServiceBrowser dwyBz7wIeQq { get { return MyBrowser; } set { MyBrowser = value; } }
+        NSTimer GW6BzmTwsIT { get { return BonjourTimer; } set { BonjourTimer = value; } }
+        DevicePushPingMgr fpgBzKhEKNI { get { return PushPingMgr; } set { PushPingMgr = value; } }
+        AirPushConfig BxDBzRrniAy { get { return PushConfig; } set { PushConfig = value; } }
+        object AeXBzuc0HH5 { get { return loginLocker; } }
+        System.Timers.Timer K8BBzIM0BWb { get { return checkTimer; } set { checkTimer = value; } }
+        int rBrBztQ3bUC { get { return reconnectCount; } set { reconnectCount = value; } }
+        int Ic9Bzq6IgD9 { get { return pushRetryCount; } set { pushRetryCount = value; } }
+        Dictionary<string, NSData> bWWBzOt2ORZ { get { return dataCache; } }
+        AirWatch LTqBz2XpsQm { get { return LoginWatch; } set { LoginWatch = value; } }
+        AirWatch XPiBzsmKgZK { get { return PushWatch; } set { PushWatch = value; } }
+        AirPushConnectState jKJBznXZR35 { get { return pushConnectState; } set { pushConnectState = value; } }
+        AirPushConnectState CRqBz97GnHf { get { return lastPushConnectState; } set { lastPushConnectState = value; } }
+        DateTime wZRBzGb3kbp { get { return lastMessageTime; } set { lastMessageTime = value; } }
+        bool yNQBzk1kT09 { get { return isReconnecting; } set { isReconnecting = value; } }
+        Queue<string> UUEBzHJlN3f { get { return messageQueue; } }
+        object V7sBzwEh5xh { get { return messageQueueLocker; } }
+        NSObject L2kBzhi13LD { get { return invoker; } }
+        Action<AirMsgType, AirSMS> R0vBzXVTssN { get { return smsChanged; } set { smsChanged = value; } }
+        Dictionary<string, ManualResetEvent> gbuBz5WCLiW { get { return WaittingLoginResultLocker; } }
+        Dictionary<string, string> CxGBzYOuwAS { get { return WaittingLoginResultCache; } }
+
+        // Fields that the other pieces use and that have no twin above.
+        string taWBzoQkv4U = string.Empty;
+        string InMBzrZOdrA = string.Empty;
+        int rjaBzLQLB9a;
+        int YZkBzakavUy;
+        int XEWBzPWyBXh;
+        bool Wt6BzQR6Mhr;
+        bool ceqBzlKOinb;
+        bool bdNBzvw8lby;
+        bool bO9BzJ4ueE0;
+        long umEBzbOD2vo;
+
         #endregion
 
         #region 登录或刷新状态 设备列表相关
@@ -157,6 +207,14 @@ namespace GarroVik
         }
 
 
+        /// <summary>
+        /// 登录回调
+        /// </summary>
+        public event EventHandler<AirEventArgs> rLaBz1SFNt0;
+        /// <summary>
+        /// 注册回调
+        /// </summary>
+        public event EventHandler<AirEventArgs> HgfBzpULBwo;
 
         public event EventHandler<AirEventArgs> CallBack;
 
@@ -603,6 +661,31 @@ namespace GarroVik
             }  finally {
                 dev.AddTryLinkLANCount();
             }
+        }
+
+        /// <summary>
+        /// Links the device: LAN first, then WAN through the relay. A device that is linked already
+        /// is left as it is unless relink is set. With inThread the link runs on a worker thread and
+        /// the call returns at once. Returns whether the device is linked.
+        /// </summary>
+        public bool LinkDevice(AirDevice dev, bool relink, AirLinkDeviceType linkType, string fromModule, bool inThread = false)
+        {
+            if (dev == null) {
+                return false;
+            }
+            if (inThread) {
+                ThreadManager.Shares.Add("LinkDevice." + dev.DeviceID, () => LinkDevice(dev, relink, linkType, fromModule));
+                return dev.IsLinked;
+            }
+            if (dev.IsLinked && !relink) {
+                return true;
+            }
+            Log.Information("LinkDevice {0}, type: {1}, from: {2}", dev.Info, linkType, fromModule);
+            LinkLan(dev, fromModule);
+            if (!dev.IsLinked) {
+                LinkWan(dev);
+            }
+            return dev.IsLinked;
         }
         #endregion
     }
