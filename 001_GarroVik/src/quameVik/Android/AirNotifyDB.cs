@@ -561,7 +561,7 @@ WHERE
                 var j = new JsonObject();
                 j.Add("account_id", user.ID);
                 query = AirHelper.GetEncryptString(JsonParser.SaveString(j));
-                url = string.Format(AirSetting.UrlGetBlackList, query);
+                url = string.Format(GarroVik.AirSetting.UrlGetBlackList, query);
                 strResult = WebHelper.GetString(url, user.SessionToken);
 
                 var result = JsonParser.ParseString(strResult) as JsonObject;
