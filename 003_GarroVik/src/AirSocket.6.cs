@@ -490,7 +490,7 @@ namespace GarroVik
                     if (UUEBzHJlN3f.Count > 0)
                     {
                         string message = UUEBzHJlN3f.Dequeue();
-                        HandleServerMessage(message);
+                        RecvedMsg(message);
                     }
                 }
             }

@@ -59,6 +59,19 @@ namespace GarroVik
             }
         }
 
+        /// <summary>
+        /// Sends the Mac's clipboard text to every linked device, with the same type and content
+        /// fields that the phone's clipboard pushes carry.
+        /// </summary>
+        public void SendClipboardToPhone(string text)
+        {
+            foreach (var dev in UserDevices.FindAll(a => a.IsLinked))
+            {
+                var postData = new System.Collections.Specialized.NameValueCollection { { "type", "text" }, { "content", text } };
+                GetDataFromPhone(dev, SeldeVia.AirPhoneInterface.URL_CLIPBOARD_SET, postData: postData, fromModule: "SendClipboardToPhone");
+            }
+        }
+
         void ParseTunnelMsg(JsonObject reply)
         {
         }
@@ -187,6 +200,27 @@ namespace GarroVik
 
             // The timeout is given in seconds, so 5 waits 5000 ms.
             gbuBz5WCLiW[strResponseHandle].WaitOne((nTimeOutInSecond) * 1000, false);
+        }
+
+        /// <summary>
+        /// Sends the heartbeat "h" on the push socket and waits up to nTimeOutInSecond for the
+        /// server: any frame that RecvedMsg gets in that time counts as the answer. attempt is the
+        /// try number, for the log.
+        /// </summary>
+        public bool PostHeartBeat(int nTimeOutInSecond, int attempt)
+        {
+            bdNBzvw8lby = false;
+            try
+            {
+                xF8Bz8A0QL5.Send("h");
+                WaitEventSigned("RecvedMsg", nTimeOutInSecond);
+            }
+            catch (Exception ex)
+            {
+                Log.Warning(ex, "AirSocket.PostHeartBeat");
+            }
+            Log.Information("AirSocket.PostHeartBeat try {0}: {1}", attempt, bdNBzvw8lby);
+            return bdNBzvw8lby;
         }
 
         public void RecvResponse(AirDevice dev, JsonObject dict)
