@@ -64,7 +64,7 @@ namespace GarroVik
             dwyBz7wIeQq.Stop();
             dwyBz7wIeQq.SearchForServices(BonjourServerType, DomainType);
             // The follow-up check runs on a worker thread so the main thread is not blocked by it.
-            ThreadManager.Shares.Start("NearbyDeviceCheck", ARlBc3cWipa);
+            ThreadManager.Shares.Start("NearbyDeviceCheck", CheckTask);
         }
 
         public void CreateBonjour()
@@ -499,6 +499,15 @@ namespace GarroVik
 
         /* >>>>>> □ TD平台相关接口 <<<<<< */
 
+        /// <summary>
+        /// Runs on the main thread when the first nearby device is found: the found-device count
+        /// is reported once, 120 seconds later, so it includes every device found in that time.
+        /// </summary>
+        void I9gBcz9S6el()
+        {
+            NSTimer.CreateScheduledTimer(120, (NSTimer timer) => CollectNearbyDeviceCount());
+        }
+
         void CollectNearbyDeviceCount()
         {
            // The current value of the found-device counter is sent as the nearby-device count
@@ -646,7 +655,7 @@ namespace GarroVik
                                             if (!Wt6BzQR6Mhr)
                                             {
                                                 Wt6BzQR6Mhr = true;
-                                                L2kBzhi13LD.InvokeOnMainThread(KrtBzBORhSa);
+                                                L2kBzhi13LD.InvokeOnMainThread(I9gBcz9S6el);
                                             }
                                         }
                                     }

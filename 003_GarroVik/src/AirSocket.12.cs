@@ -99,6 +99,14 @@ namespace GarroVik
             RunCheckTask();
         }
 
+        /// <summary>
+        /// The nearby-device check runs on a worker thread, since it probes each device.
+        /// </summary>
+        void RunCheckTask()
+        {
+            ThreadManager.Shares.Start("NearbyDeviceCheck", CheckTask);
+        }
+
         void CheckTask()
         {
             // Work on a snapshot so devices can be removed from NearbyDevices while checking. The
