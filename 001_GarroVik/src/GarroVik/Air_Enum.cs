@@ -8,8 +8,6 @@ namespace GarroVik
 
 	public delegate void AcceptDropHandler(NSObject sender, AcceptDropEventArg e);
 
-	public delegate void ActionViewHandler(object sender, ActionViewEventArgs e);
-
 	public delegate void AddRecipientDelegate(string args);
 
 	public delegate bool AirDataCollectorTaskHandler(object objData);
@@ -144,7 +142,12 @@ namespace GarroVik
 		/// The ma c_ remote support.
 		/// </summary>
 		Mac_RemoteSupport,
-		madroid = Mac
+		madroid = Mac,
+		Android_Attended_RemoteSupport = 91,
+		iOS_Attended_RemoteSupport,
+		Win_Attended_RemoteSupport,
+		Unattended_RemoteSupport = 95,
+		Win_Unattended_RemoteSupport = 97
 
 	}
 
@@ -1135,6 +1138,7 @@ namespace GarroVik
         RtcNetworkFail = 20,
         RtcGetConfigFail=21,
         Vnc_alive = 22,
+        UseAddon,
     }
 
     /// <summary>
