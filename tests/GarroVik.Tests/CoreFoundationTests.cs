@@ -1,3 +1,4 @@
+extern alias CoreFoundationLibrary;
 using System;
 using System.IO;
 using System.Net;
@@ -6,11 +7,13 @@ using System.Text;
 using System.Threading;
 using Foundation;
 using ICSharpCode.SharpZipLib.Zip;
-using quameVik.CoreFoundation;
+using CoreFoundationLibrary::quameVik.CoreFoundation;
 using Xunit;
 
 namespace GarroVik.Tests
 {
+	using Http = CoreFoundationLibrary::quameVik.CoreFoundation.Http;
+
 	// 004_quameVikCoreFoundation: formatting, folders, unzip and HTTP against a listener on 127.0.0.1.
 	public class CoreFoundationTests
 	{
