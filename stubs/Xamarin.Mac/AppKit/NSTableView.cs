@@ -114,7 +114,11 @@ namespace AppKit
 		{
 			if (!columns.Any (c => c.Identifier == identifier))
 				return null;
-			return new NSTableCellView { TextField = new NSTextField (), ImageView = new NSImageView () };
+			// A cell view as the nib has it for the column: a text field and an image view.
+			var view = new NSTableCellView { Identifier = identifier, TextField = new NSTextField (), ImageView = new NSImageView () };
+			view.AddSubview (view.ImageView);
+			view.AddSubview (view.TextField);
+			return view;
 		}
 
 		public virtual NSView GetView (nint column, nint row, bool makeIfNecessary)
