@@ -24,7 +24,7 @@ namespace AppKit
 
 		public virtual NSCollectionViewItem NewItemForRepresentedObject (NSObject obj)
 		{
-			return new NSCollectionViewItem ();
+			return new NSCollectionViewItem { RepresentedObject = obj };
 		}
 
 		public virtual NSCollectionViewItem MakeItem (string identifier, NSIndexPath indexPath)
@@ -40,6 +40,7 @@ namespace AppKit
 		public NSCollectionViewItem (NSCoder coder) : base (coder) { }
 		protected NSCollectionViewItem (NSObjectFlag t) : base (t) { }
 
+		public new virtual NSObject RepresentedObject { get; set; }
 		public virtual NSImageView ImageView { get; set; }
 		public virtual NSTextField TextField { get; set; }
 	}
