@@ -33,7 +33,6 @@ namespace AppKit
 
 		public event EventHandler DoubleClick;
 
-
 		public virtual nint RowCount {
 			get { return RowCountCore (); }
 		}
@@ -75,7 +74,6 @@ namespace AppKit
 		public virtual NSIndexSet SelectedRows {
 			get { return NSIndexSet.FromArray (selectedRows.Select (r => (nuint)(ulong)(long)r).ToArray ()); }
 		}
-
 
 		public virtual void SelectRow (nint row, bool byExtendingSelection)
 		{

@@ -17,6 +17,5 @@ namespace AppKit
 		{
 			layoutManagers.Add (obj);
 		}
-
 	}
 }
