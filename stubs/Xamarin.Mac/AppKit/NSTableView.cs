@@ -33,7 +33,6 @@ namespace AppKit
 
 		public event EventHandler DoubleClick;
 
-
 		public virtual nint RowCount {
 			get { return RowCountCore (); }
 		}
@@ -76,7 +75,6 @@ namespace AppKit
 			get { return NSIndexSet.FromArray (selectedRows.Select (r => (nuint)(ulong)(long)r).ToArray ()); }
 		}
 
-
 		public virtual void SelectRow (nint row, bool byExtendingSelection)
 		{
 			if (!ShouldSelectRow (row))
@@ -114,7 +112,11 @@ namespace AppKit
 		{
 			if (!columns.Any (c => c.Identifier == identifier))
 				return null;
-			return new NSTableCellView { TextField = new NSTextField (), ImageView = new NSImageView () };
+			// A cell view as the nib has it for the column: a text field and an image view.
+			var view = new NSTableCellView { Identifier = identifier, TextField = new NSTextField (), ImageView = new NSImageView () };
+			view.AddSubview (view.ImageView);
+			view.AddSubview (view.TextField);
+			return view;
 		}
 
 		public virtual NSView GetView (nint column, nint row, bool makeIfNecessary)
