@@ -20,7 +20,6 @@ namespace AppKit
 		readonly SortedSet<nint> selectedRows = new SortedSet<nint> ();
 		readonly Dictionary<nint, NSTableRowView> rowViews = new Dictionary<nint, NSTableRowView> ();
 		readonly Dictionary<Tuple<nint, nint>, NSView> cellViews = new Dictionary<Tuple<nint, nint>, NSView> ();
-		NSTableViewSource source;
 
 		public virtual INSTableViewDataSource DataSource { get; set; }
 		public virtual INSTableViewDelegate Delegate { get; set; }
@@ -30,17 +29,10 @@ namespace AppKit
 		public virtual bool AllowsMultipleSelection { get; set; }
 		public virtual nint ClickedRow { get; set; } = -1;
 		public virtual nint ClickedColumn { get; set; } = -1;
+		public virtual NSSortDescriptor [] SortDescriptors { get; set; } = new NSSortDescriptor [0];
 
 		public event EventHandler DoubleClick;
 
-		public NSTableViewSource Source {
-			get { return source; }
-			set {
-				source = value;
-				DataSource = null;
-				Delegate = null;
-			}
-		}
 
 		public virtual nint RowCount {
 			get { return RowCountCore (); }
@@ -64,11 +56,26 @@ namespace AppKit
 			selectedRows.RemoveWhere (r => r >= count);
 		}
 
+		public virtual void ReloadData (NSIndexSet rowIndexes, NSIndexSet columnIndexes)
+		{
+			foreach (var index in rowIndexes) {
+				nint row = (nint)(long)(ulong)index;
+				rowViews.Remove (row);
+				foreach (var key in cellViews.Keys.Where (k => k.Item2 == row).ToList ())
+					cellViews.Remove (key);
+			}
+		}
+
 		public virtual nint SelectedRow {
 			get { return selectedRows.Count == 0 ? -1 : selectedRows.Min; }
 		}
 
 		public virtual bool IsRowSelected (nint row) { return selectedRows.Contains (row); }
+
+		public virtual NSIndexSet SelectedRows {
+			get { return NSIndexSet.FromArray (selectedRows.Select (r => (nuint)(ulong)(long)r).ToArray ()); }
+		}
+
 
 		public virtual void SelectRow (nint row, bool byExtendingSelection)
 		{
@@ -163,41 +170,31 @@ namespace AppKit
 		// What the table asks of its data source and delegate; an outline view asks its own.
 		internal virtual nint RowCountCore ()
 		{
-			if (source != null)
-				return source.GetRowCount (this);
 			var dataSource = DataSource as NSTableViewDataSource;
 			return dataSource == null ? 0 : dataSource.GetRowCount (this);
 		}
 
 		internal virtual NSView ViewCore (NSTableColumn tableColumn, nint row)
 		{
-			if (source != null)
-				return source.GetViewForItem (this, tableColumn, row);
 			var tableDelegate = Delegate as NSTableViewDelegate;
 			return tableDelegate == null ? null : tableDelegate.GetViewForItem (this, tableColumn, row);
 		}
 
 		internal virtual NSTableRowView RowViewCore (nint row)
 		{
-			if (source != null)
-				return source.CoreGetRowView (this, row);
 			var tableDelegate = Delegate as NSTableViewDelegate;
 			return tableDelegate == null ? null : tableDelegate.CoreGetRowView (this, row);
 		}
 
 		internal virtual bool ShouldSelectRow (nint row)
 		{
-			if (source != null)
-				return source.ShouldSelectRow (this, row);
 			var tableDelegate = Delegate as NSTableViewDelegate;
-			return tableDelegate == null || tableDelegate.ShouldSelectRow (this, row);
+			return tableDelegate == null || (tableDelegate.SelectionShouldChange (this) && tableDelegate.ShouldSelectRow (this, row));
 		}
 
 		internal virtual void SelectionDidChangeCore (NSNotification notification)
 		{
-			if (source != null)
-				source.SelectionDidChange (notification);
-			else if (Delegate is NSTableViewDelegate)
+			if (Delegate is NSTableViewDelegate)
 				((NSTableViewDelegate)Delegate).SelectionDidChange (notification);
 		}
 	}
@@ -234,19 +231,8 @@ namespace AppKit
 
 		public virtual nint GetRowCount (NSTableView tableView) { return 0; }
 		public virtual NSObject GetObjectValue (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
-	}
-
-	public partial class NSTableViewSource : NSObject
-	{
-		public NSTableViewSource () { }
-		public NSTableViewSource (IntPtr handle) : base (handle) { }
-		protected NSTableViewSource (NSObjectFlag t) : base (t) { }
-
-		public virtual nint GetRowCount (NSTableView tableView) { return 0; }
-		public virtual NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
-		public virtual NSTableRowView CoreGetRowView (NSTableView tableView, nint row) { return null; }
-		public virtual bool ShouldSelectRow (NSTableView tableView, nint row) { return true; }
-		public virtual void SelectionDidChange (NSNotification notification) { }
+		public virtual NSDragOperation ValidateDrop (NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) { return NSDragOperation.None; }
+		public virtual bool AcceptDrop (NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) { return false; }
 	}
 
 	public enum NSTableViewDropOperation : ulong
