@@ -16,5 +16,6 @@ namespace AppKit
 
 		public virtual double Duration { get; set; }
 		public virtual Action CompletionHandler { get; set; }
+		public virtual CoreAnimation.CAMediaTimingFunction TimingFunction { get; set; }
 	}
 }

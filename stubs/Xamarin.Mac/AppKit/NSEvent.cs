@@ -87,6 +87,9 @@ namespace AppKit
 		public virtual NSEventPhase Phase { get; private set; }
 		public virtual NSEventPhase MomentumPhase { get; private set; }
 
+		// No trackpad is read here: an event holds no touches.
+		public virtual NSSet TouchesMatchingPhase (NSTouchPhase phase, NSView view) { return new NSSet (); }
+
 		// The pointer has no place on a screen here: the origin.
 		public static CGPoint CurrentMouseLocation { get { return CGPoint.Empty; } }
 

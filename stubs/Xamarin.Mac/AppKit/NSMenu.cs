@@ -86,6 +86,7 @@ namespace AppKit
 		public virtual NSView View { get; set; }
 		public virtual NSImage Image { get; set; }
 		public virtual bool Alternate { get; set; }
+		public virtual NSAttributedString AttributedTitle { get; set; }
 		public virtual NSCellStateValue State { get; set; }
 
 		public event EventHandler Activated;

@@ -62,6 +62,7 @@ namespace AppKit
 		public virtual bool AutoresizesSubviews { get; set; } = true;
 		public virtual bool IsFlipped { get { return false; } }
 		public virtual bool AcceptsTouchEvents { get; set; }
+		public virtual CoreAnimation.CALayer Layer { get; set; }
 
 		// Views are not laid out here: no view has a size of its own.
 		public virtual CGSize IntrinsicContentSize { get { return CGSize.Empty; } }

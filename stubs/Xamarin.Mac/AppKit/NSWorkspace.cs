@@ -67,6 +67,10 @@ namespace AppKit
 			}
 		}
 
+		readonly NSNotificationCenter notificationCenter = new NSNotificationCenter ();
+
+		public NSNotificationCenter NotificationCenter { get { return notificationCenter; } }
+
 		public static readonly NSString ActiveSpaceDidChangeNotification = new NSString ("NSWorkspaceActiveSpaceDidChangeNotification");
 
 		// Icons are blank placeholders.
