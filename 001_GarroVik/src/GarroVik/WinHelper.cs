@@ -275,7 +275,7 @@ namespace GarroVik
 							ButtonKey = "reload",
 							TextColor = ThemeColor.LightBlueColor,
 							TextFont = ThemeFont.SystemFontRegular,
-							ButtonBackground = LocalImage("Button_Round_Normal"),
+							ButtonBackground = "Button_Round_Normal".LocalImage(),
 							ButtonWidthSeparated = 80,
 							ButtonHeightSeparated = 6,
 							ButtonSplit = "12,0,12,0",
