@@ -62,7 +62,9 @@ namespace GarroVik
 		Addon_Uninstall = 51,
 		Addon_UnPermission = 52,
 		ScreenshotDiffX,
-		ScreenshotDiffY
+		ScreenshotDiffY,
+		DisconnectBySelf,
+		NetWorkLinkDead
 	}
 	/// <summary>
 	/// The negative run counts up from -6 to GetUrlFailed at -2 and meets the explicit Unknow = -1.

@@ -1359,7 +1359,9 @@ namespace GarroVik
 
         Addon_UnPermission,
         ScreenshotDiffX,
-        ScreenshotDiffY
+        ScreenshotDiffY,
+        DisconnectBySelf,
+        NetWorkLinkDead
 
 
     }
