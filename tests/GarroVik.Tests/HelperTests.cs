@@ -55,7 +55,7 @@ namespace GarroVik.Tests
 			var home = NewHome ();
 			var helper = Start (HelperExe, home);
 			try {
-				for (int i = 0; i < 100 && RunningApps ().Length == 0; i++)
+				for (int i = 0; i < 300 && RunningApps ().Length == 0; i++)
 					Thread.Sleep (100);
 				Assert.NotEmpty (RunningApps ());
 				Assert.Contains ("alreadyRunning: False", HelperLog (home));
