@@ -10,7 +10,6 @@ using SeldeVia;
 using SeldeVia.DataBase;
 using SeldeVia.PCLServices;
 
-using GSCommon.Extensions;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

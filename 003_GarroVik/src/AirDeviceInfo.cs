@@ -8,7 +8,6 @@ using System.Collections;
 using Foundation;
 using Microsoft.Win32;
 
-using uPLibrary.Networking.M2Mqtt.Utility;
 
 using Mono.Zeroconf;
 using Mono.Data.Sqlite;
@@ -16,7 +15,6 @@ using Newtonsoft.Json;
 
 using JsonObject = System.Collections.Generic.IDictionary<string, object>;
 using JsonArray = System.Collections.Generic.IList<object>;
-using Org.Phprpc;
 using System.Runtime.CompilerServices;
 using Ude;
 using System.Runtime.Serialization.Json;

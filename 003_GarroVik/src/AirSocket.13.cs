@@ -15,9 +15,7 @@ using CoreGraphics;
 
 using SeldeVia;
 using GarroVik.Threads;
-using MQTT;
 using Newtonsoft.Json.Linq;
-using MonoSimpleWebSocketServer;
 using Serilog;
 
 namespace GarroVik

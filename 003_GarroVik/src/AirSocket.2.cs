@@ -1,8 +1,5 @@
 namespace GarroVik {
-    using AIBR.Foundation;
     using Foundation;
-    using IronSphere.Toolkit.Json;
-    using Mqtt;
     using Serilog;
     using System;
     using System.Collections.Generic;

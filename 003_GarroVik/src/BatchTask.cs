@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using SeldeVia;
-using MqttLib.Encoding;
 using Newtonsoft.Json.Linq;
 using Serilog;
 

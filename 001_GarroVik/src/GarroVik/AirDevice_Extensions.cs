@@ -9,7 +9,6 @@ using System.Threading;
 using System.Net.Sockets;
 using System.Net;
 using SeldeVia;
-using CSUtility;
 
 namespace GarroVik
 {

@@ -7,7 +7,6 @@ using AppKit;
 using CoreAnimation;
 using CoreGraphics;
 using Foundation;
-using HockeyApp;
 using MediaPlayer;
 using Newtonsoft.Json.Serialization;
 using ObjCRuntime;

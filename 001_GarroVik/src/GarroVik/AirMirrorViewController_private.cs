@@ -11,7 +11,6 @@ using System.Drawing;
 using System.Collections;
 using AppKit;
 using CoreGraphics;
-using SerializeUtils;
 using Newtonsoft.Json.Linq;
 using SuperSocket.ClientEngine.Proxy;
 using Xamarin.Mac;

@@ -10,7 +10,6 @@ using Newtonsoft.Json.Linq;
 using SuperSocket.ClientEngine;
 using Foundation;
 using SystemConfiguration;
-using FromAppleBindings;
 
 namespace GarroVik
 {

@@ -4,7 +4,6 @@ using GarroVik.Core.Json;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using GarroVik.Worker;
 using GarroVik.Core;
 
 namespace GarroVik

@@ -11,7 +11,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using AirAPI;
 using SeldeVia;
-using LibSvm;
 using UserNotifications;
 using ObjCRuntime;
 using Serilog;

@@ -4,7 +4,6 @@ using Foundation;
 using AppKit;
 using AVFoundation;
 using System.Net.NetworkInformation;
-using LSPlistHelper;
 
 using System.Net.Sockets;
 using Newtonsoft.Json;

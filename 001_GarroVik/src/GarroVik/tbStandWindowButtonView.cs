@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using CoreGraphics;
 using Foundation;
-using CSUtility;
 using Serilog;
 using System.Collections.Generic;
 namespace GarroVik

@@ -3,7 +3,6 @@ using System.Drawing;
 using AppKit;
 using CoreGraphics;
 using Foundation;
-using CSUtility;
 using Serilog;
 
 namespace GarroVik

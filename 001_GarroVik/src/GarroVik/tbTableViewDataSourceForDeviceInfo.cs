@@ -1,7 +1,6 @@
 using AppKit;
 using Foundation;
 using Serilog;
-using CSUtility;
 
 namespace GarroVik
 {

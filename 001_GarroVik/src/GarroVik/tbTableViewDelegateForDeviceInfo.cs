@@ -2,7 +2,6 @@ using System;
 using AppKit;
 using Foundation;
 using Serilog;
-using CSUtility;
 
 namespace GarroVik
 {
