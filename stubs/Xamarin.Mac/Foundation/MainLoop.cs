@@ -19,6 +19,11 @@ namespace Foundation
 			get { return mainThread == null || Thread.CurrentThread == mainThread; }
 		}
 
+		// The loop's thread once it runs; before, the process's first thread.
+		public static bool IsLoopThread {
+			get { return mainThread == null ? Thread.CurrentThread.ManagedThreadId == 1 : Thread.CurrentThread == mainThread; }
+		}
+
 		public static void Post (Action action)
 		{
 			lock (gate) {

@@ -30,7 +30,7 @@ namespace Foundation
 
 		public static NSRunLoop Current {
 			get {
-				if (MainLoop.IsMainThread)
+				if (MainLoop.IsLoopThread)
 					return main;
 				return current ?? (current = new NSRunLoop ());
 			}
