@@ -21,21 +21,6 @@ namespace Foundation
 			return a;
 		}
 
-		public static NSArray FromObjects (params object [] items)
-		{
-			var a = new NSArray ();
-			foreach (var o in items)
-				a.items.Add (NSObject.FromObject (o));
-			return a;
-		}
-
-		public static NSArray FromNSObjects (params NSObject [] items)
-		{
-			var a = new NSArray ();
-			a.items.AddRange (items);
-			return a;
-		}
-
 		public static T [] FromArray<T> (NSArray weakArray) where T : NSObject
 		{
 			return weakArray == null ? null : weakArray.items.Cast<T> ().ToArray ();
@@ -51,8 +36,6 @@ namespace Foundation
 
 		public nuint Count { get { return (nuint)(ulong)items.Count; } }
 
-		public T GetItem<T> (nuint index) where T : class { return items [(int)(ulong)index] as T; }
-
 		public IEnumerator<NSObject> GetEnumerator () { return items.ToList ().GetEnumerator (); }
 		IEnumerator IEnumerable.GetEnumerator () { return GetEnumerator (); }
 	}
@@ -62,7 +45,6 @@ namespace Foundation
 		public NSMutableArray () { }
 
 		public void Add (NSObject obj) { items.Add (obj); }
-		public void RemoveAllObjects () { items.Clear (); }
 	}
 
 	public partial class NSSet : NSObject, IEnumerable<NSObject>
@@ -70,13 +52,6 @@ namespace Foundation
 		internal readonly List<NSObject> items = new List<NSObject> ();
 
 		public NSSet () { }
-
-		public NSSet (params NSObject [] objs)
-		{
-			foreach (var o in objs)
-				if (!items.Contains (o))
-					items.Add (o);
-		}
 
 		public nuint Count { get { return (nuint)(ulong)items.Count; } }
 

@@ -65,19 +65,9 @@ namespace Foundation
 			return GetAttributes (location, out effectiveRange).ObjectForKey (new NSString (attribute));
 		}
 
-		public NSAttributedString Substring (nint start, nint len)
-		{
-			var sub = new NSAttributedString ();
-			sub.text = text.Substring ((int)start, (int)len);
-			sub.attributes = attributes.GetRange ((int)start, (int)len);
-			return sub;
-		}
-
 		// The size that the text takes up, measured with the attributes of its first character.
 		public CGSize Size { get { return TextMetrics.Measure (text, attributes.Count > 0 ? attributes [0] : null); } }
 
-		public void DrawString (CGPoint point) { }
-		public void DrawString (CGRect rect) { }
 		public void DrawAtPoint (CGPoint point) { }
 		public void DrawInRect (CGRect rect) { }
 
@@ -130,16 +120,6 @@ namespace Foundation
 		{
 			text = text.Insert ((int)location, attrString.text);
 			attributes.InsertRange ((int)location, attrString.attributes);
-		}
-
-		// The new text takes the attributes of the first character it replaces.
-		public void Replace (NSRange range, string value)
-		{
-			int start = (int)range.Location, len = (int)range.Length;
-			var d = start < attributes.Count ? attributes [start] : (start > 0 ? attributes [start - 1] : new NSDictionary ());
-			text = text.Remove (start, len).Insert (start, value);
-			attributes.RemoveRange (start, len);
-			attributes.InsertRange (start, Enumerable.Repeat (d, value.Length));
 		}
 
 		// The stand-in draws no glyph, so no font has to be put in place of another.

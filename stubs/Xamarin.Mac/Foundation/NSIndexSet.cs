@@ -1,5 +1,4 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): NSIndexSet and NSMutableIndexSet, a sorted set of
-// indexes.
+// Stand-in for Apple's frameworks (Xamarin.Mac): NSIndexSet, a sorted set of indexes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -44,22 +43,8 @@ namespace Foundation
 
 		public nuint Count { get { return (nuint)(ulong)indexes.Count; } }
 		public nuint FirstIndex { get { return indexes.Count == 0 ? (nuint)ulong.MaxValue : (nuint)indexes.Min; } }
-		public nuint LastIndex { get { return indexes.Count == 0 ? (nuint)ulong.MaxValue : (nuint)indexes.Max; } }
-
-		public bool Contains (nuint index) { return indexes.Contains ((ulong)index); }
-
-		public nuint [] ToArray () { return indexes.Select (i => (nuint)i).ToArray (); }
 
 		public IEnumerator<nuint> GetEnumerator () { return indexes.Select (i => (nuint)i).ToList ().GetEnumerator (); }
 		IEnumerator IEnumerable.GetEnumerator () { return GetEnumerator (); }
-	}
-
-	public partial class NSMutableIndexSet : NSIndexSet
-	{
-		public NSMutableIndexSet () { }
-
-		public void Add (nuint index) { indexes.Add ((ulong)index); }
-		public void Remove (nuint index) { indexes.Remove ((ulong)index); }
-		public void Clear () { indexes.Clear (); }
 	}
 }

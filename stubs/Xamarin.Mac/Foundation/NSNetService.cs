@@ -29,14 +29,9 @@ namespace Foundation
 
 	public class NSNetServiceEventArgs : EventArgs
 	{
-		public NSNetServiceEventArgs (NSNetService service, bool moreComing)
-		{
-			Service = service;
-			MoreComing = moreComing;
-		}
+		public NSNetServiceEventArgs (NSNetService service) { Service = service; }
 
 		public NSNetService Service { get; private set; }
-		public bool MoreComing { get; private set; }
 	}
 
 	public partial class NSNetService : NSObject

@@ -23,7 +23,6 @@ namespace Foundation
 
 		public static NSNotificationCenter DefaultCenter { get { return defaultCenter; } }
 
-		// The returned token is the observer to remove.
 		public NSObject AddObserver (NSString aName, Action<NSNotification> notify, NSObject fromObject = null)
 		{
 			var token = new NSObject ();
@@ -38,13 +37,7 @@ namespace Foundation
 				observers.Add (new Observer { Target = observer, Name = aName, Object = anObject, Handler = n => observer.CallExported (aSelector, n) });
 		}
 
-		public void RemoveObserver (NSObject observer)
-		{
-			lock (observers)
-				observers.RemoveAll (o => o.Target == observer);
-		}
-
-		public void PostNotification (NSNotification notification)
+		void PostNotification (NSNotification notification)
 		{
 			List<Observer> matching;
 			lock (observers)

@@ -21,7 +21,7 @@ namespace Foundation
 		}
 	}
 
-	public partial class NSNumber : NSObject, IComparable
+	public partial class NSNumber : NSValue, IComparable
 	{
 		readonly object value;
 

@@ -20,15 +20,8 @@ namespace Foundation
 
 		public static bool IsMain { get { return MainLoop.IsMainThread; } }
 
-		public static NSThread Current { get { return new NSThread (); } }
-
-		public bool IsMainThread { get { return MainLoop.IsMainThread; } }
-
-		public static void SleepFor (double timeInterval) { Thread.Sleep (TimeSpan.FromSeconds (timeInterval)); }
-
-		public bool IsCancelled { get; private set; }
-
-		public void Cancel () { IsCancelled = true; }
+		// Cocoa's Cancel only marks the thread for its code to read; nothing here reads the mark.
+		public void Cancel () { }
 
 		public void Start ()
 		{

@@ -11,7 +11,7 @@ namespace Foundation
 		readonly Action<NSTimer> fire;
 		NSRunLoop runLoop;
 
-		public NSTimer (double seconds, bool repeats, Action<NSTimer> action)
+		internal NSTimer (double seconds, bool repeats, Action<NSTimer> action)
 		{
 			Interval = Math.Max (seconds, 0.0001);
 			this.repeats = repeats;

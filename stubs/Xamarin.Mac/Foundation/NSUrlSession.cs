@@ -81,8 +81,6 @@ namespace Foundation
 			this.request = request;
 		}
 
-		public NSUrlRequest OriginalRequest { get { return request; } }
-
 		public void Resume ()
 		{
 			if (started)
