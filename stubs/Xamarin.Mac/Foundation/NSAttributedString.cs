@@ -122,6 +122,16 @@ namespace Foundation
 			attributes.InsertRange ((int)location, attrString.attributes);
 		}
 
+		// The new text takes the attributes of the first character it replaces.
+		public void Replace (NSRange range, string value)
+		{
+			int start = (int)range.Location, len = (int)range.Length;
+			var d = start < attributes.Count ? attributes [start] : (start > 0 ? attributes [start - 1] : new NSDictionary ());
+			text = text.Remove (start, len).Insert (start, value);
+			attributes.RemoveRange (start, len);
+			attributes.InsertRange (start, Enumerable.Repeat (d, value.Length));
+		}
+
 		// The stand-in draws no glyph, so no font has to be put in place of another.
 		public void FixFontAttributeInRange (NSRange range) { }
 
