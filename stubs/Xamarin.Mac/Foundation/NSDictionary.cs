@@ -79,6 +79,11 @@ namespace Foundation
 			set { Put (key, value); }
 		}
 
+		public virtual NSObject this [NSString key] {
+			get { return ObjectForKey (key); }
+			set { Put (key, value); }
+		}
+
 		public virtual NSObject this [string key] {
 			get { return ObjectForKey (new NSString (key)); }
 			set { Put (new NSString (key), value); }
