@@ -36,19 +36,19 @@ namespace Foundation
 			return PropertyList.ReadFile (Path.Combine (folder, "Preferences", domain + ".plist")) as NSDictionary;
 		}
 
-		public NSObject this [string key] {
-			get {
-				var k = new NSString (key);
-				if (values.ContainsKey (k))
-					return values.ObjectForKey (k);
-				var global = DomainFile ("NSGlobalDomain");
-				return global == null ? null : global.ObjectForKey (k);
-			}
+		// The application's value, else the global domain's.
+		NSObject Lookup (string key)
+		{
+			var k = new NSString (key);
+			if (values.ContainsKey (k))
+				return values.ObjectForKey (k);
+			var global = DomainFile ("NSGlobalDomain");
+			return global == null ? null : global.ObjectForKey (k);
 		}
 
 		public string StringForKey (string defaultName)
 		{
-			var value = this [defaultName] as NSString;
+			var value = Lookup (defaultName) as NSString;
 			return value == null ? null : value.ToString ();
 		}
 
