@@ -92,11 +92,13 @@ namespace Foundation
 		}
 
 		// Changes a copy of the attributes of each character in range; characters that shared
-		// attributes go on sharing the changed copy.
+		// attributes go on sharing the changed copy, and neighbours left with the same attributes
+		// share one again.
 		void Change (NSRange range, Action<NSMutableDictionary> change)
 		{
+			int start = (int)range.Location, end = Math.Min (text.Length, start + (int)range.Length);
 			var changed = new Dictionary<NSDictionary, NSDictionary> ();
-			for (int i = (int)range.Location; i < (int)range.Location + (int)range.Length && i < text.Length; i++) {
+			for (int i = start; i < end; i++) {
 				var old = attributes [i];
 				NSDictionary updated;
 				if (!changed.TryGetValue (old, out updated)) {
@@ -107,6 +109,13 @@ namespace Foundation
 					changed [old] = updated = d;
 				}
 				attributes [i] = updated;
+			}
+			for (int i = Math.Max (1, start); i < Math.Min (text.Length, end + 1); i++) {
+				var before = attributes [i - 1];
+				var current = attributes [i];
+				if (before != current && before.Count == current.Count && before.All (p => Equals (current.ObjectForKey (p.Key), p.Value)))
+					for (int j = i; j < text.Length && attributes [j] == current; j++)
+						attributes [j] = before;
 			}
 		}
 
