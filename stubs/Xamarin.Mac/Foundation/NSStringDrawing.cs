@@ -21,9 +21,8 @@ namespace Foundation
 	{
 		public static double FontSize (NSDictionary attributes)
 		{
-			var font = attributes == null ? null : attributes.ObjectForKey (NSAttributedString.FontAttributeName);
-			var size = font == null ? null : font.GetType ().GetProperty ("PointSize");
-			return size == null ? 13.0 : Convert.ToDouble (size.GetValue (font));
+			var font = attributes == null ? null : attributes.ObjectForKey (NSAttributedString.FontAttributeName) as AppKit.NSFont;
+			return font == null ? 13.0 : (double)font.PointSize;
 		}
 
 		public static CGSize Measure (string text, NSDictionary attributes)
