@@ -66,6 +66,8 @@ namespace AppKit
 				return;
 			d.WillFinishLaunching (NSNotification.FromName ("NSApplicationWillFinishLaunchingNotification", this));
 			d.DidFinishLaunching (NSNotification.FromName ("NSApplicationDidFinishLaunchingNotification", this));
+			NSNotificationCenter.DefaultCenter.PostNotificationName (DidFinishLaunchingNotification, this);
+			NSNotificationCenter.DefaultCenter.PostNotificationName (DidBecomeActiveNotification, this);
 		}
 
 		public NSApplicationDelegate Delegate { get; set; }
