@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SeldeVia;
 using Serilog;
+using quameVik.Android;
 
 namespace GarroVik
 {

@@ -6,6 +6,7 @@ using Foundation;
 using Localization.Utils.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using quameVik.Android;
 
 namespace GarroVik
 {

@@ -13,6 +13,7 @@ using static SeldeVia.Common;
 using System.Net.NetworkInformation;
 using static GarroVik.LocalizationExtensions;
 using System.IO;
+using quameVik.Android;
 
 namespace GarroVik
 {

@@ -6,6 +6,8 @@ using System.Text;
 using System.Xml.Serialization;
 using System.Data;
 using Mono.Data.Sqlite;
+using SqlClass = SeldeVia.SqlClass;
+using SQLite3Class = SeldeVia.SQLite3Class;
 using quameVik.CoreFoundation;
 using GarroVik;
 using System.Security.Cryptography;
@@ -217,7 +219,7 @@ WHERE
         Version Get_DBInfo_Version()
         {
             Version ver = new Version("0.9");
-            string ver1 = Get_DBInfo(DBInfoKey.version);
+            string ver1 = Get_DBInfo(DBInfoKey.key_Version);
             if (ver1.Length > 0)
             {
                 ver = new Version(ver1);
@@ -248,7 +250,7 @@ WHERE
         #region 向DBInfo表中插入DBVersion
         bool Insert_DBInfo_Version(Version ver, SqliteConnection conn)
         {
-            return Insert_DBInfo(DBInfoKey.version, ver.ToString(2), conn);
+            return Insert_DBInfo(DBInfoKey.key_Version, ver.ToString(2), conn);
         }
         #endregion
 
@@ -278,7 +280,7 @@ WHERE
         #region 更新DBInfo表中的DBVersion
         bool Update_DBInfo_Version(Version ver)
         {
-            return Update_DBInfo(DBInfoKey.version, ver.ToString(2));
+            return Update_DBInfo(DBInfoKey.key_Version, ver.ToString(2));
         }
         #endregion
 
@@ -326,7 +328,7 @@ WHERE
 				values.Append(",'" + EscapeSqlValue(info.Identify) + "'");
 
 				sb.Append(",Type");
-				values.Append(",'" + info.Type + "'");
+				values.Append(",'" + (int)info.Type + "'");
 
 				sb.Append(",Name");
 				values.Append(",'" + Common.EncryptDES(info.FileName, mDesKey, mDesKey) + "'");
@@ -397,6 +399,14 @@ WHERE
 			sb = null;
 			values = null;
 			return string.IsNullOrEmpty(ErrorMessage) ? true : false;
+		}
+
+		/// <summary>
+		/// The table keeps no time-line flag: whether a time is shown beside the record is decided
+		/// by the page from the stored times, so showTime is not written.
+		/// </summary>
+		public bool InsertFileTransfer(TaskInfo info, bool showTime) {
+			return InsertFileTransfer(info);
 		}
         #endregion
 
@@ -499,6 +509,42 @@ WHERE
             return list;
         }
         /// <summary>
+        /// Older history below the records already shown: the records get TaskIndex values counting
+        /// down from minTaskIndex, the newest at minTaskIndex - 1.
+        /// </summary>
+        public List<TaskInfo> GetFileTransfersWithDate(AirDevice device, string date, int limit, long minTaskIndex)
+        {
+            var list = GetFileTransfersWithDate(device, date, limit);
+            for (int i = 0; i < list.Count; i++)
+            {
+                list[i].TaskIndex = minTaskIndex - (list.Count - i);
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Number of records of the device; 0 when the query fails.
+        /// </summary>
+        public int GetFileTransferCount(string deviceId)
+        {
+            int count = 0;
+            try
+            {
+                using (SqliteCommand cmd = mConn.CreateCommand())
+                {
+                    cmd.CommandText = "SELECT COUNT(*) FROM [FileTransfer] WHERE DeviceID=@DeviceID;";
+                    cmd.Parameters.AddWithValue("@DeviceID", deviceId);
+                    count = Convert.ToInt32(cmd.ExecuteScalar());
+                }
+            }
+            catch (Exception ex)
+            {
+                Common.Log(ex.ToString(), "AirHelper.AirFileTransferDB.GetFileTransferCount");
+            }
+            return count;
+        }
+
+        /// <summary>
         /// 获取断网数据
         /// </summary>
         /// <returns></returns>
@@ -533,7 +579,7 @@ WHERE
 			TaskInfo task = new TaskInfo();
 			try {
 				task.Identify = Common.GetValue<string>(dr["Identity"], string.Empty);
-				task.Type = Common.GetValue<int>(dr["Type"], 0);
+				task.Type = (TaskTypeEnum)Common.GetValue<int>(dr["Type"], 0);
 				task.FileName = Common.DecryptDES(Common.GetValue<string>(dr["Name"], string.Empty), mDesKey, mDesKey);
 				task.Body = Common.DecryptDES(Common.GetValue<string>(dr["Body"], string.Empty), mDesKey, mDesKey);
 				task.CreateTime = GetNormalTime(Common.GetValue<long>(dr["Create_Time"], 0));
@@ -569,7 +615,7 @@ WHERE
 					case 8: status = TaskStatusEnum.Wait; task.IsDownload = true;  break;
 				}
 				task.Status = status;
-				if (task.Type == 3) {
+				if (task.Type == TaskTypeEnum.Directory) {
 					task.IsDirectory = true;
 					task.AllowsRetry = !task.IsCloud;
 				}

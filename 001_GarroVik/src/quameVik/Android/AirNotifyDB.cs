@@ -8,6 +8,7 @@ using System.Threading;
 using GarroVik;
 using quameVik.CoreFoundation;
 using Mono.Data.Sqlite;
+using SqlClass = SeldeVia.SqlClass;
 
 namespace quameVik.Android
 {
@@ -44,6 +45,8 @@ namespace quameVik.Android
             Folder.CheckFolder(Folder.DocumentFolder);
             Reload();
         }
+
+        public static AirNotifyDB Instance { get { return GetInstance(); } }
 
         /// <summary>
         ///     获取AirNotifyDB唯一实例
@@ -248,7 +251,7 @@ WHERE
         private Version Get_DBInfo_Version()
         {
             var ver = new Version("0.9");
-            var sver = Get_DBInfo(DBInfoKey.Version);
+            var sver = Get_DBInfo(DBInfoKey.key_Version);
             if (sver.Length > 0)
             {
                 ver = new Version(sver);
@@ -278,7 +281,7 @@ WHERE
 
         private bool Insert_DBInfo_Version(Version ver, SqliteConnection conn)
         {
-            return Insert_DBInfo(DBInfoKey.Version, ver.ToString(2), conn);
+            return Insert_DBInfo(DBInfoKey.key_Version, ver.ToString(2), conn);
         }
 
         private bool Insert_DBInfo(DBInfoKey key, string value, SqliteConnection conn)
@@ -304,7 +307,7 @@ WHERE
 
         private bool Update_DBInfo_Version(Version ver)
         {
-            return Update_DBInfo(DBInfoKey.Version, ver.ToString(2));
+            return Update_DBInfo(DBInfoKey.key_Version, ver.ToString(2));
         }
 
         private bool Update_DBInfo(DBInfoKey key, string value)
@@ -559,10 +562,10 @@ WHERE
                 var strResult = string.Empty;
                 var query = string.Empty;
                 var j = new JsonObject();
-                j.Add("account_id", user.ID);
+                j.Add("account_id", user.AccountId);
                 query = AirHelper.GetEncryptString(JsonParser.SaveString(j));
                 url = string.Format(GarroVik.AirSetting.UrlGetBlackList, query);
-                strResult = WebHelper.GetString(url, user.SessionToken);
+                strResult = WebHelper.Share.GetString(url, user.SessionToken).Value as string;
 
                 var result = JsonParser.ParseString(strResult) as JsonObject;
                 if ((result == null) || (!result.ContainsKey("data")))
@@ -583,8 +586,8 @@ WHERE
                             dic.Add(apkID, new AirNotify(apkID, title, null, true));
                     }
                 }
-                GetInstance().UpdateBlacklist(dic.Values.ToList(), user.ID);
-                AirConfig.GetInstance().AppBlacklist = GetInstance().GetBlacklistFromLocal(user.ID);
+                GetInstance().UpdateBlacklist(dic.Values.ToList(), user.AccountId);
+                AirConfig.Shares.AppBlacklist = GetInstance().GetBlacklistFromLocal(user.AccountId);
             }
             catch (Exception ex)
             {

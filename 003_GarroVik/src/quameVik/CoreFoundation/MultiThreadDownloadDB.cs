@@ -11,6 +11,8 @@ namespace quameVik.CoreFoundation
     using quameVik.CoreFoundation.Model;
     using System.ComponentModel;
     using System.Web;
+    using SeldeVia;
+    using SQLiteClass = SeldeVia.SqlClass;
     public class MultiThreadDownloadDB : IDisposable
     {
         // Fields
