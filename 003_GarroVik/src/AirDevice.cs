@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using quameVik.CoreFoundation;
 using quameVik.Android;
 
-using GarroVik.Localization;
 using GarroVik.Components;
 
 namespace GarroVik {

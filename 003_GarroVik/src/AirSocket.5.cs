@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Foundation;
-using Localization.Utils.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using quameVik.Android;
@@ -218,7 +217,7 @@ namespace GarroVik
                 {
                     string jsonstr = JSonHelper.GetJsonContent(res.ToString(), dev);
 
-                    var jsonObj = Localization.Utils.Json.JsonParser.ParseString(jsonstr);
+                    var jsonObj = JsonParser.ParseString(jsonstr);
 
                     if (jsonObj != null)
                     {
@@ -351,7 +350,7 @@ namespace GarroVik
 
                 var result = WebHelper.Share.GetString(req_url, XpqBzEpI6Fi);
                 var strRetResult = result.ToString();
-                var jsonObj = Localization.Utils.Json.JsonParser.ParseString(strRetResult);
+                var jsonObj = JsonParser.ParseString(strRetResult);
                 // A reply that does not parse, or has no "result", returns without touching the
                 // local database, so the pending states stay as they were.
                 if ((jsonObj == null) || (!jsonObj.ContainsKey("result")))
@@ -451,7 +450,7 @@ namespace GarroVik
                 var result = WebHelper.Share.GetString(url, sesstoken);
                 var strRetResult = result.ToString();
 
-                var jsonObj = Localization.Utils.Json.JsonParser.ParseString(strRetResult);
+                var jsonObj = JsonParser.ParseString(strRetResult);
 
                 // Null is returned when there is no "list", when a present "result" is not 1, or
                 // when the list is empty. An empty server list therefore never clears the local
@@ -629,7 +628,7 @@ namespace GarroVik
                         strResult = res.ToString();
                         if (!strResult.IsEmpty())
                         {
-                            var jsonObj = Localization.Utils.Json.JsonParser.ParseString(strResult);
+                            var jsonObj = JsonParser.ParseString(strResult);
                             if ((jsonObj != null) && (jsonObj.GetInt("result") == 1))
                             {
                                 var tmpContactId = jsonObj.GetString("image_base64");
@@ -656,13 +655,13 @@ namespace GarroVik
                     strCommand = string.Format(AirSetting.UrlAppIcon, apkId, DgkBzU7APgZ?.Country ?? "");
                     strResult = WebHelper.Share.GetString(strCommand, XpqBzEpI6Fi).ToString();
 
-                    var jsonObj = Localization.Utils.Json.JsonParser.ParseString(strResult);
+                    var jsonObj = JsonParser.ParseString(strResult);
                     if ((jsonObj == null) || (!jsonObj.ContainsKey("list")))
                     {
                         return;
                     }
 
-                    var subjsonObj = Localization.Utils.Json.JsonParser.ParseString(jsonObj["list"].ToString());
+                    var subjsonObj = JsonParser.ParseString(jsonObj["list"].ToString());
 
                     if (subjsonObj == null)
                     {
@@ -725,13 +724,13 @@ namespace GarroVik
 
                 strCommand = string.Format(AirSetting.UrlAppIcon, tmpApkId, DgkBzU7APgZ?.Country ?? "86");
                 strResult = WebHelper.Share.GetString(strCommand, XpqBzEpI6Fi).ToString();
-                var jsonObj = Localization.Utils.Json.JsonParser.ParseString(strResult);
+                var jsonObj = JsonParser.ParseString(strResult);
                 if ((jsonObj == null) || (!jsonObj.ContainsKey("list")))
                 {
                     return;
                 }
 
-                var subjsonObj = Localization.Utils.Json.JsonParser.ParseString(jsonObj["list"].ToString());
+                var subjsonObj = JsonParser.ParseString(jsonObj["list"].ToString());
 
                 if (subjsonObj == null)
                 {

@@ -152,7 +152,7 @@ namespace GarroVik
 									body = contentJson["body"] as JsonObject;
 									if (body.ContainsKey("data"))
 									{
-										var aitem = SeldeVia.LocalizationExtensions.GetObject(body, "data");
+										var aitem = LocalizationExtensions.GetObject(body, "data");
 										var alertNotify = _socket.AnalyseAlertNotify(aitem, item.PType);
 										if (alertNotify != null)
 										{
