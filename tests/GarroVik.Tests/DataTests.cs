@@ -1,0 +1,26 @@
+using System.IO;
+using SeldeVia;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	public class DataTests
+	{
+		// The config ini as AirSetting writes it: a key is set once in its section, other
+		// sections stay, a missing key reads as empty.
+		[Fact]
+		public void IniKeysRoundTripBySection ()
+		{
+			var ini = Path.Combine (Path.GetTempPath (), Path.GetRandomFileName (), "Config.ini");
+			IniClass.SetIniSectionKey ("MirrorOptions", "fps", "30", ini);
+			IniClass.SetIniSectionKey ("Setting", "UniqueID", "abc", ini);
+			IniClass.SetIniSectionKey ("MirrorOptions", "fps", "60", ini);
+			IniClass.SetIniSectionKey ("MirrorOptions", "quality", "2", ini);
+			Assert.Equal ("60", IniClass.GetIniSectionKey ("MirrorOptions", "fps", ini));
+			Assert.Equal ("2", IniClass.GetIniSectionKey ("mirroroptions", "QUALITY", ini));
+			Assert.Equal ("abc", IniClass.GetIniSectionKey ("Setting", "UniqueID", ini));
+			Assert.Equal ("", IniClass.GetIniSectionKey ("Setting", "fps", ini));
+			Assert.Equal (new[] { "[MirrorOptions]", "fps=60", "quality=2", "[Setting]", "UniqueID=abc" }, File.ReadAllLines (ini));
+		}
+	}
+}
