@@ -1245,11 +1245,11 @@ namespace GarroVik
                     // otherwise.
                     if (m_Device.AllowTls12())
                     {
-                        url = ContactPhotoHelper.GetPhotoUrl(m_Device.NetOption.IPAddress, m_Device.NetOption.SSLPort.ToString(), contact.PictureItem.Key, m_Device.Token7bb, true);
+                        url = UrlContact.GetAirPhoto(m_Device.NetOption.IPAddress, m_Device.NetOption.SSLPort.ToString(), contact.PictureItem.Key, m_Device.Token7bb, true);
                     }
                     else
                     {
-                        url = ContactPhotoHelper.GetPhotoUrl(m_Device.NetOption.IPAddress, m_Device.NetOption.Port.ToString(), contact.PictureItem.Key, m_Device.Token7bb, false);
+                        url = UrlContact.GetAirPhoto(m_Device.NetOption.IPAddress, m_Device.NetOption.Port.ToString(), contact.PictureItem.Key, m_Device.Token7bb, false);
                     }
                 }
                 else if (m_Device.Status == AirDeviceStatus.Wan)
