@@ -22,5 +22,18 @@ namespace GarroVik.Tests
 			Assert.Equal ("", IniClass.GetIniSectionKey ("Setting", "fps", ini));
 			Assert.Equal (new[] { "[MirrorOptions]", "fps=60", "quality=2", "[Setting]", "UniqueID=abc" }, File.ReadAllLines (ini));
 		}
+
+		// The phone's label numbers, as GarrovikContact reads them, become the app's labels;
+		// an unknown number reads as Other, an unknown IM protocol as Custom.
+		[Fact]
+		public void PhoneLabelNumbersBecomeLabels ()
+		{
+			Assert.Equal (LabelType.Mobile, MergeContactVM.GetPhoneType ((PhoneDefine.PhoneType)2));
+			Assert.Equal (LabelType.WorkFax, MergeContactVM.GetPhoneType ((PhoneDefine.PhoneType)4));
+			Assert.Equal (LabelType.Other, MergeContactVM.GetPhoneType ((PhoneDefine.PhoneType)99));
+			Assert.Equal (LabelType.Birthday, MergeContactVM.GetEventType ((EventDefine.EventType)3));
+			Assert.Equal (IMType.QQ, MergeContactVM.GetIMType ((ExternalAccountType)4));
+			Assert.Equal (IMType.Custom, MergeContactVM.GetIMType ((ExternalAccountType)(-1)));
+		}
 	}
 }
