@@ -100,6 +100,7 @@ namespace quameVik.Android
                 }
                 mConn = SqlClass.CreateConnectionFromFile(mAirFileTransferDBFile);
                 this.Check_DBVersion();
+                this.Check_Columns();
                 ret = true;
             }
             catch (Exception)
@@ -402,11 +403,67 @@ WHERE
 		}
 
 		/// <summary>
-		/// The table keeps no time-line flag: whether a time is shown beside the record is decided
-		/// by the page from the stored times, so showTime is not written.
+		/// Also keeps the task's cloud ID and where it came from (TransferFrom), which
+		/// ExistsCloudID and DeleteNearbyTransfers look up. The table keeps no time-line flag:
+		/// whether a time is shown beside the record is decided by the page from the stored times,
+		/// so showTime is not written.
 		/// </summary>
 		public bool InsertFileTransfer(TaskInfo info, bool showTime) {
-			return InsertFileTransfer(info);
+			if (!InsertFileTransfer(info)) return false;
+			return ExecuteWithParameters("update [FileTransfer] set CloudID=@CloudID, TransferFrom=@TransferFrom where Identity=@Identity;",
+				new SqliteParameter("@CloudID", info.CloudID), new SqliteParameter("@TransferFrom", (int)info.TransferFrom), new SqliteParameter("@Identity", info.Identify ?? string.Empty)) >= 0;
+		}
+
+		/// <summary>
+		/// Whether a record of the device already holds the cloud file with this ID.
+		/// </summary>
+		public bool ExistsCloudID(string deviceId, string cloudId) {
+			try {
+				using (SqliteCommand cmd = mConn.CreateCommand()) {
+					cmd.CommandText = "select count(*) from [FileTransfer] where DeviceID=@DeviceID and CloudID=@CloudID;";
+					cmd.Parameters.AddWithValue("@DeviceID", deviceId);
+					cmd.Parameters.AddWithValue("@CloudID", Convert.ToInt32(cloudId));
+					return Convert.ToInt32(cmd.ExecuteScalar()) > 0;
+				}
+			} catch (Exception ex) {
+				Common.Log(ex.ToString(), "AirHelper.AirFileTransferDB.ExistsCloudID");
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Deletes every record of a transfer with a nearby device.
+		/// </summary>
+		public bool DeleteNearbyTransfers() {
+			return ExecuteWithParameters("delete from [FileTransfer] where TransferFrom=@TransferFrom;",
+				new SqliteParameter("@TransferFrom", (int)AirTransferFrom.Nearby)) >= 0;
+		}
+
+		/// <summary>
+		/// Adds the CloudID and TransferFrom columns to a table made without them.
+		/// </summary>
+		void Check_Columns() {
+			var columns = new List<string>();
+			DataTable dt = SqlClass.ExecuteSQL("PRAGMA table_info([FileTransfer]);", mConn);
+			if (dt != null) {
+				foreach (DataRow dr in dt.Rows) columns.Add(dr["name"].ToString());
+			}
+			string error = string.Empty;
+			if (!columns.Contains("CloudID"))
+				SqlClass.ExecuteNoneQuery("ALTER TABLE [FileTransfer] ADD COLUMN [CloudID] INTEGER DEFAULT 0;", mConn, null, null, ref error);
+			if (!columns.Contains("TransferFrom"))
+				SqlClass.ExecuteNoneQuery("ALTER TABLE [FileTransfer] ADD COLUMN [TransferFrom] INTEGER DEFAULT 0;", mConn, null, null, ref error);
+		}
+
+		/// <summary>
+		/// The count of changed rows, or -1 when the statement fails.
+		/// </summary>
+		int ExecuteWithParameters(string sql, params SqliteParameter[] paras) {
+			string error = string.Empty;
+			int ret = SqlClass.ExecuteNoneQuery(sql, mConn, paras, null, ref error);
+			if (error.Length > 0)
+				Common.Log(error, "AirHelper.AirFileTransferDB.ExecuteWithParameters");
+			return ret;
 		}
         #endregion
 
