@@ -265,6 +265,14 @@ namespace GarroVik
 			{
 			}
 		}
+
+		/// <summary>
+		/// The exception alone, under its own message.
+		/// </summary>
+		public static void Warning(Exception exception)
+		{
+			Warning(exception, "{Message}", exception.Message);
+		}
 		public static void Error(string messageTemplate, params object[] propertyValues)
 		{
 			try
