@@ -2,7 +2,7 @@ using System;
 using AppKit;
 using GarroVik;
 
-namespace quameVik.Android
+namespace GarroVik
 {
 	/// <summary>
 	/// Wraps an NSAlert. Buttons are added in default, alternate, other order, and that order

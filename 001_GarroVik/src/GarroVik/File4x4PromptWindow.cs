@@ -1,0 +1,23 @@
+using System;
+using AppKit;
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("File4x4PromptWindow")]
+    public class File4x4PromptWindow : tbNSWindow
+    {
+        public File4x4PromptWindow()
+        {
+        }
+
+        public File4x4PromptWindow(IntPtr handle) : base(handle)
+        {
+        }
+
+        [Export("initWithCoder:")]
+        public File4x4PromptWindow(NSCoder coder) : base(coder)
+        {
+        }
+    }
+}

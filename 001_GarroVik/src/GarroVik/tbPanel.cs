@@ -1,0 +1,10 @@
+using System;
+using AppKit;
+using Foundation;
+
+namespace GarroVik
+{
+    public class tbPanel : NSPanel
+    {
+    }
+}

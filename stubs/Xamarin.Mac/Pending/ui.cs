@@ -1,0 +1,12 @@
+// Stand-in for Apple's frameworks (Xamarin.Mac): members the app's own controls call that the other stand-in files do not hold yet.
+using System;
+using CoreGraphics;
+using Foundation;
+
+namespace AppKit
+{
+	public partial class NSTableRowView
+	{
+		public virtual bool Selected { get; set; }
+	}
+}
