@@ -10,3 +10,11 @@ namespace AppKit
 		public virtual bool Selected { get; set; }
 	}
 }
+
+namespace AppKit
+{
+	public partial class NSPopover
+	{
+		public virtual NSAppearance Appearance { get; set; }
+	}
+}

@@ -52,10 +52,15 @@ namespace GarroVik
 		public static readonly int DefaultButton=1000;
 		public static readonly int AlternateButton=1001;
 		public static readonly int OtherButton=1002;
+		public static readonly int ExchangeButton=1003;
 		
-		public Action<int> Action;
+		public Action<nint> Action;
+		/// <summary>
+		/// The window the alert's sheet attaches to; when null, the window that shows it.
+		/// </summary>
+		public NSWindow DocWindow { get; set; }
 		public NSAlert Alert { get; set;}
 		public NSImage Icon { set{if(this.Alert!=null){this.Alert.Icon=value;}} }
-		public bool IsWarn {set{if(value){this.Icon=tbCommon.GetResourceImage("warn.png");}}}
+		public bool IsWarn {set{if(value){this.Icon=ResourcesHelper.GetImage("warn.png");}}}
 	}
 }
