@@ -36,10 +36,10 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Loads the "AlertController" nib. iconName names the picture beside the message; without
-        /// one the nib's picture stays.
+        /// Loads the "Alert" nib, whose window is an Alert. iconName names the picture beside the
+        /// message; without one the nib's picture stays.
         /// </summary>
-        public AlertController(string title, string defaultButton, string alternateButton, string otherButton, string message, string iconName = null) : base("AlertController")
+        public AlertController(string title, string defaultButton, string alternateButton, string otherButton, string message, string iconName = null) : base("Alert")
         {
             _title = title;
             _message = message;
@@ -49,9 +49,9 @@ namespace GarroVik
             _buttons[AirAlert.OtherButton] = otherButton;
         }
 
-        public new tbNSWindow Window
+        public new Alert Window
         {
-            get { return (tbNSWindow)base.Window; }
+            get { return (Alert)base.Window; }
         }
 
         [Outlet]

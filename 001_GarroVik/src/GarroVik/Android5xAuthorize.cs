@@ -4,6 +4,10 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// The window of the "Android5xAuthorize" nib that Android5xAuthorizeController casts
+    /// base.Window to.
+    /// </summary>
     [Register("Android5xAuthorize")]
     public class Android5xAuthorize : tbNSWindow
     {

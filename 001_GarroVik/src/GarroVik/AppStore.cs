@@ -4,6 +4,9 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// The root view of the "AppStore" nib that GameController casts View to.
+    /// </summary>
     [Register("AppStore")]
     public class AppStore : NSView
     {

@@ -4,6 +4,10 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// The window of the "File4x4PromptWindow" nib that File4x4PromptWindowController casts
+    /// base.Window to.
+    /// </summary>
     [Register("File4x4PromptWindow")]
     public class File4x4PromptWindow : tbNSWindow
     {

@@ -4,6 +4,9 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// The window of the "FileEdit" nib that FileEditController casts base.Window to.
+    /// </summary>
     [Register("FileEdit")]
     public class FileEdit : tbNSWindow
     {

@@ -4,6 +4,10 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// The root view of the "GuidTip" nib that GuidTipController shows: a WhiteView, so the
+    /// controller paints its background colour and corners.
+    /// </summary>
     [Register("GuidTip")]
     public class GuidTip : WhiteView
     {
@@ -12,11 +16,6 @@ namespace GarroVik
         }
 
         public GuidTip(IntPtr handle) : base(handle)
-        {
-        }
-
-        [Export("initWithCoder:")]
-        public GuidTip(NSCoder coder) : base(coder)
         {
         }
     }

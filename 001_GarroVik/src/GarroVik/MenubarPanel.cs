@@ -4,6 +4,9 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// The panel of the "MenubarPanel" nib that MenubarPanelController opens under the status item.
+    /// </summary>
     [Register("MenubarPanel")]
     public class MenubarPanel : NSPanel
     {

@@ -4,6 +4,9 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// The window of the "PersonImage" nib that PersonImageController casts base.Window to.
+    /// </summary>
     [Register("PersonImage")]
     public class PersonImage : tbNSWindow
     {

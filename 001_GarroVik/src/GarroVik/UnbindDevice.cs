@@ -4,6 +4,9 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// The window of the "UnbindDevice" nib that UnbindDeviceController casts base.Window to.
+    /// </summary>
     [Register("UnbindDevice")]
     public class UnbindDevice : tbNSWindow
     {

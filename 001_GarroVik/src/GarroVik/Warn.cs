@@ -4,6 +4,9 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// The panel of the "Warn" nib that WarnController shows near the bottom of the screen.
+    /// </summary>
     [Register("Warn")]
     public class Warn : NSPanel
     {

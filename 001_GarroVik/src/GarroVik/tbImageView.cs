@@ -4,6 +4,10 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// An image view placed by the nibs (message, notification and update-guide pictures); it adds
+    /// nothing to NSImageView.
+    /// </summary>
     [Register("tbImageView")]
     public class tbImageView : NSImageView
     {

@@ -4,6 +4,9 @@ using Foundation;
 
 namespace GarroVik
 {
+    /// <summary>
+    /// A scroll view placed by the nibs (device lists); it adds nothing to NSScrollView.
+    /// </summary>
     [Register("tbScrollView")]
     public class tbScrollView : NSScrollView
     {
