@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Net.WebSockets;
 using GarroVikMacUtility;
-using AirMirrorTheme;
 using AppKit;
 using CoreAnimation;
 using CoreGraphics;

@@ -18,3 +18,11 @@ namespace AppKit
 		public virtual NSAppearance Appearance { get; set; }
 	}
 }
+
+namespace AppKit
+{
+	public partial class NSBezierPath
+	{
+		public static NSBezierPath FromOvalInRect (CGRect rect) { return FromRect (rect); }
+	}
+}
