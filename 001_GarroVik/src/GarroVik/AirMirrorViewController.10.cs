@@ -4,6 +4,7 @@ using System.Net;
 using System.Text;
 using System.Timers;
 using AppKit;
+using ColorPicker;
 using CoreGraphics;
 using Foundation;
 using ImageIO;

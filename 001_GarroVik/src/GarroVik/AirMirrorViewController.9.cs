@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Net.WebSockets;
 using GarroVikMacUtility;
+using AirMirrorTheme;
 using AppKit;
 using CoreAnimation;
 using CoreGraphics;
