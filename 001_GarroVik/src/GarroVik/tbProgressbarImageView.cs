@@ -6,9 +6,10 @@ using Foundation;
 namespace GarroVik
 {
     /// <summary>
-    /// A flat progress bar: BackGroundColor fills the whole view and ProgressColor its first
-    /// ProgressValue percent, both with rounded ends of CornerValue (half the height by default).
-    /// Values are kept within 0–100.
+    /// A flat progress bar: BackGroundColor (SelectedBackGroundColor while its table row is
+    /// selected, when set) fills the whole view and ProgressColor its first ProgressValue percent,
+    /// both with rounded ends of CornerValue (half the height by default). Values are kept within
+    /// 0–100.
     /// </summary>
     [Register("tbProgressbarImageView")]
     public class tbProgressbarImageView : NSImageView
@@ -60,6 +61,22 @@ namespace GarroVik
             }
         }
 
+        public NSColor SelectedBackGroundColor { get; set; }
+
+        bool _isSelected;
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set
+            {
+                if (_isSelected != value)
+                {
+                    _isSelected = value;
+                    NeedsDisplay = true;
+                }
+            }
+        }
+
         /// <summary>
         /// The corner radius; a negative value (the default) rounds the ends fully.
         /// </summary>
@@ -68,9 +85,10 @@ namespace GarroVik
         public override void DrawRect(CGRect dirtyRect)
         {
             nfloat corner = CornerValue < 0 ? Bounds.Height / 2 : CornerValue;
-            if (BackGroundColor != null)
+            var backGroundColor = (IsSelected && SelectedBackGroundColor != null) ? SelectedBackGroundColor : BackGroundColor;
+            if (backGroundColor != null)
             {
-                BackGroundColor.SetFill();
+                backGroundColor.SetFill();
                 NSBezierPath.FromRoundedRect(Bounds, corner, corner).Fill();
             }
             if (ProgressColor != null && ProgressValue > 0)
