@@ -6,9 +6,10 @@ using Foundation;
 namespace GarroVik
 {
     /// <summary>
-    /// The row view the app's tables reuse by identifier. It paints the row's background (a custom
-    /// colour, a picture, or the selected or hovered colour) and the optional top and bottom lines.
-    /// Reset puts a reused view back to its plain look before the row styles it again.
+    /// The row view the app's tables reuse by identifier. It paints the row's background (a
+    /// picture, or the custom colour of a custom row or of one that AllowsDrawBackground), the
+    /// selected colour while the row is selected or hovered, and the optional top and bottom
+    /// lines. Reset puts a reused view back to its plain look before the row styles it again.
     /// </summary>
     [Register("TBTableRowView")]
     public class TBTableRowView : NSTableRowView
@@ -60,7 +61,7 @@ namespace GarroVik
         {
             IsCustomRow = false;
             IsGroupRow = false;
-            AllowsDrawBackground = true;
+            AllowsDrawBackground = false;
             AllowsDrawGroupBackground = false;
             DrawTopLine = false;
             DrawBottomLine = false;
@@ -73,18 +74,20 @@ namespace GarroVik
 
         public override void DrawBackground(CGRect dirtyRect)
         {
+            // A group row paints nothing of its own unless asked to.
             if (IsGroupRow && !AllowsDrawGroupBackground)
                 return;
             if (NormalBackgroundImage != null)
                 NormalBackgroundImage.Draw(Bounds, CGRect.Empty, NSCompositingOperation.SourceOver, 1);
-            else if (AllowsDrawBackground)
+            else if ((IsCustomRow || AllowsDrawBackground) && CustomBackgroudColor != null)
             {
-                var color = (Selected || IsHovered) ? SelectedBackgroundColor : CustomBackgroudColor;
-                if (color != null)
-                {
-                    color.SetFill();
-                    NSBezierPath.FillRect(Bounds);
-                }
+                CustomBackgroudColor.SetFill();
+                NSBezierPath.FillRect(Bounds);
+            }
+            if ((Selected || IsHovered) && !IsGroupRow && SelectedBackgroundColor != null)
+            {
+                SelectedBackgroundColor.SetFill();
+                NSBezierPath.FillRect(Bounds);
             }
             ThemeColor.LineColor.SetFill();
             if (DrawTopLine)
