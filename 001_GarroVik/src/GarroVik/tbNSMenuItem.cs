@@ -11,6 +11,10 @@ namespace GarroVik
     [Register("tbNSMenuItem")]
     public class tbNSMenuItem : NSMenuItem
     {
+        public tbNSMenuItem()
+        {
+        }
+
         public tbNSMenuItem(IntPtr handle) : base(handle)
         {
         }
