@@ -9,18 +9,12 @@ namespace AppKit
 	{
 		public virtual bool Selected { get; set; }
 	}
-}
 
-namespace AppKit
-{
 	public partial class NSPopover
 	{
 		public virtual NSAppearance Appearance { get; set; }
 	}
-}
 
-namespace AppKit
-{
 	public partial class NSBezierPath
 	{
 		public static NSBezierPath FromOvalInRect (CGRect rect) { return FromRect (rect); }
