@@ -6,8 +6,9 @@ using Foundation;
 namespace GarroVik
 {
     /// <summary>
-    /// A borderless text button, mostly drawn as a link: its title takes the text colour (the hover
-    /// colour while the mouse is over it), is underlined unless told not to, and may be bold.
+    /// A borderless text button, mostly drawn as a link: once SetStyle (or TextColor) styles it, its
+    /// title takes the text colour (the hover colour while the mouse is over it), is underlined
+    /// unless told not to, and may be bold.
     /// DidMouseHover reports the mouse entering (true) and leaving (false). With AutoSize a new
     /// title raises Resize so the owner can lay it out again (IResizeControl).
     /// </summary>
@@ -17,30 +18,24 @@ namespace GarroVik
         NSTrackingArea _trackingArea;
         bool _isMouseEntered;
         NSColor _textColor;
+        // The title keeps the look the nib gave it until SetStyle or TextColor styles it.
+        bool _isStyled;
 
         public event EventHandler<bool> DidMouseHover;
         public event EventHandler Resize;
 
         public tbFlatButton()
         {
-            Initialize();
+            Bordered = false;
         }
 
         public tbFlatButton(IntPtr handle) : base(handle)
         {
-            Initialize();
         }
 
         [Export("initWithCoder:")]
         public tbFlatButton(NSCoder coder) : base(coder)
         {
-            Initialize();
-        }
-
-        void Initialize()
-        {
-            Bordered = false;
-            TextColor = ThemeColor.Black;
         }
 
         public int ActionCode { get; set; }
@@ -57,6 +52,7 @@ namespace GarroVik
             set
             {
                 _textColor = value;
+                _isStyled = true;
                 updateTitle();
             }
         }
@@ -104,12 +100,15 @@ namespace GarroVik
                 FocusRingType = NSFocusRingType.None;
             if (textColor != null)
                 _textColor = textColor;
+            _isStyled = true;
             updateTitle();
         }
 
         void updateTitle()
         {
-            var color = (_isMouseEntered && MouseHoverColor != null) ? MouseHoverColor : TextColor;
+            if (!_isStyled)
+                return;
+            var color = (_isMouseEntered && MouseHoverColor != null) ? MouseHoverColor : TextColor ?? ThemeColor.Black;
             var font = IsBoldTitle ? NSFont.BoldSystemFontOfSize(Font == null ? NSFont.SystemFontSize : Font.PointSize) : Font;
             var style = new NSMutableParagraphStyle();
             style.Alignment = Alignment;
