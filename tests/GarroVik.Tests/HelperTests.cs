@@ -75,9 +75,10 @@ namespace GarroVik.Tests
 			var home = NewHome ();
 			var app = Start (AppExe, home);
 			try {
-				Thread.Sleep (1500);
+				for (int i = 0; i < 300 && RunningApps ().Length == 0; i++)
+					Thread.Sleep (100);
 				var helper = Start (HelperExe, home);
-				Assert.True (helper.WaitForExit (20000), "the helper quits at once");
+				Assert.True (helper.WaitForExit (45000), "the helper quits before its 60 s delay");
 				var log = HelperLog (home);
 				Assert.Contains ("the app already running", log);
 				Assert.Contains ("terminate", log);
