@@ -25,7 +25,7 @@ namespace GarroVik
 	public class AirDataCollector
 	{
 		private Thread threadCollect;
-		private Queue<AirDataCollectorTask> queCollect;
+		private Queue<AirDataCollectorCommonTask> queCollect;
 		private static AirDataCollector _Instance = null;
 		private ActionCollectDB actionPushStat;
 		private static object Lock_ = new object();
@@ -60,7 +60,7 @@ namespace GarroVik
 
 		private AirDataCollector()
 		{
-			queCollect = new Queue<AirDataCollectorTask>();
+			queCollect = new Queue<AirDataCollectorCommonTask>();
 			actionPushStat = ActionCollectDB.GetInstance();
 			lockPushStat = new object();
 		}
@@ -73,7 +73,7 @@ namespace GarroVik
 		{
 			try
 			{
-				queCollect.Enqueue(new AirDataCollectorTask(handler, objData));
+				queCollect.Enqueue(new AirDataCollectorCommonTask(handler, objData));
 				// A ThreadStateException from this call is ignored below. The task stays queued
 				// and will be sent by whichever worker drains the queue next.
 				ThreadManager.Shares.Start(handler.Method.Name, new ThreadStart(ThreadWorker));
@@ -100,34 +100,34 @@ namespace GarroVik
 					string strMethodName = "";
 					try
 					{
-						AirDataCollectorTask task = queCollect.Dequeue();
+						AirDataCollectorCommonTask task = queCollect.Dequeue();
 						if (task != null)
 						{
 							// SpinUntil with a condition that is always false acts as a plain 1000
 							// ms wait. Only retried tasks wait, so first attempts go out at once.
-							if (task.intRetryTimes > 0)
+							if (task.CurrentRetry > 0)
 								SpinWait.SpinUntil(() =>
 								{
 									return false;
 								}, 1000);
-							if (task.handler != null)
+							if (task.Handler != null)
 							{
-								strMethodName = task.handler.Method.Name;
-								Log.Debug("AirDataCollector - DequeueTask - {@method}", task.handler.Method.Name);
+								strMethodName = task.Handler.Method.Name;
+								Log.Debug("AirDataCollector - DequeueTask - {@method}", task.Handler.Method.Name);
 								// A false result puts the task back at the tail of the queue.
 								// intRetryTimes caps this at 10 retries, giving 11 attempts in
 								// all; after that the report is dropped without a log entry.
-								if (!task.handler(task.objData))
-									if (task.intRetryTimes < 10)
+								if (!task.Handler(task.Data))
+									if (task.CurrentRetry < 10)
 									{
-										task.intRetryTimes++;
+										task.CurrentRetry++;
 										queCollect.Enqueue(task);
 									}
 							}
 							else
 							{
 								Log.Information("AirDataCollector - ThreadWorker - Method or Data is NULL! - {@nullMethod} - {@nullData}"
-									, task.handler == null, task.objData == null);
+									, task.Handler == null, task.Data == null);
 							}
 						}
 					}

@@ -1,0 +1,12 @@
+namespace quameVik.CoreModule
+{
+    /// <summary>
+    /// The mouse action of an ActionPara / ActionArgs: move, press or release.
+    /// </summary>
+    public enum EventTouch
+    {
+        TouchMove,
+        TouchDown,
+        TouchUp
+    }
+}
