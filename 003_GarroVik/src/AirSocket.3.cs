@@ -9,6 +9,10 @@ namespace GarroVik
 {
     public partial class AirSocket : Foundation.NSObject
     {
+        // Lets AirModelKey.ToKey("act") below reach AirModelKeyExtensions.ToKey while
+        // AirModelKey.System still names the enum member (a name that is both a value and a type).
+        private AirModelKey AirModelKey { get { return AirModelKey.None; } }
+
         public bool RefreshJToken(int index = 0)
         {
 
@@ -419,7 +423,7 @@ namespace GarroVik
             var strC = AirSetting.UrlPost(DgkBzU7APgZ != null ? DgkBzU7APgZ.AccountId : "", out string myAccountId, out string strUrl);
             string url1 = string.Format(strC, deviceId);
 
-            string url = string.Format(AirSetting.UrlPostToDevice, url1, WebHelper.Share.UrlEncode(pushKey), ywrBcl01Ht3(pushKey), urlExtra, "mac", "default", intExpire.ToString(), XpqBzEpI6Fi, a == null ? "" : a.PubKeyMd5, WebHelper.Share.UrlEncode(acctKey));
+            string url = string.Format(AirSetting.UrlPostToDevice, url1, WebHelper.Share.UrlEncode(pushKey), GetValidateCode(pushKey), urlExtra, "mac", "default", intExpire.ToString(), XpqBzEpI6Fi, a == null ? "" : a.PubKeyMd5, WebHelper.Share.UrlEncode(acctKey));
             switch (type)
             {
                 // GCM and APNs pushes both dereference the device, so they need a non-null device.
@@ -655,7 +659,7 @@ namespace GarroVik
 
 
             // The whole token object travels URL-encoded in the query string, not in a post body.
-            string strUrl = string.Format(AirSetting.UrlPushToDevice, AirSetting.UrlPostNoPrivate(friendId), AirConfig.Shares.AppType, friendId, "", temp, intExpire, ywrBcl01Ht3(friendId), urlExtra);
+            string strUrl = string.Format(AirSetting.UrlPushToDevice, AirSetting.UrlPostNoPrivate(friendId), AirConfig.Shares.AppType, friendId, "", temp, intExpire, GetValidateCode(friendId), urlExtra);
             if (!String.IsNullOrEmpty(apns_extra))
             {
                 strUrl = string.Format("{0}&apnsExtra={1}", strUrl, WebHelper.Share.UrlEncode(apns_extra));

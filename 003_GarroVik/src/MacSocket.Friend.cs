@@ -458,7 +458,7 @@ namespace GarroVik
                 System.Collections.Specialized.NameValueCollection dataDict = new System.Collections.Specialized.NameValueCollection();
                 dataDict.Add(ConstantsString.ApiKey_Data, strData);
 
-                byte[] data2 = dataDict.RVlBiBolw1h();
+                byte[] data2 = WebEncode.CollectionToBytes(dataDict);
                 // Sent as a POST form field rather than in the URL, since subject, body and file
                 // lists can be long.
                 var res = WebHelper.Share.PostData(AirSetting.UrlSendByEmail, data2, 20, 1, true);

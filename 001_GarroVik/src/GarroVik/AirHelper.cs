@@ -174,6 +174,28 @@ namespace GarroVik
             get { return 604800; }
         }
 
+        // The "val" of a push the phone takes in (SendMsg, SendFriendMsg) and of a wake-up push;
+        // the phone's values are not in this code, so these hold placeholders as Common.Salt does.
+        public const string InnerSendMsg = "INNER_SEND_MSG_PLACEHOLDER";
+
+        public const string WakeupString = "WAKEUP_PLACEHOLDER";
+
+        // The address a shared (remote-support) device is listed with; it has no LAN socket.
+        public const string Const_ShareDeviceIPStr = "SHARE_DEVICE_IP_PLACEHOLDER";
+
+        // This Mac's own id, under which a signed-in user's local data is kept.
+        public static string GetLocalId()
+        {
+            return Common.GetMacUUID();
+        }
+
+        // The model number kept with the account's saved sign-in: the hash of the account and
+        // this Mac's id.
+        public static string GenerateModelNumber(string account)
+        {
+            return Common.GetHashString(account + GetLocalId());
+        }
+
         //返回加密验证请求的字符串
         public static string EncryptCheckLoginString(String str, AirDevice dev)
         {

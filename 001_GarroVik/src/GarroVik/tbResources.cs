@@ -132,7 +132,7 @@ namespace GarroVik
                         cacheFile = tbResources.GetResourceFile("Script", "garrovik");
 
                     if (File.Exists(cacheFile))
-                        localHashCode = AirHelper.GetFileHash(cacheFile);
+                        localHashCode = FileHelper.GetFileHash(cacheFile);
 
                     string url = string.Format(AirSetting.UrlUpgradeWebPackage
                         , Common.GetVersionNumber()
@@ -167,7 +167,7 @@ namespace GarroVik
                                             // The downloaded file is hashed again. On a mismatch
                                             // it is deleted, so it is never handed to the
                                             // callback.
-                                            localHashCode = AirHelper.GetFileHash(htmlZipFilePath);
+                                            localHashCode = FileHelper.GetFileHash(htmlZipFilePath);
                                             if (LocalizationExtensions.Compare(localHashCode, serverHashcode))
                                             {
                                                 Log.Information("CheckHtmlResouce -> download resource end");

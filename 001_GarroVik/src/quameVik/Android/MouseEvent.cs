@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using GarroVik;
 
 namespace quameVik.Android
 {
