@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using System.Data.SQLite3;
+using System.Data.SQLite;
 using Mono.Data.Sqlite;
 using WebSocket4Net.Protocol;
 using ParserContracts;
