@@ -5,6 +5,7 @@ using quameVik.CoreFoundation;
 using System.IO;
 using System.Net.Sockets;
 using quameVik.Android;
+using Serilog;
 
 namespace GarroVik
 {
@@ -12,9 +13,9 @@ namespace GarroVik
 	/// Keeps pending transfer actions keyed by task identifier and, on a 1.5 second timer, starts
 	/// at most one queued upload per tick while a device is under its task limit.
 	/// </summary>
-	public class TransferTaskManager
+	public partial class TransferManager
 	{
-        private static TransferTaskManager _instance = null;
+        private static TransferManager _instance = null;
         private static object _locker = new object();
 
         public AirSocket Socket;
@@ -28,22 +29,22 @@ namespace GarroVik
 
         public event TaskActionDelegate TaskUpdate;
 
-        public TransferTaskManager()
+        public TransferManager()
         {
-            Socket = AirSocket.Instance;
+            Socket = AirSocket.Shares;
             _tasks = new Dictionary<string, TaskAction>();
             _taskTimer = new System.Timers.Timer(1500);
             _taskTimer.Elapsed += new System.Timers.ElapsedEventHandler(timerElapsed);
             _taskTimer.Start();
         }
 
-        public static TransferTaskManager GetInstance()
+        public static TransferManager GetInstance()
         {
             lock (_locker)
             {
                 if (_instance == null)
                 {
-                    _instance = new TransferTaskManager();
+                    _instance = new TransferManager();
                 }
             }
             return _instance;
@@ -61,12 +62,12 @@ namespace GarroVik
             {
                 // Returns false, after logging, if any task in the list throws during the
                 // comparison.
-                int iIndex = _tasks.Values.ToList().FindIndex(aa => { return string.Compare(aa.TaskInfo.CloudKey, cloudKey) == 0; });
+                int iIndex = _tasks.Values.ToList().FindIndex(aa => { return string.Compare(aa.Task.CloudKey, cloudKey) == 0; });
                 result = iIndex !=  -1;
             }
             catch ( Exception ex )
             {
-                Common.LogException(ex.ToString(), "CheckExistCloudDownload");
+                Log.Warning(ex, "CheckExistCloudDownload");
             }
             return result;
         }
@@ -83,7 +84,7 @@ namespace GarroVik
                 action.Socket = this.Socket;
                 // Every action reports back through taskUpdate, which persists status and releases
                 // the device slot.
-                action.TaskUpdate = new TaskActionDelegate(taskUpdate);
+                action.TaskUpdate += new TaskActionDelegate(taskUpdate);
                 _tasks.Add(task.Identify, action);
             }
         }
@@ -98,13 +99,13 @@ namespace GarroVik
                     OnTaskUpdate(task);
                     // The notify filter uses the file name without extension, so "photo.jpg" is
                     // registered as "photo".
-                    AirConfig.GetInstance().AddFileNotifyFilter(task.Device.DeviceID, Path.GetFileNameWithoutExtension(task.FileName));
+                    AirConfig.Shares.AddFileNotifyFilter(task.Device.DeviceID, Path.GetFileNameWithoutExtension(task.FileName));
                     AirFileTransferDB.GetInstance().InsertFileTransfer(task);
                 }
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString(), "TransferTaskManager.Add");
+                Log.Warning(ex, "TransferTaskManager.Add");
             }
         }
 
@@ -165,7 +166,7 @@ namespace GarroVik
             if (_tasks.ContainsKey(task.Identify))
             {
                 TaskAction action = _tasks[task.Identify];
-                action.Delete();
+                action.Cancel();
             }
             else
             {
@@ -205,21 +206,21 @@ namespace GarroVik
             {
                 // Downloads are excluded; they start directly through StartDownload, not through
                 // this queue.
-                var noPostTasks = _tasks.Values.Where(aa => { return aa.TaskInfo.IsDownload == false && aa.TaskInfo.IsBusy == false && aa.TaskInfo.Device.TaskCount < this._deviceMaxTaskCount; });
+                var noPostTasks = _tasks.Values.Where(aa => { return aa.Task.IsDownload == false && aa.Task.IsBusy == false && aa.Task.Device.TaskCount < this._deviceMaxTaskCount; });
 
                 if (noPostTasks.Count() > 0)
                 {
                     var task = noPostTasks.ToArray()[0];
                     // IsBusy and TaskCount are set before Start so the next tick sees the slot as
                     // taken.
-                    task.TaskInfo.IsBusy = true;
-                    task.TaskInfo.Device.TaskCount++;
+                    task.Task.IsBusy = true;
+                    task.Task.Device.TaskCount++;
                     task.Start();
                 }
             }
             catch (Exception ex)
             {
-                Common.LogException(ex.ToString(), "TransferTaskManager.timerElapsed");
+                Log.Warning(ex, "TransferTaskManager.timerElapsed");
             }
             finally
             {
@@ -290,9 +291,9 @@ namespace GarroVik
         private void commitTask(TaskInfo task)
         {
             //发送command
-            if (task.Type != AirFileType.Directory)
+            if (task.Type != TaskTypeEnum.Directory)
             {
-                TaskCommit.GetInstance(Socket).Add(task);
+                TaskCommit.Shares.Add(task);
             }
         }
 
@@ -302,6 +303,7 @@ namespace GarroVik
             {
                 TaskUpdate(task, EventArgs.Empty);
             }
+            onTaskUpdateForDevice(task);
         }
 	}
 }
