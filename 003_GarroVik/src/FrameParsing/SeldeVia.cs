@@ -492,7 +492,7 @@ namespace SeldeVia
 				}
 				if (transaction != null)
 				{
-					sqliteCommand.Transaction = transaction;
+					sqliteCommand.Transaction = (SQLiteTransaction)transaction;
 				}
 				result = sqliteCommand.ExecuteNonQuery();
 				result2 = result;
