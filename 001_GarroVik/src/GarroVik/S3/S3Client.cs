@@ -5,7 +5,6 @@ using System.Net;
 using System.Security.Cryptography;
 using System.Threading;
 using Newtonsoft.Json.Linq;
-using SeldeVia;
 using Serilog;
 
 namespace GarroVik.S3
@@ -152,7 +151,7 @@ namespace GarroVik.S3
 				{ "key", _task.CloudKey },
 				{ "upload_id", _task.CloudToken },
 				{ "part_number", block.Index + 1 },
-				{ "content_md5", Convert.ToBase64String(Common.FromHexString(block.CheckSum)) },
+				{ "content_md5", Convert.ToBase64String(SeldeVia.Common.FromHexString(block.CheckSum)) },
 				{ "content_length", block.Length },
 			};
 			var result = WebHelper.Share.PostData(AirSetting.UrlS3PartAuth, json.ToString(Newtonsoft.Json.Formatting.None));
@@ -170,7 +169,7 @@ namespace GarroVik.S3
 			var request = (HttpWebRequest)WebRequest.Create(url);
 			request.Method = "PUT";
 			request.ContentLength = body.Length;
-			request.Headers["Content-MD5"] = Convert.ToBase64String(Common.FromHexString(CheckSum(body)));
+			request.Headers["Content-MD5"] = Convert.ToBase64String(SeldeVia.Common.FromHexString(CheckSum(body)));
 			request.Timeout = 60000;
 			_request = request;
 			try
