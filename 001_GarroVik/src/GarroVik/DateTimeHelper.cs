@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using Serilog;
 namespace GarroVik {
 	/// <summary>
 	/// Static helpers for Unix-epoch conversion, date differences and language-dependent date and

@@ -85,7 +85,7 @@ public static class DateTimeHelper
         string sArriveTime = string.Empty;
         try
         {
-            string cultureName =quameVik.GarroVik.AirConfig.GetInstance().LanguageName;            
+            string cultureName =global::GarroVik.AirConfig.Shares.LanguageName;            
             System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
             // Chinese keeps the current culture, Portuguese uses pt-BR, and every other language
             // uses en-US.
@@ -122,7 +122,7 @@ public static class DateTimeHelper
                     {
                         if (cultureName.StartsWith("zh"))
                         {
-                            sArriveTime = dtArrive.ToString(quameVik.GarroVik.tbCommon.GetLocalStrings("Common_Date"));
+                            sArriveTime = dtArrive.ToString(global::GarroVik.ResourcesHelper.GetString("Common_Date"));
                         }
                         else if (cultureName.StartsWith("pt"))
                         {
@@ -130,7 +130,7 @@ public static class DateTimeHelper
                         }
                         else
                         {
-                            sArriveTime = dtArrive.ToString(quameVik.GarroVik.tbCommon.GetLocalStrings("Common_Date"), culture);
+                            sArriveTime = dtArrive.ToString(global::GarroVik.ResourcesHelper.GetString("Common_Date"), culture);
                         }
                     }
                     else
