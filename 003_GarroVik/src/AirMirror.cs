@@ -360,7 +360,10 @@ namespace GarroVik
         {
             var ok = sendCamera(AirPhoneInterface.URL_Camera_Start);
             IsCameraOpen = ok;
-            IsPause = !ok && IsPause;
+            if (ok)
+            {
+                IsPause = false;
+            }
             CameraStatus = ok ? CameraResultEnum.Ok : CameraResultEnum.CameraFail;
             return CameraStatus;
         }
