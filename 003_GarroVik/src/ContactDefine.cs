@@ -1,8 +1,8 @@
 namespace GarroVik
 {
 	/// <summary>
-	/// The kinds of contact data rows that GarrovikContact reads from the phone, one for each
-	/// mimetype it parses.
+	/// Names for the kinds of the phone's contact rows, one for each mimetype that GarrovikContact
+	/// reads into a contact.
 	/// </summary>
 	public static class ContactDefine
 	{
@@ -10,14 +10,14 @@ namespace GarroVik
 		{
 			NamePhone,
 			NameEmail,
+			NameAddress,
 			NameIm,
-			NameDate,
-			NameRelated,
-			NameWebsite,
+			NameOrganization,
 			NameNickname,
 			NameNote,
-			NameOrganization,
-			NameAddress
+			NameWebsite,
+			NameDate,
+			NameRelated
 		}
 	}
 }

@@ -3,9 +3,10 @@ using WebSocket4Net.Protocol;
 namespace ParserContracts
 {
 	/// <summary>
-	/// One stage of reading a WebSocket frame (FrameParsing.FrameParseState and its stages).
+	/// One stage of reading a WebSocket frame (header, extended length, mask key, payload). See
+	/// FrameParsing.FrameParseState for the meaning of the result.
 	/// </summary>
-	internal interface FrameState
+	public interface FrameState
 	{
 		int ParseFrame(int offset, WebSocketDataFrame frame, out FrameState nextState);
 	}
