@@ -576,6 +576,19 @@ namespace GarroVik
             return result;
         }
 
+        public static double ToDouble(this int value)
+        {
+            return value;
+        }
+
+        /// <summary>
+        /// Whether every edge of border is set in value.
+        /// </summary>
+        public static bool Contains(this DrawLineBorder_Enum value, DrawLineBorder_Enum border)
+        {
+            return (value & border) == border;
+        }
+
         /// <summary>
         /// Trims both sides and ignores case. If either side is null the result is false, so two
         /// nulls do not compare equal.
