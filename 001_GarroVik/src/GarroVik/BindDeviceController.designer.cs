@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("BindDeviceController")]
+    partial class BindDeviceController
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

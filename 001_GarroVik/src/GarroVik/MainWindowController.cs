@@ -1,0 +1,213 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using AppKit;
+using Foundation;
+
+namespace GarroVik
+{
+    /// <summary>
+    /// The app's main window controller (AppDelegate.MWController). It owns the main window, the
+    /// MC window that MCController drives, and the pop-ups that the socket's messages open: a
+    /// notification, a received SMS, a missed call and the sign-out notice.
+    /// </summary>
+    public partial class MainWindowController : NSWindowController, IMainWindow
+    {
+        private AirSocket _socket;
+        /// <summary>
+        /// Pop-up controllers keyed by the identifier they register with; they remove themselves
+        /// when they close.
+        /// </summary>
+        private readonly Dictionary<string, NSWindowController> _notifyControllers = new Dictionary<string, NSWindowController>();
+        private KnockoutController _knockout;
+
+        #region Constructors
+
+        public MainWindowController(IntPtr handle) : base(handle)
+        {
+            Initialize();
+        }
+
+        [Export("initWithCoder:")]
+        public MainWindowController(NSCoder coder) : base(coder)
+        {
+            Initialize();
+        }
+
+        public MainWindowController() : base()
+        {
+            _socket = AppDelegate.Share.AirSocket;
+            Initialize();
+        }
+
+        void Initialize()
+        {
+            if (_socket == null)
+            {
+                return;
+            }
+            _socket.CallBack += airSocket_CallBack;
+            _socket.SMSCallBack += airSocket_SMSCallBack;
+            AppDelegate.Share.MCController = new MCController(_socket, this);
+        }
+
+        #endregion
+
+        #region IMainWindow
+
+        /// <summary>
+        /// The main window is the MC window.
+        /// </summary>
+        public NSWindow MainWindow
+        {
+            get
+            {
+                return AppDelegate.Share.MCController?.Window;
+            }
+        }
+
+        public void ShowDockTipcount(bool loadTipCount)
+        {
+            try
+            {
+                var count = 0;
+                if (loadTipCount && !_socket.Invalid())
+                {
+                    count = _socket.UserDevices.Sum(dev => dev.TipCountOfSMS + dev.TipCountOfNotify + dev.TipCountOfCall + dev.TipCountOfFileTransfer);
+                }
+                NSApplication.SharedApplication.DockTile.BadgeLabel = count > 0 ? count.ToString() : string.Empty;
+            }
+            catch (Exception ex)
+            {
+                Log.Warning(ex, "MainWindowController.ShowDockTipcount");
+            }
+        }
+
+        public void AddNotifyController(string identifier, NSWindowController controller)
+        {
+            lock (_notifyControllers)
+            {
+                _notifyControllers[identifier] = controller;
+            }
+        }
+
+        public void RemoveNotifyController(string identifier)
+        {
+            lock (_notifyControllers)
+            {
+                _notifyControllers.Remove(identifier);
+            }
+        }
+
+        public void DisplayNotifyWindow(NSPanel panel)
+        {
+            panel.OrderFront(this);
+        }
+
+        #endregion
+
+        public void InitControlTitles(ICWindowEventArgs e)
+        {
+        }
+
+        #region Socket events
+
+        void airSocket_CallBack(object sender, AirEventArgs e)
+        {
+            if (!NSThread.IsMain)
+            {
+                BeginInvokeOnMainThread(() => airSocket_CallBack(sender, e));
+                return;
+            }
+            try
+            {
+                switch (e.Type)
+                {
+                    case AirMsgType.SocketNotify:
+                        var notify = e.Msg as AirNotify;
+                        if (notify != null && !AirConfig.Share.IsDoNotDisburb)
+                        {
+                            new NotifyController(notify, this, _socket);
+                        }
+                        break;
+                    case AirMsgType.CallState:
+                        var callState = e.Msg as AirCallState;
+                        if (callState != null && callState.MissedCallCount > 0)
+                        {
+                            new MissedCallController(callState, this, _socket);
+                        }
+                        break;
+                    case AirMsgType.Knockout:
+                    case AirMsgType.KnockoutByJToken:
+                        showKnockout(KnockoutTypeEnum.KickOut);
+                        break;
+                    case AirMsgType.PwdChange:
+                        showKnockout(KnockoutTypeEnum.ChangedPwd);
+                        break;
+                    case AirMsgType.Unbind:
+                        showKnockout(KnockoutTypeEnum.UnBind);
+                        break;
+                    case AirMsgType.DeleteAccount:
+                        showKnockout(KnockoutTypeEnum.DeleteAccount);
+                        break;
+                    case AirMsgType.ViolationsAccount:
+                        showKnockout(KnockoutTypeEnum.ViolationsAccount);
+                        break;
+                    case AirMsgType.TipCountChange:
+                        ShowDockTipcount(AirConfig.Share.ShowUnreadMessagesInDock == 1);
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Warning(ex, "MainWindowController.airSocket_CallBack");
+            }
+        }
+
+        void airSocket_SMSCallBack(AirMsgType type, AirSMS sms)
+        {
+            if (!NSThread.IsMain)
+            {
+                BeginInvokeOnMainThread(() => airSocket_SMSCallBack(type, sms));
+                return;
+            }
+            try
+            {
+                if (type == AirMsgType.SocketSmsRevice && sms != null && !AirConfig.Share.IsDoNotDisburb)
+                {
+                    new MessageController(sms, this, _socket);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Warning(ex, "MainWindowController.airSocket_SMSCallBack");
+            }
+        }
+
+        /// <summary>
+        /// One sign-out notice at a time. Closing it with mode 1 (sign out) or 2 (sign in again)
+        /// signs out; this version has no sign-in window, so signing in again starts there.
+        /// </summary>
+        void showKnockout(KnockoutTypeEnum type)
+        {
+            if (_knockout != null)
+            {
+                return;
+            }
+            _knockout = new KnockoutController(type);
+            _knockout.Window.WillClose += (sender, e) =>
+            {
+                var mode = _knockout.CloseWindowMode;
+                _knockout = null;
+                if (mode == 1 || mode == 2)
+                {
+                    _socket.Logout();
+                }
+            };
+            NSApplication.SharedApplication.ActivateIgnoringOtherApps(true);
+            _knockout.ShowWindow(this);
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("MainWindowController")]
+    partial class MainWindowController
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

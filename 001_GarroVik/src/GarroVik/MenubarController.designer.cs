@@ -1,0 +1,9 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("MenubarController")]
+    partial class MenubarController
+    {
+    }
+}

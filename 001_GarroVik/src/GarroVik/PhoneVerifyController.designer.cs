@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("PhoneVerifyController")]
+    partial class PhoneVerifyController
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

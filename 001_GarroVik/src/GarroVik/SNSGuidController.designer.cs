@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("SNSGuidController")]
+    partial class SNSGuidController
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}
