@@ -1094,6 +1094,7 @@ namespace GarroVik
                 // Sign-out stays disabled at startup. The caller has to enable it through
                 // DisableSwitchAccount once it is usable.
                 DisableSwitchAccount = true;
+                AirSocket = GarroVik.AirSocket.Shares;
                 MenubarController = new MenubarController();
                 _mainWindowController = new MainWindowController();
                 if (AirConfig.Share.IsLaunchAtLogin)
