@@ -1363,7 +1363,9 @@ namespace GarroVik
 
         Addon_UnPermission,
         ScreenshotDiffX,
-        ScreenshotDiffY
+        ScreenshotDiffY,
+        DisconnectBySelf,
+        NetWorkLinkDead
 
 
     }
