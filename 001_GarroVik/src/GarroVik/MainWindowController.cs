@@ -127,14 +127,14 @@ namespace GarroVik
                         var notify = e.Msg as AirNotify;
                         if (notify != null && !AirConfig.Share.IsDoNotDisburb)
                         {
-                            new NotifyController(notify, this, _socket);
+                            showNotify<NotifyController>(notify, () => new NotifyController(notify, this, _socket));
                         }
                         break;
                     case AirMsgType.CallState:
                         var callState = e.Msg as AirCallState;
-                        if (callState != null && callState.MissedCallCount > 0)
+                        if (callState != null && callState.CallStateType == AirCallStateType.MissCall)
                         {
-                            new MissedCallController(callState, this, _socket);
+                            showNotify<MissedCallController>(callState, () => new MissedCallController(callState, this, _socket));
                         }
                         break;
                     case AirMsgType.Knockout:
@@ -175,12 +175,33 @@ namespace GarroVik
             {
                 if (type == AirMsgType.SocketSmsRevice && sms != null && !AirConfig.Share.IsDoNotDisburb)
                 {
-                    new MessageController(sms, this, _socket);
+                    showNotify<MessageController>(sms, () => new MessageController(sms, this, _socket));
                 }
             }
             catch (Exception ex)
             {
                 Log.Warning(ex, "MainWindowController.airSocket_SMSCallBack");
+            }
+        }
+
+        /// <summary>
+        /// A pop-up of the same kind that is open and not busy is refreshed with the new message;
+        /// otherwise a new one is made, and it shows itself through DisplayNotifyWindow.
+        /// </summary>
+        void showNotify<T>(object notify, Func<T> create) where T : NSWindowController, IWindowController
+        {
+            T open;
+            lock (_notifyControllers)
+            {
+                open = _notifyControllers.Values.OfType<T>().FirstOrDefault(controller => !controller.IsBusy);
+            }
+            if (open != null)
+            {
+                open.Refresh(notify);
+            }
+            else
+            {
+                create();
             }
         }
 
