@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("AirIMEViewController")]
+    partial class AirIMEViewController
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}

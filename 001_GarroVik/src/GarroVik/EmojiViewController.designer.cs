@@ -1,0 +1,12 @@
+using Foundation;
+
+namespace GarroVik
+{
+    [Register("EmojiViewController")]
+    partial class EmojiViewController
+    {
+        void ReleaseDesignerOutlets()
+        {
+        }
+    }
+}
