@@ -8,8 +8,9 @@ namespace GarroVik
 {
     /// <summary>
     /// The app's main window controller (AppDelegate.MWController). It owns the main window, the
-    /// MC window that MCController drives, and the pop-ups that the socket's messages open: a
-    /// notification, a received SMS, a missed call and the sign-out notice.
+    /// MC window that MCController drives, the alerts that AirSocket.ShowAlert queues, and the
+    /// pop-ups that the socket's messages open: a notification, a received SMS, a missed call, the
+    /// mail verification after sign-in and the sign-out notice.
     /// </summary>
     public partial class MainWindowController : NSWindowController, IMainWindow
     {
@@ -20,6 +21,12 @@ namespace GarroVik
         /// </summary>
         private readonly Dictionary<string, NSWindowController> _notifyControllers = new Dictionary<string, NSWindowController>();
         private KnockoutController _knockout;
+        /// <summary>
+        /// Alerts (AirAlert) and sheet windows that AirSocket.ShowAlert queued, shown one at a time
+        /// as sheets on the main window.
+        /// </summary>
+        private readonly Queue<object> _qAlert = new Queue<object>();
+        private bool _isShowingAlert;
 
         #region Constructors
 
@@ -153,6 +160,20 @@ namespace GarroVik
                     case AirMsgType.ViolationsAccount:
                         showKnockout(KnockoutTypeEnum.ViolationsAccount);
                         break;
+                    case AirMsgType.UserLoginSuccess:
+                        // An account whose mail is not verified is asked to verify it; the
+                        // account decides whether that may be skipped.
+                        if (!_socket.User.MailVerify)
+                        {
+                            addAlert(new MailVerifyController(_socket.User.SkipMailVerfy));
+                        }
+                        break;
+                    case AirMsgType.NewAlert:
+                        addAlert(e.Msg);
+                        break;
+                    case AirMsgType.ShowAlert:
+                        showAlert();
+                        break;
                     case AirMsgType.TipCountChange:
                         ShowDockTipcount(AirConfig.Share.ShowUnreadMessagesInDock == 1);
                         break;
@@ -202,6 +223,51 @@ namespace GarroVik
             else
             {
                 create();
+            }
+        }
+
+        void addAlert(object alert)
+        {
+            _qAlert.Enqueue(alert);
+            showAlert();
+        }
+
+        /// <summary>
+        /// Only one sheet hangs on the window: queued alerts wait, and each sheet's end shows the
+        /// next. ShowAlert also shows the next, after a panel of a screen has ended.
+        /// </summary>
+        void showAlert()
+        {
+            if (_isShowingAlert || _qAlert.Count == 0 || MainWindow == null)
+            {
+                return;
+            }
+            var data = _qAlert.Dequeue();
+            var alert = data as AirAlert;
+            var sheet = data as NSWindowController;
+            if (alert != null)
+            {
+                _isShowingAlert = true;
+                alert.Alert.BeginSheetForResponse(alert.DocWindow ?? MainWindow, (code) =>
+                {
+                    _isShowingAlert = false;
+                    alert.Action?.Invoke(code);
+                    showAlert();
+                });
+            }
+            else if (sheet != null)
+            {
+                _isShowingAlert = true;
+                NSApplication.SharedApplication.BeginSheet(sheet.Window, sheet.Window.ToObject<tbNSWindow>()?.DocWindow ?? MainWindow, () =>
+                {
+                    _isShowingAlert = false;
+                    sheet.Window.OrderOut(null);
+                    showAlert();
+                });
+            }
+            else
+            {
+                showAlert();
             }
         }
 
