@@ -115,8 +115,7 @@ namespace GarroVik
             var view = getView(key);
             if (view != null)
             {
-                setCurrentView(view.View, view, isNew);
-                _currKey = key;
+                setCurrentView(view.View, view, isNew, key);
             }
             return view;
         }
@@ -128,7 +127,7 @@ namespace GarroVik
             {
                 _notifyRecords = new NotifyRecordsController(_socket, this);
             }
-            setCurrentView(_notifyRecords.View, _notifyRecords, isNew);
+            setCurrentView(_notifyRecords.View, _notifyRecords, isNew, ViewKeyEnum.None);
         }
 
         void showAirMirror()
@@ -138,10 +137,10 @@ namespace GarroVik
             {
                 _airMirror = new AMControllerController(_socket);
             }
-            setCurrentView(_airMirror.View, _airMirror, isNew);
+            setCurrentView(_airMirror.View, _airMirror, isNew, ViewKeyEnum.None);
         }
 
-        void setCurrentView(NSView view, ICWindow window, bool isNew)
+        void setCurrentView(NSView view, ICWindow window, bool isNew, ViewKeyEnum key)
         {
             if (_currView != null && _currView != window)
             {
@@ -160,7 +159,7 @@ namespace GarroVik
                 viewContent.AddSubview(view);
             }
             _currView = window;
-            _currKey = ViewKeyEnum.None;
+            _currKey = key;
             if (window == null)
             {
                 return;
@@ -187,7 +186,7 @@ namespace GarroVik
         public void DialCall(AirDevice device, string number)
         {
             var dial = AirDialManager.Shares.GetItem(device);
-            setCurrentView(dial.View, null, false);
+            setCurrentView(dial.View, null, false, ViewKeyEnum.None);
             if (!dial.IsLoaded)
             {
                 dial.Connect(number);

@@ -32,27 +32,19 @@ namespace GarroVik
 
         public MainWindowController(IntPtr handle) : base(handle)
         {
-            Initialize();
         }
 
         [Export("initWithCoder:")]
         public MainWindowController(NSCoder coder) : base(coder)
         {
-            Initialize();
         }
 
+        /// <summary>
+        /// Made at launch with the app's socket, after AppDelegate.AirSocket is set.
+        /// </summary>
         public MainWindowController() : base()
         {
             _socket = AppDelegate.Share.AirSocket;
-            Initialize();
-        }
-
-        void Initialize()
-        {
-            if (_socket == null)
-            {
-                return;
-            }
             _socket.CallBack += airSocket_CallBack;
             _socket.SMSCallBack += airSocket_SMSCallBack;
             AppDelegate.Share.MCController = new MCController(_socket, this);
