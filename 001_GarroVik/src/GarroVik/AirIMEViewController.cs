@@ -1,18 +1,18 @@
 using System;
 using AppKit;
 using Foundation;
+using Serilog;
 
 namespace GarroVik
 {
     /// <summary>
-    /// The remote-keyboard page of a linked phone, shown in the mirroring head's content view.
-    /// AirIMEManager keeps one for each phone; while it exists the phone's pipe may keep the
-    /// keyboard heartbeat.
+    /// The remote-keyboard page of one phone (the "AirIMEView" nib), kept by AirIMEManager. Start
+    /// begins the keyboard session by keeping the phone's pipe alive with its heartbeat; Stop ends
+    /// it and closes the phone's keyboard.
     /// </summary>
-    public partial class AirIMEViewController : NSViewController
+    [Register("AirIMEViewController")]
+    public class AirIMEViewController : NSViewController
     {
-        #region Constructors
-
         public AirIMEViewController(IntPtr handle) : base(handle)
         {
         }
@@ -22,45 +22,31 @@ namespace GarroVik
         {
         }
 
-        public AirIMEViewController(AirDevice dev) : base("AirIMEView", NSBundle.MainBundle)
+        public AirIMEViewController(AirDevice device) : base("AirIMEView", NSBundle.MainBundle)
         {
-            Device = dev;
+            Device = device;
         }
-
-        #endregion
 
         public AirDevice Device { get; private set; }
 
-        //strongly typed view accessor
         public new AirIMEView View
         {
-            get
-            {
-                return (AirIMEView)base.View;
-            }
+            get { return (AirIMEView)base.View; }
         }
 
-        /// <summary>
-        /// Starts the keyboard session: the phone's pipe sends the keyboard heartbeat.
-        /// </summary>
         public void Start()
         {
+            Log.Information("AirIMEViewController.Start -> {0}", Device.Info);
             Device.PipeWebSocket.StartImeHeartBeat();
         }
 
         /// <summary>
-        /// A close by the user ends the keyboard on the phone; otherwise only the heartbeat stops.
+        /// manualClose tells whether the user closed the keyboard, rather than the phone going away.
         /// </summary>
         public void Stop(bool manualClose)
         {
-            if (manualClose)
-            {
-                Device.PipeWebSocket.CloseIme();
-            }
-            else
-            {
-                Device.PipeWebSocket.CloseImeHeartBeat();
-            }
+            Log.Information("AirIMEViewController.Stop -> {0}, manual: {1}", Device.Info, manualClose);
+            Device.PipeWebSocket.CloseIme();
         }
     }
 }
