@@ -10,7 +10,8 @@ namespace GarroVik
     /// The app's main window controller (AppDelegate.MWController). It owns the main window, the
     /// MC window that MCController drives, the alerts that AirSocket.ShowAlert queues, and the
     /// pop-ups that the socket's messages open: a notification, a received SMS, a missed call, the
-    /// mail verification after sign-in and the sign-out notice.
+    /// mail verification after sign-in and the sign-out notice. It also signs out when asked
+    /// (SwitchAccount), and keeps the Sign-out menu item usable only while signed in.
     /// </summary>
     public partial class MainWindowController : NSWindowController, IMainWindow
     {
@@ -153,12 +154,20 @@ namespace GarroVik
                         showKnockout(KnockoutTypeEnum.ViolationsAccount);
                         break;
                     case AirMsgType.UserLoginSuccess:
-                        // An account whose mail is not verified is asked to verify it; the
-                        // account decides whether that may be skipped.
+                        // Sign-out is usable once signed in. An account whose mail is not
+                        // verified is asked to verify it; the account decides whether that may
+                        // be skipped.
+                        AppDelegate.Share.DisableSwitchAccount = false;
                         if (!_socket.User.MailVerify)
                         {
                             addAlert(new MailVerifyController(_socket.User.SkipMailVerfy));
                         }
+                        break;
+                    case AirMsgType.SwitchAccount:
+                        _socket.Logout();
+                        break;
+                    case AirMsgType.Logout:
+                        AppDelegate.Share.DisableSwitchAccount = true;
                         break;
                     case AirMsgType.NewAlert:
                         addAlert(e.Msg);
