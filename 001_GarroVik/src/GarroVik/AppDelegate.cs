@@ -501,29 +501,29 @@ namespace GarroVik
                 using (new NSAutoreleasePool())
                 {
                     var garrovikMenu = this.mainMenu.ItemAt(_cntAbout).Submenu!.ItemArray()!;
-                    garrovikMenu[_cntAbout].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_About");
-                    garrovikMenu[_cntPreferences].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Preference");
-                    garrovikMenu[_cntAccountSetting].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Account");
-                    garrovikMenu[_cntCheckUpdate].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Update");
-                    garrovikMenu[_cntFeedback].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Feedback");
-                    garrovikMenu[_cntOpenLogFolder].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_OpenLogFolder");
+                    garrovikMenu[_cntAbout].Title = ResourcesHelper.GetString("MainMenu_About");
+                    garrovikMenu[_cntPreferences].Title = ResourcesHelper.GetString("MainMenu_Preference");
+                    garrovikMenu[_cntAccountSetting].Title = ResourcesHelper.GetString("MainMenu_Account");
+                    garrovikMenu[_cntCheckUpdate].Title = ResourcesHelper.GetString("MainMenu_Update");
+                    garrovikMenu[_cntFeedback].Title = ResourcesHelper.GetString("MainMenu_Feedback");
+                    garrovikMenu[_cntOpenLogFolder].Title = ResourcesHelper.GetString("MainMenu_OpenLogFolder");
                     // These developer-only items have fixed English titles and are not localized.
                     garrovikMenu[_cntSwitchMode].Title = SeldeVia.Common.IsDebug ? "Switch to ReleaseUrl" : "Switch to DebugUrl";
                     garrovikMenu[_cntUploadLog].Title = "Upload Log";
                     garrovikMenu[_cntVerboseLog].Title = AirHelper.IsVerboseLog ? "Switch to Simple Log" : "Switch to Verbose Log";
-                    garrovikMenu[_cntSwitchAccount].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Signout");
-                    garrovikMenu[_cntHideMe].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Hide");
-                    garrovikMenu[_cntHideOther].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_HideOther");
-                    garrovikMenu[_cntShowAll].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_ShowAll");
-                    garrovikMenu[_cntExitApp].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Exit");
+                    garrovikMenu[_cntSwitchAccount].Title = ResourcesHelper.GetString("MainMenu_Signout");
+                    garrovikMenu[_cntHideMe].Title = ResourcesHelper.GetString("MainMenu_Hide");
+                    garrovikMenu[_cntHideOther].Title = ResourcesHelper.GetString("MainMenu_HideOther");
+                    garrovikMenu[_cntShowAll].Title = ResourcesHelper.GetString("MainMenu_ShowAll");
+                    garrovikMenu[_cntExitApp].Title = ResourcesHelper.GetString("MainMenu_Exit");
 
                     var editMenu = this.mainMenu.ItemAt(1).Submenu!.ItemArray()!;
-                    editMenu[3].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Cut");
-                    editMenu[4].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Copy");
-                    editMenu[5].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Paste");
+                    editMenu[3].Title = ResourcesHelper.GetString("MainMenu_Cut");
+                    editMenu[4].Title = ResourcesHelper.GetString("MainMenu_Copy");
+                    editMenu[5].Title = ResourcesHelper.GetString("MainMenu_Paste");
 
-                    editMenu[7].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_Delete");
-                    editMenu[8].Title = SeldeVia.ResourcesHelper.GetString("MainMenu_SelectAll");
+                    editMenu[7].Title = ResourcesHelper.GetString("MainMenu_Delete");
+                    editMenu[8].Title = ResourcesHelper.GetString("MainMenu_SelectAll");
                 }
             }
             catch (Exception ex)
