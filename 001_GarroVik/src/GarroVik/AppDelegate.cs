@@ -742,7 +742,7 @@ namespace GarroVik
 
         private void showHelp()
         {
-            AirHelper.OpenUrl(AirSetting.UrlGarroVikHelp, needAuthToken: true);
+            AirHelper.OpenUrlUseToken(AirSetting.UrlGarroVikHelp);
         }
         private void showMCController()
         {
