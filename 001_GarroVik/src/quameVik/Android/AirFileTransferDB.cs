@@ -565,6 +565,7 @@ WHERE
             list.Reverse();
             return list;
         }
+
         /// <summary>
         /// Older history below the records already shown: the records get TaskIndex values counting
         /// down from minTaskIndex, the newest at minTaskIndex - 1.
