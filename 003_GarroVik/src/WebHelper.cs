@@ -28,6 +28,9 @@ namespace GarroVik
 
         public static WebHelper ShareInstance { get { return Share; } }
 
+        // The query that signs a page in with the user's token, as 001's AppendBasicInfoToUrl adds it.
+        public const string ZH_USE_TOKEN_URL_FORMAT = "jtoken={0}";
+
         public static WebHelper Share
         {
             get

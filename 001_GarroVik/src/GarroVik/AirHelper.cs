@@ -24,6 +24,33 @@ namespace GarroVik
 
         #region Property
 
+        public static void OpenUrlUseToken(string url, Action action = null, bool appendBasicInfo = true)
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += (sender, e) =>
+            {
+                try
+                {
+                    url += (url.Contains("?") ? "&" : "?") + String.Format(WebHelper.ZH_USE_TOKEN_URL_FORMAT, AirSocket.Shares.GetToken());
+                }
+                catch { }
+                e.Result = url;
+            };
+            worker.RunWorkerCompleted += (sender, e) =>
+            {
+                try
+                {
+                    OpenUrl((string)e.Result, appendBasicInfo);
+                }
+                catch { }
+                finally
+                {
+                    action?.Invoke();
+                }
+            };
+            worker.RunWorkerAsync();
+        }
+
         public static void OpenUrl(string url, bool appendBasicInfo = true)
         {
             try

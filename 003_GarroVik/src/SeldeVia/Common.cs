@@ -57,17 +57,13 @@ namespace SeldeVia
 
         #region Build flags
 
-        public static bool IsDebug
-        {
-            get
-            {
+        // The switch-mode menu of AppDelegate flips it for this run.
+        public static bool IsDebug { get; set; } =
 #if DEBUG
-                return true;
+            true;
 #else
-                return false;
+            false;
 #endif
-            }
-        }
 
         public static bool IsBeta
         {
