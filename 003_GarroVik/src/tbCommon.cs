@@ -89,6 +89,11 @@ namespace GarroVik
             // call.
             return $"---------------------------{Guid.NewGuid()}";
         }
+
+        public static AppKit.NSImage GetResourceImage(string filename)
+        {
+            return tbResources.GetResourceImage(filename);
+        }
     }
     
 

@@ -5,6 +5,7 @@ using AppKit;
 using CoreGraphics;
 using SeldeVia;
 using GarroVik;
+using NMFloat = System.nfloat;
 
 namespace GarroVik
 {
