@@ -24,6 +24,12 @@ namespace GarroVik
 	{
 		public event EventHandler<AirEventArgs> PropertyChanged;
 
+		// The sections of the nearby devices that are always shown, and of a device's unread file
+		// transfers and notifications; the last two also name the tip count that changed.
+		public const string NearbySection = "NearbyAlways";
+		public const string MessageTableSection = "FileTransfer";
+		public const string NotificationTableSection = "Notification";
+
 		private static readonly object _sharedConfigurationSync = new object();
 		private static AirConfig _shared                       =  null;
 

@@ -55,6 +55,14 @@ namespace GarroVik
             get { return new ExecuteResult(); }
         }
 
+        /// <summary>
+        /// No result yet: an empty one, as Empty gives.
+        /// </summary>
+        public static ExecuteResult None
+        {
+            get { return Empty; }
+        }
+
         public override string ToString()
         {
             if (Value == null) return "";

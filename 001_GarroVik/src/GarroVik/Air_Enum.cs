@@ -49,6 +49,7 @@ namespace GarroVik
 		Completed,
 		NetWorkError,
 		MD5Error,
+		MD5CheckFail = MD5Error,
 		DataFlowInsufficient,
 		NoFileError,
 		NoTempFile,
@@ -243,7 +244,12 @@ namespace GarroVik
 		/// <summary>
 		/// The off line.
 		/// </summary>
-		OffLine
+		OffLine,
+
+		// The names the older screens use.
+		LAN = Lan,
+		WAN = Wan,
+		OFFLINE = OffLine
 
 	}
 
@@ -414,6 +420,8 @@ namespace GarroVik
 		public const string FileManager4x4GuidKey = "FileManager4x4Guid";
 		public const string ContactPageCountKey = "ContactPageCount";
         public const string AndroidQPopupDontSupportToutchKey = "AndroidQPopupDontSupportToutch";
+		public const string DeleteLogFileNameKey = "DeleteLogFileName";
+		public const string LogStorageDaysKey = "LogStorageDays";
 		
 	}
 
