@@ -963,6 +963,7 @@ namespace GarroVik
 			}
 		}
 		public static AirConfig Share { get { return Shares; } }
+		public static AirConfig Instance { get { return Shares; } }
 
 		public AirConfig()
 		{

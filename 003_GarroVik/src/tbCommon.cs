@@ -94,6 +94,31 @@ namespace GarroVik
         {
             return tbResources.GetResourceImage(filename);
         }
+
+        public static string GetLocalStrings(string key)
+        {
+            return key.LocalString();
+        }
+
+        public static AppKit.NSColor NSColorFromRgb(int red, int green, int blue, float alpha = 1.0f)
+        {
+            return ImageHelper.NSColorFromRgb(red, green, blue, alpha);
+        }
+
+        public static AppKit.NSImage GetTipCountImage(int count)
+        {
+            return ImageHelper.GetTipCountImage(count);
+        }
+
+        public static void LogException(string strText)
+        {
+            quameVik.CoreModule.Common.LogException(strText);
+        }
+
+        public static void LogException(string strText, string funcTitle)
+        {
+            quameVik.CoreModule.Common.LogException(strText, funcTitle);
+        }
     }
     
 
