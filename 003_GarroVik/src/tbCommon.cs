@@ -92,7 +92,7 @@ namespace GarroVik
 
         public static AppKit.NSImage GetResourceImage(string filename)
         {
-            return tbResources.GetResourceImage(filename);
+            return ResourcesHelper.GetImage(filename);
         }
 
         public static string GetLocalStrings(string key)
