@@ -89,6 +89,36 @@ namespace GarroVik
             // call.
             return $"---------------------------{Guid.NewGuid()}";
         }
+
+        public static AppKit.NSImage GetResourceImage(string filename)
+        {
+            return ResourcesHelper.GetImage(filename);
+        }
+
+        public static string GetLocalStrings(string key)
+        {
+            return key.LocalString();
+        }
+
+        public static AppKit.NSColor NSColorFromRgb(int red, int green, int blue, float alpha = 1.0f)
+        {
+            return ImageHelper.NSColorFromRgb(red, green, blue, alpha);
+        }
+
+        public static AppKit.NSImage GetTipCountImage(int count)
+        {
+            return ImageHelper.GetTipCountImage(count);
+        }
+
+        public static void LogException(string strText)
+        {
+            quameVik.CoreModule.Common.LogException(strText);
+        }
+
+        public static void LogException(string strText, string funcTitle)
+        {
+            quameVik.CoreModule.Common.LogException(strText, funcTitle);
+        }
     }
     
 
