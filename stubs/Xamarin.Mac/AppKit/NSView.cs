@@ -61,6 +61,8 @@ namespace AppKit
 		public virtual NSView NextKeyView { get; set; }
 		public virtual bool AutoresizesSubviews { get; set; } = true;
 		public virtual bool IsFlipped { get { return false; } }
+		// mouse:inRect:, the point and the rectangle in this view's coordinates.
+		public virtual bool IsMouseInRect (CGPoint point, CGRect rect) { return rect.Contains (point); }
 		public virtual bool AcceptsTouchEvents { get; set; }
 		public virtual CoreAnimation.CALayer Layer { get; set; }
 
