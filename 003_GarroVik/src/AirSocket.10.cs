@@ -980,14 +980,14 @@ namespace GarroVik
 			NSDictionary dict = NSDictionary.FromObjectsAndKeys(
 				new object[] { deviceId,
 					   AirHelper.GetEncryptString(
-						computerName, null), //devicename
+						computerName, (byte[])null), //devicename
 					   "desktopmac", //devicetype
 					   SeldeVia.Common.GetVersionNumber().ToString(), //versionnumber
 					   3.ToString(), //osplatform
 					   SeldeVia.Common.GetIPAddress(),//wlanip
 					   AirFileServer.FILE_SERVER_PORT,//filestransferport
 					   uid,//accountid
-					   AirHelper.GetEncryptString(nickname, null),//nickname
+					   AirHelper.GetEncryptString(nickname, (byte[])null),//nickname
 					   account,//account
 					   DateTimeHelper.CurrentUnixMilliseconds.ToString()//updatetime
 				},

@@ -5,8 +5,6 @@ using Serilog;
 using Newtonsoft.Json.Linq;
 using System.Text;
 using GarroVik;
-using AS.MobileDeviceClient.Callback;
-using DeviceClient;
 using Foundation;
 
 namespace GarroVik
@@ -19,10 +17,10 @@ namespace GarroVik
         {
             Log.Debug("MBProgressHUD show nosalePCFlag");
             //Nearby
-            SCNetworkReachability.Shares.NetworkConnectChange -= NetworkStatusChanged;
-            SCNetworkReachability.Shares.NetworkConnectChange += NetworkStatusChanged;
-            SCNetworkReachability.Shares.IpAddressChanged -= Onipaddresschanged;
-            SCNetworkReachability.Shares.IpAddressChanged += Onipaddresschanged;
+            SCNetworkReachability.Shares.NetworkConnectChange -= OnNetworkConnectivityChanged;
+            SCNetworkReachability.Shares.NetworkConnectChange += OnNetworkConnectivityChanged;
+            SCNetworkReachability.Shares.IpAddressChanged -= OnLocalIPAddressChanged;
+            SCNetworkReachability.Shares.IpAddressChanged += OnLocalIPAddressChanged;
 
             PasteboardWatcher.ShareWatcher.StartPolling(this);
         }

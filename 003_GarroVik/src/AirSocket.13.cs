@@ -14,7 +14,6 @@ using AppKit;
 using CoreGraphics;
 
 using SeldeVia;
-using GarroVik.Threads;
 using Newtonsoft.Json.Linq;
 using Serilog;
 

@@ -1,8 +1,571 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Text;
+using System.Threading;
 using Foundation;
+using Newtonsoft.Json.Linq;
+using Serilog;
+using WebSocket4Net;
 
 namespace GarroVik
 {
     public partial class AirSocket : NSObject
     {
+        #region bonjour keys
+
+        // The type under which this machine publishes itself (CreateBonjourPublish), searched for
+        // in the local domain.
+        const string BonjourServerType = "_garrovikdesktop._tcp.";
+
+        const string DomainType = "local.";
+
+        // The keys of the TXT record that CreateBonjourPublish writes; the same keys name the
+        // fields of the nearby-device search.
+        const string BonjourDeviceID = "deviceid";
+
+        const string BonjourDeviceName = "devicename";
+
+        const string BonjourDeviceType = "devicetype";
+
+        const string BonjourVersion = "versionnumber";
+
+        const string BonjourDeviceIp = "wlanip";
+
+        const string BonjourPort = "filestransferport";
+
+        const string BonjourAccountId = "accountid";
+
+        const string BonjourNickName = "nickname";
+
+        const string BonjourEmail = "account";
+
+        const string BonjourModel = "model";
+
+        #endregion
+
+        /// <summary>
+        /// The keys of the pushed messages already handled (device ID + module + controlMode), so
+        /// that a message sent twice is handled once.
+        /// </summary>
+        List<string> RecvMsgIds = new List<string>();
+
+        /// <summary>
+        /// Locks the lists that the notification comparisons fill.
+        /// </summary>
+        object lck = new object();
+
+        /// <summary>
+        /// The push server to connect to; empty lets ConnectPushServer choose from the push URLs.
+        /// </summary>
+        string Server_IP = string.Empty;
+
+        /// <summary>
+        /// The login step that failed last, with its details; sent with the next login stats.
+        /// </summary>
+        AirErrorCode LastLoginStep = AirErrorCode.Success;
+
+        string LastLoginStepMsg = string.Empty;
+
+        string LastLoginStepArgs = string.Empty;
+
+        System.Timers.Timer checkNetworkTimer;
+
+        #region devices
+
+        /// <summary>
+        /// The devices of the signed-in account.
+        /// </summary>
+        List<AirDevice> MyConnectedDevices {
+            get { return UserDevices.ToList(); }
+        }
+
+        List<AirFriend> MyConnectedFriends {
+            get { return Friends.ToList(); }
+        }
+
+        List<AirDevice> AllConnectedDevices {
+            get { return UserDevices.ToList(); }
+        }
+
+        List<AirDevice> UpdateArrayDevice()
+        {
+            return UserDevices.ToList();
+        }
+
+        /// <summary>
+        /// The account's device list from the server, as its JSON text (empty on failure).
+        /// </summary>
+        string DeviceInfo()
+        {
+            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetUserInfo, true, true), XpqBzEpI6Fi);
+            if (!result.NoError) {
+                Log.Information("DeviceInfo: {0}, {1}", result.ReturnCode, result.Message);
+                return string.Empty;
+            }
+            return result.ToString();
+        }
+
+        /// <summary>
+        /// The link state of the account's devices from the server, as its JSON text (empty on
+        /// failure).
+        /// </summary>
+        string getDeviceStatus()
+        {
+            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetConnectStatus, true, true), XpqBzEpI6Fi);
+            if (!result.NoError) {
+                Log.Information("getDeviceStatus: {0}, {1}", result.ReturnCode, result.Message);
+                return string.Empty;
+            }
+            return result.ToString();
+        }
+
+        void refreshUserDeviceDic(List<AirDevice> devices)
+        {
+            // The account's device lookup is its Devices list, which UserDevices replaces next;
+            // devices that stay get their new data here.
+            foreach (var dev in devices) {
+                var old = UserDevices.Find(a => a.DeviceID == dev.DeviceID);
+                if (old != null && old != dev) {
+                    dev.Status = old.Status;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Refreshes the status of the account's devices on a worker thread.
+        /// </summary>
+        public void RefreshDeviceStatus()
+        {
+            ThreadManager.Shares.Add("RefreshDeviceStatus", checkDeviceStatus);
+        }
+
+        void DoRefreshDeviceTask()
+        {
+            DevicesInfo(null);
+        }
+
+        void CheckAllDeviceStatus(bool needClearReconnectCount, bool notifyDevicesChanged)
+        {
+            if (needClearReconnectCount) {
+                rBrBztQ3bUC = 0;
+            }
+            XmZHTWR44wi(null, null, false, true, true);
+            if (notifyDevicesChanged) {
+                OnCallBack(AirMsgType.DeviceChanged, UserDevices);
+            }
+        }
+
+        void cUHBiZiwNPe(Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
+        {
+            if (allowCheckDeviceStatus) {
+                XmZHTWR44wi(null, null, refreshDeviceStatus, true, true);
+            }
+            callBack?.Invoke();
+        }
+
+        bool VdMk4PBuU16(AirDevice dev)
+        {
+            return LinkDevice(dev, false, AirLinkDeviceType.Interface, "VdMk4PBuU16");
+        }
+
+        /// <summary>
+        /// Marks every device of the account as offline (on logout).
+        /// </summary>
+        void ResetAllDeviceStatus()
+        {
+            foreach (var dev in UserDevices.ToArray()) {
+                dev.Status = AirDeviceStatus.Default;
+                dev.PipeWebSocket?.Close("ResetAllDeviceStatus");
+            }
+        }
+
+        void HandleDeviceOffLine(AirDevice dev)
+        {
+            Log.Information("device offline: {0}", dev.Info);
+            dev.Status = AirDeviceStatus.Default;
+            dev.PipeWebSocket?.Close("HandleDeviceOffLine");
+            OnCallBack(AirMsgType.DeviceOffLine, dev);
+        }
+
+        /// <summary>
+        /// The device was unpaired or unlinked from elsewhere: it leaves the account's list.
+        /// </summary>
+        void UnPairAirDevice(AirDevice dev, JsonObject dict, bool isUnpair, string action)
+        {
+            Log.Information("{0}: {1}, state: {2}", action, dev.Info, dict.GetString("state", false));
+            if (isUnpair) {
+                var devices = UserDevices.ToList();
+                devices.RemoveAll(a => a.DeviceID == dev.DeviceID);
+                UserDevices = devices;
+                EventBus.Shares.Post(new UnbindDeviceEventArgs(dev));
+                OnCallBack(AirMsgType.DeviceChanged, devices);
+            } else {
+                // An unlinked device stays in the list and is not taken offline; only its pipe goes.
+                dev.PipeWebSocket?.Close(action);
+                OnCallBack(AirMsgType.DevicePipeBreak, dev);
+            }
+        }
+
+        /// <summary>
+        /// Tip-count form of the online check: the counts of the device are shown again.
+        /// </summary>
+        void AskDeviceIsOnlineExpiredCount(AirDeviceStatusArgs e)
+        {
+            OnTipCountChanged(AirMsgType.TipCountChange, e.MsgType, e.Device);
+        }
+
+        /// <summary>
+        /// A device that has not answered for a while is linked again, in the background.
+        /// </summary>
+        void AskDeviceIsOnlineExpired(AirDeviceStatusArgs e)
+        {
+            if (e.Device == null) {
+                return;
+            }
+            LinkDevice(e.Device, true, AirLinkDeviceType.HeartbeatFailed, "AskDeviceIsOnlineExpired", true);
+        }
+
+        #endregion
+
+        #region login
+
+        /// <summary>
+        /// Reports a login step (stats); a failed step is also remembered for the next report.
+        /// </summary>
+        private void OnCallBackForLogin(AirUser user, string loginStep, AirErrorCode errorCode, string errorInfo, string callType, bool isAuto)
+        {
+            if (errorCode != AirErrorCode.Success) {
+                SetLastLoginStep(errorCode, errorInfo, callType);
+            }
+            AfterLoginSent(user, loginStep, errorCode, errorInfo, callType, isAuto);
+        }
+
+        /// <summary>
+        /// A login that returned no session: reported, and the login fails.
+        /// </summary>
+        private void OnCallBackForLogin(AirErrorCode errorCode, string errorInfo, string sessionToken)
+        {
+            OnCallBackForLogin(null, "0", errorCode, errorInfo, sessionToken, false);
+            OnCallBackForLogin(AirMsgType.UserLoginFailed, (int)errorCode);
+        }
+
+        void SetLastLoginStep(AirErrorCode code, string errMsg, string args)
+        {
+            LastLoginStep = code;
+            LastLoginStepMsg = errMsg ?? string.Empty;
+            LastLoginStepArgs = args ?? string.Empty;
+            Log.Information("LastLoginStep: {0} {1} {2}", code, LastLoginStepMsg, LastLoginStepArgs);
+        }
+
+        /// <summary>
+        /// The token that the phone checks in /checklogin: the account's session token.
+        /// </summary>
+        string GetCheckLoginToken(AirDevice dev, string fromModule)
+        {
+            Log.Debug("GetCheckLoginToken from {0}: {1}", fromModule, dev?.Info);
+            return WebHelper.Share.UrlEncode(XpqBzEpI6Fi);
+        }
+
+        /// <summary>
+        /// 1: the phone shows its alert for the new connection.
+        /// </summary>
+        int GetDisplayAlert()
+        {
+            return 1;
+        }
+
+        #endregion
+
+        #region push
+
+        /// <summary>
+        /// Registers this PC with the server (AirDataCollector task).
+        /// </summary>
+        bool RegisterPC(object objData)
+        {
+            string result, errMsg;
+            bool ok = TryRegisterPC(out result, out errMsg);
+            if (!ok) {
+                Log.Information("RegisterPC failed: {0} {1}", result, errMsg);
+            }
+            return ok;
+        }
+
+        string GetAppToken()
+        {
+            return AirHelper.GetPCPushKey(DgkBzU7APgZ?.AccountId ?? "");
+        }
+
+        string GetSignature(string acctKey)
+        {
+            return GetValidateCode(acctKey);
+        }
+
+        string GetAccountSign(string accountId)
+        {
+            return GetValidateCode(accountId);
+        }
+
+        void ShutdownPushWatch()
+        {
+            CancelCheckNetwork();
+            StopOpenTimer();
+        }
+
+        void StartPushPing()
+        {
+            StartPushedListener();
+        }
+
+        /// <summary>
+        /// After a push socket is closed or fails, the network is checked every 10 seconds and the
+        /// push is started again once it is reachable.
+        /// </summary>
+        void CancelCheckNetwork()
+        {
+            var timer = checkNetworkTimer;
+            checkNetworkTimer = null;
+            if (timer != null) {
+                timer.Stop();
+                timer.Dispose();
+            }
+        }
+
+        void CloseWebSocket(object sender)
+        {
+            SafeCloseWebSocket(sender as WebSocket);
+        }
+
+        void SafeCloseWebSocket(WebSocket socket)
+        {
+            if (socket == null) {
+                return;
+            }
+            try {
+                socket.Opened -= OnWsOpened;
+                socket.Closed -= OnWsClosed;
+                socket.Error -= OnWsError;
+                socket.MessageReceived -= OnWsMessageReceived;
+                socket.DataReceived -= OnWsDataReceived;
+                socket.Close();
+            } catch (Exception ex) {
+                Log.Warning(ex, "SafeCloseWebSocket");
+            }
+            if (xF8Bz8A0QL5 == socket) {
+                xF8Bz8A0QL5 = null;
+            }
+        }
+
+        /// <summary>
+        /// Sends a push-URL failure to the error stats.
+        /// </summary>
+        void UrlReport(AirErrorCode code, string errMsg, string args)
+        {
+            OnWebSocketError(code, errMsg, string.IsNullOrEmpty(args) ? AirSetting.UrlPush : args);
+        }
+
+        void SendPCLoginStat(AirUser user, string loginStep, AirErrorCode code, string errMsg, string args, bool isAuto)
+        {
+            AfterLoginSent(user, loginStep, code, errMsg, args, isAuto);
+        }
+
+        void RequestServerListByCacheAsync()
+        {
+            ThreadManager.Shares.Add("RequestServerListByCache", () => RestartPushListen(false, "RequestServerListByCache"));
+        }
+
+        void LogoutPush(string accountId, string pushDeviceId, string sessionToken, string jtoken)
+        {
+            Log.Information("LogoutPush: {0}, {1}", accountId, pushDeviceId);
+            StopRemoteListen(null);
+            if (fpgBzKhEKNI != null) {
+                fpgBzKhEKNI.Stop();
+                fpgBzKhEKNI = null;
+            }
+        }
+
+        /// <summary>
+        /// A message from the push server's offline list, handled as if pushed now.
+        /// </summary>
+        void OnSocketWriteData(JsonObject obj, string fromModule)
+        {
+            Log.Debug("OnSocketWriteData from {0}", fromModule);
+            RecvedMsg(obj.ToSaveString());
+        }
+
+        /// <summary>
+        /// Whether a server reply reports success (code 1).
+        /// </summary>
+        bool CheckStatSuccess(string strResult, string funcName)
+        {
+            bool ret = false;
+            try {
+                JsonObject json = JsonParser.ParseString(strResult);
+                if (json != null && json.ContainsKey("code")) {
+                    ret = json.GetInt("code") == 1;
+                    if (!ret && json.ContainsKey("msg")) {
+                        Log.Information("{0} msg = {1}", funcName, json.GetString("msg"));
+                    }
+                }
+            } catch (Exception ex) {
+                Log.Warning(ex, funcName);
+            }
+            return ret;
+        }
+
+        #endregion
+
+        #region device commands
+
+        bool ParseSimpleResult(AirDevice dev, string strCommand)
+        {
+            ExecuteResult res = GetDataFromPhone(dev, strCommand);
+            if (res.Code == -800) {
+                ShowNotPermissionsNotify();
+            } else if (res.Code == -900) {
+                ShowNotRemoteAccessNotify();
+            }
+            if (res.Code != 1) {
+                Log.Information("{0}: {1}", strCommand, res.Message);
+                return false;
+            }
+            string jsonstr = JSonHelper.GetJsonContent(res.ToString(), dev);
+            JsonObject json = JsonParser.ParseString(jsonstr);
+            return json == null || !json.ContainsKey("result") || json["result"].ToString() == "ok" || json.GetInt("result") == 1;
+        }
+
+        bool ExecuteCallCommand(AirDevice dev, string strCommand)
+        {
+            return ParseSimpleResult(dev, strCommand);
+        }
+
+        bool ExecuteCallCommandByPush(AirDevice dev, JObject jo, string innerSendString, bool isEnc)
+        {
+            return SendMsgApnsPush(dev, jo, innerSendString, 0, isEnc);
+        }
+
+        bool SendDeviceRequest(AirDevice dev, JObject para, string innerSendString, int intExpire, bool isEnc)
+        {
+            return SendMsgApnsPush(dev, para, innerSendString, intExpire, isEnc);
+        }
+
+        /// <summary>
+        /// An SMS command: 1 when the phone answered, else its error code.
+        /// </summary>
+        int sendDataWithParamForSMSOP(AirDevice dev, string strCommand)
+        {
+            ExecuteResult er = GetDataFromPhone(dev, strCommand);
+            if (er.Code != 1) {
+                Log.Information("{0}: {1}", strCommand, er.Message);
+            }
+            return er.Code;
+        }
+
+        #endregion
+
+        #region text and team messages
+
+        void OnTextCallBack(TaskInfo task)
+        {
+            TextCallback?.Invoke(task, EventArgs.Empty);
+        }
+
+        void ShowTeamInvite(JsonObject content)
+        {
+            if (content == null) {
+                return;
+            }
+            OnCallBack(AirMsgType.FriendAddNew, content);
+        }
+
+        /// <summary>
+        /// Team invites not answered in time are dropped: the friend list is asked for again.
+        /// </summary>
+        void CheckTeamInviteAgreeTimeOut()
+        {
+            SpinWait.SpinUntil(() => false, 60000);
+            GetFriendsThread();
+        }
+
+        #endregion
+
+        #region app state
+
+        /// <summary>
+        /// The app went to the background: later push connections use the URL push-back when
+        /// asked to.
+        /// </summary>
+        void AppEnterBackground(string accountId, bool useUrlPushBack)
+        {
+            Log.Information("AppEnterBackground: {0}, {1}", accountId, useUrlPushBack);
+            UseUrlPushBack = useUrlPushBack;
+        }
+
+        /// <summary>
+        /// The app is in front again: a push socket that is not connected is started again.
+        /// </summary>
+        void AppEnterForeground()
+        {
+            Log.Information("AppEnterForeground: {0}", PushConnectState);
+            if (DgkBzU7APgZ != null && PushConnectState != AirPushConnectState.Connected) {
+                StartPushServer(true, UseUrlPushBack);
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The SSL version that a LAN request names to the phone.
+        /// </summary>
+        enum SSLProtocol
+        {
+            Default,
+            TLSv1_2
+        }
+
+        /// <summary>
+        /// Form data for the requests to the phone.
+        /// </summary>
+        static class HttpUtility
+        {
+            public static string ToQueryString(NameValueCollection postData, AirDevice dev)
+            {
+                if (postData == null) {
+                    return string.Empty;
+                }
+                return string.Join("&", postData.AllKeys.Select(key => string.Format("{0}={1}", Uri.EscapeDataString(key ?? ""), Uri.EscapeDataString(postData[key] ?? ""))));
+            }
+
+            public static byte[] ToPostBytes(NameValueCollection postData, AirDevice dev)
+            {
+                return Encoding.UTF8.GetBytes(ToQueryString(postData, dev));
+            }
+        }
+
+        /// <summary>
+        /// A cloud file pushed to this account (AddCloudTask): the device it comes from and its
+        /// task.
+        /// </summary>
+        class gr
+        {
+            public string strDeviceId;
+
+            public TaskInfo task;
+
+            public bool agc(AirFriend friend)
+            {
+                return friend.FriendID == strDeviceId;
+            }
+
+            /// <summary>
+            /// Shows the new download (main thread).
+            /// </summary>
+            public void agd()
+            {
+                Shares.OnCallBack(AirMsgType.SocketFileTransfer, task, task.Device);
+            }
+        }
     }
 }

@@ -83,7 +83,7 @@ namespace GarroVik {
                             // leaves it null and marks the link state, but the pipe already
                             // created is left alone.
                             if (dev.LBSBitData == null) {
-                                GetBitData(dev);
+                                GetLBSBitData(dev);
 						    }
 						    if ( dev.LBSBitData == null ) {
 							    dev.LinkState = LinkDeviceStateEnum.BitDataAddressFail;
@@ -704,8 +704,8 @@ namespace GarroVik {
                 
                 // Detached before the session data is cleared so network changes cannot start a
                 // reconnect during logout.
-                SCNetworkReachability.Shares.NetworkConnectChange -= HandleNetworkConnectChange;
-                SCNetworkReachability.Shares.IpAddressChanged -= HandleIpAddressChanged;
+                SCNetworkReachability.Shares.NetworkConnectChange -= OnNetworkConnectivityChanged;
+                SCNetworkReachability.Shares.IpAddressChanged -= OnLocalIPAddressChanged;
                 
                 if(DgkBzU7APgZ != null)
 				{

@@ -136,7 +136,7 @@ namespace GarroVik
                 else
                 {
                     GoogleAnalyticsApi.TrackEvent(AirModelKey.System.ToString(), AirModelKey.JumpClick.ToString());
-                    strUrl = string.Format(AirSetting.UrlLogin, this.taWBzoQkv4U, BaseHelper.UrlParse(this.InMBzrZOdrA), AirConfig.Shares.AppType, FcjBzgPm0gc, AirConfig.Shares.ClientName, AirHelper.Device_Type);
+                    strUrl = string.Format(AirSetting.UrlLogin, this.taWBzoQkv4U, WebHelper.Share.UrlEncode(this.InMBzrZOdrA), AirConfig.Shares.AppType, FcjBzgPm0gc, AirConfig.Shares.ClientName, AirHelper.Device_Type);
                 }
 
                 var RecvString = WebHelper.Share.GetStringWithoutTry(strUrl).ToString();
@@ -282,7 +282,7 @@ namespace GarroVik
 
             ThreadManager.Shares.Start("ConnectAccount", () =>
             {
-                string strUrl = string.Format(AirSetting.UrlBindPush, AirConfig.Shares.AppType, deviceId, BaseHelper.UrlParse(jToken));
+                string strUrl = string.Format(AirSetting.UrlBindPush, AirConfig.Shares.AppType, deviceId, WebHelper.Share.UrlEncode(jToken));
 
                 var ret = WebHelper.Share.GetStringWithoutTry(strUrl, sessionToken).ToString();
                 Log.Information("crm ret:{0}", ret);

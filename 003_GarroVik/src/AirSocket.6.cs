@@ -358,7 +358,7 @@ namespace GarroVik
 						return false;
 					}
 				}
-				flag = text.IsStatSuccess();
+				flag = CheckStatSuccess(text, "RegisterPC");
             }
             catch (Exception exception)
 			{

@@ -163,7 +163,7 @@ namespace GarroVik
                 reqData.Add("securityId", JToken.FromObject(cloudKey));
                 reqData.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(46232), JToken.FromObject(cloudId));
 
-                string sData = AirHelper.GetEncryptString(reqData.ToString(), null);
+                string sData = AirHelper.GetEncryptString(reqData.ToString(), (byte[])null);
                 string uri = string.Format(AirSetting.UrlCloudResponse, sData);
                 string resString = WebHelper.Share.GetString(uri, XpqBzEpI6Fi).ToString();
                 if (resString.IsNotEmpty())
@@ -479,10 +479,10 @@ namespace GarroVik
                 // class.
                 if (xF8Bz8A0QL5 != null)
                 {
-                    xF8Bz8A0QL5.Opened -= OnWebSocketOpened;
-                    xF8Bz8A0QL5.Closed -= OnWebSocketClosed;
-                    xF8Bz8A0QL5.Error -= OnWebSocketError;
-                    xF8Bz8A0QL5.MessageReceived -= OnMessageReceived;
+                    xF8Bz8A0QL5.Opened -= OnWsOpened;
+                    xF8Bz8A0QL5.Closed -= OnWsClosed;
+                    xF8Bz8A0QL5.Error -= OnWsError;
+                    xF8Bz8A0QL5.MessageReceived -= OnWsMessageReceived;
 
                     if (LocalizationExtensions.IsAlive(xF8Bz8A0QL5))
                     {
@@ -547,7 +547,7 @@ namespace GarroVik
                     dataObj.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69246), JToken.FromObject(accountId));
                     dataObj.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(21532), 20);
 
-                    var stringData = AirHelper.GetEncryptString(dataObj.ToString(), null);
+                    var stringData = AirHelper.GetEncryptString(dataObj.ToString(), (byte[])null);
                     var uri = string.Format(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457792), challenge, stringData);
 
                     var result = WebHelper.Share.GetString(uri, XpqBzEpI6Fi).ToString();

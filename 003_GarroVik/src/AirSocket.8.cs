@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Timers;
-using GarroVik.Models;
 using Foundation;
 using Mono.Zeroconf;
 using Newtonsoft.Json;
