@@ -176,7 +176,7 @@ namespace GarroVik
         void ResetAllDeviceStatus()
         {
             foreach (var dev in UserDevices.ToArray()) {
-                dev.Status = AirDeviceStatus.Default;
+                dev.Status = AirDeviceStatus.OffLine;
                 dev.PipeWebSocket?.Close("ResetAllDeviceStatus");
             }
         }
@@ -184,7 +184,7 @@ namespace GarroVik
         void HandleDeviceOffLine(AirDevice dev)
         {
             Log.Information("device offline: {0}", dev.Info);
-            dev.Status = AirDeviceStatus.Default;
+            dev.Status = AirDeviceStatus.OffLine;
             dev.PipeWebSocket?.Close("HandleDeviceOffLine");
             OnCallBack(AirMsgType.DeviceOffLine, dev);
         }
@@ -249,6 +249,43 @@ namespace GarroVik
         {
             OnCallBackForLogin(null, "0", errorCode, errorInfo, sessionToken, false);
             OnCallBackForLogin(AirMsgType.UserLoginFailed, (int)errorCode);
+        }
+
+        /// <summary>
+        /// A login that succeeded (Login): the user is signed in.
+        /// </summary>
+        public void OnCallbackForLogin(AirUser user)
+        {
+            OnCallBackForLogin(user, "1", AirErrorCode.Success, "", "", false);
+            OnCallBackForLogin(AirMsgType.UserLoginSuccess, user);
+        }
+
+        /// <summary>
+        /// A login reply with a code other than 1: the socket state and the login event tell
+        /// why.
+        /// </summary>
+        void process_login_error(int code)
+        {
+            Log.Information("[AirSocket] Login fail, code = {0}", code);
+            SocketState = GarroVikStateEnum.None;
+            switch (code) {
+                case -2:
+                    OnCallBackForLogin(AirMsgType.UserLoginAccountDoesnotExist);
+                    break;
+                case -3:
+                    OnCallBackForLogin(AirMsgType.UserLoginPasswordIsNotCorrect);
+                    break;
+                case -4:
+                    OnCallBackForLogin(AirMsgType.UserLoginTokenInvalid);
+                    break;
+                case -5:
+                    OnCallBackForLogin(AirMsgType.UserLoginFailedCountNimiety);
+                    break;
+                default:
+                    OnCallBackForLogin(AirMsgType.UserLoginFailed, code);
+                    break;
+            }
+            OnCallBackForLogin(null, code.ToString(), code == -2 || code == -3 ? AirErrorCode.UserNameOrPwdError : AirErrorCode.Signin, "", "", false);
         }
 
         void SetLastLoginStep(AirErrorCode code, string errMsg, string args)
@@ -461,6 +498,166 @@ namespace GarroVik
                 Log.Information("{0}: {1}", strCommand, er.Message);
             }
             return er.Code;
+        }
+
+        #endregion
+
+        #region pushed messages
+
+        /// <summary>
+        /// A message that the server pushes to this account (it has a type): handed to the
+        /// handler of its kind.
+        /// </summary>
+        void HandleMyselfTypeMsg(JsonObject dict)
+        {
+            string type = dict.GetString("type", false);
+            string deviceId = dict.ContainsKey("device_id") ? dict.GetString("device_id", false) : dict.GetString("deviceid", false);
+            AirDevice dev = deviceId.IsEmpty() ? null : UserDevices.Find(a => a.DeviceID.Compare(deviceId));
+            Log.Debug("HandleMyselfTypeMsg: {0}, {1}", type, deviceId);
+            if (type.Compare("backpush/parse/clipboard")) {
+                HandleNotifyClipboard(dict);
+            } else if (dict.ContainsKey("action")) {
+                HandleForAzureStream(dict, dev);
+            } else if (dict.ContainsKey("reset_pushwebsocket")) {
+                HandleInnerPush(dict);
+            } else if (dict.ContainsKey("msgType")) {
+                SetPushConfig(dict);
+            } else if (dict.GetObject("content") != null && type.Contains("invite")) {
+                HandleTeamInviteMsg(dict);
+            } else {
+                Log.Information("HandleMyselfTypeMsg: type not handled: {0}", type);
+            }
+        }
+
+        /// <summary>
+        /// The signed-in user, under the name that RecvMsg uses.
+        /// </summary>
+        AirUser UserManager {
+            get { return user; }
+        }
+
+        /// <summary>
+        /// This PC's push device ID and name, sent with the error stats.
+        /// </summary>
+        string mDeviceID {
+            get { return KGarroVikID; }
+        }
+
+        string mDeviceName {
+            get { return SeldeVia.Common.GetComputerName(); }
+        }
+
+        /// <summary>
+        /// Reads how a pushed message came: offlineType other than 0 means it was kept while the
+        /// device was offline; a message whose time is more than a minute old is not current. A
+        /// current message from a device shows that the device is on.
+        /// </summary>
+        void HandleDeviceStatus(JsonObject root, AirDevice device, out bool isOfflinePush, out bool isCurTime, out int offlineType)
+        {
+            offlineType = root.GetInt("offlineType");
+            isOfflinePush = offlineType != 0;
+            long time = root.GetLong("time");
+            isCurTime = time == 0 || Math.Abs(DateTimeHelper.CurrentUnixMilliseconds - time) <= 60000;
+            if (device != null && isCurTime && !isOfflinePush) {
+                device.IsBattery_Offline = false;
+            }
+        }
+
+        /// <summary>
+        /// Records the arrival of a pushed message: current ones as received, the others as kept
+        /// offline.
+        /// </summary>
+        void ReturnResponse(bool isCurTime, bool isOfflinePush, JsonObject dict, JsonObject root, int length)
+        {
+            if (isCurTime && !isOfflinePush) {
+                return;
+            }
+            Log.Debug("RecvMsg: offline push {0}, current {1}, length {2}", isOfflinePush, isCurTime, length);
+        }
+
+        /// <summary>
+        /// A response (its head as JSON text) to a request sent to a device.
+        /// </summary>
+        void HandleResponse(string headJson)
+        {
+            JsonObject head = JsonParser.ParseString(headJson);
+            if (head == null) {
+                return;
+            }
+            string devID = head.GetString("devID");
+            AirDevice device = devID.IsEmpty() ? null : UserDevices.Find(a => a.DeviceID.Compare(devID));
+            if (device != null) {
+                RecvResponse(device, head);
+            }
+        }
+
+        void ResponseMsg(JsonObject head, AirDevice device)
+        {
+            if (device != null) {
+                RecvResponse(device, head);
+            }
+        }
+
+        void ParsePayload(JsonObject root)
+        {
+            ParseContent(root.GetObject("payload") ?? root, "payload");
+        }
+
+        void ParseNotice(JsonObject head, AirDevice device, AirMsgBase msg)
+        {
+            HandleNotifyMessage(head, "message", device, msg, 0);
+        }
+
+        void ParseHeadMessage(JsonObject head)
+        {
+            HandleMyselfTypeMsg(head);
+        }
+
+        void ParseCmdMessage(JsonObject head)
+        {
+            HandleForAzureStream(head, null);
+        }
+
+        /// <summary>
+        /// A device's notification, call or SMS result; value names its kind.
+        /// </summary>
+        void HandleModuleNotify(JsonObject data, string value, AirDevice device, AirMsgBase msg)
+        {
+            HandleNotifyMessage(data, value, device, msg, 0);
+            HandleCallState(data, value, device, msg);
+            HandleSmsResult(data, value, device, msg);
+        }
+
+        void HandleModuleEvent(JsonObject data, string value, AirDevice device, AirMsgBase msg)
+        {
+            HandleCallActionResult(data, device, msg);
+        }
+
+        /// <summary>
+        /// A device going offline, or coming back.
+        /// </summary>
+        void HandleModuleStatus(JsonObject data, string value, AirDevice device, AirMsgBase msg, int offlineType)
+        {
+            if (value.Compare("offline")) {
+                HandleDeviceOffLine(device);
+            } else {
+                OnDeviceTransStatusChange(new AirDeviceStatusArgs(device, device.Status));
+            }
+        }
+
+        void HandleModuleData(JsonObject data)
+        {
+            HandleNotifyClipboard(data);
+        }
+
+        void HandleModuleValue(JsonObject data, string value, AirDevice device)
+        {
+            ParseTextMsgAckFromDevice(data, device);
+        }
+
+        void HandleModuleDevice(JsonObject data, AirDevice device)
+        {
+            RecvResponse(device, data);
         }
 
         #endregion

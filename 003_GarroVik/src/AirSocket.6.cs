@@ -16,7 +16,7 @@ namespace GarroVik
 		public void OpenNotificationThread(AirDevice dev, AirNotify notify)
 		{
 			ThreadManager.Shares.Start("OpenNotificationThread", delegate() {
-				AirNotifyMgr.Instance.OpenNotification(dev, notify);
+				OpenNotification(dev, notify);
 			});
 		}
 
