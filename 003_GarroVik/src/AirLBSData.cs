@@ -104,6 +104,14 @@ namespace GarroVik
 			return string.Format("AirLBSData : WssUrl = {0}, WsUrl = {1}, WebUrl = {2}, Ws_Back_Url = {3}, Wss_Back_Url = {4}", this.WssUrl, this.WsUrl, this.WebUrl, this.Ws_Back_Url, this.Wss_Back_Url);
 		}
 
+		/// <summary>
+		/// True when the reply gave no socket endpoint to connect to.
+		/// </summary>
+		public bool IsEmpty()
+		{
+			return string.IsNullOrEmpty(WssUrl) && string.IsNullOrEmpty(WsUrl) && string.IsNullOrEmpty(Wss_Back_Url) && string.IsNullOrEmpty(Ws_Back_Url);
+		}
+
 		public AirLBSData()
 		{
 			Code = string.Empty;

@@ -130,7 +130,7 @@ namespace GarroVik
                         continue;
                     }
 
-                    if (!find.CheckNearbyConnectStatus())
+                    if (!find.CheckNearbyConnectStatus("CheckNearbyDeviceConnect"))
                     {
                         Console.WriteLine("find.checkNearbyConnectStatus():{0} ip:{1}", find.Name, find.NetOption.IPAddress);
                         find.DisConnected = true;
@@ -196,7 +196,7 @@ namespace GarroVik
 
         public int DeleteSMSMessage(AirDevice dev, int mId)
         {
-            int iReturnValue = sendDataWithParamForSMSOP(dev, string.Format(AirSetting.Default.SMSDeleteByID, mId));
+            int iReturnValue = sendDataWithParamForSMSOP(dev, string.Format(SeldeVia.AirPhoneInterface.URL_DELETE_MESSAGE, mId));
             return iReturnValue;
         }
 
@@ -214,7 +214,7 @@ namespace GarroVik
                     ids += ",";
                 }
             }
-            int iReturnValue = sendDataWithParamForSMSOP(dev, string.Format(AirSetting.Default.SMSDeleteByIds, ids));
+            int iReturnValue = sendDataWithParamForSMSOP(dev, string.Format(SeldeVia.AirPhoneInterface.URL_DELETE_MESSAGE_LIST, ids));
             return iReturnValue;
         }
 
@@ -233,7 +233,7 @@ namespace GarroVik
 
                 // The value passed to the phone is one less than longTime. For example, 1000 is
                 // sent as 999.
-                string strCommand = string.Format(AirSetting.Default.SMSGetGroupLimit, inCount, (longTime - 1));
+                string strCommand = string.Format(SeldeVia.AirPhoneInterface.URL_GET_SMSGROUP, inCount, (longTime - 1));
                 ExecuteResult er = GetDataFromPhone(dev, strCommand, iCount, msLong);
 
                 if (er.Code == 1)
@@ -260,7 +260,7 @@ namespace GarroVik
                                         }
 
                                         var tmpGroup = AirSMSGroup.Parse(item as JsonObject);
-                                        var findGroup = arrSMSGroups.Groups.Find(a => AirSMSGroup.UsingSameThread(a, tmpGroup));
+                                        var findGroup = arrSMSGroups.Groups.Find(a => a.Equals(tmpGroup));
                                         if (findGroup != null)
                                         {
                                             findGroup.Update(tmpGroup);
@@ -324,7 +324,7 @@ namespace GarroVik
                     int iCount = AirConfig.Shares.SearchSMSTimeCount * 5;
                     int msLong = AirConfig.Shares.SearchSMSTimeCount * 10;
 
-                    string strCommand = string.Format(AirSetting.Default.SMSGetMessageSID, sid, sgGroup.GroupId, inCount);
+                    string strCommand = string.Format(SeldeVia.AirPhoneInterface.URL_GET_SMS_SID, sid, sgGroup.GroupId, inCount);
                     er = GetDataFromPhone(dev, strCommand, iCount, msLong);
 
                     if (er.Code == 1)
@@ -396,7 +396,7 @@ namespace GarroVik
                 int iCount = AirConfig.Shares.SearchSMSTimeCount * 5;
                 int msLong = AirConfig.Shares.SearchSMSTimeCount * 10;
 
-                string strCommand = string.Format(AirSetting.Default.SMSGetMessageRowIDGroup, groupId, inCount, longTime, mid);
+                string strCommand = string.Format(SeldeVia.AirPhoneInterface.URL_GET_SMS, groupId, inCount, longTime, mid);
                 er = GetDataFromPhone(dev, strCommand, iCount, msLong);
 
                 if (er.Code == 1)

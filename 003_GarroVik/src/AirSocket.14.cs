@@ -608,6 +608,29 @@ namespace GarroVik
             HandleNotifyMessage(head, "message", device, msg, 0);
         }
 
+        /// <summary>
+        /// A description pushed from the web (its kind is msg.PType), handled as a web push.
+        /// </summary>
+        void ParseDescInsert(JsonObject head, AirMsgBase msg)
+        {
+            HandleWebPush(head, msg);
+        }
+
+        /// <summary>
+        /// A device's battery message: shown as its power-saving state.
+        /// </summary>
+        void ParseBatteryInfo(JsonObject head)
+        {
+            if (head == null) {
+                return;
+            }
+            string devID = head.GetString("devID");
+            AirDevice device = devID.IsEmpty() ? null : UserDevices.Find(a => a.DeviceID.Compare(devID));
+            if (device != null) {
+                OnCallBack(AirMsgType.DevicePowerSavingMode, head, device);
+            }
+        }
+
         void ParseHeadMessage(JsonObject head)
         {
             HandleMyselfTypeMsg(head);

@@ -96,6 +96,21 @@ namespace GarroVik
 
         public long LastJTokenTime;
 
+        // Stored by AirSocket.Login from the sign-in reply.
+        public string DToken = string.Empty;
+
+        public long Expire;
+
+        public string AccountEmail = string.Empty;
+
+        public bool HasPwd;
+
+        public int AccountProject;
+
+        public string DirectoryID = string.Empty;
+
+        public long LastSessionTime;
+
         /// <summary>
         /// -1 marks "no limit received yet" until the server sends max_user_device_nums.
         /// </summary>

@@ -268,7 +268,7 @@ namespace GarroVik
                                             var friend = new AirFriend(data2);
                                             if (friend != null && friend.IsValid)
                                             {
-                                                var old = Friends.Find(m => m.ID == friend.ID);
+                                                var old = Friends.Find(m => m.FriendID == friend.FriendID);
                                                 if (old != null)
                                                 {
                                                     old.Update(friend);
@@ -474,7 +474,7 @@ namespace GarroVik
                 // The statistic records success only for state 1, and the transport code is
                 // reported only when it differs from 1.
                 AirDataCollector.Instance.SendDeviceOpStat(AirDeviceOpStatEnum.Mail, errResult == 1, -71000,
-                    User, null, res.Code == 1 ? string.Empty : res.Code.ToString());
+                    User, null, res.Code == 1 ? string.Empty : res.Code.ToString(), false);
             }
             catch (Exception ex)
             {
