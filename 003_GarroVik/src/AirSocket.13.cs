@@ -495,7 +495,7 @@ namespace GarroVik
 					do
 					{
 						var result = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlSaveTeamMsg, s);
-						if (result.NoError && AirHelper.GetDecryptString(result.ToString(), AirCommon.Get_New_Key).ParseString().GetString(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(198)).Compare(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(39972)))
+						if (result.NoError && JsonParser.ParseString(AirHelper.GetDecryptString(result.ToString(), AirCommon.Get_New_Key)).GetString(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(198)).Compare(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(39972)))
 						{
 							break;
 						}

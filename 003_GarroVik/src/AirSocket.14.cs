@@ -685,6 +685,43 @@ namespace GarroVik
 
         #endregion
 
+        #region notifications
+
+        /// <summary>
+        /// The apps whose notifications the account blocks, as the server last confirmed them.
+        /// </summary>
+        Dictionary<string, AirNotify> NormalBlacklist {
+            get { return AirNotifyDB.Instance.GetBlacklistFromLocal(DgkBzU7APgZ?.AccountId ?? "", 0); }
+        }
+
+        /// <summary>
+        /// The apps blocked now on this PC.
+        /// </summary>
+        List<AirNotify> CurrBlacklist {
+            get { return AirConfig.Shares.AppBlacklist.Values.Where(aa => aa.State).ToList(); }
+        }
+
+        /// <summary>
+        /// The device's notifications changed: the blocked apps among them are saved to the
+        /// server.
+        /// </summary>
+        void UpdateNotificationWithDevice(AirDevice dev, List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
+        {
+            UpdateAppBlacklist(notifys, addItems ?? new List<AirNotify>(), delItems ?? new List<AirNotify>());
+        }
+
+        void qttBiLHZMLq(AirUser user)
+        {
+            GetAppBlacklistFromServer(user);
+        }
+
+        bool ClearNotification(AirDevice dev)
+        {
+            return ClearAllNotification(dev);
+        }
+
+        #endregion
+
         #region text and team messages
 
         void OnTextCallBack(TaskInfo task)
