@@ -279,7 +279,7 @@ namespace GarroVik
 				result.Code = -500;
 				if (result.Message.IsEmpty())
 				{
-					result.Message = GetDataFromPhoneResultEnum.Content.ToString();
+					result.Message = GetDataFromPhoneResultEnum.DataIsEmpty.ToString();
 				}
 			}
 			if (result.Code == 0)
