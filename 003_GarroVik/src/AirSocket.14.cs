@@ -70,8 +70,6 @@ namespace GarroVik
 
         string LastLoginStepArgs = string.Empty;
 
-        System.Timers.Timer checkNetworkTimer;
-
         #region devices
 
         /// <summary>
@@ -330,9 +328,12 @@ namespace GarroVik
             return ok;
         }
 
+        /// <summary>
+        /// The account's token, sent with the push socket's handshake.
+        /// </summary>
         string GetAppToken()
         {
-            return AirHelper.GetPCPushKey(DgkBzU7APgZ?.AccountId ?? "");
+            return DgkBzU7APgZ?.JToken ?? "";
         }
 
         string GetSignature(string acctKey)
@@ -348,26 +349,27 @@ namespace GarroVik
         void ShutdownPushWatch()
         {
             CancelCheckNetwork();
-            StopOpenTimer();
-        }
-
-        void StartPushPing()
-        {
-            StartPushedListener();
         }
 
         /// <summary>
-        /// After a push socket is closed or fails, the network is checked every 10 seconds and the
-        /// push is started again once it is reachable.
+        /// Starts pinging the devices through the push server (a new ping manager replaces the
+        /// old one).
+        /// </summary>
+        void StartPushPing()
+        {
+            if (fpgBzKhEKNI != null) {
+                fpgBzKhEKNI.Stop();
+            }
+            fpgBzKhEKNI = new DevicePushPingMgr(BxDBzRrniAy, this);
+            fpgBzKhEKNI.Start();
+        }
+
+        /// <summary>
+        /// Stops the timer that checks an opened push socket.
         /// </summary>
         void CancelCheckNetwork()
         {
-            var timer = checkNetworkTimer;
-            checkNetworkTimer = null;
-            if (timer != null) {
-                timer.Stop();
-                timer.Dispose();
-            }
+            StopOpenTimer();
         }
 
         void CloseWebSocket(object sender)
