@@ -119,6 +119,13 @@ namespace GarroVik
             return result.ToString();
         }
 
+        /// <summary>
+        /// Whether the device list is being refreshed (RefreshDevicesThread).
+        /// </summary>
+        public bool IsRefreshDevices {
+            get { return ThreadManager.Shares.IsAlive("RefreshDevicesThread"); }
+        }
+
         void refreshUserDeviceDic(List<AirDevice> devices)
         {
             // The account's device lookup is its Devices list, which UserDevices replaces next;
@@ -488,6 +495,25 @@ namespace GarroVik
         bool SendDeviceRequest(AirDevice dev, JObject para, string innerSendString, int intExpire, bool isEnc)
         {
             return SendMsgApnsPush(dev, para, innerSendString, intExpire, isEnc);
+        }
+
+        /// <summary>
+        /// Pings the device through the push server (DevicePushPingMgr); the last ping of a round
+        /// carries the offline expiry.
+        /// </summary>
+        public bool SendPushPingCmd(AirDevice dev, int intExpire = 0)
+        {
+            if (DgkBzU7APgZ == null) {
+                Log.Information("SendPushPingCmd: no user");
+                return false;
+            }
+            Log.Debug("SendPushPingCmd->dev={0}", dev.Name);
+            JObject dictCmd = new JObject();
+            dictCmd.Add("uri", "/cfunc/login_sub_msg/");
+            dictCmd.Add("pid", DateTimeHelper.CurrentUnixSeconds);
+            dictCmd.Add("channel_id", DgkBzU7APgZ.AccountId);
+            dictCmd.Add("pub_key", AirEncryption.Shares.PublicKey);
+            return SendDeviceRequest(dev, dictCmd, "comm_function", intExpire, false);
         }
 
         /// <summary>
