@@ -752,7 +752,7 @@ namespace GarroVik
 
         #region text and team messages
 
-        void OnTextCallBack(TaskInfo task)
+        public void OnTextCallBack(TaskInfo task)
         {
             TextCallback?.Invoke(task, EventArgs.Empty);
         }
