@@ -16,7 +16,7 @@ namespace GarroVik
 		public void OpenNotificationThread(AirDevice dev, AirNotify notify)
 		{
 			ThreadManager.Shares.Start("OpenNotificationThread", delegate() {
-				AirNotifyMgr.Instance.OpenNotification(dev, notify);
+				OpenNotification(dev, notify);
 			});
 		}
 
@@ -358,7 +358,7 @@ namespace GarroVik
 						return false;
 					}
 				}
-				flag = text.IsStatSuccess();
+				flag = CheckStatSuccess(text, "RegisterPC");
             }
             catch (Exception exception)
 			{
