@@ -49,7 +49,7 @@ namespace GarroVik
         #region Constructors
 
         // Called when created from unmanaged code
-        public AirCloudViewController(nint handle) : base(handle)
+        public AirCloudViewController(IntPtr handle) : base(handle)
         {
             Initialize();
         }

@@ -50,7 +50,7 @@ namespace GarroVik
         /// </summary>
         /// <param name="tableView"></param>
         /// <returns></returns>
-        public override int GetRowCount(NSTableView tableView)
+        public override nint GetRowCount(NSTableView tableView)
         {
             return Items.Count;
         }
@@ -73,7 +73,7 @@ namespace GarroVik
         /// <summary>
         /// 为rowIndex相对应的行中的指定的列整理数据
         /// </summary>
-        public override NSObject GetObjectValue(NSTableView tableView, NSTableColumn tableColumn, int row)
+        public override NSObject GetObjectValue(NSTableView tableView, NSTableColumn tableColumn, nint row)
         {
             // row == Items.Count passes this check; the next test turns it away.
             if (Items == null || tableColumn == null || row < 0 || row > Items.Count || tableColumn.Identifier == null)
@@ -88,7 +88,7 @@ namespace GarroVik
 
             try
             {
-                DeviceInfo di = Items[row];
+                DeviceInfo di = Items[(int)row];
 
                 // Lower-cased before matching, so identifiers match "name" regardless of case.
                 string _Identifier = getTableColumnIdentifier(tableColumn.Identifier.ToLower());
@@ -105,7 +105,7 @@ namespace GarroVik
             return null;
         }
 
-        public override bool AcceptDrop(NSTableView tableView, NSDraggingInfo info, int row, NSTableViewDropOperation dropOperation)
+        public override bool AcceptDrop(NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation)
         {
             // Returns true even when no handler is set, so the drop is reported as accepted.
             if (tableView == null || info == null || row < 0)
@@ -124,7 +124,7 @@ namespace GarroVik
             return true;
         }
 
-        public override NSDragOperation ValidateDrop(NSTableView tableView, NSDraggingInfo info, int row, NSTableViewDropOperation dropOperation)
+        public override NSDragOperation ValidateDrop(NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation)
         {
             if (tableView == null || info == null || row < 0) return NSDragOperation.None;
 
@@ -154,7 +154,7 @@ namespace GarroVik
         /// <param name="cell"></param>
         /// <param name="tableColumn"></param>
         /// <param name="row"></param>
-        public override void WillDisplayCell(NSTableView tableView, NSObject cell, NSTableColumn tableColumn, int row)
+        public override void WillDisplayCell(NSTableView tableView, NSObject cell, NSTableColumn tableColumn, nint row)
         {
             if (row == -1)
             {
@@ -172,7 +172,7 @@ namespace GarroVik
                 // leaves dataSource null.
                 tbTbvDataSourceForDevice dataSource = tableView.DataSource as tbTbvDataSourceForDevice;
                 //在返回的TableView中索引出需要绘制的行
-                DeviceInfo di = dataSource.Items[row];
+                DeviceInfo di = dataSource.Items[(int)row];
                 //并且判断指定的行是否被选中
                 bool isRowSelected = tableView.IsRowSelected(row);
                 //在生成表头的时候，获取列表头的tableColumn 从而获取其Identifier
@@ -210,7 +210,7 @@ namespace GarroVik
         /// <summary>
         /// Rows are display only; no column can be edited in place.
         /// </summary>
-        public override bool ShouldEditTableColumn(NSTableView tableView, NSTableColumn tableColumn, int row)
+        public override bool ShouldEditTableColumn(NSTableView tableView, NSTableColumn tableColumn, nint row)
         {
             return false;
         }

@@ -135,7 +135,7 @@ namespace GarroVik
 			_blnMouseDown = true;
 		}
 
-		public override void DrawRect (RectangleF dirtyRect)
+		public override void DrawRect (CoreGraphics.CGRect dirtyRect)
 		{
 			if (this.MenuItem.State == NSCellStateValue.On)
 			{
@@ -178,54 +178,54 @@ namespace GarroVik
                     if (sh.Left > 0)
                     {
                         rectLarge = new RectangleF(0, sh.Bottom, sh.Left, rectFrame.Height - sh.Top - sh.Bottom);
-                        rectSmall = new RectangleF(0, sh.Bottom, sh.Left, imgBackgroundSplit.Size.Height - sh.Top - sh.Bottom);
+                        rectSmall = new RectangleF(0, sh.Bottom, sh.Left, (float)imgBackgroundSplit.Size.Height - sh.Top - sh.Bottom);
                         imgBackgroundSplit.DrawInRect(rectLarge, rectSmall, NSCompositingOperation.SourceOver, 1);
                     }
 
                     if (sh.Left > 0 && sh.Bottom > 0)
                     {
                         rectLarge = new RectangleF(0, rectFrame.Height - sh.Bottom, sh.Left, sh.Bottom);
-                        rectSmall = new RectangleF(0, imgBackgroundSplit.Size.Height - sh.Bottom, sh.Left, sh.Bottom);
+                        rectSmall = new RectangleF(0, (float)imgBackgroundSplit.Size.Height - sh.Bottom, sh.Left, sh.Bottom);
                         imgBackgroundSplit.DrawInRect(rectLarge, rectSmall, NSCompositingOperation.SourceOver, 1);
                     }
 
                     if (sh.Bottom > 0)
                     {
                         rectLarge = new RectangleF(sh.Left, rectFrame.Height - sh.Bottom, rectFrame.Width - sh.Left - sh.Right, sh.Bottom);
-                        rectSmall = new RectangleF(sh.Left, imgBackgroundSplit.Size.Height - sh.Bottom, imgBackgroundSplit.Size.Width - sh.Left - sh.Right, sh.Bottom);
+                        rectSmall = new RectangleF(sh.Left, (float)imgBackgroundSplit.Size.Height - sh.Bottom, (float)imgBackgroundSplit.Size.Width - sh.Left - sh.Right, sh.Bottom);
                         imgBackgroundSplit.DrawInRect(rectLarge, rectSmall, NSCompositingOperation.SourceOver, 1);
                     }
 
                     if (sh.Right > 0 && sh.Bottom > 0)
                     {
                         rectLarge = new RectangleF(rectFrame.Width - sh.Right, rectFrame.Height - sh.Bottom, sh.Right, sh.Bottom);
-                        rectSmall = new RectangleF(imgBackgroundSplit.Size.Width - sh.Right, imgBackgroundSplit.Size.Height - sh.Bottom, sh.Right, sh.Bottom);
+                        rectSmall = new RectangleF((float)imgBackgroundSplit.Size.Width - sh.Right, (float)imgBackgroundSplit.Size.Height - sh.Bottom, sh.Right, sh.Bottom);
                         imgBackgroundSplit.DrawInRect(rectLarge, rectSmall, NSCompositingOperation.SourceOver, 1);
                     }
 
                     if (sh.Right > 0)
                     {
                         rectLarge = new RectangleF(rectFrame.Width - sh.Right, sh.Bottom, sh.Right, rectFrame.Height - sh.Bottom - sh.Top);
-                        rectSmall = new RectangleF(imgBackgroundSplit.Size.Width - sh.Right, sh.Bottom, sh.Right, imgBackgroundSplit.Size.Height - sh.Top - sh.Bottom);
+                        rectSmall = new RectangleF((float)imgBackgroundSplit.Size.Width - sh.Right, sh.Bottom, sh.Right, (float)imgBackgroundSplit.Size.Height - sh.Top - sh.Bottom);
                         imgBackgroundSplit.DrawInRect(rectLarge, rectSmall, NSCompositingOperation.SourceOver, 1);
                     }
 
                     if (sh.Right > 0 && sh.Top > 0)
                     {
                         rectLarge = new RectangleF(rectFrame.Width - sh.Right, 0, sh.Right, sh.Top);
-                        rectSmall = new RectangleF(imgBackgroundSplit.Size.Width - sh.Right, 0, sh.Right, sh.Top);
+                        rectSmall = new RectangleF((float)imgBackgroundSplit.Size.Width - sh.Right, 0, sh.Right, sh.Top);
                         imgBackgroundSplit.DrawInRect(rectLarge, rectSmall, NSCompositingOperation.SourceOver, 1);
                     }
 
                     if (sh.Top > 0)
                     {
                         rectLarge = new RectangleF(sh.Left, 0, rectFrame.Width - sh.Left - sh.Right, sh.Top);
-                        rectSmall = new RectangleF(sh.Left, 0, imgBackgroundSplit.Size.Width - sh.Left - sh.Right, sh.Top);
+                        rectSmall = new RectangleF(sh.Left, 0, (float)imgBackgroundSplit.Size.Width - sh.Left - sh.Right, sh.Top);
                         imgBackgroundSplit.DrawInRect(rectLarge, rectSmall, NSCompositingOperation.SourceOver, 1);
                     }
 
                     rectLarge = new RectangleF(sh.Left, sh.Top, rectFrame.Width - sh.Left - sh.Right, rectFrame.Height - sh.Top - sh.Bottom);
-                    rectSmall = new RectangleF(sh.Left, sh.Top, imgBackgroundSplit.Size.Width - sh.Left - sh.Right, imgBackgroundSplit.Size.Height - sh.Top - sh.Bottom);
+                    rectSmall = new RectangleF(sh.Left, sh.Top, (float)imgBackgroundSplit.Size.Width - sh.Left - sh.Right, (float)imgBackgroundSplit.Size.Height - sh.Top - sh.Bottom);
                     imgBackgroundSplit.Draw(rectLarge, rectSmall, NSCompositingOperation.SourceOver, 1, true, _dictBackground);
 
                     imgBackground.UnlockFocus();

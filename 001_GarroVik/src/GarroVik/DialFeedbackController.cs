@@ -79,10 +79,10 @@ namespace GarroVik
 
             var viewWhite = viewContent.ToObject<WhiteView>();
             viewWhite.DrawOuterBorder = true;
-            viewWhite.CornerRadius = (nfloat)2.0;
+            viewWhite.CornerRadius = (float)2.0;
 
             txtContent.UsesFontPanel = false;
-            txtContent.Font = ThemeFont.SystemFontOfSize((nfloat)13);
+            txtContent.Font = ThemeFont.SystemFontOfSize((float)13);
             txtContent.TextColor = ThemeColor.BlackTextColor;
 
             txtContent.ToObject<tbPlaceHolderTextView>().DidTextChange+=(sender, e)=> {

@@ -162,7 +162,7 @@ namespace GarroVik
                 return _buttonAttr;
             }
         }
-        public override void DrawRect(RectangleF dirtyRect)
+        public override void DrawRect(CoreGraphics.CGRect dirtyRect)
         {
             try
             {
@@ -185,8 +185,8 @@ namespace GarroVik
                         var displayTextSize = displayText.StringSize(this.DisplayAttr);
                         // Centres the text vertically, e.g. 20-point bounds and 14-point text give
                         // y = 3.
-                        var displayPoint = new PointF(bounds.X, (bounds.Height - displayTextSize.Height) / 2);
-                        lastLeft = displayPoint.X + displayTextSize.Width;
+                        var displayPoint = new PointF((float)bounds.X, (float)(bounds.Height - displayTextSize.Height) / 2);
+                        lastLeft = displayPoint.X + (float)displayTextSize.Width;
                         displayText.DrawString(displayPoint, DisplayAttr);
                         displayText.Dispose();
                     }
@@ -197,10 +197,10 @@ namespace GarroVik
                     {
                         var buttonText = new NSString(ButtonTitle);
                         var btnTitleSize = buttonText.StringSize(this.ButtonAttr);
-                        var btnPosition = new PointF(lastLeft + 4, (bounds.Height - btnTitleSize.Height) / 2);
+                        var btnPosition = new PointF(lastLeft + 4, (float)(bounds.Height - btnTitleSize.Height) / 2);
                         // Saved during drawing because mouse hit-testing and the cursor rectangle
                         // both read it; it stays empty until the first custom draw.
-                        _buttonRect = new RectangleF(btnPosition.X, btnPosition.Y, btnTitleSize.Width, btnTitleSize.Height);
+                        _buttonRect = new RectangleF(btnPosition.X, btnPosition.Y, (float)btnTitleSize.Width, (float)btnTitleSize.Height);
 
                         buttonText.DrawString(btnPosition, ButtonAttr);
                         buttonText.Dispose();

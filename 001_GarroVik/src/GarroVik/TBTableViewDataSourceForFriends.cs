@@ -61,7 +61,7 @@ namespace GarroVik
         }
 		public List<AirFriend> OriginalItems { set; get; }
 		
-		public override int GetRowCount (NSTableView tableView)
+		public override nint GetRowCount (NSTableView tableView)
 		{
 			return (this.Items.Count);
 		} 

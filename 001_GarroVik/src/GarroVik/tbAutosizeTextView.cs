@@ -30,11 +30,11 @@ namespace GarroVik
                 // current text. The event fires even when the two heights are equal.
                 this.LayoutManager.EnsureLayoutForTextContainer(this.TextContainer);
                 var oldSize = LayoutManager.GetUsedRectForTextContainer(this.TextContainer);
-                oldHeight = oldSize.Height;
+                oldHeight = (float)oldSize.Height;
 
                 base.Value = value;
                 this.LayoutManager.EnsureLayoutForTextContainer(this.TextContainer);
-                newHeight = LayoutManager.GetUsedRectForTextContainer(this.TextContainer).Height;
+                newHeight = (float)LayoutManager.GetUsedRectForTextContainer(this.TextContainer).Height;
 
 				if (DidHeightChanged != null) {
                     DidHeightChanged(this, new NumberOfLinesChangeArgs(oldHeight, newHeight));

@@ -165,8 +165,9 @@ namespace GarroVik
             }
         }
 
-        public override void DrawWithFrame(RectangleF cellFrame, NSView inView)
+        public override void DrawWithFrame(CoreGraphics.CGRect frame, NSView inView)
         {
+            RectangleF cellFrame = frame;
             // Drains the native objects created during each draw.
             using (NSAutoreleasePool pool = new NSAutoreleasePool())
             {
@@ -219,7 +220,7 @@ namespace GarroVik
                         textsize = titleString.StringSize(_activeattribDict);
                         // The title starts 55 points plus the icon width from the left edge. A
                         // 32-point icon puts it at X + 87.
-                        startX = cellFrame.X + 30 + this.Image.Size.Width + 25;
+                        startX = cellFrame.X + 30 + (float)this.Image.Size.Width + 25;
                         startY = cellFrame.Y + (int)((cellFrame.Height - (float)textsize.Height) / 2.0f);
                         if (IsRowSelected)
                         {
@@ -236,8 +237,8 @@ namespace GarroVik
                         startY = cellFrame.Y + 19;
 
                         //draw image
-                        destRect = new RectangleF(startX, startY, this.Image.Size.Width, this.Image.Size.Height);
-                        fromRect = new RectangleF(0, 0, this.Image.Size.Width, this.Image.Size.Height);
+                        destRect = new RectangleF(startX, startY, (float)this.Image.Size.Width, (float)this.Image.Size.Height);
+                        fromRect = new RectangleF(0, 0, (float)this.Image.Size.Width, (float)this.Image.Size.Height);
 
                         using (NSDictionary hints = new NSDictionary())
                         {

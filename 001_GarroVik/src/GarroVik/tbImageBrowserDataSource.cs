@@ -92,7 +92,7 @@ namespace GarroVik
             pasteboard.DeclareTypes(new string[] { NSPasteboard.NSFilesPromiseType.ToString() }, null);
             var files = NSArray.FromStrings(new string[] { "" });
             pasteboard.SetPropertyListForType(files, NSPasteboard.NSFilesPromiseType.ToString());
-            return itemIndexes.Count;
+            return (nint)itemIndexes.Count;
         }
         public void ClearGroup()
         {

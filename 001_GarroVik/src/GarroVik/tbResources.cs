@@ -59,7 +59,7 @@ namespace GarroVik
             try
             {
                 string filename = filenameWithoutExtension;
-                float value = NSScreen.MainScreen.BackingScaleFactor;
+                float value = (float)NSScreen.MainScreen.BackingScaleFactor;
                 if (value == 2)
                 {
                     filename += "@2x.gif";

@@ -80,19 +80,19 @@ namespace GarroVik
 			}
 		}
 
-		public override void DrawRect (RectangleF dirtyRect)
+		public override void DrawRect (CGRect dirtyRect)
 		{
 			if(this.StringValue!=null)
 			{
-				float y = dirtyRect.Y;
+				float y = (float)dirtyRect.Y;
 				string[] lines = this.StringValue.Split(new char[]{'\n'});
 				foreach (var item in lines)
 				{
 					var itemString = new NSString(item);
 					// Centering example: a rect 200 wide and a line 80 wide put the line at X +
 					// 60. Lines 15 high with LineSpacing 3 sit at y, y + 18, y + 36.
-					PointF point = new PointF(dirtyRect.X + (dirtyRect.Width - itemString.StringSize(StringAttributes).Width) / 2,y);
-					y += (itemString.StringSize(StringAttributes).Height + LineSpacing);
+					PointF point = new PointF((float)(dirtyRect.X + (dirtyRect.Width - itemString.StringSize(StringAttributes).Width) / 2),y);
+					y += (float)(itemString.StringSize(StringAttributes).Height + LineSpacing);
 					itemString.DrawString(point,StringAttributes);
 					// Releases the native string each iteration rather than waiting for
 					// collection.

@@ -23,7 +23,7 @@ namespace GarroVik
             this._fillColor = tbCommon.NSColorFromRgb(41, 105, 170, 0.2f);
         }
 
-        public override void DrawBackground(RectangleF dirtyRect)
+        public override void DrawBackground(CGRect dirtyRect)
         {
             base.DrawBackground(dirtyRect);
 
@@ -40,7 +40,7 @@ namespace GarroVik
             NSColor.FromDeviceRgba(0.85f, 0.85f, 0.85f, 1.0f).Set();
             // The divider is the bottom one-point strip of the row, so it is drawn last to stay
             // visible over the selection fill.
-            NSGraphics.RectFill(new RectangleF(this.Bounds.X, this.Bounds.Y + this.Bounds.Height - 1, this.Bounds.Width, 1));
+            NSGraphics.RectFill(new CGRect(this.Bounds.X, this.Bounds.Y + this.Bounds.Height - 1, this.Bounds.Width, 1));
         }
     }
 }

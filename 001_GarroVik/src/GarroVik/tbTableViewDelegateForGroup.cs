@@ -31,10 +31,10 @@ namespace GarroVik
 		{
 		}
 
-		public override float GetRowHeight (NSTableView tableView, int row)
+		public override nfloat GetRowHeight (NSTableView tableView, nint row)
 		{
 			if(IsGroup!=null){
-				bool r = IsGroup(tableView,row);
+				bool r = IsGroup(tableView,(int)row);
 				if(r){
 					//分组行的行高
 					return 24;
@@ -43,35 +43,35 @@ namespace GarroVik
 			return tableView.RowHeight;
 		}
 		
-		public override bool IsGroupRow (NSTableView tableView, int row)
+		public override bool IsGroupRow (NSTableView tableView, nint row)
 		{
 			if(IsGroup!=null){
-				return IsGroup(tableView,row);
+				return IsGroup(tableView,(int)row);
 			}
 			return false;
 		}
 
-		public override bool ShouldSelectRow (NSTableView tableView, int row)
+		public override bool ShouldSelectRow (NSTableView tableView, nint row)
 		{
 			if(IsGroup!=null)
-			return !IsGroup(tableView,row);
+			return !IsGroup(tableView,(int)row);
 			else
 			return true;
 		}
 
-		public override NSTableRowView CoreGetRowView (NSTableView tableView, int row)
+		public override NSTableRowView CoreGetRowView (NSTableView tableView, nint row)
 		{
 			if (GetCoreGetRowView != null) {
-				return GetCoreGetRowView (tableView, row);
+				return GetCoreGetRowView (tableView, (int)row);
 			}
 			return null;
 		}
 
 
-		public override NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, int row)
+		public override NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row)
 		{
 			if (GetTableCellViewForItem != null) {
-				return GetTableCellViewForItem (tableView, tableColumn, row);
+				return GetTableCellViewForItem (tableView, tableColumn, (int)row);
 			}
 			return null;
 		}
@@ -107,7 +107,7 @@ namespace GarroVik
 		/// The row view is reused by DeviceID, so each device keeps the background it got when its
 		/// view was first made. The first, last and middle rows get different background images.
 		/// </summary>
-		public override NSTableRowView CoreGetRowView (NSTableView tableView, int row)
+		public override NSTableRowView CoreGetRowView (NSTableView tableView, nint row)
 		{
 			NSView view = null; 
 			try {					
@@ -119,7 +119,7 @@ namespace GarroVik
 					return null;
 
 				using (new NSAutoreleasePool()) {
-					var dev = dataSource.Items [row];
+					var dev = dataSource.Items [(int)row];
 					string id = dev.DeviceID;
 					view = tableView.MakeView (id, tableView);
 					if (view == null) {
@@ -149,7 +149,7 @@ namespace GarroVik
 			return null;
 		}
 
-		public override NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, int row)
+		public override NSView GetViewForItem (NSTableView tableView, NSTableColumn tableColumn, nint row)
 		{
 			NSTableCellView view=null;
 			try{
@@ -161,7 +161,7 @@ namespace GarroVik
 					return null;
 				
 				using(new NSAutoreleasePool()){
-					var dev=dataSource.Items[row];
+					var dev=dataSource.Items[(int)row];
 				
 					view=tableView.MakeView(tableColumn.Identifier,tableView) as NSTableCellView;
 					if(view!=null){
