@@ -8,13 +8,11 @@ using System.Collections;
 using Foundation;
 using Microsoft.Win32;
 
-using uPLibrary.Networking.M2Mqtt.Utility;
 
 using Mono.Zeroconf;
 using Mono.Data.Sqlite;
 using Newtonsoft.Json;
 
-using Org.Phprpc;
 using System.Runtime.CompilerServices;
 using Ude;
 using System.Runtime.Serialization.Json;

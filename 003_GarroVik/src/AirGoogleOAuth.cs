@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using System.Text;
 using SeldeVia;
-using GarroVikUtility.Extensions;
 
 namespace GarroVik
 {

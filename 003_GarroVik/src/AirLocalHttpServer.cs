@@ -4,8 +4,6 @@ using System.Text;
 using System.Diagnostics;
 using System.Web;
 using SeldeVia;
-using GarroVikUtility.Extensions;
-using GarroVikUtility.Developer;
 
 namespace GarroVik
 {

@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 using System.Collections.Specialized;
 using System.Runtime.CompilerServices;
 
-using hive.fs;
 using System.Net.Sockets;
 using AddressBook;
 using Serilog;

@@ -10,7 +10,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Runtime.CompilerServices;
 
-using hive.fs;
 using System.Net.Sockets;
 using AddressBook;
 using Serilog;

@@ -7,7 +7,6 @@ using System.IO;
 using SeldeVia;
 using AppKit;
 using CoreGraphics;
-using DeviceInfo;
 using Foundation;
 using ObjCRuntime;
 using Serilog;

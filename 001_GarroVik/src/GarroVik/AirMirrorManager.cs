@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using AppKit;
-using GarroVik.Modules.Event;
 
 namespace GarroVik
 {

@@ -4,7 +4,6 @@ using System.Net;
 using System.Text;
 using System.Timers;
 using AppKit;
-using ColorPicker;
 using CoreGraphics;
 using Foundation;
 using ImageIO;

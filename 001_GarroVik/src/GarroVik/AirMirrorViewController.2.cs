@@ -5,21 +5,11 @@ namespace GarroVik
     using System.Timers;
     using SeldeVia;
 
-    using AirMirror;
-    using ApplicationArg;
-    using ApplicationMenu;
     using AppKit;
     using CoreGraphics;
-    using Firebase.Analytics;
     using Foundation;
-    using ImageCropper.Support.MAC;
     using Newtonsoft.Json.Linq;
     using Serilog;
-    using SGEventHandler;
-    using SOS.Classes;
-    using SOS.Classes.ScreenCapture;
-    using SOS.Classes.Utils;
-    using static AirMirrorScreenshotView;
 
     public partial class AirMirrorViewController : NSViewController
     {

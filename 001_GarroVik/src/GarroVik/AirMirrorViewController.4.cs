@@ -2,10 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Timers;
-using GarroVik.Models;
 using SeldeVia;
-using SeldeVia.Json;
-using SeldeVia.Server;
 using AppKit;
 using CoreGraphics;
 using CoreImage;
@@ -15,7 +12,6 @@ using CoreVideo;
 using Foundation;
 using ObjCRuntime;
 using Serilog;
-using static GarroVik.Models.AirModel;
 
 namespace GarroVik
 {

@@ -1,13 +1,10 @@
 using System;
 using System.Drawing;
 using System.Net.WebSockets;
-using GarroVikMacUtility;
-using AirMirrorTheme;
 using AppKit;
 using CoreAnimation;
 using CoreGraphics;
 using Foundation;
-using HockeyApp;
 using MediaPlayer;
 using Newtonsoft.Json.Serialization;
 using ObjCRuntime;
@@ -15,12 +12,10 @@ using Serilog;
 using Serilog.Context;
 using SuperSocket.ClientEngine;
 using WebSocket4Net;
-using GarroVikMacUtility.Model;
 using CoreMedia;
 using CoreVideo;
 using VideoToolbox;
 using SeldeVia;
-using SeldeVia.Model;
 
 namespace GarroVik
 {

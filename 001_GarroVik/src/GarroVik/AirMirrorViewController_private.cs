@@ -11,10 +11,8 @@ using System.Drawing;
 using System.Collections;
 using AppKit;
 using CoreGraphics;
-using SerializeUtils;
 using Newtonsoft.Json.Linq;
 using SuperSocket.ClientEngine.Proxy;
-using Xamarin.Mac;
 
 namespace GarroVik
 {

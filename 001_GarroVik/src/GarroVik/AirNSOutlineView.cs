@@ -1,7 +1,6 @@
 using System;
 using Foundation;
 using AppKit;
-using Xamarin.Mac;
 
 namespace GarroVik
 {

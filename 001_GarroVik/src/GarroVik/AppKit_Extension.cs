@@ -4,8 +4,6 @@ using CoreGraphics;
 using ObjCRuntime;
 using Intents;
 using ImageIO;
-using GarroVik.Core;
-using GarroVik.NativeUI;
 
 namespace GarroVik
 {

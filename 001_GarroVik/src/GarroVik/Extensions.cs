@@ -476,7 +476,7 @@ namespace GarroVik
                     {
                         // An entry "normal|hover" gives both images; without "|" the same file
                         // serves as both.
-                        var paths = imagePaths[index].Split("|");
+                        var paths = imagePaths[index].Split('|');
                         // An adjust of zero means the font descender is used as the baseline
                         // offset.
                         float imgadt = imageAttachmentAdjust == 0 ? (float)textField.Font.Descender : imageAttachmentAdjust;

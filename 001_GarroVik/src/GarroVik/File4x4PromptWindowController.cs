@@ -80,7 +80,7 @@ namespace GarroVik
         }
         private void initControlsImage()
         {
-            imgIcon.Image = NSImage.LocalImage("warn.png");
+            imgIcon.Image = NSImage_Extension.LocalImage("warn.png");
         }
 
         /// <summary>

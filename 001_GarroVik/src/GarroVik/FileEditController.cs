@@ -147,7 +147,7 @@ namespace GarroVik
             string originContent = _originContent;
             string newContent = txtEditor.Value;
 
-            Common.DiffMatchPatch.diff_match_patch dmp = new Common.DiffMatchPatch.diff_match_patch();
+            DiffMatchPatch.diff_match_patch dmp = new DiffMatchPatch.diff_match_patch();
             // Even after typing, the text may match the last saved content again. In that case the
             // patch text is empty, and the window closes without a prompt.
             string diffText = dmp.patch_toText(dmp.patch_make(dmp.diff_main(originContent, newContent)));
@@ -601,7 +601,7 @@ namespace GarroVik
             }
             else
             {
-                Common.DiffMatchPatch.diff_match_patch dmp = new Common.DiffMatchPatch.diff_match_patch();
+                DiffMatchPatch.diff_match_patch dmp = new DiffMatchPatch.diff_match_patch();
                 diffText = dmp.patch_toText(dmp.patch_make(dmp.diff_main(originContent, newContent)));
             }
             if (diffText.IsNotEmpty())

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
 using System.Linq;
-using GarroVik.Web;
-using AirFileManage;
 using AppKit;
 using CoreGraphics;
 using Foundation;

@@ -6,7 +6,6 @@ namespace GarroVik
 	using AppKit;
 	using SeldeVia;
 	using CoreGraphics;
-	using AirSocketCore;
 	using Serilog;
 	using Foundation;
 	using ObjCRuntime;
@@ -358,7 +357,7 @@ namespace GarroVik
 			toolView.LineColor = ThemeColor.TableHeaderViewLineColor;
 			toolView.DrawLineBorder = DrawLineBorder_Enum.Bottom;
 			toolView.BackgroundColor = ThemeColor.BackgroundColor;
-			viewContact.BackgroundColor = ThemeColor.BackgroundColor;
+			viewContact.ToObject<WhiteView>().BackgroundColor = ThemeColor.BackgroundColor;
 			this.tableViewTrans.HeaderView.ToObject<TBTableHeaderView>().AllowDrawTopLine = false;
 			this.outlineFile.HeaderView.ToObject<TBTableHeaderView> ().AllowDrawTopLine = false;
 			this.btnRefreshDevices.ToObject<tbButton> ().AllowHandCursor = true;

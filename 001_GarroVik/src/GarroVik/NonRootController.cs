@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Threading;
-using GarroVik_Extensions;
 using SeldeVia;
-using GarroVik.Core;
 using AppKit;
 using CoreGraphics;
 using CoreLocation;
@@ -789,7 +787,7 @@ namespace GarroVik
 			{
 				string url = WebHelper.Share.UrlDecode(args);
 				AirHelper.OpenUrl(url, true);
-				var arr = url.Split("/");
+				var arr = url.Split('/');
 				// The last path segment of the opened link is recorded as its id. An empty url
 				// never reaches here.
 				var id = arr.Length > 0 ? arr[arr.Length - 1] : "";

@@ -1,4 +1,3 @@
-using SeldeVia.WebServiceObject;
 using AppKit;
 using CoreGraphics;
 using Foundation;

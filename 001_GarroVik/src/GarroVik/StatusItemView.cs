@@ -4,7 +4,6 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using Serilog;
-using GarroVikMac.UIMagic;
 
 
 namespace GarroVik

@@ -7,7 +7,6 @@ using Foundation;
 using AppKit;
 using CoreGraphics;
 using SeldeVia;
-using AirWebSocket;
 using CoreAnimation;
 using ObjCRuntime;
 namespace GarroVik

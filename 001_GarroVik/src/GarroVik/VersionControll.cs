@@ -1,7 +1,5 @@
 using System;
 using SeldeVia;
-using AirSocket;
-using GarroVikNetwork;
 using System.Collections.Generic;
 using AppKit;
 using Foundation;

@@ -1,5 +1,3 @@
-using XPlatUtils;
-using XPlatInterface;
 
 namespace GarroVik
 {

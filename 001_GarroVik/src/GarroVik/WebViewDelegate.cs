@@ -1,11 +1,8 @@
 using AppKit;
 using System;
-using GarroVik.Core.Json;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using GarroVik.Worker;
-using GarroVik.Core;
 
 namespace GarroVik
 {

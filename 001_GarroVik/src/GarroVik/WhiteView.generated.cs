@@ -12,7 +12,6 @@ using AppKit;
 using Newtonsoft.Json.Linq;
 using CoreGraphics;
 using GarroVik;
-using Localizations;
 
 
 #pragma warning disable RECS0021,RECS0154, CS0108

@@ -1,6 +1,5 @@
 using System.Net.Sockets;
 using System.Timers;
-using System.Web.Script.Serialization;
 using System.Collections.Concurrent;
 
 using Foundation;
