@@ -906,7 +906,7 @@ namespace GarroVik
 						{
 							delLogPrefix.Add(str.ToString());
 						}
-						DeleteLogFilePrefixName = string.Join(',', delLogPrefix.ToArray());
+						DeleteLogFilePrefixName = string.Join(",", delLogPrefix.ToArray());
 					}
 					if (sw.ContainsKey("sDay"))
 					{

@@ -403,7 +403,7 @@ namespace GarroVik
         /// 从手机端加载所有联系人信息
         /// </summary>
         /// <returns>是否成功</returns>
-        public bool LoadFromDevice(bool refresh, EventHandler<AirEventArgs> callBack)
+        public bool LoadFromDevice(bool refresh, EventHandler<AirEventArgs> callBack = null)
         {
             bool ret = false;
             if (m_IsBusy)
@@ -457,7 +457,7 @@ namespace GarroVik
         /// through both the callback and OnLoadComplete. IsBusy is set for the whole run and
         /// cleared before the events fire.
         /// </summary>
-        public void LoadThread(bool refresh, EventHandler<AirEventArgs> callBack)
+        public void LoadThread(bool refresh, EventHandler<AirEventArgs> callBack = null)
         {
             int returnCode = 0;
             int returnCode_phone = 0;

@@ -36,7 +36,7 @@ namespace GarroVik
 		/// The image scaled into a circle of that diameter, with a one-point ring of borderColor
 		/// when one is given, and drawn at 40% when disconnected.
 		/// </summary>
-		public static NSImage GetRoundImage(this NSImage image, float size, NSColor borderColor, bool disconnected)
+		public static NSImage GetRoundImage(this NSImage image, float size, NSColor borderColor, bool disconnected = false)
 		{
 			if (!image.IsValid() || size <= 0)
 			{

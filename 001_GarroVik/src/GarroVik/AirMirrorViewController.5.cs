@@ -586,7 +586,7 @@ namespace GarroVik
         /// <summary>
         /// When close the window
         /// </summary>
-        public void WhenClose(bool allowPostcloseData, string fromModule)
+        public void WhenClose(bool allowPostcloseData, string fromModule = "")
         {
             // This must run on the main thread, and it runs synchronously so the caller continues
             // only after teardown.

@@ -132,7 +132,7 @@ namespace GarroVik
                             else if (code == 0)
                             {
                                 AirMirrorGuidController.ShareGuid.ShowWindow(null);
-                                TDConnector.Shares.Collect(Device, AirModelKey.AirMirror, AirModelKey.AirMirrorShowGuide,ex:FunctionSucceed.None);
+                                TDConnector.Shares.Collect(Device, AirModelKey.AirMirror, AirModelKey.AirMirrorShowGuide,FunctionSucceed.None);
                             }
                         }
                         catch (Exception ex)

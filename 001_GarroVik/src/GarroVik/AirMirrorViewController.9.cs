@@ -523,7 +523,7 @@ namespace GarroVik
             return maxWidth;
         }
 
-        void setViewFail(AirMirrorError error, string fromModule, string errorPrompt = "", bool closeConnect = true, int errorCode = 0, AirMsgType msgType = AirMsgType.Unknown, bool forcedStop = false)
+        void setViewFail(AirMirrorError error, string fromModule = "", string errorPrompt = "", bool closeConnect = true, int errorCode = 0, AirMsgType msgType = AirMsgType.Unknown, bool forcedStop = false)
         {
             // The same main-thread rule applies as in showViewFail, so a failure reported from a
             // socket or worker thread is replayed on the main thread.

@@ -783,7 +783,7 @@ namespace GarroVik
             return 0;
         }
 
-        private void hideGuidTip(string fromModule, Action afterAction = null)
+        private void hideGuidTip(string fromModule = "", Action afterAction = null)
         {
             if (!NSThread.IsMain)
             {

@@ -450,7 +450,7 @@ namespace GarroVik
             TDConnector.Shares.Collect(_device, AirModelKey.FileManager, AirModelKey.FMSelectAllTransView, "", FunctionSucceed.None);
             // Clicking when every row is already selected clears the selection; otherwise it
             // selects every row.
-            if (tableViewTrans.SelectedRows.Count == tableViewTrans.RowCount)
+            if ((nint)tableViewTrans.SelectedRows.Count == tableViewTrans.RowCount)
             {
                 tableViewTrans.DeselectAll(null);
             }

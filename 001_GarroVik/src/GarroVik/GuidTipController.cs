@@ -657,7 +657,7 @@ namespace GarroVik
         /// <summary>
         /// hide tip
         /// </summary>
-        public void HideTip(string fromModule, Action action = null, long pid = 0)
+        public void HideTip(string fromModule = "", Action action = null, long pid = 0)
         {
             if (!NSThread.IsMain)
             {

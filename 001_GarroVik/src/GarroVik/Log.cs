@@ -255,7 +255,7 @@ namespace GarroVik
 			}
 		}
 
-		public static void Warning(Exception exception, string messageTemplate, params object[] propertyValues)
+		public static void Warning(Exception exception, string messageTemplate = "", params object[] propertyValues)
 		{
 			try
 			{

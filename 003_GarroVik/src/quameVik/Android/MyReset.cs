@@ -83,7 +83,7 @@ namespace quameVik.Android
             }
             catch (Exception ex)
             {
-                quameVik.CoreFoundation.Common.LogException(ex, "MyReset");
+                quameVik.CoreFoundation.Common.LogException(ex.ToString(), "MyReset");
             }
         }
 
