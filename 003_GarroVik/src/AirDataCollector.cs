@@ -194,7 +194,7 @@ namespace GarroVik
 														 {"channel_id", Common.GetChannelID()}}.ToSaveString();
 				// The payload is encrypted and then placed in the URL template, not sent as a
 				// request body.
-				strPostData = SeldeVia.AirHelper.GetEncryptString(strPostData, null);
+				strPostData = AirHelper.GetEncryptString(strPostData, null);
 				string url = string.Format(AirSetting.UrlPushCollect, strPostData);
 
 				ExecuteResult objResult = WebHelper.Share.GetString(url, AirSocket.Shares.SessionToken, 30, true, false);

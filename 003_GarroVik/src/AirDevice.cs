@@ -1324,7 +1324,7 @@ namespace GarroVik {
             paramObj.Add("version", currentVer);
 
             string bodyData = AirHelper.GetEncryptString(paramObj.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_New_Key);
-            string urlString = string.Format(SeldeVia.AirSetting.UrlGetBetaRelation, bodyData);
+            string urlString = string.Format(AirSetting.UrlGetBetaRelation, bodyData);
             ExecuteResult val = WebHelper.Share.GetString(urlString, Socket.SessionToken, 30, true, false);
             if (val.NoError == true)
             {

@@ -96,7 +96,7 @@ namespace GarroVik
                             }
                             else if (airEncryptType == AirEncryptType.AES)
                             {
-                                var aes = new SeldeVia.AESHelper(dev.ASKey, SeldeVia.Common.AES_KEY);
+                                var aes = new AESHelper(dev.ASKey, SeldeVia.Common.AES_KEY);
                                 var aesValue = aes.Decrypto(jsonContent);
                                 if (aesValue.Compare(jsonContent))
                                 {

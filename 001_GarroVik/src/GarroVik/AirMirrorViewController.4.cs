@@ -163,20 +163,20 @@ namespace GarroVik
 		void setStreamQuality(AirMirrorQualityEnum imageQuality)
         {
             // Default is kept for any quality value not listed below.
-            var newStreamQuality = SeldeVia.StreamQualityEnum.Default;
+            var newStreamQuality = StreamQualityEnum.Default;
             switch (imageQuality)
             {
                 case AirMirrorQualityEnum.HD:
                 case AirMirrorQualityEnum.D_HD:
-                    newStreamQuality = SeldeVia.StreamQualityEnum.BestQuality;
+                    newStreamQuality = StreamQualityEnum.BestQuality;
                     break;
                 case AirMirrorQualityEnum.SD:
                 case AirMirrorQualityEnum.D_SD:
-                    newStreamQuality = SeldeVia.StreamQualityEnum.AutoSelect;
+                    newStreamQuality = StreamQualityEnum.AutoSelect;
                     break;
                 case AirMirrorQualityEnum.LD:
                 case AirMirrorQualityEnum.D_LD:
-                    newStreamQuality = SeldeVia.StreamQualityEnum.BestSpeed;
+                    newStreamQuality = StreamQualityEnum.BestSpeed;
                     break;
             }
 

@@ -826,12 +826,12 @@ namespace GarroVik
         }
         public override void DidHide(NSNotification notification)
         {
-            AirSocket.Shares.OnCallBack(SeldeVia.Enums.AirMsgType.StopHomePageWatch);
+            AirSocket.Shares.OnCallBack(AirMsgType.StopHomePageWatch);
         }
 
         public override void DidUnhide(NSNotification notification)
         {
-            AirSocket.Shares.OnCallBack(SeldeVia.Enums.AirMsgType.StartHomePageWatch);
+            AirSocket.Shares.OnCallBack(AirMsgType.StartHomePageWatch);
         }
 
         public override void DidBecomeActive(NSNotification notification)
@@ -859,7 +859,7 @@ namespace GarroVik
                 // main window is shown only while the socket is Connected.
                 if (MenubarController?.StatusItemView is not null)
                 {
-                    AirSocket.Shares.OnCallBack(SeldeVia.Enums.AirMsgType.StartHomePageWatch);
+                    AirSocket.Shares.OnCallBack(AirMsgType.StartHomePageWatch);
                     showMCController();
 
                     var windows = AppKit.NSApplication.SharedApplication.Windows;
@@ -971,7 +971,7 @@ namespace GarroVik
 
             // TerminateTime is written to AirConfig after AirConfig.Share.Dispose() has already
             // run.
-            AirConfig.Share.TerminateTime = SeldeVia.DateTimeHelper.CurrentUnixMilliseconds;
+            AirConfig.Share.TerminateTime = DateTimeHelper.CurrentUnixMilliseconds;
 
             return NSApplicationTerminateReply.Now;
         }

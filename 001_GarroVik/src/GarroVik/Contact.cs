@@ -136,8 +136,8 @@ namespace GarroVik
         public static int Compare(string xKey,string yKey)
         {
             int result = 0;
-            int xIndex = SeldeVia.Strings.InStrRev(xKey, "/");
-            int yIndex = SeldeVia.Strings.InStrRev(yKey, "/");
+            int xIndex = Microsoft.VisualBasic.Strings.InStrRev(xKey, "/");
+            int yIndex = Microsoft.VisualBasic.Strings.InStrRev(yKey, "/");
             // InStrRev returns 0 when a key has no "/". Keys without a slash sort after keys with
             // one, since the result is the other key's position minus zero. Two slash-less keys
             // compare equal.
@@ -157,8 +157,8 @@ namespace GarroVik
                 int x = 0, y = 0;
                 // The part after the slash is parsed leniently. A non-numeric tail such as "x/abc"
                 // parses as 0, so it ties with "y/0".
-                int.TryParse(SeldeVia.Strings.Right(xKey, xKey.Length - xIndex), out x);
-                int.TryParse(SeldeVia.Strings.Right(yKey, yKey.Length - yIndex), out y);
+                int.TryParse(Microsoft.VisualBasic.Strings.Right(xKey, xKey.Length - xIndex), out x);
+                int.TryParse(Microsoft.VisualBasic.Strings.Right(yKey, yKey.Length - yIndex), out y);
                 // Plain subtraction is enough for typical small indices. Values near int.MaxValue
                 // or int.MinValue of opposite sign would overflow and flip the sign.
                 result = x - y;

@@ -236,11 +236,11 @@ namespace GarroVik
             }
         }
 
-        partial void btnLeft_Activated(object sender, EventArgs e)
+        void btnLeft_Activated(object sender, EventArgs e)
         {
             gotoTopFolder();
         }
-        partial void btnViewModelPhoto_Activated(object sender, EventArgs e)
+        void btnViewModelPhoto_Activated(object sender, EventArgs e)
         {
             hideGuidTip(nameof(btnViewModelPhoto_Activated));
             var index = btnViewModelPhoto.SelectedSegment;
@@ -258,7 +258,7 @@ namespace GarroVik
             }
             setbtnViewModelPhotoImage((int)index);
         }
-        partial void btnViewModel_Activated(object sender, EventArgs e)
+        void btnViewModel_Activated(object sender, EventArgs e)
         {
             hideGuidTip(nameof(btnViewModel_Activated));
             var index = btnViewModel.SelectedSegment;
@@ -290,12 +290,12 @@ namespace GarroVik
             }
         }
 
-        partial void btnDownload_Activated(object sender, EventArgs e)
+        void btnDownload_Activated(object sender, EventArgs e)
         {
             downloadItemClick();
         }
 
-        partial void btnUpload_Activated(object sender, EventArgs e)
+        void btnUpload_Activated(object sender, EventArgs e)
         {
             uploadItemClick(null);
         }
@@ -304,7 +304,7 @@ namespace GarroVik
         {
         }
 
-        partial void btnMyFavorite_Activated(object sender, EventArgs e)
+        void btnMyFavorite_Activated(object sender, EventArgs e)
         {
             AirFileNode node = null;
             bool isMultiSelected = false;
@@ -430,18 +430,18 @@ namespace GarroVik
             }
         }
 
-        partial void btnNewFolder_Activated(object sender, EventArgs e)
+        void btnNewFolder_Activated(object sender, EventArgs e)
         {
             createDirectory(true);
         }
 
-        partial void btnDelete_Activated(object sender, EventArgs e)
+        void btnDelete_Activated(object sender, EventArgs e)
         {
             hideGuidTip(nameof(btnDelete_Activated));
             deleteFiles();
         }
 
-        partial void btnSelectAll_Activated(object sender, EventArgs e)
+        void btnSelectAll_Activated(object sender, EventArgs e)
         {
             if (tableViewTrans.RowCount == 0)
             {
@@ -460,7 +460,7 @@ namespace GarroVik
             }
         }
 
-        partial void horizontalSlider_Activated(object sender, EventArgs e)
+        void horizontalSlider_Activated(object sender, EventArgs e)
         {
             TDConnector.Shares.Collect(_device, AirModelKey.FMPhotoManager, AirModelKey.FMPhotoZoomClick, "", FunctionSucceed.None);
             try
@@ -488,7 +488,7 @@ namespace GarroVik
             }
         }
 
-        partial void btnDeleteTrans_Activated(object sender, EventArgs e)
+        void btnDeleteTrans_Activated(object sender, EventArgs e)
         {
             if (tableViewTrans.RowCount == 0 || tableViewTrans.SelectedRows.Count == 0)
             {
@@ -573,7 +573,7 @@ namespace GarroVik
             btnStartTrans.Enabled = false;
         }
 
-        partial void btnStopTrans_Activated(object sender, EventArgs e)
+        void btnStopTrans_Activated(object sender, EventArgs e)
         {
             TBTableViewDataSourceForFileTrans ds = tableViewTrans.DataSource as TBTableViewDataSourceForFileTrans;
             if (ds == null)
@@ -607,7 +607,7 @@ namespace GarroVik
             AirSocket.Shares.ShowAlert(alert);
         }
 
-        partial void btnStartTrans_Activated(object sender, EventArgs e)
+        void btnStartTrans_Activated(object sender, EventArgs e)
         {
             TBTableViewDataSourceForFileTrans ds = tableViewTrans.DataSource as TBTableViewDataSourceForFileTrans;
             if (ds == null)
@@ -673,7 +673,7 @@ namespace GarroVik
             }
         }
 
-        partial void browserPhoto_CellWasDoubleClicked(object sender, IKImageBrowserViewIndexEventArgs e)
+        void browserPhoto_CellWasDoubleClicked(object sender, IKImageBrowserViewIndexEventArgs e)
         {
             tbImageBrowserDataSource ds = browserPhoto.DataSource as tbImageBrowserDataSource;
             if (ds == null || ds.Items.Count == 0)
@@ -820,7 +820,7 @@ namespace GarroVik
         }
         #endregion
         #region "错误提示处理"
-        partial void imgFail_ButtonClick(object sender, EventArgs e)
+        void imgFail_ButtonClick(object sender, EventArgs e)
         {
             try
             {

@@ -1,4 +1,4 @@
-namespace Formatting
+namespace GarroVik
 {
 	internal class TextComposer
 	{
