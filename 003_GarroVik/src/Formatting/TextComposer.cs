@@ -1,4 +1,4 @@
-namespace GarroVik
+namespace Formatting
 {
 	internal class TextComposer
 	{
