@@ -13,6 +13,7 @@ using System.IO;
 
 using System.Timers;
 using Serilog;
+using quameVik.Android;
 
 namespace GarroVik
 {

@@ -5,6 +5,7 @@ using AppKit;
 using Foundation;
 using ObjCRuntime;
 using Serilog;
+using quameVik.Android;
 
 #nullable enable
 

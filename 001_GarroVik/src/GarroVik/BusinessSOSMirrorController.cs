@@ -13,6 +13,7 @@ using Newtonsoft.Json.Linq;
 using ObjCRuntime;
 using Serilog;
 using WebKit;
+using quameVik.Android;
 
 namespace GarroVik
 {

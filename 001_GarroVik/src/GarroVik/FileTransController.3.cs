@@ -12,6 +12,7 @@ using WebSocket4Net;
 
 using SuperSocket.ClientEngine;
 using ObjCRuntime;
+using quameVik.Android;
 
 namespace GarroVik
 {

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using WebKit;
+using quameVik.Android;
 
 namespace GarroVik
 {

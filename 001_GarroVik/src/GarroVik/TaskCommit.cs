@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
 using SeldeVia;
+using quameVik.Android;
 
 namespace GarroVik
 {

@@ -8,6 +8,7 @@ using System.Threading;
 using GarroVik;
 using quameVik.CoreFoundation;
 using Mono.Data.Sqlite;
+using SqlClass = SeldeVia.SqlClass;
 
 namespace quameVik.Android
 {
