@@ -13,7 +13,6 @@ using System.IO;
 
 using System.Timers;
 using Serilog;
-using quameVik.Android;
 
 namespace GarroVik
 {

@@ -5,7 +5,6 @@ using AppKit;
 using Foundation;
 using ObjCRuntime;
 using Serilog;
-using quameVik.Android;
 
 #nullable enable
 

@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using ObjCRuntime;
 using Serilog;
 using WebKit;
-using quameVik.Android;
 
 namespace GarroVik
 {

@@ -12,7 +12,6 @@ using WebSocket4Net;
 
 using SuperSocket.ClientEngine;
 using ObjCRuntime;
-using quameVik.Android;
 
 namespace GarroVik
 {

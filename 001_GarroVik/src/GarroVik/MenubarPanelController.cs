@@ -8,7 +8,6 @@ using System.Threading;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using System.Linq;
-using quameVik.Android;
 
 namespace GarroVik
 {

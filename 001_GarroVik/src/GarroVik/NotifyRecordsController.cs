@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using WebKit;
-using quameVik.Android;
 
 namespace GarroVik
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
 using SeldeVia;
-using quameVik.Android;
 
 namespace GarroVik
 {

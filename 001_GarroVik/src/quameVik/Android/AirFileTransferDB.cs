@@ -9,8 +9,6 @@ using Mono.Data.Sqlite;
 using quameVik.CoreFoundation;
 using GarroVik;
 using System.Security.Cryptography;
-using SqlClass = SeldeVia.SqlClass;
-using SQLite3Class = SeldeVia.SQLite3Class;
 #endregion
 
 namespace quameVik.Android
@@ -535,7 +533,7 @@ WHERE
 			TaskInfo task = new TaskInfo();
 			try {
 				task.Identify = Common.GetValue<string>(dr["Identity"], string.Empty);
-				task.Type = (TaskTypeEnum)Common.GetValue<int>(dr["Type"], 0);
+				task.Type = Common.GetValue<int>(dr["Type"], 0);
 				task.FileName = Common.DecryptDES(Common.GetValue<string>(dr["Name"], string.Empty), mDesKey, mDesKey);
 				task.Body = Common.DecryptDES(Common.GetValue<string>(dr["Body"], string.Empty), mDesKey, mDesKey);
 				task.CreateTime = GetNormalTime(Common.GetValue<long>(dr["Create_Time"], 0));
@@ -571,7 +569,7 @@ WHERE
 					case 8: status = TaskStatusEnum.Wait; task.IsDownload = true;  break;
 				}
 				task.Status = status;
-				if ((int)task.Type == 3) {
+				if (task.Type == 3) {
 					task.IsDirectory = true;
 					task.AllowsRetry = !task.IsCloud;
 				}

@@ -8,7 +8,6 @@ using System.Threading;
 using GarroVik;
 using quameVik.CoreFoundation;
 using Mono.Data.Sqlite;
-using SqlClass = SeldeVia.SqlClass;
 
 namespace quameVik.Android
 {
