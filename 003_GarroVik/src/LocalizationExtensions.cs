@@ -280,7 +280,7 @@ namespace GarroVik
         {
             if (value.IsNotEmpty())
             {
-                return Utils.Helpers.WebHelper.Share.UrlEncode(value);
+                return WebHelper.Share.UrlEncode(value);
             }
             return "";
         }
@@ -288,7 +288,7 @@ namespace GarroVik
         {
             if (value.IsNotEmpty())
             {
-                return Utils.Helpers.WebHelper.Share.UrlDecode(value);
+                return WebHelper.Share.UrlDecode(value);
             }
             return "";
         }
@@ -695,7 +695,7 @@ namespace GarroVik
         {
             if (!string.IsNullOrEmpty(key))
             {
-                return Utils.Helpers.ResourcesHelper.GetString(key);
+                return ResourcesHelper.GetString(key);
             }
             return key;
         }

@@ -101,7 +101,7 @@ namespace GarroVik
                 if (!socket.Invalid())
                 {
                     actionInfo.pcDeviceId = socket.DeviceID;
-                    actionInfo.userId = socket.User.ID;
+                    actionInfo.userId = socket.User.AccountId;
                 }
                 actionInfo.succeed = ((int)Succeed).ToString();
                 if (errMsg.IsEmpty())

@@ -189,7 +189,7 @@ namespace GarroVik
                 objJson.Add("ver", 1);
                 objJson.Add("op", 7);
                 objJson.Add("seq", 1);
-                objJson.Add("body", Socket.User.ID.ToInt32());
+                objJson.Add("body", Socket.User.AccountId.ToInt32());
 
                 var strData = objJson.ToString(Formatting.Indented);
                 _ws.Send(strData);
@@ -217,7 +217,7 @@ namespace GarroVik
             var maxRetry = 3;
             do
             {
-                var result = WebHelper.PostData(string.Format("http://203.0.113.10:7172/1/push?uid={0}", uid), 20, message);
+                var result = WebHelper.Share.PostData(string.Format("http://203.0.113.10:7172/1/push?uid={0}", uid), message, 20);
                 if (result.Code == 0)
                 {
                     var objJson = JsonConvert.DeserializeObject(result.ToString()) as JObject;

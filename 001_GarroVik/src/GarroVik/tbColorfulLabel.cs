@@ -123,7 +123,7 @@ namespace GarroVik
 			}
 		}
 
-		public void SetDisplayText(string displayText, string[] values)
+		public void SetDisplayText(string displayText, params string[] values)
 		{
 			DisplayText = displayText;
 			Values = values;
