@@ -211,7 +211,7 @@ namespace GarroVik
                         {
                             // Replaces every occurrence of the key, ignoring case, not only the
                             // host part.
-                            url = System.Text.RegularExpressions.Regex.Replace(url, System.Text.RegularExpressions.Regex.Escape(oldKey), newKey.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase | System.Text.RegularExpressions.RegexOptions.CultureInvariant);
+                            url = System.Text.RegularExpressions.Regex.Replace(url, System.Text.RegularExpressions.Regex.Escape(oldKey), newKey.Replace("$", "$$"), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
 
                         }
                         break;
