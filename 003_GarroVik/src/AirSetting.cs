@@ -1673,20 +1673,20 @@ namespace GarroVik
         {
             get
             {
-                StreamQualityEnum quality = StreamQualityEnum.Default;
+                AirStreamClient.StreamQualityEnum quality = AirStreamClient.StreamQualityEnum.Default;
                 switch (AirConfig.Shares.DynamicImageQuality)
                 {
                     case AirMirrorQualityEnum.HD:
                     case AirMirrorQualityEnum.D_HD:
-                        quality = StreamQualityEnum.BestQuality;
+                        quality = AirStreamClient.StreamQualityEnum.BestQuality;
                         break;
                     case AirMirrorQualityEnum.SD:
                     case AirMirrorQualityEnum.D_SD:
-                        quality = StreamQualityEnum.AutoSelect;
+                        quality = AirStreamClient.StreamQualityEnum.AutoSelect;
                         break;
                     case AirMirrorQualityEnum.LD:
                     case AirMirrorQualityEnum.D_LD:
-                        quality = StreamQualityEnum.BestSpeed;
+                        quality = AirStreamClient.StreamQualityEnum.BestSpeed;
                         break;
                     default:
                         break;

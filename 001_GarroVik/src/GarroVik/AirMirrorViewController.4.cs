@@ -163,20 +163,20 @@ namespace GarroVik
 		void setStreamQuality(AirMirrorQualityEnum imageQuality)
         {
             // Default is kept for any quality value not listed below.
-            var newStreamQuality = StreamQualityEnum.Default;
+            var newStreamQuality = AirStreamClient.StreamQualityEnum.Default;
             switch (imageQuality)
             {
                 case AirMirrorQualityEnum.HD:
                 case AirMirrorQualityEnum.D_HD:
-                    newStreamQuality = StreamQualityEnum.BestQuality;
+                    newStreamQuality = AirStreamClient.StreamQualityEnum.BestQuality;
                     break;
                 case AirMirrorQualityEnum.SD:
                 case AirMirrorQualityEnum.D_SD:
-                    newStreamQuality = StreamQualityEnum.AutoSelect;
+                    newStreamQuality = AirStreamClient.StreamQualityEnum.AutoSelect;
                     break;
                 case AirMirrorQualityEnum.LD:
                 case AirMirrorQualityEnum.D_LD:
-                    newStreamQuality = StreamQualityEnum.BestSpeed;
+                    newStreamQuality = AirStreamClient.StreamQualityEnum.BestSpeed;
                     break;
             }
 
