@@ -5,7 +5,7 @@ namespace GarroVik {
 	/// Static helpers for Unix-epoch conversion, date differences and language-dependent date and
 	/// time formatting. Epoch has Kind Unspecified, so it is subtracted as-is from UTC values.
 	/// </summary>
-	public struct DateTimeHelper {
+	public static class DateTimeHelper {
 		public static readonly DateTime Epoch = new DateTime (1970, 1, 1);
 		/// <summary>
 		/// Seeded once from the current Unix milliseconds, so CurrentPid values start near
@@ -53,7 +53,7 @@ namespace GarroVik {
             }
 		}
 
-		public static long ToUnixMilliseconds (DateTime dt)
+		public static long ToUnixMilliseconds (this DateTime dt)
 		{
 			// Local and Unspecified values are converted to UTC first, then the milliseconds since
 			// the epoch are truncated toward zero.
@@ -262,7 +262,7 @@ namespace GarroVik {
         /// Same language rules as FormatDate, plus a 24-hour time. Portuguese writes the time as
         /// "14h05", using the escaped literal h.
         /// </summary>
-        public static string FormatDateTime(DateTime dtArrive)
+        public static string FormatDateTime(this DateTime dtArrive)
         {
             string retStr = string.Empty;
             try
@@ -309,7 +309,7 @@ namespace GarroVik {
         /// Today shows the time only, the current year shows a resource-defined or Portuguese
         /// day-and-month format, and other years show the full date.
         /// </summary>
-        public static string FormatTime(DateTime dtArrive)
+        public static string FormatTime(this DateTime dtArrive)
         {
             string retStr = string.Empty;
             try
