@@ -2380,7 +2380,7 @@ namespace GarroVik
 				// The setter only lays out the panel when the tab view already has this tab
 				// selected. Assigning the value of a tab that is not selected returns at once and
 				// changes nothing, so the tab must be selected first.
-				if ((tabView as tbTabView).SelectedIndex != ((nint)value)) {
+				if ((tabView as tbTabView).SelectedIndex != ((nint)(int)value)) {
 					return;
 				}
 
