@@ -1014,7 +1014,7 @@ namespace GarroVik
                 string url = String.Format("http://qr2.topscan.com/api.php?w=150&m=5&el=l&text=garrovikCast-code={0}", code);
                 // The result is requested on a worker thread. The image is set on the main thread
                 // only if it decodes.
-                ExecuteResult imgdata = WebHelper.Share.GetString(url, isTryAgain: false);
+                ExecuteResult imgdata = WebHelper.Share.GetStringWithoutTry(url);
                 if (imgdata != null) {
                     BeginInvokeOnMainThread(() => {
                         NSImage imgQrCode = new NSImage(imgdata.Value.ToObject<NSData>());
