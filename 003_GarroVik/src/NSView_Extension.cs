@@ -325,7 +325,7 @@ namespace GarroVik
             textView.LinkTextAttributes = dic;
         }
 
-        public static NSTableRowView MakeRowView(this NSTableView tableView, nint row, bool makeIfNecessary)
+        public static NSTableRowView MakeRowView(this NSTableView tableView, nint row, bool makeIfNecessary = false)
         {
             // Row indexes at or beyond RowCount return null before the table is asked.
             if (row >= tableView.RowCount)

@@ -1394,7 +1394,7 @@ namespace GarroVik
             TDConnector.Shares.Collect(dev, AirModelKey.SMS, AirModelKey.SendSMS, "", FunctionSucceed.None);
             ThreadManager.Shares.Start("SMSRecord.sendSMS.SendSingleSMS", delegate()
                 {
-                    _socket.SendSingleSMS(sms, AirErrorCode.SMSManageSendSMS);
+                    _socket.SendSingleSMS(sms, AirErrorCode.SMSManageSendSMS, null);
                 });
             fillSMSMsgContent("sendSMS.1", smsGroup);
         }
@@ -1436,7 +1436,7 @@ namespace GarroVik
                 {                    
                     foreach (var item in lstSMS)
                     {
-                        _socket.SendSingleSMS(item, AirErrorCode.SMSManageSendSMS);
+                        _socket.SendSingleSMS(item, AirErrorCode.SMSManageSendSMS, null);
                     }
                 });
             fillSMSMsgContent("sendSMS.2", _currSMSGroup);
@@ -2924,7 +2924,7 @@ namespace GarroVik
                     setSMSSending(oneSMS.Identity);
                     ThreadManager.Shares.Start("SMSRecord.smsAction.resSend." + iden, delegate()
                         {
-                            _socket.SendSingleSMS(newSMS, AirErrorCode.SMSManageSendSMS);
+                            _socket.SendSingleSMS(newSMS, AirErrorCode.SMSManageSendSMS, null);
                         });
                 }
             }
