@@ -151,7 +151,7 @@ namespace GarroVik
             // Right-button events pass hasOtherPoint as true so the receiver can tell them from
             // left-button ones. Points are sent in window coordinates as given.
             if (MouseEvent != null) {
-                MouseEvent(this, new AirMouseEventArgs(point, mouseType) { HasOtherPoint = hasOtherPoint });
+                MouseEvent(this, new AirMouseEventArgs(point, (MouseEventTypeEnum)mouseType) { HasOtherPoint = hasOtherPoint });
             }
         }
 
