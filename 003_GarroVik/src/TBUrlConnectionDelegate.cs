@@ -210,7 +210,7 @@ namespace GarroVik
 
 					// download finished
 					if (GatherData) {
-						AirDataCollector.Instance.AddTask (AirSocket.Shares.ResponseCloudDownload, _task.CloudKey, 2, _task.CloudID);
+						AirDataCollector.Instance.AddTask (AirSocket.Shares.ResponseCloudDownload, new object[] { _task.CloudKey, 2, _task.CloudID });
 					}
 				} else {
 					// upload success
