@@ -182,7 +182,7 @@ namespace GarroVik
 				{
 					// Subviews are matched by their Interface Builder identifier; any other
 					// identifier is left unchanged.
-					switch (((NSObject)view).Identifier)
+					switch (view.Identifier)
 					{
 						case "icon":
 							var actionView = view as ActionView;
