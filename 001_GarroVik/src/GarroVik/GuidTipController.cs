@@ -400,7 +400,7 @@ namespace GarroVik
  
             var subview = View.ToObject<WhiteView>();
 
-            subview.CornerRadius = (nfloat)cornerRadius;
+            subview.CornerRadius = (float)cornerRadius;
             subview.BackgroundColor = backgroundColor ?? ThemeColor.TipBackgroundColor.ToAlpha(.8f);
 
             nfloat totalSize;
@@ -657,7 +657,7 @@ namespace GarroVik
         /// <summary>
         /// hide tip
         /// </summary>
-        public void HideTip(string fromModule, Action action = null, long pid = 0)
+        public void HideTip(string fromModule = "", Action action = null, long pid = 0)
         {
             if (!NSThread.IsMain)
             {

@@ -9,7 +9,6 @@ using WebKit;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using AirAPI;
 using SeldeVia;
 using UserNotifications;
 using ObjCRuntime;

@@ -59,7 +59,7 @@ namespace GarroVik
             try
             {
                 string filename = filenameWithoutExtension;
-                float value = NSScreen.MainScreen.BackingScaleFactor;
+                float value = (float)NSScreen.MainScreen.BackingScaleFactor;
                 if (value == 2)
                 {
                     filename += "@2x.gif";
@@ -139,7 +139,7 @@ namespace GarroVik
                         , Common.GetSoftVersion()
                         , AirHelper.Device_Type);
 
-                    ExecuteResult result = WebHelper.GetString(url);
+                    ExecuteResult result = WebHelper.Share.GetString(url);
                     if (result.Code == 0)
                     {
                         var json = JsonParser.ParseString(result.ToString());
