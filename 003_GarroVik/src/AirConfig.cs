@@ -331,6 +331,23 @@ namespace GarroVik
 			}
 		}
 
+		/// <summary>
+		/// 登录时上报的电脑名称
+		/// </summary>
+		public string ClientName
+		{
+			get { return SeldeVia.Common.GetComputerName(); }
+		}
+
+		/// <summary>
+		/// 上次使用的国家，未登录时使用
+		/// </summary>
+		public string LastCountry
+		{
+			get { return Read("LastCountry"); }
+			set { Write("LastCountry", value); }
+		}
+
 		public string AppType
 		{
 			get
@@ -906,7 +923,7 @@ namespace GarroVik
 						{
 							delLogPrefix.Add(str.ToString());
 						}
-						DeleteLogFilePrefixName = string.Join(',', delLogPrefix.ToArray());
+						DeleteLogFilePrefixName = string.Join(",", delLogPrefix.ToArray());
 					}
 					if (sw.ContainsKey("sDay"))
 					{
@@ -957,12 +974,21 @@ namespace GarroVik
 			}
 		}
 		public static AirConfig Share { get { return Shares; } }
+		public static AirConfig Instance { get { return Shares; } }
+		public static AirConfig GetInstance() { return Shares; }
+
+		/// <summary>
+		/// 存储各设备提示数的节点
+		/// </summary>
+		public const string MessageTableSection = "TipCountOfFileTransfer";
+		public const string NotificationTableSection = "TipCountOfNotify";
+		public const string NearbySection = "NearbyAlways";
 
 		public AirConfig()
 		{
 			_homeFolderUserDefaultSuitName = Path.Combine(SeldeVia.Folder.DocumentFolder, string.Format("{0}.config", SeldeVia.Common.IsDebug ? "dev" : ""));
 
-			ThirdLoginSupport = ExecuteResult.None;
+			ThirdLoginSupport = ExecuteResult.Empty;
 
 			try
 			{
@@ -1787,7 +1813,7 @@ namespace GarroVik
 				if (_nearbyShowState != value)
 				{
 					_nearbyShowState = value;
-					OnPropertyChanged(SectionKeyConstant.Nearby, SectionKeyConstant.Nearby);
+					OnPropertyChanged(nameof(NearbyShowState), nameof(NearbyShowState));
 				}
 			}
 		}

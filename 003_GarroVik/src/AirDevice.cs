@@ -1324,7 +1324,7 @@ namespace GarroVik {
             paramObj.Add("version", currentVer);
 
             string bodyData = AirHelper.GetEncryptString(paramObj.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_New_Key);
-            string urlString = string.Format(SeldeVia.AirSetting.UrlGetBetaRelation, bodyData);
+            string urlString = string.Format(AirSetting.UrlGetBetaRelation, bodyData);
             ExecuteResult val = WebHelper.Share.GetString(urlString, Socket.SessionToken, 30, true, false);
             if (val.NoError == true)
             {
@@ -2583,12 +2583,12 @@ namespace GarroVik {
 
         public void SaveSignal(string jsonValue)
         {
-            signal = MyJson.DeserializeFromJsonString<skSignalInfo>(jsonValue);
+            signal = Newtonsoft.Json.JsonConvert.DeserializeObject<skSignalInfo>(jsonValue);
         }
 
         public void SaveTurn(string jsonValue)
         {
-            turn = MyJson.DeserializeFromJsonString<skTurnInfo>(jsonValue);
+            turn = Newtonsoft.Json.JsonConvert.DeserializeObject<skTurnInfo>(jsonValue);
         }
 
 		public static void SetErrCode(AirDevice dev, long errCode)

@@ -6,6 +6,8 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 
+using StreamQualityEnum = GarroVik.AirStreamClient.StreamQualityEnum;
+
 namespace GarroVik
 {
     public class AirSetting
@@ -621,6 +623,32 @@ namespace GarroVik
                 return AirUrl.Instance.UrlSendByEmail;
             }
         }
+
+        /// <summary>
+        /// 相对地址的头像从个人头像所在的服务下载
+        /// </summary>
+        public static string UrlBasePersonHeadImageDownload
+        {
+            get
+            {
+                return AirUrl.Instance.UrlId4P20Prefix;
+            }
+        }
+
+        /// <summary>
+        /// 发给手机的短信命令
+        /// </summary>
+        public static readonly AirSetting Default = new AirSetting();
+
+        public string SMSDeleteByID => AirPhoneInterface.URL_DELETE_MESSAGE;
+
+        public string SMSDeleteByIds => AirPhoneInterface.URL_DELETE_MESSAGE_LIST;
+
+        public string SMSGetGroupLimit => AirPhoneInterface.URL_GET_SMSGROUP;
+
+        public string SMSGetMessageSID => AirPhoneInterface.URL_GET_SMS_SID;
+
+        public string SMSGetMessageRowIDGroup => AirPhoneInterface.URL_GET_SMS;
 
         public static string UrlGetBetaRelation
         {

@@ -14,7 +14,13 @@ namespace GarroVik
 		LogFile,
 		Home,
 		NonRoot,
-		RemoteSupport
+		RemoteSupport,
+		// names the device lists use: LAN and Device are the account's own devices, MyPc is one of them
+		LAN = Transfer,
+		Device = Transfer,
+		MyPc = Transfer,
+		None = Unknow,
+		Friend2Me
 
 	}
 }

@@ -167,20 +167,20 @@ namespace GarroVik
 		void setStreamQuality(AirMirrorQualityEnum imageQuality)
         {
             // Default is kept for any quality value not listed below.
-            var newStreamQuality = SeldeVia.StreamQualityEnum.Default;
+            var newStreamQuality = AirStreamClient.StreamQualityEnum.Default;
             switch (imageQuality)
             {
                 case AirMirrorQualityEnum.HD:
                 case AirMirrorQualityEnum.D_HD:
-                    newStreamQuality = SeldeVia.StreamQualityEnum.BestQuality;
+                    newStreamQuality = AirStreamClient.StreamQualityEnum.BestQuality;
                     break;
                 case AirMirrorQualityEnum.SD:
                 case AirMirrorQualityEnum.D_SD:
-                    newStreamQuality = SeldeVia.StreamQualityEnum.AutoSelect;
+                    newStreamQuality = AirStreamClient.StreamQualityEnum.AutoSelect;
                     break;
                 case AirMirrorQualityEnum.LD:
                 case AirMirrorQualityEnum.D_LD:
-                    newStreamQuality = SeldeVia.StreamQualityEnum.BestSpeed;
+                    newStreamQuality = AirStreamClient.StreamQualityEnum.BestSpeed;
                     break;
             }
 

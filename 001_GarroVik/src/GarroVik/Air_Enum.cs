@@ -243,7 +243,11 @@ namespace GarroVik
 		/// <summary>
 		/// The off line.
 		/// </summary>
-		OffLine
+		OffLine,
+
+		LAN = Lan,
+		WAN = Wan,
+		OFFLINE = OffLine
 
 	}
 
@@ -414,6 +418,8 @@ namespace GarroVik
 		public const string FileManager4x4GuidKey = "FileManager4x4Guid";
 		public const string ContactPageCountKey = "ContactPageCount";
         public const string AndroidQPopupDontSupportToutchKey = "AndroidQPopupDontSupportToutch";
+		public const string DeleteLogFileNameKey = "DeleteLogFileName";
+		public const string LogStorageDaysKey = "LogStorageDays";
 		
 	}
 
