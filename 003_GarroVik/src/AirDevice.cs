@@ -14,7 +14,6 @@ using quameVik.CoreFoundation;
 using quameVik.Android;
 
 using GarroVik.Localization;
-using GarroVik.Components;
 
 namespace GarroVik {
     public class AirDevice : NSObject {

@@ -59,7 +59,7 @@ namespace GarroVik
             try
             {
                 _connectTimestamp = DateTimeHelper.CurrentUnixMilliseconds;
-                if (theDevice == null || (!SCNetworkReachability.Shares.IsNetworkConnected))
+                if (theDevice == null || (!SCNetworkReachability.Shares.NetworkIsConnected))
                 {
                     return false;
                 }

@@ -115,5 +115,13 @@ namespace GarroVik
 			Ws_Back_Url = string.Empty;
 			Wss_Back_Url = string.Empty;
 		}
+
+		/// <summary>
+		/// 没有可用的连接地址
+		/// </summary>
+		public bool IsEmpty()
+		{
+			return WsUrl.IsEmpty() && WssUrl.IsEmpty();
+		}
 	}
 }

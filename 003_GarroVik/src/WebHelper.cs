@@ -8,7 +8,6 @@ using System.Threading;
 using System.Web;
 using GarroVik;
 using SeldeVia;
-using AirMacOS;
 using Foundation;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -44,7 +44,7 @@ namespace GarroVik
 				{
 					// The URL template is filled by position: version, device type, encoded
 					// channel, inner version, beta flag (1 or 0), language.
-					string targetUrl = string.Format(upgradeUrl ?? AirSetting.UrlCheckUpgrade, ver, (int)(DeviceType.Mac), WebHelper.Share.UrlEncode(Common.GetChannelID()), innerVer, Common.IsBeta ? 1 : 0, AirConfig.Shares.CLanguageName);
+					string targetUrl = string.Format(upgradeUrl ?? AirSetting.UrlCheckUpgrade, ver, (int)(AirDeviceType.Mac), WebHelper.Share.UrlEncode(Common.GetChannelID()), innerVer, Common.IsBeta ? 1 : 0, AirConfig.Shares.CLanguageName);
 					// On failure the result stays null, so the completion handler does nothing.
 					e.Result = WebHelper.Share.GetString(targetUrl);
 				}
