@@ -312,6 +312,17 @@ namespace GarroVik
 			set { this._device = value; }
 		}
 
+		public bool ShowPushFailedView
+		{
+			get { return AppDelegate.Share.MCController != null && AppDelegate.Share.MCController.ShowPushFailedView; }
+		}
+
+		public NSWindow Window { get { return View.Window; } }
+
+		public NSWindowController WindowController { get { return View.Window != null ? View.Window.WindowController : null; } }
+
+		public NSViewController ViewController { get { return this; } }
+
 		public String Url { get; set; }
 
 		public String Identify

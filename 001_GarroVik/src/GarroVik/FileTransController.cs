@@ -144,6 +144,8 @@ namespace GarroVik
 			}
 		}
 
+		public NSWindow Window { get { return View.Window; } }
+
 		/// <summary>
 		/// This controller serves as its own view controller for ICWindow.
 		/// </summary>

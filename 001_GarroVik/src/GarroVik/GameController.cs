@@ -80,6 +80,21 @@ namespace GarroVik
             get;
             set;
         }
+
+        public bool ShowPushFailedView
+        {
+            get { return AppDelegate.Share.MCController != null && AppDelegate.Share.MCController.ShowPushFailedView; }
+        }
+
+        public NSWindow Window { get { return View.Window; } }
+
+        public NSWindowController WindowController { get { return View.Window != null ? View.Window.WindowController : null; } }
+
+        public NSViewController ViewController { get { return this; } }
+
+        public void AddOwner(ICWindowEventArgs e)
+        {
+        }
         #region -= ICWindow implement =-
 
         public void InitControlTitles(ICWindowEventArgs e)

@@ -993,6 +993,15 @@ namespace GarroVik
             set;
         }
 
+        public bool ShowPushFailedView
+        {
+            get { return AppDelegate.Share.MCController != null && AppDelegate.Share.MCController.ShowPushFailedView; }
+        }
+
+        public NSWindowController WindowController { get { return this; } }
+
+        public NSViewController ViewController { get { return null; } }
+
         public NSView View
 		{
 			get

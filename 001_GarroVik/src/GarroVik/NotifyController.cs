@@ -1769,6 +1769,14 @@ namespace GarroVik
         {
         }
         public AirDevice CurrentDevice { get; set; }
+        public bool ShowPushFailedView
+        {
+            get { return AppDelegate.Share.MCController != null && AppDelegate.Share.MCController.ShowPushFailedView; }
+        }
+
+        public NSWindowController WindowController { get { return this; } }
+
+        public NSViewController ViewController { get { return null; } }
         public NSView View
         {
             get { return this.Window.ContentView; }

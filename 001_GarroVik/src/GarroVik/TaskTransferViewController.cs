@@ -228,6 +228,20 @@ namespace GarroVik
             get{ return string.Empty;}
         }
         public AirDevice CurrentDevice {get;set;}
+        public bool ShowPushFailedView
+        {
+            get { return AppDelegate.Share.MCController != null && AppDelegate.Share.MCController.ShowPushFailedView; }
+        }
+
+        public NSWindow Window { get { return View.Window; } }
+
+        public NSWindowController WindowController { get { return View.Window != null ? View.Window.WindowController : null; } }
+
+        public NSViewController ViewController { get { return this; } }
+
+        public void AddOwner(ICWindowEventArgs e)
+        {
+        }
         public void WhenClose(ICWindowEventArgs e){
         
         }
