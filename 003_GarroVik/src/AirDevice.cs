@@ -1442,10 +1442,40 @@ namespace GarroVik {
             }
         }
 
+        public event EventHandler<AirDeviceStatusArgs> TipCountChangesCallBack;
+
+        /// <summary>
+        /// 该设备所有未读提示数之和
+        /// </summary>
+        public int TipCount
+        {
+            get
+            {
+                return TipCountOfSMS + TipCountOfFileTransfer + TipCountOfText + TipCountOfNotify + TipCountOfCall;
+            }
+        }
+
         void OnTipCountChanged(string tipKey)
         {
             AirDeviceStatusArgs arg = new AirDeviceStatusArgs(this, tipKey, true);
             EventBus.Shares.Post(arg);
+            TipCountChangesCallBack?.Invoke(this, arg);
+        }
+
+        /// <summary>
+        /// 同一台设备：设备标识相同
+        /// </summary>
+        public bool IsSameDevice(AirDevice other)
+        {
+            return other != null && DeviceID.Compare(other.DeviceID);
+        }
+
+        /// <summary>
+        /// 同一账号下的同一台设备
+        /// </summary>
+        public bool EqualDevice(AirDevice other)
+        {
+            return IsSameDevice(other) && AccountId.Compare(other.AccountId);
         }
 
         string _myPubKey = string.Empty;

@@ -512,5 +512,13 @@ namespace GarroVik
             }
             return valid;
         }
+
+        public static bool IsGarroVik3x(this AirDevice dev) { return AirHelper.IsGarroVik3x(dev); }
+        public static bool IsGarroVik4x(this AirDevice dev) { return AirHelper.IsGarroVik4x(dev); }
+        public static bool IsAndroid4x4(this AirDevice dev) { return AirHelper.IsAndroid4x4(dev); }
+        public static bool IsEqualOrGreaterAndroid4x4(this AirDevice dev) { return AirHelper.IsEqualOrGreaterAndroid4x4(dev); }
+        public static bool IsEqualOrGreaterAndroid5x(this AirDevice dev) { return AirHelper.IsEqualOrGreaterAndroid5x(dev); }
+        public static bool IsLessAndroid4x1(this AirDevice dev) { return AirHelper.IsLessAndroid4x1(dev); }
+        public static bool IsLessAndroid4x3(this AirDevice dev) { return AirHelper.IsLessAndroid4x3(dev); }
     }
 }

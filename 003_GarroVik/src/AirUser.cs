@@ -31,6 +31,11 @@ namespace GarroVik
         public string AccountId = string.Empty;
 
         /// <summary>
+        /// The account id under the name the older callers use.
+        /// </summary>
+        public string ID { get { return AccountId; } }
+
+        /// <summary>
         /// Detail: Gets or sets username of this user.
         /// </summary>
         public string Name = string.Empty;
