@@ -102,6 +102,23 @@ namespace GarroVik
         public long LastJTokenTime;
 
         /// <summary>
+        /// Values the sign-in reply carries; LastSessionTime is the sign-in time in Unix seconds.
+        /// </summary>
+        public string DToken = string.Empty;
+
+        public long Expire;
+
+        public string AccountEmail = string.Empty;
+
+        public bool HasPwd;
+
+        public int AccountProject;
+
+        public string DirectoryID = string.Empty;
+
+        public long LastSessionTime;
+
+        /// <summary>
         /// -1 marks "no limit received yet" until the server sends max_user_device_nums.
         /// </summary>
         public int MaxUserDeviceCount = -1;

@@ -104,6 +104,16 @@ namespace GarroVik
 
 		public AirDevice Device { get; set; }
 
+		/// <summary>
+		/// 好友传入任务的发送方
+		/// </summary>
+		public AirFriend RemoteFriend { get; set; }
+
+		/// <summary>
+		/// 本地登记传入任务后得到的任务标识
+		/// </summary>
+		public string DeviceTaskId { get; set; }
+
 		public bool IsRowSelected { get; set; }
 
 		public TaskStatusEnum Status { get; set; }

@@ -1,0 +1,25 @@
+using System;
+
+namespace GarroVik
+{
+    /// <summary>
+    /// DateTimeHelper's conversions and formats, called on the date itself.
+    /// </summary>
+    public static class DateTime_Extensions
+    {
+        public static long ToUnixMilliseconds(this DateTime dt) { return DateTimeHelper.ToUnixMilliseconds(dt); }
+
+        /// <summary>
+        /// Milliseconds since the Unix epoch.
+        /// </summary>
+        public static long ToTimeStamp(this DateTime dt) { return DateTimeHelper.ToUnixMilliseconds(dt); }
+
+        public static string FormatTime(this DateTime dt) { return DateTimeHelper.FormatTime(dt); }
+
+        public static string FormatDateTime(this DateTime dt) { return DateTimeHelper.FormatDateTime(dt); }
+
+        public static int GetDayWithToDay(this DateTime dt) { return DateTimeHelper.GetDayWithToDay(dt); }
+
+        public static double GetCostSeconds(this DateTime startTime) { return DateTimeHelper.GetCostSeconds(startTime); }
+    }
+}
