@@ -865,6 +865,7 @@ namespace GarroVik {
         public LinkDeviceStateEnum LinkState { get; set; } = LinkDeviceStateEnum.Unknow;
 
         public AirDeviceType DeviceType { get; set; } = AirDeviceType.Unknow;    //AirDeviceType types of equipment
+        public int DevicesType { get { return (int)DeviceType; } }
         public bool IsPC
         {
             get { return (DeviceType == AirDeviceType.Mac || DeviceType == AirDeviceType.Windows); }
@@ -1443,6 +1444,8 @@ namespace GarroVik {
         }
 
         public event EventHandler<AirDeviceStatusArgs> TipCountChangesCallBack;
+
+        public int TipCountOfTransfer { get { return TipCountOfFileTransfer; } }
 
         /// <summary>
         /// 该设备所有未读提示数之和

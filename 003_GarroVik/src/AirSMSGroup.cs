@@ -497,6 +497,14 @@ namespace GarroVik
         }
 
 
+        /// <summary>
+        /// Two groups of one conversation thread.
+        /// </summary>
+        static public bool UsingSameThread(AirSMSGroup group1, AirSMSGroup group2)
+        {
+            return group1 != null && group2 != null && group1.GroupId.Compare(group2.GroupId);
+        }
+
         static public AirSMSGroup Parse(String strGroup)
         {
             AirSMSGroup group = null;

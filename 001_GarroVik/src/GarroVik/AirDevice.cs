@@ -78,6 +78,8 @@ namespace GarroVik
             }
         }
 
+        public string ID { get { return FriendID; } }
+
         // verify error code
         public AirFriendErrCode ErrorCode { set; get; }
         // is deleting a friend

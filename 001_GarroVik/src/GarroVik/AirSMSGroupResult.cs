@@ -80,13 +80,13 @@ namespace GarroVik
                         foreach (var aitem in smsGroupResult.ListSMSGroup)
                         {
                             var contact = airContact.Contacts.Find(a => a.PhoneNumbers.Count > 0 && 
-                                a.PhoneNumbers.Any(b => b.Value != null && b.Value.Compare(aitem.ContactPhoneNumber)));
+                                a.PhoneNumbers.Any(b => b.Value != null && b.Value.Compare(aitem.PhoneNumber)));
                             if (contact != null)
                             {
                                 var contactName = tbCommon.GetContactName(contact);
                                 if (!contactName.IsEmpty())
                                 {
-                                    aitem.ContactName = contactName.Replace(" ", string.Empty);
+                                    aitem.Name = contactName.Replace(" ", string.Empty);
                                 }
                             }
                         }

@@ -76,7 +76,7 @@ namespace GarroVik
                 // A recycled view keeps its old state, so it is reset before IsGroupRow is applied
                 // for the current device.
                 reuse.Reset();
-                reuse.IsGroupRow = device.IsGroup;
+                reuse.IsGroupRow = device.IsGroupRow;
                 rowView.Identifier = cellIdentifier;
             }
             catch (Exception e)
@@ -116,7 +116,7 @@ namespace GarroVik
                 bool isSelected = false;
                 // Group header rows use the table's own identifier as the view template. Only the
                 // "index" label is shown, and it carries the group name.
-                if(device.IsGroup)
+                if(device.IsGroupRow)
                 {
                     // group title
                     cellView = tableView.MakeView(tableView.Identifier, tableView) as NSTableCellView;
