@@ -193,7 +193,7 @@ namespace GarroVik
 														 {"channel_id", Common.GetChannelID()}}.ToSaveString();
 				// The payload is encrypted and then placed in the URL template, not sent as a
 				// request body.
-				strPostData = SeldeVia.AirHelper.GetEncryptString(strPostData, null);
+				strPostData = AirHelper.GetEncryptString(strPostData);
 				string url = string.Format(AirSetting.UrlPushCollect, strPostData);
 
 				ExecuteResult objResult = WebHelper.Share.GetString(url, AirSocket.Shares.SessionToken, 30, true, false);
@@ -843,7 +843,7 @@ namespace GarroVik
 				// unique_id is added only when the access code differs from ServerResponseCode.
 				if (!accessCode.Equals(AirConstants.Text.ServerResponseCode))
 					dictBody1.Add("unique_id", AirSocket.Shares.UniqueID);
-				string strEncrypt = AirHelper.GetEncryptString(dictBody1.ToString(Formatting.None), null);
+				string strEncrypt = AirHelper.GetEncryptString(dictBody1.ToString(Formatting.None));
 				string url = string.Format(AirSetting.UrlLinkDeviceStat);
 				ExecuteResult objResult = WebHelper.Share.PostDataForTextHtml(url, strEncrypt, 20);
 
@@ -916,7 +916,7 @@ namespace GarroVik
 					{"other_info", other_info}
 				};
 
-				string strEncrypt = AirHelper.GetEncryptString(dictBody.ToString(Formatting.None), null);
+				string strEncrypt = AirHelper.GetEncryptString(dictBody.ToString(Formatting.None));
 				string url = string.Format(AirSetting.UrlErrorCollection, strEncrypt);
 
 				var result = WebHelper.Share.GetString(url).ToString();
@@ -1085,7 +1085,7 @@ namespace GarroVik
 				};
 
 				string strJson = dictBody1.ToString(Formatting.None);
-				string strEncrypt = AirHelper.GetEncryptString(strJson, null);
+				string strEncrypt = AirHelper.GetEncryptString(strJson);
 				string sessionToken = string.Empty;
 				// A session token is added only while the socket is valid. Otherwise the request
 				// goes without one.
@@ -1388,7 +1388,7 @@ namespace GarroVik
 					{"start_id", strStartId},
 					{"duration", strDuration}
 				};
-				string strEncrypt = AirHelper.GetEncryptString(dictBody1.ToString(Formatting.None), null);
+				string strEncrypt = AirHelper.GetEncryptString(dictBody1.ToString(Formatting.None));
 				string sessionToken = string.Empty;
 				if (!AirSocket.Shares.Invalid())
 				{
@@ -1464,7 +1464,7 @@ namespace GarroVik
 				};
 				var jsonPara = new JsonArray();
 				jsonPara.Add((IJsonType)dictPara);
-				string strEncrypt = AirHelper.GetEncryptString(jsonPara.ToSaveString(), null);
+				string strEncrypt = AirHelper.GetEncryptString(jsonPara.ToSaveString());
 				string url = AirSetting.UrlLog;
 				ExecuteResult objResult = WebHelper.Share.PostDataForTextHtml(url, strEncrypt, 20);
 				if (objResult.Code == ResultCode.Success)

@@ -155,7 +155,7 @@ namespace GarroVik
 							// The whole collected object is encrypted into one query value, so
 							// every source listed under "p" ends up inside a single parameter
 							// named paraName.
-							nameValueCollection.Add(paraName, AirHelper.GetEncryptString(JsonParser.SaveString(encryptParas), null));
+							nameValueCollection.Add(paraName, AirHelper.GetEncryptString(JsonParser.SaveString(encryptParas)));
 						}
 						else
 						{
@@ -846,7 +846,7 @@ namespace GarroVik
 						// a signed-in user whenever the open type is 2.
 						jobject.Add("", AirSocket.Shares.User.AccountId);
 						jobject.Add("", airNotify.MsgID);
-						string encryptString = AirHelper.GetEncryptString(jobject.ToString(Formatting.None), null);
+						string encryptString = AirHelper.GetEncryptString(jobject.ToString(Formatting.None));
 						string urlFormat = "?userId=%d&aid=%s";
 						// The separator depends on whether the link already has a query, so the
 						// appended parameters use "&" after an existing "?".

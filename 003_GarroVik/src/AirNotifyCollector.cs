@@ -137,11 +137,11 @@ namespace GarroVik
 			bool result = true;
 			try
 			{
-				string encrypted = AirHelper.GetEncryptString(strReq, null);
+				string encrypted = AirHelper.GetEncryptString(strReq);
 				ExecuteResult response = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlAppMsgStat, encrypted, 20);
 				if (response.Code == 1)
 				{
-					result = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(response.ToString(), null));
+					result = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(response.ToString()));
 				}
 			}
 			catch (Exception ex)

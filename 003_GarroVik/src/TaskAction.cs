@@ -1247,7 +1247,7 @@ namespace GarroVik
                 }
                 else
                 {
-                    postString.Add("origin_name", AirHelper.GetEncryptString(task.FileName, null));
+                    postString.Add("origin_name", AirHelper.GetEncryptString(task.FileName));
                     postString.Add("user_id", Socket.Invalid() ? "0" : Socket.User.Country);
                     postString.Add("account_id", userId);
                     postString.Add("target_id", targetId);
@@ -1273,7 +1273,7 @@ namespace GarroVik
                     }
                 }
 
-                string enctyptedTransferInfo = AirHelper.GetEncryptString(postString.ToString(Newtonsoft.Json.Formatting.None), null);
+                string enctyptedTransferInfo = AirHelper.GetEncryptString(postString.ToString(Newtonsoft.Json.Formatting.None));
 
                 string dataUrl = string.Format(url, enctyptedTransferInfo);
                 Serilog.Log.Debug("GetSaveToken path:{0}", dataUrl);
@@ -1292,7 +1292,7 @@ namespace GarroVik
                     {
                         return string.Empty;
                     }
-                    result = AirHelper.GetDecryptString(ret, null);
+                    result = AirHelper.GetDecryptString(ret);
                     Serilog.Log.Debug("GetSaveToken decrypt:{0}", result == null ? 0 : result.Length);
                 }
             }

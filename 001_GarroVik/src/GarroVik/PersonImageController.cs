@@ -446,13 +446,13 @@ namespace GarroVik
                 jobj.Add("filename", Path.GetFileName(imageFile));
                 param = jobj.ToString(Newtonsoft.Json.Formatting.None, new JsonConverter[] {});
 
-                param = AirHelper.GetEncryptString(param, null);
+                param = AirHelper.GetEncryptString(param);
                 result = WebHelper.Share.GetString(string.Format(AirSetting.UrlGetUploadPersonIcon, param));
                 // A failed credential request returns without calling updateWebContent, so the
                 // page gets no result in that case.
                 if (result.NoError)
                 {
-                    param = AirHelper.GetDecryptString(result.ToString(), null);
+                    param = AirHelper.GetDecryptString(result.ToString());
                 }
                 else
                 {

@@ -169,13 +169,13 @@ namespace GarroVik
 						postData.Add("transfer_type", JToken.FromObject((int)task.TransferFrom));
 						postData.Add("country", JToken.FromObject(country));
 
-						var postValue = AirHelper.GetEncryptString(postData.ToString (Newtonsoft.Json.Formatting.None), null);
+						var postValue = AirHelper.GetEncryptString(postData.ToString (Newtonsoft.Json.Formatting.None));
 						for (int i = 0; i < 3; i++) {
 							var er = WebHelper.Share.PostDataForTextHtml (url, postValue, 20);
                             if (er.NoError)
                             {
                                 //2次提交的结果 实际都已经提交成功了，我们本地认为成功提交后则移除
-                                if (!JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(er.ToString(), null)))
+                                if (!JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(er.ToString())))
                                 {
                                     continue;
                                 }

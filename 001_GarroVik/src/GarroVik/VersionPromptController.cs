@@ -311,7 +311,7 @@ namespace GarroVik
             // Links the page navigates to open in the browser, and empty URLs are ignored.
             if (args.IsNotEmpty())
             {
-                SeldeVia.AirHelper.OpenUrl(args, false);
+                AirHelper.OpenUrl(args, false);
             }
         }
 

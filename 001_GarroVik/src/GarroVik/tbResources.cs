@@ -139,7 +139,7 @@ namespace GarroVik
                         , Common.GetSoftVersion()
                         , AirHelper.Device_Type);
 
-                    ExecuteResult result = WebHelper.GetString(url);
+                    ExecuteResult result = WebHelper.Share.GetString(url);
                     if (result.Code == 0)
                     {
                         var json = JsonParser.ParseString(result.ToString());
