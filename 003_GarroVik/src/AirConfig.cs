@@ -2470,6 +2470,16 @@ namespace GarroVik
 
         }
 
+        /// <summary>
+        /// 登录成功后记下账号，下次启动时读回
+        /// </summary>
+        public void UpdateUserInfo(string account, string password, string modelNumber, long loginTime, AirUser user)
+        {
+            UserAccount = account;
+            AccountID = user.AccountId;
+            SaveUserInfo();
+        }
+
         void SaveUserInfo()
         {
             JObject o = new JObject();
