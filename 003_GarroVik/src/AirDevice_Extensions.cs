@@ -219,7 +219,7 @@ namespace GarroVik
         /// <summary>
         /// Shared devices are reported as unreachable without opening a socket.
         /// </summary>
-        public static bool CheckNearbyConnectStatus(this AirDevice dev, string fromModule)
+        public static bool CheckNearbyConnectStatus(this AirDevice dev, string fromModule = "")
         {
             var connstatus = false;
             if (dev.NetOption.IPAddress.Compare(AirHelper.Const_ShareDeviceIPStr))

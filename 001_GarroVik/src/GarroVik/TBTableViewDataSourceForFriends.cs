@@ -80,7 +80,7 @@ namespace GarroVik
 			AirFriend friend=Items.Find(aa=>aa.FriendID.Compare(item.FriendID));
 			if(friend!=null)
 			{
-				friend.AvatarFile=item.AvatarFile;
+				friend.AvatarTime=item.AvatarTime;
 				friend.AvatarUrl=item.AvatarUrl;
 				friend.NickName=item.NickName;
 				friend.IsVerifying=item.IsVerifying;
@@ -101,7 +101,7 @@ namespace GarroVik
 				AirFriend friend=Items.Find(aa=>aa.FriendID.Compare(aItem.FriendID));
 				if(friend!=null)
 				{
-					friend.AvatarFile=aItem.AvatarFile;
+					friend.AvatarTime=aItem.AvatarTime;
 					friend.AvatarUrl=aItem.AvatarUrl;
 					friend.NickName=aItem.NickName;
 					friend.IsVerifying=aItem.IsVerifying;
