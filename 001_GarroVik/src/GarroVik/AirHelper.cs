@@ -51,7 +51,7 @@ namespace GarroVik
             worker.RunWorkerAsync();
         }
 
-        public static void OpenUrl(string url, bool appendBasicInfo = true)
+        public static void OpenUrl(string url, bool appendBasicInfo = true, bool checkDomain = true)
         {
             try
             {
@@ -66,7 +66,7 @@ namespace GarroVik
 					return;
                 }
 
-				string urlDomain = url.CheckDomain();
+				string urlDomain = checkDomain ? url.CheckDomain() : url;
             
                 if (appendBasicInfo)
                 {
