@@ -15,12 +15,12 @@ namespace GarroVik
 		Home,
 		NonRoot,
 		RemoteSupport,
+		Friend2Me,
 		// names the device lists use: LAN and Device are the account's own devices, MyPc is one of them
 		LAN = Transfer,
 		Device = Transfer,
 		MyPc = Transfer,
-		None = Unknow,
-		Friend2Me
+		None = Unknow
 
 	}
 }
