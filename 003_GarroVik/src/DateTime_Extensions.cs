@@ -21,5 +21,10 @@ namespace GarroVik
         public static int GetDayWithToDay(this DateTime dt) { return DateTimeHelper.GetDayWithToDay(dt); }
 
         public static double GetCostSeconds(this DateTime startTime) { return DateTimeHelper.GetCostSeconds(startTime); }
+
+        /// <summary>
+        /// The time of a Unix timestamp in milliseconds.
+        /// </summary>
+        public static DateTime FromMilliseconds(this long milliseconds) { return DateTimeHelper.FromMilliseconds(milliseconds); }
     }
 }

@@ -149,6 +149,19 @@ namespace GarroVik
 		}
 
 		/// <summary>
+		/// Writes the image to path as a PNG; false when it could not be written.
+		/// </summary>
+		public static bool SaveAsPng(this NSImage image, string path)
+		{
+			var imageRep = new NSBitmapImageRep(NSData.FromData(image.AsTiff()));
+			var data = imageRep.RepresentationUsingTypeProperties(NSBitmapImageFileType.Png, new NSDictionary());
+			if (data == null)
+				return false;
+			NSError err;
+			return data.Save(path, true, out err) && err == null;
+		}
+
+		/// <summary>
 		/// A button background of the given width from image: its left and right caps are drawn
 		/// as they are and the middle is stretched between them.
 		/// </summary>
