@@ -337,6 +337,23 @@ namespace GarroVik
 			}
 		}
 
+		/// <summary>
+		/// 登录时上报的电脑名称
+		/// </summary>
+		public string ClientName
+		{
+			get { return SeldeVia.Common.GetComputerName(); }
+		}
+
+		/// <summary>
+		/// 上次使用的国家，未登录时使用
+		/// </summary>
+		public string LastCountry
+		{
+			get { return Read("LastCountry"); }
+			set { Write("LastCountry", value); }
+		}
+
 		public string AppType
 		{
 			get
@@ -964,12 +981,13 @@ namespace GarroVik
 		}
 		public static AirConfig Share { get { return Shares; } }
 		public static AirConfig Instance { get { return Shares; } }
+		public static AirConfig GetInstance() { return Shares; }
 
 		public AirConfig()
 		{
 			_homeFolderUserDefaultSuitName = Path.Combine(SeldeVia.Folder.DocumentFolder, string.Format("{0}.config", SeldeVia.Common.IsDebug ? "dev" : ""));
 
-			ThirdLoginSupport = ExecuteResult.None;
+			ThirdLoginSupport = ExecuteResult.Empty;
 
 			try
 			{
@@ -1794,7 +1812,7 @@ namespace GarroVik
 				if (_nearbyShowState != value)
 				{
 					_nearbyShowState = value;
-					OnPropertyChanged(SectionKeyConstant.Nearby, SectionKeyConstant.Nearby);
+					OnPropertyChanged(nameof(NearbyShowState), nameof(NearbyShowState));
 				}
 			}
 		}
@@ -2449,6 +2467,16 @@ namespace GarroVik
             _publicKey = o.GetValue<string>(JYCommon.PublicKey) ?? "";
             _accountID = o.GetValue<string>(JYCommon.AccountID) ?? "";
 
+        }
+
+        /// <summary>
+        /// 登录成功后记下账号，下次启动时读回
+        /// </summary>
+        public void UpdateUserInfo(string account, string password, string modelNumber, long loginTime, AirUser user)
+        {
+            UserAccount = account;
+            AccountID = user.AccountId;
+            SaveUserInfo();
         }
 
         void SaveUserInfo()

@@ -13,7 +13,6 @@ using Newtonsoft.Json.Linq;
 using quameVik.CoreFoundation;
 using quameVik.Android;
 
-using GarroVik.Components;
 
 namespace GarroVik {
     public class AirDevice : NSObject {
@@ -865,6 +864,7 @@ namespace GarroVik {
         public LinkDeviceStateEnum LinkState { get; set; } = LinkDeviceStateEnum.Unknow;
 
         public AirDeviceType DeviceType { get; set; } = AirDeviceType.Unknow;    //AirDeviceType types of equipment
+        public int DevicesType { get { return (int)DeviceType; } }
         public bool IsPC
         {
             get { return (DeviceType == AirDeviceType.Mac || DeviceType == AirDeviceType.Windows); }
@@ -1442,10 +1442,42 @@ namespace GarroVik {
             }
         }
 
+        public event EventHandler<AirDeviceStatusArgs> TipCountChangesCallBack;
+
+        public int TipCountOfTransfer { get { return TipCountOfFileTransfer; } }
+
+        /// <summary>
+        /// 该设备所有未读提示数之和
+        /// </summary>
+        public int TipCount
+        {
+            get
+            {
+                return TipCountOfSMS + TipCountOfFileTransfer + TipCountOfText + TipCountOfNotify + TipCountOfCall;
+            }
+        }
+
         void OnTipCountChanged(string tipKey)
         {
             AirDeviceStatusArgs arg = new AirDeviceStatusArgs(this, tipKey, true);
             EventBus.Shares.Post(arg);
+            TipCountChangesCallBack?.Invoke(this, arg);
+        }
+
+        /// <summary>
+        /// 同一台设备：设备标识相同
+        /// </summary>
+        public bool IsSameDevice(AirDevice other)
+        {
+            return other != null && DeviceID.Compare(other.DeviceID);
+        }
+
+        /// <summary>
+        /// 同一账号下的同一台设备
+        /// </summary>
+        public bool EqualDevice(AirDevice other)
+        {
+            return IsSameDevice(other) && AccountId.Compare(other.AccountId);
         }
 
         string _myPubKey = string.Empty;
@@ -2582,12 +2614,12 @@ namespace GarroVik {
 
         public void SaveSignal(string jsonValue)
         {
-            signal = MyJson.DeserializeFromJsonString<skSignalInfo>(jsonValue);
+            signal = Newtonsoft.Json.JsonConvert.DeserializeObject<skSignalInfo>(jsonValue);
         }
 
         public void SaveTurn(string jsonValue)
         {
-            turn = MyJson.DeserializeFromJsonString<skTurnInfo>(jsonValue);
+            turn = Newtonsoft.Json.JsonConvert.DeserializeObject<skTurnInfo>(jsonValue);
         }
 
 		public static void SetErrCode(AirDevice dev, long errCode)

@@ -31,6 +31,11 @@ namespace GarroVik
         public string AccountId = string.Empty;
 
         /// <summary>
+        /// The account id under the name the older callers use.
+        /// </summary>
+        public string ID { get { return AccountId; } }
+
+        /// <summary>
         /// Detail: Gets or sets username of this user.
         /// </summary>
         public string Name = string.Empty;
@@ -97,6 +102,23 @@ namespace GarroVik
         public long LastJTokenTime;
 
         // Stored by AirSocket.Login from the sign-in reply.
+        public string DToken = string.Empty;
+
+        public long Expire;
+
+        public string AccountEmail = string.Empty;
+
+        public bool HasPwd;
+
+        public int AccountProject;
+
+        public string DirectoryID = string.Empty;
+
+        public long LastSessionTime;
+
+        /// <summary>
+        /// Values the sign-in reply carries; LastSessionTime is the sign-in time in Unix seconds.
+        /// </summary>
         public string DToken = string.Empty;
 
         public long Expire;
