@@ -775,7 +775,7 @@ namespace GarroVik
 
                                 txtEditor.Value = _originContent;
 
-                                txtEditor.Font = SeldeVia.Theme.ThemeFont.SystemFontOfSizeThin(13);
+                                txtEditor.Font = ThemeFont.SystemFontOfSizeThin(13);
                             }
                             hideGuidTip("openFile");
                         });

@@ -64,7 +64,7 @@ public partial class FileManagerController : NSViewController, ICWindow
         var index = browserPhoto.SelectionIndexes.Count == 0 ? (nuint)0 : browserPhoto.SelectionIndexes.FirstIndex;
 		// Photos are shown newest first by CreateTimestamp, so browser indexes do not match the
 		// order of the photos list passed in.
-		var ibBrowserDataSource = new tbImageBrowserDataSource(photos.OrderByDescending(a => a.CreateTimestamp).Select(a => a.ImageBrowserItem).ToList(), browserPhoto_FileDrop, rootNode);
+		var ibBrowserDataSource = new tbImageBrowserDataSource(photos.OrderByDescending(a => a.CreateTimestamp).Select(a => a.ImageBrowserItem).ToList(), browserPhoto_FileDrop, rootNode, false);
 
 		if (rootNode != null)
 		{
@@ -444,7 +444,7 @@ public partial class FileManagerController : NSViewController, ICWindow
 				   }
                    else
 				   {
-                       refreshTransCatalogCount(ds.Items.Count);
+                       refreshTransCatalogCount(ds.Items.Count, -1);
 				   }
                }
                // This runs for both OK and Cancel.

@@ -87,7 +87,7 @@ namespace GarroVik
 				|| (irw.Count == 0 && !this._browserFileDelegate.RootNode.IsRoot && !this._browserFileDelegate.RootNode.Parent.IsSystemRootNode); // 没有选中的时候，以当前目录为准
 			if (collectEnabled == true)
 			{
-				var myFavorites = AirMyFavorite.GetInstance(SeldeVia.AirSocket.Shares.User);
+				var myFavorites = AirMyFavorite.GetInstance(AirSocket.Shares.User);
 				List<String> collection = myFavorites.GetFavorites(this._device.DeviceID);
 				if (selectedItem != null && collection.Exists((a) => a.Compare(selectedItem.FullName)))
 				{

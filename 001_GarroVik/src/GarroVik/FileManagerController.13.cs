@@ -1,6 +1,5 @@
 using System;
 using SeldeVia;
-using SeldeVia.AirFileLib;
 using AppKit;
 using Foundation;
 using ImageKit;

@@ -65,7 +65,7 @@ namespace GarroVik
 			if(showLoadding)
 				WinHelper.SetLoaddingGuid(imgError as tbDrawItemsImage);
 			if(showLoadFail)
-				WinHelper.SetLoadFailGuid(imgError as tbDrawItemsImage, null);
+				WinHelper.SetLoadFailGuid(imgError as tbDrawItemsImage, null, "", "");
 			setViewHidden (viewFail, false, true);
 			setViewHidden (viewContent, true, false);
 			setViewHidden (viewTrans, true, false);
@@ -80,7 +80,7 @@ namespace GarroVik
 			var tbImg = imgFail as tbDrawItemsImage;
 			tbImg.Reset ();
 			tbImg.AllowResize = true;
-			CIImage tempImage = ResourcesHelper.GetImage ("pic_files_empty.png");
+			NSImage tempImage = ResourcesHelper.GetImage ("pic_files_empty.png");
 			DrawControl emptyImage = new DrawControl (){ DrawType = DrawControlTypeEnum.Image, Content = tempImage };
 			tbImg.DrawItems.Add (emptyImage);
 			tbImg.DrawItems.Add (new DrawControl () {
@@ -183,7 +183,7 @@ namespace GarroVik
 				// Leaving search mode: the search node is kept, the data source for its root is
 				// looked up, and the search node is made that source's root again before the
 				// catalog selection is restored below.
-				dataSource = getDataSource (dataSource.SearchNode.Root.Name);
+				dataSource = getDataSource (dataSource.SearchNode.Root.Name, false);
 				dataSource.RootNode = node;
 			}
 			// This must run before the catalog row is reselected so the search box is cleared and
@@ -401,14 +401,14 @@ namespace GarroVik
 				// "{0} results" gives a black "12" followed by a gray " results". With no
 				// placeholder in either string, str1 is black and str2 gray.
 				if (str2.IndexOf ("{0}", StringComparison.OrdinalIgnoreCase) >= 0) {
-					var strs = str2.Split ("{0}", StringSplitOptions.None);
+					var strs = str2.Split (new[] { "{0}" }, StringSplitOptions.None);
 					if (strs.Length > 0)
 						mutableAttrStr.Append (new NSAttributedString (strs [0], null, ThemeColor.GrayTextColor));
 					mutableAttrStr.Append (new NSAttributedString (str1.TrimEnd (), null, ThemeColor.BlackTextColor));
 					if (strs.Length > 1)
 						mutableAttrStr.Append (new NSAttributedString (strs [1], null, ThemeColor.GrayTextColor));
 				} else if (str1.IndexOf ("{0}", StringComparison.OrdinalIgnoreCase) >= 0) {
-					var strs = str1.Split ("{0}", StringSplitOptions.None);
+					var strs = str1.Split (new[] { "{0}" }, StringSplitOptions.None);
 					if (strs.Length > 0)
 						mutableAttrStr.Append (new NSAttributedString (strs [0], null, ThemeColor.BlackTextColor));
 					mutableAttrStr.Append (new NSAttributedString (str2.TrimEnd (), null, ThemeColor.GrayTextColor));

@@ -59,8 +59,8 @@ namespace GarroVik
             this.setToolButtonsInitStatus(false);
             //开启刷新按钮
             this.btnRefreshDevices.Hidden = false;
-            WinHelper.SetLoadFailGuid(this.imgError, null, "", "", 210);
-            WinHelper.SetFileAuthorizeGuid(this.imgFail, "", false);
+            WinHelper.SetLoadFailGuid(this.imgError as tbDrawItemsImage, null, "", "", 210);
+            WinHelper.SetFileAuthorizeGuid(this.imgFail as tbDrawItemsImage, "", false);
             setViewHidden(this.viewFail, false, true);
             setViewHidden(this.viewContent, true, false);
             setViewHidden(this.viewTrans, true, false);
@@ -165,7 +165,7 @@ namespace GarroVik
         {
             if (!NSThread.IsMain) { BeginInvokeOnMainThread(delegate { this.showNoRemoteAccessTip(fromModule); }); return; }
             this.hideGuidTip("showNoRemoteAccessTip");
-            WinHelper.SetDeviceNoRemoteAccess(null, "", "locked-icon", this.imgLoadSystemRootFail, "Common_DeviceRemoteAuthorizeClosed_Title".LocalString(), "File_OpenAccess_Prompt".LocalString(), "pc_file_management_author");
+            WinHelper.SetDeviceNoRemoteAccess(null, "", "locked-icon", this.imgLoadSystemRootFail as tbDrawItemsImage, "Common_DeviceRemoteAuthorizeClosed_Title".LocalString(), "File_OpenAccess_Prompt".LocalString(), "pc_file_management_author");
             this.setViewHidden(this.viewContent, false);
             this.viewLoadSystemRootFail.Hidden = false;
             this.setToolStatusDisabled();
@@ -383,7 +383,7 @@ namespace GarroVik
             {
                 sourceRootNode = dataSource.SearchNode;
                 rootName = dataSource.SearchNode.Root.Name;
-                dataSource = this.getDataSource(rootName);
+                dataSource = this.getDataSource(rootName, false);
             }
             // A separate data source keyed by "#search#" holds the results. Its root takes the
             // searched root's name and virtual flag, and is cleared and marked unloaded before the

@@ -173,16 +173,16 @@ namespace GarroVik
             bool retval = false;
             if (showMessage)
             {
-                if (_device.IsAndroid4x4())
+                if (AirHelper.IsAndroid4x4(_device))
                 {
-                    showAlertEx_SDAuthorizeGuidFor4x4();
+                    showAlertEx_SDAuthorizeGuidFor4x4(true);
                 }
-                else if (_device.IsEqualOrGreaterAndroid5x() && LocalizationExtensions.IsEmpty(_fileAdapter.Ex_SDCard_Uri))
+                else if (AirHelper.IsEqualOrGreaterAndroid5x(_device) && LocalizationExtensions.IsEmpty(_fileAdapter.Ex_SDCard_Uri))
                 {
                     showAlertEx_SDAuthorizeGuidFor5x(fromModule, refreshView);
                 }
             }
-            if (_device.IsAndroid4x4() || (_device.IsEqualOrGreaterAndroid5x() && LocalizationExtensions.IsEmpty(_fileAdapter.Ex_SDCard_Uri)))
+            if (AirHelper.IsAndroid4x4(_device) || (AirHelper.IsEqualOrGreaterAndroid5x(_device) && LocalizationExtensions.IsEmpty(_fileAdapter.Ex_SDCard_Uri)))
             {
                 retval = true;
             }
@@ -413,7 +413,7 @@ namespace GarroVik
                 {
                     favoriteSource.RootNode.Root.Remove(fileNode);
                 }
-                refreshMyFavoriteCount(favoriteSource.RootNode.Root.Children.Count);
+                refreshMyFavoriteCount(favoriteSource.RootNode.Root.Children.Count, false);
 
                 // The file views are only reloaded when the favorites catalog is the one currently
                 // displayed.
@@ -450,7 +450,7 @@ namespace GarroVik
             TDConnector.Shares.Collect(_device, AirModelKey.FileManager, AirModelKey.FMSelectAllTransView, "", FunctionSucceed.None);
             // Clicking when every row is already selected clears the selection; otherwise it
             // selects every row.
-            if (tableViewTrans.SelectedRows.Count == tableViewTrans.RowCount)
+            if ((nint)tableViewTrans.SelectedRows.Count == tableViewTrans.RowCount)
             {
                 tableViewTrans.DeselectAll(null);
             }
@@ -834,8 +834,8 @@ namespace GarroVik
                     case "reload":
                         // A full reload hides the error and transfer panels before fetching the
                         // device summaries again.
-                        setViewHidden(viewFail);
-                        setViewHidden(viewTrans);
+                        setViewHidden(viewFail, true);
+                        setViewHidden(viewTrans, true);
                         setViewHidden(viewContent, false);
                         getDeviceSummaries();
                         break;
@@ -847,7 +847,7 @@ namespace GarroVik
                         {
                             return;
                         }
-                        selectoutlineCatalog(_currCatalogNode, nodeLoad: true);
+                        selectoutlineCatalog(_currCatalogNode, true);
                         break;
                     case "upgrade":
                         AirHelper.GoGarroVikPremium(AirPayFromType.DataFlowNotEnough);
@@ -892,7 +892,7 @@ namespace GarroVik
                     // The search is aborted as soon as the device goes offline, and the tip fades
                     // after 3 seconds.
                     _fileAdapter.AbortSearch();
-                    showGuidTip(key, viewContent, LocalizationExtensions.LocalString("File_Search_Offline_Tip"), fadetime: 3);
+                    showGuidTip(key, viewContent, LocalizationExtensions.LocalString("File_Search_Offline_Tip"), showTimer: 3);
                     break;
                 case AirCloudStateEnum.Begin:
                     hideGuidTip(key);

@@ -8,10 +8,6 @@ using Serilog;
 
 using Foundation;
 
-using GarroVik.Common.Enums;
-using GarroVik.Common.Helpers;
-using GarroVik.Extensions;
-using GarroVik.FileManagerX;
 using CoreGraphics;
 using CoreImage;
 using ObjCRuntime;

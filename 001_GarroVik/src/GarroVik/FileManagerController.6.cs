@@ -121,7 +121,7 @@ namespace GarroVik
 						// Offline and Fail both reload page 1 of the photo grid, so photos removed
 						// from the grid before the delete finished come back.
 						if (_currCatalogNode.FullName.ContainsEx("#picture#", false))
-							after_loadPhotos(_currCatalogNode, includeSubDir: false, isRefresh: false, pageNumber: 1);
+							after_loadPhotos(_currCatalogNode, false);
 					}
 					break;
 				case AirCloudStateEnum.DeviceOnLine:
@@ -154,7 +154,7 @@ namespace GarroVik
 					}
 					break;
 				case AirCloudStateEnum.Start:
-					showGuidTip(fromModule, viewContent, "", isLoading: true);
+					showGuidTip(fromModule, viewContent, "");
 
 					// A refresh rooted at the device root or the SD card path shows the content
 					// view again before the listing arrives.
@@ -225,7 +225,7 @@ namespace GarroVik
 					if (_currCatalogNode != null)
 					{
 						if (_currCatalogNode.FullName.ContainsEx("#picture#", false))
-							after_loadPhotos(_currCatalogNode, includeSubDir: false, isRefresh: false, pageNumber: 1);
+							after_loadPhotos(_currCatalogNode, false);
 					}
 					break;
 				case AirCloudStateEnum.LinkDeviceFail:
@@ -252,7 +252,7 @@ namespace GarroVik
 			switch (e.State)
 			{
 				case AirCloudStateEnum.DeviceOnLine:
-					hideGuidTip(fromModule, true, isPhoto: isPhoto);
+					hideGuidTip(fromModule, true, isPhoto);
 					break;
 				case AirCloudStateEnum.NoPermission:
 					hideGuidTip(fromModule, true, false);
@@ -284,13 +284,13 @@ namespace GarroVik
 					break;
 				case AirCloudStateEnum.LinkDevice:
 					showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("Transfer_Connecting"),
-								isLoading: false, timeSpan: 0, isCrossView: false);
+								showTimer: 0);
 					break;
 				case AirCloudStateEnum.DeviceOffLine:
-					showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("File_Offline_Tip"),timeSpan: 3, isCrossView: false);
+					showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("File_Offline_Tip"),showTimer: 3);
 					break;
 				case AirCloudStateEnum.End:
-					hideGuidTip(fromModule, true, isPhoto: isPhoto);
+					hideGuidTip(fromModule, true, isPhoto);
 					if (e.Operate == AirFileOperateEnum.Rename)
 					{
 						if (e.Target != null)
@@ -332,7 +332,7 @@ namespace GarroVik
 							{
 								// A cut out of the favorites catalog also has to refresh the
 								// favorites list, which is keyed "#myfavorite#".
-								if(NSObject_Extension.IsEquals(e.OperateCatalog, "#myfavorite#"))
+								if(e.OperateCatalog.IsEquals("#myfavorite#"))
 								{
 									e.RefreshNodes.Add("#myfavorite#");
 								}
@@ -378,18 +378,18 @@ namespace GarroVik
 					e.Dispose();
 					break;
 				case AirCloudStateEnum.Fail:
-					hideGuidTip(fromModule, true, isPhoto: isPhoto);
+					hideGuidTip(fromModule, true, isPhoto);
 					if (e.Operate == AirFileOperateEnum.Rename)
 					{
 						if (e.Message.IsNotEmpty())
 						{
 							showGuidTip(fromModule, viewContent, e.Message,
-										isLoading: false, timeSpan: 3, isCrossView: false);
+										showTimer: 3);
 						}
 						else
 						{
-							showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("File_Rename_Fail_Tip"), isLoading: false, 
-							            timeSpan: 3, isCrossView: false);
+							showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("File_Rename_Fail_Tip"),
+							            showTimer: 3);
 						}
 
 						if (e.Target != null)
@@ -402,7 +402,7 @@ namespace GarroVik
 					else if (e.Operate == AirFileOperateEnum.MoveTo)
 					{
 						showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("File_CopyFile_Fail_Tip"),
-									isLoading: false, timeSpan: 3, isCrossView: false);
+									showTimer: 3);
 					}
 					break;
 				case AirCloudStateEnum.LinkDeviceFail:
@@ -414,7 +414,7 @@ namespace GarroVik
 						if (e.Operate == AirFileOperateEnum.Rename)
 						{
 							showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("File_Rename_Exists_Fail_Tip"),
-										isLoading: false, timeSpan: 3, isCrossView: false);
+										showTimer: 3);
 
 							if (e.Target != null)
 							{
@@ -454,16 +454,16 @@ namespace GarroVik
 			{
 				case AirCloudStateEnum.LinkDevice:
 					showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("Transfer_Connecting"),
-								isLoading: false, timeSpan: 0, isCrossView: false);
+								showTimer: 0);
 					break;
 				case AirCloudStateEnum.DeviceOffLine:
-					showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("File_Offline_Tip"), timeSpan: 3, isCrossView: false);
+					showGuidTip(fromModule, viewContent, LocalizationExtensions.LocalString("File_Offline_Tip"), showTimer: 3);
 					break;
 				case AirCloudStateEnum.DeviceOnLine:
 					hideGuidTip(fromModule, true, false);
 					break;
 				case AirCloudStateEnum.Start:
-					showGuidTip(fromModule, viewContent, "", isLoading: true);
+					showGuidTip(fromModule, viewContent, "");
 
 					if (e.Operate == AirFileOperateEnum.Refresh && e.Target != null && e.Target.Root != null && e.Target.Root.Tag != null)
 					{
@@ -501,7 +501,7 @@ namespace GarroVik
 						else
 						{
 							reloadNSBrowserByNode(e.Target, fromModule);
-							reloadNSOutlineByNode(e.Target, isNotrefreshNode: false, fromModule: fromModule);
+							reloadNSOutlineByNode(e.Target, false, fromModule);
 						}
 					}
 					break;
@@ -674,7 +674,7 @@ namespace GarroVik
 						if (e.Operate != AirFileOperateEnum.Rename && e.Operate != AirFileOperateEnum.MoveTo &&
 							e.Operate != AirFileOperateEnum.CheckFileName && e.Operate != AirFileOperateEnum.CheckFilePath)
 						{
-							showGuidTip(fromModule, viewContent, "", isLoading: true);
+							showGuidTip(fromModule, viewContent, "");
 						}
 						break;
 					case AirCloudStateEnum.NoPermission:

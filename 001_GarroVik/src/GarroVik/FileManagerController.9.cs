@@ -6,7 +6,6 @@ namespace GarroVik
 	using AppKit;
 	using SeldeVia;
 	using CoreGraphics;
-	using AirSocketCore;
 	using Serilog;
 	using Foundation;
 	using ObjCRuntime;
@@ -358,12 +357,12 @@ namespace GarroVik
 			toolView.LineColor = ThemeColor.TableHeaderViewLineColor;
 			toolView.DrawLineBorder = DrawLineBorder_Enum.Bottom;
 			toolView.BackgroundColor = ThemeColor.BackgroundColor;
-			viewContact.BackgroundColor = ThemeColor.BackgroundColor;
+			viewContact.ToObject<WhiteView>().BackgroundColor = ThemeColor.BackgroundColor;
 			this.tableViewTrans.HeaderView.ToObject<TBTableHeaderView>().AllowDrawTopLine = false;
 			this.outlineFile.HeaderView.ToObject<TBTableHeaderView> ().AllowDrawTopLine = false;
 			this.btnRefreshDevices.ToObject<tbButton> ().AllowHandCursor = true;
 			this.btnRefreshDevices.ToObject<tbButton> ().IsSpecialButton = true;
-			this.btnSelectedDevice.AllowHandCursor = true;
+			this.btnSelectedDevice.ToObject<tbTwoIconButton>().AllowHandCursor = true;
 			this.btnSelectedDevice.Title = _device.Name;
 			this.setTransToolbuttons ();
 
@@ -372,7 +371,7 @@ namespace GarroVik
 			var pb = this.prgTurnPhoto as tbButton;
 			pb.SetAnimation (ThemeColor.DarkGray, 0.0f, 1.0f, 6f, 320f);
 			pb.Interval = 0.009;
-			this.viewGuidTip.ToObject<WhiteView>().BackgroundColor = ThemeColor.TipBackgroundColor.ToAlpha (0.7f);
+			this.viewGuidTip.ToObject<WhiteView>().BackgroundColor = ThemeColor.TipBackgroundColor.ColorWithAlphaComponent (0.7f);
 		}
 		#endregion
 

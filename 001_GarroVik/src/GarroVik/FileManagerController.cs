@@ -279,7 +279,7 @@ namespace GarroVik
             this.btnRefreshDevices.Image = CommonSetting.RefreshIcon;
 
             this.btnSelectedDevice.Image = this._device.StatusSmallIcon;
-            this.btnSelectedDevice.As<tbTwoIconButton>().RightImage = CommonSetting.CombinDownIcon;
+            this.btnSelectedDevice.ToObject<tbTwoIconButton>().RightImage = CommonSetting.CombinDownIcon;
 
             //引导提示框
             this.imgGuidTip.Image = ResourcesHelper.GetResourceGifImage("ime_editing");
@@ -314,7 +314,7 @@ namespace GarroVik
 
         private void initimgNoTransItems()
         {
-            tbDrawItemsImage image = this.imgNoTransItems.As<tbDrawItemsImage>();
+            tbDrawItemsImage image = this.imgNoTransItems.ToObject<tbDrawItemsImage>();
             // Reset clears the earlier draw items so repeated calls do not stack images and text.
             image.Reset();
             image.AllowResize = true;
@@ -347,7 +347,7 @@ namespace GarroVik
         //展开切换设备菜单
         private void btnSelectedDevice_Activated(object sender, EventArgs e)
         {
-            if (!this.btnSelectedDevice.As<tbTwoIconButton>().ShowRightImage) return;
+            if (!this.btnSelectedDevice.ToObject<tbTwoIconButton>().ShowRightImage) return;
             // With one device or none there is nothing to switch to, so no menu is shown.
             if (AirSocket.Shares.DeviceCount <= 1) return;
 
@@ -414,7 +414,7 @@ namespace GarroVik
         private void getDeviceSummaries()
         {
             //显示第一次获取数据中的引导
-            showInitialGuidTip(true);
+            showInitialGuidTip(true, false);
 
             // The result is captured by the worker lambda and read by the completion lambda, which
             // ThreadManager runs after the worker finishes.
@@ -424,7 +424,7 @@ namespace GarroVik
                 {
                     result = _fileAdapter.GetDeviceSummaries();
                 },
-                () => after_GetDeviceSummaries(result));
+                () => after_GetDeviceSummaries(result, false));
         }
 
         #endregion
@@ -492,7 +492,7 @@ namespace GarroVik
             try
             {
                 var responseObj = JsonParser.ParseString(json);
-                var selectedItem = outlineCatalog.ItemAtRowEx(outlineCatalog.SelectedRow).As<AirFileNode>();
+                var selectedItem = outlineCatalog.ItemAtRowEx(outlineCatalog.SelectedRow).ToObject<AirFileNode>();
                 // With no row selected the default key is used; with a selected row that is not an
                 // AirFileNode the key becomes empty, which later falls back to the default key.
                 var selectedItemKey = outlineCatalog.SelectedRow == -1 ? defaultItemKey : (selectedItem != null ? selectedItem.Name : "");
@@ -738,7 +738,7 @@ namespace GarroVik
             Log.Debug("showDeviceNotAuthorizeTip->{0}", fromModule);
             hideGuidTip("showAuthorizeTip");    //隐藏引导
 
-            WinHelper.SetFileAuthorizeGuid(imgLoadSystemRootFail.As<tbDrawItemsImage>(), "");
+            WinHelper.SetFileAuthorizeGuid(imgLoadSystemRootFail.ToObject<tbDrawItemsImage>(), "");
 
             setViewHidden(viewContent, false);
             viewLoadSystemRootFail.Hidden = false;
@@ -794,7 +794,7 @@ namespace GarroVik
 
         private void setimgLoadSystemRootFail(NSImage image, string tip)
         {
-            tbDrawItemsImage leftImage = imgLoadSystemRootFail.As<tbDrawItemsImage>();
+            tbDrawItemsImage leftImage = imgLoadSystemRootFail.ToObject<tbDrawItemsImage>();
             leftImage.Reset();
 
             leftImage.DrawItems.Add(new DrawControl
@@ -929,7 +929,7 @@ namespace GarroVik
 
             hideGuidTip("showSystemRootNotPermissionTip");    //隐藏引导
 
-            setGetSystemRootFailGuid(imgLoadSystemRootFail.As<tbDrawItemsImage>());
+            setGetSystemRootFailGuid(imgLoadSystemRootFail.ToObject<tbDrawItemsImage>());
 
             setViewHidden(viewContent, false);
             viewLoadSystemRootFail.Hidden = false;
