@@ -147,11 +147,11 @@ namespace GarroVik
                             {
                                 if (item.TransType == FileTransTypeEnum.Upload)
                                 {
-                                    imgTransTypeForName.Image = NSImage.LocalImage("icon_files_upload.png");
+                                    imgTransTypeForName.Image = "icon_files_upload.png".LocalImage();
                                 }
                                 else
                                 {
-                                    imgTransTypeForName.Image = NSImage.LocalImage("icon_files_download.png");
+                                    imgTransTypeForName.Image = "icon_files_download.png".LocalImage();
                                 }
                             }
                             var checkBtn = view.GetSubViewForIdentifier("check") as NSButton;
@@ -172,7 +172,7 @@ namespace GarroVik
                             }
                             break;
                         case "sizeColumn":
-                            view.TextField.StringValue = item.TotalFileSize.FormatFileSize();
+                            view.TextField.StringValue = FileHelper.FormatFileSize(item.TotalFileSize);
                             var lblSize = view.GetSubViewForIdentifier("size") as tbILabel;
                             if (lblSize is not null)
                             {
@@ -247,18 +247,18 @@ namespace GarroVik
                                 switch (item.TaskState)
                                 {
                                     case AirFileTaskStateEnum.Fail:
-                                        retryBtn.Image = NSImage.LocalImage("dgv_restart.png");
+                                        retryBtn.Image = "dgv_restart.png".LocalImage();
                                         retryBtn.ToolTip = "Common_Retry".LocalString();
                                         actionCodeButton.ActionCode = 2;
                                         break;
                                     case AirFileTaskStateEnum.Stop:
-                                        retryBtn.Image = NSImage.LocalImage("dgv_start.png");
+                                        retryBtn.Image = "dgv_start.png".LocalImage();
                                         retryBtn.ToolTip = "File_StartTrans_Tip".LocalString();
                                         actionCodeButton.ActionCode = 0;
                                         break;
                                     case AirFileTaskStateEnum.Wait:
                                     case AirFileTaskStateEnum.Running:
-                                        retryBtn.Image = NSImage.LocalImage("dgv_stop.png");
+                                        retryBtn.Image = "dgv_stop.png".LocalImage();
                                         retryBtn.ToolTip = "File_StopTrans_Tip".LocalString();
                                         actionCodeButton.ActionCode = 1;
                                         break;
@@ -266,7 +266,7 @@ namespace GarroVik
                             }
                             if (deleteBtn is not null)
                             {
-                                deleteBtn.Image = NSImage.LocalImage("dgv_delete.png");
+                                deleteBtn.Image = "dgv_delete.png".LocalImage();
                                 deleteBtn.ToolTip = "File_DeleteTrans_Tip".LocalString();
                                 deleteBtn.Activated -= DeleteClick;
                                 deleteBtn.Activated += DeleteClick;
