@@ -223,7 +223,12 @@ namespace GarroVik
             node.Clear();
             node.AddChilds(result.Value);
             if (SortDescriptor != null)
-                node.Sort(SortDescriptor.Key.Compare("Date") ? AirFileNodeSortEnum.ModifiedDate : (AirFileNodeSortEnum)Enum.Parse(typeof(AirFileNodeSortEnum), SortDescriptor.Key, true), SortDescriptor.Ascending ? SortMode_Enum.Asc : SortMode_Enum.Desc);
+            {
+                // The list's columns sort by name, size or modified time.
+                var key = SortDescriptor.Key.ToLower();
+                var field = key.Contains("size") ? AirFileNodeSortEnum.Size : (key.Contains("time") || key.Contains("date") ? AirFileNodeSortEnum.ModifiedDate : AirFileNodeSortEnum.Name);
+                node.Sort(field, SortDescriptor.Ascending ? SortMode_Enum.Asc : SortMode_Enum.Desc);
+            }
             node.IsLoad = false;
             return new ExecuteResult(1, "") { Value = result.Value };
         }
@@ -287,7 +292,7 @@ namespace GarroVik
             PhototsLibrary.Clear();
             foreach (var bucket in result.Value.GroupBy(a => a.ThumbnailID))
             {
-                var library = new AirFileNode((bucket.First().Tag ?? bucket.First()).Name, AndroidFileTypes.Directory, false, "#picture#")
+                var library = new AirFileNode((bucket.First().Tag ?? bucket.First()).Name, AndroidFileTypes.Directory, false)
                 {
                     ThumbnailID = bucket.Key,
                     DisplayCount = bucket.Count(),
@@ -584,17 +589,21 @@ namespace GarroVik
         /// </summary>
         public void DownloadFiles(List<AirFileNode> nodes, string folder)
         {
-            var items = new List<AirFileTransItem>();
-            foreach (var node in nodes)
+            // A folder is listed down to its files first, so this runs on a worker.
+            ThreadManager.Shares.Start("AirFileAdapter.DownloadFiles", () =>
             {
-                var item = new AirFileTransItem(FileTransTypeEnum.Download, node, Path.Combine(folder, node.Name)) { FileSize = node.Size };
-                if (node.IsDirectory)
-                    addFolderChildren(item, node, item.LocalPath);
-                items.Add(item);
-            }
-            OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.AddNew) { Tag = items });
-            items.ForEach(AddTransItem);
-            StartDownload();
+                var items = new List<AirFileTransItem>();
+                foreach (var node in nodes)
+                {
+                    var item = new AirFileTransItem(FileTransTypeEnum.Download, node, Path.Combine(folder, node.Name)) { FileSize = node.Size };
+                    if (node.IsDirectory)
+                        addFolderChildren(item, node, item.LocalPath);
+                    items.Add(item);
+                }
+                OnCallback(new AirFileOperateArgs(AirFileOperateEnum.Download, this, null, AirCloudStateEnum.AddNew) { Tag = items });
+                items.ForEach(AddTransItem);
+                StartDownload();
+            });
         }
 
         void addFolderChildren(AirFileTransItem item, AirFileNode folder, string localFolder)
