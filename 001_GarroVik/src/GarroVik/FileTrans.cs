@@ -14,7 +14,7 @@ namespace GarroVik
 		/// <summary>
 		/// Runtime uses this to wrap an existing native view.
 		/// </summary>
-		public FileTrans (nint handle) : base (handle)
+		public FileTrans (IntPtr handle) : base (handle)
 		{
 			Initialize ();
 		}

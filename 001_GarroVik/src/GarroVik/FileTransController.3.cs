@@ -257,13 +257,13 @@ namespace GarroVik
             // highlight.
             imgTextfieldBg.ToObject<ActionImageView>().Activated += (object s, EventArgs e) =>
             {
-                changeRenameHighlighted();
+                changeRenameHighlighted(true);
             };
             txtRename.ToObject<ActionTextField>().Activated += (object s, tbNSEventArgs e) =>
             {
                 if (e.EventType == EventTypeEnum.MouseDown)
                 {
-                    changeRenameHighlighted();
+                    changeRenameHighlighted(true);
                 }
             };
 
@@ -608,7 +608,7 @@ namespace GarroVik
                     return;
                 }
 
-                var view = tbvDevices.MakeRowView(iRow);
+                var view = tbvDevices.MakeRowView(iRow, false);
                 if (view == null)
                 {
                     return;

@@ -208,7 +208,7 @@ namespace GarroVik
 				return;
 			}
 
-			NSTableRowView drv = this.tbvDevices.MakeRowView(itemIndex);
+			NSTableRowView drv = this.tbvDevices.MakeRowView(itemIndex, false);
 			if (drv == null)
 			{
 				return;
@@ -342,7 +342,7 @@ namespace GarroVik
 
 						if (d.IsLinked)
 						{
-							contact.LoadThread(true);
+							contact.LoadThread(true, null);
 						}
 					}
 

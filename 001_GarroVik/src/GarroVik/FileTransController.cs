@@ -1115,7 +1115,7 @@ namespace GarroVik
 		/// Used by the runtime when it wraps an existing native instance. Only Initialize runs
 		/// here; the socket and shared-manager events are not hooked.
 		/// </summary>
-		public FileTransController(nint handle) : base(handle)
+		public FileTransController(IntPtr handle) : base(handle)
 		{
 			Initialize();
 		}

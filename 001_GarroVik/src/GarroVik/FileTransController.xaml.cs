@@ -293,8 +293,8 @@ namespace GarroVik
 						{
 							// The delete is tracked as soon as it is requested, before the user
 							// confirms.
-							TDConnector.Shares.Collect(currDev: null, activeModel: AirModelKey.SysNotification
-													   , eventModel: AirModelKey.RemoveSysNotification, obj: "");
+							TDConnector.Shares.Collect(device: null, sourceModel: AirModelKey.SysNotification
+													   , model: AirModelKey.RemoveSysNotification, value: "");
 							//删除确认
 							var alert = new AirAlert("",
 													 ResourcesHelper.GetString("Common_OK")
@@ -345,8 +345,8 @@ namespace GarroVik
 						}
 						if (key != AirModelKey.None)
 						{
-							TDConnector.Shares.Collect(currDev: null, activeModel: AirModelKey.SysNotification
-													   , eventModel: key, obj: "");
+							TDConnector.Shares.Collect(device: null, sourceModel: AirModelKey.SysNotification
+													   , model: key, value: "");
 						}
 						// The row is given state "3" before the request goes out. The reply then
 						// sets it to the chosen operation on success, or to "4" on failure.
@@ -360,8 +360,8 @@ namespace GarroVik
 							{
 								afterResponseOfAddFriendThread(strId, e);
 							}
-							TDConnector.Shares.Collect(currDev: null, activeModel: AirModelKey.NoActionEvent
-													   , eventModel: AirModelKey.ResponseAddFriendResult, obj: e.Result ? "1" : "0");
+							TDConnector.Shares.Collect(device: null, sourceModel: AirModelKey.NoActionEvent
+													   , model: AirModelKey.ResponseAddFriendResult, value: e.Result ? "1" : "0");
 						});
 						break;
 				}
