@@ -65,7 +65,7 @@ namespace GarroVik
 			if(showLoadding)
 				WinHelper.SetLoaddingGuid(imgError as tbDrawItemsImage);
 			if(showLoadFail)
-				WinHelper.SetLoadFailGuid(imgError as tbDrawItemsImage, null);
+				WinHelper.SetLoadFailGuid(imgError as tbDrawItemsImage, null, "", "");
 			setViewHidden (viewFail, false, true);
 			setViewHidden (viewContent, true, false);
 			setViewHidden (viewTrans, true, false);
@@ -183,7 +183,7 @@ namespace GarroVik
 				// Leaving search mode: the search node is kept, the data source for its root is
 				// looked up, and the search node is made that source's root again before the
 				// catalog selection is restored below.
-				dataSource = getDataSource (dataSource.SearchNode.Root.Name);
+				dataSource = getDataSource (dataSource.SearchNode.Root.Name, false);
 				dataSource.RootNode = node;
 			}
 			// This must run before the catalog row is reselected so the search box is cleared and

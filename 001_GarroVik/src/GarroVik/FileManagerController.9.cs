@@ -362,7 +362,7 @@ namespace GarroVik
 			this.outlineFile.HeaderView.ToObject<TBTableHeaderView> ().AllowDrawTopLine = false;
 			this.btnRefreshDevices.ToObject<tbButton> ().AllowHandCursor = true;
 			this.btnRefreshDevices.ToObject<tbButton> ().IsSpecialButton = true;
-			this.btnSelectedDevice.AllowHandCursor = true;
+			this.btnSelectedDevice.ToObject<tbTwoIconButton>().AllowHandCursor = true;
 			this.btnSelectedDevice.Title = _device.Name;
 			this.setTransToolbuttons ();
 
@@ -371,7 +371,7 @@ namespace GarroVik
 			var pb = this.prgTurnPhoto as tbButton;
 			pb.SetAnimation (ThemeColor.DarkGray, 0.0f, 1.0f, 6f, 320f);
 			pb.Interval = 0.009;
-			this.viewGuidTip.ToObject<WhiteView>().BackgroundColor = ThemeColor.TipBackgroundColor.ToAlpha (0.7f);
+			this.viewGuidTip.ToObject<WhiteView>().BackgroundColor = ThemeColor.TipBackgroundColor.ColorWithAlphaComponent (0.7f);
 		}
 		#endregion
 

@@ -172,7 +172,7 @@ namespace GarroVik
                             }
                             break;
                         case "sizeColumn":
-                            view.TextField.StringValue = item.TotalFileSize.FormatFileSize();
+                            view.TextField.StringValue = FileHelper.FormatFileSize(item.TotalFileSize);
                             var lblSize = view.GetSubViewForIdentifier("size") as tbILabel;
                             if (lblSize is not null)
                             {
