@@ -74,7 +74,7 @@ namespace GarroVik
         /// Any pending auto-hide timer is cancelled first, so only the latest tip's timer can close
         /// the bar.
         /// </summary>
-        private void showViewOperateTip(string tip, double staySeconds, AirMirrorTipActionCodeEnum actionCode)
+        private void showViewOperateTip(string tip, double staySeconds = 5, AirMirrorTipActionCodeEnum actionCode = AirMirrorTipActionCodeEnum.None)
         {
             if (!NSThread.IsMain)
             {

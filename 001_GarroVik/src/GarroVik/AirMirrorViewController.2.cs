@@ -5,15 +5,11 @@ namespace GarroVik
     using System.Timers;
     using SeldeVia;
 
-    using AirMirror;
-    using ApplicationArg;
-    using ApplicationMenu;
     using AppKit;
     using CoreGraphics;
     using Foundation;
     using Newtonsoft.Json.Linq;
     using Serilog;
-    using static AirMirrorScreenshotView;
 
     public partial class AirMirrorViewController : NSViewController
     {

@@ -2,10 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Timers;
-using GarroVik.Models;
 using SeldeVia;
-using SeldeVia.Json;
-using SeldeVia.Server;
 using AppKit;
 using CoreGraphics;
 using CoreImage;
@@ -15,7 +12,6 @@ using CoreVideo;
 using Foundation;
 using ObjCRuntime;
 using Serilog;
-using static GarroVik.Models.AirModel;
 
 namespace GarroVik
 {
@@ -167,20 +163,20 @@ namespace GarroVik
 		void setStreamQuality(AirMirrorQualityEnum imageQuality)
         {
             // Default is kept for any quality value not listed below.
-            var newStreamQuality = SeldeVia.StreamQualityEnum.Default;
+            var newStreamQuality = AirStreamClient.StreamQualityEnum.Default;
             switch (imageQuality)
             {
                 case AirMirrorQualityEnum.HD:
                 case AirMirrorQualityEnum.D_HD:
-                    newStreamQuality = SeldeVia.StreamQualityEnum.BestQuality;
+                    newStreamQuality = AirStreamClient.StreamQualityEnum.BestQuality;
                     break;
                 case AirMirrorQualityEnum.SD:
                 case AirMirrorQualityEnum.D_SD:
-                    newStreamQuality = SeldeVia.StreamQualityEnum.AutoSelect;
+                    newStreamQuality = AirStreamClient.StreamQualityEnum.AutoSelect;
                     break;
                 case AirMirrorQualityEnum.LD:
                 case AirMirrorQualityEnum.D_LD:
-                    newStreamQuality = SeldeVia.StreamQualityEnum.BestSpeed;
+                    newStreamQuality = AirStreamClient.StreamQualityEnum.BestSpeed;
                     break;
             }
 

@@ -605,7 +605,7 @@ namespace GarroVik
             }
         }
 
-        void hideviewOperateTip()
+        void hideviewOperateTip(string fromModule = "")
         {
             viewOperateTip.RemoveFromSuperview();
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Drawing;
 using System.Net.WebSockets;
-using GarroVikMacUtility;
-using AirMirrorTheme;
 using AppKit;
 using CoreAnimation;
 using CoreGraphics;
@@ -14,12 +12,10 @@ using Serilog;
 using Serilog.Context;
 using SuperSocket.ClientEngine;
 using WebSocket4Net;
-using GarroVikMacUtility.Model;
 using CoreMedia;
 using CoreVideo;
 using VideoToolbox;
 using SeldeVia;
-using SeldeVia.Model;
 
 namespace GarroVik
 {
@@ -527,7 +523,7 @@ namespace GarroVik
             return maxWidth;
         }
 
-        void setViewFail(AirMirrorError error, string fromModule, string errorPrompt = "", bool closeConnect = true, int errorCode = 0, AirMsgType msgType = AirMsgType.Unknown, bool forcedStop = false)
+        void setViewFail(AirMirrorError error, string fromModule = "", string errorPrompt = "", bool closeConnect = true, int errorCode = 0, AirMsgType msgType = AirMsgType.Unknown, bool forcedStop = false)
         {
             // The same main-thread rule applies as in showViewFail, so a failure reported from a
             // socket or worker thread is replayed on the main thread.

@@ -452,7 +452,7 @@ namespace GarroVik
             btn.DisabledImage = NSImage_Extension.LocalImage("vnc_ic_cam_gray.png");
         }
 
-        private void setbtnIme(bool state)
+        private void setbtnIme(bool state = false)
         {
             btnIme.ToObject<tbButton>().ActionCode = (state) ? 1 : 0;
 
@@ -783,7 +783,7 @@ namespace GarroVik
             return 0;
         }
 
-        private void hideGuidTip(string fromModule, Action afterAction = null)
+        private void hideGuidTip(string fromModule = "", Action afterAction = null)
         {
             if (!NSThread.IsMain)
             {
@@ -957,7 +957,7 @@ namespace GarroVik
             btnMore.ToObject<tbAnimatedButton>().SetImageWithFile(ResourcesHelper.GetImageFile("vnc_ic_more_nor.tiff", true), false, 0.1);
         }
 
-        private void setbtnRecordImage(bool animated)
+        private void setbtnRecordImage(bool animated = false)
         {
             if (animated)
             {

@@ -13,7 +13,6 @@ using AppKit;
 using CoreGraphics;
 using Newtonsoft.Json.Linq;
 using SuperSocket.ClientEngine.Proxy;
-using Xamarin.Mac;
 
 namespace GarroVik
 {
