@@ -886,7 +886,7 @@ namespace GarroVik
                         NSImage_Extension.LocalImage("vnc_ic_more_03.png"),
                         NSImage_Extension.LocalImage("vnc_ic_more_02.png")
                     };
-            btn.SetImageWithFile(ResourcesHelper.GetImageFile("vnc_ic_more_nor.tiff"));
+            btn.SetImageWithFile(ResourcesHelper.GetImageFile("vnc_ic_more_nor.tiff"), false, 0.1);
 
             this.imgConnect.Animates = true;
             this.imgConnect.Image = ResourcesHelper.GetResourceGifImage("ime_loading");

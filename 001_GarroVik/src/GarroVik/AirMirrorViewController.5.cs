@@ -506,7 +506,7 @@ namespace GarroVik
                     else TDConnector.Shares.Collect(Device, AirModelKey.AirMirror, AirModelKey.AirMirrorDisconnectUseTime, connectTime.ToString());
                 }
                 AirDataCollector.Instance.SendAirMirrorStat(_socket.User.AccountId, Device.DeviceID, AirHelper.Device_Type,
-                    Device.AirMirror.ConnectWatch.StartTime.ToUnixMilliseconds(), Device.AirMirror.UseWatch.FinishTime.ToUnixMilliseconds(),
+                    DateTimeHelper.ToUnixMilliseconds(Device.AirMirror.ConnectWatch.StartTime), DateTimeHelper.ToUnixMilliseconds(Device.AirMirror.UseWatch.FinishTime),
                     (long)Device.AirMirror.ConnectWatch.TotalSeconds, (long)connectTime, "", Device.AirMirror.TotalTraffic, Device.AirMirror.TotalFrame, Device.AirMirror.HighestSpeed, displayMode);
             }
         }

@@ -132,7 +132,7 @@ namespace GarroVik
                             else if (code == 0)
                             {
                                 AirMirrorGuidController.ShareGuid.ShowWindow(null);
-                                TDConnector.Shares.Collect(Device, AirModelKey.AirMirror, AirModelKey.AirMirrorShowGuide,ex:FunctionSucceed.None);
+                                TDConnector.Shares.Collect(Device, AirModelKey.AirMirror, AirModelKey.AirMirrorShowGuide,FunctionSucceed.None);
                             }
                         }
                         catch (Exception ex)
@@ -912,7 +912,7 @@ namespace GarroVik
             {
                 while (_queueOfScreenshot.Count > 0)
                 {
-                    if (_queueOfScreenshot.TryDequeue(out AirMirrorScreenshotArgs e1))
+                    if (_queueOfScreenshot.Dequeue() is AirMirrorScreenshotArgs e1)
                     {
                         e1.Dispose();
                     }
@@ -989,7 +989,7 @@ namespace GarroVik
                     {
                         if (_queueOfScreenshot.Count > 0 && !_isTransScreenshot && isProgressing == 0)
                         {
-                            _queueOfScreenshot.TryDequeue(out item);
+                            item = _queueOfScreenshot.Dequeue();
                             if (item != null)
                             {
                                 doTransAirMirrorScreenshot(item);

@@ -505,7 +505,7 @@ namespace GarroVik
                         // limit. A MaxUseAirMirrorCount of 0 or less means no limit. For example,
                         // with a maximum of 2 and three devices running, this session stops.
                         Device.AirMirror.IsRunning = true;
-                        Device.AirMirror.CurrentConnect = AirMirrorError.None;
+                        Device.AirMirror.CurrentConnect = 0;
                         if (_socket.UserDevices.Count(aa => aa.AirMirror.IsRunning) > _socket.User.MaxUseAirMirrorCount && _socket.User.MaxUseAirMirrorCount > 0)
                         {
                             Device.AirMirror.IsStopped = true;

@@ -447,7 +447,7 @@ namespace GarroVik
             setButtonStyle(btnFirst, maxButtonTitleWidth);
             setButtonStyle(btnSecond, maxButtonTitleWidth,"", true);
             lblFailTip.Cell.Alignment = align;
-            lblFailTip.SetAttribute(text: tip, textColor: ThemeColor.TabItemTextColor, font: ThemeFont.SystemFontRegular, lineBreakingMode: NSLineBreakMode.ByWordWrapping, lineSpacing: 4, textAlign: align, paragraphSpacing: 4);
+            lblFailTip.SetAttribute(text: tip, textColor: ThemeColor.TabItemTextColor, textFont: ThemeFont.SystemFontRegular, lineBreakMode: NSLineBreakMode.ByWordWrapping, lineSpacing: 4, textAlignment: align, paragraphSpacing: 4);
             imgFailIcon.Image = ResourcesHelper.GetImage(imgName);
             var parentding = View.Frame;
             var imageSize = imgFailIcon.Image.Size;

@@ -475,7 +475,7 @@ namespace GarroVik
 
                 Log.Information("startConnectThread -> start connect device:{1},ConnectCount={0},mode={2},useStream={3}", Device.AirMirror.CurrentConnect, Device.Info, mode, useStream);
 
-                _socket.LinkDevice(Device);
+                _socket.LinkDevice(Device, false, AirLinkDeviceType.Interface, "startConnectThread");
 
                 // After LinkDevice, an offline status means the link failed. For remote support,
                 // the link state chooses which message is shown.

@@ -20,5 +20,9 @@ namespace GarroVik
         public GestureTypeEnum GestureType { get; set; }
         public CGPoint StartPoint { get; set; }
         public CGPoint EndPoint { get; set; }
+        /// <summary>
+        /// How long the button was held, in milliseconds (the phone replays the gesture in it).
+        /// </summary>
+        public int Duration { get; set; }
     }
 }

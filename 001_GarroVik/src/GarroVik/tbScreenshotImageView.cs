@@ -190,7 +190,7 @@ namespace GarroVik
                 return;
             if (CanGestures)
             {
-                MousePressEvent?.Invoke(this, new GestureEventArgs(gestureOf(_pressPoint, point, DateTime.Now - _pressTime), _pressPoint, point));
+                MousePressEvent?.Invoke(this, new GestureEventArgs(gestureOf(_pressPoint, point, DateTime.Now - _pressTime), _pressPoint, point) { Duration = (int)(DateTime.Now - _pressTime).TotalMilliseconds });
                 return;
             }
             MouseEvent?.Invoke(this, new AirMouseEventArgs(point, MouseEventTypeEnum.MouseUp));
