@@ -7,7 +7,6 @@ using System.IO;
 using SeldeVia;
 using AppKit;
 using CoreGraphics;
-using DeviceInfo;
 using Foundation;
 using ObjCRuntime;
 using Serilog;
@@ -1015,7 +1014,7 @@ namespace GarroVik
                 string url = String.Format("http://qr2.topscan.com/api.php?w=150&m=5&el=l&text=garrovikCast-code={0}", code);
                 // The result is requested on a worker thread. The image is set on the main thread
                 // only if it decodes.
-                ExecuteResult imgdata = WebHelper.Share.GetString(url, isTryAgain: false);
+                ExecuteResult imgdata = WebHelper.Share.GetString(url);
                 if (imgdata != null) {
                     BeginInvokeOnMainThread(() => {
                         NSImage imgQrCode = new NSImage(imgdata.Value.ToObject<NSData>());
@@ -1092,7 +1091,7 @@ namespace GarroVik
                 // The link opens only when it is not empty and the banner image file exists
                 // locally.
                 if (url.IsNotEmpty() && File.Exists(storeConfig.DefaultIconLocalPath)) {
-                    url.OpenUrl(openInSelf: true);
+                    AirHelper.OpenUrl(url);
                 }
             }
         }

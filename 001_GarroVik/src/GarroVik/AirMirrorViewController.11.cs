@@ -112,5 +112,19 @@ namespace GarroVik
                 });
             }
         }
+
+        /// <summary>
+        /// Shows the connecting view until the first picture arrives (the remote-support window
+        /// starts the stream itself, then calls this).
+        /// </summary>
+        public void ShowConnecting()
+        {
+            if (!NSThread.IsMain)
+            {
+                InvokeOnMainThread(ShowConnecting);
+                return;
+            }
+            CurrentView = viewInit;
+        }
     }
 }

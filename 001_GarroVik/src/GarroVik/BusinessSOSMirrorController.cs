@@ -356,7 +356,7 @@ namespace GarroVik
                         case AirMsgType.RtcIceConnected:
                             setControlsState(true);
                             getMirrorWindow.ShowConnecting();
-                            guidChat.HideTip();
+                            guidChat.HideTip("asocket_CallBack");
                             // IsRetryConnect is cleared here so the "connection restored" tip
                             // appears once per reconnect, not on every ICE reconnect event.
                             if (_device.AirMirror.Stream.IsRetryConnect)
@@ -382,7 +382,7 @@ namespace GarroVik
                             }
                             else
                             {
-                                guidChat.HideTip();
+                                guidChat.HideTip("asocket_CallBack");
                             }
                             break;
 
@@ -394,7 +394,7 @@ namespace GarroVik
                             setControlsState(false);
                             if (e.Type == AirMsgType.RtcDisconnected || e.Type == AirMsgType.RtcDisconnectedBySelf)
                             {
-                                guidChat.HideTip();
+                                guidChat.HideTip("asocket_CallBack");
                             }
 
                             // An accepted call ends as Finish, which records its duration; a call
@@ -825,7 +825,7 @@ namespace GarroVik
             var webView = webChat.ToObject<TBWebView>();
 
             var strFile = "RSChat.html";
-            webView.LoadRequest(strFile.GetHtmlResource());
+            webView.LoadRequest(ResourcesHelper.GetHtmlResource(strFile));
             webView.FileActionEventHandler += fileAction;
             webView.PerformDragEventhandler += performDrag;
             webView.AskFileUploadEventHandler += askFileUpload;
@@ -2283,7 +2283,7 @@ namespace GarroVik
             {
                 try
                 {
-                    guidChat.HideTip();
+                    guidChat.HideTip("btnSendAudio_Activated");
                     AirAudioPlayTask.ShareInstance.Stop(_device.DeviceID);
                     var defaultDeviceId = AudioUnit.AudioUnit.GetCurrentInputDevice();
                     if (defaultDeviceId == 0)
@@ -2801,14 +2801,14 @@ namespace GarroVik
             txtChat.DraggingOperation += draggingUpdated;
             txtChat.KeyEquivalentEvent += txtContent_KeyEquivalentEvent;
             txtChat.DidTextChange += (object sender, tbNSEventArgs e) => txtContent_DidChanged(this, EventArgs.Empty);
-            var txtDelegate = new TBTextViewDelegate(txtContent_DidChanged);
+            var txtDelegate = new TBTextViewDelegate(txtChat, txtContent_DidChanged);
             txtDelegate.InsertNewLine += txtContent_InsertNewLine;
             txtDelegate.GetCustomeMenus += txtChange_GetCustomeMenus;
             this.txtChat.Delegate = txtDelegate;
 
             this.txtChat.Font = ThemeFont.SystemFontRegular;
             var btnSendText = this.btnSendText.ToObject<tbButton>();
-            btnSendText.SetStyle(true, "4,4,4,4", ThemeColor.White, ThemeColor.Gray, true, "Button_Normal_Green.png".GetImage(), "Button_Normal_Gray.png".GetImage(), "Button_Alternate_Green.png".GetImage());
+            btnSendText.SetStyle(true, "4,4,4,4", ThemeColor.White, ThemeColor.Gray, true, ResourcesHelper.GetImage("Button_Normal_Green.png"), ResourcesHelper.GetImage("Button_Normal_Gray.png"), ResourcesHelper.GetImage("Button_Alternate_Green.png"));
             this.btnSendText.Enabled = false;
 
 

@@ -37,6 +37,11 @@ namespace AppKit
 		}
 	}
 
+	public partial class NSTextAttachment
+	{
+		public virtual NSFileWrapper FileWrapper { get; set; }
+	}
+
 	public enum NSColorPanelMode : long
 	{
 		None = -1,
@@ -72,6 +77,23 @@ namespace AppKit
 
 namespace Foundation
 {
+	// A file held in memory: its name and its bytes.
+	public partial class NSFileWrapper : NSObject
+	{
+		NSData contents;
+
+		public NSFileWrapper () { }
+
+		public NSFileWrapper (NSData contents)
+		{
+			this.contents = contents;
+		}
+
+		public virtual string PreferredFilename { get; set; }
+
+		public virtual NSData GetRegularFileContents () { return contents; }
+	}
+
 	public partial class NSAttributedString
 	{
 		// Text is not laid out: an empty string takes no room, any other the asked size.
