@@ -988,7 +988,7 @@ namespace GarroVik
             {
                 return getPicture(string.Format(AirPhoneInterface.URL_CAMERA_STREAMING_TAKE_PIC, DateTimeHelper.CurrentUnixMilliseconds));
             }
-            return getPicture(string.Format(AirPhoneInterface.URL_Camera_Take_Pic, degrees, 1));
+            return getPicture(string.Format(AirPhoneInterface.URL_Camera_Take_Pic, degrees, DateTimeHelper.CurrentUnixMilliseconds));
         }
 
         /// <summary>
