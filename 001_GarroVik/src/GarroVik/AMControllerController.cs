@@ -1091,7 +1091,7 @@ namespace GarroVik
                 // The link opens only when it is not empty and the banner image file exists
                 // locally.
                 if (url.IsNotEmpty() && File.Exists(storeConfig.DefaultIconLocalPath)) {
-                    url.OpenUrl(openInSelf: true);
+                    AirHelper.OpenUrl(url);
                 }
             }
         }

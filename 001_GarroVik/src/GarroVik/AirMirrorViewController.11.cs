@@ -74,7 +74,7 @@ namespace GarroVik
         /// Any pending auto-hide timer is cancelled first, so only the latest tip's timer can close
         /// the bar.
         /// </summary>
-        private void showViewOperateTip(string tip, double staySeconds, AirMirrorTipActionCodeEnum actionCode)
+        private void showViewOperateTip(string tip, double staySeconds = 5, AirMirrorTipActionCodeEnum actionCode = AirMirrorTipActionCodeEnum.None)
         {
             if (!NSThread.IsMain)
             {
@@ -111,6 +111,20 @@ namespace GarroVik
                     setInvalidateCloseTipTimer();
                 });
             }
+        }
+
+        /// <summary>
+        /// Shows the connecting view until the first picture arrives (the remote-support window
+        /// starts the stream itself, then calls this).
+        /// </summary>
+        public void ShowConnecting()
+        {
+            if (!NSThread.IsMain)
+            {
+                InvokeOnMainThread(ShowConnecting);
+                return;
+            }
+            CurrentView = viewInit;
         }
     }
 }
