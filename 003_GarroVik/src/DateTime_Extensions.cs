@@ -7,16 +7,10 @@ namespace GarroVik
     /// </summary>
     public static class DateTime_Extensions
     {
-        public static long ToUnixMilliseconds(this DateTime dt) { return DateTimeHelper.ToUnixMilliseconds(dt); }
-
         /// <summary>
         /// Milliseconds since the Unix epoch.
         /// </summary>
         public static long ToTimeStamp(this DateTime dt) { return DateTimeHelper.ToUnixMilliseconds(dt); }
-
-        public static string FormatTime(this DateTime dt) { return DateTimeHelper.FormatTime(dt); }
-
-        public static string FormatDateTime(this DateTime dt) { return DateTimeHelper.FormatDateTime(dt); }
 
         public static int GetDayWithToDay(this DateTime dt) { return DateTimeHelper.GetDayWithToDay(dt); }
 

@@ -165,6 +165,36 @@ namespace GarroVik
 		}
 
 		/// <summary>
+		/// The count (99+ above 99) drawn in color in the middle of the background image.
+		/// </summary>
+		public static NSImage GetTipCountImage(NSImage background, int count, NSColor color)
+		{
+			NSImage result = null;
+			try
+			{
+				var text = new NSString(count > 99 ? "99+" : count.ToString());
+				var attributes = new NSMutableDictionary();
+				attributes.SetValueForKey(color ?? NSColor.White, NSStringAttributeKey.ForegroundColor);
+				attributes.SetValueForKey(NSFont.SystemFontOfSize(10), NSStringAttributeKey.Font);
+				CGSize textSize = text.StringSize(attributes);
+				CGSize size = background == null ? new CGSize(16, 16) : background.Size;
+				result = new NSImage(size);
+				result.LockFocus();
+				if (background != null)
+				{
+					background.DrawInRect(new CGRect(CGPoint.Empty, size), new CGRect(CGPoint.Empty, background.Size), NSCompositingOperation.SourceOver, 1);
+				}
+				text.DrawString(new CGPoint((size.Width - textSize.Width) / 2, (size.Height - textSize.Height) / 2), attributes);
+				result.UnlockFocus();
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "GetTipCountImage");
+			}
+			return result;
+		}
+
+		/// <summary>
 		/// The image whose bytes are Base64 text (a contact's photo), or null.
 		/// </summary>
 		public static NSImage Base64ConvertToNSImage(string base64)

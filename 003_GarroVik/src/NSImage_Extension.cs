@@ -200,5 +200,66 @@ namespace GarroVik
 			}
 			return GetThreePartImage(image, width, leftCap, rightCap);
 		}
+
+		/// <summary>
+		/// A background of the frame's size from image: its four corners are drawn as they are,
+		/// its edges and middle are stretched; the caps are given as "left,top,right,bottom".
+		/// </summary>
+		public static NSImage GetNinePartImage(this NSImage image, CGRect frame, string split)
+		{
+			if (!IsValid(image))
+			{
+				return image;
+			}
+			string[] parts = (split ?? string.Empty).Split(',');
+			float[] caps = new float[4];
+			for (int i = 0; i < 4 && i < parts.Length; i++)
+			{
+				float.TryParse(parts[i], out caps[i]);
+			}
+			nfloat width = frame.Width;
+			nfloat height = frame.Height;
+			nfloat imageWidth = image.Size.Width;
+			nfloat imageHeight = image.Size.Height;
+			nfloat[] destX = { 0, caps[0], width - caps[2], width };
+			nfloat[] srcX = { 0, caps[0], imageWidth - caps[2], imageWidth };
+			nfloat[] destY = { 0, caps[3], height - caps[1], height };
+			nfloat[] srcY = { 0, caps[3], imageHeight - caps[1], imageHeight };
+			var result = new NSImage(new CGSize(width, height));
+			result.LockFocus();
+			for (int x = 0; x < 3; x++)
+			{
+				for (int y = 0; y < 3; y++)
+				{
+					image.DrawInRect(new CGRect(destX[x], destY[y], destX[x + 1] - destX[x], destY[y + 1] - destY[y]), new CGRect(srcX[x], srcY[y], srcX[x + 1] - srcX[x], srcY[y + 1] - srcY[y]), NSCompositingOperation.SourceOver, 1);
+				}
+			}
+			result.UnlockFocus();
+			return result;
+		}
+
+		/// <summary>
+		/// The image with a ring around it that is filled clockwise from the top by progressValue
+		/// percent, in color (the default blue).
+		/// </summary>
+		public static NSImage ToDrawRoundProgress(this NSImage image, int progressValue, NSColor color = null)
+		{
+			if (!IsValid(image))
+			{
+				return image;
+			}
+			var size = image.Size;
+			var result = new NSImage(size);
+			result.LockFocus();
+			image.DrawInRect(new CGRect(CGPoint.Empty, size), new CGRect(CGPoint.Empty, size), NSCompositingOperation.SourceOver, 1);
+			nfloat lineWidth = 2;
+			var path = new NSBezierPath();
+			path.LineWidth = lineWidth;
+			path.AppendPathWithArc(new CGPoint(size.Width / 2, size.Height / 2), (nfloat)Math.Min(size.Width, size.Height) / 2 - lineWidth, 90, 90 - 360 * Math.Min(Math.Max(progressValue, 0), 100) / 100f, true);
+			(color ?? ImageHelper.NSColorFromRgb(36, 131, 226)).SetStroke();
+			path.Stroke();
+			result.UnlockFocus();
+			return result;
+		}
 	}
 }

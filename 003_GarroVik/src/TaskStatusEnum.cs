@@ -19,6 +19,10 @@ namespace GarroVik
 		NotPermissions, //主叫没有RemoteAccess权限
 		NotRemoteAccess, //被叫无许可开关
 		Playing,//播放音频中
+		Confirm,
+		Not_Confirm,
+		Stop,
+		Play = Playing,
 		None = Wait,
 		Queue = Wait,
 		WatingDownload = Wait

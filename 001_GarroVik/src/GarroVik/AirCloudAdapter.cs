@@ -941,6 +941,13 @@ namespace GarroVik
         public int Location { get; set; }
         public int Index { get; set; }
         public string Url { get; set; }
+        public string FontName { get; set; }
+        public float FontSize { get; set; }
+        public NSColor TextColor { get; set; }
+        public bool IsBold { get; set; }
+        public bool IsItalic { get; set; }
+        public bool IsThin { get; set; }
+        public NSTextAttachment AttachmentCell { get; set; }
 
         public AttributeNode(string value)
         {

@@ -443,7 +443,7 @@ namespace GarroVik
                     btnTitle = "Common_Retry".LocalString();
                     break;
                 case AirSOSError.Fail:
-                    if (SCNetworkReachability.ShareInstance.IsNetworkConnected)
+                    if (SCNetworkReachability.Shares.NetworkIsConnected)
                     {
                         tip = "rs_common_rsnetworkissue_tips".LocalString();
                     }

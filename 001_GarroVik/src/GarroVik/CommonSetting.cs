@@ -81,5 +81,29 @@ namespace GarroVik
 				return 30;
 			}
 		}
+		public static NSColor BlackColor {
+			get { 
+				return ThemeColor.Black;
+			}
+		}
+		public static NSColor GrayColor {
+			get { 
+				return ThemeColor.Gray;
+			}
+		}
+		public static NSColor GrayTextColor {
+			get { 
+				return ThemeColor.GrayTextColor;
+			}
+		}
+		public static NSColor BlueColor {
+			get { 
+				return ImageHelper.NSColorFromRgb (36, 131, 226);
+			}
+		}
+		public static NSFont CommonFontOfSize (float fontSize)
+		{
+			return ThemeFont.SystemFontOfSize (fontSize);
+		}
 	}
 }

@@ -167,7 +167,7 @@ namespace GarroVik
 													// An Ok call with zero duration shows as not
 													// connected, not as a length of zero.
 													if (item.Duration > 0) {
-														text = String.Format ("Common_dialpad_duration".LocalString (), item.Duration.FormatDuration ());
+														text = String.Format ("Common_dialpad_duration".LocalString (), DateTimeHelper.FormatDuration (item.Duration));
 													} else {
 														text = "Common_dialpad_noconnect".LocalString ();
 													}

@@ -2122,7 +2122,7 @@ namespace GarroVik
 		/// </summary>
 		void startAutoDial(int code)
 		{
-			_batchId = "{0}".ToFString (DateTimeHelper.CurrentUnixSeconds);
+			_batchId = string.Format ("{0}", DateTimeHelper.CurrentUnixSeconds);
 
 			this.setbtnStart(code == _cntStop, code == _cntStop);
 

@@ -139,6 +139,7 @@ namespace GarroVik
 	public class tbNSEventArgs : EventArgs
 	{
         public object Arg { get; set; }
+        public object Value { get; set; }
 		public EventTypeEnum EventType{ get; set; }
 		public NSEvent EventArg { get; set; }
         public bool Cancel { get; set; } = false;

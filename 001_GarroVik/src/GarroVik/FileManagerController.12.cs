@@ -82,22 +82,6 @@ namespace GarroVik
         [Outlet] NSBrowser browserFile { get; set; }
         [Outlet] NSPathControl pathControll { get; set; } // 右侧的路径
 
-        partial void btnLeft_Activated(object sender, EventArgs e);
-        partial void btnViewModelPhoto_Activated(object sender, EventArgs e);
-        partial void btnViewModel_Activated(object sender, EventArgs e);
-        partial void btnDownload_Activated(object sender, EventArgs e);
-        partial void btnUpload_Activated(object sender, EventArgs e);
-        partial void btnMyFavorite_Activated(object sender, EventArgs e);
-        partial void btnNewFolder_Activated(object sender, EventArgs e);
-        partial void btnDelete_Activated(object sender, EventArgs e);
-        partial void btnSelectAll_Activated(object sender, EventArgs e);
-        partial void horizontalSlider_Activated(object sender, EventArgs e);
-        partial void btnDeleteTrans_Activated(object sender, EventArgs e);
-        partial void btnStopTrans_Activated(object sender, EventArgs e);
-        partial void btnStartTrans_Activated(object sender, EventArgs e);
-        partial void imgFail_ButtonClick(object sender, EventArgs e);
-        partial void browserPhoto_CellWasDoubleClicked(object sender, ImageKit.IKImageBrowserViewIndexEventArgs e);
-
         #endregion
 
         #region Methods

@@ -173,7 +173,7 @@ namespace GarroVik
                     }
                     if (lblSize != null)
                     {
-                        lblSize.StringValue = _fileNode.Size.FormatFileSize();
+                        lblSize.StringValue = FileHelper.FormatFileSize(_fileNode.Size);
                     }
                     if (lblModified != null)
                     {

@@ -1806,7 +1806,7 @@ namespace GarroVik
                             if (uctTip != null)
                             {
                                 uctTip.Hidden = !showTipCount;
-                                uctTip.Image = showTipCount ? smsGroup.UnReadMessageCount.GetTipCountImage() : null;
+                                uctTip.Image = showTipCount ? ImageHelper.GetTipCountImage(smsGroup.UnReadMessageCount) : null;
                             }
                             break;
                         default:

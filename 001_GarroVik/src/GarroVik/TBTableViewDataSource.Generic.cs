@@ -91,6 +91,31 @@ namespace GarroVik
             return Items == null ? -1 : Items.FindIndex(match);
         }
 
+        public T this[int index]
+        {
+            get { return Items[index]; }
+        }
+
+        public List<T> FindAll(Predicate<T> match)
+        {
+            return Items == null ? new List<T>() : Items.FindAll(match);
+        }
+
+        public int FindLastIndex(Predicate<T> match)
+        {
+            return Items == null ? -1 : Items.FindLastIndex(match);
+        }
+
+        public virtual void RemoveAt(int index)
+        {
+            Items.RemoveAt(index);
+        }
+
+        public int RemoveAll(Predicate<T> match)
+        {
+            return Items == null ? 0 : Items.RemoveAll(match);
+        }
+
         public virtual void Insert(T item, int insertRow)
         {
             Items.Insert(insertRow, item);

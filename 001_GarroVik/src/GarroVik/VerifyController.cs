@@ -151,7 +151,7 @@ namespace GarroVik
 		{
 			// Done is enabled only while the password is non-empty. It starts disabled in
 			// initControls.
-			if (e.EventType == tbNSEventType.ReceiveText)
+			if (e.EventType == EventTypeEnum.DidChange)
 			{
 				if (txtPwd.StringValue.IsNotEmpty())
 				{

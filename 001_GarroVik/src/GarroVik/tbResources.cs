@@ -69,7 +69,7 @@ namespace GarroVik
                     filename += ".gif";
                 }
 
-                img = Path.Combine(Foundation.NSBundle.MainBundle.ResourcePath, filename).GetNSImage();
+                img = Path.Combine(Foundation.NSBundle.MainBundle.ResourcePath, filename).ToImage();
             }
             catch (Exception ex)
             {
@@ -124,7 +124,7 @@ namespace GarroVik
             {
                 try
                 {
-                    string cacheFile = Path.Combine(Folder.ResourceCacheFolder, "garrovik");
+                    string cacheFile = Path.Combine(SeldeVia.Folder.ResourceCacheFolder, "garrovik");
 
                     string localHashCode = string.Empty;
                     //检查本地缓存是否存在
@@ -155,7 +155,7 @@ namespace GarroVik
                             {
                                 if (!url.IsEmpty())
                                 {
-                                    string htmlZipFilePath = Path.Combine(Folder.ResourceCacheFolder, "garrovik");
+                                    string htmlZipFilePath = Path.Combine(SeldeVia.Folder.ResourceCacheFolder, "garrovik");
 
                                     Log.Information("CheckHtmlResouce -> begin download resource");
                                     try
@@ -201,7 +201,7 @@ namespace GarroVik
                     Log.Warning(ex, "CheckHtmlResouce");
                 }
             };
-            ThreadManager.Instance.Start("CheckHtmlResouce", ts);
+            ThreadManager.ShareInstance.Add("CheckHtmlResouce", ts);
         }
 
         public static string GetLocalStrings(string key)

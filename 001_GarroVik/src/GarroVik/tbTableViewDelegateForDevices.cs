@@ -202,7 +202,7 @@ namespace GarroVik
                                                         (item as NSImageView).Image = ResourcesHelper.GetImage("icon_person_40.png");
                                                         if (device.AvatarFile.IsValidImageFile())
                                                         {
-                                                            (item as NSImageView).Image = ImageHelper.GetRoundImage(device.AvatarFile.GetNSImage());
+                                                            (item as NSImageView).Image = ImageHelper.GetRoundImage(device.AvatarFile.ToImage());
                                                         }
                                                         else
                                                             WinHelper.GetAvatarToImageView(item, device);
