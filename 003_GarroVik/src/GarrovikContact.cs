@@ -710,7 +710,7 @@ namespace GarroVik
             requestFormValue = string.Format("data={{\"orignParams\":\"{0}\"}}", p);
 
             //Contact.data.query
-            ret = m_Socket.GetDataFromPhone(dev, "/?action=data.query", queryParam, requestFormValue);
+            ret = m_Socket.GetDataFromPhone(dev, "/?action=data.query&" + queryParam, jsonParam: requestFormValue);
             if (ret.Code == 1)
             {
                 string strBody = JSonHelper.GetJsonContent(ret.ToString(), dev);
@@ -781,7 +781,7 @@ namespace GarroVik
                     requestFormValue = string.Format("data={{\"orignParams\":\"{0}\"}}", p);
 
                     //Contact.data.query
-                    result = m_Socket.GetDataFromPhone(dev, "/?action=data.query", queryParam, requestFormValue);
+                    result = m_Socket.GetDataFromPhone(dev, "/?action=data.query&" + queryParam, jsonParam: requestFormValue);
                     if (result.Code == 1)
                     {
                         strJson = JSonHelper.GetJsonContent(result.ToString(), dev);
@@ -814,7 +814,7 @@ namespace GarroVik
                     requestFormValue = string.Format("data={{\"orignParams\":\"{0}\"}}", p);
 
                     //Contact.data.query
-                    result = m_Socket.GetDataFromPhone(dev, "/?action=data.query", queryParam, requestFormValue);
+                    result = m_Socket.GetDataFromPhone(dev, "/?action=data.query&" + queryParam, jsonParam: requestFormValue);
                     if (result.Code == 1)
                     {
                         message = JSonHelper.GetJsonContent(result.ToString(), dev);

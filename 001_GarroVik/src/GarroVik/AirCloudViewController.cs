@@ -338,7 +338,7 @@ namespace GarroVik
             // The delegate is built on the text view and raises CustomLinkAction with the node
             // that was clicked. The -= before += keeps repeat calls from adding a second handler
             // on the same delegate object.
-            TBTextViewDelegate tbTextViewDelegate = new TBTextViewDelegate(this.txtDownloadVideoTip);
+            TBTextViewDelegate tbTextViewDelegate = new TBTextViewDelegate(this.txtDownloadVideoTip, true);
             tbTextViewDelegate.CustomLinkAction -= txtDownloadVideoTipDelegate_CustomLinkAction;
             tbTextViewDelegate.CustomLinkAction += txtDownloadVideoTipDelegate_CustomLinkAction;
 

@@ -1358,7 +1358,7 @@ namespace GarroVik
 							// Entering Loading empties the contact table. The RowCount checks in
 							// onLoadContactCompleted then see 0 unless new data has arrived.
 							settbvContactEmptyDataSource ();
-							imgError.ToObject<tbDrawItemsImage>().SetLoaddingGuid ();
+							WinHelper.SetLoaddingGuid (imgError.ToObject<tbDrawItemsImage>());
 							((tbDrawItemsImage)imgNoRecord).DrawItems.Add (new DrawControl () {
 								DrawType = DrawControlTypeEnum.Image,
 								Content=ResourcesHelper.GetImage("no-contact-record.png")

@@ -548,7 +548,7 @@ namespace GarroVik
 				root.Add("feedback_type", type);
 				root.Add("lang", NSLocale.CurrentLocale.LocaleIdentifier.ToLower());
 
-				byte[] cipherData = root.ToString(Formatting.None).GetEncryptArrayForParamQ(AirCommon.Get_New_Key);
+				byte[] cipherData = AirHelper.GetEncryptArrayForParamQ(root.ToString(Formatting.None), AirCommon.Get_New_Key);
 				ExecuteResult result = WebHelper.Share.PostData(AirSetting.UrlPCFeedback, cipherData,
 					                      20, 1, true, false);
 				if (result.NoError)
@@ -589,7 +589,7 @@ namespace GarroVik
 												JObject file = rootfile;
 												arryWhere.Add(file);
 											}
-											cipherData = arryWhere.ToString(Formatting.None).GetEncryptArrayForParamQ(null);
+											cipherData = AirHelper.GetEncryptArrayForParamQ(arryWhere.ToString(Formatting.None), null);
 											result = WebHelper.Share.PostData(AirSetting.UrlFeedbackBind, cipherData,
 												20, 1, true, false);
 

@@ -297,7 +297,7 @@ namespace GarroVik
 			TBTableView ttbv = tbvDevices as TBTableView;
 			_dsDevices = new TBTableViewDataSourceForDevices ("MenubarPanelController.Devices",tbvDevices);
 			_dsDevices.IsFromMenubar=false;
-			tbTableViewDelegateForMenubarDevices ddtv = new tbTableViewDelegateForMenubarDevices (ttbv);
+			tbTableViewDelegateForMenubarDevices ddtv = new tbTableViewDelegateForMenubarDevices (ttbv, null);
 			ddtv.Activated += tbvDevices_Activated;
 			ddtv.AllowsSelection = false;
 			ddtv.IsFromMenubar=true;

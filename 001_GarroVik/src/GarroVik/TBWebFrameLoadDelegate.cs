@@ -208,7 +208,7 @@ namespace GarroVik
                     typeString = "无效操作";
                 }
 
-                FileActionEventArgs e = new FileActionEventArgs(args[0].Substring("id=".Length), type, typeString);
+                FileActionEventArgs e = new FileActionEventArgs(args[0].Substring("id=".Length), (WebFileAction)type, typeString);
                 webView.FileActionOperate(e);
             }
         }
@@ -256,7 +256,7 @@ namespace GarroVik
                     typeString = "无效操作";
                 }
 
-                TextActionEventArgs e = new TextActionEventArgs(args[0].Substring("id=".Length), type, args[2].Substring("content=".Length), typeString);
+                TextActionEventArgs e = new TextActionEventArgs(args[0].Substring("id=".Length), (WebTextAction)type, args[2].Substring("content=".Length), typeString);
                 webView.TextActionOperate(e);
             }
         }
@@ -302,7 +302,7 @@ namespace GarroVik
                 operationString = args[1].Substring("count=".Length);
                 int.TryParse(operationString, out count);
 
-                AskMessageActionEventArgs e = new AskMessageActionEventArgs(type, time, count, typeString);
+                AskMessageActionEventArgs e = new AskMessageActionEventArgs((WebAskMessageAction)type, time, count, typeString);
                 webView.AskMessageOperate(e);
             }          
         }
@@ -356,7 +356,7 @@ namespace GarroVik
                 operationString = args[1].Substring("count=".Length);
                 int.TryParse(operationString, out count);
 
-                AskFileUploadActionEventArgs e = new AskFileUploadActionEventArgs(type, time, count, typeString);
+                AskFileUploadActionEventArgs e = new AskFileUploadActionEventArgs((WebAskMessageAction)type, time, count, typeString);
                 webView.AskFileUploadOperate(e);
             }
         }       

@@ -290,7 +290,7 @@ namespace GarroVik
                 ((tbButton)btnDownloadApk).ImagePosition = NSCellImagePosition.ImageRight;
                 ((tbButton)btnDownloadApk).CompositingOperation = NSCompositingOperation.PlusLighter;
                 ((tbButton)btnDownloadApk).PressCompositingOperation = NSCompositingOperation.SourceOver;
-                ((tbButton)btnDownloadApk).SetStyle(false, "210,58,0,0", ThemeColor.Olive, ThemeColor.DarkGray, true, ResourcesHelper.GetImage("icon_download_apk.png"));
+                ((tbButton)btnDownloadApk).SetStyle(false, "210,58,0,0", ThemeColor.Olive, ThemeColor.DarkGray, true, ResourcesHelper.GetImage("icon_download_apk.png"), null, null);
 
                 ((tbFlatButton)btnGoForum).SetStyle(null, ThemeColor.Gainsboro, true, false, true);
 

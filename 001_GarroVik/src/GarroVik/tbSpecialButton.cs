@@ -143,6 +143,13 @@ namespace GarroVik {
         public tbSpecialButton (IntPtr handle) : base (handle) {
         }
 
+        public void SetStyle (NSImage selectedImage, bool isSelected, bool hasSplitImage, string splitImage) {
+            SelectedImage = selectedImage;
+            IsSelected = isSelected;
+            CanSplitImage = hasSplitImage;
+            SplitImageValue = splitImage;
+        }
+
         public void SetStyle (NSImage selectedImage, bool isSelected,
                               bool hasSplitImage, string splitImage, bool hasMouseDownBackground, bool hasMouseHoverBackground, NSColor selectedTextColor, NSColor normalTextColor, NSColor mouseHoverTextColor, bool allowHandCursor) {
             SelectedImage = selectedImage;
@@ -463,6 +470,11 @@ namespace GarroVik {
                     canNeedsDisplay ("Enabled");
                 base.Enabled = value;
             }
+        }
+
+        public void SetAnimation (NSColor aColor, NSColor bColor) {
+            AColor = aColor;
+            BColor = bColor;
         }
 
         public void SetAnimation (NSColor aColor, NSColor bColor,

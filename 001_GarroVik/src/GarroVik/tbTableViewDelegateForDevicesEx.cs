@@ -214,7 +214,7 @@ namespace GarroVik
 						    }
 						    else
 						    {
-						        v4.GetAvatarToImageView(dev);
+						        WinHelper.GetAvatarToImageView(v4, dev);
 						    }
 
 						    break;

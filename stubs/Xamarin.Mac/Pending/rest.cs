@@ -33,12 +33,27 @@ namespace AppKit
 	public partial class NSTextView
 	{
 		// Text is not laid out: every point is over the first character.
-		public virtual nuint CharacterIndex (CGPoint point) { return 0; }
+		public virtual nint CharacterIndex (CGPoint point) { return 0; }
+	}
+
+	[Flags]
+	public enum NSTableViewAnimation : ulong
+	{
+		None = 0,
+		Fade = 1,
+		Gap = 2,
+		SlideUp = 16,
+		SlideDown = 32,
+		SlideLeft = 48,
+		SlideRight = 64,
 	}
 
 	public partial class NSTableView
 	{
 		public virtual NSColor BackgroundColor { get; set; }
+
+		// Rows come from the data source: the screens remove the item first, then the row.
+		public virtual void RemoveRows (NSIndexSet indexes, NSTableViewAnimation animationOptions) { }
 	}
 
 	public partial class NSTableViewDelegate
