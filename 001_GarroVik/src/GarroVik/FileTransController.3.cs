@@ -595,7 +595,7 @@ namespace GarroVik
             {
                 // When nearby display is turned off, the badge is always hidden, whatever count is
                 // passed.
-                if (AirConfig.Share.NearbyShowState == AirTransDelState.None)
+                if (AirConfig.Share.NearbyShowState == NearbyShowEnum.Unknow)
                 {
                     value = 0;
                 }

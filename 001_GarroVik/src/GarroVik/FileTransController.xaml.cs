@@ -103,7 +103,7 @@ namespace GarroVik
 											case "/friend/addret/":
 												string strFid = body["fid"].ToString();
 												string status = body["status"].ToString();
-												foreach (var notifyItem in _lstServerNotifys.Where((a) => { return LocalizationExtensions.Compare(a.FID, strFid); }))
+												foreach (var notifyItem in _lstServerNotifys.Where((a) => { return LocalizationExtensions.Compare(a.Url, strFid); }))
 												{
 													notifyItem.State = status;
 												}
@@ -479,7 +479,7 @@ namespace GarroVik
 						var dev = (e.Msg as List<AirDevice>).Find((aa) => { return aa != null && LocalizationExtensions.Compare(aa.DeviceID, currDev.DeviceID); });
 						if (dev != null)
 						{
-							if (currDev.EditState == DeviceEditStateEnum.Normal)
+							if (currDev.EditState == 0)
 							{
 								setlblTabDeviceName(dev);
 							}
