@@ -324,9 +324,27 @@ namespace GarroVik
 			fillFriends();
 		}
 
+		/// <summary>
+		/// Asks for the friend's email in a sheet; a valid answer sends the request.
+		/// </summary>
 		void btnAddFriend_Activated(object sender, EventArgs e)
 		{
-			AirHelper.OpenUrl(AirSetting.UrlQuickGuide);
+			TBSheetWindowController sheetWindowController = null;
+			sheetWindowController = new TBSheetWindowController(1, new Action<NSButton, int, object>((button, code, obj) =>
+			{
+				button.Window.Close();
+				var aFrd = obj as AirFriend;
+				if (code == 1 && aFrd != null && aFrd.IsValid)
+				{
+					_socket.OnCallBack(AirMsgType.FriendAddPending, aFrd);
+					_socket.OnCallBack(AirMsgType.NewAlert, new AirAlert("", ResourcesHelper.GetString("Common_OK"), ResourcesHelper.GetString("Transfer_Friend_Request")) { Icon = ResourcesHelper.GetImage("send_request.png") });
+				}
+			}));
+			sheetWindowController.Window.WillClose += (sender1, e1) =>
+			{
+				AppDelegate.Share.EndSheet(sheetWindowController.Window);
+			};
+			_socket.OnCallBack(AirMsgType.NewAlert, sheetWindowController);
 		}
 
 		void btnAddFriendFromEmail_Activated(object sender, EventArgs e)
@@ -485,13 +503,36 @@ namespace GarroVik
 			}
 		}
 
+		/// <summary>
+		/// Lets the user capture a part of the screen, then sends the picture to the device.
+		/// </summary>
 		void btnScreenShot_Activated(object sender, EventArgs e)
 		{
 			var dev = CurrentDevice;
-			if (dev != null)
+			if (dev == null)
 			{
-				TDConnector.Shares.Collect(dev, AirModelKey.FileTransfer, AirModelKey.ClickScreenShot);
+				return;
 			}
+			TDConnector.Shares.Collect(dev, AirModelKey.FileTransfer, AirModelKey.ClickScreenShot);
+			string file = Path.Combine(SeldeVia.Folder.CacheScreenShot, SeldeVia.Common.NewGuid() + ".png");
+			ThreadManager.ShareInstance.Add("FileTransController.ScreenShot", () =>
+			{
+				try
+				{
+					using (var process = System.Diagnostics.Process.Start("screencapture", "-i \"" + file + "\""))
+					{
+						process.WaitForExit();
+					}
+				}
+				catch (Exception ex)
+				{
+					Log.Warning(ex, "FileTransController.btnScreenShot_Activated");
+				}
+				if (File.Exists(file))
+				{
+					this.BeginInvokeOnMainThread(() => sendFiles(dev, new NSUrl[] { NSUrl.FromFilename(file) }));
+				}
+			});
 		}
 
 		void btnDeleteMode_Activated(object sender, EventArgs e)
@@ -670,27 +711,66 @@ namespace GarroVik
 			}
 		}
 
+		/// <summary>
+		/// Sets the device's clipboard to the text of the Mac's clipboard.
+		/// </summary>
 		void btnSendClipboard_Activated(object sender, EventArgs e)
 		{
 			var dev = CurrentDevice;
 			var text = NSPasteboard.GeneralPasteboard.GetStringForType(NSPasteboard.NSStringType);
-			if (dev != null && text.IsNotEmpty())
+			if (dev == null || text.IsEmpty())
 			{
-				settxtContentValue(text);
-				sendText();
+				return;
 			}
+			ThreadManager.ShareInstance.Add("FileTransController.SendClipboard", () =>
+			{
+				var postData = new System.Collections.Specialized.NameValueCollection { { "type", "text" }, { "content", text } };
+				_socket.GetDataFromPhone(dev, SeldeVia.AirPhoneInterface.URL_CLIPBOARD_SET, postData: postData, fromModule: "FileTransController.SendClipboard");
+			});
 		}
 
+		/// <summary>
+		/// Puts the text of the device's clipboard on the Mac's clipboard.
+		/// </summary>
 		void btnGetClipboard_Activated(object sender, EventArgs e)
 		{
+			var dev = CurrentDevice;
+			if (dev == null)
+			{
+				return;
+			}
+			ThreadManager.ShareInstance.Add("FileTransController.GetClipboard", () =>
+			{
+				var result = _socket.GetDataFromPhone(dev, SeldeVia.AirPhoneInterface.URL_CLIPBOARD_GET, fromModule: "FileTransController.GetClipboard");
+				var json = result.JsonObject;
+				if (json != null && json.ContainsKey("content"))
+				{
+					string content = json.GetString("content", false);
+					this.BeginInvokeOnMainThread(() =>
+					{
+						NSPasteboard.GeneralPasteboard.DeclareTypes(new string[] { NSPasteboard.NSStringType.ToString() }, null);
+						NSPasteboard.GeneralPasteboard.SetStringForType(content, NSPasteboard.NSStringType);
+					});
+				}
+			});
 		}
 
 		void btnEmoji_Activated(object sender, EventArgs e)
 		{
 		}
 
+		/// <summary>
+		/// Sends the app's log files to the device.
+		/// </summary>
 		void btnSendLog_Activated(object sender, EventArgs e)
 		{
+			var dev = CurrentDevice;
+			if (dev == null || !Directory.Exists(SeldeVia.Folder.LogsFolder))
+			{
+				return;
+			}
+			var urls = Directory.GetFiles(SeldeVia.Folder.LogsFolder).Where(file => file.StartsWith(Log.DefaultLogFile, StringComparison.Ordinal)).Select(file => NSUrl.FromFilename(file)).ToArray();
+			sendFiles(dev, urls);
 		}
 		#endregion
 
@@ -737,22 +817,23 @@ namespace GarroVik
 		}
 
 		/// <summary>
-		/// Calls a function of the email page with its argument; clear empties the page instead.
+		/// Calls a function of the email page through its "PC_API" bridge; clear reloads the page
+		/// instead, which empties it.
 		/// </summary>
 		void webSendEmailCallWebScript(string method, string json, bool clear = false)
 		{
-			var web = mailWebView as TBWebView;
+			var web = mailWebView.ToObject<TBWebView>();
 			if (web == null)
 			{
 				return;
 			}
 			if (clear)
 			{
-				web.CallWebScriptMethod("SendEmail_clear");
+				web.Reload(this);
 			}
 			else if (method.IsNotEmpty())
 			{
-				web.CallWebScriptMethod(method, new NSString(json ?? ""));
+				web.CallWebScriptMethod("PC_API", new NSString(method), new NSString(json ?? ""));
 			}
 		}
 
