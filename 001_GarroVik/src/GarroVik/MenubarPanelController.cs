@@ -2647,7 +2647,7 @@ namespace GarroVik
 				if (task.Count > 0) {
 					TransferManager.Shares.Add (task);
 
-					task.SendVerifyThread (true);//非线程安全，需主线 程调用
+					task.SendVerifyThread (true, false);//非线程安全，需主线 程调用
 				}
 			} else {
 				for(int i=0;i<urls.Length;i++)
