@@ -62,6 +62,13 @@ namespace AVFoundation
 		public static AVAudioPlayer FromUrl (NSUrl url) { return new AVAudioPlayer (); }
 
 		public bool Play () { return false; }
+
+		// Nothing plays, so nothing is ever playing and FinishedPlaying is never raised.
+		public event EventHandler<AVStatusEventArgs> FinishedPlaying;
+
+		public bool Playing { get { return false; } }
+
+		public void Stop () { }
 	}
 
 	public partial class AVAudioRecorder : NSObject

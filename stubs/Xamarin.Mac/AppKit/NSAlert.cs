@@ -15,6 +15,15 @@ namespace AppKit
 		public virtual string MessageText { get; set; } = string.Empty;
 		public virtual string InformativeText { get; set; } = string.Empty;
 		public virtual NSImage Icon { get; set; }
+		public virtual NSPanel Window { get; } = new NSPanel ();
+
+		NSButton suppressionButton;
+
+		public virtual bool ShowsSuppressionButton { get; set; }
+
+		public virtual NSButton SuppressionButton {
+			get { return suppressionButton ?? (suppressionButton = new NSButton ()); }
+		}
 
 		public virtual NSButton AddButton (string title) { return new NSButton (); }
 
@@ -44,5 +53,11 @@ namespace AppKit
 		}
 
 		public virtual void BeginSheet (NSWindow window) { RunModal (); }
+
+		// As a sheet on the window, answered at once with the first button.
+		public virtual nint RunSheetModal (NSWindow window)
+		{
+			return RunModal ();
+		}
 	}
 }

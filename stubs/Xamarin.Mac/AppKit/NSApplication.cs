@@ -74,6 +74,10 @@ namespace AppKit
 		public NSMenu MainMenu { get; set; }
 		public NSApplicationActivationPolicy ActivationPolicy { get; set; }
 
+		NSDockTile dockTile;
+
+		public virtual NSDockTile DockTile { get { return dockTile ?? (dockTile = new NSDockTile ()); } }
+
 		public static readonly NSString DidBecomeActiveNotification = new NSString ("NSApplicationDidBecomeActiveNotification");
 		public static readonly NSString DidResignActiveNotification = new NSString ("NSApplicationDidResignActiveNotification");
 		public static readonly NSString DidFinishLaunchingNotification = new NSString ("NSApplicationDidFinishLaunchingNotification");

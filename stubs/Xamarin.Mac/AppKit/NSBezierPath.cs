@@ -54,6 +54,8 @@ namespace AppKit
 			return FromRect (rect);
 		}
 
+		public static NSBezierPath FromOvalInRect (CGRect rect) { return FromRect (rect); }
+
 		public static void FillRect (CGRect rect) { }
 		public static void StrokeLine (CGPoint point1, CGPoint point2) { }
 

@@ -54,12 +54,12 @@ namespace AppKit
 			SelectRow (indexes.Count == 0 ? -1 : (nint)(long)(ulong)indexes.FirstIndex, column);
 		}
 
-		NSObject ParentItem (nint column)
+		// The item whose children the column lists: the root for column 0, else the row selected
+		// in the column before.
+		public virtual NSObject ParentForItems (nint column)
 		{
-			if (Delegate == null)
-				return null;
-			if (column == 0)
-				return Delegate.RootItemForBrowser (this);
+			if (column <= 0)
+				return Delegate == null ? null : Delegate.RootItemForBrowser (this);
 			return GetItem (SelectedRow (column - 1), column - 1);
 		}
 
@@ -67,7 +67,7 @@ namespace AppKit
 		{
 			if (Delegate == null || row < 0 || column < 0 || column > LastColumn)
 				return null;
-			var parent = ParentItem (column);
+			var parent = ParentForItems (column);
 			if (row >= Delegate.CountChildren (this, parent))
 				return null;
 			return Delegate.GetChild (this, row, parent);
@@ -80,8 +80,27 @@ namespace AppKit
 
 		public virtual void ReloadColumn (nint column)
 		{
-			if (Delegate != null && column >= 0 && column < selectedRows.Count && selectedRows [(int)column] >= Delegate.CountChildren (this, ParentItem (column)))
+			if (Delegate != null && column >= 0 && column < selectedRows.Count && selectedRows [(int)column] >= Delegate.CountChildren (this, ParentForItems (column)))
 				selectedRows [(int)column] = -1;
+		}
+
+		public event EventHandler DoubleClick;
+
+		// Nothing clicks: no row or column was clicked.
+		public virtual nint ClickedRow () { return -1; }
+
+		public virtual nint ClickedColumn () { return -1; }
+
+		public virtual NSObject CellPrototype { get; set; }
+
+		public virtual void SetDraggingSourceOperationMask (NSDragOperation mask, bool isLocal) { }
+
+		public virtual void ScrollRowToVisible (nint row, nint column) { }
+
+		public void RaiseDoubleClick ()
+		{
+			if (DoubleClick != null)
+				DoubleClick (this, EventArgs.Empty);
 		}
 	}
 

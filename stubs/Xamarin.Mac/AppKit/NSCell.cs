@@ -40,6 +40,7 @@ namespace AppKit
 		public virtual NSControlSize ControlSize { get; set; }
 		public virtual nint Tag { get; set; }
 		public virtual NSFocusRingType FocusRingType { get; set; }
+		public virtual string Identifier { get; set; }
 
 		public virtual void DrawWithFrame (CGRect cellFrame, NSView inView) { DrawInteriorWithFrame (cellFrame, inView); }
 		public virtual void DrawInteriorWithFrame (CGRect cellFrame, NSView inView) { }

@@ -65,6 +65,7 @@ namespace AppKit
 		public NSMenuItem (string title) : this (title, string.Empty) { }
 		public NSMenuItem (string title, string charCode) { Title = title; KeyEquivalent = charCode; }
 		public NSMenuItem (string title, string charCode, EventHandler handler) : this (title, charCode) { Activated += handler; }
+		public NSMenuItem (string title, EventHandler handler) : this (title, string.Empty, handler) { }
 		public NSMenuItem (string title, Selector selectorAction, string charCode) : this (title, charCode) { Action = selectorAction; }
 		public NSMenuItem (IntPtr handle) : base (handle) { }
 

@@ -92,6 +92,30 @@ namespace AppKit
 				Delegate.ItemDidCollapse (ItemNotification ("NSOutlineViewItemDidCollapseNotification", item));
 		}
 
+		// Found by walking the data source from the top: null for a top-level item.
+		public virtual NSObject GetParent (NSObject item)
+		{
+			return DataSource == null ? null : FindParent (null, item);
+		}
+
+		NSObject FindParent (NSObject parent, NSObject item)
+		{
+			nint count = DataSource.GetChildrenCount (this, parent);
+			for (nint i = 0; i < count; i++) {
+				var child = DataSource.GetChild (this, i, parent);
+				if (child == null)
+					continue;
+				if (child.Equals (item))
+					return parent;
+				if (DataSource.ItemExpandable (this, child)) {
+					var found = FindParent (child, item);
+					if (found != null)
+						return found;
+				}
+			}
+			return null;
+		}
+
 		// As AppKit does, the item is in the user info under "NSObject".
 		NSNotification ItemNotification (string name, NSObject item)
 		{

@@ -21,6 +21,7 @@ namespace AppKit
 		public virtual NSPopoverBehavior Behavior { get; set; }
 		public virtual NSViewController ContentViewController { get; set; }
 		public virtual bool Animates { get; set; } = true;
+		public virtual NSAppearance Appearance { get; set; }
 		public virtual bool Shown { get; private set; }
 
 		// Nothing is drawn: showing only marks the popover shown.

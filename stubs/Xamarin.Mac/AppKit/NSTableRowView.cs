@@ -14,6 +14,7 @@ namespace AppKit
 		protected NSTableRowView (NSObjectFlag t) : base (t) { }
 
 		public virtual NSColor BackgroundColor { get; set; }
+		public virtual bool Selected { get; set; }
 
 		public virtual void DrawBackground (CGRect dirtyRect) { }
 	}

@@ -108,6 +108,8 @@ namespace AppKit
 
 		public virtual void ScrollRowToVisible (nint row) { }
 
+		public virtual void SetDraggingSourceOperationMask (NSDragOperation mask, bool isLocal) { }
+
 		public virtual NSView MakeView (string identifier, NSObject owner)
 		{
 			if (!columns.Any (c => c.Identifier == identifier))

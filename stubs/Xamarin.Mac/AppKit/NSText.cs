@@ -23,6 +23,7 @@ namespace AppKit
 		public virtual NSFont Font { get; set; }
 		public virtual NSColor TextColor { get; set; }
 		public virtual NSColor BackgroundColor { get; set; }
+		public virtual bool DrawsBackground { get; set; } = true;
 		public virtual NSTextAlignment Alignment { get; set; }
 		public virtual bool Editable { get; set; } = true;
 		public virtual bool Selectable { get; set; } = true;
@@ -30,6 +31,9 @@ namespace AppKit
 		public virtual NSRange SelectedRange { get; set; }
 
 		public virtual void ScrollRangeToVisible (NSRange range) { }
+
+		// Colours are not drawn: the text keeps its characters.
+		public virtual void SetTextColor (NSColor color, NSRange range) { }
 	}
 
 	public enum NSTextAlignment : ulong

@@ -13,6 +13,7 @@ namespace AppKit
 		protected NSTextAttachment (NSObjectFlag t) : base (t) { }
 
 		public virtual NSTextAttachmentCell AttachmentCell { get; set; }
+		public virtual NSFileWrapper FileWrapper { get; set; }
 	}
 
 	public partial class NSTextAttachmentCell : NSCell

@@ -34,5 +34,8 @@ namespace Foundation
 		}
 
 		public void Set () { }
+
+		// Nothing is drawn, so there is no graphics context to transform.
+		public virtual void Concat () { }
 	}
 }

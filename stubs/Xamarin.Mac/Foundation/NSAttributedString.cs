@@ -68,6 +68,18 @@ namespace Foundation
 		// The size that the text takes up, measured with the attributes of its first character.
 		public CGSize Size { get { return TextMetrics.Measure (text, attributes.Count > 0 ? attributes [0] : null); } }
 
+		// Text is not laid out: the measured size, wrapped into lines of the asked width and cut at
+		// the asked height.
+		public virtual CGRect BoundingRectWithSize (CGSize size, AppKit.NSStringDrawingOptions options)
+		{
+			var measured = Size;
+			if (measured.Width <= 0 || size.Width <= 0)
+				return new CGRect (CGPoint.Empty, measured);
+			var lines = Math.Ceiling ((double)measured.Width / (double)size.Width);
+			var height = Math.Min (lines * (double)measured.Height, (double)size.Height);
+			return new CGRect (0, 0, lines > 1 ? size.Width : measured.Width, height);
+		}
+
 		public void DrawAtPoint (CGPoint point) { }
 		public void DrawInRect (CGRect rect) { }
 

@@ -108,6 +108,19 @@ namespace Foundation
 
 		public override string ToString () { return Encoding.UTF8.GetString (data, 0, count); }
 
+		public NSString ToString (NSStringEncoding encoding)
+		{
+			var bytes = ToArray ();
+			switch (encoding) {
+			case NSStringEncoding.ASCIIStringEncoding:
+				return new NSString (Encoding.ASCII.GetString (bytes));
+			case NSStringEncoding.Unicode:
+				return new NSString (Encoding.Unicode.GetString (bytes));
+			default:
+				return new NSString (Encoding.UTF8.GetString (bytes));
+			}
+		}
+
 		public static implicit operator NSData (string s) { return FromString (s); }
 		public static explicit operator NSString (NSData d) { return new NSString (d.ToString ()); }
 
@@ -162,6 +175,13 @@ namespace Foundation
 			var buffer = new byte [(int)(ulong)len];
 			Marshal.Copy (bytes, buffer, 0, buffer.Length);
 			AppendBytes (buffer);
+		}
+
+		public void AppendBytes (byte [] bytes, nint start, nint len)
+		{
+			var part = new byte [(int)len];
+			Buffer.BlockCopy (bytes, (int)start, part, 0, part.Length);
+			AppendBytes (part);
 		}
 
 		public new uint Length {
