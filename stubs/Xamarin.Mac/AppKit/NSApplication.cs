@@ -116,7 +116,17 @@ namespace AppKit
 
 		readonly Dictionary<NSWindow, Action> sheetEnds = new Dictionary<NSWindow, Action> ();
 
-		public void BeginSheet (NSWindow sheet, NSWindow docWindow) { sheet.MakeKeyAndOrderFront (this); }
+		readonly Dictionary<NSWindow, NSWindow> sheetParents = new Dictionary<NSWindow, NSWindow> ();
+
+		// The sheet hangs on the window until it is ended.
+		public void BeginSheet (NSWindow sheet, NSWindow docWindow)
+		{
+			if (docWindow != null) {
+				docWindow.AttachedSheet = sheet;
+				sheetParents [sheet] = docWindow;
+			}
+			sheet.MakeKeyAndOrderFront (this);
+		}
 
 		// onEnded runs when the sheet is ended.
 		public void BeginSheet (NSWindow sheet, NSWindow docWindow, Action onEnded)
@@ -127,6 +137,12 @@ namespace AppKit
 
 		public void EndSheet (NSWindow sheet)
 		{
+			NSWindow docWindow;
+			if (sheetParents.TryGetValue (sheet, out docWindow)) {
+				sheetParents.Remove (sheet);
+				if (docWindow.AttachedSheet == sheet)
+					docWindow.AttachedSheet = null;
+			}
 			Action onEnded;
 			if (sheetEnds.TryGetValue (sheet, out onEnded)) {
 				sheetEnds.Remove (sheet);

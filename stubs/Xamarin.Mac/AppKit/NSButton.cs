@@ -60,6 +60,8 @@ namespace AppKit
 		protected NSButtonCell (NSObjectFlag t) : base (t) { }
 
 		public virtual NSCellImagePosition ImagePosition { get; set; }
+
+		public virtual void SetButtonType (NSButtonType aType) { }
 	}
 
 	public enum NSButtonType : ulong

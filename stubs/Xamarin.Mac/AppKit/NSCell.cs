@@ -28,6 +28,22 @@ namespace AppKit
 		}
 
 		public virtual NSObject ObjectValue { get; set; }
+		public virtual NSMenu Menu { get; set; }
+
+		NSAttributedString attributedStringValue;
+
+		// The attributed value is kept while the plain value stays its text.
+		public virtual NSAttributedString AttributedStringValue {
+			get {
+				if (attributedStringValue == null || attributedStringValue.Value != StringValue)
+					return new NSAttributedString (StringValue);
+				return attributedStringValue;
+			}
+			set {
+				attributedStringValue = value;
+				StringValue = value == null ? "" : value.Value;
+			}
+		}
 		public virtual NSImage Image { get; set; }
 		public virtual NSFont Font { get; set; }
 		public virtual NSTextAlignment Alignment { get; set; }

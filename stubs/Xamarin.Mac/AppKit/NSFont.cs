@@ -22,6 +22,7 @@ namespace AppKit
 		public virtual string FamilyName { get; private set; }
 		public virtual nfloat PointSize { get; private set; }
 		public virtual nfloat Descender { get { return -PointSize / 4; } }
+		public virtual nfloat Ascender { get { return PointSize * 3 / 4; } }
 
 		public static nfloat SystemFontSize { get { return 13; } }
 		public static nfloat SmallSystemFontSize { get { return 11; } }

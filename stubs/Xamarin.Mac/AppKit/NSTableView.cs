@@ -110,6 +110,18 @@ namespace AppKit
 
 		public virtual void SetDraggingSourceOperationMask (NSDragOperation mask, bool isLocal) { }
 
+		// The data source has already dropped the rows: the table forgets their views and the
+		// selection moves up with the rows below them. Nothing is animated.
+		public virtual void RemoveRows (NSIndexSet indexes, NSTableViewAnimation withAnimation)
+		{
+			var removed = indexes.Select (i => (nint)(long)(ulong)i).ToList ();
+			var kept = selectedRows.Where (r => !removed.Contains (r)).Select (r => r - removed.Count (x => x < r)).ToList ();
+			selectedRows.Clear ();
+			selectedRows.UnionWith (kept);
+			rowViews.Clear ();
+			cellViews.Clear ();
+		}
+
 		public virtual NSView MakeView (string identifier, NSObject owner)
 		{
 			if (!columns.Any (c => c.Identifier == identifier))
@@ -211,6 +223,17 @@ namespace AppKit
 	{
 	}
 
+	// The optional members of the delegate protocol, reached through the interface.
+	public static partial class NSTableViewDelegate_Extensions
+	{
+		public static void DidClickTableColumn (this INSTableViewDelegate This, NSTableView tableView, NSTableColumn tableColumn)
+		{
+			var tableDelegate = This as NSTableViewDelegate;
+			if (tableDelegate != null)
+				tableDelegate.DidClickTableColumn (tableView, tableColumn);
+		}
+	}
+
 	public partial class NSTableViewDelegate : NSObject, INSTableViewDelegate
 	{
 		public NSTableViewDelegate () { }
@@ -225,6 +248,8 @@ namespace AppKit
 		public virtual bool SelectionShouldChange (NSTableView tableView) { return true; }
 		public virtual void SelectionDidChange (NSNotification notification) { }
 		public virtual void DidClickTableColumn (NSTableView tableView, NSTableColumn tableColumn) { }
+		public virtual void WillDisplayCell (NSTableView tableView, NSObject cell, NSTableColumn tableColumn, nint row) { }
+		public virtual bool ShouldEditTableColumn (NSTableView tableView, NSTableColumn tableColumn, nint row) { return true; }
 	}
 
 	public partial class NSTableViewDataSource : NSObject, INSTableViewDataSource
@@ -237,6 +262,18 @@ namespace AppKit
 		public virtual NSObject GetObjectValue (NSTableView tableView, NSTableColumn tableColumn, nint row) { return null; }
 		public virtual NSDragOperation ValidateDrop (NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) { return NSDragOperation.None; }
 		public virtual bool AcceptDrop (NSTableView tableView, NSDraggingInfo info, nint row, NSTableViewDropOperation dropOperation) { return false; }
+	}
+
+	[Flags]
+	public enum NSTableViewAnimation : ulong
+	{
+		None = 0,
+		Fade = 1,
+		Gap = 2,
+		SlideUp = 0x10,
+		SlideDown = 0x20,
+		SlideLeft = 0x30,
+		SlideRight = 0x40,
 	}
 
 	public enum NSTableViewDropOperation : ulong

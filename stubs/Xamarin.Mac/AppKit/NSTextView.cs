@@ -57,6 +57,22 @@ namespace AppKit
 			get { return TextContainer.LayoutManager; }
 		}
 
+		// The text is not laid out: the point is read against lines 1.2 and characters 0.6 of the
+		// font size (13 without a font), as strings are measured; below the last line gives the length.
+		public virtual nint CharacterIndex (CGPoint point)
+		{
+			double size = Font == null ? 13.0 : (double)Font.PointSize;
+			var lines = Value.Split ('\n');
+			int line = Math.Max (0, (int)(point.Y / (size * 1.2)));
+			if (line >= lines.Length)
+				return Value.Length;
+			int start = 0;
+			for (int i = 0; i < line; i++)
+				start += lines [i].Length + 1;
+			int column = Math.Max (0, (int)(point.X / (size * 0.6)));
+			return start + Math.Min (column, lines [line].Length);
+		}
+
 		public virtual void InsertText (NSObject insertString)
 		{
 			Value += insertString == null ? "" : insertString.ToString ();

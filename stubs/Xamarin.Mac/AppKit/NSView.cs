@@ -50,6 +50,7 @@ namespace AppKit
 		public virtual bool Hidden { get; set; }
 		public virtual string Identifier { get; set; }
 		public virtual string ToolTip { get; set; }
+		public virtual string AccessibilityIdentifier { get; set; }
 		public virtual nfloat AlphaValue { get; set; } = 1;
 		public virtual bool WantsLayer { get; set; }
 		public virtual bool NeedsDisplay { get; set; }

@@ -96,6 +96,7 @@ namespace AppKit
 		public virtual string Title { get; set; } = string.Empty;
 		public virtual string Identifier { get; set; }
 		public virtual bool IsVisible { get; set; }
+		public virtual NSWindow AttachedSheet { get; internal set; }
 		public virtual bool IsMiniaturized { get; set; }
 		public virtual bool IsOnActiveSpace { get { return true; } }
 		public virtual NSColor BackgroundColor { get; set; }

@@ -49,6 +49,8 @@ namespace CoreGraphics
 
 		public static implicit operator CGSize (SizeF size) { return new CGSize (size.Width, size.Height); }
 		public static implicit operator SizeF (CGSize size) { return new SizeF ((float)size.Width, (float)size.Height); }
+
+		public Size ToSize () { return new Size ((int)Width, (int)Height); }
 	}
 
 	public partial struct CGRect : IEquatable<CGRect>

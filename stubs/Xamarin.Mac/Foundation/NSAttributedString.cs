@@ -40,6 +40,14 @@ namespace Foundation
 			}
 		}
 
+		// One attachment character (U+FFFC) that carries the attachment.
+		public static NSAttributedString FromAttachment (AppKit.NSTextAttachment attachment)
+		{
+			var attributes = new NSMutableDictionary ();
+			attributes.Add (AttachmentAttributeName, attachment);
+			return new NSAttributedString ("\uFFFC", attributes);
+		}
+
 		public string Value { get { return text; } }
 		public nint Length { get { return text.Length; } }
 

@@ -13,6 +13,7 @@ namespace Foundation
 
 		public void DrawString (CGPoint point, NSDictionary attributes) { }
 		public void DrawString (CGRect rect, NSDictionary attributes) { }
+		public void DrawString (CGRect rect, AppKit.NSStringDrawingOptions options, NSDictionary attributes) { }
 		public void DrawAtPoint (CGPoint point, NSDictionary attributes) { }
 		public void DrawInRect (CGRect rect, NSDictionary attributes) { }
 	}

@@ -155,9 +155,16 @@ namespace Foundation
 		public static readonly NSString AuthenticationMethodServerTrust = new NSString ("NSURLAuthenticationMethodServerTrust");
 
 		public string AuthenticationMethod { get; internal set; }
+		public Security.SecTrust ServerSecTrust { get; internal set; }
 	}
 
 	public partial class NSUrlCredential : NSObject
 	{
+		Security.SecTrust trust;
+
+		public static NSUrlCredential FromTrust (Security.SecTrust trust)
+		{
+			return new NSUrlCredential { trust = trust };
+		}
 	}
 }
