@@ -1,8 +1,9 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): nib loading. No nib is read for windows and views:
 // loading one makes the plain object the nib held, fills every [Outlet] property of the owner (and
 // of the objects it makes) with a new instance of the declared type, puts the views among the
-// subviews, and calls AwakeFromNib as a loaded nib would. The main menu is read from the subset of
-// MainMenu.xib that the app ships in its resources.
+// subviews, and calls AwakeFromNib as a loaded nib would. Where the app ships a subset of the nib as
+// <NibName>.xib in its resources, the outlets it names get the custom class it gives them. The main
+// menu is read from the subset of MainMenu.xib that the app ships in its resources.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -46,12 +47,13 @@ namespace AppKit
 		}
 
 		// Fills the outlets of the owner and of the nib's root object, then wakes them all.
-		internal static void Load (NSObject owner, NSObject root, NSView rootView)
+		internal static void Load (NSObject owner, NSObject root, NSView rootView, Xib xib = null)
 		{
 			var made = new List<NSObject> ();
-			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () });
+			var assembly = owner.GetType ().Assembly;
+			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () }, xib == null ? null : xib.OutletClasses (xib.Owner, assembly));
 			if (root != null && root != owner) {
-				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () });
+				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () }, xib == null ? null : xib.OutletClasses (xib.Root, assembly));
 				made.Add (root);
 			}
 			foreach (var o in made)
@@ -59,13 +61,18 @@ namespace AppKit
 			owner.AwakeFromNib ();
 		}
 
-		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain)
+		// classes: the custom class that the xib gives an outlet, by the outlet's name (may be null).
+		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain, Dictionary<string, Type> classes = null)
 		{
 			for (var t = target.GetType (); t != null && t.Assembly != typeof (Nib).Assembly; t = t.BaseType) {
 				foreach (var p in t.GetProperties (Members)) {
-					if (p.GetCustomAttribute<OutletAttribute> () == null || !p.CanWrite || !p.CanRead || p.GetValue (target) != null)
+					var outlet = p.GetCustomAttribute<OutletAttribute> ();
+					if (outlet == null || !p.CanWrite || !p.CanRead || p.GetValue (target) != null)
 						continue;
-					var o = Create (p.PropertyType) as NSObject;
+					Type type;
+					if (classes == null || !classes.TryGetValue (outlet.Selector ?? p.Name, out type) || !p.PropertyType.IsAssignableFrom (type))
+						type = p.PropertyType;
+					var o = Create (type) as NSObject;
 					if (o == null)
 						continue;
 					p.SetValue (target, o);
@@ -141,6 +148,76 @@ namespace AppKit
 					return;
 				}
 			}
+		}
+	}
+
+	// The subset of a nib that the app ships as <NibName>.xib in the main bundle's resources, as
+	// Interface Builder writes it: the File's Owner (id -2) and the objects its outlets name, each
+	// with the customClass of the app's class that the nib makes.
+	sealed class Xib
+	{
+		readonly Dictionary<string, XElement> byId = new Dictionary<string, XElement> ();
+
+		Xib (XDocument document)
+		{
+			foreach (var e in document.Descendants ().Where (d => d.Attribute ("id") != null && d.Name != "outlet" && d.Name != "action"))
+				byId [(string)e.Attribute ("id")] = e;
+		}
+
+		// Null when no nib name is given or the app ships no such xib.
+		internal static Xib Read (string nibName)
+		{
+			var path = string.IsNullOrEmpty (nibName) ? null : NSBundle.MainBundle.PathForResource (nibName, "xib");
+			return path == null ? null : new Xib (XDocument.Load (path));
+		}
+
+		internal XElement Owner { get { return Element ("-2"); } }
+
+		// The object that the owner's "window" or "view" outlet names: the nib's root object.
+		internal XElement Root { get { return Destination (Owner, "window") ?? Destination (Owner, "view"); } }
+
+		XElement Element (string id)
+		{
+			XElement e;
+			return id != null && byId.TryGetValue (id, out e) ? e : null;
+		}
+
+		XElement Destination (XElement e, string property)
+		{
+			var outlet = e == null ? null : e.Elements ("connections").Elements ("outlet").FirstOrDefault (o => (string)o.Attribute ("property") == property);
+			return outlet == null ? null : Element ((string)outlet.Attribute ("destination"));
+		}
+
+		// The class of the root object when the xib gives one that fits the declared type.
+		internal Type RootClass (Type declared, Assembly assembly)
+		{
+			var type = ClassOf (Root, assembly);
+			return type != null && declared.IsAssignableFrom (type) ? type : declared;
+		}
+
+		// Outlet name → the class that the xib gives its destination.
+		internal Dictionary<string, Type> OutletClasses (XElement e, Assembly assembly)
+		{
+			var classes = new Dictionary<string, Type> ();
+			if (e == null)
+				return classes;
+			foreach (var outlet in e.Elements ("connections").Elements ("outlet")) {
+				var type = ClassOf (Element ((string)outlet.Attribute ("destination")), assembly);
+				if (type != null)
+					classes [(string)outlet.Attribute ("property")] = type;
+			}
+			return classes;
+		}
+
+		// The app's class of that customClass: by its [Register] name, else by its own name.
+		static Type ClassOf (XElement e, Assembly assembly)
+		{
+			var name = e == null ? null : (string)e.Attribute ("customClass");
+			if (name == null)
+				return null;
+			var types = assembly.GetTypes ();
+			return types.FirstOrDefault (t => t.GetCustomAttributes (typeof (RegisterAttribute), false).Cast<RegisterAttribute> ().Any (r => r.Name == name))
+				?? types.FirstOrDefault (t => t.Name == name);
 		}
 	}
 }

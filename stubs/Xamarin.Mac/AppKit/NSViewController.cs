@@ -11,8 +11,11 @@ namespace AppKit
 		NSView view;
 		bool nibLoaded;
 
-		// No nib is read: the view is made the first time it is asked for.
-		public NSViewController (string nibNameOrNull, NSBundle nibBundleOrNull) { }
+		// No nib is read: the view is made the first time it is asked for, with the classes that
+		// the app's <nibNameOrNull>.xib gives, where it ships one.
+		public NSViewController (string nibNameOrNull, NSBundle nibBundleOrNull) { NibName = nibNameOrNull; }
+
+		public virtual string NibName { get; private set; }
 
 		public virtual NSView View {
 			get {
@@ -26,9 +29,11 @@ namespace AppKit
 		void LoadViewFromNib ()
 		{
 			nibLoaded = true;
-			var v = (NSView)Nib.Create (Nib.DeclaredType (GetType (), "View", typeof (NSView))) ?? new NSView ();
+			var xib = Xib.Read (NibName);
+			var type = Nib.DeclaredType (GetType (), "View", typeof (NSView));
+			var v = (NSView)Nib.Create (xib == null ? type : xib.RootClass (type, GetType ().Assembly)) ?? new NSView ();
 			view = v;
-			Nib.Load (this, v, v);
+			Nib.Load (this, v, v, xib);
 			ViewDidLoad ();
 		}
 

@@ -11,11 +11,13 @@ namespace AppKit
 		NSWindow window;
 		bool nibLoaded;
 
-		// No nib is read: the window is made the first time it is asked for.
-		public NSWindowController (string windowNibName) { }
-		public NSWindowController (string windowNibName, NSObject owner) { }
+		// No nib is read: the window is made the first time it is asked for, with the classes that
+		// the app's <windowNibName>.xib gives, where it ships one.
+		public NSWindowController (string windowNibName) { WindowNibName = windowNibName; }
+		public NSWindowController (string windowNibName, NSObject owner) { WindowNibName = windowNibName; }
 		public NSWindowController (NSWindow window) { Window = window; }
 
+		public virtual string WindowNibName { get; private set; }
 		public virtual bool ShouldCascadeWindows { get; set; } = true;
 		public virtual bool IsWindowLoaded { get { return window != null; } }
 
@@ -35,9 +37,11 @@ namespace AppKit
 		void LoadWindowFromNib ()
 		{
 			nibLoaded = true;
-			var w = (NSWindow)Nib.Create (Nib.DeclaredType (GetType (), "Window", typeof (NSWindow))) ?? new NSWindow ();
+			var xib = Xib.Read (WindowNibName);
+			var type = Nib.DeclaredType (GetType (), "Window", typeof (NSWindow));
+			var w = (NSWindow)Nib.Create (xib == null ? type : xib.RootClass (type, GetType ().Assembly)) ?? new NSWindow ();
 			Window = w;
-			Nib.Load (this, w, w.ContentView);
+			Nib.Load (this, w, w.ContentView, xib);
 			WindowDidLoad ();
 		}
 
