@@ -29,6 +29,7 @@ namespace AppKit
 
 		public virtual NSObject ObjectValue { get; set; }
 		public virtual NSMenu Menu { get; set; }
+		public virtual NSView ControlView { get; set; }
 
 		NSAttributedString attributedStringValue;
 

@@ -46,7 +46,17 @@ namespace AppKit
 		public virtual nint Tag { get; set; }
 		public virtual NSFont Font { get; set; }
 		public virtual NSTextAlignment Alignment { get; set; }
-		public virtual NSCell Cell { get; set; }
+		NSCell cell;
+
+		// The cell draws in its control.
+		public virtual NSCell Cell {
+			get { return cell; }
+			set {
+				cell = value;
+				if (value != null)
+					value.ControlView = this;
+			}
+		}
 		public virtual NSControlSize ControlSize { get; set; }
 
 		public event EventHandler Activated;

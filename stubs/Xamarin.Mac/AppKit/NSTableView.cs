@@ -24,6 +24,7 @@ namespace AppKit
 		public virtual INSTableViewDataSource DataSource { get; set; }
 		public virtual INSTableViewDelegate Delegate { get; set; }
 		public virtual nfloat RowHeight { get; set; } = 17;
+		public virtual NSColor BackgroundColor { get; set; }
 		public virtual NSTableHeaderView HeaderView { get; set; }
 		public virtual bool AllowsEmptySelection { get; set; } = true;
 		public virtual bool AllowsMultipleSelection { get; set; }
