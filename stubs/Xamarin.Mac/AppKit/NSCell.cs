@@ -28,6 +28,23 @@ namespace AppKit
 		}
 
 		public virtual NSObject ObjectValue { get; set; }
+		public virtual NSMenu Menu { get; set; }
+		public virtual NSView ControlView { get; set; }
+
+		NSAttributedString attributedStringValue;
+
+		// The attributed value is kept while the plain value stays its text.
+		public virtual NSAttributedString AttributedStringValue {
+			get {
+				if (attributedStringValue == null || attributedStringValue.Value != StringValue)
+					return new NSAttributedString (StringValue);
+				return attributedStringValue;
+			}
+			set {
+				attributedStringValue = value;
+				StringValue = value == null ? "" : value.Value;
+			}
+		}
 		public virtual NSImage Image { get; set; }
 		public virtual NSFont Font { get; set; }
 		public virtual NSTextAlignment Alignment { get; set; }
@@ -40,6 +57,7 @@ namespace AppKit
 		public virtual NSControlSize ControlSize { get; set; }
 		public virtual nint Tag { get; set; }
 		public virtual NSFocusRingType FocusRingType { get; set; }
+		public virtual string Identifier { get; set; }
 
 		public virtual void DrawWithFrame (CGRect cellFrame, NSView inView) { DrawInteriorWithFrame (cellFrame, inView); }
 		public virtual void DrawInteriorWithFrame (CGRect cellFrame, NSView inView) { }
