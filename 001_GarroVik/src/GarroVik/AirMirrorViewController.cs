@@ -564,7 +564,7 @@ namespace GarroVik
         AppKit.NSView viewScreenshot { get; set; }
 
         [Outlet]
-        tbLoginView viewTitle { get; set; }
+        AppKit.NSView viewTitle { get; set; }
 
         [Outlet]
         AppKit.NSView viewTools { get; set; }
