@@ -104,15 +104,6 @@ namespace GarroVik
 			return string.Format("AirLBSData : WssUrl = {0}, WsUrl = {1}, WebUrl = {2}, Ws_Back_Url = {3}, Wss_Back_Url = {4}", this.WssUrl, this.WsUrl, this.WebUrl, this.Ws_Back_Url, this.Wss_Back_Url);
 		}
 
-		/// <summary>
-		/// True when the service gave no data socket address (ds_url or ds_wss_url): the device
-		/// cannot be reached over the internet with it.
-		/// </summary>
-		public bool IsEmpty()
-		{
-			return string.IsNullOrEmpty(WsUrl) && string.IsNullOrEmpty(WssUrl);
-		}
-
 		public AirLBSData()
 		{
 			Code = string.Empty;

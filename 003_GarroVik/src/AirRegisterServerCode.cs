@@ -18,5 +18,10 @@ namespace GarroVik
 		public const string PasswordVerificationFailed = "303";
 		// The nickname is a sensitive word.
 		public const string NickMecism = "402";
+		// Guessed: no file gives these four codes; each takes the next free code of its series.
+		public const string AccountUnavailable = "204";
+		public const string EmailValidTimeout = "205";
+		public const string OperateFrequency = "-14";
+		public const string InvalidNickname = "403";
 	}
 }

@@ -1091,6 +1091,38 @@ namespace GarroVik
             }
         }
 
+        public static string UrlLoginWithUid
+        {
+            get
+            {
+                return AirUrl.Instance.UrlLoginWithUid;
+            }
+        }
+
+        public static string UrlBindPush
+        {
+            get
+            {
+                return AirUrl.Instance.UrlBindPush;
+            }
+        }
+
+        public static string UrlPostToDevice
+        {
+            get
+            {
+                return AirUrl.Instance.UrlPostToDevice;
+            }
+        }
+
+        public static string UrlGetSOSShare
+        {
+            get
+            {
+                return AirUrl.Instance.UrlGetSOSShare;
+            }
+        }
+
         public static string UrlChangePassword
         {
             get

@@ -45,7 +45,7 @@ namespace GarroVik
                         JsonObject result = JsonParser.ParseString(s);
                         if (result.ContainsKey(Key.CODE))
                         {
-                            switch (result.GetInt(Key.CODE))
+                            switch ((AirErrorCode)result.GetInt(Key.CODE))
                             {
                                 case AirErrorCode.ERROR_CODE_SUCCESS:
                                     {

@@ -101,21 +101,6 @@ namespace GarroVik
 
         public long LastJTokenTime;
 
-        // Stored by AirSocket.Login from the sign-in reply.
-        public string DToken = string.Empty;
-
-        public long Expire;
-
-        public string AccountEmail = string.Empty;
-
-        public bool HasPwd;
-
-        public int AccountProject;
-
-        public string DirectoryID = string.Empty;
-
-        public long LastSessionTime;
-
         /// <summary>
         /// Values the sign-in reply carries; LastSessionTime is the sign-in time in Unix seconds.
         /// </summary>

@@ -497,6 +497,14 @@ namespace GarroVik
         Success              = 1,
 
 		/// <summary>
+		/// Codes of the token refresh reply (AirSocket.RefreshJToken): success is Success; the other two
+		/// are guessed, as no file gives them, next to the 40001/40002 token codes WebHelper handles.
+		/// </summary>
+		ERROR_CODE_SUCCESS = Success,
+		ERROR_CODE_API_KEY_BLACK = 40003,
+		ERROR_CODE_REFRESH_TOKEN_EXPIRED = 40004,
+
+		/// <summary>
 		/// 本地登录失败
 		/// </summary>
 		Signin             = -1100000,

@@ -438,6 +438,16 @@ namespace SeldeVia
 
 		public string UrlLogin => UrlId4P20Prefix + "LogApi/login";
 
+		// No file gives the next four endpoints: each is built on the host and path form of its neighbour
+		// (UrlLogin, UrlSetDeviceName, UrlPushToDevice, UrlGetSOSUploadAuth), named after its property.
+		public string UrlLoginWithUid => UrlId4P20Prefix + "LogApi/login_with_uid";
+
+		public string UrlBindPush => UrlSrv3Prefix + "api/bind_push";
+
+		public string UrlPostToDevice => "https://lbs.mobilelink.example:2052/v1/post/device";
+
+		public string UrlGetSOSShare => UrlUCPrefix + "api/cloud/sos/share";
+
 		public string UrlChangePassword => UrlGarroVikPrefix + "mcp?subui=setting";
 
 		public string UrlNotFoundNearbyFAQ => UrlHelpPrefix + "android/faq/help_5834/63_7993/";

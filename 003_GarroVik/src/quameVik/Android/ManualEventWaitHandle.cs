@@ -6,5 +6,9 @@ namespace quameVik.Android
     {
         // Properties
         public bool IsWaiting { get; set; } = false;
+
+        public ManualEventWaitHandle(bool initialState) : base(initialState, EventResetMode.ManualReset)
+        {
+        }
     }
 }
