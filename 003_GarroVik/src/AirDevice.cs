@@ -865,6 +865,11 @@ namespace GarroVik {
 
         public AirDeviceType DeviceType { get; set; } = AirDeviceType.Unknow;    //AirDeviceType types of equipment
         public int DevicesType { get { return (int)DeviceType; } }
+        // The address and port a packet is sent straight to: those of the device's net option.
+        public string Ip { get { return NetOption.IPAddress; } }
+        public int Port { get { return NetOption.Port; } }
+        // Set where a device is known to be the one that holds the SIM; nothing in the device list says so.
+        public bool IsSim { get; set; }
         public bool IsPC
         {
             get { return (DeviceType == AirDeviceType.Mac || DeviceType == AirDeviceType.Windows); }

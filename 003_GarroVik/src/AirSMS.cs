@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using AppKit;
 using Serilog;
 
@@ -212,6 +213,19 @@ namespace GarroVik
 		}
 
 		/// <summary>
+		/// The package of the app the message came in through, sent back as "pkgName" with a verify message.
+		/// </summary>
+		public string AddrPackage { get; set; } = "";
+
+		/// <summary>
+		/// The message's phone numbers: PhoneNumber split at commas and semicolons.
+		/// </summary>
+		public List<string> GetPhones()
+		{
+			return new List<string>((PhoneNumber ?? "").Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries));
+		}
+
+		/// <summary>
 		/// Builds a message from the phone's JSON; returns null when dict is null or any field read
 		/// throws, and the exception is only logged, so callers must handle null.
 		/// </summary>
@@ -260,6 +274,11 @@ namespace GarroVik
 					if (dict.ContainsKey("avatar"))
 					{
 						airSMS.Icon = ImageHelper.Base64ConvertToNSImage((dict["avatar"] as JsonString).Value);
+					}
+					// Guessed key: the one the verify message sends the package back under.
+					if (dict.ContainsKey("pkgName"))
+					{
+						airSMS.AddrPackage = LocalizationExtensions.GetString(dict, "pkgName", false);
 					}
 					if (dict.ContainsKey("type"))
 					{

@@ -16,6 +16,7 @@ using CoreGraphics;
 using SeldeVia;
 using Newtonsoft.Json.Linq;
 using Serilog;
+using quameVik.Android;
 
 namespace GarroVik
 {
@@ -518,6 +519,98 @@ namespace GarroVik
 
 		}
 		#endregion
+
+		/// <summary>
+		/// The recorded transfers of the devices and friends (AirFileTransferDB), a picture's with its image.
+		/// </summary>
+		List<TaskInfo> GetInfosWithImage(List<AirDevice> devices, List<AirFriend> friends)
+		{
+			var tasks = new List<TaskInfo>();
+			var all = new List<AirDevice>();
+			if (devices != null)
+				all.AddRange(devices);
+			if (friends != null)
+				all.AddRange(friends);
+			foreach (var dev in all)
+			{
+				foreach (var task in AirFileTransferDB.Shares.GetFileTransfersWithDate(dev, "", AirFileTransferDB.Shares.GetFileTransferCount(dev.DeviceID)))
+				{
+					if (task.FileType == TaskFileTypeEnum.Picture && System.IO.File.Exists(task.FilePath))
+						task.Image = new NSImage(task.FilePath);
+					tasks.Add(task);
+				}
+			}
+			return tasks;
+		}
+
+		/// <summary>
+		/// The recorded transfers of one device, of the user's devices or else by its id.
+		/// </summary>
+		List<TaskInfo> GetInfosFromDevice(string strDeviceId)
+		{
+			var dev = UserManager?.GetDevice(strDeviceId) ?? new AirDevice(strDeviceId);
+			return GetInfosWithImage(new List<AirDevice> { dev }, null);
+		}
+
+		/// <summary>
+		/// The same list as GetInfosWithImage.
+		/// </summary>
+		List<TaskInfo> GetTasksWithImageCode(List<AirDevice> lstDev, List<AirFriend> lstFriend)
+		{
+			return GetInfosWithImage(lstDev, lstFriend);
+		}
+
+		/// <summary>
+		/// Tells the friend of an incoming transfer, through the friend push as SendText does; the act name
+		/// "fileTransferIn" is built from this method's name (no file gives it).
+		/// </summary>
+		void SendInFileTransferMsg(TaskInfo task, AirFriend friend)
+		{
+			JObject data = new JObject
+			{
+				{ AirModelKey.ToKey("pid"), task.Pid },
+				{ AirModelKey.ToKey("act"), "fileTransferIn" },
+				{ AirModelKey.ToKey("taskId"), task.DeviceTaskId },
+				{ AirModelKey.ToKey("body"), task.Body },
+				{ AirModelKey.ToKey("userId"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.AccountId : "" },
+				{ AirModelKey.ToKey("deviceType"), AirHelper.Device_Type },
+				{ AirModelKey.ToKey("nickname"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.NickName : "" },
+			};
+			if (!SendFriendMsg(friend.FriendID, data, AirHelper.InnerSendMsg, AirHelper.FriendExpire, this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.JToken : "", ""))
+			{
+				task.Status = TaskStatusEnum.Failed;
+			}
+		}
+
+		// Reset, stop and clear of a task's transfer, through TransferManager.
+		void SendResetFileTransferFromTask(TaskInfo task)
+		{
+			TransferManager.Shares.ReSet(task);
+		}
+
+		void SendStopFileTransferFromTask(TaskInfo task)
+		{
+			TransferManager.Shares.Remove(task);
+		}
+
+		void SendClearFileTransferFromTask(TaskInfo task)
+		{
+			TransferManager.Shares.Delete(task);
+		}
+
+		/// <summary>
+		/// Asks the device to show the received files on its screen; the act name "showScreenFile" is built
+		/// from this method's name (no file gives it).
+		/// </summary>
+		void SendShowScreenFile(AirDevice dev)
+		{
+			JObject data = new JObject
+			{
+				{ AirModelKey.ToKey("act"), "showScreenFile" },
+				{ AirModelKey.ToKey("deviceType"), AirHelper.Device_Type },
+			};
+			SendMsg(dev, data, AirHelper.InnerSendMsg, 86400);
+		}
 
 		/// <summary>
 		/// 设备开始推送

@@ -8,6 +8,7 @@ using Foundation;
 using Newtonsoft.Json.Linq;
 using Serilog;
 using WebSocket4Net;
+using quameVik.Android;
 
 namespace GarroVik
 {

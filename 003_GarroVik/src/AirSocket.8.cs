@@ -654,5 +654,41 @@ namespace GarroVik
 				Log.Warning(ex, "ReceiveMsg 异常");
 			}
 		}
+
+		static int packetIDSeed;
+
+		/// <summary>
+		/// The id of the next packet sent straight to a device; each read gives a new one.
+		/// </summary>
+		uint PacketID
+		{
+			get { return (uint)System.Threading.Interlocked.Increment(ref packetIDSeed); }
+		}
+
+		/// <summary>
+		/// Sends a packet straight to a device's IP and port over TCP; with UseEncrypt and a key the
+		/// content is encrypted with the key (AirEncryption.EncryptData), else sent as it is.
+		/// </summary>
+		public static bool Send(AirSendMsgModel model)
+		{
+			try
+			{
+				byte[] content = model.Envelope.Content;
+				if (model.UseEncrypt && !string.IsNullOrEmpty(model.ECString))
+				{
+					content = Encoding.UTF8.GetBytes(AirEncryption.Shares.EncryptData(model.Envelope.JsonContent, model.ECString));
+				}
+				using (var client = new TcpClient(model.Ip, model.Port))
+				{
+					client.GetStream().Write(content, 0, content.Length);
+				}
+				return true;
+			}
+			catch (Exception ex)
+			{
+				Log.Warning(ex, "AirSocket Send {0}:{1}", model.Ip, model.Port);
+				return false;
+			}
+		}
 	}
 }

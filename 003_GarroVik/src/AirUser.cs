@@ -119,6 +119,11 @@ namespace GarroVik
         public long LastSessionTime;
 
         /// <summary>
+        /// The account's public key that packets sent straight to a device are encrypted with.
+        /// </summary>
+        public string PublicKey = string.Empty;
+
+        /// <summary>
         /// -1 marks "no limit received yet" until the server sends max_user_device_nums.
         /// </summary>
         public int MaxUserDeviceCount = -1;
