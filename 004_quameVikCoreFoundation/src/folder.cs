@@ -133,6 +133,15 @@ namespace quameVik.CoreFoundation
 				return folderPath;
 			}
 		}
+
+		// The web operation log's folder (AirLogDB); it ends in "/", as AirLogDB appends the file name.
+		static public string UELogFolder {
+			get {
+				var folderPath = string.Format ("{0}/UELog/", DocumentFolder);
+				CreateFolder(folderPath);
+				return folderPath;
+			}
+		}
 		
 		
 		/// <summary>

@@ -201,7 +201,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Common.Serialize<DataSet>(this.mDBFile, this.mDataSet);
+				Common.Serialize(this.mDBFile, this.mDataSet);
 			}
 			catch
 			{

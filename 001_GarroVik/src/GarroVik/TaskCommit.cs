@@ -5,6 +5,8 @@ using Newtonsoft.Json.Linq;
 
 using SeldeVia;
 using quameVik.Android;
+// DevicesTypeEnum is the device type enum under an older name; Web is AirDeviceType.Web.
+using DevicesTypeEnum = GarroVik.AirDeviceType;
 
 namespace GarroVik
 {

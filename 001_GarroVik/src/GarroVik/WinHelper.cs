@@ -606,7 +606,7 @@ namespace GarroVik
 				}
 				else
 				{
-					var menuItem = new tbNSMenuItem(switchString, action, index, idenarr[i]);
+					var menuItem = new tbNSMenuItem(switchString, null, index, idenarr[i]) { Action = action };
 					popupMenu.AddItem(menuItem);
 					if (i == defaultstate)
 					{
@@ -644,7 +644,7 @@ namespace GarroVik
 				}
 				else
 				{
-					var menuItem = new tbNSMenuItem(switchString, action, index, idenarr[i]);
+					var menuItem = new tbNSMenuItem(switchString, null, index, idenarr[i]) { Action = action };
 					popupMenu.AddItem(menuItem);
 					if (i == defaultstate)
 					{

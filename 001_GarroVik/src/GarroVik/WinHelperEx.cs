@@ -78,7 +78,7 @@ namespace GarroVik
 				}
 				else 
 				{
-					tbNSMenuItem item=new tbNSMenuItem(menuitem, action,index, imageString[i]);
+					tbNSMenuItem item=new tbNSMenuItem(menuitem, null, index, imageString[i]) { Action = action };
 					menu.AddItem(item);
 					if(i==defaultstate)
 					{
@@ -115,7 +115,7 @@ namespace GarroVik
 				}
 				else
 				{
-					tbNSMenuItem item = new tbNSMenuItem(menuitem, action, index, imageString[i]);
+					tbNSMenuItem item = new tbNSMenuItem(menuitem, null, index, imageString[i]) { Action = action };
 					menu.AddItem(item);
 					if (i == defaultstate)
 					{
@@ -157,7 +157,7 @@ namespace GarroVik
 									string accountID = dev.AccountId;
 									if (accountID.IsNotEmpty())
 									{
-										string key = AirCommon.Get_New_Key;
+										var key = AirCommon.Get_New_Key;
 										var p = new Newtonsoft.Json.Linq.JObject();
 										p.Add("account_id", accountID);
 										// The request is a compact JSON body {"account_id": ...}
@@ -252,8 +252,6 @@ namespace GarroVik
 			}
         }
 
-		public enum SelectDevicePopupMenuTypeEnum { None = 0 ,Notify = 1, SMS = 2, Call = 3}
-
         /// <summary>
         /// Builds the device picker menu from the socket's user devices, listing only phones and
         /// tablets. Each row is a custom view, and the row for currDevice is ticked.
@@ -268,7 +266,7 @@ namespace GarroVik
 				List<tbDeviceMenuItemView> menuItemViews = new List<tbDeviceMenuItemView>();
 				socket.UserDevices.ForEach((aitem) =>
 				{
-					if (aitem.DeviceType == AirDeviceType.Mobile || aitem.DeviceType == AirDeviceType.Tablet)
+					if (aitem.DeviceType == AirDeviceType.Android || aitem.DeviceType == AirDeviceType.iOS)
 					{
                         NSMenuItem menuItem = new NSMenuItem();
 						var menuItemView = new tbDeviceMenuItemView(aitem,aitem.StatusSmallIcon,menuItem);
