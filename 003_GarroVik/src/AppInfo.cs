@@ -30,7 +30,7 @@ namespace GarroVik
             var jsonObj = new JObject();
             jsonObj.Add("nm", JToken.FromObject(Name));
             // Date goes out as a millisecond count rather than a date string.
-            jsonObj.Add("dt", JToken.FromObject(Date.ToUnixMilliseconds()));
+            jsonObj.Add("dt", JToken.FromObject(DateTimeHelper.ToUnixMilliseconds(Date)));
             jsonObj.Add("sz", JToken.FromObject(Size));
             jsonObj.Add("vn", JToken.FromObject(Ver));
             jsonObj.Add("mc", JToken.FromObject(IconMd5));

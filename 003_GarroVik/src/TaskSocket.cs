@@ -10,6 +10,7 @@ using System.Runtime.InteropServices;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 using System.IO;
+using TransferFrom = GarroVik.AirTransferFrom;
 
 using System.Timers;
 using Serilog;
