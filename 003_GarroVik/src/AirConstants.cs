@@ -19,6 +19,9 @@ namespace GarroVik
 			public const string ERROR = "ERROR";
 			public const string DeviceOpStat_Ok = "DeviceOpStat_Ok";
 			public const string DeviceOpStat_Failed = "DeviceOpStat_Failed";
+			// No file gives these two: each is its name, as its neighbours are.
+			public const string ServerResponseCode = "ServerResponseCode";
+			public const string UploadLogList = "UploadLogList";
 		}
 	}
 }

@@ -4,11 +4,9 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 
-using GarroVik.DataBase;
+using ActionCollectDB = quameVik.CoreFoundation.ActionCollectDB;
 
 using SeldeVia;
-using SeldeVia.DataBase;
-using SeldeVia.PCLServices;
 
 
 using Newtonsoft.Json;
@@ -1081,7 +1079,7 @@ namespace GarroVik
 					{"report_ts", DateTimeHelper.CurrentUnixSeconds},
 					{"is_remote", strIsRemote},
 					{"err_desc", strErrDesc},
-					{"language", Language.Get.LanguageCode}
+					{"language", AirConfig.Shares.CurrentUILanguage}
 				};
 
 				string strJson = dictBody1.ToString(Formatting.None);
