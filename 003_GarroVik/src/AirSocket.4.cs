@@ -24,6 +24,16 @@ namespace GarroVik
 			return GetDataFromPhone(dev, url, LAN_DATA_TIMEOUT, WAN_DATA_TIMEOUT, canRetry);
 		}
 
+		/// <summary>
+		/// A data query: queryParam goes onto the url, and requestFormValue ("name=value") is posted as one form field.
+		/// </summary>
+		public ExecuteResult GetDataFromPhone(AirDevice dev, String url, string queryParam, string requestFormValue)
+		{
+			int i = requestFormValue.IndexOf('=');
+			var postData = new NameValueCollection { { requestFormValue.Substring(0, i), requestFormValue.Substring(i + 1) } };
+			return GetDataFromPhone(dev, url + (url.Contains("?") ? "&" : "?") + queryParam, postData: postData);
+		}
+
 		public ExecuteResult GetDataFromPhone(AirDevice dev, String url, int inLanTimeOut = LAN_DATA_TIMEOUT, int inWanTimeOut = WAN_DATA_TIMEOUT, bool canRetry = true, bool ignoreVerify7bb = false, NameValueCollection postData = null, String jsonParam = "", string wanUrl = "", bool allowLinkDevice = true, GetDataFromPhoneLinkDeviceDelegate linkDeviceDelegate = null, string fromModule = "")
 		{
 			ExecuteResult result = new ExecuteResult { Code = 0, Message = "", Value = "" };
