@@ -81,5 +81,11 @@ namespace GarroVik
 				return 30;
 			}
 		}
+		// The text black of the app's theme.
+		public static NSColor BlackColor {
+			get {
+				return ThemeColor.Black;
+			}
+		}
 	}
 }
