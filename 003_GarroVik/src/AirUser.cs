@@ -101,21 +101,6 @@ namespace GarroVik
 
         public long LastJTokenTime;
 
-        // Stored by AirSocket.Login from the sign-in reply.
-        public string DToken = string.Empty;
-
-        public long Expire;
-
-        public string AccountEmail = string.Empty;
-
-        public bool HasPwd;
-
-        public int AccountProject;
-
-        public string DirectoryID = string.Empty;
-
-        public long LastSessionTime;
-
         /// <summary>
         /// Values the sign-in reply carries; LastSessionTime is the sign-in time in Unix seconds.
         /// </summary>
@@ -132,6 +117,11 @@ namespace GarroVik
         public string DirectoryID = string.Empty;
 
         public long LastSessionTime;
+
+        /// <summary>
+        /// The account's public key that packets sent straight to a device are encrypted with.
+        /// </summary>
+        public string PublicKey = string.Empty;
 
         /// <summary>
         /// -1 marks "no limit received yet" until the server sends max_user_device_nums.

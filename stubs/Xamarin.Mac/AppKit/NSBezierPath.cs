@@ -69,6 +69,11 @@ namespace AppKit
 			Add (endPoint);
 		}
 
+		public virtual void AppendPathWithArc (CGPoint center, nfloat radius, nfloat startAngle, nfloat endAngle, bool clockwise)
+		{
+			AppendPathWithArc (center, radius, startAngle, endAngle);
+		}
+
 		public virtual void AppendPathWithArc (CGPoint center, nfloat radius, nfloat startAngle, nfloat endAngle)
 		{
 			Add (new CGRect (center.X - radius, center.Y - radius, radius * 2, radius * 2));
