@@ -212,7 +212,8 @@ namespace GarroVik
 
 					// This assumes User is set whenever Socket is. WhenClose checks for null
 					// before removing it.
-					Socket.User.OnUserInfoRefresh += refreshUserInfo;
+					if (Socket.User != null)
+						Socket.User.OnUserInfoRefresh += refreshUserInfo;
 				}
 			}
 		}

@@ -52,7 +52,9 @@ namespace AppKit
 		public virtual string ToolTip { get; set; }
 		public virtual string AccessibilityIdentifier { get; set; }
 		public virtual nfloat AlphaValue { get; set; } = 1;
-		public virtual bool WantsLayer { get; set; }
+		// A view that wants a layer gets a plain backing layer, as AppKit makes one.
+		bool wantsLayer;
+		public virtual bool WantsLayer { get { return wantsLayer; } set { wantsLayer = value; if (value && Layer == null) Layer = new CoreAnimation.CALayer (); } }
 		public virtual bool NeedsDisplay { get; set; }
 		public virtual bool IsOpaque { get { return false; } }
 		public virtual bool MouseDownCanMoveWindow { get { return !IsOpaque; } }
