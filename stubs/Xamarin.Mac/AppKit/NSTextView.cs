@@ -46,8 +46,9 @@ namespace AppKit
 
 		public virtual NSTextContainer TextContainer {
 			get {
+				// A text view made plainly has its text system: a container in a layout manager.
 				if (textContainer == null)
-					textContainer = new NSTextContainer (Frame.Size);
+					new NSLayoutManager ().AddTextContainer (textContainer = new NSTextContainer (Frame.Size));
 				return textContainer;
 			}
 			set { textContainer = value; }
