@@ -8,6 +8,7 @@ using Xunit;
 namespace GarroVik.Tests
 {
 	// The login-item helper, run as the README starts it, inside the app's bundle.
+	[Collection ("GarroVik.exe")]
 	public class HelperTests
 	{
 		static readonly string Bundle = Path.GetFullPath (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_GarroVik/bin/Debug/GarroVik.app"));

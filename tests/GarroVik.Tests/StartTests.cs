@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	// The app, started as the README starts it: it shows its menu-bar item and main window, with no
+	// exception logged at launch. In the helper's collection, since the helper's tests stop every app.
+	[Collection ("GarroVik.exe")]
+	public class StartTests
+	{
+		static readonly string MacOS = Path.GetFullPath (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_GarroVik/bin/Debug/GarroVik.app/Contents/MacOS"));
+
+		[Fact]
+		public void StartsAndShowsTheMainWindowWithNoExceptionAtLaunch ()
+		{
+			var home = Path.Combine (Path.GetTempPath (), "garrovik-start-" + Guid.NewGuid ().ToString ("N"));
+			Directory.CreateDirectory (home);
+			var info = new ProcessStartInfo ("mono", "GarroVik.exe") { WorkingDirectory = MacOS, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
+			info.EnvironmentVariables ["HOME"] = home;
+			var stderr = new StringBuilder ();
+			var shown = new System.Threading.ManualResetEventSlim ();
+			var app = new Process { StartInfo = info };
+			app.ErrorDataReceived += (s, e) => { lock (stderr) stderr.AppendLine (e.Data); if (e.Data != null && e.Data.StartsWith ("NSWindow shown: ")) shown.Set (); };
+			app.OutputDataReceived += (s, e) => { };
+			app.Start ();
+			app.BeginErrorReadLine ();
+			app.BeginOutputReadLine ();
+			try {
+				Assert.True (shown.Wait (30000), "the main window is shown within 30 s");
+				Assert.False (app.HasExited, "the app keeps running");
+				var log = File.ReadAllText (Directory.GetFiles (Path.Combine (home, "Library/Application Support/GarroVik/Logs"), "Log*.log").Single ());
+				Assert.Contains ("FinishedLaunching => IsLaunchAtLogin: false", log);
+				Assert.DoesNotContain ("WillFinishLaunching", log);
+				Assert.DoesNotContain ("DidFinishLaunching", log);
+				lock (stderr) {
+					Assert.Contains ("NSStatusItem shown: NSStatusItem", stderr.ToString ());
+					Assert.Contains ("NSWindow shown: MCController", stderr.ToString ());
+				}
+			} finally {
+				app.Kill ();
+				app.WaitForExit (5000);
+			}
+		}
+	}
+}
