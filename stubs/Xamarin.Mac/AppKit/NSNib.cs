@@ -195,6 +195,12 @@ namespace AppKit
 			return type != null && declared.IsAssignableFrom (type) ? type : declared;
 		}
 
+		// The class that the xib gives the window's content view, if any.
+		internal Type ContentViewClass (Assembly assembly)
+		{
+			return Root == null ? null : ClassOf (Root.Elements ("view").FirstOrDefault (v => (string)v.Attribute ("key") == "contentView"), assembly);
+		}
+
 		// Outlet name → the class that the xib gives its destination.
 		internal Dictionary<string, Type> OutletClasses (XElement e, Assembly assembly)
 		{

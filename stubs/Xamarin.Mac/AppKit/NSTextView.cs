@@ -21,7 +21,8 @@ namespace AppKit
 		public virtual NSTextViewDelegate Delegate { get; set; }
 		public virtual NSParagraphStyle DefaultParagraphStyle { get; set; }
 		public virtual NSDictionary TypingAttributes { get; set; }
-		public virtual NSDictionary LinkTextAttributes { get; set; }
+		// A text view has link attributes from the start.
+		public virtual NSDictionary LinkTextAttributes { get; set; } = new NSDictionary ();
 		public virtual bool ContinuousSpellCheckingEnabled { get; set; }
 		public virtual bool ShouldDrawInsertionPoint { get { return Editable; } }
 

@@ -41,6 +41,9 @@ namespace AppKit
 			var type = Nib.DeclaredType (GetType (), "Window", typeof (NSWindow));
 			var w = (NSWindow)Nib.Create (xib == null ? type : xib.RootClass (type, GetType ().Assembly)) ?? new NSWindow ();
 			Window = w;
+			var content = xib == null ? null : xib.ContentViewClass (GetType ().Assembly);
+			if (content != null)
+				w.ContentView = (NSView)Nib.Create (content);
 			Nib.Load (this, w, w.ContentView, xib);
 			WindowDidLoad ();
 		}

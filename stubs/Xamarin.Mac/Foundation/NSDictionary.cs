@@ -89,6 +89,14 @@ namespace Foundation
 			set { Put (new NSString (key), value); }
 		}
 
+		// A mutable copy is a new mutable dictionary with the same pairs.
+		public override NSObject MutableCopy ()
+		{
+			var d = new NSMutableDictionary ();
+			d.items.AddRange (items);
+			return d;
+		}
+
 		public IEnumerator<KeyValuePair<NSObject, NSObject>> GetEnumerator () { return items.ToList ().GetEnumerator (); }
 		IEnumerator IEnumerable.GetEnumerator () { return GetEnumerator (); }
 	}

@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.Reflection;
+using AppKit;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	// Each screen opened through its controller, as the program opens it, with the data it is given.
+	// The test run has no language folders, so a localized text shows its key.
+	public class ScreenTests
+	{
+		static T Outlet<T> (object controller, string name)
+		{
+			return (T)controller.GetType ().GetProperty (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (controller);
+		}
+
+		static string StandardError (Action show)
+		{
+			var error = Console.Error;
+			var captured = new StringWriter ();
+			Console.SetError (captured);
+			try {
+				show ();
+			} finally {
+				Console.SetError (error);
+			}
+			return captured.ToString ();
+		}
+
+		// The sign-out notice, as MainWindowController.showKnockout opens it: its text says why.
+		[Fact]
+		public void KnockoutShowsTheTextOfItsType ()
+		{
+			foreach (var type in new [] { KnockoutTypeEnum.ViolationsAccount, KnockoutTypeEnum.DeleteAccount, KnockoutTypeEnum.RefreshTokenFail }) {
+				var knockout = new KnockoutController (type);
+				Assert.Contains ("NSWindow shown: KnockoutController", StandardError (() => knockout.ShowWindow (null)));
+				Assert.Equal ("KickOut_Title", Outlet<NSTextField> (knockout, "lblTitle").StringValue);
+				var text = Outlet<NSTextView> (knockout, "txtContent").Value;
+				Assert.Equal (type == KnockoutTypeEnum.ViolationsAccount ? "KnockOut_ViolationsAccount" : type == KnockoutTypeEnum.DeleteAccount ? "Common_account_delete_tips" : "Main_Signin_Expire", text);
+			}
+		}
+
+		// The About window, as AppDelegate's menu item opens it.
+		[Fact]
+		public void AboutShowsItsTitles ()
+		{
+			var about = new GarroVikAboutController ();
+			Assert.Contains ("NSWindow shown: GarroVikAboutController", StandardError (() => about.ShowWindow (null)));
+			Assert.Equal ("About_Title", Outlet<NSTextField> (about, "lblTitle").StringValue);
+			Assert.Equal ("About_Text", Outlet<NSTextField> (about, "lblIntroduce").StringValue);
+		}
+
+		// The mail verification after sign-in: an account that may skip it is offered "not now", else Cancel.
+		[Fact]
+		public void MailVerifyOffersSkipOnlyWhenAllowed ()
+		{
+			var skippable = new MailVerifyController (true);
+			var required = new MailVerifyController (false);
+			Assert.NotNull (skippable.Window);
+			Assert.NotNull (required.Window);
+			Assert.Equal ("MC_VerifyMail_Prompt", Outlet<NSTextField> (skippable, "lblPrompt").StringValue);
+			Assert.Equal ("AirCloud_setting_guid_next", Outlet<NSButton> (skippable, "btnCancel").Title);
+			Assert.Equal ("Common_Cancel", Outlet<NSButton> (required, "btnCancel").Title);
+		}
+
+		// The pop-ups that MainWindowController opens on the socket's messages.
+		[Fact]
+		public void MessageShowsTheSmsOnOneLine ()
+		{
+			var sms = new AirSMS { Content = "Hello\nthere", PhoneNumber = "+15550100" };
+			var message = new MessageController (sms, null, AirSocket.Shares);
+			Assert.NotNull (message.Window);
+			Assert.Equal ("Hellothere", Outlet<NSTextField> (message, "lblMessage").StringValue);
+			Assert.Equal ("+15550100", Outlet<NSTextField> (message, "lblTitle").StringValue);
+		}
+
+		[Fact]
+		public void NotifyShowsTitleAndTwoLines ()
+		{
+			var notify = new AirNotify { Title = "Chat", Content = "one\ntwo\nthree" };
+			var controller = new NotifyController (notify, null, AirSocket.Shares);
+			Assert.NotNull (controller.Window);
+			Assert.Equal ("Chat", Outlet<NSTextField> (controller, "lblTitle").StringValue);
+			Assert.Equal ("one\ntwo~three", Outlet<NSTextField> (controller, "lblMessage").StringValue);
+		}
+
+		[Fact]
+		public void MissedCallShowsTheCaller ()
+		{
+			var call = new AirCallState { CallStateType = AirCallStateType.MissCall };
+			call.Contacts.Add (new PhoneContact { Name = "Ann", PhoneNumber = "+15550101", CompanyName = "Acme", MissCount = 1 });
+			var controller = new MissedCallController (call, null, AirSocket.Shares);
+			Assert.NotNull (controller.Window);
+			Assert.Equal ("Ann", Outlet<NSTextField> (controller, "lblCallNumber").StringValue);
+			Assert.Equal ("Acme", Outlet<NSTextField> (controller, "lblBusiness").StringValue);
+		}
+	}
+}
