@@ -7,7 +7,14 @@ using Xunit;
 namespace GarroVik.Tests
 {
 	// Each screen opened through its controller, as the program opens it, with the data it is given.
-	// The test run has no language folders, so a localized text shows its key.
+	// The test run has no language folders, so a localized text shows its key. The main window's test sets the
+	// app's delegate for its run, so no other test runs beside these.
+	[CollectionDefinition ("Screens", DisableParallelization = true)]
+	public class ScreensCollection
+	{
+	}
+
+	[Collection ("Screens")]
 	public class ScreenTests
 	{
 		static T Outlet<T> (object controller, string name)
@@ -94,6 +101,24 @@ namespace GarroVik.Tests
 			Assert.NotNull (controller.Window);
 			Assert.Equal ("Ann", Outlet<NSTextField> (controller, "lblCallNumber").StringValue);
 			Assert.Equal ("Acme", Outlet<NSTextField> (controller, "lblBusiness").StringValue);
+		}
+
+		// The main window, as MainWindowController makes it at launch (with the app's delegate in place): it opens on the SMS screen.
+		[Fact]
+		public void MainWindowOpensOnSmsAndSwitchesTabs ()
+		{
+			var app = NSApplication.SharedApplication;
+			var previous = app.Delegate;
+			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
+			try {
+				new MainWindowController ();
+				var mc = AppDelegate.Share.MCController;
+				Assert.Contains ("NSWindow shown: MCController", StandardError (() => mc.ShowWindow (null)));
+				Assert.True (mc.IsSMSCurrent);
+				Assert.Single (Outlet<NSView> (mc, "viewContent").Subviews);
+			} finally {
+				app.Delegate = previous;
+			}
 		}
 	}
 }
