@@ -17,12 +17,12 @@ namespace GarroVik.Tests
 	[Collection ("Screens")]
 	public class ScreenTests
 	{
-		static T Outlet<T> (object controller, string name)
+		internal static T Outlet<T> (object controller, string name)
 		{
 			return (T)controller.GetType ().GetProperty (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (controller);
 		}
 
-		static string StandardError (Action show)
+		internal static string StandardError (Action show)
 		{
 			var error = Console.Error;
 			var captured = new StringWriter ();
