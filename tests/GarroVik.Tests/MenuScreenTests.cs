@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -53,7 +52,7 @@ namespace GarroVik.Tests
 				Assert.Contains ("NSWindow shown: MCSettingController", Open (() => Click ("setting", 2)));
 				var setting = Shown<MCSettingController> ();
 				Assert.Equal (NSCellStateValue.Off, ScreenTests.Outlet<NSButton> (setting, "chkSoundRemind").State);
-				Assert.Equal ((nint)(int)CloseNotifyTimeEnum.t15, ScreenTests.Outlet<NSPopUpButton> (setting, "btnCloseSMSTime").IndexOfSelectedItem);
+				Assert.Equal (CloseNotifyTimeEnum.t15, (CloseNotifyTimeEnum)(int)ScreenTests.Outlet<NSPopUpButton> (setting, "btnCloseSMSTime").IndexOfSelectedItem);
 			} finally {
 				config.TurnVoicePrompts = sound;
 				config.CloseSMSNotifyTime = closeSms;
