@@ -9,7 +9,7 @@ namespace GarroVik
     /// A separator line: the view is filled with LineColor.
     /// </summary>
     [Register("tbLine")]
-    public class tbLine : NSView
+    public class tbLine : NSBox
     {
         NSColor _lineColor = ThemeColor.LineColor;
 
