@@ -1,16 +1,20 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using AppKit;
 using Xunit;
 
 namespace GarroVik.Tests
 {
+	// The dialer and the cloud backup, opened as the program opens them, with the data they are given.
 	[Collection ("Screens")]
 	public class DialScreenTests
 	{
+		// The dialer, as the contacts and call records open it through MCController.DialCall: it fills the
+		// main window, asks the phone first, and shows the failure when the phone does not answer.
 		[Fact]
-		public void DialCallShowsTheDialer ()
+		public void DialCallConnectsToThePhone ()
 		{
 			var app = NSApplication.SharedApplication;
 			var previous = app.Delegate;
@@ -18,17 +22,24 @@ namespace GarroVik.Tests
 			try {
 				new MainWindowController ();
 				var mc = AppDelegate.Share.MCController;
-				var device = new AirDevice { DeviceID = "dial-1", Model = "Pixel", SDKApiLevel = "25", AppVersion = "30000" };
-				mc.ShowWindow (null);
+				var device = new AirDevice { DeviceID = "dial-1", Model = "Pixel", SDKApiLevel = "25", AppVersion = "30300" };
+				Assert.Contains ("NSWindow shown: MCController", ScreenTests.StandardError (() => mc.ShowWindow (null)));
 				mc.DialCall (device, "+15550100");
 				var dial = AirDialManager.Shares.GetItem (device);
-				Assert.Contains (dial.View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews);
+				Assert.Equal (new [] { dial.View }, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews);
 				Assert.Equal ("AirMirror_Connecting", ScreenTests.Outlet<NSTextField> (dial, "lblConnect").StringValue);
+				var connect = ScreenTests.Outlet<NSView> (dial, "viewConnect");
+				Assert.Same (dial.View, connect.Superview);
+				for (int i = 0; i < 100 && connect.Superview != null; i++)
+					Thread.Sleep (100);
+				Assert.Contains (ScreenTests.Outlet<NSTextField> (dial, "lblFailTip").StringValue, new [] { "AirMirror_ConnectFail", "AirMirror_CreatePipeFail_Prompt" });
 			} finally {
 				app.Delegate = previous;
 			}
 		}
 
+		// The cloud backup tab, as FileTransController makes it: a phone never set up gets the first guide,
+		// one with a backup gets its count.
 		[Fact]
 		public void CloudShowsTheGuideOrTheLastBackup ()
 		{
@@ -40,14 +51,13 @@ namespace GarroVik.Tests
 				Assert.NotNull (fresh.View);
 				Assert.NotNull (done.View);
 				var field = typeof (AirCloudAdapter).GetField ("_viewCotroller", BindingFlags.Instance | BindingFlags.NonPublic);
-				var freshController = field.GetValue (fresh);
-				var doneController = field.GetValue (done);
-				Assert.False (ScreenTests.Outlet<NSView> (freshController, "viewFirstGuid").Hidden);
-				Assert.Equal ("AirCloud_first_guid_Title", ScreenTests.Outlet<NSTextField> (freshController, "lblTitleForFirstGuid").StringValue);
-				Assert.False (ScreenTests.Outlet<NSView> (doneController, "viewCloud").Hidden);
-				Assert.Equal ("AirCloud_Backup_Files", ScreenTests.Outlet<NSTextField> (doneController, "lblDescripForGuid").StringValue);
+				Assert.False (ScreenTests.Outlet<NSView> (field.GetValue (fresh), "viewFirstGuid").Hidden);
+				Assert.Equal ("AirCloud_first_guid_Title", ScreenTests.Outlet<NSTextField> (field.GetValue (fresh), "lblTitleForFirstGuid").StringValue);
+				Assert.False (ScreenTests.Outlet<NSView> (field.GetValue (done), "viewCloud").Hidden);
+				Assert.True (ScreenTests.Outlet<NSView> (field.GetValue (done), "viewFirstGuid").Hidden);
+				Assert.Equal ("AirCloud_Backup_Files", ScreenTests.Outlet<NSTextField> (field.GetValue (done), "lblDescripForGuid").StringValue);
 			} finally {
-				File.Delete (done.SettingsFile);
+				Directory.Delete (done.AirCloudBackupPath, true);
 			}
 		}
 	}
