@@ -1,0 +1,64 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using AppKit;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	// The dialer and the cloud backup, opened as the program opens them, with the data they are given.
+	[Collection ("Screens")]
+	public class DialScreenTests
+	{
+		// The dialer, as the contacts and call records open it through MCController.DialCall: it fills the
+		// main window, asks the phone first, and shows the failure when the phone does not answer.
+		[Fact]
+		public void DialCallConnectsToThePhone ()
+		{
+			var app = NSApplication.SharedApplication;
+			var previous = app.Delegate;
+			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
+			try {
+				new MainWindowController ();
+				var mc = AppDelegate.Share.MCController;
+				var device = new AirDevice { DeviceID = "dial-1", Model = "Pixel", SDKApiLevel = "25", AppVersion = "30300" };
+				Assert.Contains ("NSWindow shown: MCController", ScreenTests.StandardError (() => mc.ShowWindow (null)));
+				mc.DialCall (device, "+15550100");
+				var dial = AirDialManager.Shares.GetItem (device);
+				Assert.Equal (new [] { dial.View }, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews);
+				Assert.Equal ("AirMirror_Connecting", ScreenTests.Outlet<NSTextField> (dial, "lblConnect").StringValue);
+				var connect = ScreenTests.Outlet<NSView> (dial, "viewConnect");
+				Assert.Same (dial.View, connect.Superview);
+				for (int i = 0; i < 100 && connect.Superview != null; i++)
+					Thread.Sleep (100);
+				Assert.Contains (ScreenTests.Outlet<NSTextField> (dial, "lblFailTip").StringValue, new [] { "AirMirror_ConnectFail", "AirMirror_CreatePipeFail_Prompt" });
+			} finally {
+				app.Delegate = previous;
+			}
+		}
+
+		// The cloud backup tab, as FileTransController makes it: a phone never set up gets the first guide,
+		// one with a backup gets its count.
+		[Fact]
+		public void CloudShowsTheGuideOrTheLastBackup ()
+		{
+			var fresh = AirCloudManager.Shares.GetItem (new AirDevice { DeviceID = "cloud-1", Model = "Pixel" });
+			var done = AirCloudManager.Shares.GetItem (new AirDevice { DeviceID = "cloud-2", Model = "Pixel" });
+			AirConfig.Share.SetAirCloudPhoneSettingGuid (done.Device.DeviceID, "1");
+			File.WriteAllText (done.SettingsFile, "{\"last_complete_time\": 1700000000000, \"last_complete_filenum\": 12}");
+			try {
+				Assert.NotNull (fresh.View);
+				Assert.NotNull (done.View);
+				var field = typeof (AirCloudAdapter).GetField ("_viewCotroller", BindingFlags.Instance | BindingFlags.NonPublic);
+				Assert.False (ScreenTests.Outlet<NSView> (field.GetValue (fresh), "viewFirstGuid").Hidden);
+				Assert.Equal ("AirCloud_first_guid_Title", ScreenTests.Outlet<NSTextField> (field.GetValue (fresh), "lblTitleForFirstGuid").StringValue);
+				Assert.False (ScreenTests.Outlet<NSView> (field.GetValue (done), "viewCloud").Hidden);
+				Assert.True (ScreenTests.Outlet<NSView> (field.GetValue (done), "viewFirstGuid").Hidden);
+				Assert.Equal ("AirCloud_Backup_Files", ScreenTests.Outlet<NSTextField> (field.GetValue (done), "lblDescripForGuid").StringValue);
+			} finally {
+				Directory.Delete (done.AirCloudBackupPath, true);
+			}
+		}
+	}
+}
