@@ -2,8 +2,9 @@
 // loading one makes the plain object the nib held, fills every [Outlet] property of the owner (and
 // of the objects it makes) with a new instance of the declared type, puts the views among the
 // subviews, and calls AwakeFromNib as a loaded nib would. Where the app ships a subset of the nib as
-// <NibName>.xib in its resources, the outlets it names get the custom class it gives them. The main
-// menu is read from the subset of MainMenu.xib that the app ships in its resources.
+// <NibName>.xib in its resources, the outlets it names get the custom class it gives them, the frame
+// it gives them and, for a table view, its columns and the prototype cell views that MakeView makes by
+// identifier. The main menu is read from the subset of MainMenu.xib that the app ships in its resources.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,9 +52,9 @@ namespace AppKit
 		{
 			var made = new List<NSObject> ();
 			var assembly = owner.GetType ().Assembly;
-			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () }, xib == null ? null : xib.OutletClasses (xib.Owner, assembly));
+			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () }, xib == null ? null : xib.OutletClasses (xib.Owner, assembly), xib == null ? null : xib.OutletDestinations (xib.Owner));
 			if (root != null && root != owner) {
-				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () }, xib == null ? null : xib.OutletClasses (xib.Root, assembly));
+				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () }, xib == null ? null : xib.OutletClasses (xib.Root, assembly), xib == null ? null : xib.OutletDestinations (xib.Root));
 				made.Add (root);
 			}
 			foreach (var o in made)
@@ -61,8 +62,9 @@ namespace AppKit
 			owner.AwakeFromNib ();
 		}
 
-		// classes: the custom class that the xib gives an outlet, by the outlet's name (may be null).
-		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain, Dictionary<string, Type> classes = null)
+		// classes: the custom class that the xib gives an outlet, by the outlet's name (may be null);
+		// elements: the xib's object of each outlet, whose frame and table columns the object gets.
+		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain, Dictionary<string, Type> classes = null, Dictionary<string, XElement> elements = null)
 		{
 			for (var t = target.GetType (); t != null && t.Assembly != typeof (Nib).Assembly; t = t.BaseType) {
 				foreach (var p in t.GetProperties (Members)) {
@@ -76,10 +78,12 @@ namespace AppKit
 					if (o == null)
 						continue;
 					p.SetValue (target, o);
+					XElement element;
 					var view = o as NSView;
+					var outer = elements != null && elements.TryGetValue (outlet.Selector ?? p.Name, out element) ? Xib.Apply (o, element, p.DeclaringType.Assembly) as NSView : view;
 					var parent = target as NSView ?? parentView;
-					if (view != null && parent != null && view.Superview == null)
-						parent.AddSubview (view);
+					if (outer != null && parent != null && outer.Superview == null)
+						parent.AddSubview (outer);
 					if (chain.Add (o.GetType ())) {
 						FillOutlets (o, view ?? parentView, made, chain);
 						chain.Remove (o.GetType ());
@@ -214,6 +218,90 @@ namespace AppKit
 			}
 			return classes;
 		}
+
+		// Outlet name → the xib's object that it names.
+		internal Dictionary<string, XElement> OutletDestinations (XElement e)
+		{
+			var elements = new Dictionary<string, XElement> ();
+			if (e == null)
+				return elements;
+			foreach (var outlet in e.Elements ("connections").Elements ("outlet")) {
+				var destination = Element ((string)outlet.Attribute ("destination"));
+				if (destination != null)
+					elements [(string)outlet.Attribute ("property")] = destination;
+			}
+			return elements;
+		}
+
+		// Gives the object what its element holds: its frame, the views it sits in (e.g. a text view in
+		// its scroll view's clip view) and, for a table view, its columns and the prototype cell views
+		// of each, made anew by MakeView with their identifier. Returns the outermost of those views.
+		internal static NSObject Apply (NSObject o, XElement e, Assembly assembly)
+		{
+			SetFrame (o as NSView, e);
+			var table = o as NSTableView;
+			if (table != null)
+				foreach (var column in e.Elements ("tableColumns").Elements ("tableColumn")) {
+				table.AddColumn (new NSTableColumn ((string)column.Attribute ("identifier")));
+				foreach (var cell in column.Elements ("prototypeCellViews").Elements ()) {
+					var prototype = cell;
+					table.Prototypes [(string)cell.Attribute ("identifier")] = () => MakeView (prototype, assembly);
+				}
+			}
+			return Enclose (o, e, assembly);
+		}
+
+		static void SetFrame (NSView view, XElement e)
+		{
+			var frame = e.Elements ("rect").FirstOrDefault (r => (string)r.Attribute ("key") == "frame");
+			if (view != null && frame != null)
+				view.Frame = new CGRect ((double?)frame.Attribute ("x") ?? 0, (double?)frame.Attribute ("y") ?? 0, (double?)frame.Attribute ("width") ?? 0, (double?)frame.Attribute ("height") ?? 0);
+		}
+
+		// Makes the view that holds the element (its subviews' owner, or the scroll view whose content
+		// view it is) around the object, and so on outwards; returns the outermost.
+		static NSObject Enclose (NSObject o, XElement e, Assembly assembly)
+		{
+			var parent = e.Parent.Name == "subviews" ? e.Parent.Parent : e.Parent;
+			Type type;
+			if (!(o is NSView) || parent == null || !ViewClasses.TryGetValue (parent.Name.LocalName, out type))
+				return o;
+			var outer = (NSView)Nib.Create (ClassOf (parent, assembly) ?? type);
+			outer.Identifier = (string)parent.Attribute ("identifier");
+			SetFrame (outer, parent);
+			outer.AddSubview ((NSView)o);
+			if (outer is NSClipView)
+				((NSClipView)outer).DocumentView = (NSView)o;
+			if (outer is NSScrollView && o is NSClipView)
+				((NSScrollView)outer).ContentView = (NSClipView)o;
+			return Enclose (outer, parent, assembly);
+		}
+
+		// A view as the element holds it, with its identifier, frame and subviews; its class is the
+		// custom class given, else AppKit's class of the element.
+		static NSView MakeView (XElement e, Assembly assembly)
+		{
+			Type type;
+			if (!ViewClasses.TryGetValue (e.Name.LocalName, out type))
+				type = typeof (NSView);
+			var view = Nib.Create (ClassOf (e, assembly) ?? type) as NSView;
+			view.Identifier = (string)e.Attribute ("identifier");
+			SetFrame (view, e);
+			foreach (var subview in e.Elements ("subviews").Elements ())
+				view.AddSubview (MakeView (subview, assembly));
+			return view;
+		}
+
+		static readonly Dictionary<string, Type> ViewClasses = new Dictionary<string, Type> {
+			{ "tableCellView", typeof (NSTableCellView) },
+			{ "textField", typeof (NSTextField) },
+			{ "imageView", typeof (NSImageView) },
+			{ "button", typeof (NSButton) },
+			{ "progressIndicator", typeof (NSProgressIndicator) },
+			{ "customView", typeof (NSView) },
+			{ "scrollView", typeof (NSScrollView) },
+			{ "clipView", typeof (NSClipView) },
+		};
 
 		// The app's class of that customClass: by its [Register] name, else by its own name.
 		static Type ClassOf (XElement e, Assembly assembly)

@@ -21,6 +21,9 @@ namespace AppKit
 		readonly Dictionary<nint, NSTableRowView> rowViews = new Dictionary<nint, NSTableRowView> ();
 		readonly Dictionary<Tuple<nint, nint>, NSView> cellViews = new Dictionary<Tuple<nint, nint>, NSView> ();
 
+		// The prototype cell views that the nib holds, by identifier: each call makes a new one.
+		internal readonly Dictionary<string, Func<NSView>> Prototypes = new Dictionary<string, Func<NSView>> ();
+
 		public virtual INSTableViewDataSource DataSource { get; set; }
 		public virtual INSTableViewDelegate Delegate { get; set; }
 		public virtual nfloat RowHeight { get; set; } = 17;
@@ -125,6 +128,9 @@ namespace AppKit
 
 		public virtual NSView MakeView (string identifier, NSObject owner)
 		{
+			Func<NSView> prototype;
+			if (identifier != null && Prototypes.TryGetValue (identifier, out prototype))
+				return prototype ();
 			if (!columns.Any (c => c.Identifier == identifier))
 				return null;
 			// A cell view as the nib has it for the column: a text field and an image view.
