@@ -52,9 +52,9 @@ namespace AppKit
 		{
 			var made = new List<NSObject> ();
 			var assembly = owner.GetType ().Assembly;
-			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () }, xib == null ? null : xib.OutletClasses (xib.Owner, assembly), xib == null ? null : xib.OutletDestinations (xib.Owner));
+			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () }, xib == null ? null : xib.OutletClasses (xib.Owner, assembly), xib == null ? null : xib.OutletDestinations (xib.Owner), xib);
 			if (root != null && root != owner) {
-				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () }, xib == null ? null : xib.OutletClasses (xib.Root, assembly), xib == null ? null : xib.OutletDestinations (xib.Root));
+				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () }, xib == null ? null : xib.OutletClasses (xib.Root, assembly), xib == null ? null : xib.OutletDestinations (xib.Root), xib);
 				made.Add (root);
 			}
 			foreach (var o in made)
@@ -63,8 +63,8 @@ namespace AppKit
 		}
 
 		// classes: the custom class that the xib gives an outlet, by the outlet's name (may be null);
-		// elements: the xib's object of each outlet, whose frame and table columns the object gets.
-		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain, Dictionary<string, Type> classes = null, Dictionary<string, XElement> elements = null)
+		// elements: the xib's object of each outlet, which gets what the xib holds of it.
+		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain, Dictionary<string, Type> classes = null, Dictionary<string, XElement> elements = null, Xib xib = null)
 		{
 			for (var t = target.GetType (); t != null && t.Assembly != typeof (Nib).Assembly; t = t.BaseType) {
 				foreach (var p in t.GetProperties (Members)) {
@@ -74,13 +74,15 @@ namespace AppKit
 					Type type;
 					if (classes == null || !classes.TryGetValue (outlet.Selector ?? p.Name, out type) || !p.PropertyType.IsAssignableFrom (type))
 						type = p.PropertyType;
-					var o = Create (type) as NSObject;
+					XElement element = null;
+					if (elements != null)
+						elements.TryGetValue (outlet.Selector ?? p.Name, out element);
+					var o = (element == null ? null : xib.Made (element)) ?? Create (type) as NSObject;
 					if (o == null)
 						continue;
 					p.SetValue (target, o);
-					XElement element;
 					var view = o as NSView;
-					var outer = elements != null && elements.TryGetValue (outlet.Selector ?? p.Name, out element) ? Xib.Apply (o, element, p.DeclaringType.Assembly) as NSView : view;
+					var outer = element == null ? view : xib.Apply (o, element, p.DeclaringType.Assembly) as NSView;
 					var parent = target as NSView ?? parentView;
 					if (outer != null && parent != null && outer.Superview == null)
 						parent.AddSubview (outer);
@@ -161,6 +163,7 @@ namespace AppKit
 	sealed class Xib
 	{
 		readonly Dictionary<string, XElement> byId = new Dictionary<string, XElement> ();
+		readonly Dictionary<XElement, NSObject> made = new Dictionary<XElement, NSObject> ();
 
 		Xib (XDocument document)
 		{
@@ -233,11 +236,22 @@ namespace AppKit
 			return elements;
 		}
 
+		// The object made for the element in this load, if any (e.g. a scroll view made around its
+		// table before its own outlet is filled).
+		internal NSObject Made (XElement e)
+		{
+			NSObject o;
+			return made.TryGetValue (e, out o) ? o : null;
+		}
+
 		// Gives the object what its element holds: its frame, the views it sits in (e.g. a text view in
 		// its scroll view's clip view) and, for a table view, its columns and the prototype cell views
 		// of each, made anew by MakeView with their identifier. Returns the outermost of those views.
-		internal static NSObject Apply (NSObject o, XElement e, Assembly assembly)
+		internal NSObject Apply (NSObject o, XElement e, Assembly assembly)
 		{
+			if (made.ContainsKey (e))
+				return Enclose (o, e, assembly);
+			made [e] = o;
 			SetFrame (o as NSView, e);
 			var table = o as NSTableView;
 			if (table != null)
@@ -258,23 +272,28 @@ namespace AppKit
 				view.Frame = new CGRect ((double?)frame.Attribute ("x") ?? 0, (double?)frame.Attribute ("y") ?? 0, (double?)frame.Attribute ("width") ?? 0, (double?)frame.Attribute ("height") ?? 0);
 		}
 
-		// Makes the view that holds the element (its subviews' owner, or the scroll view whose content
-		// view it is) around the object, and so on outwards; returns the outermost.
-		static NSObject Enclose (NSObject o, XElement e, Assembly assembly)
+		// Puts the object in the view that holds its element (its subviews' owner, or the scroll view
+		// whose content view it is), made when not made yet, and so on outwards; returns the outermost.
+		NSObject Enclose (NSObject o, XElement e, Assembly assembly)
 		{
 			var parent = e.Parent.Name == "subviews" ? e.Parent.Parent : e.Parent;
 			Type type;
-			if (!(o is NSView) || parent == null || !ViewClasses.TryGetValue (parent.Name.LocalName, out type))
+			if (!(o is NSView) || ((NSView)o).Superview != null || parent == null || !ViewClasses.TryGetValue (parent.Name.LocalName, out type))
 				return o;
-			var outer = (NSView)Nib.Create (ClassOf (parent, assembly) ?? type);
-			outer.Identifier = (string)parent.Attribute ("identifier");
-			SetFrame (outer, parent);
+			var outer = Made (parent) as NSView;
+			var isNew = outer == null;
+			if (isNew) {
+				outer = (NSView)Nib.Create (ClassOf (parent, assembly) ?? type);
+				outer.Identifier = (string)parent.Attribute ("identifier");
+				SetFrame (outer, parent);
+				made [parent] = outer;
+			}
 			outer.AddSubview ((NSView)o);
 			if (outer is NSClipView)
 				((NSClipView)outer).DocumentView = (NSView)o;
 			if (outer is NSScrollView && o is NSClipView)
 				((NSScrollView)outer).ContentView = (NSClipView)o;
-			return Enclose (outer, parent, assembly);
+			return isNew ? Enclose (outer, parent, assembly) : o;
 		}
 
 		// A view as the element holds it, with its identifier, frame and subviews; its class is the
