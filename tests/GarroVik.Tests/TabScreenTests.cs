@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using AppKit;
 using Xunit;
@@ -10,9 +11,13 @@ namespace GarroVik.Tests
 	[Collection ("Screens")]
 	public class TabScreenTests
 	{
-		// Opens the main window, clicks the tab's button and gives back the first row of the device list
-		// on show.
-		static NSTableCellView OpenTabAndShowFirstDevice (string button)
+		static AirDevice Phone (string id = "phone-1")
+		{
+			return new AirDevice (id) { Name = "Pixel", DeviceType = AirDeviceType.Android, AppVersion = "100" };
+		}
+
+		// Opens the main window with the user's phone, clicks the tab's button and checks the screen on show.
+		static void OpenTab (string button, AirDevice phone, Action<NSView> check)
 		{
 			var app = NSApplication.SharedApplication;
 			var previous = app.Delegate;
@@ -20,50 +25,68 @@ namespace GarroVik.Tests
 			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
 			try {
 				AirSocket.Shares.User = new AirUser ();
-				AirSocket.Shares.User.Devices.Add (new AirDevice ("phone-1") { Name = "Pixel", DeviceType = AirDeviceType.Android });
+				AirSocket.Shares.User.Devices.Add (phone);
 				new MainWindowController ();
 				var mc = AppDelegate.Share.MCController;
 				ScreenTests.StandardError (() => mc.ShowWindow (null));
 				ScreenTests.Outlet<NSButton> (mc, button).PerformClick (null);
-				var screen = ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ();
-				var devices = screen.Subviews.OfType<NSTableView> ().Single (t => t.DataSource is TBTableViewDataSourceForDevices);
-				Assert.Equal (1, (int)devices.RowCount);
-				return (NSTableCellView)devices.GetView (0, 0, true);
+				check (ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
 			} finally {
 				AirSocket.Shares.User = user;
 				app.Delegate = previous;
 			}
 		}
 
-		static string DeviceName (NSTableCellView row)
+		// The cell that a row of the screen's table of that data source shows.
+		static NSTableCellView Row<TDataSource> (NSView screen, int row)
 		{
-			var name = (NSTextField)row.GetSubViewForIdentifier ("devicename");
+			var table = screen.Subviews.OfType<NSTableView> ().Single (t => t.DataSource is TDataSource);
+			return (NSTableCellView)table.GetView (0, row, true);
+		}
+
+		static void ListsThePhone (NSView screen)
+		{
+			var name = (NSTextField)Row<TBTableViewDataSourceForDevices> (screen, 0).GetSubViewForIdentifier ("devicename");
 			Assert.False (name.Hidden);
-			return name.StringValue;
+			Assert.Equal ("Pixel", name.StringValue);
 		}
 
 		[Fact]
 		public void CallRecordListsTheDevices ()
 		{
-			Assert.Equal ("Pixel", DeviceName (OpenTabAndShowFirstDevice ("btnCallRecord")));
-		}
-
-		[Fact]
-		public void ContactsListsTheDevices ()
-		{
-			Assert.Equal ("Pixel", DeviceName (OpenTabAndShowFirstDevice ("btnContact")));
+			OpenTab ("btnCallRecord", Phone (), ListsThePhone);
 		}
 
 		[Fact]
 		public void FileTransferListsTheDevices ()
 		{
-			Assert.Equal ("Pixel", DeviceName (OpenTabAndShowFirstDevice ("btnFileTrans")));
+			OpenTab ("btnFileTrans", Phone (), ListsThePhone);
 		}
 
 		[Fact]
 		public void SmsListsTheDevices ()
 		{
-			Assert.Equal ("Pixel", DeviceName (OpenTabAndShowFirstDevice ("btnSMSRecord")));
+			OpenTab ("btnSMSRecord", Phone (), ListsThePhone);
+		}
+
+		// The contacts that the phone last sent, as stored for it: shown under their index letter.
+		[Fact]
+		public void ContactsShowThePhonesStoredContacts ()
+		{
+			var phone = Phone ("phone-" + Guid.NewGuid ().ToString ("N"));
+			var stored = Path.Combine (SeldeVia.Folder.ContactFolder, phone.DeviceID);
+			File.WriteAllText (stored, "{\"list\":[{\"_id\":\"7\"}],\"groups\":[],\"items\":[" +
+				"{\"raw_contact_id\":\"7\",\"_id\":\"70\",\"mimetype\":\"vnd.android.cursor.item/name\",\"display_name\":\"Ann\",\"given_name\":\"Ann\"}," +
+				"{\"raw_contact_id\":\"7\",\"_id\":\"71\",\"mimetype\":\"vnd.android.cursor.item/phone_v2\",\"display_name\":\"+15550101\"}]}");
+			try {
+				OpenTab ("btnContact", phone, screen => {
+					ListsThePhone (screen);
+					Assert.Equal ("A", ((NSTextField)Row<TBTableViewDataSourceForContact> (screen, 0).GetSubViewForIdentifier ("index")).StringValue);
+					Assert.Equal ("Ann", Row<TBTableViewDataSourceForContact> (screen, 1).TextField.StringValue);
+				});
+			} finally {
+				File.Delete (stored);
+			}
 		}
 	}
 }

@@ -306,8 +306,19 @@ namespace AppKit
 			var view = Nib.Create (ClassOf (e, assembly) ?? type) as NSView;
 			view.Identifier = (string)e.Attribute ("identifier");
 			SetFrame (view, e);
+			var subviews = new Dictionary<string, NSView> ();
 			foreach (var subview in e.Elements ("subviews").Elements ())
-				view.AddSubview (MakeView (subview, assembly));
+				view.AddSubview (subviews [(string)subview.Attribute ("id") ?? string.Empty] = MakeView (subview, assembly));
+			// A cell view's text field and image view, as its outlets name them among its subviews.
+			var cell = view as NSTableCellView;
+			foreach (var outlet in cell == null ? Enumerable.Empty<XElement> () : e.Elements ("connections").Elements ("outlet")) {
+				NSView subview;
+				subviews.TryGetValue ((string)outlet.Attribute ("destination"), out subview);
+				if ((string)outlet.Attribute ("property") == "textField")
+					cell.TextField = subview as NSTextField;
+				else if ((string)outlet.Attribute ("property") == "imageView")
+					cell.ImageView = subview as NSImageView;
+			}
 			return view;
 		}
 
