@@ -2,9 +2,10 @@
 // loading one makes the plain object the nib held, fills every [Outlet] property of the owner (and
 // of the objects it makes) with a new instance of the declared type, puts the views among the
 // subviews, and calls AwakeFromNib as a loaded nib would. Where the app ships a subset of the nib as
-// <NibName>.xib in its resources, the outlets it names get the custom class it gives them, the frame
-// it gives them and, for a table view, its columns and the prototype cell views that MakeView makes by
-// identifier. The main menu is read from the subset of MainMenu.xib that the app ships in its resources.
+// <NibName>.xib in its resources, the outlets it names get the custom class and frame it gives them,
+// sit in the views it puts them in (e.g. a scroll view's clip view) and, for a table view, get its
+// columns and the prototype cell views that MakeView makes by identifier. The main menu is read from
+// the subset of MainMenu.xib that the app ships in its resources.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -254,8 +255,7 @@ namespace AppKit
 			made [e] = o;
 			SetFrame (o as NSView, e);
 			var table = o as NSTableView;
-			if (table != null)
-				foreach (var column in e.Elements ("tableColumns").Elements ("tableColumn")) {
+			foreach (var column in table == null ? Enumerable.Empty<XElement> () : e.Elements ("tableColumns").Elements ("tableColumn")) {
 				table.AddColumn (new NSTableColumn ((string)column.Attribute ("identifier")));
 				foreach (var cell in column.Elements ("prototypeCellViews").Elements ()) {
 					var prototype = cell;
