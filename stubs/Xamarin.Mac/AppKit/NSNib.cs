@@ -2,8 +2,10 @@
 // loading one makes the plain object the nib held, fills every [Outlet] property of the owner (and
 // of the objects it makes) with a new instance of the declared type, puts the views among the
 // subviews, and calls AwakeFromNib as a loaded nib would. Where the app ships a subset of the nib as
-// <NibName>.xib in its resources, the outlets it names get the custom class it gives them. The main
-// menu is read from the subset of MainMenu.xib that the app ships in its resources.
+// <NibName>.xib in its resources, the outlets it names get the custom class and frame it gives them,
+// sit in the views it puts them in (e.g. a scroll view's clip view) and, for a table view, get its
+// columns and the prototype cell views that MakeView makes by identifier. The main menu is read from
+// the subset of MainMenu.xib that the app ships in its resources.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -51,9 +53,9 @@ namespace AppKit
 		{
 			var made = new List<NSObject> ();
 			var assembly = owner.GetType ().Assembly;
-			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () }, xib == null ? null : xib.OutletClasses (xib.Owner, assembly));
+			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () }, xib == null ? null : xib.OutletClasses (xib.Owner, assembly), xib == null ? null : xib.OutletDestinations (xib.Owner), xib);
 			if (root != null && root != owner) {
-				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () }, xib == null ? null : xib.OutletClasses (xib.Root, assembly));
+				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () }, xib == null ? null : xib.OutletClasses (xib.Root, assembly), xib == null ? null : xib.OutletDestinations (xib.Root), xib);
 				made.Add (root);
 			}
 			foreach (var o in made)
@@ -61,8 +63,9 @@ namespace AppKit
 			owner.AwakeFromNib ();
 		}
 
-		// classes: the custom class that the xib gives an outlet, by the outlet's name (may be null).
-		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain, Dictionary<string, Type> classes = null)
+		// classes: the custom class that the xib gives an outlet, by the outlet's name (may be null);
+		// elements: the xib's object of each outlet, which gets what the xib holds of it.
+		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain, Dictionary<string, Type> classes = null, Dictionary<string, XElement> elements = null, Xib xib = null)
 		{
 			for (var t = target.GetType (); t != null && t.Assembly != typeof (Nib).Assembly; t = t.BaseType) {
 				foreach (var p in t.GetProperties (Members)) {
@@ -72,14 +75,18 @@ namespace AppKit
 					Type type;
 					if (classes == null || !classes.TryGetValue (outlet.Selector ?? p.Name, out type) || !p.PropertyType.IsAssignableFrom (type))
 						type = p.PropertyType;
-					var o = Create (type) as NSObject;
+					XElement element = null;
+					if (elements != null)
+						elements.TryGetValue (outlet.Selector ?? p.Name, out element);
+					var o = (element == null ? null : xib.Made (element)) ?? Create (type) as NSObject;
 					if (o == null)
 						continue;
 					p.SetValue (target, o);
 					var view = o as NSView;
+					var outer = element == null ? view : xib.Apply (o, element, p.DeclaringType.Assembly) as NSView;
 					var parent = target as NSView ?? parentView;
-					if (view != null && parent != null && view.Superview == null)
-						parent.AddSubview (view);
+					if (outer != null && parent != null && outer.Superview == null)
+						parent.AddSubview (outer);
 					if (chain.Add (o.GetType ())) {
 						FillOutlets (o, view ?? parentView, made, chain);
 						chain.Remove (o.GetType ());
@@ -157,6 +164,7 @@ namespace AppKit
 	sealed class Xib
 	{
 		readonly Dictionary<string, XElement> byId = new Dictionary<string, XElement> ();
+		readonly Dictionary<XElement, NSObject> made = new Dictionary<XElement, NSObject> ();
 
 		Xib (XDocument document)
 		{
@@ -214,6 +222,116 @@ namespace AppKit
 			}
 			return classes;
 		}
+
+		// Outlet name → the xib's object that it names.
+		internal Dictionary<string, XElement> OutletDestinations (XElement e)
+		{
+			var elements = new Dictionary<string, XElement> ();
+			if (e == null)
+				return elements;
+			foreach (var outlet in e.Elements ("connections").Elements ("outlet")) {
+				var destination = Element ((string)outlet.Attribute ("destination"));
+				if (destination != null)
+					elements [(string)outlet.Attribute ("property")] = destination;
+			}
+			return elements;
+		}
+
+		// The object made for the element in this load, if any (e.g. a scroll view made around its
+		// table before its own outlet is filled).
+		internal NSObject Made (XElement e)
+		{
+			NSObject o;
+			return made.TryGetValue (e, out o) ? o : null;
+		}
+
+		// Gives the object what its element holds: its frame, the views it sits in (e.g. a text view in
+		// its scroll view's clip view) and, for a table view, its columns and the prototype cell views
+		// of each, made anew by MakeView with their identifier. Returns the outermost of those views.
+		internal NSObject Apply (NSObject o, XElement e, Assembly assembly)
+		{
+			if (made.ContainsKey (e))
+				return Enclose (o, e, assembly);
+			made [e] = o;
+			SetFrame (o as NSView, e);
+			var table = o as NSTableView;
+			foreach (var column in table == null ? Enumerable.Empty<XElement> () : e.Elements ("tableColumns").Elements ("tableColumn")) {
+				table.AddColumn (new NSTableColumn ((string)column.Attribute ("identifier")));
+				foreach (var cell in column.Elements ("prototypeCellViews").Elements ()) {
+					var prototype = cell;
+					table.Prototypes [(string)cell.Attribute ("identifier")] = () => MakeView (prototype, assembly);
+				}
+			}
+			return Enclose (o, e, assembly);
+		}
+
+		static void SetFrame (NSView view, XElement e)
+		{
+			var frame = e.Elements ("rect").FirstOrDefault (r => (string)r.Attribute ("key") == "frame");
+			if (view != null && frame != null)
+				view.Frame = new CGRect ((double?)frame.Attribute ("x") ?? 0, (double?)frame.Attribute ("y") ?? 0, (double?)frame.Attribute ("width") ?? 0, (double?)frame.Attribute ("height") ?? 0);
+		}
+
+		// Puts the object in the view that holds its element (its subviews' owner, or the scroll view
+		// whose content view it is), made when not made yet, and so on outwards; returns the outermost.
+		NSObject Enclose (NSObject o, XElement e, Assembly assembly)
+		{
+			var parent = e.Parent.Name == "subviews" ? e.Parent.Parent : e.Parent;
+			Type type;
+			if (!(o is NSView) || ((NSView)o).Superview != null || parent == null || !ViewClasses.TryGetValue (parent.Name.LocalName, out type))
+				return o;
+			var outer = Made (parent) as NSView;
+			var isNew = outer == null;
+			if (isNew) {
+				outer = (NSView)Nib.Create (ClassOf (parent, assembly) ?? type);
+				outer.Identifier = (string)parent.Attribute ("identifier");
+				SetFrame (outer, parent);
+				made [parent] = outer;
+			}
+			outer.AddSubview ((NSView)o);
+			if (outer is NSClipView)
+				((NSClipView)outer).DocumentView = (NSView)o;
+			if (outer is NSScrollView && o is NSClipView)
+				((NSScrollView)outer).ContentView = (NSClipView)o;
+			return isNew ? Enclose (outer, parent, assembly) : o;
+		}
+
+		// A view as the element holds it, with its identifier, frame and subviews; its class is the
+		// custom class given, else AppKit's class of the element.
+		static NSView MakeView (XElement e, Assembly assembly)
+		{
+			Type type;
+			if (!ViewClasses.TryGetValue (e.Name.LocalName, out type))
+				type = typeof (NSView);
+			var view = Nib.Create (ClassOf (e, assembly) ?? type) as NSView;
+			view.Identifier = (string)e.Attribute ("identifier");
+			SetFrame (view, e);
+			var subviews = new Dictionary<string, NSView> ();
+			foreach (var subview in e.Elements ("subviews").Elements ())
+				view.AddSubview (subviews [(string)subview.Attribute ("id") ?? string.Empty] = MakeView (subview, assembly));
+			// A cell view's text field and image view, as its outlets name them among its subviews.
+			var cell = view as NSTableCellView;
+			foreach (var outlet in cell == null ? Enumerable.Empty<XElement> () : e.Elements ("connections").Elements ("outlet")) {
+				NSView subview;
+				subviews.TryGetValue ((string)outlet.Attribute ("destination"), out subview);
+				if ((string)outlet.Attribute ("property") == "textField")
+					cell.TextField = subview as NSTextField;
+				else if ((string)outlet.Attribute ("property") == "imageView")
+					cell.ImageView = subview as NSImageView;
+			}
+			return view;
+		}
+
+		static readonly Dictionary<string, Type> ViewClasses = new Dictionary<string, Type> {
+			{ "tableCellView", typeof (NSTableCellView) },
+			{ "textField", typeof (NSTextField) },
+			{ "imageView", typeof (NSImageView) },
+			{ "button", typeof (NSButton) },
+			{ "progressIndicator", typeof (NSProgressIndicator) },
+			{ "customView", typeof (NSView) },
+			{ "scrollView", typeof (NSScrollView) },
+			{ "clipView", typeof (NSClipView) },
+		};
 
 		// The app's class of that customClass: by its [Register] name, else by its own name.
 		static Type ClassOf (XElement e, Assembly assembly)
