@@ -29,7 +29,16 @@ namespace AppKit
 		public virtual nfloat Length { get; set; }
 		public virtual string Title { get; set; } = string.Empty;
 		public virtual string ToolTip { get; set; }
-		public virtual NSView View { get; set; }
+		// A custom view is the content of the item's own window at the top of the screen.
+		NSView view;
+		public virtual NSView View {
+			get { return view; }
+			set {
+				view = value;
+				if (value != null)
+					new NSWindow (new CGRect (0, NSScreen.MainScreen.Frame.Height - NSStatusBar.SystemStatusBar.Thickness, Length, NSStatusBar.SystemStatusBar.Thickness), NSWindowStyle.Borderless, NSBackingStore.Buffered, false).ContentView = value;
+			}
+		}
 		public virtual NSMenu Menu { get; set; }
 
 		public virtual void DrawStatusBarBackground (CGRect rect, bool highlight) { }
