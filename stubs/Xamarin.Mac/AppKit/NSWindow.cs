@@ -106,12 +106,30 @@ namespace AppKit
 		public virtual NSWindow Animator { get { return this; } }
 
 		readonly Dictionary<NSWindowButton, NSButton> standardButtons = new Dictionary<NSWindowButton, NSButton> ();
+		NSView frameView, titleBar;
 
+		// The window's frame view, as on a Mac: it holds the content view and the title bar's container.
+		NSView FrameView {
+			get {
+				if (frameView == null)
+					frameView = new NSView (new CGRect (CGPoint.Empty, Frame.Size)) { Window = this };
+				return frameView;
+			}
+		}
+
+		// The standard buttons sit in the title bar view, in its container in the frame view.
 		public virtual NSButton StandardWindowButton (NSWindowButton b)
 		{
 			NSButton button;
-			if (!standardButtons.TryGetValue (b, out button))
+			if (!standardButtons.TryGetValue (b, out button)) {
 				standardButtons [b] = button = new NSButton ();
+				if (titleBar == null) {
+					var container = new NSView ();
+					FrameView.AddSubview (container);
+					container.AddSubview (titleBar = new NSView ());
+				}
+				titleBar.AddSubview (button);
+			}
 			return button;
 		}
 
@@ -148,11 +166,15 @@ namespace AppKit
 				return contentView;
 			}
 			set {
-				if (contentView != null)
+				if (contentView != null) {
 					contentView.Window = null;
+					contentView.RemoveFromSuperview ();
+				}
 				contentView = value;
-				if (value != null)
+				if (value != null) {
+					FrameView.AddSubview (value);
 					value.Window = this;
+				}
 			}
 		}
 
