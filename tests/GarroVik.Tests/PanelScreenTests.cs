@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using AppKit;
 using Xunit;
 
@@ -27,6 +28,11 @@ namespace GarroVik.Tests
 				socket.User = null;
 				app.Delegate = previous;
 			}
+		}
+
+		static T Field<T> (object owner, string name)
+		{
+			return (T)owner.GetType ().GetField (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (owner);
 		}
 
 		static AirNotify Notification (AirDevice phone, string app, int minute)
@@ -65,13 +71,46 @@ namespace GarroVik.Tests
 				var mc = AppDelegate.Share.MCController;
 				Assert.Contains ("NSWindow shown: MCController", ScreenTests.StandardError (() => mc.SendAction ("Open_Notify", new object [] { chat })));
 				var records = ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ();
-				var controller = (NotifyRecordsController)typeof (MCController).GetField ("_notifyRecords", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue (mc);
+				var controller = Field<NotifyRecordsController> (mc, "_notifyRecords");
 				Assert.Same (controller.View, records);
 				Assert.Same (phone, controller.CurrentDevice);
 				var table = ScreenTests.Outlet<TBTableView> (controller, "tbvNotifyRecord");
 				Assert.Equal (2, (int)table.RowCount);
 				Assert.Equal (1, (int)table.SelectedRow);
 				Assert.Equal ("Pixel", ScreenTests.Outlet<NSButton> (controller, "btnSelectedDevice").Title);
+			});
+		}
+
+		// Open_AirMirror (from a pop-up or the panel's row) opens the mirror screen on the phone, and makes the
+		// phone's mirror; moved to a window of its own, as its screen's button does, it is titled by the phone.
+		[Fact]
+		public void OpenAirMirrorSelectsThePhoneAndMakesItsMirror ()
+		{
+			WithUserAndPhone (phone => {
+				AirSocket.Shares.User.Devices.Add (new AirDevice { DeviceID = "d2", Name = "Tab", DeviceType = AirDeviceType.Android, AppVersion = "20400", IsValid = true });
+				new MainWindowController ();
+				var mc = AppDelegate.Share.MCController;
+				Assert.Contains ("NSWindow shown: MCController", ScreenTests.StandardError (() => mc.SendAction ("Open_AirMirror", new object [] { phone })));
+				var screen = Field<AMControllerController> (mc, "_airMirror");
+				Assert.Same (screen.View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
+				Assert.Same (phone, screen.CurrentDevice);
+				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
+				Assert.Same (phone, mirror.Device);
+				Assert.Contains ("NSWindow shown: NoZoomWindow", ScreenTests.StandardError (() => mirror.OnMoveToOuterWindow (null)));
+				Assert.Same (mirror.View, mirror.View.Window.ContentView);
+				Assert.Equal (" - Pixel", ScreenTests.Outlet<NSTextField> (mirror, "lblTitle").StringValue);
+			});
+		}
+
+		// A click on the panel's avatar opens the photo window through the main window's openPersonCenter.
+		[Fact]
+		public void AvatarClickOpensThePhotoWindow ()
+		{
+			WithUserAndPhone (phone => {
+				new MainWindowController ();
+				new MenubarController ();
+				var avatar = ScreenTests.Outlet<NSImageView> (AppDelegate.Share.MenubarPanelController, "imgHead");
+				Assert.Contains ("NSWindow shown: PersonImageController \"Photo_Window_Title\"", ScreenTests.StandardError (() => avatar.MouseDown (null)));
 			});
 		}
 	}

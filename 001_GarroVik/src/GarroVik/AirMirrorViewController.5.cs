@@ -623,7 +623,7 @@ namespace GarroVik
             {
                 // These run in finally, so the manager entry is removed and the window-closed
                 // notification fires even if teardown throws.
-                AirMirrorManager.Shares.Remove(Device.DeviceID);
+                AirMirrorManager.Shares.Remove(Device.DeviceID, false);
                 this.onCloseWindow();
             }
             Log.Debug("AirMirrorViewController.WhenClose->{0}", Device.Info);
