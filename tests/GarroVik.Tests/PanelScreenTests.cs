@@ -59,14 +59,15 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// A notification pop-up sends Open_Notify with its notification: the main window opens the phone's
-		// records, one row an app, with that notification's row selected.
+		// A notification pop-up sends Open_Notify with its notification: the main window opens the records of
+		// its phone (of the user's two), one row an app, with that notification's row selected.
 		[Fact]
 		public void OpenNotifyShowsThePhonesRecordsAndSelectsTheNotification ()
 		{
 			WithUserAndPhone (phone => {
 				Notification (phone, "mail", 1);
 				var chat = Notification (phone, "chat", 2);
+				AirSocket.Shares.User.Devices.Add (new AirDevice { DeviceID = "d2", Name = "Tab", DeviceType = AirDeviceType.Android, AppVersion = "20400", IsValid = true });
 				new MainWindowController ();
 				var mc = AppDelegate.Share.MCController;
 				Assert.Contains ("NSWindow shown: MCController", ScreenTests.StandardError (() => mc.SendAction ("Open_Notify", new object [] { chat })));

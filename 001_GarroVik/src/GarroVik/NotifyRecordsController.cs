@@ -3199,11 +3199,13 @@ namespace GarroVik
 
                 switch (actionName) {
                     case "Open_Notify":
-                        // Open_Notify selects the given notification's row. Without an argument it
+                        // Open_Notify opens the given notification's device and selects its row. Without an argument it
                         // does nothing.
                         if (args.Length == 0) {
                             break;
                         }
+                        loadNotifyRecord((args[0] as AirNotify).Device, false);
+                        ds = this.tbvNotifyRecord.DataSource as TBTableViewDataSourceForNotify;
                         this.tbvNotifyRecord.OnSelectRow(ds.IndexOf(args[0] as AirNotify));
                         break;
                     case "openSystemNotify":
