@@ -7,8 +7,9 @@ using Xunit;
 namespace GarroVik.Tests
 {
 	// The menu-bar panel and the screens that it, the pop-ups and the main window open, each opened as the
-	// program opens it, with a signed-in user whose phone has two notifications. The app's delegate is set
-	// for each run, as at launch.
+	// program opens it, for a signed-in user and their phone. The app's delegate is set for each run, as at
+	// launch. The panel's device rows and the mirror's prompt need the nib loader to read a view's column,
+	// cell views and the scroll view it sits in from the xib.
 	[Collection ("Screens")]
 	public class PanelScreenTests
 	{
