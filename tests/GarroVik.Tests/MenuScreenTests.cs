@@ -99,6 +99,7 @@ namespace GarroVik.Tests
 				while (listener.IsListening) {
 					try {
 						var context = listener.GetContext ();
+						context.Response.ContentLength64 = reply.Length;
 						context.Response.OutputStream.Write (reply, 0, reply.Length);
 						context.Response.Close ();
 					} catch (Exception) {

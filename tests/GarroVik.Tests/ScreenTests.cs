@@ -95,7 +95,7 @@ namespace GarroVik.Tests
 		[Fact]
 		public void MissedCallShowsTheCaller ()
 		{
-			var call = new AirCallState { CallStateType = AirCallStateType.MissCall };
+			var call = new AirCallState { CallStateType = AirCallStateType.MissCall, Device = new AirDevice { DeviceID = "d1", Name = "Pixel" }, PhoneNumber = "+15550101" };
 			call.Contacts.Add (new PhoneContact { Name = "Ann", PhoneNumber = "+15550101", CompanyName = "Acme", MissCount = 1 });
 			var controller = new MissedCallController (call, null, AirSocket.Shares);
 			Assert.NotNull (controller.Window);

@@ -81,7 +81,7 @@ namespace AppKit
 
 		public virtual void SelectRow (nint row, bool byExtendingSelection)
 		{
-			if (!ShouldSelectRow (row))
+			if (row < 0 || row >= RowCount || !ShouldSelectRow (row))
 				return;
 			if (!byExtendingSelection)
 				selectedRows.Clear ();
@@ -161,14 +161,17 @@ namespace AppKit
 			return rowViews [row];
 		}
 
+		// The row of a row or cell view, or of a view inside one.
 		public virtual nint RowForView (NSView view)
 		{
-			foreach (var pair in rowViews)
-				if (pair.Value == view)
-					return pair.Key;
-			foreach (var pair in cellViews)
-				if (pair.Value == view)
-					return pair.Key.Item2;
+			for (; view != null; view = view.Superview) {
+				foreach (var pair in rowViews)
+					if (pair.Value == view)
+						return pair.Key;
+				foreach (var pair in cellViews)
+					if (pair.Value == view)
+						return pair.Key.Item2;
+			}
 			return -1;
 		}
 
