@@ -30,9 +30,12 @@ namespace GarroVik.Tests
 				Assert.Equal ("AirMirror_Connecting", ScreenTests.Outlet<NSTextField> (dial, "lblConnect").StringValue);
 				var connect = ScreenTests.Outlet<NSView> (dial, "viewConnect");
 				Assert.Same (dial.View, connect.Superview);
-				for (int i = 0; i < 100 && connect.Superview != null; i++)
+				var failures = new [] { "AirMirror_ConnectFail", "AirMirror_CreatePipeFail_Prompt" };
+				var failTip = ScreenTests.Outlet<NSTextField> (dial, "lblFailTip");
+				for (int i = 0; i < 100 && Array.IndexOf (failures, failTip.StringValue) < 0; i++)
 					Thread.Sleep (100);
-				Assert.Contains (ScreenTests.Outlet<NSTextField> (dial, "lblFailTip").StringValue, new [] { "AirMirror_ConnectFail", "AirMirror_CreatePipeFail_Prompt" });
+				Assert.Null (connect.Superview);
+				Assert.Contains (failTip.StringValue, failures);
 			} finally {
 				app.Delegate = previous;
 			}
