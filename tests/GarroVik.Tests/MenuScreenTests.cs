@@ -83,6 +83,13 @@ namespace GarroVik.Tests
 			Assert.Contains ("NSWindow shown: BindDeviceController", Open (() => AppDelegate.Share.ShowBindDeviceGuid (AirModelKey.SMS)));
 		}
 
+		// The screens' "update the phone's app" link, through AppDelegate.ShowUpdateDeviceGuid.
+		[Fact]
+		public void UpdateDeviceGuideIsShown ()
+		{
+			Assert.Contains ("NSWindow shown: UpdateDeviceGuidController", Open (() => AppDelegate.Share.ShowUpdateDeviceGuid ()));
+		}
+
 		// A forced update that the update check reports (as a notice's link asks for it): the window offers only to close.
 		[Fact]
 		public void ForcedUpdateOffersOnlyToClose ()
