@@ -22,7 +22,11 @@ namespace AppKit
 				foreach (var p in Process.GetProcesses ()) {
 					string exe = ExecutableOf (p.Id);
 					string dir = exe == null ? null : Path.GetDirectoryName (exe);
-					apps.Add (new NSRunningApplication (p.Id, p.ProcessName, string.IsNullOrEmpty (dir) ? null : NSBundle.FromPath (NSBundle.BundleOf (dir))));
+					// A process that ends while the list is made is left out.
+					try {
+						apps.Add (new NSRunningApplication (p.Id, p.ProcessName, string.IsNullOrEmpty (dir) ? null : NSBundle.FromPath (NSBundle.BundleOf (dir))));
+					} catch (InvalidOperationException) {
+					}
 				}
 				return apps.ToArray ();
 			}
