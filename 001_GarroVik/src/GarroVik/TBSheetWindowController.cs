@@ -138,9 +138,9 @@ namespace GarroVik
                 NSRange range = new NSRange(0, 0);
                 NSUrl url = null;
                 startIndex = content.IndexOf("<Link>", startIndex, StringComparison.OrdinalIgnoreCase);
-                // When "<Link>" is missing, startIndex is -1 and this IndexOf throws; the catch
-                // below then skips the rest of the labels too.
-                endIndex = content.IndexOf("</Link>", startIndex, StringComparison.OrdinalIgnoreCase);
+                // When "<Link>" is missing, startIndex is -1: the search starts at 0, and the test
+                // below leaves the text without a link.
+                endIndex = content.IndexOf("</Link>", Math.Max(startIndex, 0), StringComparison.OrdinalIgnoreCase);
                 if (startIndex >= 0 && endIndex >= 0)
                 {
                     startIndex += "<Link>".Length;

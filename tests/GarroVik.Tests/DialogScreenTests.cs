@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using AppKit;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	// The dialogs that the screens open, each opened as the program opens it, from the main window of a
+	// signed-in user with a phone.
+	[Collection ("Screens")]
+	public class DialogScreenTests
+	{
+		static T Field<T> (object owner, string name)
+		{
+			return (T)owner.GetType ().GetField (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (owner);
+		}
+
+		static void WithMainWindow (Action<MCController, AirDevice> test)
+		{
+			var app = NSApplication.SharedApplication;
+			var previous = app.Delegate;
+			var user = AirSocket.Shares.User;
+			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
+			var phone = new AirDevice ("dialog-1") { Name = "Pixel", Model = "Pixel", DeviceType = AirDeviceType.Android, AppVersion = "30300", SDKApiLevel = "25" };
+			AirSocket.Shares.User = new AirUser { NickName = "Ann" };
+			AirSocket.Shares.User.Devices.Add (phone);
+			try {
+				new MainWindowController ();
+				var mc = AppDelegate.Share.MCController;
+				ScreenTests.StandardError (() => mc.ShowWindow (null));
+				test (mc, phone);
+			} finally {
+				AirSocket.Shares.User = user;
+				app.Delegate = previous;
+			}
+		}
+
+		static ICWindow Tab (MCController mc, string button, ViewKeyEnum key)
+		{
+			ScreenTests.Outlet<NSButton> (mc, button).PerformClick (null);
+			return Field<Dictionary<ViewKeyEnum, ICWindow>> (mc, "_views") [key];
+		}
+
+		// The panel's do-not-disturb button, turned on, shows the notice of how to turn it off.
+		[Fact]
+		public void DoNotDisturbShowsTheWarning ()
+		{
+			var state = AirConfig.Share.DoNotDisburb;
+			WithMainWindow ((mc, phone) => {
+				new MenubarController ();
+				var panel = AppDelegate.Share.MenubarPanelController;
+				var button = ScreenTests.Outlet<NSButton> (panel, "btnnDisturb");
+				button.State = NSCellStateValue.On;
+				try {
+					Assert.Contains ("NSWindow shown: WarnController", ScreenTests.StandardError (() => button.PerformClick (null)));
+				} finally {
+					AirConfig.Share.DoNotDisburb = state;
+				}
+				Assert.Equal ("Menubar_Disable_Disturb_Tip", ScreenTests.Outlet<NSTextField> (Field<WarnController> (panel, "_warnWindow"), "lblTip").StringValue);
+			});
+		}
+
+		// The file screen's add-friend button hangs the add-friend sheet on the main window; it refuses a
+		// mail address that is not one.
+		[Fact]
+		public void AddFriendShowsTheSheet ()
+		{
+			WithMainWindow ((mc, phone) => {
+				var files = Tab (mc, "btnFileTrans", ViewKeyEnum.FileTrans);
+				var error = ScreenTests.StandardError (() => ScreenTests.Outlet<NSButton> (files, "btnAddFriend").PerformClick (null));
+				Assert.Contains ("NSWindow shown: TBSheetWindowController", error);
+				var sheet = (TBSheetWindowController)mc.Window.AttachedSheet.WindowController;
+				Assert.Same (ScreenTests.Outlet<NSButton> (sheet, "btn_AddFriend_Confirm").Cell, sheet.Window.DefaultButtonCell);
+				Assert.Equal ("Transfer_Friend_Add_Title", ScreenTests.Outlet<NSTextField> (sheet, "lbl_AddFriend_Account").StringValue);
+				ScreenTests.Outlet<NSTextField> (sheet, "txt_AddFriend_Account").StringValue = "ann.example";
+				ScreenTests.Outlet<NSButton> (sheet, "btn_AddFriend_Confirm").PerformClick (null);
+				Assert.Equal ("Main_InvalidEmail", ScreenTests.Outlet<NSTextField> (sheet, "lbl_AddFriend_Fail").StringValue);
+			});
+		}
+
+		// The SMS screen's expression button shows the emoji picker; a click on an emoji types it.
+		[Fact]
+		public void ExpressionButtonShowsTheEmojis ()
+		{
+			WithMainWindow ((mc, phone) => {
+				var sms = Tab (mc, "btnSMSRecord", ViewKeyEnum.SMSRecord);
+				ScreenTests.Outlet<NSButton> (sms, "btnExpression").PerformClick (null);
+				var popover = Field<NSPopover> (sms, "_popover");
+				Assert.True (popover.Shown);
+				var emojis = popover.ContentViewController.View.Subviews.Single ().Subviews.OfType<NSButton> ().ToList ();
+				Assert.Equal (80, emojis.Count);
+				emojis [0].PerformClick (null);
+				Assert.Equal ("\U0001F600", ScreenTests.Outlet<NSTextView> (sms, "txtContent").Value);
+			});
+		}
+
+		// The dialer's feedback and number list buttons: a free account is offered the upgrade, a premium one
+		// the list of numbers to call, whose numbers the dialer then lists.
+		[Fact]
+		public void DialerOpensFeedbackUpgradeAndNumbers ()
+		{
+			var tip = AirConfig.Share.IsShowDialTip;
+			WithMainWindow ((mc, phone) => {
+				mc.DialCall (phone, "+15550100");
+				var dial = AirDialManager.Shares.GetItem (phone);
+				var error = ScreenTests.StandardError (() => ScreenTests.Outlet<NSButton> (dial, "btnFeedback").PerformClick (null));
+				Assert.Contains ("NSWindow shown: DialFeedbackController", error);
+				Assert.Equal ("MCController_Feedback_Tip", ScreenTests.Outlet<NSTextField> (Field<DialFeedbackController> (dial, "_feedbackWin"), "lblTitle").StringValue);
+				var numbers = ScreenTests.Outlet<NSButton> (dial, "btnInputCallNumber");
+				Assert.Contains ("NSWindow shown: DialMessageController", ScreenTests.StandardError (() => numbers.PerformClick (null)));
+				Assert.Equal ("common_UpdateToAdvanced_title", ScreenTests.Outlet<NSTextField> (Field<DialMessageController> (dial, "_msgWin"), "lblTitle").StringValue);
+				AirSocket.Shares.User.AccountType = AirAccountType.Premium;
+				ScreenTests.StandardError (() => numbers.PerformClick (null));
+				var message = Field<DialMessageController> (dial, "_msgWin");
+				Assert.Equal ("Common_dialpad_bulk", ScreenTests.Outlet<NSTextField> (message, "lblTitle").StringValue);
+				Assert.Contains ("NSWindow shown: DialInputController", ScreenTests.StandardError (() => ScreenTests.Outlet<NSButton> (message, "btnDefault").PerformClick (null)));
+				var input = Field<DialInputController> (dial, "_inputWin");
+				Assert.Equal ("Common_dialpad_bulk", ScreenTests.Outlet<NSTextField> (input, "lblTitle").StringValue);
+				var text = ScreenTests.Outlet<NSTextView> (input, "txtNumbers");
+				text.Value += "+15550101\n+15550102\n";
+				try {
+					ScreenTests.Outlet<NSButton> (input, "btnOk").PerformClick (null);
+				} finally {
+					AirConfig.Share.IsShowDialTip = tip;
+				}
+				Assert.Equal (2, (int)ScreenTests.Outlet<NSTableView> (dial, "tbvCallNumber").RowCount);
+				// The dialer's phone does not answer: its failure is shown before the main window goes.
+				for (int i = 0; i < 100 && ScreenTests.Outlet<NSTextField> (dial, "lblFailTip").StringValue == ""; i++)
+					System.Threading.Thread.Sleep (100);
+			});
+		}
+	}
+}
