@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using AppKit;
 using Xunit;
 
@@ -128,7 +129,7 @@ namespace GarroVik.Tests
 				Assert.Equal (2, (int)ScreenTests.Outlet<NSTableView> (dial, "tbvCallNumber").RowCount);
 				// The dialer's phone does not answer: its failure is shown before the main window goes.
 				for (int i = 0; i < 100 && ScreenTests.Outlet<NSTextField> (dial, "lblFailTip").StringValue == ""; i++)
-					System.Threading.Thread.Sleep (100);
+					Thread.Sleep (100);
 			});
 		}
 	}
