@@ -1,0 +1,166 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using AppKit;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	// The mirror screen's sub-screens and dialogs, each opened as the program opens it: the mirror screen is
+	// opened for a signed-in user's phone through the main window's Open_AirMirror, and the dialogs through
+	// the buttons of its pages and of the phone's mirror view.
+	[Collection ("Screens")]
+	public class MirrorDialogTests
+	{
+		static void WithUserAndPhone (Action<AirDevice> test)
+		{
+			var app = NSApplication.SharedApplication;
+			var previous = app.Delegate;
+			var socket = AirSocket.Shares;
+			app.Delegate = new AppDelegate { AirSocket = socket };
+			socket.User = new AirUser { NickName = "Ann" };
+			var phone = new AirDevice { DeviceID = "d1", Name = "Pixel", DeviceType = AirDeviceType.Android, AppVersion = "20400", IsValid = true };
+			socket.User.Devices.Add (phone);
+			try {
+				test (phone);
+			} finally {
+				AirMirrorManager.Shares.Remove (phone);
+				socket.User = null;
+				app.Delegate = previous;
+			}
+		}
+
+		static T Field<T> (object owner, string name)
+		{
+			return (T)owner.GetType ().GetField (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (owner);
+		}
+
+		static AMControllerController OpenMirror (AirDevice phone)
+		{
+			new MainWindowController ();
+			AppDelegate.Share.MCController.SendAction ("Open_AirMirror", new object [] { phone });
+			return Field<AMControllerController> (AppDelegate.Share.MCController, "_airMirror");
+		}
+
+		static AirMirrorHeadControllerController Head (AMControllerController screen, AirDevice phone)
+		{
+			return (AirMirrorHeadControllerController)Field<Dictionary<string, ICWindow>> (screen, "_subViews") [phone.DeviceID];
+		}
+
+		static void Click (object controller, string button)
+		{
+			ScreenTests.Outlet<NSButton> (controller, button).PerformClick (null);
+		}
+
+		// The selected phone's page shows its modes, and its keyboard button opens the phone's keyboard page.
+		[Fact]
+		public void PhonePageOpensTheKeyboardPage ()
+		{
+			WithUserAndPhone (phone => {
+				var head = Head (OpenMirror (phone), phone);
+				Assert.Same (phone, head.CurrentDevice);
+				Assert.Equal ("main", head.Identify);
+				Assert.Equal ("AirMirror_Selector_Ime_Button_Title", ScreenTests.Outlet<NSButton> (head, "btnImeSetGuid").Title);
+				Click (head, "btnImeSetGuid");
+				Assert.Equal ("ime", head.Identify);
+				Assert.Same (AirIMEManager.Shares.GetAirIME (phone).View, ScreenTests.Outlet<NSView> (head, "viewContent").Subviews.Single ());
+				Assert.Equal ("AirMirror_Selector_Ime_Button_Title", ScreenTests.Outlet<NSTextField> (head, "lblShownerTitle").StringValue);
+				Click (head, "btnBack");
+				Assert.False (AirIMEManager.Shares.HasAirIME (phone));
+			});
+		}
+
+		// A phone whose app is too old for the keyboard gets the function-limit window with the keyboard's text.
+		[Fact]
+		public void OldPhoneKeyboardShowsFunctionLimit ()
+		{
+			WithUserAndPhone (phone => {
+				phone.AppVersion = "20100";
+				var head = Head (OpenMirror (phone), phone);
+				Assert.Contains ("NSWindow shown: FunctionLimitController", ScreenTests.StandardError (() => Click (head, "btnImeSetGuid")));
+				var limit = Field<FunctionLimitController> (head, "_imeFLC");
+				Assert.Equal ("FunctionLimit_AirIME_Text", ScreenTests.Outlet<NSTextField> (limit, "lblText").StringValue);
+				Click (limit, "btnSkip");
+			});
+		}
+
+		// With the account's mirrors all in use, the mirror button shows the alert sheet offering an upgrade.
+		[Fact]
+		public void MirrorOverTheAccountsCountShowsTheUpgradeAlert ()
+		{
+			WithUserAndPhone (phone => {
+				AirSocket.Shares.User.MaxUseAirMirrorCount = 0;
+				var head = Head (OpenMirror (phone), phone);
+				Assert.Contains ("NSWindow shown: AlertController", ScreenTests.StandardError (() => Click (head, "btnMirrorSetGuid")));
+				var sheet = AppDelegate.Share.MCController.Window.AttachedSheet;
+				Assert.Equal ("AirMirror_NormalUseMaxCount_Prompt", ScreenTests.Outlet<NSTextField> (sheet.WindowController, "lblMessage").StringValue);
+				var buttons = sheet.ContentView.Subviews.OfType<NSButton> ().ToList ();
+				Assert.Equal (new [] { "Transfer_Upgrade_Button", "Common_Cancel" }, buttons.Select (b => b.Title));
+				buttons [1].PerformClick (null);
+			});
+		}
+
+		// The non-root row of the mirror screen's list opens the non-root page, which loads its help page.
+		[Fact]
+		public void NonRootRowOpensTheNonRootPage ()
+		{
+			WithUserAndPhone (phone => {
+				var screen = OpenMirror (phone);
+				var devices = ScreenTests.Outlet<NSTableView> (screen, "tbvDevices");
+				devices.SelectRow (0, false);
+				var page = (NonRootController)Field<Dictionary<string, ICWindow>> (screen, "_subViews") ["#nonroot#"];
+				try {
+					Assert.Same (page.View, screen.CurrentRightView);
+					Assert.False (ScreenTests.Outlet<NSView> (page, "viewPrompt").Hidden);
+					Assert.Contains ("addnotify/help", ScreenTests.Outlet<WebKit.WebView> (page, "webViewSOS").MainFrame.DataSource.Request.Url.AbsoluteString);
+				} finally {
+					page.Deactivate (ICWindowEventArgs.Empty);
+				}
+			});
+		}
+
+		// The mirror view's quality button opens the quality window with the phone's quality chosen.
+		[Fact]
+		public void QualityButtonShowsThePhonesQuality ()
+		{
+			WithUserAndPhone (phone => {
+				OpenMirror (phone);
+				phone.AirMirror.CurrentQuality = AirMirrorQualityEnum.HD;
+				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
+				Assert.Contains ("NSWindow shown: AirMirrorQualityController", ScreenTests.StandardError (() => Click (mirror, "btnQuality")));
+				var quality = (AirMirrorQualityController)NSApplication.SharedApplication.Windows.Last ().WindowController;
+				Assert.Equal (NSCellStateValue.On, ScreenTests.Outlet<NSButton> (quality, "optHD").State);
+				Assert.Equal (NSCellStateValue.Off, ScreenTests.Outlet<NSButton> (quality, "optSD").State);
+				Click (quality, "btnCancel");
+			});
+		}
+
+		// The mirror view's guide link opens the non-root guide.
+		[Fact]
+		public void GuideLinkShowsTheNonRootGuide ()
+		{
+			WithUserAndPhone (phone => {
+				OpenMirror (phone);
+				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
+				Assert.Contains ("NSWindow shown: AirMirrorGuidController", ScreenTests.StandardError (() => Click (mirror, "btnNotRootGuid")));
+				Assert.Equal ("AirMirror_NotRoot_Guid_Title", ScreenTests.Outlet<NSTextField> (AirMirrorGuidController.ShareGuid, "lblTitle").StringValue);
+				Click (AirMirrorGuidController.ShareGuid, "btnClose");
+			});
+		}
+
+		// The mirror view's 1:1 button shows its scale in the tip over the screen.
+		[Fact]
+		public void ScaleButtonShowsTheScaleTip ()
+		{
+			WithUserAndPhone (phone => {
+				OpenMirror (phone);
+				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
+				Click (mirror, "btnScale");
+				var tip = Field<GuidTipController> (mirror, "_guidTip");
+				Assert.Same (ScreenTests.Outlet<NSView> (mirror, "viewScreenshot").Superview, tip.View.Superview);
+				Assert.Equal ("100%", ScreenTests.Outlet<NSTextField> (tip, "lblGuidTip").StringValue);
+			});
+		}
+	}
+}
