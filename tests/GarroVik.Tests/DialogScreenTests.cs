@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using AppKit;
 using Xunit;
@@ -13,11 +12,6 @@ namespace GarroVik.Tests
 	[Collection ("Screens")]
 	public class DialogScreenTests
 	{
-		static T Field<T> (object owner, string name)
-		{
-			return (T)owner.GetType ().GetField (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (owner);
-		}
-
 		static void WithMainWindow (Action<MCController, AirDevice> test)
 		{
 			var app = NSApplication.SharedApplication;
@@ -41,7 +35,7 @@ namespace GarroVik.Tests
 		static ICWindow Tab (MCController mc, string button, ViewKeyEnum key)
 		{
 			ScreenTests.Outlet<NSButton> (mc, button).PerformClick (null);
-			return Field<Dictionary<ViewKeyEnum, ICWindow>> (mc, "_views") [key];
+			return PanelScreenTests.Field<Dictionary<ViewKeyEnum, ICWindow>> (mc, "_views") [key];
 		}
 
 		// The panel's do-not-disturb button, turned on, shows the notice of how to turn it off.
@@ -59,7 +53,7 @@ namespace GarroVik.Tests
 				} finally {
 					AirConfig.Share.DoNotDisburb = state;
 				}
-				Assert.Equal ("Menubar_Disable_Disturb_Tip", ScreenTests.Outlet<NSTextField> (Field<WarnController> (panel, "_warnWindow"), "lblTip").StringValue);
+				Assert.Equal ("Menubar_Disable_Disturb_Tip", ScreenTests.Outlet<NSTextField> (PanelScreenTests.Field<WarnController> (panel, "_warnWindow"), "lblTip").StringValue);
 			});
 		}
 
@@ -88,7 +82,7 @@ namespace GarroVik.Tests
 			WithMainWindow ((mc, phone) => {
 				var sms = Tab (mc, "btnSMSRecord", ViewKeyEnum.SMSRecord);
 				ScreenTests.Outlet<NSButton> (sms, "btnExpression").PerformClick (null);
-				var popover = Field<NSPopover> (sms, "_popover");
+				var popover = PanelScreenTests.Field<NSPopover> (sms, "_popover");
 				Assert.True (popover.Shown);
 				var emojis = popover.ContentViewController.View.Subviews.Single ().Subviews.OfType<NSButton> ().ToList ();
 				Assert.Equal (80, emojis.Count);
@@ -108,16 +102,16 @@ namespace GarroVik.Tests
 				var dial = AirDialManager.Shares.GetItem (phone);
 				var error = ScreenTests.StandardError (() => ScreenTests.Outlet<NSButton> (dial, "btnFeedback").PerformClick (null));
 				Assert.Contains ("NSWindow shown: DialFeedbackController", error);
-				Assert.Equal ("MCController_Feedback_Tip", ScreenTests.Outlet<NSTextField> (Field<DialFeedbackController> (dial, "_feedbackWin"), "lblTitle").StringValue);
+				Assert.Equal ("MCController_Feedback_Tip", ScreenTests.Outlet<NSTextField> (PanelScreenTests.Field<DialFeedbackController> (dial, "_feedbackWin"), "lblTitle").StringValue);
 				var numbers = ScreenTests.Outlet<NSButton> (dial, "btnInputCallNumber");
 				Assert.Contains ("NSWindow shown: DialMessageController", ScreenTests.StandardError (() => numbers.PerformClick (null)));
-				Assert.Equal ("common_UpdateToAdvanced_title", ScreenTests.Outlet<NSTextField> (Field<DialMessageController> (dial, "_msgWin"), "lblTitle").StringValue);
+				Assert.Equal ("common_UpdateToAdvanced_title", ScreenTests.Outlet<NSTextField> (PanelScreenTests.Field<DialMessageController> (dial, "_msgWin"), "lblTitle").StringValue);
 				AirSocket.Shares.User.AccountType = AirAccountType.Premium;
 				ScreenTests.StandardError (() => numbers.PerformClick (null));
-				var message = Field<DialMessageController> (dial, "_msgWin");
+				var message = PanelScreenTests.Field<DialMessageController> (dial, "_msgWin");
 				Assert.Equal ("Common_dialpad_bulk", ScreenTests.Outlet<NSTextField> (message, "lblTitle").StringValue);
 				Assert.Contains ("NSWindow shown: DialInputController", ScreenTests.StandardError (() => ScreenTests.Outlet<NSButton> (message, "btnDefault").PerformClick (null)));
-				var input = Field<DialInputController> (dial, "_inputWin");
+				var input = PanelScreenTests.Field<DialInputController> (dial, "_inputWin");
 				Assert.Equal ("Common_dialpad_bulk", ScreenTests.Outlet<NSTextField> (input, "lblTitle").StringValue);
 				var text = ScreenTests.Outlet<NSTextView> (input, "txtNumbers");
 				text.Value += "+15550101\n+15550102\n";

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using AppKit;
 using Xunit;
 
@@ -13,39 +12,16 @@ namespace GarroVik.Tests
 	[Collection ("Screens")]
 	public class MirrorDialogTests
 	{
-		static void WithUserAndPhone (Action<AirDevice> test)
-		{
-			var app = NSApplication.SharedApplication;
-			var previous = app.Delegate;
-			var socket = AirSocket.Shares;
-			app.Delegate = new AppDelegate { AirSocket = socket };
-			socket.User = new AirUser { NickName = "Ann" };
-			var phone = new AirDevice { DeviceID = "d1", Name = "Pixel", DeviceType = AirDeviceType.Android, AppVersion = "20400", IsValid = true };
-			socket.User.Devices.Add (phone);
-			try {
-				test (phone);
-			} finally {
-				AirMirrorManager.Shares.Remove (phone);
-				socket.User = null;
-				app.Delegate = previous;
-			}
-		}
-
-		static T Field<T> (object owner, string name)
-		{
-			return (T)owner.GetType ().GetField (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (owner);
-		}
-
 		static AMControllerController OpenMirror (AirDevice phone)
 		{
 			new MainWindowController ();
 			AppDelegate.Share.MCController.SendAction ("Open_AirMirror", new object [] { phone });
-			return Field<AMControllerController> (AppDelegate.Share.MCController, "_airMirror");
+			return PanelScreenTests.Field<AMControllerController> (AppDelegate.Share.MCController, "_airMirror");
 		}
 
 		static AirMirrorHeadControllerController Head (AMControllerController screen, AirDevice phone)
 		{
-			return (AirMirrorHeadControllerController)Field<Dictionary<string, ICWindow>> (screen, "_subViews") [phone.DeviceID];
+			return (AirMirrorHeadControllerController)PanelScreenTests.Field<Dictionary<string, ICWindow>> (screen, "_subViews") [phone.DeviceID];
 		}
 
 		static void Click (object controller, string button)
@@ -57,7 +33,7 @@ namespace GarroVik.Tests
 		[Fact]
 		public void PhonePageOpensTheKeyboardPage ()
 		{
-			WithUserAndPhone (phone => {
+			PanelScreenTests.WithUserAndPhone (phone => {
 				var head = Head (OpenMirror (phone), phone);
 				Assert.Same (phone, head.CurrentDevice);
 				Assert.Equal ("main", head.Identify);
@@ -75,11 +51,11 @@ namespace GarroVik.Tests
 		[Fact]
 		public void OldPhoneKeyboardShowsFunctionLimit ()
 		{
-			WithUserAndPhone (phone => {
+			PanelScreenTests.WithUserAndPhone (phone => {
 				phone.AppVersion = "20100";
 				var head = Head (OpenMirror (phone), phone);
 				Assert.Contains ("NSWindow shown: FunctionLimitController", ScreenTests.StandardError (() => Click (head, "btnImeSetGuid")));
-				var limit = Field<FunctionLimitController> (head, "_imeFLC");
+				var limit = PanelScreenTests.Field<FunctionLimitController> (head, "_imeFLC");
 				Assert.Equal ("FunctionLimit_AirIME_Text", ScreenTests.Outlet<NSTextField> (limit, "lblText").StringValue);
 				Click (limit, "btnSkip");
 			});
@@ -89,7 +65,7 @@ namespace GarroVik.Tests
 		[Fact]
 		public void MirrorOverTheAccountsCountShowsTheUpgradeAlert ()
 		{
-			WithUserAndPhone (phone => {
+			PanelScreenTests.WithUserAndPhone (phone => {
 				AirSocket.Shares.User.MaxUseAirMirrorCount = 0;
 				var head = Head (OpenMirror (phone), phone);
 				Assert.Contains ("NSWindow shown: AlertController", ScreenTests.StandardError (() => Click (head, "btnMirrorSetGuid")));
@@ -105,11 +81,11 @@ namespace GarroVik.Tests
 		[Fact]
 		public void NonRootRowOpensTheNonRootPage ()
 		{
-			WithUserAndPhone (phone => {
+			PanelScreenTests.WithUserAndPhone (phone => {
 				var screen = OpenMirror (phone);
 				var devices = ScreenTests.Outlet<NSTableView> (screen, "tbvDevices");
 				devices.SelectRow (0, false);
-				var page = (NonRootController)Field<Dictionary<string, ICWindow>> (screen, "_subViews") ["#nonroot#"];
+				var page = (NonRootController)PanelScreenTests.Field<Dictionary<string, ICWindow>> (screen, "_subViews") ["#nonroot#"];
 				try {
 					Assert.Same (page.View, screen.CurrentRightView);
 					Assert.False (ScreenTests.Outlet<NSView> (page, "viewPrompt").Hidden);
@@ -124,7 +100,7 @@ namespace GarroVik.Tests
 		[Fact]
 		public void QualityButtonShowsThePhonesQuality ()
 		{
-			WithUserAndPhone (phone => {
+			PanelScreenTests.WithUserAndPhone (phone => {
 				OpenMirror (phone);
 				phone.AirMirror.CurrentQuality = AirMirrorQualityEnum.HD;
 				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
@@ -140,7 +116,7 @@ namespace GarroVik.Tests
 		[Fact]
 		public void GuideLinkShowsTheNonRootGuide ()
 		{
-			WithUserAndPhone (phone => {
+			PanelScreenTests.WithUserAndPhone (phone => {
 				OpenMirror (phone);
 				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
 				Assert.Contains ("NSWindow shown: AirMirrorGuidController", ScreenTests.StandardError (() => Click (mirror, "btnNotRootGuid")));
@@ -153,11 +129,11 @@ namespace GarroVik.Tests
 		[Fact]
 		public void ScaleButtonShowsTheScaleTip ()
 		{
-			WithUserAndPhone (phone => {
+			PanelScreenTests.WithUserAndPhone (phone => {
 				OpenMirror (phone);
 				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
 				Click (mirror, "btnScale");
-				var tip = Field<GuidTipController> (mirror, "_guidTip");
+				var tip = PanelScreenTests.Field<GuidTipController> (mirror, "_guidTip");
 				Assert.Same (ScreenTests.Outlet<NSView> (mirror, "viewScreenshot").Superview, tip.View.Superview);
 				Assert.Equal ("100%", ScreenTests.Outlet<NSTextField> (tip, "lblGuidTip").StringValue);
 			});

@@ -13,7 +13,7 @@ namespace GarroVik.Tests
 	[Collection ("Screens")]
 	public class PanelScreenTests
 	{
-		static void WithUserAndPhone (Action<AirDevice> test)
+		internal static void WithUserAndPhone (Action<AirDevice> test)
 		{
 			var app = NSApplication.SharedApplication;
 			var previous = app.Delegate;
@@ -31,7 +31,7 @@ namespace GarroVik.Tests
 			}
 		}
 
-		static T Field<T> (object owner, string name)
+		internal static T Field<T> (object owner, string name)
 		{
 			return (T)owner.GetType ().GetField (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (owner);
 		}
