@@ -174,7 +174,7 @@ namespace GarroVik
         Queue<string> UUEBzHJlN3f { get { return messageQueue; } }
         object V7sBzwEh5xh { get { return messageQueueLocker; } }
         NSObject L2kBzhi13LD { get { return invoker; } }
-        Action<AirMsgType, AirSMS> R0vBzXVTssN { get { return smsChanged; } set { smsChanged = value; } }
+        Action<AirMsgType, AirSMS> R0vBzXVTssN { get { return SMSCallBack; } set { SMSCallBack = value; } }
         Dictionary<string, ManualResetEvent> gbuBz5WCLiW { get { return WaittingLoginResultLocker; } }
         Dictionary<string, string> CxGBzYOuwAS { get { return WaittingLoginResultCache; } }
 

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using AppKit;
 using Xunit;
@@ -71,13 +73,28 @@ namespace GarroVik.Tests
 			Assert.Equal ("Common_Cancel", Outlet<NSButton> (required, "btnCancel").Title);
 		}
 
-		// The pop-ups that MainWindowController opens on the socket's messages.
+		// The pop-ups that MainWindowController opens on the socket's messages, with the app's delegate and main
+		// window controller in place as at launch: each shows itself through the main window controller.
+		static T PopUp<T> (Action send) where T : NSWindowController
+		{
+			var app = NSApplication.SharedApplication;
+			var previous = app.Delegate;
+			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
+			try {
+				var main = new MainWindowController ();
+				typeof (AppDelegate).GetField ("_mainWindowController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (AppDelegate.Share, main);
+				Assert.Contains ("NSWindow shown: " + typeof (T).Name, StandardError (send));
+				return PanelScreenTests.Field<Dictionary<string, NSWindowController>> (main, "_notifyControllers").Values.OfType<T> ().Single ();
+			} finally {
+				app.Delegate = previous;
+			}
+		}
+
 		[Fact]
 		public void MessageShowsTheSmsOnOneLine ()
 		{
-			var sms = new AirSMS { Content = "Hello\nthere", PhoneNumber = "+15550100" };
-			var message = new MessageController (sms, null, AirSocket.Shares);
-			Assert.NotNull (message.Window);
+			var sms = new AirSMS { Content = "Hello\nthere", PhoneNumber = "+15550100", Device = new AirDevice { DeviceID = "d1", Name = "Pixel" } };
+			var message = PopUp<MessageController> (() => AirSocket.Shares.OnSMSCallBack (AirMsgType.SocketSmsRevice, sms));
 			Assert.Equal ("Hellothere", Outlet<NSTextField> (message, "lblMessage").StringValue);
 			Assert.Equal ("+15550100", Outlet<NSTextField> (message, "lblTitle").StringValue);
 		}
@@ -86,8 +103,7 @@ namespace GarroVik.Tests
 		public void NotifyShowsTitleAndTwoLines ()
 		{
 			var notify = new AirNotify { Title = "Chat", Content = "one\ntwo\nthree" };
-			var controller = new NotifyController (notify, null, AirSocket.Shares);
-			Assert.NotNull (controller.Window);
+			var controller = PopUp<NotifyController> (() => AirSocket.Shares.OnCallBack (AirMsgType.SocketNotify, (object)notify));
 			Assert.Equal ("Chat", Outlet<NSTextField> (controller, "lblTitle").StringValue);
 			Assert.Equal ("one\ntwo~three", Outlet<NSTextField> (controller, "lblMessage").StringValue);
 		}
@@ -97,8 +113,7 @@ namespace GarroVik.Tests
 		{
 			var call = new AirCallState { CallStateType = AirCallStateType.MissCall, Device = new AirDevice { DeviceID = "d1", Name = "Pixel" }, PhoneNumber = "+15550101" };
 			call.Contacts.Add (new PhoneContact { Name = "Ann", PhoneNumber = "+15550101", CompanyName = "Acme", MissCount = 1 });
-			var controller = new MissedCallController (call, null, AirSocket.Shares);
-			Assert.NotNull (controller.Window);
+			var controller = PopUp<MissedCallController> (() => AirSocket.Shares.OnCallBack (AirMsgType.CallState, (object)call));
 			Assert.Equal ("Ann", Outlet<NSTextField> (controller, "lblCallNumber").StringValue);
 			Assert.Equal ("Acme", Outlet<NSTextField> (controller, "lblBusiness").StringValue);
 		}
