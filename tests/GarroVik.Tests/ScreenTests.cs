@@ -37,16 +37,15 @@ namespace GarroVik.Tests
 			return captured.ToString ();
 		}
 
-		// The sign-out notice, as MainWindowController.showKnockout opens it: its text says why.
+		// The sign-out notice that the socket's sign-out messages open: its text says why.
 		[Fact]
-		public void KnockoutShowsTheTextOfItsType ()
+		public void KnockoutShowsTheTextOfItsMessage ()
 		{
-			foreach (var type in new [] { KnockoutTypeEnum.ViolationsAccount, KnockoutTypeEnum.DeleteAccount, KnockoutTypeEnum.RefreshTokenFail }) {
-				var knockout = new KnockoutController (type);
-				Assert.Contains ("NSWindow shown: KnockoutController", StandardError (() => knockout.ShowWindow (null)));
+			foreach (var message in new [] { AirMsgType.ViolationsAccount, AirMsgType.DeleteAccount, AirMsgType.Knockout }) {
+				var knockout = PanelScreenTests.Field<KnockoutController> (OnMessage ("KnockoutController", () => AirSocket.Shares.OnCallBack (message)), "_knockout");
 				Assert.Equal ("KickOut_Title", Outlet<NSTextField> (knockout, "lblTitle").StringValue);
 				var text = Outlet<NSTextView> (knockout, "txtContent").Value;
-				Assert.Equal (type == KnockoutTypeEnum.ViolationsAccount ? "KnockOut_ViolationsAccount" : type == KnockoutTypeEnum.DeleteAccount ? "Common_account_delete_tips" : "Main_Signin_Expire", text);
+				Assert.Equal (message == AirMsgType.ViolationsAccount ? "KnockOut_ViolationsAccount" : message == AirMsgType.DeleteAccount ? "Common_account_delete_tips" : "Main_Signin_Expire", text);
 			}
 		}
 
@@ -60,34 +59,48 @@ namespace GarroVik.Tests
 			Assert.Equal ("About_Text", Outlet<NSTextField> (about, "lblIntroduce").StringValue);
 		}
 
-		// The mail verification after sign-in: an account that may skip it is offered "not now", else Cancel.
+		// The mail verification that sign-in opens, as a sheet on the main window, for an account whose mail is
+		// not verified: one that may skip it is offered "not now", else Cancel.
 		[Fact]
 		public void MailVerifyOffersSkipOnlyWhenAllowed ()
 		{
-			var skippable = new MailVerifyController (true);
-			var required = new MailVerifyController (false);
-			Assert.NotNull (skippable.Window);
-			Assert.NotNull (required.Window);
-			Assert.Equal ("MC_VerifyMail_Prompt", Outlet<NSTextField> (skippable, "lblPrompt").StringValue);
-			Assert.Equal ("AirCloud_setting_guid_next", Outlet<NSButton> (skippable, "btnCancel").Title);
-			Assert.Equal ("Common_Cancel", Outlet<NSButton> (required, "btnCancel").Title);
+			var user = AirSocket.Shares.User;
+			try {
+				foreach (var skip in new [] { true, false }) {
+					AirSocket.Shares.User = new AirUser { MailVerify = false, SkipMailVerfy = skip };
+					OnMessage ("MailVerifyController", () => AirSocket.Shares.OnCallBack (AirMsgType.UserLoginSuccess));
+					var verify = NSApplication.SharedApplication.Windows.Select (w => w.WindowController).OfType<MailVerifyController> ().Last ();
+					Assert.Equal ("MC_VerifyMail_Prompt", Outlet<NSTextField> (verify, "lblPrompt").StringValue);
+					Assert.Equal (skip ? "AirCloud_setting_guid_next" : "Common_Cancel", Outlet<NSButton> (verify, "btnCancel").Title);
+				}
+			} finally {
+				AirSocket.Shares.User = user;
+			}
 		}
 
-		// The pop-ups that MainWindowController opens on the socket's messages, with the app's delegate and main
-		// window controller in place as at launch: each shows itself through the main window controller.
-		static T PopUp<T> (Action send) where T : NSWindowController
+		// The main window controller, made as at launch with the app's delegate and its main menu in place, after
+		// the socket's message: the window that the message opens is shown.
+		static MainWindowController OnMessage (string shown, Action send)
 		{
 			var app = NSApplication.SharedApplication;
 			var previous = app.Delegate;
 			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
+			typeof (NSApplication).Assembly.GetType ("AppKit.Nib").GetMethod ("LoadMainMenu", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, new object [] { app.Delegate });
 			try {
 				var main = new MainWindowController ();
 				typeof (AppDelegate).GetField ("_mainWindowController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (AppDelegate.Share, main);
-				Assert.Contains ("NSWindow shown: " + typeof (T).Name, StandardError (send));
-				return PanelScreenTests.Field<Dictionary<string, NSWindowController>> (main, "_notifyControllers").Values.OfType<T> ().Single ();
+				Assert.Contains ("NSWindow shown: " + shown, StandardError (send));
+				return main;
 			} finally {
 				app.Delegate = previous;
 			}
+		}
+
+		// The pop-ups that MainWindowController opens on the socket's messages: each shows itself through the
+		// main window controller.
+		static T PopUp<T> (Action send) where T : NSWindowController
+		{
+			return PanelScreenTests.Field<Dictionary<string, NSWindowController>> (OnMessage (typeof (T).Name, send), "_notifyControllers").Values.OfType<T> ().Single ();
 		}
 
 		[Fact]
