@@ -52,10 +52,9 @@ namespace AppKit
 		internal static void Load (NSObject owner, NSObject root, NSView rootView, Xib xib = null)
 		{
 			var made = new List<NSObject> ();
-			var assembly = owner.GetType ().Assembly;
-			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () }, xib == null ? null : xib.OutletClasses (xib.Owner, assembly), xib == null ? null : xib.OutletDestinations (xib.Owner), xib);
+			FillOutlets (owner, rootView, made, new HashSet<Type> { owner.GetType () }, xib, xib == null ? null : xib.Owner);
 			if (root != null && root != owner) {
-				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () }, xib == null ? null : xib.OutletClasses (xib.Root, assembly), xib == null ? null : xib.OutletDestinations (xib.Root), xib);
+				FillOutlets (root, rootView, made, new HashSet<Type> { root.GetType () }, xib, xib == null ? null : xib.Root);
 				made.Add (root);
 			}
 			foreach (var o in made)
@@ -63,21 +62,22 @@ namespace AppKit
 			owner.AwakeFromNib ();
 		}
 
-		// classes: the custom class that the xib gives an outlet, by the outlet's name (may be null);
-		// elements: the xib's object of each outlet, which gets what the xib holds of it.
-		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain, Dictionary<string, Type> classes = null, Dictionary<string, XElement> elements = null, Xib xib = null)
+		// connections: the xib's element whose outlets name the target's; each outlet's object gets the
+		// custom class that the xib gives it and what else the xib holds of it.
+		static void FillOutlets (object target, NSView parentView, List<NSObject> made, HashSet<Type> chain, Xib xib = null, XElement connections = null)
 		{
+			var elements = xib == null ? null : xib.OutletDestinations (connections);
 			for (var t = target.GetType (); t != null && t.Assembly != typeof (Nib).Assembly; t = t.BaseType) {
 				foreach (var p in t.GetProperties (Members)) {
 					var outlet = p.GetCustomAttribute<OutletAttribute> ();
 					if (outlet == null || !p.CanWrite || !p.CanRead || p.GetValue (target) != null)
 						continue;
-					Type type;
-					if (classes == null || !classes.TryGetValue (outlet.Selector ?? p.Name, out type) || !p.PropertyType.IsAssignableFrom (type))
-						type = p.PropertyType;
 					XElement element = null;
 					if (elements != null)
 						elements.TryGetValue (outlet.Selector ?? p.Name, out element);
+					var type = Xib.ClassOf (element, p.DeclaringType.Assembly);
+					if (type == null || !p.PropertyType.IsAssignableFrom (type))
+						type = p.PropertyType;
 					var o = (element == null ? null : xib.Made (element)) ?? Create (type) as NSObject;
 					if (o == null)
 						continue;
@@ -209,20 +209,6 @@ namespace AppKit
 			return Root == null ? null : ClassOf (Root.Elements ("view").FirstOrDefault (v => (string)v.Attribute ("key") == "contentView"), assembly);
 		}
 
-		// Outlet name → the class that the xib gives its destination.
-		internal Dictionary<string, Type> OutletClasses (XElement e, Assembly assembly)
-		{
-			var classes = new Dictionary<string, Type> ();
-			if (e == null)
-				return classes;
-			foreach (var outlet in e.Elements ("connections").Elements ("outlet")) {
-				var type = ClassOf (Element ((string)outlet.Attribute ("destination")), assembly);
-				if (type != null)
-					classes [(string)outlet.Attribute ("property")] = type;
-			}
-			return classes;
-		}
-
 		// Outlet name → the xib's object that it names.
 		internal Dictionary<string, XElement> OutletDestinations (XElement e)
 		{
@@ -282,12 +268,8 @@ namespace AppKit
 				return o;
 			var outer = Made (parent) as NSView;
 			var isNew = outer == null;
-			if (isNew) {
-				outer = (NSView)Nib.Create (ClassOf (parent, assembly) ?? type);
-				outer.Identifier = (string)parent.Attribute ("identifier");
-				SetFrame (outer, parent);
-				made [parent] = outer;
-			}
+			if (isNew)
+				made [parent] = outer = NewView (parent, type, assembly);
 			outer.AddSubview ((NSView)o);
 			if (outer is NSClipView)
 				((NSClipView)outer).DocumentView = (NSView)o;
@@ -303,9 +285,7 @@ namespace AppKit
 			Type type;
 			if (!ViewClasses.TryGetValue (e.Name.LocalName, out type))
 				type = typeof (NSView);
-			var view = Nib.Create (ClassOf (e, assembly) ?? type) as NSView;
-			view.Identifier = (string)e.Attribute ("identifier");
-			SetFrame (view, e);
+			var view = NewView (e, type, assembly);
 			var subviews = new Dictionary<string, NSView> ();
 			foreach (var subview in e.Elements ("subviews").Elements ())
 				view.AddSubview (subviews [(string)subview.Attribute ("id") ?? string.Empty] = MakeView (subview, assembly));
@@ -322,6 +302,15 @@ namespace AppKit
 			return view;
 		}
 
+		// A view of the custom class that the element gives, else of the type, with its identifier and frame.
+		static NSView NewView (XElement e, Type type, Assembly assembly)
+		{
+			var view = (NSView)Nib.Create (ClassOf (e, assembly) ?? type);
+			view.Identifier = (string)e.Attribute ("identifier");
+			SetFrame (view, e);
+			return view;
+		}
+
 		static readonly Dictionary<string, Type> ViewClasses = new Dictionary<string, Type> {
 			{ "tableCellView", typeof (NSTableCellView) },
 			{ "textField", typeof (NSTextField) },
@@ -334,7 +323,7 @@ namespace AppKit
 		};
 
 		// The app's class of that customClass: by its [Register] name, else by its own name.
-		static Type ClassOf (XElement e, Assembly assembly)
+		internal static Type ClassOf (XElement e, Assembly assembly)
 		{
 			var name = e == null ? null : (string)e.Attribute ("customClass");
 			if (name == null)
