@@ -16,10 +16,7 @@ namespace GarroVik.Tests
 		[Fact]
 		public void DialCallConnectsToThePhone ()
 		{
-			var app = NSApplication.SharedApplication;
-			var previous = app.Delegate;
-			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
-			try {
+			ScreenTests.WithAppDelegate (() => {
 				new MainWindowController ();
 				var mc = AppDelegate.Share.MCController;
 				var device = new AirDevice { DeviceID = "dial-1", Model = "Pixel", SDKApiLevel = "25", AppVersion = "30300" };
@@ -36,9 +33,7 @@ namespace GarroVik.Tests
 					Thread.Sleep (100);
 				Assert.Null (connect.Superview);
 				Assert.Contains (failTip.StringValue, failures);
-			} finally {
-				app.Delegate = previous;
-			}
+			});
 		}
 
 		// The cloud backup tab, as FileTransController makes it: a phone never set up gets the first guide,

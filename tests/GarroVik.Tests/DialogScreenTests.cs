@@ -14,21 +14,19 @@ namespace GarroVik.Tests
 	{
 		static void WithMainWindow (Action<MCController, AirDevice> test)
 		{
-			var app = NSApplication.SharedApplication;
-			var previous = app.Delegate;
 			var user = AirSocket.Shares.User;
-			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
 			var phone = new AirDevice ("dialog-1") { Name = "Pixel", Model = "Pixel", DeviceType = AirDeviceType.Android, AppVersion = "30300", SDKApiLevel = "25" };
 			AirSocket.Shares.User = new AirUser { NickName = "Ann" };
 			AirSocket.Shares.User.Devices.Add (phone);
 			try {
-				new MainWindowController ();
-				var mc = AppDelegate.Share.MCController;
-				ScreenTests.StandardError (() => mc.ShowWindow (null));
-				test (mc, phone);
+				ScreenTests.WithAppDelegate (() => {
+					new MainWindowController ();
+					var mc = AppDelegate.Share.MCController;
+					ScreenTests.StandardError (() => mc.ShowWindow (null));
+					test (mc, phone);
+				});
 			} finally {
 				AirSocket.Shares.User = user;
-				app.Delegate = previous;
 			}
 		}
 

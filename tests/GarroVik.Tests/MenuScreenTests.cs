@@ -18,14 +18,9 @@ namespace GarroVik.Tests
 	{
 		static string Open (Action show)
 		{
-			var app = NSApplication.SharedApplication;
-			var previous = app.Delegate;
-			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
-			try {
-				return ScreenTests.StandardError (show);
-			} finally {
-				app.Delegate = previous;
-			}
+			string shown = null;
+			ScreenTests.WithAppDelegate (() => shown = ScreenTests.StandardError (show));
+			return shown;
 		}
 
 		// A click on an item of the application menu, as MainMenu.xib gives it: its action sent to AppDelegate.

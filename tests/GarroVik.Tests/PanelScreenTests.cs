@@ -15,19 +15,15 @@ namespace GarroVik.Tests
 	{
 		internal static void WithUserAndPhone (Action<AirDevice> test)
 		{
-			var app = NSApplication.SharedApplication;
-			var previous = app.Delegate;
 			var socket = AirSocket.Shares;
-			app.Delegate = new AppDelegate { AirSocket = socket };
 			socket.User = new AirUser { NickName = "Ann" };
 			var phone = new AirDevice { DeviceID = "d1", Name = "Pixel", DeviceType = AirDeviceType.Android, AppVersion = "20400", IsValid = true };
 			socket.User.Devices.Add (phone);
 			try {
-				test (phone);
+				ScreenTests.WithAppDelegate (() => test (phone));
 			} finally {
 				AirMirrorManager.Shares.Remove (phone);
 				socket.User = null;
-				app.Delegate = previous;
 			}
 		}
 

@@ -24,6 +24,20 @@ namespace GarroVik.Tests
 			return (T)controller.GetType ().GetProperty (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (controller);
 		}
 
+		// Runs the test with a new AppDelegate of the app's socket as the app's delegate, as at launch; the one
+		// before is put back after it.
+		internal static void WithAppDelegate (Action test)
+		{
+			var app = NSApplication.SharedApplication;
+			var previous = app.Delegate;
+			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
+			try {
+				test ();
+			} finally {
+				app.Delegate = previous;
+			}
+		}
+
 		internal static string StandardError (Action show)
 		{
 			var error = Console.Error;
@@ -82,18 +96,14 @@ namespace GarroVik.Tests
 		// the socket's message: the window that the message opens is shown.
 		static MainWindowController OnMessage (string shown, Action send)
 		{
-			var app = NSApplication.SharedApplication;
-			var previous = app.Delegate;
-			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
-			typeof (NSApplication).Assembly.GetType ("AppKit.Nib").GetMethod ("LoadMainMenu", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, new object [] { app.Delegate });
-			try {
-				var main = new MainWindowController ();
+			MainWindowController main = null;
+			WithAppDelegate (() => {
+				typeof (NSApplication).Assembly.GetType ("AppKit.Nib").GetMethod ("LoadMainMenu", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, new object [] { AppDelegate.Share });
+				main = new MainWindowController ();
 				typeof (AppDelegate).GetField ("_mainWindowController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (AppDelegate.Share, main);
 				Assert.Contains ("NSWindow shown: " + shown, StandardError (send));
-				return main;
-			} finally {
-				app.Delegate = previous;
-			}
+			});
+			return main;
 		}
 
 		// The pop-ups that MainWindowController opens on the socket's messages: each shows itself through the
@@ -135,18 +145,13 @@ namespace GarroVik.Tests
 		[Fact]
 		public void MainWindowOpensOnSmsAndSwitchesTabs ()
 		{
-			var app = NSApplication.SharedApplication;
-			var previous = app.Delegate;
-			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
-			try {
+			WithAppDelegate (() => {
 				new MainWindowController ();
 				var mc = AppDelegate.Share.MCController;
 				Assert.Contains ("NSWindow shown: MCController", StandardError (() => mc.ShowWindow (null)));
 				Assert.True (mc.IsSMSCurrent);
 				Assert.Single (Outlet<NSView> (mc, "viewContent").Subviews);
-			} finally {
-				app.Delegate = previous;
-			}
+			});
 		}
 	}
 }

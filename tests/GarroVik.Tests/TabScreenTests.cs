@@ -19,21 +19,19 @@ namespace GarroVik.Tests
 		// Opens the main window with the user's phone, clicks the tab's button and checks the screen on show.
 		static void OpenTab (string button, AirDevice phone, Action<NSView> check)
 		{
-			var app = NSApplication.SharedApplication;
-			var previous = app.Delegate;
 			var user = AirSocket.Shares.User;
-			app.Delegate = new AppDelegate { AirSocket = AirSocket.Shares };
 			try {
 				AirSocket.Shares.User = new AirUser ();
 				AirSocket.Shares.User.Devices.Add (phone);
-				new MainWindowController ();
-				var mc = AppDelegate.Share.MCController;
-				ScreenTests.StandardError (() => mc.ShowWindow (null));
-				ScreenTests.Outlet<NSButton> (mc, button).PerformClick (null);
-				check (ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
+				ScreenTests.WithAppDelegate (() => {
+					new MainWindowController ();
+					var mc = AppDelegate.Share.MCController;
+					ScreenTests.StandardError (() => mc.ShowWindow (null));
+					ScreenTests.Outlet<NSButton> (mc, button).PerformClick (null);
+					check (ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
+				});
 			} finally {
 				AirSocket.Shares.User = user;
-				app.Delegate = previous;
 			}
 		}
 
