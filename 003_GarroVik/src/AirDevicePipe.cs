@@ -405,22 +405,22 @@ namespace GarroVik
                 }
                 else
                 {
-                    if (jsonMsg.ContainsKey("deviceId"))
+                    if (jsonMsg.ContainsKey("devID"))
                     {
-                        if (!jsonMsg.GetString("deviceId", false).Compare(theDevice.DeviceID))
+                        if (!jsonMsg.GetString("devID", false).Compare(theDevice.DeviceID))
                         {
-                            jsonMsg.Remove("deviceId");
-                            jsonMsg.Add("deviceId", theDevice.DeviceID);
+                            jsonMsg.Remove("devID");
+                            jsonMsg.Add("devID", theDevice.DeviceID);
                         }
                     }
                     else
                     {
-                        jsonMsg.Add("deviceId", theDevice.DeviceID);
+                        jsonMsg.Add("devID", theDevice.DeviceID);
                     }
 
                     var msgBody = new JsonObject
                     {
-                        { "data", jsonMsg }
+                        { "appPayload", jsonMsg }
                     };
                     csk.RecvMsg(msgBody, "from pc");
                 }
