@@ -76,10 +76,5 @@ namespace Phone
 			["count"] = LoadList ("calls.json").Count (c => (int)c ["type"] == 3 && Digits ((string)c ["number"]) == Digits ((string)call ["number"])),
 			["dur"] = call ["duration"], ["call_dt"] = call ["time"]
 		};
-
-		static string SendFile (string path)
-		{
-			return "unknown sendfile";
-		}
 	}
 }

@@ -15,6 +15,7 @@ namespace Phone
 	class Request
 	{
 		public string Method, Path;
+		public string Tail = "";
 		public Dictionary<string, string> Args = new Dictionary<string, string> (StringComparer.OrdinalIgnoreCase);
 		public byte[] Body = new byte[0];
 
@@ -23,18 +24,14 @@ namespace Phone
 
 		/// <summary>
 		/// The app writes "http://ip:port/" + its path + "&sslVersion=..&?__token=.." when the path has
-		/// no query, so the path ends at the first '?' or, failing that, the first '&'; repeated
-		/// slashes are one.
+		/// no query (and "SendMsg&MsgContent=.."), so the path ends at the first '?' or '&' and the
+		/// rest is read as fields split by either; repeated slashes are one.
 		/// </summary>
 		public static Request Parse (string method, string target)
 		{
 			var r = new Request { Method = method };
-			int q = target.IndexOf ('?');
-			int cut = q >= 0 ? q : target.IndexOf ('&');
+			int cut = target.IndexOfAny (new[] { '?', '&' });
 			string path = cut >= 0 ? target.Substring (0, cut) : target;
-			int amp = path.IndexOf ('&');
-			if (amp >= 0)
-				path = path.Substring (0, amp);
 			while (path.Contains ("//"))
 				path = path.Replace ("//", "/");
 			r.Path = path.TrimEnd ('/');

@@ -1,8 +1,8 @@
 // Stand-in for the paired Android phone, for running and testing the desktop app on Linux: its LAN
 // service (/checklogin and the /sdctl/... paths the app's screens send), its device pipe WebSocket and
 // its data (a small folder read at start and changed by the app's actions). Typed commands on standard
-// input are things that happen to a phone (an SMS, a notification, a missed call, a clipboard change,
-// a file sent); each goes to the app over the pipe. It is not the phone's own code.
+// input are things that happen to a phone (an SMS, a notification, a missed call, a clipboard
+// change); each goes to the app over the pipe. It is not the phone's own code.
 //   mono Phone.exe <port> [<dataDir>]
 using System;
 using System.Collections.Generic;
@@ -30,6 +30,8 @@ namespace Phone
 			dataDir = Path.GetFullPath (args.Length > 1 ? args [1] : Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "data"));
 			phone = Load ("phone.json");
 			AddLinkRoutes ();
+			AddSmsRoutes ();
+			AddCallRoutes ();
 			lan = new Lan (int.Parse (args [0]), Route, token => tokens.Contains (token));
 			lan.Start ();
 			Console.WriteLine ("listening {0}", lan.Port);
@@ -51,7 +53,12 @@ namespace Phone
 		{
 			if (!r.Path.Equals ("/checklogin", StringComparison.OrdinalIgnoreCase) && !tokens.Contains (r ["__token"]))
 				return Reply.Refused;
-			return routes.TryGetValue (r.Path, out var handler) ? handler (r) : null;
+			if (routes.TryGetValue (r.Path, out var handler))
+				return handler (r);
+			// A path that ends in an id: "/sdctl/sms/thread/3" is served by "/sdctl/sms/thread/{}".
+			int slash = r.Path.LastIndexOf ('/');
+			r.Tail = r.Path.Substring (slash + 1);
+			return routes.TryGetValue (r.Path.Substring (0, slash) + "/{}", out handler) ? handler (r) : null;
 		}
 
 		static long Now => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds ();
@@ -147,8 +154,6 @@ namespace Phone
 				var data = new JObject { ["type"] = "backpush/parse/clipboard", ["data"] = new JObject { ["type"] = "text", ["content"] = rest } };
 				return Sent ("clipboard", Tell (DataModule, "clipboard", data));
 			}
-			case "sendfile":
-				return SendFile (rest);
 			}
 			return "unknown " + words [0];
 		}
