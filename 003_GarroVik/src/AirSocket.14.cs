@@ -258,12 +258,15 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// A login that succeeded (Login): the user is signed in.
+        /// A login that succeeded (Login): the user is signed in, and the push channel and the
+        /// device list start.
         /// </summary>
         public void OnCallbackForLogin(AirUser user)
         {
             OnCallBackForLogin(user, "1", AirErrorCode.Success, "", "", false);
             OnCallBackForLogin(AirMsgType.UserLoginSuccess, user);
+            StartPushServer();
+            RefreshDevicesThread(null);
         }
 
         /// <summary>

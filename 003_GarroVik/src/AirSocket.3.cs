@@ -266,6 +266,12 @@ namespace GarroVik
 
                 }
 
+                // A reply that never came or could not be read fails the login for its listeners too.
+                if (this.SocketState == GarroVikStateEnum.TimeOut || this.SocketState == GarroVikStateEnum.ClientNetWorkError)
+                {
+                    OnCallBackForLogin(AirMsgType.UserLoginFailed, (int)this.SocketState);
+                }
+
                 // The thread is aborted by name at the end so IsAlive("login") returns false and a
                 // later login can start.
                 ThreadManager.Shares.Abort("login");

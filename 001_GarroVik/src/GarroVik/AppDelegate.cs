@@ -1106,6 +1106,9 @@ namespace GarroVik
                 {
                     MWController.MainWindow.MakeKeyAndOrderFront(null);
                 }
+                // Nobody is signed in at launch: a saved account with auto sign-in set signs in
+                // with its token, else the sign-in window asks.
+                _mainWindowController.SignIn(AirConfig.Share.UserAccount.IsNotEmpty() && AirConfig.Share.AutoLogin);
 
                 // URL events are only logged here.
                 NSAppleEventManager.SharedAppleEventManager.SetEventHandler(this, new Selector("handleUrlEvent:"), AEEventClass.Internet, AEEventID.GetUrl);

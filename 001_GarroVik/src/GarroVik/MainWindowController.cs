@@ -10,8 +10,8 @@ namespace GarroVik
     /// The app's main window controller (AppDelegate.MWController). It owns the main window, the
     /// MC window that MCController drives, the alerts that AirSocket.ShowAlert queues, and the
     /// pop-ups that the socket's messages open: a notification, a received SMS, a missed call, the
-    /// mail verification after sign-in and the sign-out notice. It also signs out when asked
-    /// (SwitchAccount), and keeps the Sign-out menu item usable only while signed in.
+    /// mail verification after sign-in and the sign-out notice. It signs in (SignIn), signs out when
+    /// asked (SwitchAccount), and keeps the Sign-out menu item usable only while signed in.
     /// </summary>
     public partial class MainWindowController : NSWindowController, IMainWindow
     {
@@ -22,6 +22,7 @@ namespace GarroVik
         /// </summary>
         private readonly Dictionary<string, NSWindowController> _notifyControllers = new Dictionary<string, NSWindowController>();
         private KnockoutController _knockout;
+        private LoginController _login;
         /// <summary>
         /// Alerts (AirAlert) and sheet windows that AirSocket.ShowAlert queued, shown one at a time
         /// as sheets on the main window.
@@ -48,6 +49,7 @@ namespace GarroVik
             _socket = AppDelegate.Share.AirSocket;
             _socket.CallBack += airSocket_CallBack;
             _socket.SMSCallBack += airSocket_SMSCallBack;
+            _socket.rLaBz1SFNt0 += airSocket_CallBack;
             AppDelegate.Share.MCController = new MCController(_socket, this);
         }
 
@@ -110,6 +112,27 @@ namespace GarroVik
         {
         }
 
+        /// <summary>
+        /// Signs in with the saved account's token (auto), else opens the sign-in window. One
+        /// sign-in window at a time; an auto sign-in that fails opens it.
+        /// </summary>
+        public void SignIn(bool auto)
+        {
+            if (_login == null)
+            {
+                _login = new LoginController(_socket);
+                _login.Window.WillClose += (sender, e) => _login = null;
+            }
+            if (auto)
+            {
+                _login.AutoLogin();
+            }
+            else
+            {
+                _login.ShowWindow(this);
+            }
+        }
+
         #region Socket events
 
         void airSocket_CallBack(object sender, AirEventArgs e)
@@ -165,6 +188,10 @@ namespace GarroVik
                         break;
                     case AirMsgType.SwitchAccount:
                         _socket.Logout();
+                        SignIn(false);
+                        break;
+                    case AirMsgType.ChangedLanguageAndAutoLogin:
+                        SignIn(true);
                         break;
                     case AirMsgType.Logout:
                         AppDelegate.Share.DisableSwitchAccount = true;
@@ -274,7 +301,7 @@ namespace GarroVik
 
         /// <summary>
         /// One sign-out notice at a time. Closing it with mode 1 (sign out) or 2 (sign in again)
-        /// signs out; this version has no sign-in window, so signing in again starts there.
+        /// signs out and opens the sign-in window.
         /// </summary>
         void showKnockout(KnockoutTypeEnum type)
         {
@@ -290,6 +317,7 @@ namespace GarroVik
                 if (mode == 1 || mode == 2)
                 {
                     _socket.Logout();
+                    SignIn(false);
                 }
             };
             NSApplication.SharedApplication.ActivateIgnoringOtherApps(true);

@@ -63,12 +63,15 @@ namespace AppKit
 
 		public virtual void SizeToFit () { }
 
+		// The action is sent at once, as AppKit sends it: to the target, or with none along the
+		// responder chain, which ends at the window's controller; one that does not respond ignores it.
 		public virtual void PerformClick (NSObject sender)
 		{
 			if (Activated != null)
 				Activated (this, EventArgs.Empty);
-			if (Action != null && Target != null)
-				Target.PerformSelector (Action, this, false);
+			var target = Target ?? (Window == null ? null : Window.WindowController);
+			if (Action != null && target != null && target.RespondsToSelector (Action))
+				target.CallExported (Action, this);
 		}
 	}
 }

@@ -243,7 +243,13 @@ namespace AppKit
 			NSApplication.SharedApplication.RemoveWindow (this);
 		}
 
-		public virtual bool MakeFirstResponder (NSResponder aResponder) { return true; }
+		public virtual NSResponder FirstResponder { get; private set; }
+
+		public virtual bool MakeFirstResponder (NSResponder aResponder)
+		{
+			FirstResponder = aResponder;
+			return true;
+		}
 
 		public virtual void ToggleFullScreen (NSObject sender) { }
 		public virtual void PerformZoom (NSObject sender) { }

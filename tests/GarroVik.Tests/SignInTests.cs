@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using AppKit;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	// The sign-in window as the start opens it when nobody is signed in (MainWindowController.SignIn, with the
+	// app's delegate and main menu in place), typed into and clicked.
+	[Collection ("Screens")]
+	public class SignInTests
+	{
+		static void SignIn (Action<LoginController, MainWindowController> test)
+		{
+			ScreenTests.WithAppDelegate (() => {
+				typeof (NSApplication).Assembly.GetType ("AppKit.Nib").GetMethod ("LoadMainMenu", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, new object [] { AppDelegate.Share });
+				var main = new MainWindowController ();
+				Assert.Contains ("NSWindow shown: LoginController", ScreenTests.StandardError (() => main.SignIn (false)));
+				var login = PanelScreenTests.Field<LoginController> (main, "_login");
+				try {
+					test (login, main);
+				} finally {
+					login.Close ();
+				}
+			});
+		}
+
+		static void Type (LoginController login, string account, string password)
+		{
+			ScreenTests.Outlet<NSTextField> (login, "txtAcct").StringValue = account;
+			ScreenTests.Outlet<NSSecureTextField> (login, "txtPwd").StringValue = password;
+			ScreenTests.Outlet<NSButton> (login, "btnSignin").PerformClick (null);
+		}
+
+		// An empty account or password gets the focus, and nothing is sent.
+		[Fact]
+		public void AnEmptyFieldGetsTheFocusAndSendsNothing ()
+		{
+			SignIn ((login, main) => {
+				foreach (var empty in new [] { "txtAcct", "txtPwd" }) {
+					Type (login, empty == "txtAcct" ? "" : "user@example.com", "");
+					Assert.Same (ScreenTests.Outlet<NSTextField> (login, empty), login.Window.FirstResponder);
+					Assert.False (ThreadManager.Shares.IsAlive ("login"));
+					Assert.True (ScreenTests.Outlet<NSButton> (login, "btnSignin").Enabled);
+				}
+			});
+		}
+
+		// A server that cannot be reached (the proxy is a closed port) fails the sign-in: the prompt shows the
+		// failure's text, and the form can be used again.
+		[Fact]
+		public void AnUnreachableServerShowsItsText ()
+		{
+			var listener = new TcpListener (IPAddress.Loopback, 0);
+			listener.Start ();
+			var closed = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop ();
+			var proxy = WebRequest.DefaultWebProxy;
+			WebRequest.DefaultWebProxy = new WebProxy ("http://127.0.0.1:" + closed);
+			try {
+				SignIn ((login, main) => {
+					var prompt = ScreenTests.Outlet<NSTextField> (login, "lblPrompt");
+					Type (login, "user@example.com", "secret123");
+					Assert.True (SpinWait.SpinUntil (() => !prompt.Hidden, 30000));
+					Assert.Equal ("Main_UserLoginFailed", prompt.StringValue);
+					Assert.True (ScreenTests.Outlet<NSButton> (login, "btnSignin").Enabled);
+					Assert.True (login.Window.IsVisible);
+				});
+			} finally {
+				WebRequest.DefaultWebProxy = proxy;
+			}
+		}
+	}
+}
