@@ -190,6 +190,11 @@ namespace GarroVik
                         _socket.Logout();
                         SignIn(false);
                         break;
+                    case AirMsgType.DeviceChanged:
+                        // The main window's screen shows the new device list, as MCController
+                        // reloads a screen that it shows.
+                        AppDelegate.Share.MCController?.Reload(new ICWindowEventArgs(0, true));
+                        break;
                     case AirMsgType.ChangedLanguageAndAutoLogin:
                         SignIn(true);
                         break;
