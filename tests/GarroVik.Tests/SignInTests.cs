@@ -41,6 +41,8 @@ namespace GarroVik.Tests
 		public void AnEmptyFieldGetsTheFocusAndSendsNothing ()
 		{
 			SignIn ((login, main) => {
+				// A sign-in that an earlier test or the start left running ends first.
+				Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
 				foreach (var empty in new [] { "txtAcct", "txtPwd" }) {
 					Type (login, empty == "txtAcct" ? "" : "user@example.com", "");
 					Assert.Same (ScreenTests.Outlet<NSTextField> (login, empty), login.Window.FirstResponder);
