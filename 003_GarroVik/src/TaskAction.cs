@@ -833,8 +833,9 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Sends a text message. The task is marked Completed and the callback fires before
-        /// delivery, so a failure below has to report again.
+        /// Sends a text message. The task is reported Completed (which frees its device's slot in
+        /// the queue) and the callback fires before delivery, so a failure below has to report
+        /// again.
         /// </summary>
         private void StopLivingMsgThread()
         {
@@ -842,7 +843,7 @@ namespace GarroVik
             // body.
             AirConfig.Shares.AddFileNotifyFilter(task.Device.DeviceID, task.Body);
 
-            task.Status = TaskStatusEnum.Completed;
+            UpdateStatus(TaskStatusEnum.Completed);
             Socket.OnTextCallBack(task);
             bool result = false;
             if (task.Device.IsLan())

@@ -53,6 +53,31 @@ namespace Phone
 		}
 	}
 
+	/// <summary>A stream whose first byte was already read.</summary>
+	class Prefixed : Stream
+	{
+		int first;
+		readonly Stream inner;
+		public Prefixed (int first, Stream inner) { this.first = first; this.inner = inner; }
+		public override int Read (byte[] buffer, int offset, int count)
+		{
+			if (first < 0 || count == 0)
+				return inner.Read (buffer, offset, count);
+			buffer [offset] = (byte)first;
+			first = -1;
+			return 1;
+		}
+		public override void Write (byte[] buffer, int offset, int count) => inner.Write (buffer, offset, count);
+		public override void Flush () => inner.Flush ();
+		public override bool CanRead => true;
+		public override bool CanWrite => true;
+		public override bool CanSeek => false;
+		public override long Length => throw new NotSupportedException ();
+		public override long Position { get => throw new NotSupportedException (); set => throw new NotSupportedException (); }
+		public override long Seek (long offset, SeekOrigin origin) => throw new NotSupportedException ();
+		public override void SetLength (long value) => throw new NotSupportedException ();
+	}
+
 	/// <summary>What a route answers: a body and its type.</summary>
 	class Reply
 	{
@@ -74,6 +99,8 @@ namespace Phone
 		readonly TcpListener listener;
 		readonly Func<Request, Reply> route;
 		readonly Func<string, bool> pipeAllowed;
+		/// <summary>The file port's protocol on the same port: its first byte is the high byte of a length, never a letter.</summary>
+		public Action<Stream> Files;
 		readonly List<Stream> pipes = new List<Stream> ();
 
 		public Lan (int port, Func<Request, Reply> route, Func<string, bool> pipeAllowed)
@@ -103,7 +130,12 @@ namespace Phone
 			using (client)
 			using (var stream = client.GetStream ()) {
 				try {
-					string line = ReadLine (stream);
+					int first = stream.ReadByte ();
+					if (first == 0 && Files != null) {
+						Files (new Prefixed (0, stream));
+						return;
+					}
+					string line = first < 0 ? "" : (char)first + ReadLine (stream);
 					if (string.IsNullOrEmpty (line))
 						return;
 					var parts = line.Split (' ');

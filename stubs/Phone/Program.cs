@@ -2,7 +2,7 @@
 // service (/checklogin and the /sdctl/... paths the app's screens send), its device pipe WebSocket and
 // its data (a small folder read at start and changed by the app's actions). Typed commands on standard
 // input are things that happen to a phone (an SMS, a notification, a missed call, a clipboard
-// change); each goes to the app over the pipe. It is not the phone's own code.
+// change, a file sent); each goes to the app over the pipe or, for a file, to the app's file server. It is not the phone's own code.
 //   mono Phone.exe <port> [<dataDir>]
 using System;
 using System.Collections.Generic;
@@ -32,7 +32,7 @@ namespace Phone
 			AddLinkRoutes ();
 			AddSmsRoutes ();
 			AddCallRoutes ();
-			lan = new Lan (int.Parse (args [0]), Route, token => tokens.Contains (token));
+			lan = new Lan (int.Parse (args [0]), Route, token => tokens.Contains (token)) { Files = ReceiveFiles };
 			lan.Start ();
 			Console.WriteLine ("listening {0}", lan.Port);
 			for (string line = Console.ReadLine (); line != null; line = Console.ReadLine ()) {
@@ -154,6 +154,8 @@ namespace Phone
 				var data = new JObject { ["type"] = "backpush/parse/clipboard", ["data"] = new JObject { ["type"] = "text", ["content"] = rest } };
 				return Sent ("clipboard", Tell (DataModule, "clipboard", data));
 			}
+			case "sendfile":
+				return SendFile (rest);
 			}
 			return "unknown " + words [0];
 		}

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using AppKit;
+using Foundation;
+using quameVik.CoreFoundation;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	// The jobs of the phone's files, mirror, cloud backup, panel and clipboard, each run through the app's
+	// screens against the phone stand-in, with the account's phone linked as the app links it.
+	[Collection ("Screens")]
+	public class PhoneFilesTests
+	{
+		static void WithLinkedPhone (Action<AirDevice> test)
+		{
+			StandIns.Start ();
+			var socket = AirSocket.Shares;
+			var list = (JsonArray)JsonParser.ParseJson ("[{\"account_id\":\"10001\",\"deviceId\":\"a1b2c3d4e5f60718\",\"name\":\"Test Phone\",\"model\":\"Pixel 7\",\"appVersion\":\"40306000\",\"is_pc\":1,\"netOpts\":{\"ip\":\"127.0.0.1\",\"port\":" + StandIns.PhonePort + ",\"file_port\":" + StandIns.PhonePort + "}}]");
+			socket.User = new AirUser { AccountId = "10001", Account = StandIns.Account, NickName = "Test User" };
+			var phone = AirDevice.Convert ("10001", null, list).Single ();
+			socket.User.Devices.Add (phone);
+			try {
+				Assert.True (socket.LinkDevice (phone, false, AirLinkDeviceType.Interface, "PhoneFilesTests"));
+				ScreenTests.WithAppDelegate (() => test (phone));
+			} finally {
+				phone.PipeWebSocket.Close ("PhoneFilesTests");
+				AirMirrorManager.Shares.Remove (phone);
+				socket.User = null;
+			}
+		}
+
+		static bool Until (Func<bool> done) => SpinWait.SpinUntil (done, 15000);
+
+		// The screens' first requests may make the app link the phone again; this waits until it is back.
+		static void Linked (AirDevice phone)
+		{
+			Thread.Sleep (1500);
+			Assert.True (Until (() => phone.IsLan () && phone.PipeWebSocket.IsAlive));
+		}
+
+		// Drops the files on the view, as Finder's drag does.
+		static void Drop (NSView view, params string [] paths)
+		{
+			var board = new NSPasteboard ();
+			foreach (var path in paths)
+				board.SetStringForType (NSUrl.FromFilename (path).AbsoluteString, AirHelper.DraggingPasteboardKey);
+			view.PerformDragOperation (new NSDraggingInfo { DraggingPasteboard = board });
+		}
+
+		// File Transfer: a text typed and sent, and a file dropped on the text box, land in the phone's
+		// storage; both stay in the history.
+		[Fact]
+		public void FileTransferSendsTextAndFileToThePhone ()
+		{
+			WithLinkedPhone (phone => {
+				new MainWindowController ();
+				var mc = AppDelegate.Share.MCController;
+				ScreenTests.StandardError (() => mc.ShowWindow (null));
+				ScreenTests.Outlet<NSButton> (mc, "btnFileTrans").PerformClick (null);
+				var files = (FileTransController)PanelScreenTests.Field<System.Collections.Generic.Dictionary<ViewKeyEnum, ICWindow>> (mc, "_views") [ViewKeyEnum.FileTrans];
+				var devices = ScreenTests.Outlet<NSTableView> (files, "tbvDevices");
+				devices.SelectRow (0, false);
+				Assert.Same (phone, files.CurrentDevice);
+				Linked (phone);
+				ScreenTests.Outlet<NSTextView> (files, "txtContent").Value = "hello phone";
+				ScreenTests.Outlet<NSButton> (files, "btnSend").PerformClick (null);
+				string sent = Path.Combine (Path.GetTempPath (), "note-" + Guid.NewGuid ().ToString ("N") + ".txt");
+				File.WriteAllText (sent, "a note");
+				Drop (ScreenTests.Outlet<NSTextView> (files, "txtContent"), sent);
+				string inbox = Path.Combine (StandIns.PhoneData, "storage", "Download");
+				Assert.True (Until (() => File.Exists (Path.Combine (inbox, Path.GetFileName (sent)))));
+				Assert.True (Until (() => File.Exists (Path.Combine (inbox, "texts.txt"))));
+				Assert.Equal ("hello phone\n", File.ReadAllText (Path.Combine (inbox, "texts.txt")));
+			});
+		}
+	}
+}
