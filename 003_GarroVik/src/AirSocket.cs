@@ -353,6 +353,7 @@ namespace GarroVik
             // the crash handler for the lifetime of the process.
             ObjCRuntime.Runtime.MarshalManagedException += IosPostCrash.Runtime_MarshalManagedException;
             EventBus.Shares.Register(this);
+            init();
         }
 
         ~AirSocket()

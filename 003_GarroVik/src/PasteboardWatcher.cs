@@ -96,6 +96,8 @@ namespace GarroVik {
 		}
 
 		public void StartPolling(AirSocket socket) {
+			_airSocket = socket;
+			_timerPolling = new Timer(timeCB, null, 2000, 2000);
 		}
 
 		private void timeCB(Object a) {

@@ -1,7 +1,7 @@
 // Stand-in for the Android phone's file transfer: the file port (on the phone's one port, see Lan.Files)
 // that takes the files, folders and texts the app sends (TaskAction.SendFollowInfo and its text send) into
 // storage/Download, and the phone's own send of a file to the app's file server (read by TaskSocket and
-// TaskSocketHeader). Not the phone's own code.
+// TaskSocketHeader); and its clipboard as the app sets and gets it. Not the phone's own code.
 using System;
 using System.IO;
 using System.Net.Sockets;
@@ -14,6 +14,16 @@ namespace Phone
 	{
 		// The app's file server, as the app's text to the phone names it (its source ip and port).
 		static string pcAddress;
+
+		static void AddFileRoutes ()
+		{
+			// The clipboard as the app sets it (type, content) and reads it back (content).
+			routes ["/sdctl/comm/clipboard/set"] = r => {
+				File.WriteAllText (Path.Combine (dataDir, "clipboard.txt"), r ["content"]);
+				return Reply.Json (new JObject { ["result"] = "ok" });
+			};
+			routes ["/sdctl/comm/clipboard/get"] = r => Reply.Json (new JObject { ["type"] = "text", ["content"] = File.ReadAllText (Path.Combine (dataDir, "clipboard.txt")) });
+		}
 
 		static string Inbox => Directory.CreateDirectory (Path.Combine (dataDir, "storage", "Download")).FullName;
 

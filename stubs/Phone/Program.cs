@@ -32,6 +32,7 @@ namespace Phone
 			AddLinkRoutes ();
 			AddSmsRoutes ();
 			AddCallRoutes ();
+			AddFileRoutes ();
 			lan = new Lan (int.Parse (args [0]), Route, token => tokens.Contains (token)) { Files = ReceiveFiles };
 			lan.Start ();
 			Console.WriteLine ("listening {0}", lan.Port);

@@ -41,6 +41,23 @@ namespace GarroVik.Tests
 			Assert.True (Until (() => phone.IsLan () && phone.PipeWebSocket.IsAlive));
 		}
 
+		// Runs what the app has queued for its main loop, as the loop would.
+		static void RunMainLoop ()
+		{
+			var loop = typeof (NSObject).Assembly.GetType ("Foundation.MainLoop");
+			var gate = loop.GetField ("gate", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue (null);
+			var queue = (System.Collections.Generic.Queue<Action>)loop.GetField ("queue", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue (null);
+			while (true) {
+				Action next;
+				lock (gate) {
+					if (queue.Count == 0)
+						return;
+					next = queue.Dequeue ();
+				}
+				next ();
+			}
+		}
+
 		// Drops the files on the view, as Finder's drag does.
 		static void Drop (NSView view, params string [] paths)
 		{
@@ -74,6 +91,22 @@ namespace GarroVik.Tests
 				Assert.True (Until (() => File.Exists (Path.Combine (inbox, Path.GetFileName (sent)))));
 				Assert.True (Until (() => File.Exists (Path.Combine (inbox, "texts.txt"))));
 				Assert.Equal ("hello phone\n", File.ReadAllText (Path.Combine (inbox, "texts.txt")));
+			});
+		}
+	
+		// Clipboard: a text copied on the desktop reaches the phone's clipboard; one copied on the phone reaches
+		// the desktop's pasteboard.
+		[Fact]
+		public void ClipboardGoesBothWays ()
+		{
+			WithLinkedPhone (phone => {
+				var board = NSPasteboard.GeneralPasteboard;
+				board.DeclareTypes (new [] { NSPasteboard.NSStringType.ToString () }, null);
+				board.SetStringForType ("from the desktop", NSPasteboard.NSStringType);
+				string clipboard = Path.Combine (StandIns.PhoneData, "clipboard.txt");
+				Assert.True (Until (() => File.ReadAllText (clipboard) == "from the desktop"));
+				Assert.StartsWith ("ok", StandIns.PhoneCommand ("clipboard from the phone"));
+				Assert.True (Until (() => { RunMainLoop (); return board.GetStringForType (NSPasteboard.NSStringType) == "from the phone"; }));
 			});
 		}
 	}
