@@ -9,8 +9,9 @@ using Xunit;
 
 namespace GarroVik.Tests
 {
-	// The jobs of the phone's files, mirror, cloud backup, panel and clipboard, each run through the app's
-	// screens against the phone stand-in, with the account's phone linked as the app links it.
+	// The phone's file transfer and clipboard, each run through the app's screens and code against the phone
+	// stand-in, with the account's phone linked as the app links it (its LAN address and file port as the
+	// server's device list gives them).
 	[Collection ("Screens")]
 	public class PhoneFilesTests
 	{
