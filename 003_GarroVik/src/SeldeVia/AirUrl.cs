@@ -436,7 +436,10 @@ namespace SeldeVia
 
 		public string UrlPostLB => UrlLbPrefix + "post/nf";
 
-		public string UrlLogin => UrlId4P20Prefix + "LogApi/login";
+		// AirSocket.Login formats the account, the password, the app type, the device id, the client name and the
+		// device type into this address: no file gives their field names, so "mail", "pwd" and "device_type" are
+		// those of the sign-in request (AirHelper.GetLoginReq) and the others are named after their values.
+		public string UrlLogin => UrlId4P20Prefix + "LogApi/login?mail={0}&pwd={1}&app_type={2}&device_id={3}&client_name={4}&device_type={5}";
 
 		// No file gives the next four endpoints: each is built on the host and path form of its neighbour
 		// (UrlLogin, UrlSetDeviceName, UrlPushToDevice, UrlGetSOSUploadAuth), named after its property.

@@ -1,0 +1,126 @@
+// Stand-in for the vendor's server: its accounts, their phones and the tokens it issued, held in
+// memory and seeded from data.json, and the answer to each call that a job of the app reaches, in
+// the form that the app's code reads it. Calls are told apart by their path (the host names only
+// which of the vendor's servers the app meant).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Newtonsoft.Json.Linq;
+
+namespace Server
+{
+	public static class Routes
+	{
+		static JObject data;
+		static string dataDir;
+		static readonly object gate = new object ();
+
+		public static void Load (string file, int phonePort)
+		{
+			data = JObject.Parse (File.ReadAllText (file));
+			dataDir = Path.Combine (Path.GetTempPath (), "server-" + Program.Port);
+			foreach (var phone in data ["accounts"].SelectMany (a => a ["phones"]))
+				if (phonePort != 0)
+					phone ["port"] = phonePort;
+		}
+
+		static IEnumerable<JToken> Accounts => data ["accounts"];
+
+		static JToken Account (string name) =>
+			Accounts.FirstOrDefault (a => string.Equals ((string)a ["account"], name?.Trim (), StringComparison.OrdinalIgnoreCase));
+
+		static JToken AccountById (string id) => Accounts.FirstOrDefault (a => (string)a ["id"] == id);
+
+		// The account that issued a token of the given kind and value.
+		static JToken ByToken (string kind, string value) =>
+			string.IsNullOrEmpty (value) ? null : AccountById ((string)data ["tokens"].FirstOrDefault (t => (string)t [kind] == value)? ["account"]);
+
+		public static string AccountOfSession (string session) => (string)ByToken ("session", session)? ["id"];
+
+		// The signed-in account of a request: its session, else its jtoken.
+		static JToken Caller (Request req) => ByToken ("session", req ["session"]) ?? ByToken ("jtoken", req ["jt"]);
+
+		public static int Handle (Request req, out byte[] body, out string type)
+		{
+			type = "application/json";
+			JToken reply;
+			lock (gate)
+				reply = Answer (req);
+			if (reply == null) {
+				body = Encoding.UTF8.GetBytes ("not found");
+				return 404;
+			}
+			body = Encoding.UTF8.GetBytes (reply.ToString (Newtonsoft.Json.Formatting.None));
+			return 200;
+		}
+
+		static JToken Answer (Request req)
+		{
+			var user = Caller (req);
+			switch (req.Path) {
+			// launch: the domain check, and the regional host list (no host is replaced: every host is here)
+			case "/v2/check":
+				return new JObject { ["code"] = 1, ["host"] = req.Host };
+			case "/v2/lbs":
+				return new JObject { ["code"] = 1, ["lbs"] = new JObject () };
+			// sign-in: code 1 with the user and new tokens; -2 an unknown account, -3 a wrong password
+			case "/LogApi/login":
+				return SignIn (req ["mail"], req ["pwd"], req ["device_id"]);
+			// the push and post addresses of the account
+			case "/push/nf":
+				return new JObject { ["code"] = 1, ["push"] = "ws://127.0.0.1:" + Program.Port, ["push_back"] = "ws://127.0.0.1:" + Program.Port };
+			case "/post/nf":
+				return new JObject { ["code"] = 1, ["post"] = "127.0.0.1:" + Program.Port };
+			// the account's phones: the device list and their link state
+			case "/api/get_user_info":
+				return user == null ? Failed (-4) : new JObject { ["err"] = 1, ["devices"] = Devices (user) };
+			case "/api/get_connect_link_state":
+				return user == null ? Failed (-4) : new JObject { ["code"] = 1, ["Devices"] = Devices (user) };
+			// this PC, registered for the account once the push channel is open
+			case "/api/reg_pc":
+				return user == null ? Failed (-4) : new JObject { ["code"] = 1, ["result"] = "pc-" + user ["id"] };
+			}
+			return null;
+		}
+
+		static JObject Failed (int code) => new JObject { ["code"] = code, ["msg"] = "failed" };
+
+		static JObject SignIn (string mail, string pwd, string deviceId)
+		{
+			var account = Account (mail);
+			if (account == null)
+				return Failed (-2);
+			// the password, or a token that an earlier sign-in issued (the auto sign-in)
+			if (pwd != (string)account ["password"] && ByToken ("d_token", pwd) != account)
+				return Failed (-3);
+			string id = (string)account ["id"];
+			long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds ();
+			var token = new JObject { ["account"] = id };
+			foreach (var kind in new[] { "d_token", "session", "jtoken", "refresh" })
+				token [kind] = Guid.NewGuid ().ToString ("N");
+			((JArray)data ["tokens"]).Add (token);
+			return new JObject {
+				["code"] = 1,
+				["data"] = new JObject {
+					["userid"] = id, ["account_id"] = id, ["email"] = account ["account"],
+					["nickname"] = account ["nickname"], ["nick_name"] = account ["nickname"],
+					["mail_verify"] = (bool)account ["mailVerified"] ? 1 : 0, ["has_pwd"] = true,
+					["d_token"] = token ["d_token"], ["token"] = token ["d_token"], ["session_token"] = token ["session"],
+					["jtoken"] = token ["jtoken"], ["jtoken_expired"] = 7200, ["refresh_jtoken"] = token ["refresh"],
+					["refresh_jtoken_expired"] = 30 * 86400, ["expire"] = now + 30 * 86400,
+					["devices"] = Devices (account)
+				}
+			};
+		}
+
+		// The account's phones in the form of AirDevice.Convert, at their address on this machine.
+		static JArray Devices (JToken account) => new JArray (account ["phones"].Select (p => new JObject {
+			["account_id"] = account ["id"], ["deviceId"] = p ["id"], ["name"] = p ["name"], ["model"] = p ["model"],
+			["manu"] = p ["manufacturer"], ["sdkApiLevel"] = p ["sdk"], ["osVersion"] = p ["android"],
+			["appVersion"] = p ["appVersion"], ["is_pc"] = 1,
+			["net_opts"] = new JObject { ["ip"] = "127.0.0.1", ["port"] = p ["port"] }
+		}));
+	}
+}
