@@ -1,18 +1,14 @@
 // Stand-in for the vendor's server (sign-in, the account and its phones, the push channel and the
 // calls of the app's jobs). It is not the vendor's server and shares no code with the app: it is an
 // HTTP proxy on 127.0.0.1 that the app reaches through http_proxy, and answers each request by its
-// host and path from the state in Routes (seeded from data.json). https requests come through
-// CONNECT and are served with a certificate made at start (server.pfx beside the exe). The push
-// channel is a WebSocket on the same port, asked for directly (no_proxy covers 127.0.0.1).
+// host and path from the state in Routes (seeded from data.json). The push channel is a WebSocket
+// on the same port, asked for directly (no_proxy covers 127.0.0.1).
 //   mono Server.exe <port> <phonePort>
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Security;
 using System.Net.Sockets;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
 
@@ -40,16 +36,12 @@ namespace Server
 	public static class Program
 	{
 		public static int Port;
-		static X509Certificate2 certificate;
 
 		public static void Main (string[] args)
 		{
 			Port = int.Parse (args [0]);
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			Routes.Load (Path.Combine (dir, "data.json"), args.Length > 1 ? int.Parse (args [1]) : 0);
-			string pfx = Path.Combine (dir, "server.pfx");
-			if (File.Exists (pfx))
-				certificate = new X509Certificate2 (pfx, "");
 			var listener = new TcpListener (IPAddress.Loopback, Port);
 			listener.Start ();
 			new Thread (() => {
@@ -68,29 +60,20 @@ namespace Server
 		{
 			try {
 				using (client)
-					Serve (client.GetStream (), null);
+					Serve (client.GetStream ());
 			} catch (IOException) {
 			} catch (Exception e) {
 				Console.Error.WriteLine (e);
 			}
 		}
 
-		// Requests on one connection, one after another; tunnelHost is the host of a CONNECT.
-		static void Serve (Stream stream, string tunnelHost)
+		// Requests on one connection, one after another.
+		static void Serve (Stream stream)
 		{
 			while (true) {
 				var req = ReadRequest (stream);
 				if (req == null)
 					return;
-				if (req.Method == "CONNECT") {
-					Write (stream, "HTTP/1.1 200 Connection established\r\n\r\n");
-					var ssl = new SslStream (stream);
-					ssl.AuthenticateAsServer (certificate);
-					Serve (ssl, req.Path.Split (':') [0] + ":" + req.Path.Split (':') [1]);
-					return;
-				}
-				if (tunnelHost != null)
-					req.Host = tunnelHost;
 				if (req.Headers.ContainsKey ("Sec-WebSocket-Key")) {
 					Push.Serve (stream, req);
 					return;

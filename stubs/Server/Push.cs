@@ -1,8 +1,7 @@
 // Stand-in for the vendor's push channel: the WebSocket that the app opens after sign-in
-// (ws://127.0.0.1:<port>/api/socket_mac.ashx?...&session=<session token>). It answers the app's
-// handshake and heartbeat with "OK" and carries to the app the messages that the account raises.
+// (ws://127.0.0.1:<port>/api/socket_mac.ashx?...&session=<session token>), open to a session that
+// the server issued. It answers the app's handshake and heartbeat with "OK", and a ping with a pong.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -11,9 +10,6 @@ namespace Server
 {
 	public static class Push
 	{
-		// The open channels, with the account of each.
-		static readonly Dictionary<Stream, string> channels = new Dictionary<Stream, string> ();
-
 		public static void Serve (Stream stream, Request req)
 		{
 			var account = Routes.AccountOfSession (req ["session"]);
@@ -26,8 +22,6 @@ namespace Server
 			Program.Write (stream, "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\n" +
 				"Sec-WebSocket-Accept: " + accept + "\r\n\r\n");
 			Console.Error.WriteLine ("push open {0}", account);
-			lock (channels)
-				channels [stream] = account;
 			try {
 				while (true) {
 					int head = stream.ReadByte (), len = stream.ReadByte ();
@@ -48,47 +42,17 @@ namespace Server
 						Send (stream, Encoding.UTF8.GetBytes ("OK"), 1);
 				}
 			} catch (IOException) {
-			} finally {
-				lock (channels)
-					channels.Remove (stream);
-				Console.Error.WriteLine ("push closed {0}", account);
 			}
+			Console.Error.WriteLine ("push closed {0}", account);
 		}
 
-		// A text message to every open channel of the account; false when none is open.
-		public static bool Send (string account, string text)
-		{
-			var sent = false;
-			lock (channels)
-				foreach (var channel in channels)
-					if (channel.Value == account) {
-						try {
-							Send (channel.Key, Encoding.UTF8.GetBytes (text), 1);
-							sent = true;
-						} catch (IOException) {
-						}
-					}
-			return sent;
-		}
-
+		// A frame of the server (not masked); the app's pings and texts are short.
 		static void Send (Stream stream, byte[] data, int opcode)
 		{
-			lock (stream) {
-				var frame = new MemoryStream ();
-				frame.WriteByte ((byte)(0x80 | opcode));
-				if (data.Length < 126) {
-					frame.WriteByte ((byte)data.Length);
-				} else if (data.Length < 65536) {
-					frame.WriteByte (126);
-					frame.Write (Reverse (BitConverter.GetBytes ((ushort)data.Length)), 0, 2);
-				} else {
-					frame.WriteByte (127);
-					frame.Write (Reverse (BitConverter.GetBytes ((ulong)data.Length)), 0, 8);
-				}
-				frame.Write (data, 0, data.Length);
-				stream.Write (frame.ToArray (), 0, (int)frame.Length);
-				stream.Flush ();
-			}
+			var frame = new byte[] { (byte)(0x80 | opcode), (byte)data.Length };
+			stream.Write (frame, 0, 2);
+			stream.Write (data, 0, data.Length);
+			stream.Flush ();
 		}
 
 		static byte[] Reverse (byte[] bytes)

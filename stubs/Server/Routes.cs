@@ -20,7 +20,7 @@ namespace Server
 		public static void Load (string file, int phonePort)
 		{
 			data = JObject.Parse (File.ReadAllText (file));
-			dataDir = Path.Combine (Path.GetTempPath (), "server-" + Program.Port);
+			dataDir = Path.Combine (Path.GetDirectoryName (file), "received");
 			foreach (var phone in data ["accounts"].SelectMany (a => a ["phones"]))
 				if (phonePort != 0)
 					phone ["port"] = phonePort;
@@ -81,8 +81,67 @@ namespace Server
 			// this PC, registered for the account once the push channel is open
 			case "/api/reg_pc":
 				return user == null ? Failed (-4) : new JObject { ["code"] = 1, ["result"] = "pc-" + user ["id"] };
+			// the account: its token refreshed (a new jtoken for the one sent), its user record, its data flow
+			case "/oauth2/token/refresh":
+				return user == null ? Failed (40004) : Refresh (req ["jt"]);
+			case "/api/query_user_info":
+				return user == null ? Failed (-4) : new JObject { ["code"] = 1, ["data"] = UserInfo (user) };
+			case "/api/get_dataflow":
+				return user == null ? Failed (-4) : new JObject { ["result"] = 1, ["datas"] = new JObject { ["upper_limit"] = user ["dataLimit"], ["used_flow"] = user ["dataUsed"] } };
+			// jobs' calls: feedback, the log upload and the error collection are kept; statistics are logged
+			case "/api/pc_feedback":
+				return new JObject { ["code"] = 1, ["data"] = new JObject { ["feedbackid"] = Keep ("feedback", req) } };
+			case "/api/log":
+				return new JObject { ["stat"] = 1, ["id"] = Keep ("log", req) };
+			case "/api/crash":
+				return new JObject { ["stat"] = 1, ["id"] = Keep ("crash", req) };
+			case "/api/check_version":
+				return Update (req ["v"]);
+			case "/api/common_config":
+			case "/api/get_publicity":
+				return new JObject { ["code"] = 1, ["data"] = new JArray () };
+			}
+			if (req.Host.StartsWith ("stat3.", StringComparison.Ordinal)) {
+				Directory.CreateDirectory (dataDir);
+				File.AppendAllText (Path.Combine (dataDir, "stats.log"), string.Format ("{0} {1} {2} {3}\n", req.Method, req.Path, req.Query, Encoding.UTF8.GetString (req.Body)));
+				return new JObject { ["code"] = 1, ["stat"] = 1 };
 			}
 			return null;
+		}
+
+		// What a job sent, kept as a file of the kind's folder; its number there.
+		static int Keep (string kind, Request req)
+		{
+			string dir = Path.Combine (dataDir, kind);
+			Directory.CreateDirectory (dir);
+			int n = Directory.GetFiles (dir).Length + 1;
+			File.WriteAllText (Path.Combine (dir, n + ".txt"), req.Query + "\n" + Encoding.UTF8.GetString (req.Body));
+			return n;
+		}
+
+		static JObject UserInfo (JToken account) => new JObject {
+			["account_id"] = account ["id"], ["email"] = account ["account"], ["nick_name"] = account ["nickname"],
+			["mail_verify"] = (bool)account ["mailVerified"] ? 1 : 0
+		};
+
+		static JObject Refresh (string jtoken)
+		{
+			var token = data ["tokens"].FirstOrDefault (t => (string)t ["jtoken"] == jtoken);
+			if (token == null)
+				return Failed (40004);
+			token ["jtoken"] = Guid.NewGuid ().ToString ("N");
+			return new JObject { ["code"] = 1, ["data"] = new JObject { ["jtoken"] = token ["jtoken"], ["jtoken_expired"] = 7200 } };
+		}
+
+		// "No update" unless the data names a version newer than the one asking.
+		static JObject Update (string version)
+		{
+			Version latest, asking;
+			if (!Version.TryParse ((string)data ["latestVersion"], out latest) || !Version.TryParse (version, out asking) || latest <= asking)
+				return new JObject { ["code"] = 0, ["msg"] = "no update" };
+			return new JObject { ["code"] = 1, ["data"] = new JObject {
+				["app_ver"] = latest.ToString (), ["inner_ver"] = latest.Build, ["can_ignore"] = true, ["force_update"] = false,
+				["md5"] = "", ["url_download"] = "", ["url_updatelog"] = "" } };
 		}
 
 		static JObject Failed (int code) => new JObject { ["code"] = code, ["msg"] = "failed" };
