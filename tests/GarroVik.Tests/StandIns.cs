@@ -6,36 +6,36 @@ using System.Net.Sockets;
 
 namespace GarroVik.Tests
 {
-	// Private copy for the phone's test (CONTRACT.md); the server helper's copy replaces it at merge.
-	// It starts the phone stand-in only, as a child process on a free port, with a fresh data folder.
+	// Starts the server and phone stand-ins (CONTRACT.md) once per test run, as child processes on free ports,
+	// and points this process's HTTP at the server, as the README's command points the app at it.
 	public static class StandIns
 	{
 		public const string Account = "user@example.com", Password = "secret123";
 		public static int ServerPort { get; private set; }
 		public static int PhonePort { get; private set; }
 		public static string PhoneData { get; private set; }
-		static Process phone;
+		static Process server, phone;
 		static readonly object gate = new object ();
 
 		public static void Start ()
 		{
 			lock (gate) {
-				if (phone != null)
+				if (server != null)
 					return;
 				string root = AppDomain.CurrentDomain.BaseDirectory;
 				while (!File.Exists (Path.Combine (root, "GarroVik.sln")))
 					root = Path.GetDirectoryName (root.TrimEnd ('/'));
-				string exe = Path.Combine (root, "stubs/Phone/bin/Debug/net48/Phone.exe");
-				PhoneData = Path.Combine (Path.GetTempPath (), "phone-data-" + Guid.NewGuid ().ToString ("N"));
-				Copy (Path.Combine (Path.GetDirectoryName (exe), "data"), PhoneData);
 				PhonePort = FreePort ();
-				phone = Process.Start (new ProcessStartInfo ("mono", $"\"{exe}\" {PhonePort} \"{PhoneData}\"") {
-					UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
-				});
-				if (phone.StandardOutput.ReadLine () != "listening " + PhonePort)
-					throw new InvalidOperationException ("the phone stand-in did not start");
+				ServerPort = FreePort ();
+				string phoneExe = Path.Combine (root, "stubs/Phone/bin/Debug/net48/Phone.exe");
+				PhoneData = Path.Combine (Path.GetTempPath (), "phone-data-" + Guid.NewGuid ().ToString ("N"));
+				Copy (Path.Combine (Path.GetDirectoryName (phoneExe), "data"), PhoneData);
+				phone = Run (phoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
+				server = Run (Path.Combine (root, "stubs/Server/bin/Debug/net48/Server.exe"), $"{ServerPort} {PhonePort}", ServerPort);
+				Environment.SetEnvironmentVariable ("http_proxy", "http://127.0.0.1:" + ServerPort);
 				Environment.SetEnvironmentVariable ("no_proxy", "127.0.0.1,localhost");
-				AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { phone.Kill (); } catch (InvalidOperationException) { } };
+				// Mono reads the variables when it builds the default proxy: built again, in case a request came first.
+				WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy ();
 			}
 		}
 
@@ -47,20 +47,31 @@ namespace GarroVik.Tests
 			}
 		}
 
+		static Process Run (string exe, string args, int port)
+		{
+			var process = Process.Start (new ProcessStartInfo ("mono", $"\"{exe}\" {args}") {
+				UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
+			});
+			AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { process.Kill (); } catch (InvalidOperationException) { } };
+			if (process.StandardOutput.ReadLine () != "listening " + port)
+				throw new InvalidOperationException (Path.GetFileName (exe) + " did not start");
+			return process;
+		}
+
 		static int FreePort ()
 		{
-			var l = new TcpListener (IPAddress.Loopback, 0);
-			l.Start ();
-			int port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop ();
+			var listener = new TcpListener (IPAddress.Loopback, 0);
+			listener.Start ();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop ();
 			return port;
 		}
 
 		static void Copy (string from, string to)
 		{
+			Directory.CreateDirectory (to);
 			foreach (var dir in Directory.GetDirectories (from, "*", SearchOption.AllDirectories))
 				Directory.CreateDirectory (dir.Replace (from, to));
-			Directory.CreateDirectory (to);
 			foreach (var file in Directory.GetFiles (from, "*", SearchOption.AllDirectories))
 				File.Copy (file, file.Replace (from, to));
 		}
