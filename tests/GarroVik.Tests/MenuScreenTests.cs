@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using AppKit;
@@ -34,23 +35,36 @@ namespace GarroVik.Tests
 			return NSApplication.SharedApplication.Windows.Select (w => w.WindowController).OfType<T> ().Last ();
 		}
 
-		// Preferences…: the settings window shows the values that AirConfig holds.
+		// Preferences…: what the window's controls set is saved when it closes and read back by the next
+		// start's AirConfig.
 		[Fact]
-		public void PreferencesShowTheSettings ()
+		public void PreferencesAreReadBackAtTheNextStart ()
 		{
 			var config = AirConfig.Share;
 			var sound = config.TurnVoicePrompts;
 			var closeSms = config.CloseSMSNotifyTime;
 			try {
 				config.TurnVoicePrompts = 0;
-				config.CloseSMSNotifyTime = CloseNotifyTimeEnum.t15;
+				config.CloseSMSNotifyTime = CloseNotifyTimeEnum.t5;
+				config.SaveSetting ();
 				Assert.Contains ("NSWindow shown: MCSettingController", Open (() => Click ("setting", 2)));
 				var setting = Shown<MCSettingController> ();
-				Assert.Equal (NSCellStateValue.Off, ScreenTests.Outlet<NSButton> (setting, "chkSoundRemind").State);
-				Assert.Equal (CloseNotifyTimeEnum.t15, (CloseNotifyTimeEnum)(int)ScreenTests.Outlet<NSPopUpButton> (setting, "btnCloseSMSTime").IndexOfSelectedItem);
+				var check = ScreenTests.Outlet<NSButton> (setting, "chkSoundRemind");
+				Assert.Equal (NSCellStateValue.Off, check.State);
+				// A click: AppKit sends the control's action up the responder chain to the window's controller.
+				check.State = NSCellStateValue.On;
+				setting.PerformSelector (check.Action, check, true);
+				var popup = ScreenTests.Outlet<NSPopUpButton> (setting, "btnCloseSMSTime");
+				popup.SelectItem ((nint)(int)CloseNotifyTimeEnum.t15);
+				setting.PerformSelector (popup.Action, popup, true);
+				setting.Window.Close ();
+				var next = new AirConfig ();
+				Assert.Equal (1, next.TurnVoicePrompts);
+				Assert.Equal (CloseNotifyTimeEnum.t15, next.CloseSMSNotifyTime);
 			} finally {
 				config.TurnVoicePrompts = sound;
 				config.CloseSMSNotifyTime = closeSms;
+				config.SaveSetting ();
 			}
 		}
 
@@ -85,9 +99,24 @@ namespace GarroVik.Tests
 			Assert.Contains ("NSWindow shown: UpdateDeviceGuidController", Open (() => AppDelegate.Share.ShowUpdateDeviceGuid ()));
 		}
 
-		// A forced update that the update check reports (as a notice's link asks for it): the window offers only to close.
+		// The update check as the program makes it, with the main window in place.
+		static string CheckUpdate (Action check, Func<bool> done)
+		{
+			string shown = null;
+			ScreenTests.WithAppDelegate (() => {
+				typeof (AppDelegate).GetField ("_mainWindowController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (AppDelegate.Share, new MainWindowController ());
+				shown = ScreenTests.StandardError (() => {
+					check ();
+					Assert.True (SpinWait.SpinUntil (done, 20000));
+				});
+			});
+			return shown;
+		}
+
+		// The update check's other answers: a forced update offers only to close, and no newer version gives
+		// the latest-version alert.
 		[Fact]
-		public void ForcedUpdateOffersOnlyToClose ()
+		public void UpdateCheckForcedOrNone ()
 		{
 			var port = new TcpListener (IPAddress.Loopback, 0);
 			port.Start ();
@@ -96,29 +125,32 @@ namespace GarroVik.Tests
 			var listener = new HttpListener ();
 			listener.Prefixes.Add (prefix);
 			listener.Start ();
-			var reply = Encoding.UTF8.GetBytes ("{\"code\":1,\"data\":{\"app_ver\":\"9.9.9\",\"inner_ver\":99999,\"can_ignore\":false,\"force_update\":true,\"url_download\":\"" + prefix + "GarroVik.dmg\",\"url_updatelog\":\"" + prefix + "log\"}}");
+			var reply = "";
 			ThreadPool.QueueUserWorkItem (_ => {
 				while (listener.IsListening) {
 					try {
 						var context = listener.GetContext ();
-						context.Response.ContentLength64 = reply.Length;
-						context.Response.OutputStream.Write (reply, 0, reply.Length);
+						var bytes = Encoding.UTF8.GetBytes (reply);
+						context.Response.ContentLength64 = bytes.Length;
+						context.Response.OutputStream.Write (bytes, 0, bytes.Length);
 						context.Response.Close ();
 					} catch (Exception) {
 					}
 				}
 			});
 			try {
+				reply = "{\"code\":1,\"data\":{\"app_ver\":\"9.9.9\",\"inner_ver\":99999,\"can_ignore\":false,\"force_update\":true,\"url_download\":\"" + prefix + "GarroVik.dmg\",\"url_updatelog\":\"" + prefix + "log\"}}";
 				UpdateSoftController update = null;
-				var shown = Open (() => {
-					AirHelper.CheckSoftUpdate (false, prefix + "check?v={0}", true);
-					SpinWait.SpinUntil (() => (update = AppDelegate.Share.UpdateSoftController) != null && update.IsWindowLoaded && update.Window.IsVisible, 20000);
-				});
+				// As a notice's link asks for it.
+				var shown = CheckUpdate (() => AirHelper.CheckSoftUpdate (false, prefix + "check?v={0}", true), () => (update = AppDelegate.Share.UpdateSoftController) != null && update.IsWindowLoaded && update.Window.IsVisible);
 				Assert.Contains ("NSWindow shown: UpdateSoftController", shown);
 				Assert.Equal (NSWindowLevel.PopUpMenu, update.Window.Level);
 				Assert.False (ScreenTests.Outlet<NSTextField> (update, "lblForce").Hidden);
 				Assert.Equal ("Update_Close_Button", ScreenTests.Outlet<NSButton> (update, "btnCancel").Title);
 				Assert.True (ScreenTests.Outlet<NSButton> (update, "btnIgnore").Hidden);
+				reply = "{\"code\":0}";
+				var error = new System.IO.StringWriter ();
+				CheckUpdate (() => { Console.SetError (error); AirHelper.CheckSoftUpdate (true, prefix + "check?v={0}", true); }, () => error.ToString ().Contains ("NSAlert run"));
 			} finally {
 				listener.Stop ();
 			}
