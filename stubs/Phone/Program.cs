@@ -32,6 +32,9 @@ namespace Phone
 			AddLinkRoutes ();
 			AddSmsRoutes ();
 			AddCallRoutes ();
+			AddContactRoutes ();
+			AddNotifyRoutes ();
+			AddCallControlRoutes ();
 			lan = new Lan (int.Parse (args [0]), Route, token => tokens.Contains (token));
 			lan.Start ();
 			Console.WriteLine ("listening {0}", lan.Port);
@@ -51,7 +54,8 @@ namespace Phone
 
 		static Reply Route (Request r)
 		{
-			if (!r.Path.Equals ("/checklogin", StringComparison.OrdinalIgnoreCase) && !tokens.Contains (r ["__token"]))
+			// The token comes as __token, or as 7bb on the URLs that the app builds itself (a contact's photo).
+			if (!r.Path.Equals ("/checklogin", StringComparison.OrdinalIgnoreCase) && !tokens.Contains (r ["__token"]) && !tokens.Contains (r ["7bb"]))
 				return Reply.Refused;
 			if (routes.TryGetValue (r.Path, out var handler))
 				return handler (r);

@@ -22,8 +22,8 @@ namespace Phone
 		{
 			var last = t.OrderBy (m => (long)m ["time"]).Last ();
 			return new JObject {
-				["id"] = t.Key, ["msg_count"] = t.Count (), ["unread_count"] = t.Count (m => (int)m ["read"] == 0), ["name"] = NameOf ((string)last ["number"]),
-				["summary"] = last ["content"], ["type"] = last ["type"], ["addresses"] = last ["number"], ["date"] = last ["time"],
+				["id"] = t.Key, ["count"] = t.Count (), ["unread_count"] = t.Count (m => (int)m ["read"] == 0), ["name"] = NameOf ((string)last ["number"]),
+				["content"] = last ["content"], ["type"] = last ["type"], ["mobiles"] = last ["number"], ["date"] = last ["time"],
 				["has_photo"] = ContactOf ((string)last ["number"])? ["photo"] != null
 			};
 		}
@@ -85,7 +85,7 @@ namespace Phone
 			routes ["/SendMsg"] = r => {
 				var outer = JObject.Parse (r ["MsgContent"]);
 				string inner = Encoding.UTF8.GetString (Convert.FromBase64String ((string)outer ["MsgContent"]));
-				var sms = JObject.Parse (Uri.UnescapeDataString (Uri.UnescapeDataString (inner.Replace ('+', ' '))));
+				var sms = JObject.Parse (System.Net.WebUtility.UrlDecode (System.Net.WebUtility.UrlDecode (inner)));
 				var stored = AddSms ((string)sms ["PhoneNumber"], (string)sms ["MsgContent"], 2);
 				// The send result follows, as the app waits for it (RecvSMSSendResult).
 				new System.Threading.Thread (() => {
