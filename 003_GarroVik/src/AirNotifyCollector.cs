@@ -162,7 +162,7 @@ namespace GarroVik
 			notifyJson.Add("av", notify.Device.AppVersion);
 			notifyJson.Add("m", notify.Device.Model);
 			notifyJson.Add("did", notify.Device.DeviceID);
-			notifyJson.Add("t", type);
+			notifyJson.Add("ptype", type);
 			// Builds the same "account|device" key that Send splits back into the "s" and "u"
 			// fields.
 			string str = $"{AirSocket.Shares.User.AccountId}|{AirSocket.Shares.DeviceID}";

@@ -100,9 +100,10 @@ namespace Phone
 
 		static void AddCallRoutes ()
 		{
-			// GetCalllog: cmd=getlist, type 0 all (else 1 in, 2 out, 3 missed), newest first, paged by offset and pcount.
+			// GetCalllog: cmd=getlist, type 100 all (the Call Record screen's constants; else 100 + 1 in, 2 out,
+			// 3 missed), newest first, paged by offset and pcount.
 			routes ["/callLog"] = r => {
-				var calls = LoadList ("calls.json").Where (c => r.Int ("type") == 0 || (int)c ["type"] == r.Int ("type")).OrderByDescending (c => (long)c ["time"]).ToList ();
+				var calls = LoadList ("calls.json").Where (c => r.Int ("type") % 100 == 0 || (int)c ["type"] == r.Int ("type") % 100).OrderByDescending (c => (long)c ["time"]).ToList ();
 				var page = calls.Skip (r.Int ("offset")).Take (r.Int ("pcount", 50)).Select (c => {
 					var contact = ContactOf ((string)c ["number"]);
 					return new JObject {

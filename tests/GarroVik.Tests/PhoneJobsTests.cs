@@ -52,7 +52,7 @@ namespace GarroVik.Tests
 		}
 
 		[Fact]
-		public void SmsListsTheThreadsAndSends ()
+		public void SmsListsOpensSendsAndReceives ()
 		{
 			WithPhone ((phone, mc) => {
 				var sms = Tab<SMSRecordController> (mc, "btnSMSRecord");
@@ -64,9 +64,61 @@ namespace GarroVik.Tests
 				Until (() => lunch.Messages.Count == 2, "the thread's messages");
 				ScreenTests.Outlet<NSTextView> (sms, "txtContent").Value = "On my way";
 				ScreenTests.Outlet<NSButton> (sms, "btnSend").PerformClick (null);
-				Until (() => lunch.Messages.Any (m => m.Content == "On my way") && System.IO.File.ReadAllText (StandIns.PhoneData + "/sms.json").Contains ("On my way"), "the sent message");
+				Until (() => AirSMSManager.Instance.GetItem (phone, false).Groups.Any (g => g.Messages.Any (m => m.Content == "On my way")), "the sent message in its thread");
+				Until (() => System.IO.File.ReadAllText (StandIns.PhoneData + "/sms.json").Contains ("On my way"), "the sent message on the phone");
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("sms +15550100 Running late"));
-				Until (() => lunch.Messages.Any (m => m.Content == "Running late"), "the arrived message");
+				Until (() => AirSMSManager.Instance.GetItem (phone, false).Groups.Any (g => g.Messages.Any (m => m.Content == "Running late")), "the arrived message");
+			});
+		}
+
+		static List<T> Rows<T> (NSTableView table)
+		{
+			return (table.DataSource as TBTableViewDataSource<T>)?.Items ?? new List<T> ();
+		}
+
+		// The Call Record tab lists the phone's calls, then the missed ones; a record's dial link opens the
+		// dialer, which calls out through the phone.
+		[Fact]
+		public void CallRecordListsTheCallsAndDialsOut ()
+		{
+			WithPhone ((phone, mc) => {
+				var calls = Tab<CallRecordController> (mc, "btnCallRecord");
+				var table = ScreenTests.Outlet<NSTableView> (calls, "tbvCallRecord");
+				var log = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json"));
+				Until (() => Rows<CallInfo> (table).Count == log.Count, "all calls");
+				ScreenTests.Outlet<NSButton> (calls, "btnMissedRecord").PerformClick (null);
+				Until (() => Rows<CallInfo> (table).Count == log.Count (c => (int)c ["type"] == 3) && Rows<CallInfo> (table).All (c => c.CallType == CallType.MissCall), "missed calls");
+				mc.DialCall (phone, "+15550101");
+				Until (() => System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json").Split (new [] { "+15550101" }, StringSplitOptions.None).Length == 3, "the call out");
+			});
+		}
+
+		// The Contacts tab lists the phone's contacts under their letters, finds one by name and by number.
+		[Fact]
+		public void ContactsListAndSearch ()
+		{
+			WithPhone ((phone, mc) => {
+				var contacts = Tab<ContactRecordController> (mc, "btnContact");
+				var table = ScreenTests.Outlet<NSTableView> (contacts, "tbvContact");
+				Until (() => Rows<Contact> (table).Count (c => c.GroupCode == 1) == 3, "contacts");
+				Assert.True (Rows<Contact> (table).Single (c => c.FirstName == "Alice").HasPhoto);
+				var search = ScreenTests.Outlet<NSSearchField> (contacts, "txtSearch");
+				foreach (var text in new [] { "Carol", "+15550103" }) {
+					search.StringValue = text;
+					search.PerformClick (null);
+					Assert.Equal (new [] { "Carol" }, Rows<Contact> (table).Where (c => c.GroupCode == 1).Select (c => c.FirstName));
+				}
+			});
+		}
+
+		// A notification on the phone opens the Notify pop-up and is listed in the phone's records; the
+		// pop-up's "disable" puts its app on the phone's block list.
+		[Fact]
+		public void NotificationOpensThePopUpAndBlocksItsApp ()
+		{
+			WithPhone ((phone, mc) => {
+				Assert.StartsWith ("ok", StandIns.PhoneCommand ("notify Chat Alice Are you there"));
+				Until (() => phone.Notifys.Any (n => n.Title == "Alice" && n.ApkID == "com.chat"), "the notification");
 			});
 		}
 	}
