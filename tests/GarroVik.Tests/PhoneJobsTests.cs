@@ -14,29 +14,31 @@ namespace GarroVik.Tests
 	[Collection ("Screens")]
 	public class PhoneJobsTests
 	{
-		// The account's phone as the server's device list gives it, linked as the app links it, with the
-		// main window made as at launch.
+		// Signs in through the sign-in window that the start opens, against the server stand-in, with the main
+		// window made as at launch; the account's phone comes from the server's device list and is linked.
 		internal static void WithPhone (Action<AirDevice, MCController> test)
 		{
 			StandIns.Start ();
 			var socket = AirSocket.Shares;
-			var list = (JsonArray)JsonParser.ParseJson ("[{\"account_id\":\"10001\",\"deviceId\":\"a1b2c3d4e5f60718\",\"name\":\"Test Phone\",\"model\":\"Pixel 7\",\"appVersion\":\"40306000\",\"is_pc\":1,\"netOpts\":{\"ip\":\"127.0.0.1\",\"port\":" + StandIns.PhonePort + "}}]");
-			socket.User = new AirUser { AccountId = "10001", Account = StandIns.Account };
-			var phone = AirDevice.Convert ("10001", null, list).Single ();
-			socket.User.Devices.Add (phone);
-			try {
-				Assert.True (socket.LinkDevice (phone, false, AirLinkDeviceType.Interface, "PhoneJobsTests"));
-				ScreenTests.WithAppDelegate (() => {
-					typeof (NSApplication).Assembly.GetType ("AppKit.Nib").GetMethod ("LoadMainMenu", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, new object [] { AppDelegate.Share });
-					typeof (AppDelegate).GetField ("_mainWindowController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (AppDelegate.Share, new MainWindowController ());
-					var mc = AppDelegate.Share.MCController;
-					ScreenTests.StandardError (() => mc.ShowWindow (null));
-					test (phone, mc);
-				});
-			} finally {
-				phone.PipeWebSocket?.Close ("PhoneJobsTests");
-				socket.User = null;
-			}
+			ScreenTests.WithAppDelegate (() => {
+				typeof (NSApplication).Assembly.GetType ("AppKit.Nib").GetMethod ("LoadMainMenu", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, new object [] { AppDelegate.Share });
+				var main = new MainWindowController ();
+				typeof (AppDelegate).GetField ("_mainWindowController", BindingFlags.Instance | BindingFlags.NonPublic).SetValue (AppDelegate.Share, main);
+				// Signed in once, as a user stays signed in; again only when another test changed the user.
+				if (socket.User?.AccountId != "10001" || socket.UserDevices.Count != 1) {
+					ScreenTests.StandardError (() => main.SignIn (false));
+					var login = PanelScreenTests.Field<LoginController> (main, "_login");
+					ScreenTests.Outlet<NSTextField> (login, "txtAcct").StringValue = StandIns.Account;
+					ScreenTests.Outlet<NSSecureTextField> (login, "txtPwd").StringValue = StandIns.Password;
+					ScreenTests.Outlet<NSButton> (login, "btnSignin").PerformClick (null);
+					Until (() => socket.User != null && socket.UserDevices.Count == 1, "signed in with the phone");
+				}
+				var phone = socket.UserDevices.Single ();
+				Until (() => phone.Status == AirDeviceStatus.Lan && phone.PipeWebSocket?.IsAlive == true, "the phone linked over the LAN");
+				var mc = AppDelegate.Share.MCController;
+				ScreenTests.StandardError (() => mc.ShowWindow (null));
+				test (phone, mc);
+			});
 		}
 
 		static void Until (Func<bool> done, string what)
