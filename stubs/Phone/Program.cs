@@ -33,6 +33,9 @@ namespace Phone
 			AddSmsRoutes ();
 			AddCallRoutes ();
 			AddFileRoutes ();
+			AddContactRoutes ();
+			AddNotifyRoutes ();
+			AddCallControlRoutes ();
 			lan = new Lan (int.Parse (args [0]), Route, token => tokens.Contains (token)) { Files = ReceiveFiles };
 			lan.Start ();
 			Console.WriteLine ("listening {0}", lan.Port);
@@ -52,7 +55,8 @@ namespace Phone
 
 		static Reply Route (Request r)
 		{
-			if (!r.Path.Equals ("/checklogin", StringComparison.OrdinalIgnoreCase) && !tokens.Contains (r ["__token"]))
+			// The token comes as __token, or as 7bb on the URLs that the app builds itself (a contact's photo).
+			if (!r.Path.Equals ("/checklogin", StringComparison.OrdinalIgnoreCase) && !tokens.Contains (r ["__token"]) && !tokens.Contains (r ["7bb"]))
 				return Reply.Refused;
 			if (routes.TryGetValue (r.Path, out var handler))
 				return handler (r);

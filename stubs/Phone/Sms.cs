@@ -22,8 +22,8 @@ namespace Phone
 		{
 			var last = t.OrderBy (m => (long)m ["time"]).Last ();
 			return new JObject {
-				["id"] = t.Key, ["msg_count"] = t.Count (), ["unread_count"] = t.Count (m => (int)m ["read"] == 0), ["name"] = NameOf ((string)last ["number"]),
-				["summary"] = last ["content"], ["type"] = last ["type"], ["addresses"] = last ["number"], ["date"] = last ["time"],
+				["id"] = t.Key, ["count"] = t.Count (), ["unread_count"] = t.Count (m => (int)m ["read"] == 0), ["name"] = NameOf ((string)last ["number"]),
+				["content"] = last ["content"], ["type"] = last ["type"], ["mobiles"] = last ["number"], ["date"] = last ["time"],
 				["has_photo"] = ContactOf ((string)last ["number"])? ["photo"] != null
 			};
 		}
@@ -85,7 +85,7 @@ namespace Phone
 			routes ["/SendMsg"] = r => {
 				var outer = JObject.Parse (r ["MsgContent"]);
 				string inner = Encoding.UTF8.GetString (Convert.FromBase64String ((string)outer ["MsgContent"]));
-				var sms = JObject.Parse (Uri.UnescapeDataString (Uri.UnescapeDataString (inner.Replace ('+', ' '))));
+				var sms = JObject.Parse (System.Net.WebUtility.UrlDecode (System.Net.WebUtility.UrlDecode (inner)));
 				var stored = AddSms ((string)sms ["PhoneNumber"], (string)sms ["MsgContent"], 2);
 				// The send result follows, as the app waits for it (RecvSMSSendResult).
 				new System.Threading.Thread (() => {
@@ -100,9 +100,10 @@ namespace Phone
 
 		static void AddCallRoutes ()
 		{
-			// GetCalllog: cmd=getlist, type 0 all (else 1 in, 2 out, 3 missed), newest first, paged by offset and pcount.
+			// GetCalllog: cmd=getlist, type 100 all (the Call Record screen's constants; else 100 + 1 in, 2 out,
+			// 3 missed), newest first, paged by offset and pcount.
 			routes ["/callLog"] = r => {
-				var calls = LoadList ("calls.json").Where (c => r.Int ("type") == 0 || (int)c ["type"] == r.Int ("type")).OrderByDescending (c => (long)c ["time"]).ToList ();
+				var calls = LoadList ("calls.json").Where (c => r.Int ("type") % 100 == 0 || (int)c ["type"] == r.Int ("type") % 100).OrderByDescending (c => (long)c ["time"]).ToList ();
 				var page = calls.Skip (r.Int ("offset")).Take (r.Int ("pcount", 50)).Select (c => {
 					var contact = ContactOf ((string)c ["number"]);
 					return new JObject {
