@@ -258,13 +258,14 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// A login that succeeded (Login): the user is signed in, and the push channel and the
-        /// device list start.
+        /// A login that succeeded (Login): the user is signed in, and the file server, the push
+        /// channel and the device list start.
         /// </summary>
         public void OnCallbackForLogin(AirUser user)
         {
             OnCallBackForLogin(user, "1", AirErrorCode.Success, "", "", false);
             OnCallBackForLogin(AirMsgType.UserLoginSuccess, user);
+            LoginSuccess();
             StartPushServer();
             RefreshDevicesThread(null);
         }

@@ -586,6 +586,8 @@ namespace GarroVik
 		public void LoginSuccess()
 		{
 			AirFileServer.Shares.Start("LoginSuccess");
+			// A sign-out stops the clipboard poll; each sign-in starts it again.
+			PasteboardWatcher.ShareWatcher.StartPolling(this);
 			L2kBzhi13LD.BeginInvokeOnMainThread (delegate {
 				AirNotifyMgr.Instance.ServerChanged();
 				AirNotifyMgr.Instance.UnreadCount = -1;

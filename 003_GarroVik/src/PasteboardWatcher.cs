@@ -96,6 +96,7 @@ namespace GarroVik {
 		}
 
 		public void StartPolling(AirSocket socket) {
+			Stop();
 			_airSocket = socket;
 			_timerPolling = new Timer(timeCB, null, 2000, 2000);
 		}

@@ -16,11 +16,11 @@ namespace GarroVik
 		}
 
 		/// <summary>
-		/// The file name and extension of a path.
+		/// The first free path like this one (FileHelper.GetFileName: "a.png", else "a_1.png", ...).
 		/// </summary>
 		public static string GetFileName(this string path)
 		{
-			return Path.GetFileName(path);
+			return FileHelper.GetFileName(path);
 		}
 	}
 }

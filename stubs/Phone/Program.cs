@@ -36,6 +36,7 @@ namespace Phone
 			AddContactRoutes ();
 			AddNotifyRoutes ();
 			AddCallControlRoutes ();
+			AddMirrorRoutes ();
 			lan = new Lan (int.Parse (args [0]), Route, token => tokens.Contains (token)) { Files = ReceiveFiles };
 			lan.Start ();
 			Console.WriteLine ("listening {0}", lan.Port);

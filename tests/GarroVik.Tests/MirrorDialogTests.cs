@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using AppKit;
 using Xunit;
 
@@ -27,6 +28,26 @@ namespace GarroVik.Tests
 		static void Click (object controller, string button)
 		{
 			ScreenTests.Outlet<NSButton> (controller, button).PerformClick (null);
+		}
+
+		// The mirror button on the signed-in phone's page starts the mirror on the phone (over the stream, with the
+		// servers that the server stand-in gives); the mirror view's screenshot button saves the phone's picture
+		// into the screenshot folder of the settings.
+		[Fact]
+		public void MirrorStartsOnThePhoneAndSavesAScreenshot ()
+		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				mc.SendAction ("Open_AirMirror", new object [] { phone });
+				Click (Head (PanelScreenTests.Field<AMControllerController> (mc, "_airMirror"), phone), "btnMirrorSetGuid");
+				Assert.True (SpinWait.SpinUntil (() => phone.AirMirror.Version == 3, 15000));
+				Assert.True (phone.AirMirror.UseStream);
+				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
+				var shot = System.IO.Path.Combine (AirConfig.Share.ScreenshotPath, string.Format ("{0}_ScreenShot_{1}.png", phone.Name, DateTime.Now.ToString ("yyyyMMdd"))).GetFileName ();
+				Click (mirror, "btnScreenshot");
+				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return System.IO.File.Exists (shot); }, 15000));
+				var png = new NSImage (shot);
+				Assert.Equal (new CoreGraphics.CGSize (1080, 2400), png.Size);
+			});
 		}
 
 		// The selected phone's page shows its modes, and its keyboard button opens the phone's keyboard page.

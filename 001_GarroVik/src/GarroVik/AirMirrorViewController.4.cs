@@ -1124,7 +1124,7 @@ namespace GarroVik
 			if (Device != null && !isScreenshotOperate)
 			{
 				// Quick screenshots use a date-only name, so shots taken on the same day share a
-				// base name. Only the file name is passed on.
+				// base name; each gets the first free path of that name.
 				var saveFile = Path.Combine(AirConfig.Share.ScreenshotPath, string.Format("{0}_ScreenShot_{1}.png", Device.Name, DateTime.Now.ToString("yyyyMMdd")));
                 this.doScreenshotSave(saveFile.GetFileName());
 			}

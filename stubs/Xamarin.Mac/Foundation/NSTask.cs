@@ -20,6 +20,9 @@ namespace Foundation
 
 		public void Launch ()
 		{
+			// As Apple's NSTask, the launch path is not looked up on PATH: one that is not there raises.
+			if (!File.Exists (Path.Combine (CurrentDirectoryPath ?? Directory.GetCurrentDirectory (), LaunchPath ?? "")))
+				throw new InvalidOperationException ("launch path not accessible");
 			var info = new ProcessStartInfo (LaunchPath, string.Join (" ", (Arguments ?? new string [0]).Select (Quote))) {
 				UseShellExecute = false,
 				WorkingDirectory = CurrentDirectoryPath ?? string.Empty,
