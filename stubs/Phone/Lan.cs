@@ -84,6 +84,7 @@ namespace Phone
 		public int Status = 200;
 		public string Type = "application/json; charset=utf-8";
 		public byte[] Body;
+		public string Headers = "";
 
 		public static Reply Json (Newtonsoft.Json.Linq.JToken json) => new Reply { Body = Encoding.UTF8.GetBytes (json.ToString (Newtonsoft.Json.Formatting.None)) };
 		public static Reply Bytes (byte[] body, string type) => new Reply { Body = body, Type = type };
@@ -163,8 +164,8 @@ namespace Phone
 						reply = new Reply { Status = 500, Type = "text/plain", Body = Encoding.UTF8.GetBytes (e.Message) };
 					}
 					Console.Error.WriteLine ("phone: {0} {1} -> {2}", request.Method, request.Path, reply.Status);
-					var head = Encoding.ASCII.GetBytes (string.Format ("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\nConnection: close\r\n\r\n",
-						reply.Status, reply.Status == 200 ? "OK" : "Error", reply.Type, reply.Body.Length));
+					var head = Encoding.ASCII.GetBytes (string.Format ("HTTP/1.1 {0} {1}\r\nContent-Type: {2}\r\nContent-Length: {3}\r\n{4}Connection: close\r\n\r\n",
+						reply.Status, reply.Status == 200 ? "OK" : "Error", reply.Type, reply.Body.Length, reply.Headers));
 					stream.Write (head, 0, head.Length);
 					stream.Write (reply.Body, 0, reply.Body.Length);
 				} catch (IOException) {

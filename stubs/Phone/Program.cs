@@ -37,6 +37,7 @@ namespace Phone
 			AddNotifyRoutes ();
 			AddCallControlRoutes ();
 			AddMirrorRoutes ();
+			AddCloudRoutes ();
 			lan = new Lan (int.Parse (args [0]), Route, token => tokens.Contains (token)) { Files = ReceiveFiles };
 			lan.Start ();
 			Console.WriteLine ("listening {0}", lan.Port);

@@ -36,6 +36,26 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// The cloud backup tab of the signed-in phone, set up on the phone for this PC: its backup button asks the
+		// phone's state and backs the phone's photos up into the cloud folder, counting them.
+		[Fact]
+		public void CloudBacksThePhonesPhotosUp ()
+		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				File.WriteAllText (Path.Combine (StandIns.PhoneData, "cloud.json"), "{\"pc_id\": \"" + AirSocket.Shares.DeviceID + "\", \"progress\": 0, \"total\": 0, \"canceled\": false}");
+				var cloud = AirCloudManager.Shares.GetItem (phone);
+				if (Directory.Exists (cloud.AirCloudBackupPath))
+					Directory.Delete (cloud.AirCloudBackupPath, true);
+				Assert.NotNull (cloud.View);
+				var tab = typeof (AirCloudAdapter).GetField ("_viewCotroller", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (cloud);
+				ScreenTests.Outlet<NSButton> (tab, "btnDoneForCloud").PerformClick (null);
+				var photos = Directory.GetFiles (Path.Combine (StandIns.PhoneData, "storage", "DCIM"), "*", SearchOption.AllDirectories);
+				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return cloud.EventArgs.BackupCount == photos.Length && cloud.State == AirCloudStateEnum.None; }, 15000));
+				foreach (var photo in photos)
+					Assert.Equal (File.ReadAllBytes (photo), File.ReadAllBytes (Path.Combine (cloud.AirCloudBackupPath, "DCIM_Camera", Path.GetFileName (photo))));
+			});
+		}
+
 		// The cloud backup tab, as FileTransController makes it: a phone never set up gets the first guide,
 		// one with a backup gets its count.
 		[Fact]

@@ -61,7 +61,7 @@ namespace GarroVik.Tests
 				Assert.True (Until (() => File.Exists (Path.Combine (inbox, Path.GetFileName (sent)))));
 				Assert.True (Until (() => File.Exists (Path.Combine (inbox, "texts.txt"))));
 				Assert.Equal ("hello phone\n", File.ReadAllText (Path.Combine (inbox, "texts.txt")));
-				string photo = Path.Combine (StandIns.PhoneData, "storage", "DCIM", "photo-" + Guid.NewGuid ().ToString ("N") + ".png");
+				string photo = Path.Combine (StandIns.PhoneData, "storage", "Download", "photo-" + Guid.NewGuid ().ToString ("N") + ".png");
 				File.Copy (Path.Combine (StandIns.PhoneData, "storage", "DCIM", "Camera", "IMG_0001.png"), photo);
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("sendfile " + photo));
 				string received = Path.Combine (AirConfig.Share.ReceivedFilePath, Path.GetFileName (photo));
