@@ -11,7 +11,7 @@ using Newtonsoft.Json.Linq;
 
 namespace Server
 {
-	public static class Routes
+	public static partial class Routes
 	{
 		static JObject data;
 		static string dataDir;
@@ -52,7 +52,7 @@ namespace Server
 				body = Encoding.UTF8.GetBytes ("not found");
 				return 404;
 			}
-			body = Encoding.UTF8.GetBytes (reply.ToString (Newtonsoft.Json.Formatting.None));
+			body = reply.Type == JTokenType.Bytes ? (byte[])reply : Encoding.UTF8.GetBytes (reply.ToString (Newtonsoft.Json.Formatting.None));
 			return 200;
 		}
 
@@ -88,35 +88,11 @@ namespace Server
 				return user == null ? Failed (-4) : new JObject { ["code"] = 1, ["data"] = UserInfo (user) };
 			case "/api/get_dataflow":
 				return user == null ? Failed (-4) : new JObject { ["result"] = 1, ["datas"] = new JObject { ["upper_limit"] = user ["dataLimit"], ["used_flow"] = user ["dataUsed"] } };
-			// jobs' calls: feedback, the log upload and the error collection are kept; statistics are logged
-			case "/api/pc_feedback":
-				return new JObject { ["code"] = 1, ["data"] = new JObject { ["feedbackid"] = Keep ("feedback", req) } };
-			case "/api/log":
-				return new JObject { ["stat"] = 1, ["id"] = Keep ("log", req) };
-			case "/api/crash":
-				return new JObject { ["stat"] = 1, ["id"] = Keep ("crash", req) };
-			case "/api/check_version":
-				return Update (req ["v"]);
 			case "/api/common_config":
 			case "/api/get_publicity":
 				return new JObject { ["code"] = 1, ["data"] = new JArray () };
 			}
-			if (req.Host.StartsWith ("stat3.", StringComparison.Ordinal)) {
-				Directory.CreateDirectory (dataDir);
-				File.AppendAllText (Path.Combine (dataDir, "stats.log"), string.Format ("{0} {1} {2} {3}\n", req.Method, req.Path, req.Query, Encoding.UTF8.GetString (req.Body)));
-				return new JObject { ["code"] = 1, ["stat"] = 1 };
-			}
-			return null;
-		}
-
-		// What a job sent, kept as a file of the kind's folder; its number there.
-		static int Keep (string kind, Request req)
-		{
-			string dir = Path.Combine (dataDir, kind);
-			Directory.CreateDirectory (dir);
-			int n = Directory.GetFiles (dir).Length + 1;
-			File.WriteAllText (Path.Combine (dir, n + ".txt"), req.Query + "\n" + Encoding.UTF8.GetString (req.Body));
-			return n;
+			return Jobs (req);
 		}
 
 		static JObject UserInfo (JToken account) => new JObject {
@@ -131,17 +107,6 @@ namespace Server
 				return Failed (40004);
 			token ["jtoken"] = Guid.NewGuid ().ToString ("N");
 			return new JObject { ["code"] = 1, ["data"] = new JObject { ["jtoken"] = token ["jtoken"], ["jtoken_expired"] = 7200 } };
-		}
-
-		// "No update" unless the data names a version newer than the one asking.
-		static JObject Update (string version)
-		{
-			Version latest, asking;
-			if (!Version.TryParse ((string)data ["latestVersion"], out latest) || !Version.TryParse (version, out asking) || latest <= asking)
-				return new JObject { ["code"] = 0, ["msg"] = "no update" };
-			return new JObject { ["code"] = 1, ["data"] = new JObject {
-				["app_ver"] = latest.ToString (), ["inner_ver"] = latest.Build, ["can_ignore"] = true, ["force_update"] = false,
-				["md5"] = "", ["url_download"] = "", ["url_updatelog"] = "" } };
 		}
 
 		static JObject Failed (int code) => new JObject { ["code"] = code, ["msg"] = "failed" };
@@ -169,7 +134,7 @@ namespace Server
 					["d_token"] = token ["d_token"], ["token"] = token ["d_token"], ["session_token"] = token ["session"],
 					["jtoken"] = token ["jtoken"], ["jtoken_expired"] = 7200, ["refresh_jtoken"] = token ["refresh"],
 					["refresh_jtoken_expired"] = 30 * 86400, ["expire"] = now + 30 * 86400,
-					["devices"] = Devices (account)
+					["devices"] = Devices (account), ["userAvatar"] = Avatar (account)
 				}
 			};
 		}

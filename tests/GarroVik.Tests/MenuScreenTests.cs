@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -35,6 +36,15 @@ namespace GarroVik.Tests
 			return NSApplication.SharedApplication.Windows.Select (w => w.WindowController).OfType<T> ().Last ();
 		}
 
+		// The server stand-in kept, within 20 s, a file of its folder `kind` (feedback, cloud), or a line of its
+		// stats.log, that holds the text.
+		static void Received (string kind, string text)
+		{
+			var path = Path.Combine (StandIns.ServerReceived, kind);
+			Assert.True (SpinWait.SpinUntil (() => (Directory.Exists (path) ? Directory.GetFiles (path) : File.Exists (path) ? new[] { path } : new string[0])
+				.Any (f => { try { return File.ReadAllText (f).Contains (text); } catch (IOException) { return false; } }), 20000), text + " not in the server's " + kind);
+		}
+
 		// Preferences…: what the window's controls set is saved when it closes and read back by the next
 		// start's AirConfig.
 		[Fact]
@@ -68,21 +78,64 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// Feedback…: the feedback window loads its page from the extended resources.
+		// Feedback…: the window loads its page, whose submit (the bridge's TBWebView.sendMessage_, as the page
+		// calls it) posts the feedback to the server.
 		[Fact]
-		public void FeedbackLoadsItsPage ()
+		public void FeedbackPageSubmitReachesTheServer ()
 		{
+			StandIns.Start ();
 			Assert.Contains ("NSWindow shown: FeedbackController \"Feedback_Title\"", Open (() => Click ("feedback", 5)));
-			var page = ScreenTests.Outlet<WebView> (Shown<FeedbackController> (), "webFeedback").MainFrame.DataSource.Request.Url.Path;
-			Assert.EndsWith ("Feedback.html", page);
+			var web = (TBWebView)ScreenTests.Outlet<WebView> (Shown<FeedbackController> (), "webFeedback");
+			Assert.EndsWith ("Feedback.html", web.MainFrame.DataSource.Request.Url.Path);
+			string text = "The page sends this " + Guid.NewGuid ();
+			web.SendMessage ("{\"action\":\"sendFeedback\",\"feedbackType\":\"1\",\"content\":\"" + text + "\",\"email\":\"user@example.com\",\"uploadLog\":\"0\",\"lang\":\"en\",\"deviceId\":\"\"}");
+			Received ("feedback", text);
 		}
 
-		// Upload Log (develop builds): the window names the folder whose logs it uploads.
+		// The dialer's feedback dialog, as the dialer makes it for the signed-in user's phone, posts its text to
+		// the server; a text under 10 characters is refused before any request.
 		[Fact]
-		public void UploadLogShowsTheLogsFolder ()
+		public void DialFeedbackReachesTheServerUnlessTooShort ()
 		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				var dialog = new DialFeedbackController (phone);
+				ScreenTests.StandardError (() => dialog.ShowWindow (null));
+				var text = ScreenTests.Outlet<NSTextView> (dialog, "txtContent");
+				var ok = ScreenTests.Outlet<NSButton> (dialog, "btnOk");
+				text.Value = "Too short";
+				ok.PerformClick (null);
+				Assert.Equal ("Common_dialpad_feedback_error1", ScreenTests.Outlet<NSTextField> (dialog, "lblStatus").StringValue);
+				Assert.True (ok.Enabled);
+				string sent = "The call dropped " + Guid.NewGuid ();
+				text.Value = sent;
+				ok.PerformClick (null);
+				Assert.True (SpinWait.SpinUntil (() => ok.Title == "Common_Close", 20000));
+				Received ("feedback", sent + "\",\"feedback_type\":\"4\"");
+			});
+		}
+
+		// Upload Log (develop builds): the window names the logs folder; its button queues the app's logs, which
+		// reach the server's storage.
+		[Fact]
+		public void UploadLogReachesTheServer ()
+		{
+			StandIns.Start ();
 			Assert.Contains ("NSWindow shown: UploadLogController \"Upload Log\"", Open (() => Click ("uploadlog", 8)));
-			Assert.Equal (SeldeVia.Folder.LogsFolder, ScreenTests.Outlet<NSTextField> (Shown<UploadLogController> (), "lblStatus").StringValue);
+			var upload = Shown<UploadLogController> ();
+			Assert.Equal (SeldeVia.Folder.LogsFolder, ScreenTests.Outlet<NSTextField> (upload, "lblStatus").StringValue);
+			string line = "Upload Log test " + Guid.NewGuid ();
+			Serilog.Log.Information (line);
+			ScreenTests.Outlet<NSButton> (upload, "btnUpload").PerformClick (null);
+			Assert.Matches ("^[1-9][0-9]* log file\\(s\\) queued$", ScreenTests.Outlet<NSTextField> (upload, "lblStatus").StringValue);
+		}
+
+		// Sign out, with a user signed in: the sign-in window again.
+		[Fact]
+		public void SignOutReturnsToSignIn ()
+		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				Assert.Contains ("NSWindow shown: LoginController", ScreenTests.StandardError (() => Click ("switchaccount", 10)));
+			});
 		}
 
 		// The screens' "bind a device" link, through AppDelegate.ShowBindDeviceGuid.
@@ -111,6 +164,26 @@ namespace GarroVik.Tests
 				});
 			});
 			return shown;
+		}
+
+		// Check for Update, with a newer version in the server's data: the update window shows the server's change
+		// log, and its statistics (AirDataCollector's report) reach the server's log.
+		[Fact]
+		public void CheckForUpdateShowsTheChangeLogAndReportsIt ()
+		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				UpdateSoftController update = null;
+				var shown = ScreenTests.StandardError (() => {
+					Click ("checkupdate", 4);
+					Assert.True (SpinWait.SpinUntil (() => {
+						// what the app queued for its main loop (the change log's text), run as the loop would
+						typeof (PhoneFilesTests).GetMethod ("RunMainLoop", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, null);
+						return (update = AppDelegate.Share.UpdateSoftController) != null && update.IsWindowLoaded && ScreenTests.Outlet<NSTextView> (update, "txtLog").Value.StartsWith ("2.0.0:");
+					}, 20000));
+				});
+				Assert.Contains ("NSWindow shown: UpdateSoftController", shown);
+				Received ("stats.log", "GET /api/touch_stat session=" + AirSocket.Shares.SessionToken);
+			});
 		}
 
 		// The update check's other answers: a forced update offers only to close, and no newer version gives

@@ -14,6 +14,8 @@ namespace GarroVik.Tests
 		public static int ServerPort { get; private set; }
 		public static int PhonePort { get; private set; }
 		public static string PhoneData { get; private set; }
+		// What the server kept of the jobs' calls (its received/ folder).
+		public static string ServerReceived { get; private set; }
 		static Process server, phone;
 		static readonly object gate = new object ();
 
@@ -32,6 +34,7 @@ namespace GarroVik.Tests
 				Copy (Path.Combine (Path.GetDirectoryName (phoneExe), "data"), PhoneData);
 				phone = Run (phoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
 				server = Run (Path.Combine (root, "stubs/Server/bin/Debug/net48/Server.exe"), $"{ServerPort} {PhonePort}", ServerPort);
+				ServerReceived = Path.Combine (root, "stubs/Server/bin/Debug/net48/received");
 				Environment.SetEnvironmentVariable ("http_proxy", "http://127.0.0.1:" + ServerPort);
 				Environment.SetEnvironmentVariable ("no_proxy", "127.0.0.1,localhost");
 				// Mono reads the variables when it builds the default proxy: built again, in case a request came first.
