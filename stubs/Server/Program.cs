@@ -2,15 +2,24 @@
 // calls of the app's jobs). It is not the vendor's server and shares no code with the app: it is an
 // HTTP proxy on 127.0.0.1 that the app reaches through http_proxy, and answers each request by its
 // host and path from the state in Routes (seeded from data.json). The push channel is a WebSocket
-// on the same port, asked for directly (no_proxy covers 127.0.0.1).
+// on the same port, asked for directly (no_proxy covers 127.0.0.1). An https host is reached by
+// CONNECT: the tunnel is served as that host, with a certificate for it signed by the stand-in's own
+// CA (made once, kept beside the exe as ca.key and ca.pem; the run adds ca.pem to Mono's trust store
+// with `cert-sync --user`).
 //   mono Server.exe <port> <phonePort>
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using Mono.Security.X509;
+using Mono.Security.X509.Extensions;
+using X509Certificate2 = System.Security.Cryptography.X509Certificates.X509Certificate2;
 
 namespace Server
 {
@@ -42,6 +51,7 @@ namespace Server
 			Port = int.Parse (args [0]);
 			string dir = AppDomain.CurrentDomain.BaseDirectory;
 			Routes.Load (Path.Combine (dir, "data.json"), args.Length > 1 ? int.Parse (args [1]) : 0);
+			LoadCa (dir);
 			var listener = new TcpListener (IPAddress.Loopback, Port);
 			listener.Start ();
 			new Thread (() => {
@@ -74,6 +84,13 @@ namespace Server
 				var req = ReadRequest (stream);
 				if (req == null)
 					return;
+				if (req.Method == "CONNECT") {
+					Write (stream, "HTTP/1.1 200 Connection established\r\n\r\n");
+					var tls = new SslStream (stream);
+					tls.AuthenticateAsServer (CertificateFor (req.Path.Split (':') [0]), false, SslProtocols.Tls12, false);
+					Serve (tls);
+					return;
+				}
 				if (req.Headers.ContainsKey ("Sec-WebSocket-Key")) {
 					Push.Serve (stream, req);
 					return;
@@ -86,6 +103,50 @@ namespace Server
 					status, status == 200 ? "OK" : "Not Found", type, body.Length));
 				stream.Write (body, 0, body.Length);
 				stream.Flush ();
+			}
+		}
+
+		const string CaName = "CN=Server stand-in CA";
+		static readonly RSACryptoServiceProvider key = new RSACryptoServiceProvider (2048);
+		static readonly Dictionary<string, X509Certificate2> certificates = new Dictionary<string, X509Certificate2> ();
+
+		// The CA's key (also the key of every host's certificate), made on the first start.
+		static void LoadCa (string dir)
+		{
+			string keyFile = Path.Combine (dir, "ca.key");
+			if (File.Exists (keyFile)) {
+				key.FromXmlString (File.ReadAllText (keyFile));
+				return;
+			}
+			var ca = Sign ("Server stand-in CA", null);
+			File.WriteAllText (Path.Combine (dir, "ca.pem"), "-----BEGIN CERTIFICATE-----\n" +
+				Convert.ToBase64String (ca, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
+			File.WriteAllText (keyFile, key.ToXmlString (true));
+		}
+
+		// A certificate for the host (the CA's own when host is null), signed by the CA.
+		static byte[] Sign (string name, string host)
+		{
+			var builder = new X509CertificateBuilder (3) {
+				SerialNumber = Guid.NewGuid ().ToByteArray (), IssuerName = CaName, SubjectName = "CN=" + name,
+				NotBefore = DateTime.UtcNow.AddDays (-1), NotAfter = DateTime.UtcNow.AddYears (10), SubjectPublicKey = key, Hash = "SHA256"
+			};
+			builder.Extensions.Add (host == null ? (X509Extension)new BasicConstraintsExtension { CertificateAuthority = true }
+				: new SubjectAltNameExtension (null, new [] { host }, null, null));
+			return builder.Sign (key);
+		}
+
+		static X509Certificate2 CertificateFor (string host)
+		{
+			lock (certificates) {
+				X509Certificate2 certificate;
+				if (!certificates.TryGetValue (host, out certificate)) {
+					var pfx = new PKCS12 { Password = "-" };
+					pfx.AddCertificate (new X509Certificate (Sign (host, host)));
+					pfx.AddPkcs8ShroudedKeyBag (key);
+					certificates [host] = certificate = new X509Certificate2 (pfx.GetBytes (), "-");
+				}
+				return certificate;
 			}
 		}
 

@@ -32,6 +32,11 @@ namespace GarroVik.Tests
 				Copy (Path.Combine (Path.GetDirectoryName (phoneExe), "data"), PhoneData);
 				phone = Run (phoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
 				server = Run (Path.Combine (root, "stubs/Server/bin/Debug/net48/Server.exe"), $"{ServerPort} {PhonePort}", ServerPort);
+				// The server's CA trusted in this HOME's Mono store, for the https hosts that it serves through CONNECT.
+				using (var sync = Process.Start (new ProcessStartInfo ("cert-sync", $"--user \"{root}/stubs/Server/bin/Debug/net48/ca.pem\"") { UseShellExecute = false, RedirectStandardOutput = true })) {
+					sync.StandardOutput.ReadToEnd ();
+					sync.WaitForExit ();
+				}
 				Environment.SetEnvironmentVariable ("http_proxy", "http://127.0.0.1:" + ServerPort);
 				Environment.SetEnvironmentVariable ("no_proxy", "127.0.0.1,localhost");
 				// Mono reads the variables when it builds the default proxy: built again, in case a request came first.
