@@ -36,13 +36,22 @@ namespace GarroVik.Tests
 			return NSApplication.SharedApplication.Windows.Select (w => w.WindowController).OfType<T> ().Last ();
 		}
 
-		// The server stand-in kept, within 20 s, a file of its folder `kind` (feedback, cloud), or a line of its
-		// stats.log, that holds the text.
+		// Runs what the app queued for its main loop, as the loop would.
+		static void RunMainLoop ()
+		{
+			typeof (PhoneFilesTests).GetMethod ("RunMainLoop", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, null);
+		}
+
+		// The server stand-in kept, within 20 s (the app's main loop running), a file of its folder `kind`
+		// (feedback, cloud), or a line of its stats.log, that holds the text.
 		static void Received (string kind, string text)
 		{
 			var path = Path.Combine (StandIns.ServerReceived, kind);
-			Assert.True (SpinWait.SpinUntil (() => (Directory.Exists (path) ? Directory.GetFiles (path) : File.Exists (path) ? new[] { path } : new string[0])
-				.Any (f => { try { return File.ReadAllText (f).Contains (text); } catch (IOException) { return false; } }), 20000), text + " not in the server's " + kind);
+			Assert.True (SpinWait.SpinUntil (() => {
+				RunMainLoop ();
+				return (Directory.Exists (path) ? Directory.GetFiles (path) : File.Exists (path) ? new[] { path } : new string[0])
+					.Any (f => { try { return File.ReadAllText (f).Contains (text); } catch (IOException) { return false; } });
+			}, 20000), text + " not in the server's " + kind);
 		}
 
 		// Preferences…: what the window's controls set is saved when it closes and read back by the next
@@ -127,6 +136,7 @@ namespace GarroVik.Tests
 			Serilog.Log.Information (line);
 			ScreenTests.Outlet<NSButton> (upload, "btnUpload").PerformClick (null);
 			Assert.Matches ("^[1-9][0-9]* log file\\(s\\) queued$", ScreenTests.Outlet<NSTextField> (upload, "lblStatus").StringValue);
+			Received ("cloud", line);
 		}
 
 		// Sign out, with a user signed in: the sign-in window again.
@@ -176,8 +186,7 @@ namespace GarroVik.Tests
 				var shown = ScreenTests.StandardError (() => {
 					Click ("checkupdate", 4);
 					Assert.True (SpinWait.SpinUntil (() => {
-						// what the app queued for its main loop (the change log's text), run as the loop would
-						typeof (PhoneFilesTests).GetMethod ("RunMainLoop", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, null);
+						RunMainLoop ();
 						return (update = AppDelegate.Share.UpdateSoftController) != null && update.IsWindowLoaded && ScreenTests.Outlet<NSTextView> (update, "txtLog").Value.StartsWith ("2.0.0:");
 					}, 20000));
 				});
