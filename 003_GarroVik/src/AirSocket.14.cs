@@ -265,6 +265,7 @@ namespace GarroVik
         {
             OnCallBackForLogin(user, "1", AirErrorCode.Success, "", "", false);
             OnCallBackForLogin(AirMsgType.UserLoginSuccess, user);
+            LoginSuccess();
             StartPushServer();
             RefreshDevicesThread(null);
         }

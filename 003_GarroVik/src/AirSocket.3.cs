@@ -177,6 +177,7 @@ namespace GarroVik
                                 if (json.ContainsKey(Key.SESSION_TOKEN))
                                 {
                                     User.SessionToken = json.GetString(Key.SESSION_TOKEN);
+                                    XpqBzEpI6Fi = User.SessionToken;
                                 }
 
                                 if (json.ContainsKey(Key.EXPIRE))
@@ -211,6 +212,10 @@ namespace GarroVik
                                 if (json.ContainsKey(Key.Email))
                                 {
                                     User.AccountEmail = json.GetString(Key.Email);
+                                }
+                                if (json.ContainsKey("mail_verify"))
+                                {
+                                    User.MailVerify = json.GetInt("mail_verify") == 1;
                                 }
                                 if (json.ContainsKey(Key.HAS_PWD))
                                 {

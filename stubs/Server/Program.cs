@@ -6,7 +6,7 @@
 // CONNECT: the tunnel is served as that host, with a certificate for it signed by the stand-in's own
 // CA (made once, kept beside the exe as ca.key and ca.pem; the run adds ca.pem to Mono's trust store
 // with `cert-sync --user`).
-//   mono Server.exe <port> <phonePort>
+//   mono Server.exe <port> <phonePort>      (then typed commands on stdin; see Main)
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -62,7 +62,12 @@ namespace Server
 			}) { IsBackground = true }.Start ();
 			Console.WriteLine ("listening " + Port);
 			Console.Out.Flush ();
-			while (Console.ReadLine () != null) {
+			// Typed commands, one a line, each answered with one line: `kickout <account> password|elsewhere`.
+			string line;
+			while ((line = Console.ReadLine ()) != null) {
+				var words = line.Split (new [] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				Console.WriteLine (words.Length == 3 && words [0] == "kickout" ? Routes.Kickout (words [1], words [2]) : "unknown " + line);
+				Console.Out.Flush ();
 			}
 		}
 

@@ -1,8 +1,11 @@
 // Stand-in for the vendor's push channel: the WebSocket that the app opens after sign-in
 // (ws://127.0.0.1:<port>/api/socket_mac.ashx?...&session=<session token>), open to a session that
-// the server issued. It answers the app's handshake and heartbeat with "OK", and a ping with a pong.
+// the server issued. It answers the app's handshake and heartbeat with "OK", and a ping with a pong, and
+// carries to the app the messages that the account raises (Routes.Kickout).
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -10,6 +13,23 @@ namespace Server
 {
 	public static class Push
 	{
+		static readonly Dictionary<Stream, string> channels = new Dictionary<Stream, string> ();
+
+		// A text message to each open channel of the account; how many took it.
+		public static int Send (string account, string text)
+		{
+			int sent = 0;
+			lock (channels)
+				foreach (var channel in channels.Where (c => c.Value == account).Select (c => c.Key).ToList ()) {
+					try {
+						Send (channel, Encoding.UTF8.GetBytes (text), 1);
+						sent++;
+					} catch (IOException) {
+					}
+				}
+			return sent;
+		}
+
 		public static void Serve (Stream stream, Request req)
 		{
 			var account = Routes.AccountOfSession (req ["session"]);
@@ -22,6 +42,8 @@ namespace Server
 			Program.Write (stream, "HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\n" +
 				"Sec-WebSocket-Accept: " + accept + "\r\n\r\n");
 			Console.Error.WriteLine ("push open {0}", account);
+			lock (channels)
+				channels [stream] = account;
 			try {
 				while (true) {
 					int head = stream.ReadByte (), len = stream.ReadByte ();
@@ -43,16 +65,21 @@ namespace Server
 				}
 			} catch (IOException) {
 			}
+			lock (channels)
+				channels.Remove (stream);
 			Console.Error.WriteLine ("push closed {0}", account);
 		}
 
-		// A frame of the server (not masked); the app's pings and texts are short.
+		// A frame of the server (not masked), of up to 64 KB.
 		static void Send (Stream stream, byte[] data, int opcode)
 		{
-			var frame = new byte[] { (byte)(0x80 | opcode), (byte)data.Length };
-			stream.Write (frame, 0, 2);
-			stream.Write (data, 0, data.Length);
-			stream.Flush ();
+			var frame = data.Length < 126 ? new byte[] { (byte)(0x80 | opcode), (byte)data.Length }
+				: new byte[] { (byte)(0x80 | opcode), 126, (byte)(data.Length >> 8), (byte)data.Length };
+			lock (stream) {
+				stream.Write (frame, 0, frame.Length);
+				stream.Write (data, 0, data.Length);
+				stream.Flush ();
+			}
 		}
 
 		static byte[] Reverse (byte[] bytes)

@@ -88,6 +88,14 @@ namespace Server
 				return user == null ? Failed (-4) : new JObject { ["code"] = 1, ["data"] = UserInfo (user) };
 			case "/api/get_dataflow":
 				return user == null ? Failed (-4) : new JObject { ["result"] = 1, ["datas"] = new JObject { ["upper_limit"] = user ["dataLimit"], ["used_flow"] = user ["dataUsed"] } };
+			// a push or post to a phone of the account (code 0, as GetAirPushReturn reads it; the key ends in the
+			// device id), and this PC's state that the app reports after sign-in (get_notify_pc, then update_pc)
+			case "/v1/post/device":
+				return user == null || !user ["phones"].Any (p => ("-" + req ["key"]).EndsWith ("-" + p ["id"], StringComparison.Ordinal)) ? Failed (-4) : new JObject { ["code"] = 0 };
+			case "/v1/push/device":
+				return user == null ? Failed (-4) : new JObject { ["code"] = 0 };
+			case "/api/update_pc":
+				return user == null ? Failed (-4) : new JObject { ["code"] = 1 };
 			// jobs' calls: feedback, the log upload and the error collection are kept; statistics are logged
 			case "/api/pc_feedback":
 				return new JObject { ["code"] = 1, ["data"] = new JObject { ["feedbackid"] = Keep ("feedback", req) } };
@@ -144,6 +152,25 @@ namespace Server
 				["md5"] = "", ["url_download"] = "", ["url_updatelog"] = "" } };
 		}
 
+		// The typed command `kickout <account> <reason>`: the account's sessions end (its tokens are dropped) and
+		// its push channels get the message that says why, as HandleForAzureStream reads it: "password" (the
+		// password was changed), or "elsewhere" (it signed in on another machine, whose id differs from this PC's).
+		public static string Kickout (string name, string reason)
+		{
+			lock (gate) {
+				var account = Account (name);
+				if (account == null || (reason != "password" && reason != "elsewhere"))
+					return "unknown " + name + " " + reason;
+				string machine = Guid.NewGuid ().ToString ("N");
+				var message = reason == "password" ? new JObject { ["type"] = "account", ["action"] = "pwd" }
+					: new JObject { ["type"] = "account", ["action"] = "reset_pair", ["code"] = 0, ["agent_id"] = machine, ["new_id"] = machine };
+				foreach (var token in data ["tokens"].Where (t => (string)t ["account"] == (string)account ["id"]).ToList ())
+					token.Remove ();
+				int sent = Push.Send ((string)account ["id"], message.ToString (Newtonsoft.Json.Formatting.None));
+				return (sent > 0 ? "ok" : "nopush") + " kickout " + name + " " + reason;
+			}
+		}
+
 		static JObject Failed (int code) => new JObject { ["code"] = code, ["msg"] = "failed" };
 
 		static JObject SignIn (string mail, string pwd, string deviceId)
@@ -179,7 +206,7 @@ namespace Server
 			["account_id"] = account ["id"], ["deviceId"] = p ["id"], ["name"] = p ["name"], ["model"] = p ["model"],
 			["manu"] = p ["manufacturer"], ["sdkApiLevel"] = p ["sdk"], ["osVersion"] = p ["android"],
 			["appVersion"] = p ["appVersion"], ["is_pc"] = 1,
-			["net_opts"] = new JObject { ["ip"] = "127.0.0.1", ["port"] = p ["port"] }
+			["net_opts"] = new JObject { ["ip"] = "127.0.0.1", ["port"] = p ["port"], ["file_port"] = p ["port"] }
 		}));
 	}
 }

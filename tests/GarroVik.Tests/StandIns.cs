@@ -41,6 +41,10 @@ namespace GarroVik.Tests
 				Environment.SetEnvironmentVariable ("no_proxy", "127.0.0.1,localhost");
 				// Mono reads the variables when it builds the default proxy: built again, in case a request came first.
 				WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy ();
+				// A sign-out aborts the app's worker threads (ThreadManager.Abort) in the middle of their requests to the
+				// phone, and Mono keeps each such connection counted against the host's limit (2): after two sign-outs
+				// every later request to the phone would wait. The tests sign out more often than a user does.
+				ServicePointManager.DefaultConnectionLimit = 64;
 			}
 		}
 
@@ -49,6 +53,14 @@ namespace GarroVik.Tests
 			lock (gate) {
 				phone.StandardInput.WriteLine (line);
 				return phone.StandardOutput.ReadLine ();
+			}
+		}
+
+		public static string ServerCommand (string line)
+		{
+			lock (gate) {
+				server.StandardInput.WriteLine (line);
+				return server.StandardOutput.ReadLine ();
 			}
 		}
 

@@ -447,7 +447,11 @@ namespace SeldeVia
 
 		public string UrlBindPush => UrlSrv3Prefix + "api/bind_push";
 
-		public string UrlPostToDevice => "https://lbs.mobilelink.example:2052/v1/post/device";
+		// AirSocket.createPushUrl formats the post server's address, the device's push key, its validate code, the
+		// extra, the client ("mac"), the encryption ("default"), the expiry, the session token, the device's public
+		// key md5 and the account's push key into this address: no file gives their field names, so each is named
+		// after its value, and the post server's address has none, as the host is UrlPushToDevice's.
+		public string UrlPostToDevice => "https://lbs.mobilelink.example:2052/v1/post/device?key={1}&sign={2}&extra={3}&client={4}&enc={5}&expire={6}&session={7}&pubkey_md5={8}&acct_key={9}";
 
 		public string UrlGetSOSShare => UrlUCPrefix + "api/cloud/sos/share";
 
