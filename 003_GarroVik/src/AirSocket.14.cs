@@ -258,13 +258,14 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// A login that succeeded (Login): the user is signed in, and the push channel and the
-        /// device list start.
+        /// A login that succeeded (Login): the user is signed in, and the clipboard watch (which
+        /// Logout stops), the push channel and the device list start.
         /// </summary>
         public void OnCallbackForLogin(AirUser user)
         {
             OnCallBackForLogin(user, "1", AirErrorCode.Success, "", "", false);
             OnCallBackForLogin(AirMsgType.UserLoginSuccess, user);
+            init();
             LoginSuccess();
             StartPushServer();
             RefreshDevicesThread(null);

@@ -353,7 +353,6 @@ namespace GarroVik
             // the crash handler for the lifetime of the process.
             ObjCRuntime.Runtime.MarshalManagedException += IosPostCrash.Runtime_MarshalManagedException;
             EventBus.Shares.Register(this);
-            init();
         }
 
         ~AirSocket()
