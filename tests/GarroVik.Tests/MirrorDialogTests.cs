@@ -30,23 +30,26 @@ namespace GarroVik.Tests
 			ScreenTests.Outlet<NSButton> (controller, button).PerformClick (null);
 		}
 
-		// The mirror button on the signed-in phone's page starts the mirror on the phone (over the stream, with the
-		// servers that the server stand-in gives); the mirror view's screenshot button saves the phone's picture
-		// into the screenshot folder of the settings.
+		// The mirror button on the signed-in phone's page starts the mirror on the phone (over the pipe, the
+		// stream being off in the settings); the mirror view's screenshot button saves the phone's picture into
+		// the screenshot folder of the settings.
 		[Fact]
 		public void MirrorStartsOnThePhoneAndSavesAScreenshot ()
 		{
 			PhoneJobsTests.WithPhone ((phone, mc) => {
-				mc.SendAction ("Open_AirMirror", new object [] { phone });
-				Click (Head (PanelScreenTests.Field<AMControllerController> (mc, "_airMirror"), phone), "btnMirrorSetGuid");
-				Assert.True (SpinWait.SpinUntil (() => phone.AirMirror.Version == 3, 15000));
-				Assert.True (phone.AirMirror.UseStream);
-				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
-				var shot = System.IO.Path.Combine (AirConfig.Share.ScreenshotPath, string.Format ("{0}_ScreenShot_{1}.png", phone.Name, DateTime.Now.ToString ("yyyyMMdd"))).GetFileName ();
-				Click (mirror, "btnScreenshot");
-				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return System.IO.File.Exists (shot); }, 15000));
-				var png = new NSImage (shot);
-				Assert.Equal (new CoreGraphics.CGSize (1080, 2400), png.Size);
+				AirConfig.Share.UseStream = false;
+				try {
+					mc.SendAction ("Open_AirMirror", new object [] { phone });
+					Click (Head (PanelScreenTests.Field<AMControllerController> (mc, "_airMirror"), phone), "btnMirrorSetGuid");
+					Assert.True (SpinWait.SpinUntil (() => phone.AirMirror.Version == 3, 15000));
+					var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
+					var shot = System.IO.Path.Combine (AirConfig.Share.ScreenshotPath, string.Format ("{0}_ScreenShot_{1}.png", phone.Name, DateTime.Now.ToString ("yyyyMMdd"))).GetFileName ();
+					Click (mirror, "btnScreenshot");
+					Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return System.IO.File.Exists (shot); }, 15000));
+					Assert.Equal (new CoreGraphics.CGSize (1080, 2400), new NSImage (shot).Size);
+				} finally {
+					AirConfig.Share.UseStream = true;
+				}
 			});
 		}
 

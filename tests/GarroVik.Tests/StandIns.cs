@@ -14,6 +14,8 @@ namespace GarroVik.Tests
 		public static int ServerPort { get; private set; }
 		public static int PhonePort { get; private set; }
 		public static string PhoneData { get; private set; }
+		// What the server kept of the jobs' calls (its received/ folder).
+		public static string ServerReceived { get; private set; }
 		static Process server, phone;
 		static readonly object gate = new object ();
 
@@ -32,10 +34,20 @@ namespace GarroVik.Tests
 				Copy (Path.Combine (Path.GetDirectoryName (phoneExe), "data"), PhoneData);
 				phone = Run (phoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
 				server = Run (Path.Combine (root, "stubs/Server/bin/Debug/net48/Server.exe"), $"{ServerPort} {PhonePort}", ServerPort);
+				ServerReceived = Path.Combine (root, "stubs/Server/bin/Debug/net48/received");
+				// The server's CA trusted in this HOME's Mono store, for the https hosts that it serves through CONNECT.
+				using (var sync = Process.Start (new ProcessStartInfo ("cert-sync", $"--user \"{root}/stubs/Server/bin/Debug/net48/ca.pem\"") { UseShellExecute = false, RedirectStandardOutput = true })) {
+					sync.StandardOutput.ReadToEnd ();
+					sync.WaitForExit ();
+				}
 				Environment.SetEnvironmentVariable ("http_proxy", "http://127.0.0.1:" + ServerPort);
 				Environment.SetEnvironmentVariable ("no_proxy", "127.0.0.1,localhost");
 				// Mono reads the variables when it builds the default proxy: built again, in case a request came first.
 				WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy ();
+				// A sign-out aborts the app's worker threads (ThreadManager.Abort) in the middle of their requests to the
+				// phone, and Mono keeps each such connection counted against the host's limit (2): after two sign-outs
+				// every later request to the phone would wait. The tests sign out more often than a user does.
+				ServicePointManager.DefaultConnectionLimit = 64;
 			}
 		}
 
@@ -44,6 +56,14 @@ namespace GarroVik.Tests
 			lock (gate) {
 				phone.StandardInput.WriteLine (line);
 				return phone.StandardOutput.ReadLine ();
+			}
+		}
+
+		public static string ServerCommand (string line)
+		{
+			lock (gate) {
+				server.StandardInput.WriteLine (line);
+				return server.StandardOutput.ReadLine ();
 			}
 		}
 
