@@ -1,7 +1,8 @@
 // Stand-in for the vendor's servers that the app's jobs report to and store with: feedback, log
 // uploads and error reports (kept under received/), the update check and its change log, the
 // statistics (appended to received/stats.log), the cloud's upload authorisation and the storage's
-// form and block uploads (the file kept under received/cloud/<key>), and the account's avatar.
+// form and block uploads (the file kept under received/cloud/<key>), the account's avatar, and the
+// stream's servers for a mirror (transform_info).
 // Answered by path, as the rest of Routes.
 using System;
 using System.Collections.Generic;
@@ -36,6 +37,17 @@ namespace Server
 			case "/api/get_feedback_auth":
 				return new JObject { ["code"] = 1, ["https_post_url"] = "qiniu", ["post_data_map"] = new JObject {
 					["key"] = Guid.NewGuid ().ToString ("N"), ["token"] = Guid.NewGuid ().ToString ("N") } };
+			// the stream's servers (signal and turn) for the caller's PC and its phone, with new passwords each time:
+			// the app formats its target into a URL with no slot for it, so the account's phone is the target
+			case "/api/transform_info":
+				var caller = Caller (req);
+				var phone = caller? ["phones"].FirstOrDefault ();
+				if (phone == null)
+					return Failed (-4);
+				Func<string, JObject> login = name => new JObject { ["username"] = name, ["password"] = Guid.NewGuid ().ToString ("N"), ["client"] = name };
+				return new JObject { ["code"] = 1, ["data"] = new JObject {
+					["signal"] = new JObject { ["tcp"] = "tcp://" + req.Host + ":1883", ["node"] = login ("pc-" + caller ["id"]), ["source"] = login ((string)phone ["id"]) },
+					["turn"] = new JObject { ["username"] = caller ["id"], ["password"] = Guid.NewGuid ().ToString ("N"), ["uris"] = new JArray ("turn:" + req.Host + ":3478") } } };
 			}
 			if (req.Path.StartsWith ("/avatar/", StringComparison.Ordinal))
 				return new JValue (Convert.FromBase64String ((string)AccountById (Path.GetFileNameWithoutExtension (req.Path)) ["avatar"]));

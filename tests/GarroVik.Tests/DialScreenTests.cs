@@ -37,7 +37,8 @@ namespace GarroVik.Tests
 		}
 
 		// The cloud backup tab of the signed-in phone, set up on the phone for this PC: its backup button asks the
-		// phone's state and backs the phone's photos up into the cloud folder, counting them.
+		// phone's state and backs the phone's photos up into the cloud folder, counting them; pressed while a
+		// backup of new photos runs, it asks, and the user's cancel stops the backup on the phone too.
 		[Fact]
 		public void CloudBacksThePhonesPhotosUp ()
 		{
@@ -53,6 +54,24 @@ namespace GarroVik.Tests
 				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return cloud.EventArgs.BackupCount == photos.Length && cloud.State == AirCloudStateEnum.None; }, 15000));
 				foreach (var photo in photos)
 					Assert.Equal (File.ReadAllBytes (photo), File.ReadAllBytes (Path.Combine (cloud.AirCloudBackupPath, "DCIM_Camera", Path.GetFileName (photo))));
+				string fresh = Directory.CreateDirectory (Path.Combine (StandIns.PhoneData, "storage", "DCIM", "New")).FullName;
+				for (int i = 0; i < 100; i++)
+					File.WriteAllBytes (Path.Combine (fresh, i + ".jpg"), new byte [256 << 10]);
+				AirAlert ask = null;
+				EventHandler<AirEventArgs> alerts = (s, e) => ask = e.Type == AirMsgType.NewAlert ? e.Msg as AirAlert : ask;
+				AirSocket.Shares.CallBack += alerts;
+				try {
+					ScreenTests.Outlet<NSButton> (tab, "btnDoneForCloud").PerformClick (null);
+					Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return cloud.State == AirCloudStateEnum.Running && cloud.EventArgs.Progress > 0; }, 15000));
+					ScreenTests.Outlet<NSButton> (tab, "btnDoneForCloud").PerformClick (null);
+					ask.Action (AirAlert.AlternateButton);
+					Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return cloud.State == AirCloudStateEnum.None; }, 15000));
+					Assert.True ((bool)Newtonsoft.Json.Linq.JObject.Parse (File.ReadAllText (Path.Combine (StandIns.PhoneData, "cloud.json"))) ["canceled"]);
+					Assert.InRange (Directory.GetFiles (Path.Combine (cloud.AirCloudBackupPath, "DCIM_New")).Length, 1, 99);
+				} finally {
+					AirSocket.Shares.CallBack -= alerts;
+					Directory.Delete (fresh, true);
+				}
 			});
 		}
 

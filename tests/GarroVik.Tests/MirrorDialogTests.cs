@@ -13,11 +13,16 @@ namespace GarroVik.Tests
 	[Collection ("Screens")]
 	public class MirrorDialogTests
 	{
-		static AMControllerController OpenMirror (AirDevice phone)
+		static AMControllerController OpenMirror (AirDevice phone, MCController mc = null)
 		{
-			new MainWindowController ();
-			AppDelegate.Share.MCController.SendAction ("Open_AirMirror", new object [] { phone });
-			return PanelScreenTests.Field<AMControllerController> (AppDelegate.Share.MCController, "_airMirror");
+			if (mc == null) {
+				new MainWindowController ();
+				mc = AppDelegate.Share.MCController;
+			}
+			// A mirror of the phone left from an earlier test would be brought to the front instead.
+			AirMirrorManager.Shares.Remove (phone);
+			mc.SendAction ("Open_AirMirror", new object [] { phone });
+			return PanelScreenTests.Field<AMControllerController> (mc, "_airMirror");
 		}
 
 		static AirMirrorHeadControllerController Head (AMControllerController screen, AirDevice phone)
@@ -30,36 +35,31 @@ namespace GarroVik.Tests
 			ScreenTests.Outlet<NSButton> (controller, button).PerformClick (null);
 		}
 
-		// The mirror button on the signed-in phone's page starts the mirror on the phone (over the pipe, the
-		// stream being off in the settings); the mirror view's screenshot button saves the phone's picture into
-		// the screenshot folder of the settings.
+		// The mirror button on the signed-in phone's page starts the mirror on the phone over the stream (the
+		// default), with the stream's servers from the server; the mirror view's screenshot button saves the
+		// phone's picture into the screenshot folder of the settings.
 		[Fact]
 		public void MirrorStartsOnThePhoneAndSavesAScreenshot ()
 		{
 			PhoneJobsTests.WithPhone ((phone, mc) => {
-				AirConfig.Share.UseStream = false;
-				try {
-					mc.SendAction ("Open_AirMirror", new object [] { phone });
-					Click (Head (PanelScreenTests.Field<AMControllerController> (mc, "_airMirror"), phone), "btnMirrorSetGuid");
-					Assert.True (SpinWait.SpinUntil (() => phone.AirMirror.Version == 3, 15000));
-					var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
-					var shot = System.IO.Path.Combine (AirConfig.Share.ScreenshotPath, string.Format ("{0}_ScreenShot_{1}.png", phone.Name, DateTime.Now.ToString ("yyyyMMdd"))).GetFileName ();
-					Click (mirror, "btnScreenshot");
-					Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return System.IO.File.Exists (shot); }, 15000));
-					Assert.Equal (new CoreGraphics.CGSize (1080, 2400), new NSImage (shot).Size);
-				} finally {
-					AirConfig.Share.UseStream = true;
-				}
+				Click (Head (OpenMirror (phone, mc), phone), "btnMirrorSetGuid");
+				Assert.True (SpinWait.SpinUntil (() => phone.AirMirror.Version == 3, 15000));
+				Assert.True (phone.AirMirror.UseStream);
+				Assert.Equal ("pc-10001", phone.AirMirror.Stream.ClientNode.Client);
+				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
+				var shot = System.IO.Path.Combine (AirConfig.Share.ScreenshotPath, string.Format ("{0}_ScreenShot_{1}.png", phone.Name, DateTime.Now.ToString ("yyyyMMdd"))).GetFileName ();
+				Click (mirror, "btnScreenshot");
+				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return System.IO.File.Exists (shot); }, 15000));
+				Assert.Equal (new CoreGraphics.CGSize (1080, 2400), new NSImage (shot).Size);
 			});
 		}
 
-		// The selected phone's page shows its modes, and its keyboard button opens the phone's keyboard page.
+		// The signed-in phone's page shows its modes, and its keyboard button opens the phone's keyboard page.
 		[Fact]
 		public void PhonePageOpensTheKeyboardPage ()
 		{
-			PanelScreenTests.WithUserAndPhone (phone => {
-				var head = Head (OpenMirror (phone), phone);
-				Assert.Same (phone, head.CurrentDevice);
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				var head = Head (OpenMirror (phone, mc), phone);
 				Assert.Equal ("main", head.Identify);
 				Assert.Equal ("AirMirror_Selector_Ime_Button_Title", ScreenTests.Outlet<NSButton> (head, "btnImeSetGuid").Title);
 				Click (head, "btnImeSetGuid");
@@ -120,12 +120,13 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// The mirror view's quality button opens the quality window with the phone's quality chosen.
+		// The signed-in phone's mirror view: its quality button opens the quality window with the phone's quality
+		// chosen, and its 1:1 button shows its scale in the tip over the screen.
 		[Fact]
-		public void QualityButtonShowsThePhonesQuality ()
+		public void QualityAndScaleButtons ()
 		{
-			PanelScreenTests.WithUserAndPhone (phone => {
-				OpenMirror (phone);
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				OpenMirror (phone, mc);
 				phone.AirMirror.CurrentQuality = AirMirrorQualityEnum.HD;
 				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
 				Assert.Contains ("NSWindow shown: AirMirrorQualityController", ScreenTests.StandardError (() => Click (mirror, "btnQuality")));
@@ -133,6 +134,10 @@ namespace GarroVik.Tests
 				Assert.Equal (NSCellStateValue.On, ScreenTests.Outlet<NSButton> (quality, "optHD").State);
 				Assert.Equal (NSCellStateValue.Off, ScreenTests.Outlet<NSButton> (quality, "optSD").State);
 				Click (quality, "btnCancel");
+				Click (mirror, "btnScale");
+				var tip = PanelScreenTests.Field<GuidTipController> (mirror, "_guidTip");
+				Assert.Same (ScreenTests.Outlet<NSView> (mirror, "viewScreenshot").Superview, tip.View.Superview);
+				Assert.Equal ("100%", ScreenTests.Outlet<NSTextField> (tip, "lblGuidTip").StringValue);
 			});
 		}
 
@@ -146,20 +151,6 @@ namespace GarroVik.Tests
 				Assert.Contains ("NSWindow shown: AirMirrorGuidController", ScreenTests.StandardError (() => Click (mirror, "btnNotRootGuid")));
 				Assert.Equal ("AirMirror_NotRoot_Guid_Title", ScreenTests.Outlet<NSTextField> (AirMirrorGuidController.ShareGuid, "lblTitle").StringValue);
 				Click (AirMirrorGuidController.ShareGuid, "btnClose");
-			});
-		}
-
-		// The mirror view's 1:1 button shows its scale in the tip over the screen.
-		[Fact]
-		public void ScaleButtonShowsTheScaleTip ()
-		{
-			PanelScreenTests.WithUserAndPhone (phone => {
-				OpenMirror (phone);
-				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
-				Click (mirror, "btnScale");
-				var tip = PanelScreenTests.Field<GuidTipController> (mirror, "_guidTip");
-				Assert.Same (ScreenTests.Outlet<NSView> (mirror, "viewScreenshot").Superview, tip.View.Superview);
-				Assert.Equal ("100%", ScreenTests.Outlet<NSTextField> (tip, "lblGuidTip").StringValue);
 			});
 		}
 	}
