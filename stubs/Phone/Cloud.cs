@@ -1,7 +1,8 @@
 // Stand-in for the Android phone's cloud backup service, as the app's cloud tab (AirCloudAdapter) asks it: the
 // phone's backup state (the PC it backs up to and the time of its newest photo), the list of photos under
-// storage/DCIM newer than the PC's mark, each photo's bytes (with its MD5), the PC's progress, its heartbeat and its cancel.
-// The PC that the phone's user chose is kept in cloud.json ({"pc_id", "progress", "total", "canceled"}).
+// storage/DCIM newer than the PC's mark, each photo's bytes (with its MD5), the PC's progress, its heartbeat, its cancel
+// and its end (the backup's status, answered with the phone's marks).
+// The PC that the phone's user chose is kept in cloud.json ({"pc_id", "progress", "total", "canceled", "backup_status"}).
 // Not the phone's own code.
 using System;
 using System.IO;
@@ -20,9 +21,7 @@ namespace Phone
 		{
 			// ask_uts: the PC chosen on the phone, and the marks (newest photo, newest video) the PC compares with its own.
 			routes ["/sdctl/cloud/ask_uts"] = r => Reply.Json (new JObject {
-				["device_id"] = Load ("cloud.json") ["pc_id"],
-				["timestamp"] = Directory.GetFiles (Photos, "*", SearchOption.AllDirectories).Select (Modified).DefaultIfEmpty (0).Max (),
-				["video"] = 0
+				["device_id"] = Load ("cloud.json") ["pc_id"], ["timestamp"] = Newest (), ["video"] = 0
 			});
 			// ask_list: the photos newer than last_time_stamp, as AirCloudItem reads them (a path under storage).
 			routes ["/sdctl/cloud/ask_list"] = r => {
@@ -52,11 +51,18 @@ namespace Phone
 				var c = Load ("cloud.json");
 				return Reply.Json (new JObject { ["result"] = !(bool)c ["canceled"] && (int)c ["progress"] < (int)c ["total"] ? 1 : 0 });
 			};
+			// request_update_lts: the end of a backup (backup_status 1 done, 0 not), answered with the marks the PC keeps next.
+			routes ["/sdctl/cloud/request_update_lts"] = r => {
+				SaveCloud (c => c ["backup_status"] = r.Int ("backup_status"));
+				return Reply.Json (new JObject { ["result"] = 1, ["timestamp"] = Newest (), ["video"] = 0 });
+			};
 			routes ["/sdctl/cloud/cancel"] = r => {
 				SaveCloud (c => c ["canceled"] = true);
 				return Reply.Json (new JObject { ["result"] = 1 });
 			};
 		}
+
+		static long Newest () => Directory.GetFiles (Photos, "*", SearchOption.AllDirectories).Select (Modified).DefaultIfEmpty (0).Max ();
 
 		static void SaveCloud (Action<JObject> change)
 		{

@@ -69,7 +69,7 @@ namespace Server
 				File.AppendAllText (Path.Combine (dataDir, "stats.log"), string.Format ("{0} {1} {2} {3}\n", req.Method, req.Path, req.Query, Encoding.UTF8.GetString (req.Body)));
 				return new JObject { ["code"] = 1, ["stat"] = 1 };
 			}
-			return null;
+			return Friends (req);
 		}
 
 		// The account's avatar as AirUser reads it (its downloadUrl), where the data holds a picture.

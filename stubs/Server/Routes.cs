@@ -105,7 +105,7 @@ namespace Server
 
 		static JObject UserInfo (JToken account) => new JObject {
 			["account_id"] = account ["id"], ["email"] = account ["account"], ["nick_name"] = account ["nickname"],
-			["mail_verify"] = (bool)account ["mailVerified"] ? 1 : 0
+			["mail_verify"] = (bool)account ["mailVerified"] ? 1 : 0, ["allowSendFolder"] = account ["allowSendFolder"]
 		};
 
 		static JObject Refresh (string jtoken)

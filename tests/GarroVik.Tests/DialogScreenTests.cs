@@ -73,6 +73,29 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// Signed in, the add-friend sheet asks the server's friend service for the mail: the request is sent
+		// (the sheet closes), and a second one for the same account is refused as an existing friend.
+		[Fact]
+		public void AddFriendSendsTheRequest ()
+		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				var files = Tab (mc, "btnFileTrans", ViewKeyEnum.FileTrans);
+				Func<TBSheetWindowController> ask = () => {
+					ScreenTests.StandardError (() => ScreenTests.Outlet<NSButton> (files, "btnAddFriend").PerformClick (null));
+					var sheet = (TBSheetWindowController)mc.Window.AttachedSheet.WindowController;
+					ScreenTests.Outlet<NSTextField> (sheet, "txt_AddFriend_Account").StringValue = "unverified@example.com";
+					ScreenTests.StandardError (() => ScreenTests.Outlet<NSButton> (sheet, "btn_AddFriend_Confirm").PerformClick (null));
+					return sheet;
+				};
+				var first = ask ();
+				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return !first.Window.IsVisible; }, 15000));
+				var again = ask ();
+				var fail = ScreenTests.Outlet<NSTextField> (again, "lbl_AddFriend_Fail");
+				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return fail.StringValue == "Transfer_Friend_Exists"; }, 15000));
+				again.Window.Close ();
+			});
+		}
+
 		// The SMS screen's expression button shows the emoji picker; a click on an emoji types it.
 		[Fact]
 		public void ExpressionButtonShowsTheEmojis ()

@@ -43,7 +43,7 @@ namespace GarroVik.Tests
 		}
 
 		// File Transfer: a text typed and sent, and a file dropped on the text box, land in the phone's
-		// storage; a file that the phone sends reaches the received-files folder through the app's file server.
+		// storage, and a dropped folder once the account may send folders; a file that the phone sends reaches the received-files folder through the app's file server.
 		[Fact]
 		public void FileTransferSendsAndReceives ()
 		{
@@ -59,6 +59,22 @@ namespace GarroVik.Tests
 				Drop (ScreenTests.Outlet<NSTextView> (files, "txtContent"), sent);
 				string inbox = Path.Combine (StandIns.PhoneData, "storage", "Download");
 				Assert.True (Until (() => File.Exists (Path.Combine (inbox, Path.GetFileName (sent)))));
+				// A dropped folder goes only where the account's allowSendFolder allows it. The server's user record
+				// gives it (query_user_info), but the built sign-in reads it nowhere, so it is set here as that would.
+				string folder = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "album-" + Guid.NewGuid ().ToString ("N"))).FullName;
+				File.WriteAllText (Path.Combine (folder, "a.txt"), "in the album");
+				var user = AirSocket.Shares.User;
+				bool allowed = user.AllowSendFolder;
+				Drop (ScreenTests.Outlet<NSTextView> (files, "txtContent"), folder);
+				user.AllowSendFolder = true;
+				try {
+					Drop (ScreenTests.Outlet<NSTextView> (files, "txtContent"), folder);
+				} finally {
+					user.AllowSendFolder = allowed;
+				}
+				string album = Path.Combine (inbox, Path.GetFileName (folder), "a.txt");
+				Assert.True (Until (() => File.Exists (album) && File.ReadAllText (album) == "in the album"));
+				Assert.Single (PanelScreenTests.Field<System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<TaskInfo>>> (files, "_dictTask") [phone.DeviceID], t => t.IsDirectory);
 				Assert.True (Until (() => File.Exists (Path.Combine (inbox, "texts.txt"))));
 				Assert.Equal ("hello phone\n", File.ReadAllText (Path.Combine (inbox, "texts.txt")));
 				string photo = Path.Combine (StandIns.PhoneData, "storage", "Download", "photo-" + Guid.NewGuid ().ToString ("N") + ".png");
