@@ -231,6 +231,8 @@ namespace GarroVik
                                 {
                                     User.AccountProject = json.GetInt(Key.AccountProject);
                                 }
+                                // The avatar of the reply, as AirUser.Convert reads it from a user record.
+                                User.RefreshUserImage(json.GetObject("userAvatar"));
 
                                 User.DirectoryID = AirHelper.GetLocalId();
 

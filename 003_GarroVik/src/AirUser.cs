@@ -402,9 +402,9 @@ namespace GarroVik
                         AirSocket.Shares.GetOffLineMsg();
                     }
 
-                    // The avatar is fetched on the refresh thread, so Convert returns before the
+                    // The avatar is fetched on a thread of its own, so Convert returns before the
                     // image is ready.
-                    ThreadManager.Shares.Add(AirConst.Refresh_Thread, () =>
+                    ThreadManager.Shares.Add("airuser.getavatar", () =>
                     {
                         user.LoadUserImage(dict.GetObject("userAvatar"));
                     });
@@ -423,7 +423,7 @@ namespace GarroVik
 
         public void RefreshUserImage(JsonObject dictAvatar)
         {
-            ThreadManager.Shares.Add(AirConst.Refresh_Thread, () =>
+            ThreadManager.Shares.Add("airuser.getavatar", () =>
             {
                 LoadUserImage(dictAvatar);
             });

@@ -60,9 +60,10 @@ namespace Server
 			return null;
 		}
 
-		// The account's avatar as AirUser reads it (its downloadUrl), where the data holds a picture.
+		// The account's avatar as AirUser reads it (its downloadUrl), where the data holds a picture: on the file
+		// host, the only one (with the guide's) that the app's download takes addresses of.
 		static JToken Avatar (JToken account) => account ["avatar"] == null ? null :
-			new JObject { ["downloadUrl"] = "http://127.0.0.1:" + Program.Port + "/avatar/" + account ["id"] + ".png" };
+			new JObject { ["downloadUrl"] = "http://file.mobilelink.example/avatar/" + account ["id"] + ".png" };
 
 		// What a job sent, kept as a file of the kind's folder; its number there.
 		static int Keep (string kind, string text)

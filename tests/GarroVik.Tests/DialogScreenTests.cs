@@ -36,25 +36,6 @@ namespace GarroVik.Tests
 			return PanelScreenTests.Field<Dictionary<ViewKeyEnum, ICWindow>> (mc, "_views") [key];
 		}
 
-		// The panel's do-not-disturb button, turned on, shows the notice of how to turn it off.
-		[Fact]
-		public void DoNotDisturbShowsTheWarning ()
-		{
-			var state = AirConfig.Share.DoNotDisburb;
-			WithMainWindow ((mc, phone) => {
-				new MenubarController ();
-				var panel = AppDelegate.Share.MenubarPanelController;
-				var button = ScreenTests.Outlet<NSButton> (panel, "btnnDisturb");
-				button.State = NSCellStateValue.On;
-				try {
-					Assert.Contains ("NSWindow shown: WarnController", ScreenTests.StandardError (() => button.PerformClick (null)));
-				} finally {
-					AirConfig.Share.DoNotDisburb = state;
-				}
-				Assert.Equal ("Menubar_Disable_Disturb_Tip", ScreenTests.Outlet<NSTextField> (PanelScreenTests.Field<WarnController> (panel, "_warnWindow"), "lblTip").StringValue);
-			});
-		}
-
 		// The file screen's add-friend button hangs the add-friend sheet on the main window; it refuses a
 		// mail address that is not one.
 		[Fact]

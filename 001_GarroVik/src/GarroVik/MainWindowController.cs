@@ -155,7 +155,7 @@ namespace GarroVik
                         break;
                     case AirMsgType.CallState:
                         var callState = e.Msg as AirCallState;
-                        if (callState != null && callState.CallStateType == AirCallStateType.MissCall)
+                        if (callState != null && callState.CallStateType == AirCallStateType.MissCall && !AirConfig.Share.IsDoNotDisburb)
                         {
                             showNotify<MissedCallController>(callState, () => new MissedCallController(callState, this, _socket));
                         }
