@@ -77,6 +77,8 @@ namespace GarroVik.Tests
 				Assert.Single (PanelScreenTests.Field<System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<TaskInfo>>> (files, "_dictTask") [phone.DeviceID], t => t.IsDirectory);
 				Assert.True (Until (() => File.Exists (Path.Combine (inbox, "texts.txt"))));
 				Assert.Equal ("hello phone\n", File.ReadAllText (Path.Combine (inbox, "texts.txt")));
+				// The sent text hides only the phone's notifications about it, not every later one.
+				Assert.False (AirConfig.Shares.IsFileNotifyFiltered (phone.DeviceID, "Chat: are you there"));
 				string photo = Path.Combine (StandIns.PhoneData, "storage", "Download", "photo-" + Guid.NewGuid ().ToString ("N") + ".png");
 				File.Copy (Path.Combine (StandIns.PhoneData, "storage", "DCIM", "Camera", "IMG_0001.png"), photo);
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("sendfile " + photo));

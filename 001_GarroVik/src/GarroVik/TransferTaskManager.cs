@@ -98,8 +98,10 @@ namespace GarroVik
                     add2Tasks(task);
                     OnTaskUpdate(task);
                     // The notify filter uses the file name without extension, so "photo.jpg" is
-                    // registered as "photo".
-                    AirConfig.Shares.AddFileNotifyFilter(task.Device.DeviceID, Path.GetFileNameWithoutExtension(task.FileName));
+                    // registered as "photo"; a text has no file name, and an empty filter would hide
+                    // every notification of the device.
+                    if (!string.IsNullOrEmpty(task.FileName))
+                        AirConfig.Shares.AddFileNotifyFilter(task.Device.DeviceID, Path.GetFileNameWithoutExtension(task.FileName));
                     AirFileTransferDB.GetInstance().InsertFileTransfer(task);
                 }
             }
