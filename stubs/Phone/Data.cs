@@ -70,11 +70,18 @@ namespace Phone
 			}
 		}
 
-		/// <summary>A call's state as AirCallState.Convert reads it (0 ringing, 1 off hook, 2 ended, 3 missed).</summary>
-		static JObject CallStatePush (JObject call, int state) => new JObject {
-			["numbers"] = call ["number"], ["nm"] = NameOf ((string)call ["number"]), ["state"] = state,
-			["count"] = LoadList ("calls.json").Count (c => (int)c ["type"] == 3 && Digits ((string)c ["number"]) == Digits ((string)call ["number"])),
-			["dur"] = call ["duration"], ["call_dt"] = call ["time"]
-		};
+		/// <summary>A call's state as AirCallState.Convert reads it (0 ringing, 1 off hook, 2 ended, 3 missed), with the
+		/// caller's contact under c.call_ctt (as ConvertFromContactsString reads it) when the number is one.</summary>
+		static JObject CallStatePush (JObject call, int state)
+		{
+			var contact = ContactOf ((string)call ["number"]);
+			return new JObject {
+				["numbers"] = call ["number"], ["nm"] = NameOf ((string)call ["number"]), ["state"] = state,
+				["count"] = LoadList ("calls.json").Count (c => (int)c ["type"] == 3 && Digits ((string)c ["number"]) == Digits ((string)call ["number"])),
+				["dur"] = call ["duration"], ["call_dt"] = call ["time"],
+				["c"] = contact == null ? null : new JObject { ["call_ctt"] = new JArray (new JObject {
+					["contactId"] = contact ["id"], ["numbers"] = call ["number"], ["nm"] = new JObject { ["displayname"] = contact ["name"] } }) }
+			};
+		}
 	}
 }

@@ -72,9 +72,10 @@ namespace Phone
 
 		#region data folder
 
-		static JObject Load (string name) => JObject.Parse (File.ReadAllText (Path.Combine (dataDir, name)));
+		// Read under Save's lock, so that a file is never read half written.
+		static JObject Load (string name) { lock (routes) return JObject.Parse (File.ReadAllText (Path.Combine (dataDir, name))); }
 
-		static JArray LoadList (string name) => JArray.Parse (File.ReadAllText (Path.Combine (dataDir, name)));
+		static JArray LoadList (string name) { lock (routes) return JArray.Parse (File.ReadAllText (Path.Combine (dataDir, name))); }
 
 		static void Save (string name, JToken json)
 		{

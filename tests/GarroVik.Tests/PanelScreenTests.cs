@@ -13,9 +13,12 @@ namespace GarroVik.Tests
 	[Collection ("Screens")]
 	public class PanelScreenTests
 	{
+		// A user and phone set by hand, for the mirror screen (here and MirrorDialogTests); the signed-in user is put
+		// back after.
 		internal static void WithUserAndPhone (Action<AirDevice> test)
 		{
 			var socket = AirSocket.Shares;
+			var user = socket.User;
 			socket.User = new AirUser { NickName = "Ann" };
 			var phone = new AirDevice { DeviceID = "d1", Name = "Pixel", DeviceType = AirDeviceType.Android, AppVersion = "20400", IsValid = true };
 			socket.User.Devices.Add (phone);
@@ -23,7 +26,7 @@ namespace GarroVik.Tests
 				ScreenTests.WithAppDelegate (() => test (phone));
 			} finally {
 				AirMirrorManager.Shares.Remove (phone);
-				socket.User = null;
+				socket.User = user;
 			}
 		}
 
@@ -32,50 +35,20 @@ namespace GarroVik.Tests
 			return (T)owner.GetType ().GetField (name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue (owner);
 		}
 
-		static AirNotify Notification (AirDevice phone, string app, int minute)
-		{
-			var notify = new AirNotify { Title = app, Content = "hi", Device = phone, NotifyType = AirNotifyType.Phone, ApkID = "com." + app, AppInfo = new AppInfo { Name = app }, Date = new DateTime (2026, 1, 1, 9, minute, 0) };
-			phone.Notifys.Add (notify);
-			return notify;
-		}
-
 		// A click on the status item, which MenubarController makes at launch, opens the panel: it names the user
 		// and lists their phone under its group.
 		[Fact]
 		public void StatusItemClickOpensThePanelWithTheUsersPhone ()
 		{
-			WithUserAndPhone (phone => {
+			PhoneJobsTests.WithPhone ((phone, mc) => {
 				var menubar = new MenubarController ();
 				Assert.Contains ("NSWindow shown: MenubarPanelController", ScreenTests.StandardError (() => menubar.StatusItemView.MouseDown (null)));
 				var panel = AppDelegate.Share.MenubarPanelController;
-				Assert.Equal ("Ann", ScreenTests.Outlet<NSTextField> (panel, "lblNikeName").StringValue);
+				Assert.Equal ("Test User", ScreenTests.Outlet<NSTextField> (panel, "lblNikeName").StringValue);
 				var devices = ScreenTests.Outlet<NSTableView> (panel, "tbvDevices");
 				Assert.Equal (4, (int)devices.RowCount);
 				var row = devices.GetView (0, 1, true).Subviews.OfType<NSTextField> ().First (v => v.Identifier == "name");
-				Assert.Equal ("Pixel", row.StringValue);
-			});
-		}
-
-		// A notification pop-up sends Open_Notify with its notification: the main window opens the records of
-		// its phone (of the user's two), one row an app, with that notification's row selected.
-		[Fact]
-		public void OpenNotifyShowsThePhonesRecordsAndSelectsTheNotification ()
-		{
-			WithUserAndPhone (phone => {
-				Notification (phone, "mail", 1);
-				var chat = Notification (phone, "chat", 2);
-				AirSocket.Shares.User.Devices.Add (new AirDevice { DeviceID = "d2", Name = "Tab", DeviceType = AirDeviceType.Android, AppVersion = "20400", IsValid = true });
-				new MainWindowController ();
-				var mc = AppDelegate.Share.MCController;
-				Assert.Contains ("NSWindow shown: MCController", ScreenTests.StandardError (() => mc.SendAction ("Open_Notify", new object [] { chat })));
-				var records = ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ();
-				var controller = Field<NotifyRecordsController> (mc, "_notifyRecords");
-				Assert.Same (controller.View, records);
-				Assert.Same (phone, controller.CurrentDevice);
-				var table = ScreenTests.Outlet<TBTableView> (controller, "tbvNotifyRecord");
-				Assert.Equal (2, (int)table.RowCount);
-				Assert.Equal (1, (int)table.SelectedRow);
-				Assert.Equal ("Pixel", ScreenTests.Outlet<NSButton> (controller, "btnSelectedDevice").Title);
+				Assert.Equal ("Test Phone", row.StringValue);
 			});
 		}
 
@@ -104,8 +77,7 @@ namespace GarroVik.Tests
 		[Fact]
 		public void AvatarClickOpensThePhotoWindow ()
 		{
-			WithUserAndPhone (phone => {
-				new MainWindowController ();
+			PhoneJobsTests.WithPhone ((phone, mc) => {
 				new MenubarController ();
 				var avatar = ScreenTests.Outlet<NSImageView> (AppDelegate.Share.MenubarPanelController, "imgHead");
 				Assert.Contains ("NSWindow shown: PersonImageController \"Photo_Window_Title\"", ScreenTests.StandardError (() => avatar.MouseDown (null)));

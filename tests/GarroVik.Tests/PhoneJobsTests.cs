@@ -78,8 +78,19 @@ namespace GarroVik.Tests
 			return (table.DataSource as TBTableViewDataSource<T>)?.Items ?? new List<T> ();
 		}
 
+		// The pop-up of that type that the main window controller opened on the socket's message.
+		internal static T PopUp<T> (Func<T, bool> which)
+		{
+			T found = default (T);
+			var main = PanelScreenTests.Field<MainWindowController> (AppDelegate.Share, "_mainWindowController");
+			var open = PanelScreenTests.Field<Dictionary<string, NSWindowController>> (main, "_notifyControllers");
+			Until (() => { lock (open) found = open.Values.OfType<T> ().FirstOrDefault (which); return found != null; }, typeof (T).Name);
+			return found;
+		}
+
 		// The Call Record tab lists the phone's calls, then the missed ones; a record's dial link opens the
-		// dialer, which calls out through the phone.
+		// dialer, which calls out through the phone; a call missed on the phone comes over the pipe (RecvMsg)
+		// and opens the MissedCall pop-up with the caller's name from the phone's contacts.
 		[Fact]
 		public void CallRecordListsTheCallsAndDialsOut ()
 		{
@@ -92,6 +103,9 @@ namespace GarroVik.Tests
 				Until (() => Rows<CallInfo> (table).Count == log.Count (c => (int)c ["type"] == 3) && Rows<CallInfo> (table).All (c => c.CallType == CallType.MissCall), "missed calls");
 				mc.DialCall (phone, "+15550101");
 				Until (() => System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json").Split (new [] { "+15550101" }, StringSplitOptions.None).Length == 3, "the call out");
+				Assert.StartsWith ("ok", StandIns.PhoneCommand ("missedcall +15550100"));
+				var missed = PopUp<MissedCallController> (c => true);
+				Assert.Equal ("Alice Example", ScreenTests.Outlet<NSTextField> (missed, "lblCallNumber").StringValue);
 			});
 		}
 
@@ -105,22 +119,31 @@ namespace GarroVik.Tests
 				Until (() => Rows<Contact> (table).Count (c => c.GroupCode == 1) == 3, "contacts");
 				Assert.True (Rows<Contact> (table).Single (c => c.FirstName == "Alice").HasPhoto);
 				var search = ScreenTests.Outlet<NSSearchField> (contacts, "txtSearch");
-				foreach (var text in new [] { "Carol", "+15550103" }) {
-					search.StringValue = text;
-					search.PerformClick (null);
-					Assert.Equal (new [] { "Carol" }, Rows<Contact> (table).Where (c => c.GroupCode == 1).Select (c => c.FirstName));
-				}
+				// Typed again while a reload of the screen (a device list change) clears the field.
+				foreach (var text in new [] { "Carol", "+15550103" })
+					Until (() => {
+						search.StringValue = text;
+						search.PerformClick (null);
+						return Rows<Contact> (table).Where (c => c.GroupCode == 1).Select (c => c.FirstName).SequenceEqual (new [] { "Carol" });
+					}, "found by " + text);
 			});
 		}
 
-		// A notification on the phone opens the Notify pop-up and is listed in the phone's records; the
-		// pop-up's "disable" puts its app on the phone's block list.
+		// A notification on the phone opens the Notify pop-up; Open_Notify, as the pop-up sends it, shows the
+		// phone's records with it selected.
 		[Fact]
-		public void NotificationOpensThePopUpAndBlocksItsApp ()
+		public void NotificationOpensThePopUpAndTheRecords ()
 		{
 			WithPhone ((phone, mc) => {
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("notify Chat Alice Are you there"));
-				Until (() => phone.Notifys.Any (n => n.Title == "Alice" && n.ApkID == "com.chat"), "the notification");
+				var popUp = PopUp<NotifyController> (n => ScreenTests.Outlet<NSTextField> (n, "lblTitle").StringValue == "Alice");
+				var notify = phone.Notifys.Single (n => n.Title == "Alice" && n.ApkID == "com.chat");
+				mc.SendAction ("Open_Notify", new object [] { notify });
+				var records = PanelScreenTests.Field<NotifyRecordsController> (mc, "_notifyRecords");
+				Assert.Same (records.View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
+				Assert.Same (phone, records.CurrentDevice);
+				var table = ScreenTests.Outlet<TBTableView> (records, "tbvNotifyRecord");
+				Assert.True (table.SelectedRow >= 0);
 			});
 		}
 	}

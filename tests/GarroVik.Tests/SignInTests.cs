@@ -52,11 +52,13 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// A server that cannot be reached (the proxy is a closed port) fails the sign-in: the prompt shows the
-		// failure's text, and the form can be used again.
+		// A wrong password, and a server that cannot be reached (the proxy is a closed port), fail the sign-in: the
+		// prompt shows the failure's text, and the form can be used again.
 		[Fact]
-		public void AnUnreachableServerShowsItsText ()
+		public void AWrongPasswordOrAnUnreachableServerShowsItsText ()
 		{
+			StandIns.Start ();
+			Fails ("wrong", "Main_UserLoginPasswordIsNotCorrect");
 			var listener = new TcpListener (IPAddress.Loopback, 0);
 			listener.Start ();
 			var closed = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -64,17 +66,23 @@ namespace GarroVik.Tests
 			var proxy = WebRequest.DefaultWebProxy;
 			WebRequest.DefaultWebProxy = new WebProxy ("http://127.0.0.1:" + closed);
 			try {
-				SignIn ((login, main) => {
-					var prompt = ScreenTests.Outlet<NSTextField> (login, "lblPrompt");
-					Type (login, "user@example.com", "secret123");
-					Assert.True (SpinWait.SpinUntil (() => !prompt.Hidden, 30000));
-					Assert.Equal ("Main_UserLoginFailed", prompt.StringValue);
-					Assert.True (ScreenTests.Outlet<NSButton> (login, "btnSignin").Enabled);
-					Assert.True (login.Window.IsVisible);
-				});
+				Fails (StandIns.Password, "Main_UserLoginFailed");
 			} finally {
 				WebRequest.DefaultWebProxy = proxy;
 			}
+		}
+
+		static void Fails (string password, string text)
+		{
+			SignIn ((login, main) => {
+				Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
+				var prompt = ScreenTests.Outlet<NSTextField> (login, "lblPrompt");
+				Type (login, StandIns.Account, password);
+				Assert.True (SpinWait.SpinUntil (() => !prompt.Hidden, 30000));
+				Assert.Equal (text, prompt.StringValue);
+				Assert.True (ScreenTests.Outlet<NSButton> (login, "btnSignin").Enabled);
+				Assert.True (login.Window.IsVisible);
+			});
 		}
 	}
 }

@@ -201,20 +201,27 @@ namespace Foundation
 				MainLoop.Invoke (action);
 		}
 
+		// As in Cocoa, the request runs on a loader thread of its own: a caller whose thread is aborted stops
+		// waiting, and the request still ends and lets go of its connection.
 		public static NSData SendSynchronousRequest (NSUrlRequest request, out NSUrlResponse response, out NSError error)
 		{
-			response = null;
-			HttpWebResponse web = Send (request, out error);
-			if (web == null)
-				return null;
-			using (web) {
-				response = ToResponse (web, request);
-				using (var stream = web.GetResponseStream ())
-				using (var ms = new MemoryStream ()) {
-					stream.CopyTo (ms);
-					return NSData.FromArray (ms.ToArray ());
+			var load = System.Threading.Tasks.Task.Run (() => {
+				NSUrlResponse r = null;
+				HttpWebResponse web = Send (request, out NSError e);
+				if (web == null)
+					return Tuple.Create ((NSData)null, r, e);
+				using (web) {
+					r = ToResponse (web, request);
+					using (var stream = web.GetResponseStream ())
+					using (var ms = new MemoryStream ()) {
+						stream.CopyTo (ms);
+						return Tuple.Create (NSData.FromArray (ms.ToArray ()), r, e);
+					}
 				}
-			}
+			});
+			response = load.Result.Item2;
+			error = load.Result.Item3;
+			return load.Result.Item1;
 		}
 
 		// Sends the request. An HTTP error status still counts as a response, as Cocoa has it;
