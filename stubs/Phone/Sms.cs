@@ -71,9 +71,17 @@ namespace Phone
 			routes ["/sdctl/sms/neighbors"] = r => Reply.Json (Listed (LoadList ("sms.json")
 				.Where (m => m ["thread"].ToString () == r ["tid"] && (int)m ["id"] < r.Int ("sid", int.MaxValue))
 				.OrderByDescending (m => (int)m ["id"]).Take (r.Int ("count", 20)).Select (Message)));
-			routes ["/sdctl/sms/search"] = r => Reply.Json (Listed (LoadList ("sms.json")
-				.Where (m => ((string)m ["content"]).IndexOf (r ["kw"], StringComparison.OrdinalIgnoreCase) >= 0).Select (Message)));
-			routes ["/sdctl/sms/search/thread_by_name"] = r => Reply.Json (Listed (Threads ()
+			// As the SMS screen's afterSearchSMSHandler reads them: a text search gives { list: [threads, each with
+			// slist, the ids of its messages that match] }, a name search a plain array of threads.
+			routes ["/sdctl/sms/search"] = r => {
+				Func<JToken, bool> match = m => ((string)m ["content"]).IndexOf (r ["kw"], StringComparison.OrdinalIgnoreCase) >= 0;
+				return Reply.Json (new JObject { ["list"] = new JArray (Threads ().Where (t => t.Any (match)).Select (t => {
+					var thread = Thread (t);
+					thread ["slist"] = new JArray (t.Where (match).Select (m => m ["id"]));
+					return thread;
+				})) });
+			};
+			routes ["/sdctl/sms/search/thread_by_name"] = r => Reply.Json (new JArray (Threads ()
 				.Where (t => NameOf ((string)t.First () ["number"]).IndexOf (r ["name"], StringComparison.OrdinalIgnoreCase) >= 0 || ((string)t.First () ["number"]).Contains (r ["name"]))
 				.Select (Thread)));
 			routes ["/sdctl/sms/del/single/{}"] = r => DeleteSms (m => m ["id"].ToString () == r.Tail);

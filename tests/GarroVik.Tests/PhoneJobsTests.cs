@@ -46,6 +46,17 @@ namespace GarroVik.Tests
 			Assert.True (SpinWait.SpinUntil (done, 15000), what);
 		}
 
+		// Acts again while a reload of the screen (a device list change) undoes it.
+		static void Until (Action act, Func<bool> done, string what)
+		{
+			for (int i = 0; i < 7; i++) {
+				act ();
+				if (SpinWait.SpinUntil (done, 2000))
+					return;
+			}
+			Assert.True (done (), what);
+		}
+
 		// Clicks a tab's button; the screen that it shows.
 		static T Tab<T> (MCController mc, string button)
 		{
@@ -53,22 +64,86 @@ namespace GarroVik.Tests
 			return PanelScreenTests.Field<System.Collections.IDictionary> (mc, "_views").Values.OfType<T> ().Single ();
 		}
 
+		// Runs what the app has queued for its main loop (an alert sheet's end, a table's reload), as the loop would.
+		internal static void RunMainLoop ()
+		{
+			var loop = typeof (Foundation.NSObject).Assembly.GetType ("Foundation.MainLoop");
+			var gate = loop.GetField ("gate", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null);
+			var queue = (Queue<Action>)loop.GetField ("queue", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null);
+			for (Action next = null; ; next ()) {
+				lock (gate) {
+					if (queue.Count == 0)
+						return;
+					next = queue.Dequeue ();
+				}
+			}
+		}
+
+		// The alerts that the screens raise (AirMsgType.NewAlert), by their text, while the action runs.
+		static List<string> Alerts (Action action)
+		{
+			var texts = new List<string> ();
+			EventHandler<AirEventArgs> heard = (s, e) => { if (e.Msg is AirAlert a) lock (texts) texts.Add (a.Alert.InformativeText); };
+			AirSocket.Shares.CallBack += heard;
+			try {
+				action ();
+			} finally {
+				AirSocket.Shares.CallBack -= heard;
+			}
+			return texts;
+		}
+
+		// Devices: the account's phone, linked over the LAN, shows online; when it leaves the network it shows
+		// offline, and when it is back a screen that asks it links it again.
+		[Fact]
+		public void DevicesShowThePhoneOnlineThenOffline ()
+		{
+			WithPhone ((phone, mc) => {
+				StandIns.WithPhoneStopped (() => Until (() => phone.Status == AirDeviceStatus.OffLine && !phone.IsLinked, "offline"));
+				Tab<CallRecordController> (mc, "btnCallRecord");
+				Until (() => phone.Status == AirDeviceStatus.Lan && phone.PipeWebSocket?.IsAlive == true, "online again");
+			});
+		}
+
 		[Fact]
 		public void SmsListsOpensSendsAndReceives ()
 		{
 			WithPhone ((phone, mc) => {
 				var sms = Tab<SMSRecordController> (mc, "btnSMSRecord");
-				var groups = PanelScreenTests.Field<TBTableViewDataSourceForSMSContact> (sms, "_dsContact");
-				Until (() => groups.Items.Count == 3, "threads");
+				Func<List<AirSMSGroup>> groups = () => PanelScreenTests.Field<TBTableViewDataSourceForSMSContact> (sms, "_dsContact").Items;
+				Until (() => groups ().Count == 3, "threads");
 				var table = ScreenTests.Outlet<NSTableView> (sms, "tbvContact");
-				var lunch = groups.Items.Single (g => g.PhoneNumber == "+15550100");
-				table.SelectRow (groups.Items.IndexOf (lunch), false);
+				var lunch = groups ().Single (g => g.PhoneNumber == "+15550100");
+				int row = groups ().IndexOf (lunch);
+				table.SelectRow (row, false);
 				Until (() => lunch.Messages.Count == 2, "the thread's messages");
-				ScreenTests.Outlet<NSTextView> (sms, "txtContent").Value = "On my way";
-				ScreenTests.Outlet<NSButton> (sms, "btnSend").PerformClick (null);
+				var search = ScreenTests.Outlet<NSSearchField> (sms, "txtSearch");
+				var searchButton = (MulticastDelegate)typeof (NSActionCell).GetField ("Activated", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (search.Cell.SearchButtonCell);
+				foreach (var (text, number) in new [] { ("Alice", "+15550100"), ("parcel", "+15550101") })
+					Until (() => {
+						search.StringValue = text;
+						searchButton.DynamicInvoke (search.Cell.SearchButtonCell, EventArgs.Empty);
+					}, () => groups ().Where (g => !g.IsGroupItem).Select (g => g.PhoneNumber).SequenceEqual (new [] { number }), "found by " + text);
+				search.StringValue = "";
+				search.PerformClick (null);
+				Until (() => groups ().Count == 3, "all threads again");
+				table.SelectRow (row, false);
+				var refused = Alerts (() => {
+					ScreenTests.Outlet<NSButton> (sms, "btnDeleteMode").PerformClick (null);
+					((tbIView)((NSTableCellView)table.GetView (0, row, true)).GetSubViewForIdentifier ("delete")).MouseDown (null);
+				});
+				Assert.Equal (new [] { "SMS_Delete_NotSupport", "SMS_Delete_NotSupport" }, refused);
+				string stored = StandIns.PhoneData + "/sms.json";
+				int count = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (stored)).Count;
+				foreach (var text in new [] { "", "On my way" }) {
+					ScreenTests.Outlet<NSTextView> (sms, "txtContent").Value = text;
+					ScreenTests.Outlet<NSButton> (sms, "btnSend").PerformClick (null);
+				}
 				Until (() => AirSMSManager.Instance.GetItem (phone, false).Groups.Any (g => g.Messages.Any (m => m.Content == "On my way")), "the sent message in its thread");
-				Until (() => System.IO.File.ReadAllText (StandIns.PhoneData + "/sms.json").Contains ("On my way"), "the sent message on the phone");
+				Until (() => System.IO.File.ReadAllText (stored).Contains ("On my way"), "the sent message on the phone");
+				Assert.Equal (count + 1, Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (stored)).Count);
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("sms +15550100 Running late"));
+				PopUp<MessageController> (m => ScreenTests.Outlet<NSTextField> (m, "lblMessage").StringValue == "Running late");
 				Until (() => AirSMSManager.Instance.GetItem (phone, false).Groups.Any (g => g.Messages.Any (m => m.Content == "Running late")), "the arrived message");
 			});
 		}
@@ -88,7 +163,7 @@ namespace GarroVik.Tests
 			return found;
 		}
 
-		// The Call Record tab lists the phone's calls, then the missed ones; a record's dial link opens the
+		// The Call Record tab lists the phone's calls; one deleted leaves the list and the phone; then the missed ones; a record's dial link opens the
 		// dialer, which calls out through the phone; a call missed on the phone comes over the pipe (RecvMsg)
 		// and opens the MissedCall pop-up with the caller's name from the phone's contacts.
 		[Fact]
@@ -99,6 +174,11 @@ namespace GarroVik.Tests
 				var table = ScreenTests.Outlet<NSTableView> (calls, "tbvCallRecord");
 				var log = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json"));
 				Until (() => Rows<CallInfo> (table).Count == log.Count, "all calls");
+				var first = Rows<CallInfo> (table) [0];
+				((tbIView)((NSTableCellView)table.GetView (0, 0, true)).GetSubViewForIdentifier ("delete")).MouseDown (null);
+				Until (() => { RunMainLoop (); return Rows<CallInfo> (table).Count == log.Count - 1 && !Rows<CallInfo> (table).Contains (first); }, "a call deleted");
+				Until (() => Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json")).Count == log.Count - 1, "the call deleted on the phone");
+				log = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json"));
 				ScreenTests.Outlet<NSButton> (calls, "btnMissedRecord").PerformClick (null);
 				Until (() => Rows<CallInfo> (table).Count == log.Count (c => (int)c ["type"] == 3) && Rows<CallInfo> (table).All (c => c.CallType == CallType.MissCall), "missed calls");
 				mc.DialCall (phone, "+15550101");
@@ -119,13 +199,11 @@ namespace GarroVik.Tests
 				Until (() => Rows<Contact> (table).Count (c => c.GroupCode == 1) == 3, "contacts");
 				Assert.True (Rows<Contact> (table).Single (c => c.FirstName == "Alice").HasPhoto);
 				var search = ScreenTests.Outlet<NSSearchField> (contacts, "txtSearch");
-				// Typed again while a reload of the screen (a device list change) clears the field.
 				foreach (var text in new [] { "Carol", "+15550103" })
 					Until (() => {
 						search.StringValue = text;
 						search.PerformClick (null);
-						return Rows<Contact> (table).Where (c => c.GroupCode == 1).Select (c => c.FirstName).SequenceEqual (new [] { "Carol" });
-					}, "found by " + text);
+					}, () => Rows<Contact> (table).Where (c => c.GroupCode == 1).Select (c => c.FirstName).SequenceEqual (new [] { "Carol" }), "found by " + text);
 			});
 		}
 

@@ -15,6 +15,7 @@ namespace GarroVik.Tests
 		public static int PhonePort { get; private set; }
 		public static string PhoneData { get; private set; }
 		static Process server, phone;
+		static string PhoneExe;
 		static readonly object gate = new object ();
 
 		public static void Start ()
@@ -30,7 +31,7 @@ namespace GarroVik.Tests
 				string phoneExe = Path.Combine (root, "stubs/Phone/bin/Debug/net48/Phone.exe");
 				PhoneData = Path.Combine (Path.GetTempPath (), "phone-data-" + Guid.NewGuid ().ToString ("N"));
 				Copy (Path.Combine (Path.GetDirectoryName (phoneExe), "data"), PhoneData);
-				phone = Run (phoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
+				phone = Run (PhoneExe = phoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
 				server = Run (Path.Combine (root, "stubs/Server/bin/Debug/net48/Server.exe"), $"{ServerPort} {PhonePort}", ServerPort);
 				Environment.SetEnvironmentVariable ("http_proxy", "http://127.0.0.1:" + ServerPort);
 				Environment.SetEnvironmentVariable ("no_proxy", "127.0.0.1,localhost");
@@ -44,6 +45,21 @@ namespace GarroVik.Tests
 			lock (gate) {
 				phone.StandardInput.WriteLine (line);
 				return phone.StandardOutput.ReadLine ();
+			}
+		}
+
+		// Stops the phone (as when it leaves the network), runs the action, and starts it again on its port and data.
+		public static void WithPhoneStopped (Action whileStopped)
+		{
+			lock (gate) {
+				phone.Kill ();
+				phone.WaitForExit ();
+			}
+			try {
+				whileStopped ();
+			} finally {
+				lock (gate)
+					phone = Run (PhoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
 			}
 		}
 
