@@ -47,6 +47,9 @@ namespace Phone
 			routes ["/notify_open"] = r => Ok (Stored (r));
 			routes ["/notify_action"] = r => Ok (Stored (r) && r ["action"].Length > 0);
 			routes ["/notify_reply"] = r => Ok (Stored (r) && r ["reply_content"].Length > 0);
+			// The block list as AirDevice.JsonGetBlacklist reads it: error "0" and data [{ package_name, app_name }].
+			routes ["/get_setting_rule"] = r => Reply.Json (new JObject { ["error"] = "0", ["data"] = new JArray (LoadList ("blocklist.json").Select (p => new JObject {
+				["package_name"] = p, ["app_name"] = (string)LoadList ("notifications.json").FirstOrDefault (n => (string)n ["pkg"] == (string)p)? ["app"] ?? (string)p })) });
 			routes ["/add_blacklist"] = r => Block (r ["apkid"], true);
 			routes ["/remove_from_blacklist"] = r => Block (r ["apkid"], false);
 		}

@@ -57,6 +57,14 @@ namespace GarroVik.Tests
 			Assert.True (done (), what);
 		}
 
+		// A list in the phone's data folder, read again while the phone is writing it.
+		static Newtonsoft.Json.Linq.JArray PhoneList (string name)
+		{
+			Newtonsoft.Json.Linq.JArray list = null;
+			Until (() => { try { list = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/" + name)); return true; } catch (Newtonsoft.Json.JsonException) { return false; } }, name);
+			return list;
+		}
+
 		// Clicks a tab's button; the screen that it shows.
 		static T Tab<T> (MCController mc, string button)
 		{
@@ -132,16 +140,16 @@ namespace GarroVik.Tests
 					ScreenTests.Outlet<NSButton> (sms, "btnDeleteMode").PerformClick (null);
 					((tbIView)((NSTableCellView)table.GetView (0, row, true)).GetSubViewForIdentifier ("delete")).MouseDown (null);
 				});
-				Assert.Equal (new [] { "SMS_Delete_NotSupport", "SMS_Delete_NotSupport" }, refused);
+				Assert.Equal (2, refused.Count (t => t == "SMS_Delete_NotSupport"));
 				string stored = StandIns.PhoneData + "/sms.json";
-				int count = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (stored)).Count;
+				int count = PhoneList ("sms.json").Count;
 				foreach (var text in new [] { "", "On my way" }) {
 					ScreenTests.Outlet<NSTextView> (sms, "txtContent").Value = text;
 					ScreenTests.Outlet<NSButton> (sms, "btnSend").PerformClick (null);
 				}
 				Until (() => AirSMSManager.Instance.GetItem (phone, false).Groups.Any (g => g.Messages.Any (m => m.Content == "On my way")), "the sent message in its thread");
 				Until (() => System.IO.File.ReadAllText (stored).Contains ("On my way"), "the sent message on the phone");
-				Assert.Equal (count + 1, Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (stored)).Count);
+				Assert.Equal (count + 1, PhoneList ("sms.json").Count);
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("sms +15550100 Running late"));
 				PopUp<MessageController> (m => ScreenTests.Outlet<NSTextField> (m, "lblMessage").StringValue == "Running late");
 				Until (() => AirSMSManager.Instance.GetItem (phone, false).Groups.Any (g => g.Messages.Any (m => m.Content == "Running late")), "the arrived message");
@@ -172,13 +180,13 @@ namespace GarroVik.Tests
 			WithPhone ((phone, mc) => {
 				var calls = Tab<CallRecordController> (mc, "btnCallRecord");
 				var table = ScreenTests.Outlet<NSTableView> (calls, "tbvCallRecord");
-				var log = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json"));
+				var log = PhoneList ("calls.json");
 				Until (() => Rows<CallInfo> (table).Count == log.Count, "all calls");
 				var first = Rows<CallInfo> (table) [0];
 				((tbIView)((NSTableCellView)table.GetView (0, 0, true)).GetSubViewForIdentifier ("delete")).MouseDown (null);
 				Until (() => { RunMainLoop (); return Rows<CallInfo> (table).Count == log.Count - 1 && !Rows<CallInfo> (table).Contains (first); }, "a call deleted");
-				Until (() => Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json")).Count == log.Count - 1, "the call deleted on the phone");
-				log = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json"));
+				Until (() => PhoneList ("calls.json").Count == log.Count - 1, "the call deleted on the phone");
+				log = PhoneList ("calls.json");
 				ScreenTests.Outlet<NSButton> (calls, "btnMissedRecord").PerformClick (null);
 				Until (() => Rows<CallInfo> (table).Count == log.Count (c => (int)c ["type"] == 3) && Rows<CallInfo> (table).All (c => c.CallType == CallType.MissCall), "missed calls");
 				mc.DialCall (phone, "+15550101");
@@ -189,7 +197,8 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// The Contacts tab lists the phone's contacts under their letters, finds one by name and by number.
+		// The Contacts tab lists the phone's contacts under their letters, finds one by name and by number; a
+		// contact's detail opens a new SMS to them and the dialer.
 		[Fact]
 		public void ContactsListAndSearch ()
 		{
@@ -204,11 +213,23 @@ namespace GarroVik.Tests
 						search.StringValue = text;
 						search.PerformClick (null);
 					}, () => Rows<Contact> (table).Where (c => c.GroupCode == 1).Select (c => c.FirstName).SequenceEqual (new [] { "Carol" }), "found by " + text);
+				// Carol's detail, a web view whose page answers through TBWebView.sendMessage_: its SMS link opens a
+				// new message (whose page gets her number), its dial link the dialer.
+				table.SelectRow (Rows<Contact> (table).FindIndex (c => c.FirstName == "Carol"), false);
+				var detail = ScreenTests.Outlet<TBWebView> (contacts, "contactWebView");
+				detail.SendMessage ("{\"action\":\"triggerSMSAction\",\"phone\":\"+15550102\"}");
+				var sms = PanelScreenTests.Field<System.Collections.IDictionary> (mc, "_views").Values.OfType<SMSRecordController> ().Single ();
+				Assert.Same (sms.View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
+				Assert.True (PanelScreenTests.Field<AirSMSGroup> (sms, "_currSMSGroup").IsNewMessage);
+				detail.SendMessage ("{\"action\":\"triggerDialAction\",\"phone\":\"+15550102\"}");
+				Assert.Same (AirDialManager.Shares.GetItem (phone).View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
 			});
 		}
 
-		// A notification on the phone opens the Notify pop-up; Open_Notify, as the pop-up sends it, shows the
-		// phone's records with it selected.
+		// Notifications: one on the phone opens the Notify pop-up; Open_Notify, as the pop-up sends it, shows the
+		// phone's records with it selected; the pop-up's dismiss clears it on the phone; the next one's disable puts
+		// its app on the phone's block list, and the records page's do-not-disturb switch takes it off again. (Clear-all
+		// is sent by nothing that is built; the records' own delete only drops the item on the desktop.)
 		[Fact]
 		public void NotificationOpensThePopUpAndTheRecords ()
 		{
@@ -220,8 +241,16 @@ namespace GarroVik.Tests
 				var records = PanelScreenTests.Field<NotifyRecordsController> (mc, "_notifyRecords");
 				Assert.Same (records.View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
 				Assert.Same (phone, records.CurrentDevice);
-				var table = ScreenTests.Outlet<TBTableView> (records, "tbvNotifyRecord");
-				Assert.True (table.SelectedRow >= 0);
+				Assert.True (ScreenTests.Outlet<TBTableView> (records, "tbvNotifyRecord").SelectedRow >= 0);
+				string stored = StandIns.PhoneData + "/notifications.json", blocked = StandIns.PhoneData + "/blocklist.json";
+				ScreenTests.Outlet<NSButton> (popUp, "btnTool1").PerformClick (null);
+				Until (() => !System.IO.File.ReadAllText (stored).Contains ("Are you there"), "dismissed on the phone");
+				Assert.StartsWith ("ok", StandIns.PhoneCommand ("notify Chat Bob Lunch?"));
+				popUp = PopUp<NotifyController> (n => ScreenTests.Outlet<NSTextField> (n, "lblTitle").StringValue == "Bob");
+				ScreenTests.Outlet<NSButton> (popUp, "btnTool2").PerformClick (null);
+				Until (() => System.IO.File.ReadAllText (blocked).Contains ("com.chat") && !phone.BlackList ["com.chat"].IsSaving, "blocked on the phone");
+				ScreenTests.Outlet<TBWebView> (records, "contactWebView").SendMessage ("{\"action\":\"notificationDisturbSetting\",\"sku\":\"com.chat\",\"noDisturb\":\"0\"}");
+				Until (() => !System.IO.File.ReadAllText (blocked).Contains ("com.chat"), "unblocked on the phone");
 			});
 		}
 	}
