@@ -226,6 +226,21 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// A contact search that matches no one shows the screen's no-record state, not the list.
+		[Fact]
+		public void ContactSearchThatMatchesNoOneShowsNoRecord ()
+		{
+			WithPhone ((phone, mc) => {
+				var contacts = Tab<ContactRecordController> (mc, "btnContact");
+				Until (() => Rows<Contact> (ScreenTests.Outlet<NSTableView> (contacts, "tbvContact")).Count (c => c.GroupCode == 1) == 3, "contacts");
+				var search = ScreenTests.Outlet<NSSearchField> (contacts, "txtSearch");
+				Until (() => {
+					search.StringValue = "Zelda";
+					search.PerformClick (null);
+				}, () => PanelScreenTests.Field<object> (contacts, "_displayStatus").ToString () == "QueryNoRecord", "no record");
+			});
+		}
+
 		// Notifications: one on the phone opens the Notify pop-up; Open_Notify, as the pop-up sends it, shows the
 		// phone's records with it selected; the pop-up's dismiss clears it on the phone; the next one's disable puts
 		// its app on the phone's block list, and the records page's do-not-disturb switch takes it off again. (Clear-all
