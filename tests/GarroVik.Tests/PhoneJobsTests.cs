@@ -46,6 +46,25 @@ namespace GarroVik.Tests
 			Assert.True (SpinWait.SpinUntil (done, 15000), what);
 		}
 
+		// Acts again while a reload of the screen (a device list change) undoes it.
+		static void Until (Action act, Func<bool> done, string what)
+		{
+			for (int i = 0; i < 7; i++) {
+				act ();
+				if (SpinWait.SpinUntil (done, 2000))
+					return;
+			}
+			Assert.True (done (), what);
+		}
+
+		// A list in the phone's data folder, read again while the phone is writing it.
+		static Newtonsoft.Json.Linq.JArray PhoneList (string name)
+		{
+			Newtonsoft.Json.Linq.JArray list = null;
+			Until (() => { try { list = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/" + name)); return true; } catch (Newtonsoft.Json.JsonException) { return false; } }, name);
+			return list;
+		}
+
 		// Clicks a tab's button; the screen that it shows.
 		static T Tab<T> (MCController mc, string button)
 		{
@@ -53,22 +72,86 @@ namespace GarroVik.Tests
 			return PanelScreenTests.Field<System.Collections.IDictionary> (mc, "_views").Values.OfType<T> ().Single ();
 		}
 
+		// Runs what the app has queued for its main loop (an alert sheet's end, a table's reload), as the loop would.
+		internal static void RunMainLoop ()
+		{
+			var loop = typeof (Foundation.NSObject).Assembly.GetType ("Foundation.MainLoop");
+			var gate = loop.GetField ("gate", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null);
+			var queue = (Queue<Action>)loop.GetField ("queue", BindingFlags.Static | BindingFlags.NonPublic).GetValue (null);
+			for (Action next = null; ; next ()) {
+				lock (gate) {
+					if (queue.Count == 0)
+						return;
+					next = queue.Dequeue ();
+				}
+			}
+		}
+
+		// The alerts that the screens raise (AirMsgType.NewAlert), by their text, while the action runs.
+		static List<string> Alerts (Action action)
+		{
+			var texts = new List<string> ();
+			EventHandler<AirEventArgs> heard = (s, e) => { if (e.Msg is AirAlert a) lock (texts) texts.Add (a.Alert.InformativeText); };
+			AirSocket.Shares.CallBack += heard;
+			try {
+				action ();
+			} finally {
+				AirSocket.Shares.CallBack -= heard;
+			}
+			return texts;
+		}
+
+		// Devices: the account's phone, linked over the LAN, shows online; when it leaves the network it shows
+		// offline, and when it is back a screen that asks it links it again.
+		[Fact]
+		public void DevicesShowThePhoneOnlineThenOffline ()
+		{
+			WithPhone ((phone, mc) => {
+				StandIns.WithPhoneStopped (() => Until (() => phone.Status == AirDeviceStatus.OffLine && !phone.IsLinked, "offline"));
+				Tab<CallRecordController> (mc, "btnCallRecord");
+				Until (() => phone.Status == AirDeviceStatus.Lan && phone.PipeWebSocket?.IsAlive == true, "online again");
+			});
+		}
+
 		[Fact]
 		public void SmsListsOpensSendsAndReceives ()
 		{
 			WithPhone ((phone, mc) => {
 				var sms = Tab<SMSRecordController> (mc, "btnSMSRecord");
-				var groups = PanelScreenTests.Field<TBTableViewDataSourceForSMSContact> (sms, "_dsContact");
-				Until (() => groups.Items.Count == 3, "threads");
+				Func<List<AirSMSGroup>> groups = () => PanelScreenTests.Field<TBTableViewDataSourceForSMSContact> (sms, "_dsContact").Items;
+				Until (() => groups ().Count == 3, "threads");
 				var table = ScreenTests.Outlet<NSTableView> (sms, "tbvContact");
-				var lunch = groups.Items.Single (g => g.PhoneNumber == "+15550100");
-				table.SelectRow (groups.Items.IndexOf (lunch), false);
+				var lunch = groups ().Single (g => g.PhoneNumber == "+15550100");
+				int row = groups ().IndexOf (lunch);
+				table.SelectRow (row, false);
 				Until (() => lunch.Messages.Count == 2, "the thread's messages");
-				ScreenTests.Outlet<NSTextView> (sms, "txtContent").Value = "On my way";
-				ScreenTests.Outlet<NSButton> (sms, "btnSend").PerformClick (null);
+				var search = ScreenTests.Outlet<NSSearchField> (sms, "txtSearch");
+				var searchButton = (MulticastDelegate)typeof (NSActionCell).GetField ("Activated", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (search.Cell.SearchButtonCell);
+				foreach (var (text, number) in new [] { ("Alice", "+15550100"), ("parcel", "+15550101") })
+					Until (() => {
+						search.StringValue = text;
+						searchButton.DynamicInvoke (search.Cell.SearchButtonCell, EventArgs.Empty);
+					}, () => groups ().Where (g => !g.IsGroupItem).Select (g => g.PhoneNumber).SequenceEqual (new [] { number }), "found by " + text);
+				search.StringValue = "";
+				search.PerformClick (null);
+				Until (() => groups ().Count == 3, "all threads again");
+				table.SelectRow (row, false);
+				var refused = Alerts (() => {
+					ScreenTests.Outlet<NSButton> (sms, "btnDeleteMode").PerformClick (null);
+					((tbIView)((NSTableCellView)table.GetView (0, row, true)).GetSubViewForIdentifier ("delete")).MouseDown (null);
+				});
+				Assert.Equal (2, refused.Count (t => t == "SMS_Delete_NotSupport"));
+				string stored = StandIns.PhoneData + "/sms.json";
+				int count = PhoneList ("sms.json").Count;
+				foreach (var text in new [] { "", "On my way" }) {
+					ScreenTests.Outlet<NSTextView> (sms, "txtContent").Value = text;
+					ScreenTests.Outlet<NSButton> (sms, "btnSend").PerformClick (null);
+				}
 				Until (() => AirSMSManager.Instance.GetItem (phone, false).Groups.Any (g => g.Messages.Any (m => m.Content == "On my way")), "the sent message in its thread");
-				Until (() => System.IO.File.ReadAllText (StandIns.PhoneData + "/sms.json").Contains ("On my way"), "the sent message on the phone");
+				Until (() => System.IO.File.ReadAllText (stored).Contains ("On my way"), "the sent message on the phone");
+				Assert.Equal (count + 1, PhoneList ("sms.json").Count);
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("sms +15550100 Running late"));
+				PopUp<MessageController> (m => ScreenTests.Outlet<NSTextField> (m, "lblMessage").StringValue == "Running late");
 				Until (() => AirSMSManager.Instance.GetItem (phone, false).Groups.Any (g => g.Messages.Any (m => m.Content == "Running late")), "the arrived message");
 			});
 		}
@@ -78,24 +161,44 @@ namespace GarroVik.Tests
 			return (table.DataSource as TBTableViewDataSource<T>)?.Items ?? new List<T> ();
 		}
 
-		// The Call Record tab lists the phone's calls, then the missed ones; a record's dial link opens the
-		// dialer, which calls out through the phone.
+		// The pop-up of that type that the main window controller opened on the socket's message.
+		internal static T PopUp<T> (Func<T, bool> which)
+		{
+			T found = default (T);
+			var main = PanelScreenTests.Field<MainWindowController> (AppDelegate.Share, "_mainWindowController");
+			var open = PanelScreenTests.Field<Dictionary<string, NSWindowController>> (main, "_notifyControllers");
+			Until (() => { lock (open) found = open.Values.OfType<T> ().FirstOrDefault (which); return found != null; }, typeof (T).Name);
+			return found;
+		}
+
+		// The Call Record tab lists the phone's calls; one deleted leaves the list and the phone; then the missed ones; a record's dial link opens the
+		// dialer, which calls out through the phone; a call missed on the phone comes over the pipe (RecvMsg)
+		// and opens the MissedCall pop-up with the caller's name from the phone's contacts.
 		[Fact]
 		public void CallRecordListsTheCallsAndDialsOut ()
 		{
 			WithPhone ((phone, mc) => {
 				var calls = Tab<CallRecordController> (mc, "btnCallRecord");
 				var table = ScreenTests.Outlet<NSTableView> (calls, "tbvCallRecord");
-				var log = Newtonsoft.Json.Linq.JArray.Parse (System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json"));
+				var log = PhoneList ("calls.json");
 				Until (() => Rows<CallInfo> (table).Count == log.Count, "all calls");
+				var first = Rows<CallInfo> (table) [0];
+				((tbIView)((NSTableCellView)table.GetView (0, 0, true)).GetSubViewForIdentifier ("delete")).MouseDown (null);
+				Until (() => { RunMainLoop (); return Rows<CallInfo> (table).Count == log.Count - 1 && !Rows<CallInfo> (table).Contains (first); }, "a call deleted");
+				Until (() => PhoneList ("calls.json").Count == log.Count - 1, "the call deleted on the phone");
+				log = PhoneList ("calls.json");
 				ScreenTests.Outlet<NSButton> (calls, "btnMissedRecord").PerformClick (null);
 				Until (() => Rows<CallInfo> (table).Count == log.Count (c => (int)c ["type"] == 3) && Rows<CallInfo> (table).All (c => c.CallType == CallType.MissCall), "missed calls");
 				mc.DialCall (phone, "+15550101");
 				Until (() => System.IO.File.ReadAllText (StandIns.PhoneData + "/calls.json").Split (new [] { "+15550101" }, StringSplitOptions.None).Length == 3, "the call out");
+				Assert.StartsWith ("ok", StandIns.PhoneCommand ("missedcall +15550100"));
+				var missed = PopUp<MissedCallController> (c => true);
+				Assert.Equal ("Alice Example", ScreenTests.Outlet<NSTextField> (missed, "lblCallNumber").StringValue);
 			});
 		}
 
-		// The Contacts tab lists the phone's contacts under their letters, finds one by name and by number.
+		// The Contacts tab lists the phone's contacts under their letters, finds one by name and by number; a
+		// contact's detail opens a new SMS to them and the dialer.
 		[Fact]
 		public void ContactsListAndSearch ()
 		{
@@ -105,22 +208,64 @@ namespace GarroVik.Tests
 				Until (() => Rows<Contact> (table).Count (c => c.GroupCode == 1) == 3, "contacts");
 				Assert.True (Rows<Contact> (table).Single (c => c.FirstName == "Alice").HasPhoto);
 				var search = ScreenTests.Outlet<NSSearchField> (contacts, "txtSearch");
-				foreach (var text in new [] { "Carol", "+15550103" }) {
-					search.StringValue = text;
-					search.PerformClick (null);
-					Assert.Equal (new [] { "Carol" }, Rows<Contact> (table).Where (c => c.GroupCode == 1).Select (c => c.FirstName));
-				}
+				foreach (var text in new [] { "Carol", "+15550103" })
+					Until (() => {
+						search.StringValue = text;
+						search.PerformClick (null);
+					}, () => Rows<Contact> (table).Where (c => c.GroupCode == 1).Select (c => c.FirstName).SequenceEqual (new [] { "Carol" }), "found by " + text);
+				// Carol's detail, a web view whose page answers through TBWebView.sendMessage_: its SMS link opens a
+				// new message (whose page gets her number), its dial link the dialer.
+				table.SelectRow (Rows<Contact> (table).FindIndex (c => c.FirstName == "Carol"), false);
+				var detail = ScreenTests.Outlet<TBWebView> (contacts, "contactWebView");
+				detail.SendMessage ("{\"action\":\"triggerSMSAction\",\"phone\":\"+15550102\"}");
+				var sms = PanelScreenTests.Field<System.Collections.IDictionary> (mc, "_views").Values.OfType<SMSRecordController> ().Single ();
+				Assert.Same (sms.View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
+				Assert.True (PanelScreenTests.Field<AirSMSGroup> (sms, "_currSMSGroup").IsNewMessage);
+				detail.SendMessage ("{\"action\":\"triggerDialAction\",\"phone\":\"+15550102\"}");
+				Assert.Same (AirDialManager.Shares.GetItem (phone).View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
 			});
 		}
 
-		// A notification on the phone opens the Notify pop-up and is listed in the phone's records; the
-		// pop-up's "disable" puts its app on the phone's block list.
+		// A contact search that matches no one shows the screen's no-record state, not the list.
 		[Fact]
-		public void NotificationOpensThePopUpAndBlocksItsApp ()
+		public void ContactSearchThatMatchesNoOneShowsNoRecord ()
+		{
+			WithPhone ((phone, mc) => {
+				var contacts = Tab<ContactRecordController> (mc, "btnContact");
+				Until (() => Rows<Contact> (ScreenTests.Outlet<NSTableView> (contacts, "tbvContact")).Count (c => c.GroupCode == 1) == 3, "contacts");
+				var search = ScreenTests.Outlet<NSSearchField> (contacts, "txtSearch");
+				Until (() => {
+					search.StringValue = "Zelda";
+					search.PerformClick (null);
+				}, () => PanelScreenTests.Field<object> (contacts, "_displayStatus").ToString () == "QueryNoRecord", "no record");
+			});
+		}
+
+		// Notifications: one on the phone opens the Notify pop-up; Open_Notify, as the pop-up sends it, shows the
+		// phone's records with it selected; the pop-up's dismiss clears it on the phone; the next one's disable puts
+		// its app on the phone's block list, and the records page's do-not-disturb switch takes it off again. (Clear-all
+		// is sent by nothing that is built; the records' own delete only drops the item on the desktop.)
+		[Fact]
+		public void NotificationOpensThePopUpAndTheRecords ()
 		{
 			WithPhone ((phone, mc) => {
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("notify Chat Alice Are you there"));
-				Until (() => phone.Notifys.Any (n => n.Title == "Alice" && n.ApkID == "com.chat"), "the notification");
+				var popUp = PopUp<NotifyController> (n => ScreenTests.Outlet<NSTextField> (n, "lblTitle").StringValue == "Alice");
+				var notify = phone.Notifys.Single (n => n.Title == "Alice" && n.ApkID == "com.chat");
+				mc.SendAction ("Open_Notify", new object [] { notify });
+				var records = PanelScreenTests.Field<NotifyRecordsController> (mc, "_notifyRecords");
+				Assert.Same (records.View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
+				Assert.Same (phone, records.CurrentDevice);
+				Assert.True (ScreenTests.Outlet<TBTableView> (records, "tbvNotifyRecord").SelectedRow >= 0);
+				string stored = StandIns.PhoneData + "/notifications.json", blocked = StandIns.PhoneData + "/blocklist.json";
+				ScreenTests.Outlet<NSButton> (popUp, "btnTool1").PerformClick (null);
+				Until (() => !System.IO.File.ReadAllText (stored).Contains ("Are you there"), "dismissed on the phone");
+				Assert.StartsWith ("ok", StandIns.PhoneCommand ("notify Chat Bob Lunch?"));
+				popUp = PopUp<NotifyController> (n => ScreenTests.Outlet<NSTextField> (n, "lblTitle").StringValue == "Bob");
+				ScreenTests.Outlet<NSButton> (popUp, "btnTool2").PerformClick (null);
+				Until (() => System.IO.File.ReadAllText (blocked).Contains ("com.chat") && !phone.BlackList ["com.chat"].IsSaving, "blocked on the phone");
+				ScreenTests.Outlet<TBWebView> (records, "contactWebView").SendMessage ("{\"action\":\"notificationDisturbSetting\",\"sku\":\"com.chat\",\"noDisturb\":\"0\"}");
+				Until (() => !System.IO.File.ReadAllText (blocked).Contains ("com.chat"), "unblocked on the phone");
 			});
 		}
 	}

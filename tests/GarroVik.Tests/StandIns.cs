@@ -17,6 +17,7 @@ namespace GarroVik.Tests
 		// What the server kept of the jobs' calls (its received/ folder).
 		public static string ServerReceived { get; private set; }
 		static Process server, phone;
+		static string PhoneExe;
 		static readonly object gate = new object ();
 
 		public static void Start ()
@@ -32,7 +33,7 @@ namespace GarroVik.Tests
 				string phoneExe = Path.Combine (root, "stubs/Phone/bin/Debug/net48/Phone.exe");
 				PhoneData = Path.Combine (Path.GetTempPath (), "phone-data-" + Guid.NewGuid ().ToString ("N"));
 				Copy (Path.Combine (Path.GetDirectoryName (phoneExe), "data"), PhoneData);
-				phone = Run (phoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
+				phone = Run (PhoneExe = phoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
 				server = Run (Path.Combine (root, "stubs/Server/bin/Debug/net48/Server.exe"), $"{ServerPort} {PhonePort}", ServerPort);
 				ServerReceived = Path.Combine (root, "stubs/Server/bin/Debug/net48/received");
 				// The server's CA trusted in this HOME's Mono store, for the https hosts that it serves through CONNECT.
@@ -44,10 +45,6 @@ namespace GarroVik.Tests
 				Environment.SetEnvironmentVariable ("no_proxy", "127.0.0.1,localhost");
 				// Mono reads the variables when it builds the default proxy: built again, in case a request came first.
 				WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy ();
-				// A sign-out aborts the app's worker threads (ThreadManager.Abort) in the middle of their requests to the
-				// phone, and Mono keeps each such connection counted against the host's limit (2): after two sign-outs
-				// every later request to the phone would wait. The tests sign out more often than a user does.
-				ServicePointManager.DefaultConnectionLimit = 64;
 			}
 		}
 
@@ -64,6 +61,21 @@ namespace GarroVik.Tests
 			lock (gate) {
 				server.StandardInput.WriteLine (line);
 				return server.StandardOutput.ReadLine ();
+			}
+		}
+
+		// Stops the phone (as when it leaves the network), runs the action, and starts it again on its port and data.
+		public static void WithPhoneStopped (Action whileStopped)
+		{
+			lock (gate) {
+				phone.Kill ();
+				phone.WaitForExit ();
+			}
+			try {
+				whileStopped ();
+			} finally {
+				lock (gate)
+					phone = Run (PhoneExe, $"{PhonePort} \"{PhoneData}\"", PhonePort);
 			}
 		}
 
