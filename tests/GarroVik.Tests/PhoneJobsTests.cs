@@ -119,11 +119,11 @@ namespace GarroVik.Tests
 			WithPhone ((phone, mc) => {
 				var sms = Tab<SMSRecordController> (mc, "btnSMSRecord");
 				Func<List<AirSMSGroup>> groups = () => PanelScreenTests.Field<TBTableViewDataSourceForSMSContact> (sms, "_dsContact").Items;
-				Until (() => groups ().Count == 3, "threads");
+				// A draft (a new message that another job began) may stand first.
+				Until (() => groups ().Count (g => !g.IsNewMessage) == 3, "threads");
 				var table = ScreenTests.Outlet<NSTableView> (sms, "tbvContact");
-				var lunch = groups ().Single (g => g.PhoneNumber == "+15550100");
-				int row = groups ().IndexOf (lunch);
-				table.SelectRow (row, false);
+				var lunch = groups ().Single (g => g.PhoneNumber == "+15550100" && !g.IsNewMessage);
+				table.SelectRow (groups ().IndexOf (lunch), false);
 				Until (() => lunch.Messages.Count == 2, "the thread's messages");
 				var search = ScreenTests.Outlet<NSSearchField> (sms, "txtSearch");
 				var searchButton = (MulticastDelegate)typeof (NSActionCell).GetField ("Activated", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (search.Cell.SearchButtonCell);
@@ -134,7 +134,8 @@ namespace GarroVik.Tests
 					}, () => groups ().Where (g => !g.IsGroupItem).Select (g => g.PhoneNumber).SequenceEqual (new [] { number }), "found by " + text);
 				search.StringValue = "";
 				search.PerformClick (null);
-				Until (() => groups ().Count == 3, "all threads again");
+				Until (() => groups ().Count (g => !g.IsNewMessage) == 3, "all threads again");
+				int row = groups ().FindIndex (g => g.PhoneNumber == "+15550100" && !g.IsNewMessage);
 				table.SelectRow (row, false);
 				var refused = Alerts (() => {
 					ScreenTests.Outlet<NSButton> (sms, "btnDeleteMode").PerformClick (null);
