@@ -222,10 +222,6 @@ namespace GarroVik
                                     User.HasPwd = json.GetBool(Key.HAS_PWD);
                                 }
 
-                                if (json.ContainsKey("mail_verify"))
-                                {
-                                    User.MailVerify = json.GetInt("mail_verify") == 1;
-                                }
 
                                 if (json.ContainsKey(Key.AccountType))
                                 {
