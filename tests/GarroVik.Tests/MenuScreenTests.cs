@@ -187,7 +187,7 @@ namespace GarroVik.Tests
 					Click ("checkupdate", 4);
 					Assert.True (SpinWait.SpinUntil (() => {
 						RunMainLoop ();
-						return (update = AppDelegate.Share.UpdateSoftController) != null && update.IsWindowLoaded && ScreenTests.Outlet<NSTextView> (update, "txtLog").Value?.StartsWith ("2.0.0:") == true;
+						return (update = AppDelegate.Share.UpdateSoftController) != null && update.IsWindowLoaded && ScreenTests.Outlet<NSTextView> (update, "txtLog")?.Value?.StartsWith ("2.0.0:") == true;
 					}, 20000));
 				});
 				Assert.Contains ("NSWindow shown: UpdateSoftController", shown);

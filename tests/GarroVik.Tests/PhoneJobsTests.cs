@@ -135,13 +135,17 @@ namespace GarroVik.Tests
 				search.StringValue = "";
 				search.PerformClick (null);
 				Until (() => groups ().Count (g => !g.IsNewMessage) == 3, "all threads again");
-				int row = groups ().FindIndex (g => g.PhoneNumber == "+15550100" && !g.IsNewMessage);
-				table.SelectRow (row, false);
-				var refused = Alerts (() => {
-					ScreenTests.Outlet<NSButton> (sms, "btnDeleteMode").PerformClick (null);
-					((tbIView)((NSTableCellView)table.GetView (0, row, true)).GetSubViewForIdentifier ("delete")).MouseDown (null);
-				});
-				Assert.Equal (2, refused.Count (t => t == "SMS_Delete_NotSupport"));
+				// The list may sort itself again after the search: the thread is selected and its deletes tried until
+				// both are refused.
+				var refused = new List<string> ();
+				Until (() => {
+					int row = groups ().FindIndex (g => g.PhoneNumber == "+15550100" && !g.IsNewMessage);
+					table.SelectRow (row, false);
+					refused = Alerts (() => {
+						ScreenTests.Outlet<NSButton> (sms, "btnDeleteMode").PerformClick (null);
+						((tbIView)((NSTableCellView)table.GetView (0, row, true)).GetSubViewForIdentifier ("delete")).MouseDown (null);
+					});
+				}, () => refused.Count (t => t == "SMS_Delete_NotSupport") == 2, "deleting refused");
 				string stored = StandIns.PhoneData + "/sms.json";
 				int count = PhoneList ("sms.json").Count;
 				foreach (var text in new [] { "", "On my way" }) {

@@ -45,7 +45,6 @@ namespace GarroVik.Tests
 				Environment.SetEnvironmentVariable ("no_proxy", "127.0.0.1,localhost");
 				// Mono reads the variables when it builds the default proxy: built again, in case a request came first.
 				WebRequest.DefaultWebProxy = WebRequest.GetSystemWebProxy ();
-				ServicePointManager.DefaultConnectionLimit = 64;
 			}
 		}
 
