@@ -2470,12 +2470,13 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// 登录成功后记下账号，下次启动时读回
+        /// 登录成功后记下账号和自动登录用的令牌（d_token），下次启动时读回
         /// </summary>
         public void UpdateUserInfo(string account, string password, string modelNumber, long loginTime, AirUser user)
         {
             UserAccount = account;
             AccountID = user.AccountId;
+            AutoToken = user.DToken;
             SaveUserInfo();
         }
 

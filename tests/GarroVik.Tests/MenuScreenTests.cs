@@ -139,12 +139,24 @@ namespace GarroVik.Tests
 			Received ("cloud", line);
 		}
 
-		// Sign out, with a user signed in: the sign-in window again.
+		// Sign out, with a user signed in: the sign-in window again. The start after it, with auto sign-in set
+		// (nothing in this version sets it), signs the saved account in with the token that its sign-in saved,
+		// and shows no window.
 		[Fact]
-		public void SignOutReturnsToSignIn ()
+		public void SignOutReturnsToSignInAndAutoSignInSignsInAgain ()
 		{
 			PhoneJobsTests.WithPhone ((phone, mc) => {
 				Assert.Contains ("NSWindow shown: LoginController", ScreenTests.StandardError (() => Click ("switchaccount", 10)));
+				var config = AirConfig.Share;
+				bool auto = config.AutoLogin;
+				config.AutoLogin = true;
+				try {
+					var main = PanelScreenTests.Field<MainWindowController> (AppDelegate.Share, "_mainWindowController");
+					Assert.DoesNotContain ("NSWindow shown", ScreenTests.StandardError (() => main.SignIn (config.UserAccount.IsNotEmpty () && config.AutoLogin)));
+					Assert.True (SpinWait.SpinUntil (() => AirSocket.Shares.User?.AccountId == "10001", 15000));
+				} finally {
+					config.AutoLogin = auto;
+				}
 			});
 		}
 
