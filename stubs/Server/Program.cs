@@ -111,7 +111,9 @@ namespace Server
 			}
 		}
 
-		const string CaName = "CN=Server stand-in CA";
+		// The CA's name carries its key's id, so that a CA made anew (a new clone) never shares its name, and so its
+		// subject hash in Mono's trust store, with one that an earlier run trusted.
+		static string CaName => "CN=Server stand-in CA " + BitConverter.ToString (SHA1.Create ().ComputeHash (key.ExportParameters (false).Modulus), 0, 4).Replace ("-", "");
 		static readonly RSACryptoServiceProvider key = new RSACryptoServiceProvider (2048);
 		static readonly Dictionary<string, X509Certificate2> certificates = new Dictionary<string, X509Certificate2> ();
 
@@ -123,7 +125,7 @@ namespace Server
 				key.FromXmlString (File.ReadAllText (keyFile));
 				return;
 			}
-			var ca = Sign ("Server stand-in CA", null);
+			var ca = Sign (CaName.Substring (3), null);
 			File.WriteAllText (Path.Combine (dir, "ca.pem"), "-----BEGIN CERTIFICATE-----\n" +
 				Convert.ToBase64String (ca, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
 			File.WriteAllText (keyFile, key.ToXmlString (true));
