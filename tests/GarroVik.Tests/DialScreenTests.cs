@@ -51,7 +51,7 @@ namespace GarroVik.Tests
 				var tab = typeof (AirCloudAdapter).GetField ("_viewCotroller", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (cloud);
 				ScreenTests.Outlet<NSButton> (tab, "btnDoneForCloud").PerformClick (null);
 				var photos = Directory.GetFiles (Path.Combine (StandIns.PhoneData, "storage", "DCIM"), "*", SearchOption.AllDirectories);
-				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return cloud.EventArgs.BackupCount == photos.Length && cloud.State == AirCloudStateEnum.None; }, 15000));
+				Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return cloud.EventArgs.BackupCount == photos.Length && cloud.State == AirCloudStateEnum.None; }, 15000));
 				foreach (var photo in photos)
 					Assert.Equal (File.ReadAllBytes (photo), File.ReadAllBytes (Path.Combine (cloud.AirCloudBackupPath, "DCIM_Camera", Path.GetFileName (photo))));
 				string fresh = Directory.CreateDirectory (Path.Combine (StandIns.PhoneData, "storage", "DCIM", "New")).FullName;
@@ -62,10 +62,10 @@ namespace GarroVik.Tests
 				AirSocket.Shares.CallBack += alerts;
 				try {
 					ScreenTests.Outlet<NSButton> (tab, "btnDoneForCloud").PerformClick (null);
-					Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return cloud.State == AirCloudStateEnum.Running && cloud.EventArgs.Progress > 0; }, 15000));
+					Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return cloud.State == AirCloudStateEnum.Running && cloud.EventArgs.Progress > 0; }, 15000));
 					ScreenTests.Outlet<NSButton> (tab, "btnDoneForCloud").PerformClick (null);
 					ask.Action (AirAlert.AlternateButton);
-					Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return cloud.State == AirCloudStateEnum.None; }, 15000));
+					Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return cloud.State == AirCloudStateEnum.None; }, 15000));
 					Assert.True ((bool)Newtonsoft.Json.Linq.JObject.Parse (File.ReadAllText (Path.Combine (StandIns.PhoneData, "cloud.json"))) ["canceled"]);
 					Assert.InRange (Directory.GetFiles (Path.Combine (cloud.AirCloudBackupPath, "DCIM_New")).Length, 1, 99);
 				} finally {

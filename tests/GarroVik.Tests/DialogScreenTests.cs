@@ -69,10 +69,10 @@ namespace GarroVik.Tests
 					return sheet;
 				};
 				var first = ask ();
-				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return !first.Window.IsVisible; }, 15000));
+				Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return !first.Window.IsVisible; }, 15000));
 				var again = ask ();
 				var fail = ScreenTests.Outlet<NSTextField> (again, "lbl_AddFriend_Fail");
-				Assert.True (SpinWait.SpinUntil (() => { PhoneFilesTests.RunMainLoop (); return fail.StringValue == "Transfer_Friend_Exists"; }, 15000));
+				Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return fail.StringValue == "Transfer_Friend_Exists"; }, 15000));
 				again.Window.Close ();
 			});
 		}

@@ -36,19 +36,13 @@ namespace GarroVik.Tests
 			return NSApplication.SharedApplication.Windows.Select (w => w.WindowController).OfType<T> ().Last ();
 		}
 
-		// Runs what the app queued for its main loop, as the loop would.
-		static void RunMainLoop ()
-		{
-			typeof (PhoneFilesTests).GetMethod ("RunMainLoop", BindingFlags.Static | BindingFlags.NonPublic).Invoke (null, null);
-		}
-
 		// The server stand-in kept, within 20 s (the app's main loop running), a file of its folder `kind`
 		// (feedback, cloud), or a line of its stats.log, that holds the text.
 		static void Received (string kind, string text)
 		{
 			var path = Path.Combine (StandIns.ServerReceived, kind);
 			Assert.True (SpinWait.SpinUntil (() => {
-				RunMainLoop ();
+				PhoneJobsTests.RunMainLoop ();
 				return (Directory.Exists (path) ? Directory.GetFiles (path) : File.Exists (path) ? new[] { path } : new string[0])
 					.Any (f => { try { return File.ReadAllText (f).Contains (text); } catch (IOException) { return false; } });
 			}, 20000), text + " not in the server's " + kind);
@@ -198,7 +192,7 @@ namespace GarroVik.Tests
 				var shown = ScreenTests.StandardError (() => {
 					Click ("checkupdate", 4);
 					Assert.True (SpinWait.SpinUntil (() => {
-						RunMainLoop ();
+						PhoneJobsTests.RunMainLoop ();
 						return (update = AppDelegate.Share.UpdateSoftController) != null && update.IsWindowLoaded && ScreenTests.Outlet<NSTextView> (update, "txtLog")?.Value?.StartsWith ("2.0.0:") == true;
 					}, 20000));
 				});

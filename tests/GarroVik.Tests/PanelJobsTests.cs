@@ -71,7 +71,7 @@ namespace GarroVik.Tests
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("missedcall +15550199"));
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("sms +15550100 " + text));
 				Until (() => {
-					PhoneFilesTests.RunMainLoop ();
+					PhoneJobsTests.RunMainLoop ();
 					return missed && sms && done (captured.ToString ());
 				}, "the phone's missed call and SMS");
 			} finally {

@@ -16,23 +16,6 @@ namespace GarroVik.Tests
 	{
 		static bool Until (Func<bool> done) => SpinWait.SpinUntil (done, 15000);
 
-		// Runs what the app has queued for its main loop, as the loop would.
-		internal static void RunMainLoop ()
-		{
-			var loop = typeof (NSObject).Assembly.GetType ("Foundation.MainLoop");
-			var gate = loop.GetField ("gate", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue (null);
-			var queue = (System.Collections.Generic.Queue<Action>)loop.GetField ("queue", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue (null);
-			while (true) {
-				Action next;
-				lock (gate) {
-					if (queue.Count == 0)
-						return;
-					next = queue.Dequeue ();
-				}
-				next ();
-			}
-		}
-
 		// Drops the files on the view, as Finder's drag does.
 		static void Drop (NSView view, params string [] paths)
 		{
@@ -106,9 +89,9 @@ namespace GarroVik.Tests
 				board.DeclareTypes (new [] { NSPasteboard.NSStringType.ToString () }, null);
 				board.SetStringForType ("from the desktop", NSPasteboard.NSStringType);
 				string clipboard = Path.Combine (StandIns.PhoneData, "clipboard.txt");
-				Assert.True (Until (() => { RunMainLoop (); return File.ReadAllText (clipboard) == "from the desktop"; }));
+				Assert.True (Until (() => { PhoneJobsTests.RunMainLoop (); return File.ReadAllText (clipboard) == "from the desktop"; }));
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("clipboard from the phone"));
-				Assert.True (Until (() => { RunMainLoop (); return board.GetStringForType (NSPasteboard.NSStringType) == "from the phone"; }));
+				Assert.True (Until (() => { PhoneJobsTests.RunMainLoop (); return board.GetStringForType (NSPasteboard.NSStringType) == "from the phone"; }));
 			});
 		}
 	}
