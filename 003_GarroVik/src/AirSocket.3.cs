@@ -222,7 +222,6 @@ namespace GarroVik
                                     User.HasPwd = json.GetBool(Key.HAS_PWD);
                                 }
 
-
                                 if (json.ContainsKey(Key.AccountType))
                                 {
                                     User.AccountType = (AirAccountType)json.GetInt(Key.AccountType);
