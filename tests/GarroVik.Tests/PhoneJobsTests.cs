@@ -102,12 +102,24 @@ namespace GarroVik.Tests
 		}
 
 		// Devices: the account's phone, linked over the LAN, shows online; when it leaves the network it shows
-		// offline, and when it is back a screen that asks it links it again.
+		// offline, and an SMS sent to it then fails; when it is back a screen that asks it links it again.
 		[Fact]
 		public void DevicesShowThePhoneOnlineThenOffline ()
 		{
 			WithPhone ((phone, mc) => {
-				StandIns.WithPhoneStopped (() => Until (() => phone.Status == AirDeviceStatus.OffLine && !phone.IsLinked, "offline"));
+				StandIns.WithPhoneStopped (() => {
+					Until (() => phone.Status == AirDeviceStatus.OffLine && !phone.IsLinked, "offline");
+					var lost = AirSMS.Create (phone, "+15550100", "", "Lost in the air");
+					bool failed = false;
+					Action<AirMsgType, AirSMS> heard = (type, m) => failed |= type == AirMsgType.SocketSmsSendFailed && m == lost;
+					AirSocket.Shares.SMSCallBack += heard;
+					try {
+						AirSocket.Shares.SendSingleSMS (lost, AirErrorCode.SMSManageSendSMS, null);
+						Until (() => failed && lost.SMSType == SMSTypeEnum.Failed, "the send failed");
+					} finally {
+						AirSocket.Shares.SMSCallBack -= heard;
+					}
+				});
 				Tab<CallRecordController> (mc, "btnCallRecord");
 				Until (() => phone.Status == AirDeviceStatus.Lan && phone.PipeWebSocket?.IsAlive == true, "online again");
 			});
