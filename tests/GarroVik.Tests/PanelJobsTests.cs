@@ -54,6 +54,25 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// The panel that the start makes before anyone signs in shows the user's name and avatar and lists the
+		// phone after the sign-in (signed out first: WithPhone then signs in again).
+		[Fact]
+		public void PanelMadeBeforeTheSignInShowsTheUserAfterIt ()
+		{
+			MenubarPanelController panel = null;
+			ScreenTests.WithAppDelegate (() => {
+				AirSocket.Shares.Logout ();
+				new MenubarController ();
+				panel = AppDelegate.Share.MenubarPanelController;
+			});
+			PhoneJobsTests.WithPhone ((phone, mc) => Until (() => {
+				PhoneJobsTests.RunMainLoop ();
+				return ScreenTests.Outlet<NSTextField> (panel, "lblNikeName").StringValue == "Test User"
+					&& ScreenTests.Outlet<NSImageView> (panel, "imgHead").Image != null
+					&& ((TBTableViewDataSourceForDevices)ScreenTests.Outlet<NSTableView> (panel, "tbvDevices").DataSource).Items.Contains (phone);
+			}, "the user's name, avatar and phone"));
+		}
+
 		// The phone's missed call and SMS (`text`); what the app writes on standard error until the socket has
 		// passed on both and `done` holds of it, with the main loop run as it would be.
 		static string PhoneRings (string text, Func<string, bool> done)

@@ -108,6 +108,7 @@ namespace GarroVik
 				// Handlers are removed so the shared socket and transfer manager stop calling into
 				// a closed panel.
 				Socket.CallBack -= airSocket_CallBack;
+				Socket.rLaBz1SFNt0 -= airSocket_CallBack;
 
 				if (Socket.User != null) {
 					Socket.User.OnUserInfoRefresh -= refreshUserInfo;
@@ -209,9 +210,13 @@ namespace GarroVik
 					// handler twice.
 					Socket.CallBack -= airSocket_CallBack;
 					Socket.CallBack += airSocket_CallBack;
+					// The sign-in is told on the login event, where UserLoginSuccess subscribes the
+					// signed-in user.
+					Socket.rLaBz1SFNt0 -= airSocket_CallBack;
+					Socket.rLaBz1SFNt0 += airSocket_CallBack;
 
-					// This assumes User is set whenever Socket is. WhenClose checks for null
-					// before removing it.
+					// The panel loads at launch, before anyone signs in: with no user yet, the
+					// sign-in subscribes it. WhenClose checks for null before removing it.
 					if (Socket.User != null)
 						Socket.User.OnUserInfoRefresh += refreshUserInfo;
 				}
@@ -1458,6 +1463,12 @@ namespace GarroVik
 					}
 					break;
 				}
+			// Each sign-in makes a new user, so the panel subscribes to it and shows its name.
+			case AirMsgType.UserLoginSuccess:
+				Socket.User.OnUserInfoRefresh -= refreshUserInfo;
+				Socket.User.OnUserInfoRefresh += refreshUserInfo;
+				refreshUserInfo ();
+				break;
 			//刷新用户图片
 			case AirMsgType.UserImage:
 				loadPersonImage ();
