@@ -258,6 +258,30 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// The Contacts tab's filter button pops up its menu: "All" lists every contact, "With phone number" (the
+		// default, AirConfig.FilterContactMode 1) only those with a number.
+		[Fact]
+		public void ContactFilterKeepsThoseWithANumber ()
+		{
+			WithPhone ((phone, mc) => {
+				var contacts = Tab<ContactRecordController> (mc, "btnContact");
+				var table = ScreenTests.Outlet<NSTableView> (contacts, "tbvContact");
+				Until (() => Rows<Contact> (table).Count (c => c.GroupCode == 1) == 3, "contacts");
+				try {
+					foreach (var (entry, names) in new [] { ("All", "Alice Bob Carol Dave"), ("With phone number", "Alice Bob Carol") })
+						Until (() => {
+							ScreenTests.Outlet<NSButton> (contacts, "btnFilterContact").PerformClick (null);
+							// No menu pops up while a reload changes the contacts under it (the screen logs the clash).
+							var item = NSMenu.PoppedUp?.Items.Single (i => i.Title == entry).View;
+							item?.MouseDown (null);
+							item?.MouseUp (null);
+						}, () => string.Join (" ", Rows<Contact> (table).Where (c => c.GroupCode == 1).Select (c => c.FirstName)) == names, entry);
+				} finally {
+					AirConfig.Share.FilterContactMode = 1;
+				}
+			});
+		}
+
 		// Notifications: one on the phone opens the Notify pop-up; Open_Notify, as the pop-up sends it, shows the
 		// phone's records with it selected; the pop-up's dismiss clears it on the phone; the next one's disable puts
 		// its app on the phone's block list, and the records page's do-not-disturb switch takes it off again. (Clear-all

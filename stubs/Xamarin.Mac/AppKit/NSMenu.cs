@@ -1,5 +1,6 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): menus. A menu keeps its items; popping one up
-// shows nothing here.
+// Stand-in for Apple's frameworks (Xamarin.Mac): menus. A menu keeps its items; a menu popped up
+// writes one line to standard error (NSMenu shown: <Class> "<title>") and is kept as PoppedUp, for
+// a click on one of its items, until it closes (CancelTracking) or another pops up.
 using System;
 using System.Collections.Generic;
 using CoreGraphics;
@@ -49,9 +50,19 @@ namespace AppKit
 			items.Clear ();
 		}
 
-		public virtual void CancelTracking () { }
+		public static NSMenu PoppedUp { get; private set; }
 
-		public static void PopUpContextMenu (NSMenu menu, NSEvent theEvent, NSView view) { }
+		public virtual void CancelTracking ()
+		{
+			if (PoppedUp == this)
+				PoppedUp = null;
+		}
+
+		public static void PopUpContextMenu (NSMenu menu, NSEvent theEvent, NSView view)
+		{
+			Console.Error.WriteLine ("NSMenu shown: " + menu.GetType ().Name + " \"" + menu.Title + "\"");
+			PoppedUp = menu;
+		}
 	}
 
 	public partial class NSMenuDelegate : NSObject

@@ -1,9 +1,12 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): NSBundle. The main bundle is the folder of the
 // running .exe. Where that folder is a bundle's Contents/MacOS, the bundle is the enclosing
 // X.app, its resources are in Contents/Resources and its identifier comes from Contents/Info.plist.
+// A localized string is read from the bundle's <table>.strings (Localizable.strings by default), a
+// plain file of "key" = "value"; lines.
 using System;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace Foundation
@@ -85,6 +88,11 @@ namespace Foundation
 
 		public string LocalizedString (string key, string value, string table)
 		{
+			var file = Path.Combine (ResourcePath, (string.IsNullOrEmpty (table) ? "Localizable" : table) + ".strings");
+			if (File.Exists (file))
+				foreach (Match m in Regex.Matches (File.ReadAllText (file), @"""((?:[^""\\]|\\.)*)""\s*=\s*""((?:[^""\\]|\\.)*)""\s*;"))
+					if (Regex.Unescape (m.Groups [1].Value) == key)
+						return Regex.Unescape (m.Groups [2].Value);
 			return string.IsNullOrEmpty (value) ? key : value;
 		}
 
