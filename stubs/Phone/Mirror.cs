@@ -1,6 +1,7 @@
 // Stand-in for the Android phone's mirror service, as the app's mirror screen asks for it: the start of the
-// mirror over the pipe or over the stream (the stream itself is the native stand-in's, which starts none),
-// and the screenshot that the phone puts up for the app to fetch (a blank PNG of the phone's screen size).
+// mirror over the pipe or over the stream, the virtual display over the stream (the stream itself is the
+// native stand-in's, which starts none), and the screenshot that the phone puts up for the app to fetch (a
+// blank PNG of the phone's screen size).
 // Not the phone's own code.
 using System;
 using System.IO;
@@ -18,11 +19,25 @@ namespace Phone
 			// The stream's start must name the stream's servers (turn and mqtt) that the app got from the server.
 			routes ["/sdctl/airmirror/start_web_airmirror"] = r => MirrorStarted ();
 			routes ["/sdctl/webrtc/start_webrtc"] = r => r ["turn"].Length == 0 || r ["mqtt"].Length == 0 ? Reply.Json (new JObject { ["result"] = 16 }) : MirrorStarted ();
+			// The virtual display over the stream (AirMirror.Init_Stream_VDS), which must name the stream's servers:
+			// result 0 (VDSResultEnum.Ok), else 15 (InitVDSFail). The phone's user then answers the phone's prompt
+			// (vds_allowed of phone.json), told over the pipe as the command vds/init with status 1 (allowed) or 0,
+			// as AirSocket.OnParseFormatCommand reads it (its data, ack and device are those of RecvMsg's module below).
+			routes ["/sdctl/webrtc/init_vds"] = r => {
+				if (r ["mqtt_url"].Length == 0 || r ["turn_url"].Length == 0)
+					return Reply.Json (new JObject { ["result"] = 15 });
+				Console.Error.WriteLine ("phone: virtual display asked");
+				Tell (ValueModule, "vds/init", new JObject { ["status"] = (bool)phone ["mirror"] ["vds_allowed"] ? 1 : 0 });
+				return Reply.Json (new JObject { ["result"] = 0 });
+			};
 			// The screenshot: the phone answers the picture's address, which the app then downloads.
 			routes ["/sdctl/comm/screenshotbyserver"] = r => Reply.Json (new JObject { ["url"] = string.Format ("http://127.0.0.1:{0}/sdctl/comm/screen.png?__token={1}", lan.Port, r ["__token"]) });
 			routes ["/sdctl/webrtc/screenshotbyserver"] = routes ["/sdctl/comm/screenshotbyserver"];
 			routes ["/sdctl/comm/screen.png"] = r => Reply.Bytes (BlankPng ((int)phone ["screen"] ["width"], (int)phone ["screen"] ["height"]), "image/png");
 		}
+
+		// The module of RecvMsg whose handler takes the data, the ack and the device; the app holds it only as this placeholder.
+		const string ValueModule = "STR_459206";
 
 		static Reply MirrorStarted ()
 		{
