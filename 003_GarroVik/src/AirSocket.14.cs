@@ -709,7 +709,7 @@ namespace GarroVik
 
         void HandleModuleValue(JsonObject data, string value, AirDevice device)
         {
-            ParseTextMsgAckFromDevice(data, device);
+            OnParseFormatCommand(data, value, device);
         }
 
         void HandleModuleDevice(JsonObject data, AirDevice device)

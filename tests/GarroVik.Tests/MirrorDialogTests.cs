@@ -54,6 +54,21 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// The phone page's virtual-display button asks the phone for a virtual display over the stream; once the phone's
+		// user allows it (vds/init over the pipe), the stream goes to libstreaming, which logs it in the stream log.
+		[Fact]
+		public void VirtualDisplayHandsTheStreamToLibstreaming ()
+		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				var log = AirStreamClient.DefaultLogFile + ".log";
+				System.IO.File.Delete (log);
+				Click (Head (OpenMirror (phone, mc), phone), "btnVDSSetGuid");
+				Assert.True (SpinWait.SpinUntil (() => System.IO.File.Exists (log), 15000));
+				Assert.Equal (VDSResultEnum.StartVDS, phone.AirMirror.VDSStatus);
+				Assert.Equal ("stream to " + phone.DeviceID + "\n", System.IO.File.ReadAllText (log));
+			});
+		}
+
 		// The signed-in phone's page shows its modes, and its keyboard button opens the phone's keyboard page.
 		[Fact]
 		public void PhonePageOpensTheKeyboardPage ()
