@@ -259,7 +259,7 @@ namespace GarroVik
 
         /// <summary>
         /// A login that succeeded (Login): the user is signed in, and the clipboard watch (which
-        /// Logout stops), the push channel and the device list start.
+        /// Logout stops), the push channel, the device list and the friend list start.
         /// </summary>
         public void OnCallbackForLogin(AirUser user)
         {
@@ -269,6 +269,8 @@ namespace GarroVik
             LoginSuccess();
             StartPushServer();
             RefreshDevicesThread(null);
+            // The friends, which the user state awaits beside the devices (AirUserStateEnum.AfterGetFriend).
+            GetFriendsThread();
         }
 
         /// <summary>

@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using AppKit;
+using CoreGraphics;
+using Foundation;
 using Xunit;
 
 namespace GarroVik.Tests
@@ -74,6 +77,31 @@ namespace GarroVik.Tests
 				var fail = ScreenTests.Outlet<NSTextField> (again, "lbl_AddFriend_Fail");
 				Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return fail.StringValue == "Transfer_Friend_Exists"; }, 15000));
 				again.Window.Close ();
+			});
+		}
+
+		// The sign-in asks for the account's friends: the menu-bar panel lists the accepted one and not the one still
+		// pending, and a file dropped on the friend's row goes through the cloud (the upload authorisation, then the
+		// storage), where the server stand-in keeps it.
+		[Fact]
+		public void FriendIsListedAndAFileToItGoesThroughTheCloud ()
+		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				var friends = AirSocket.Shares.Friends;
+				Assert.True (SpinWait.SpinUntil (() => friends.Count (f => f.Mail == "friend@example.com" && !f.IsVerifying || f.Mail == "pending@example.com" && f.IsVerifying) == 2, 15000));
+				ScreenTests.StandardError (() => new MenubarController ().StatusItemView.MouseDown (null));
+				var devices = ScreenTests.Outlet<NSTableView> (AppDelegate.Share.MenubarPanelController, "tbvDevices");
+				var rows = ((TBTableViewDataSourceForDevices)devices.DataSource).Items;
+				var friend = rows.OfType<AirFriend> ().Single ();
+				Assert.Equal ("friend@example.com", friend.Mail);
+				string text = "for a friend " + Guid.NewGuid ().ToString ("N"), file = Path.Combine (Path.GetTempPath (), "friend-" + Guid.NewGuid ().ToString ("N") + ".txt");
+				File.WriteAllText (file, text);
+				var board = new NSPasteboard ();
+				board.SetStringForType (NSUrl.FromFilename (file).AbsoluteString, "public.file-url");
+				var location = devices.ConvertPointToView (new CGPoint (10, (rows.IndexOf (friend) + 0.5) * devices.RowHeight), null);
+				Assert.True (devices.PerformDragOperation (new NSDraggingInfo { DraggingPasteboard = board, DraggingLocation = location }));
+				string cloud = Path.Combine (StandIns.ServerReceived, "cloud");
+				Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return Directory.Exists (cloud) && Directory.GetFiles (cloud).Any (f => File.ReadAllText (f) == text); }, 15000));
 			});
 		}
 
