@@ -36,7 +36,7 @@ namespace GarroVik.Tests
 		}
 
 		// A click on the status item, which MenubarController makes at launch, opens the panel: it names the user
-		// and lists their phone under its group.
+		// and lists their phone under its group (then the friends' group with the accepted friend).
 		[Fact]
 		public void StatusItemClickOpensThePanelWithTheUsersPhone ()
 		{
@@ -46,7 +46,7 @@ namespace GarroVik.Tests
 				var panel = AppDelegate.Share.MenubarPanelController;
 				Assert.Equal ("Test User", ScreenTests.Outlet<NSTextField> (panel, "lblNikeName").StringValue);
 				var devices = ScreenTests.Outlet<NSTableView> (panel, "tbvDevices");
-				Assert.Equal (4, (int)devices.RowCount);
+				Assert.Equal (6, (int)devices.RowCount);
 				var row = devices.GetView (0, 1, true).Subviews.OfType<NSTextField> ().First (v => v.Identifier == "name");
 				Assert.Equal ("Test Phone", row.StringValue);
 			});
