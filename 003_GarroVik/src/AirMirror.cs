@@ -359,12 +359,15 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Prepares a camera session over the stream: the stream's servers must be known.
+        /// Asks the phone for its camera over the stream, with the stream's servers (fetched by the
+        /// caller) and the phone's device type and id, as the stream's topics name it. The phone
+        /// answers a CameraResultEnum in "result"; no answer is CameraFail.
         /// </summary>
         public CameraResultEnum Init_Stream_Camera()
         {
-            CameraStatus = CameraResultEnum.Connecting;
-            return Stream.GetServerConfig(AirFeatureTypeEnum.Camera) ? CameraResultEnum.Ok : CameraResultEnum.CameraFail;
+            var code = sendForResult(streamUrl(AirPhoneInterface.URL_INIT_CAMERA_STREAM, (int)_device.DeviceType, encode(_device.DeviceID)));
+            CameraStatus = code == 0 ? CameraResultEnum.CameraFail : (CameraResultEnum)code;
+            return CameraStatus;
         }
 
         public ExecuteCameraResult StartCamera()
@@ -777,15 +780,15 @@ namespace GarroVik
 
         /// <summary>
         /// A stream URL with the stream's servers: mqtt url, client, user, password, then turn url,
-        /// user, password, then value.
+        /// user, password, then value (and value2, for a format with a ninth slot).
         /// </summary>
-        string streamUrl(string format, object value)
+        string streamUrl(string format, object value, object value2 = null)
         {
             var turn = Stream.TurnNode;
             var client = Stream.ClientNode;
             var target = Stream.TargetNode;
             return string.Format(format, encode(client?.Uri), encode(target?.Client), encode(target?.UserName), encode(target?.Password),
-                encode(turn?.Uri), encode(turn?.UserName), encode(turn?.Password), value);
+                encode(turn?.Uri), encode(turn?.UserName), encode(turn?.Password), value, value2);
         }
 
         #endregion

@@ -1,7 +1,7 @@
 // Stand-in for the Android phone's mirror service, as the app's mirror screen asks for it: the start of the
-// mirror over the pipe or over the stream, the virtual display over the stream (the stream itself is the
-// native stand-in's, which starts none), and the screenshot that the phone puts up for the app to fetch (a
-// blank PNG of the phone's screen size).
+// mirror over the pipe or over the stream, the virtual display over the stream, the camera over the stream or
+// the pipe (the stream itself is the native stand-in's, which starts none), and the screenshot that the phone
+// puts up for the app to fetch (a blank PNG of the phone's screen size).
 // Not the phone's own code.
 using System;
 using System.IO;
@@ -30,6 +30,19 @@ namespace Phone
 				Tell (ValueModule, "vds/init", new JObject { ["status"] = (bool)phone ["mirror"] ["vds_allowed"] ? 1 : 0 });
 				return Reply.Json (new JObject { ["result"] = 0 });
 			};
+			// The camera over the stream (AirMirror.Init_Stream_Camera), which must name the stream's servers, and over
+			// the pipe (AirMirror.StartCamera, which reads only that the phone answered): result 1 (CameraResultEnum.Ok)
+			// when the phone's user lets the app use the camera (camera_allowed of phone.json), else 7 (UnPermission);
+			// 5 (CameraFail) when the stream's servers are missing. The mirror's close stops an open camera
+			// (AirMirror.StopCamera): result 1 when it was open, else 0.
+			routes ["/sdctl/webrtc/init_camera"] = r => r ["mqtt_url"].Length == 0 || r ["turn_url"].Length == 0 ? Reply.Json (new JObject { ["result"] = 5 }) : Camera ("camera asked over the stream");
+			routes ["/sdctl/camera/start"] = r => Camera ("camera started");
+			routes ["/sdctl/camera/stop"] = r => {
+				Console.Error.WriteLine ("phone: camera stopped");
+				var reply = Reply.Json (new JObject { ["result"] = cameraOpen ? 1 : 0 });
+				cameraOpen = false;
+				return reply;
+			};
 			// The screenshot: the phone answers the picture's address, which the app then downloads.
 			routes ["/sdctl/comm/screenshotbyserver"] = r => Reply.Json (new JObject { ["url"] = string.Format ("http://127.0.0.1:{0}/sdctl/comm/screen.png?__token={1}", lan.Port, r ["__token"]) });
 			routes ["/sdctl/webrtc/screenshotbyserver"] = routes ["/sdctl/comm/screenshotbyserver"];
@@ -38,6 +51,15 @@ namespace Phone
 
 		// The module of RecvMsg whose handler takes the data, the ack and the device; the app holds it only as this placeholder.
 		const string ValueModule = "STR_459206";
+
+		static bool cameraOpen;
+
+		static Reply Camera (string what)
+		{
+			cameraOpen = (bool)phone ["mirror"] ["camera_allowed"];
+			Console.Error.WriteLine ("phone: {0}{1}", what, cameraOpen ? "" : ", not allowed");
+			return Reply.Json (new JObject { ["result"] = cameraOpen ? 1 : 7 });
+		}
 
 		static Reply MirrorStarted ()
 		{

@@ -69,6 +69,31 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// The phone page's camera button (past its first use, whose page the app shows once) asks the phone for its
+		// camera: over the stream (the default) with the stream's servers (init_camera), over the pipe with the stream
+		// off in the settings (camera/start). The phone's answer is the camera's state.
+		[Theory]
+		[InlineData (true)]
+		[InlineData (false)]
+		public void CameraStartsOnThePhone (bool stream)
+		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				bool useStream = AirConfig.Share.UseStream, first = AirConfig.Share.IsFirstStartCamera;
+				try {
+					AirConfig.Share.UseStream = stream;
+					AirConfig.Share.IsFirstStartCamera = false;
+					// The state an earlier case left would pass at once.
+					phone.AirMirror.CameraStatus = CameraResultEnum.None;
+					Click (Head (OpenMirror (phone, mc), phone), "btnCameraSetGuid");
+					Assert.True (SpinWait.SpinUntil (() => phone.AirMirror.CameraStatus == CameraResultEnum.Ok, 15000));
+					Assert.Equal (stream, phone.AirMirror.UseStream);
+				} finally {
+					AirConfig.Share.UseStream = useStream;
+					AirConfig.Share.IsFirstStartCamera = first;
+				}
+			});
+		}
+
 		// The signed-in phone's page shows its modes, and its keyboard button opens the phone's keyboard page.
 		[Fact]
 		public void PhonePageOpensTheKeyboardPage ()
