@@ -69,6 +69,8 @@ namespace Server
 				Console.WriteLine (words.Length == 3 && words [0] == "kickout" ? Routes.Kickout (words [1], words [2]) : "unknown " + line);
 				Console.Out.Flush ();
 			}
+			// The end of the input stops the server at once: Mono's shutdown would fail on the thread that waits in Accept.
+			Environment.Exit (0);
 		}
 
 		static void Serve (TcpClient client)
