@@ -42,8 +42,9 @@ namespace GarroVik.Tests
 				Drop (ScreenTests.Outlet<NSTextView> (files, "txtContent"), sent);
 				string inbox = Path.Combine (StandIns.PhoneData, "storage", "Download");
 				Assert.True (Until (() => File.Exists (Path.Combine (inbox, Path.GetFileName (sent)))));
-				// A dropped folder goes only where the account's allowSendFolder allows it. The server's user record
-				// gives it (query_user_info), but the built sign-in reads it nowhere, so it is set here as that would.
+				// A dropped folder goes only where the account's allowSendFolder (a paid feature) allows it: the first
+				// drop is refused. The server's user record answers it off, and the built sign-in reads it nowhere, so the
+				// test sets it itself, as a paid account's record would.
 				string folder = Directory.CreateDirectory (Path.Combine (Path.GetTempPath (), "album-" + Guid.NewGuid ().ToString ("N"))).FullName;
 				File.WriteAllText (Path.Combine (folder, "a.txt"), "in the album");
 				var user = AirSocket.Shares.User;
