@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using AppKit;
-using CoreGraphics;
-using Foundation;
 using Xunit;
 
 namespace GarroVik.Tests
@@ -96,10 +94,7 @@ namespace GarroVik.Tests
 				Assert.Equal ("friend@example.com", friend.Mail);
 				string text = "for a friend " + Guid.NewGuid ().ToString ("N"), file = Path.Combine (Path.GetTempPath (), "friend-" + Guid.NewGuid ().ToString ("N") + ".txt");
 				File.WriteAllText (file, text);
-				var board = new NSPasteboard ();
-				board.SetStringForType (NSUrl.FromFilename (file).AbsoluteString, "public.file-url");
-				var location = devices.ConvertPointToView (new CGPoint (10, (rows.IndexOf (friend) + 0.5) * devices.RowHeight), null);
-				Assert.True (devices.PerformDragOperation (new NSDraggingInfo { DraggingPasteboard = board, DraggingLocation = location }));
+				Assert.True (PanelJobsTests.Drop (devices, rows.IndexOf (friend), file));
 				string cloud = Path.Combine (StandIns.ServerReceived, "cloud");
 				Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return Directory.Exists (cloud) && Directory.GetFiles (cloud).Any (f => File.ReadAllText (f) == text); }, 15000));
 			});

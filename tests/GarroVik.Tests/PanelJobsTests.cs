@@ -29,7 +29,7 @@ namespace GarroVik.Tests
 		}
 
 		// Drops the file on the table's row, as Finder's drag does.
-		static bool Drop (NSTableView table, int row, string path)
+		internal static bool Drop (NSTableView table, int row, string path)
 		{
 			var board = new NSPasteboard ();
 			board.SetStringForType (NSUrl.FromFilename (path).AbsoluteString, "public.file-url");
