@@ -4,6 +4,7 @@
 // A localized string is read from the bundle's <table>.strings (Localizable.strings by default), a
 // plain file of "key" = "value"; lines.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -86,14 +87,32 @@ namespace Foundation
 			return p == null ? null : new NSUrl (p, false);
 		}
 
+		// Each .strings file read once, by its path (null where there is none): the app asks for its texts a string at a time.
+		static readonly Dictionary<string, Dictionary<string, string>> tables = new Dictionary<string, Dictionary<string, string>> ();
+
 		public string LocalizedString (string key, string value, string table)
 		{
 			var file = Path.Combine (ResourcePath, (string.IsNullOrEmpty (table) ? "Localizable" : table) + ".strings");
-			if (File.Exists (file))
-				foreach (Match m in Regex.Matches (File.ReadAllText (file), @"""((?:[^""\\]|\\.)*)""\s*=\s*""((?:[^""\\]|\\.)*)""\s*;"))
-					if (Regex.Unescape (m.Groups [1].Value) == key)
-						return Regex.Unescape (m.Groups [2].Value);
-			return string.IsNullOrEmpty (value) ? key : value;
+			Dictionary<string, string> strings;
+			lock (tables)
+				if (!tables.TryGetValue (file, out strings))
+					tables [file] = strings = Strings (file);
+			string text;
+			return strings != null && strings.TryGetValue (key, out text) ? text : string.IsNullOrEmpty (value) ? key : value;
+		}
+
+		// The "key" = "value"; lines of a .strings file; the first of a key counts.
+		static Dictionary<string, string> Strings (string file)
+		{
+			if (!File.Exists (file))
+				return null;
+			var strings = new Dictionary<string, string> ();
+			foreach (Match m in Regex.Matches (File.ReadAllText (file), @"""((?:[^""\\]|\\.)*)""\s*=\s*""((?:[^""\\]|\\.)*)""\s*;")) {
+				var key = Regex.Unescape (m.Groups [1].Value);
+				if (!strings.ContainsKey (key))
+					strings [key] = Regex.Unescape (m.Groups [2].Value);
+			}
+			return strings;
 		}
 
 		public string LocalizedString (string key, string comment)
