@@ -178,6 +178,14 @@ namespace GarroVik.Tests
 			return (table.DataSource as TBTableViewDataSource<T>)?.Items ?? new List<T> ();
 		}
 
+		// The Contacts tab, once it lists the phone's three contacts with a number (the default filter).
+		static ContactRecordController ContactsTab (MCController mc)
+		{
+			var contacts = Tab<ContactRecordController> (mc, "btnContact");
+			Until (() => Rows<Contact> (ScreenTests.Outlet<NSTableView> (contacts, "tbvContact")).Count (c => c.GroupCode == 1) == 3, "contacts");
+			return contacts;
+		}
+
 		// The pop-up of that type that the main window controller opened on the socket's message.
 		internal static T PopUp<T> (Func<T, bool> which)
 		{
@@ -220,9 +228,8 @@ namespace GarroVik.Tests
 		public void ContactsListAndSearch ()
 		{
 			WithPhone ((phone, mc) => {
-				var contacts = Tab<ContactRecordController> (mc, "btnContact");
+				var contacts = ContactsTab (mc);
 				var table = ScreenTests.Outlet<NSTableView> (contacts, "tbvContact");
-				Until (() => Rows<Contact> (table).Count (c => c.GroupCode == 1) == 3, "contacts");
 				Assert.True (Rows<Contact> (table).Single (c => c.FirstName == "Alice").HasPhoto);
 				var search = ScreenTests.Outlet<NSSearchField> (contacts, "txtSearch");
 				foreach (var text in new [] { "Carol", "+15550103" })
@@ -248,8 +255,7 @@ namespace GarroVik.Tests
 		public void ContactSearchThatMatchesNoOneShowsNoRecord ()
 		{
 			WithPhone ((phone, mc) => {
-				var contacts = Tab<ContactRecordController> (mc, "btnContact");
-				Until (() => Rows<Contact> (ScreenTests.Outlet<NSTableView> (contacts, "tbvContact")).Count (c => c.GroupCode == 1) == 3, "contacts");
+				var contacts = ContactsTab (mc);
 				var search = ScreenTests.Outlet<NSSearchField> (contacts, "txtSearch");
 				Until (() => {
 					search.StringValue = "Zelda";
@@ -264,9 +270,8 @@ namespace GarroVik.Tests
 		public void ContactFilterKeepsThoseWithANumber ()
 		{
 			WithPhone ((phone, mc) => {
-				var contacts = Tab<ContactRecordController> (mc, "btnContact");
+				var contacts = ContactsTab (mc);
 				var table = ScreenTests.Outlet<NSTableView> (contacts, "tbvContact");
-				Until (() => Rows<Contact> (table).Count (c => c.GroupCode == 1) == 3, "contacts");
 				try {
 					foreach (var (entry, names) in new [] { ("All", "Alice Bob Carol Dave"), ("With phone number", "Alice Bob Carol") })
 						Until (() => {
