@@ -281,6 +281,7 @@ namespace GarroVik
         {
             Log.Information("[AirSocket] Login fail, code = {0}", code);
             SocketState = GarroVikStateEnum.None;
+            OnCallBackForLogin(null, code.ToString(), code == -2 || code == -3 ? AirErrorCode.UserNameOrPwdError : AirErrorCode.Signin, "", "", false);
             switch (code) {
                 case -2:
                     OnCallBackForLogin(AirMsgType.UserLoginAccountDoesnotExist);
@@ -298,7 +299,6 @@ namespace GarroVik
                     OnCallBackForLogin(AirMsgType.UserLoginFailed, code);
                     break;
             }
-            OnCallBackForLogin(null, code.ToString(), code == -2 || code == -3 ? AirErrorCode.UserNameOrPwdError : AirErrorCode.Signin, "", "", false);
         }
 
         void SetLastLoginStep(AirErrorCode code, string errMsg, string args)

@@ -121,6 +121,9 @@ namespace GarroVik
             }
 
             this.SocketState = GarroVikStateEnum.Login;
+            // A failure is raised once this thread has ended, so that a sign-in clicked as soon as the failure
+            // shows starts a thread of its own.
+            Action failed = null;
             ThreadManager.Shares.Add("login", () =>
             {
                 // A fresh user object is built for every attempt so fields from a previous account
@@ -251,7 +254,7 @@ namespace GarroVik
 
                             else
                             {
-                                process_login_error(ret);
+                                failed = () => process_login_error(ret);
                             }
                         }
                         else
@@ -276,13 +279,13 @@ namespace GarroVik
                 // A reply that never came or could not be read fails the login for its listeners too.
                 if (this.SocketState == GarroVikStateEnum.TimeOut || this.SocketState == GarroVikStateEnum.ClientNetWorkError)
                 {
-                    OnCallBackForLogin(AirMsgType.UserLoginFailed, (int)this.SocketState);
+                    failed = () => OnCallBackForLogin(AirMsgType.UserLoginFailed, (int)this.SocketState);
                 }
 
                 // The thread is aborted by name at the end so IsAlive("login") returns false and a
                 // later login can start.
                 ThreadManager.Shares.Abort("login");
-            });
+            }, () => failed?.Invoke());
         }
 
         private void StopLogin()

@@ -53,12 +53,13 @@ namespace GarroVik.Tests
 		}
 
 		// A wrong password, and a server that cannot be reached (the proxy is a closed port), fail the sign-in: the
-		// prompt shows the failure's text, and the form can be used again.
+		// prompt shows the failure's text, and the form can be used again: a sign-in clicked at once after the wrong
+		// password, for an unknown account, shows its own text.
 		[Fact]
 		public void AWrongPasswordOrAnUnreachableServerShowsItsText ()
 		{
 			StandIns.Start ();
-			Fails ("wrong", "Main_UserLoginPasswordIsNotCorrect");
+			Fails ("wrong", "Main_UserLoginPasswordIsNotCorrect", "Main_UserLoginAccountDoesnotExist");
 			var listener = new TcpListener (IPAddress.Loopback, 0);
 			listener.Start ();
 			var closed = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -72,16 +73,20 @@ namespace GarroVik.Tests
 			}
 		}
 
-		static void Fails (string password, string text)
+		// Each text after the first is the answer to a sign-in for an unknown account, clicked as soon as the one
+		// before has shown its text.
+		static void Fails (string password, params string [] texts)
 		{
 			SignIn ((login, main) => {
 				Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
 				var prompt = ScreenTests.Outlet<NSTextField> (login, "lblPrompt");
-				Type (login, StandIns.Account, password);
-				Assert.True (SpinWait.SpinUntil (() => !prompt.Hidden, 30000));
-				Assert.Equal (text, prompt.StringValue);
-				Assert.True (ScreenTests.Outlet<NSButton> (login, "btnSignin").Enabled);
-				Assert.True (login.Window.IsVisible);
+				foreach (var text in texts) {
+					Type (login, text == texts [0] ? StandIns.Account : "nobody@example.com", password);
+					Assert.True (SpinWait.SpinUntil (() => !prompt.Hidden, 30000));
+					Assert.Equal (text, prompt.StringValue);
+					Assert.True (ScreenTests.Outlet<NSButton> (login, "btnSignin").Enabled);
+					Assert.True (login.Window.IsVisible);
+				}
 			});
 		}
 	}
