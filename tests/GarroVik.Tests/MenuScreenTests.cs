@@ -64,9 +64,8 @@ namespace GarroVik.Tests
 				var setting = Shown<MCSettingController> ();
 				var check = ScreenTests.Outlet<NSButton> (setting, "chkSoundRemind");
 				Assert.Equal (NSCellStateValue.Off, check.State);
-				// A click: AppKit sends the control's action up the responder chain to the window's controller.
-				check.State = NSCellStateValue.On;
-				setting.PerformSelector (check.Action, check, true);
+				// A click turns the check box on, then sends its action up the responder chain to the window's controller.
+				check.PerformClick (null);
 				var popup = ScreenTests.Outlet<NSPopUpButton> (setting, "btnCloseSMSTime");
 				popup.SelectItem ((nint)(int)CloseNotifyTimeEnum.t15);
 				setting.PerformSelector (popup.Action, popup, true);

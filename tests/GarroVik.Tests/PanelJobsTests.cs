@@ -110,11 +110,11 @@ namespace GarroVik.Tests
 			WithPanel ((phone, panel) => {
 				var button = ScreenTests.Outlet<NSButton> (panel, "btnnDisturb");
 				try {
-					button.State = NSCellStateValue.On;
+					AirConfig.Share.DoNotDisburb = 0;
 					Assert.Contains ("NSWindow shown: WarnController", ScreenTests.StandardError (() => button.PerformClick (null)));
+					Assert.Equal (1, AirConfig.Share.DoNotDisburb);
 					Assert.Equal ("Menubar_Disable_Disturb_Tip", ScreenTests.Outlet<NSTextField> (PanelScreenTests.Field<WarnController> (panel, "_warnWindow"), "lblTip").StringValue);
 					Assert.DoesNotMatch ("NSWindow shown: (Message|MissedCall)Controller", PhoneRings ("Quiet please", e => true));
-					button.State = NSCellStateValue.Off;
 					ScreenTests.StandardError (() => button.PerformClick (null));
 					PhoneRings ("Back again", e => e.Contains ("NSWindow shown: MissedCallController") && e.Contains ("NSWindow shown: MessageController"));
 				} finally {

@@ -1,5 +1,6 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's buttons. They keep what is set; a click
-// raises Activated.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's buttons. They keep what is set, their type
+// too; a click turns a switch, radio, toggle or push-on-push-off button on or off, then raises
+// Activated and sends the action.
 using System;
 using CoreGraphics;
 using Foundation;
@@ -49,7 +50,17 @@ namespace AppKit
 		public virtual bool Bordered { get; set; } = true;
 		public virtual NSCellImagePosition ImagePosition { get; set; }
 
-		public virtual void SetButtonType (NSButtonType aType) { }
+		NSButtonType buttonType;
+
+		public virtual void SetButtonType (NSButtonType aType) { buttonType = aType; }
+
+		// AppKit sets the next state of a button that shows one before it sends the action.
+		public override void PerformClick (NSObject sender)
+		{
+			if (Enabled && (buttonType == NSButtonType.Switch || buttonType == NSButtonType.Radio || buttonType == NSButtonType.Toggle || buttonType == NSButtonType.PushOnPushOff))
+				State = State == NSCellStateValue.On ? NSCellStateValue.Off : NSCellStateValue.On;
+			base.PerformClick (sender);
+		}
 	}
 
 	public partial class NSButtonCell : NSActionCell

@@ -65,8 +65,11 @@ namespace AppKit
 
 		// The action is sent at once, as AppKit sends it: to the target, or with none along the
 		// responder chain, which ends at the window's controller; one that does not respond ignores it.
+		// A disabled control takes no click.
 		public virtual void PerformClick (NSObject sender)
 		{
+			if (!Enabled)
+				return;
 			if (Activated != null)
 				Activated (this, EventArgs.Empty);
 			var target = Target ?? (Window == null ? null : Window.WindowController);

@@ -2,10 +2,10 @@
 // loading one makes the plain object the nib held, fills every [Outlet] property of the owner (and
 // of the objects it makes) with a new instance of the declared type, puts the views among the
 // subviews, and calls AwakeFromNib as a loaded nib would. Where the app ships a subset of the nib as
-// <NibName>.xib in its resources, the outlets it names get the custom class and frame it gives them,
-// sit in the views it puts them in (e.g. a scroll view's clip view) and, for a table view, get its
-// columns and the prototype cell views that MakeView makes by identifier. The main menu is read from
-// the subset of MainMenu.xib that the app ships in its resources.
+// <NibName>.xib in its resources, the outlets it names get the custom class, frame and button type
+// it gives them, sit in the views it puts them in (e.g. a scroll view's clip view) and, for a table
+// view, get its columns and the prototype cell views that MakeView makes by identifier. The main menu
+// is read from the subset of MainMenu.xib that the app ships in its resources.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -240,6 +240,7 @@ namespace AppKit
 				return Enclose (o, e, assembly);
 			made [e] = o;
 			SetFrame (o as NSView, e);
+			SetButtonType (o as NSButton, e);
 			var table = o as NSTableView;
 			foreach (var column in table == null ? Enumerable.Empty<XElement> () : e.Elements ("tableColumns").Elements ("tableColumn")) {
 				table.AddColumn (new NSTableColumn ((string)column.Attribute ("identifier")));
@@ -256,6 +257,25 @@ namespace AppKit
 			var frame = e.Elements ("rect").FirstOrDefault (r => (string)r.Attribute ("key") == "frame");
 			if (view != null && frame != null)
 				view.Frame = new CGRect ((double?)frame.Attribute ("x") ?? 0, (double?)frame.Attribute ("y") ?? 0, (double?)frame.Attribute ("width") ?? 0, (double?)frame.Attribute ("height") ?? 0);
+		}
+
+		// A button's type as Interface Builder writes its cell: a check box or radio button by the cell's
+		// type, a toggle by the contents it changes with its state, a push-on-push-off button by the
+		// background. Any other button stays momentary.
+		static void SetButtonType (NSButton button, XElement e)
+		{
+			var cell = button == null ? null : e.Element ("buttonCell");
+			if (cell == null)
+				return;
+			var behavior = cell.Element ("behavior");
+			if ((string)cell.Attribute ("type") == "check")
+				button.SetButtonType (NSButtonType.Switch);
+			else if ((string)cell.Attribute ("type") == "radio")
+				button.SetButtonType (NSButtonType.Radio);
+			else if (behavior != null && (string)behavior.Attribute ("changeContents") == "YES")
+				button.SetButtonType (NSButtonType.Toggle);
+			else if (behavior != null && (string)behavior.Attribute ("changeBackground") == "YES")
+				button.SetButtonType (NSButtonType.PushOnPushOff);
 		}
 
 		// Puts the object in the view that holds its element (its subviews' owner, or the scroll view
@@ -308,6 +328,7 @@ namespace AppKit
 			var view = (NSView)Nib.Create (ClassOf (e, assembly) ?? type);
 			view.Identifier = (string)e.Attribute ("identifier");
 			SetFrame (view, e);
+			SetButtonType (view as NSButton, e);
 			return view;
 		}
 
