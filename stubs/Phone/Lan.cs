@@ -113,6 +113,8 @@ namespace Phone
 
 		public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
 
+		public IPAddress Address => ((IPEndPoint)listener.LocalEndpoint).Address;
+
 		public int PipeCount { get { lock (pipes) return pipes.Count; } }
 
 		public void Start ()

@@ -1,8 +1,9 @@
 // Stand-in for the paired Android phone, for running and testing the desktop app on Linux: its LAN
 // service (/checklogin and the /sdctl/... paths the app's screens send), its device pipe WebSocket and
-// its data (a small folder read at start and changed by the app's actions). Typed commands on standard
-// input are things that happen to a phone (an SMS, a notification, a missed call, a clipboard
-// change, a file sent); each goes to the app over the pipe or, for a file, to the app's file server. It is not the phone's own code.
+// its Bonjour advertisement (Nearby.cs) and its data (a small folder read at start and changed by the app's
+// actions). Typed commands on standard input are things that happen to a phone (an SMS, a notification, a
+// missed call, a clipboard change, a file sent, the phone leaving or joining the LAN); each goes to the app
+// over the pipe or, for a file, to the app's file server. It is not the phone's own code.
 //   mono Phone.exe <port> [<dataDir>]
 using System;
 using System.Collections.Generic;
@@ -40,6 +41,7 @@ namespace Phone
 			AddCloudRoutes ();
 			lan = new Lan (int.Parse (args [0]), Route, token => tokens.Contains (token)) { Files = ReceiveFiles };
 			lan.Start ();
+			StartNearby ();
 			Console.WriteLine ("listening {0}", lan.Port);
 			for (string line = Console.ReadLine (); line != null; line = Console.ReadLine ()) {
 				if (line.Trim ().Length == 0)
@@ -52,6 +54,7 @@ namespace Phone
 				}
 				Console.WriteLine (answer);
 			}
+			StopNearby ();
 			return 0;
 		}
 
@@ -164,6 +167,8 @@ namespace Phone
 			}
 			case "sendfile":
 				return SendFile (rest);
+			case "nearby":
+				return Nearby (rest);
 			}
 			return "unknown " + words [0];
 		}
