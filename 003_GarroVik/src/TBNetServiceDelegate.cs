@@ -134,8 +134,8 @@ namespace GarroVik
                             return;
 
                         var find = _socket.NearbyDevices.Find(aa => LocalizationExtensions.Compare(aa.DeviceID, strDeviceId));
-                        // An existing entry is updated in place and marked connected again. The
-                        // callback still receives the newly built dev object.
+                        // An existing entry is updated in place and marked connected again, and a new
+                        // one is listed. The callback still receives the newly built dev object.
                         if (find != null)
                         {
                             find.Name = dev.Name;
@@ -147,6 +147,8 @@ namespace GarroVik
                             find.NetOption.IPAddress = dev.NetOption.IPAddress;
                             find.NetOption.FilePort = dev.NetOption.FilePort;
                         }
+                        else
+                            _socket.NearbyDevices.Add(dev);
 
                         _socket.OnCallBack(AirMsgType.NearbyDeviceFound, dev);
 

@@ -58,6 +58,11 @@ namespace Phone
 			try {
 				while (true) {
 					var head = JObject.Parse (Encoding.UTF8.GetString (ReadAll (s, ReadInt (s))));
+					// A nearby batch offered for approval (BatchTask.SendVerify): the phone's user allows it (TaskReplyType.Allows).
+					if (head ["versionStatus"] != null) {
+						WriteInt (s, 4);
+						return;
+					}
 					if ((int)head ["package_type"] == 4) {
 						var text = JObject.Parse ((string)head ["ntf_data"]);
 						pcAddress = head ["source"] ["ip"] + ":" + head ["source"] ["port"];

@@ -28,6 +28,8 @@ namespace GarroVik.Tests
 				string root = AppDomain.CurrentDomain.BaseDirectory;
 				while (!File.Exists (Path.Combine (root, "GarroVik.sln")))
 					root = Path.GetDirectoryName (root.TrimEnd ('/'));
+				// Bonjour (the phone's advertisement, the app's NSNetService) on loopback only: no mDNS reaches the machine's LAN.
+				Environment.SetEnvironmentVariable ("MDNS_INTERFACES", "lo");
 				PhonePort = FreePort ();
 				ServerPort = FreePort ();
 				string phoneExe = Path.Combine (root, "stubs/Phone/bin/Debug/net48/Phone.exe");

@@ -25,7 +25,8 @@ namespace GarroVik
 		}
 
 		/// <summary>
-		/// Fills the device list from the socket's devices; an invalid socket empties it.
+		/// Fills the device list from the socket's devices, then the fixed Nearby entry (fc.nearby), which
+		/// opens the nearby view; an invalid socket empties it.
 		/// </summary>
 		public void Reload(ICWindowEventArgs e)
 		{
@@ -44,6 +45,8 @@ namespace GarroVik
 			else
 			{
 				_dsDevices.Reload(_socket.UserDevices);
+				_dsDevices.Add(new AirDevice() { DeviceID = AirDeviceKey.NearbyKey, Name = "Transfer_Nearby".LocalString(), IsValid = false, TransferFrom = AirTransferFrom.Nearby });
+				tbvDevices.ReloadData();
 			}
 			if (e.IsActivated)
 			{
@@ -246,6 +249,7 @@ namespace GarroVik
 		void btnStartNearby_Activated(object sender, EventArgs e)
 		{
 			AirConfig.Share.NearbyShowState = NearbyShowEnum.Nearby;
+			_socket.CreateBonjour();
 			fillNearbys(AirConfig.Share.NearbyShowState);
 		}
 
@@ -869,6 +873,10 @@ namespace GarroVik
 			{
 				case AirMsgType.DeviceNameChanged:
 					this.BeginInvokeOnMainThread(() => deviceChanged(e));
+					break;
+				case AirMsgType.NearbyDeviceFound:
+				case AirMsgType.NearbyDeviceRemove:
+					this.BeginInvokeOnMainThread(() => fillNearbys(AirConfig.Share.NearbyShowState));
 					break;
 			}
 		}

@@ -1510,13 +1510,14 @@ namespace GarroVik
                     }
 
 					if (dev != null) {
-						if (!_dsDevices.Items.Exists (aa => aa.Equals (dev))) {
+						// Matched within the Nearby group: the same device may also stand under the user's devices.
+						if (!_dsDevices.Items.Exists (aa => aa.Equals (dev) && aa.TransferFrom == dev.TransferFrom)) {
 							// The device goes after the last nearby row. If there is none, idx is
 							// -1 and the insert goes to position 0.
 							int idx=_dsDevices.FindLastIndex(aa=>aa.TransferFrom==AirTransferFrom.Nearby);
 							_dsDevices.Insert (dev, idx + 1);
 						} else {
-							int idx=_dsDevices.FindIndex(aa=>aa.Equals(dev));
+							int idx=_dsDevices.FindIndex(aa=>aa.Equals(dev) && aa.TransferFrom == dev.TransferFrom);
 							if(idx!=-1)
 							{
 								_dsDevices.Items [idx].DisConnected = false;
@@ -1533,7 +1534,7 @@ namespace GarroVik
 			case AirMsgType.NearbyDeviceRemove:
                 if (dev != null)
                 {
-					var owner = _dsDevices.Find (aa => aa.DeviceID.Compare (dev.DeviceID));
+					var owner = _dsDevices.Find (aa => aa.DeviceID.Compare (dev.DeviceID) && aa.TransferFrom == dev.TransferFrom);
 				
 					if (owner != null) {
 						owner.DisConnected = true;

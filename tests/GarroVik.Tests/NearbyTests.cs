@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using AppKit;
+using Xunit;
+
+namespace GarroVik.Tests
+{
+	// The nearby jobs from the start: File Transfer's Nearby entry and its start button search the LAN (Bonjour,
+	// kept on loopback by StandIns), where the phone stand-in advertises itself.
+	[Collection ("Screens")]
+	public class NearbyTests
+	{
+		static void Until (Func<bool> done, string what)
+		{
+			Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return done (); }, 30000), what);
+		}
+
+		// Signed in with the phone, File Transfer's Nearby entry selected and its start button clicked: the phone
+		// found nearby, in the nearby view; then the menu-bar panel opened by a click on the status item.
+		internal static void WithNearbyPhone (Action<AirDevice, FileTransController, MenubarPanelController> test)
+		{
+			PhoneJobsTests.WithPhone ((phone, mc) => {
+				ScreenTests.Outlet<NSButton> (mc, "btnFileTrans").PerformClick (null);
+				var files = (FileTransController)PanelScreenTests.Field<Dictionary<ViewKeyEnum, ICWindow>> (mc, "_views") [ViewKeyEnum.FileTrans];
+				var devices = ScreenTests.Outlet<NSTableView> (files, "tbvDevices");
+				devices.SelectRow (((TBTableViewDataSourceForDevices)devices.DataSource).IndexOf (AirDeviceKey.NearbyKey), false);
+				ScreenTests.Outlet<NSButton> (files, "btnStartNearby").PerformClick (null);
+				Func<AirDevice> nearby = () => AirSocket.Shares.NearbyDevices.Find (d => d.DeviceID == phone.DeviceID && !d.DisConnected);
+				Until (() => nearby () != null && ScreenTests.Outlet<NSCollectionView> (files, "collectionView").Content.Contains (nearby ()), "the phone in File Transfer's nearby view");
+				var menubar = new MenubarController ();
+				Assert.Contains ("NSWindow shown: MenubarPanelController", ScreenTests.StandardError (() => menubar.StatusItemView.MouseDown (null)));
+				test (nearby (), files, AppDelegate.Share.MenubarPanelController);
+			});
+		}
+
+		// The panel's row of the device under its Nearby group, -1 when there is none.
+		static int NearbyRow (MenubarPanelController panel, AirDevice device)
+		{
+			var items = ((TBTableViewDataSourceForDevices)ScreenTests.Outlet<NSTableView> (panel, "tbvDevices").DataSource).Items;
+			return items.FindIndex (d => d.DeviceID == device.DeviceID && d.TransferFrom == AirTransferFrom.Nearby);
+		}
+
+		// The phone, found nearby, stands under the panel's Nearby group; a file dropped on that row is offered to
+		// the phone as a nearby batch, allowed, and lands in its storage.
+		[Fact]
+		public void NearbyPhoneTakesAFileDroppedOnItsPanelRow ()
+		{
+			WithNearbyPhone ((nearby, files, panel) => {
+				Until (() => NearbyRow (panel, nearby) != -1, "the phone under Nearby in the panel");
+				string file = Path.Combine (Path.GetTempPath (), "nearby-" + Guid.NewGuid ().ToString ("N") + ".txt");
+				File.WriteAllText (file, "from nearby");
+				Assert.True (PanelJobsTests.Drop (ScreenTests.Outlet<NSTableView> (panel, "tbvDevices"), NearbyRow (panel, nearby), file));
+				string landed = Path.Combine (StandIns.PhoneData, "storage", "Download", Path.GetFileName (file));
+				Until (() => File.Exists (landed) && File.ReadAllText (landed) == "from nearby", "the file on the phone");
+			});
+		}
+
+		// A phone that stops advertising (its goodbye: ServiceRemoved) leaves the panel's Nearby group and File
+		// Transfer's nearby view; advertising again, it comes back.
+		[Fact]
+		public void PhoneThatStopsAdvertisingLeavesNearby ()
+		{
+			WithNearbyPhone ((nearby, files, panel) => {
+				Until (() => NearbyRow (panel, nearby) != -1, "the phone under Nearby in the panel");
+				Assert.Equal ("ok nearby off", StandIns.PhoneCommand ("nearby off"));
+				try {
+					Until (() => NearbyRow (panel, nearby) == -1 && nearby.DisConnected, "the phone gone from Nearby");
+					// Back within 5 s it would be taken for a flapping device and not resolved (TBNetServiceBrowserDelegate).
+					Thread.Sleep (6000);
+				} finally {
+					Assert.Equal ("ok nearby on", StandIns.PhoneCommand ("nearby on"));
+				}
+				Until (() => NearbyRow (panel, nearby) != -1, "the phone back under Nearby");
+			});
+		}
+	}
+}
