@@ -972,7 +972,7 @@ namespace GarroVik
 			}
 
 			o9MBzZVVmny = new NSNetService(
-					"_garrovikdesktop._tcp.", "", deviceId, port);
+					"", "_garrovikdesktop._tcp.", deviceId, port);
 			o9MBzZVVmny.Delegate = 
 				new TBNetServiceDelegate(this);
 			
