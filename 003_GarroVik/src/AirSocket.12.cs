@@ -22,7 +22,9 @@ namespace GarroVik
             SCNetworkReachability.Shares.IpAddressChanged -= OnLocalIPAddressChanged;
             SCNetworkReachability.Shares.IpAddressChanged += OnLocalIPAddressChanged;
 
-            PasteboardWatcher.ShareWatcher.StartPolling(this);
+            // The watcher takes the pasteboard only when it is made on the main thread, and this runs on
+            // the login thread.
+            L2kBzhi13LD.BeginInvokeOnMainThread(() => PasteboardWatcher.ShareWatcher.StartPolling(this));
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using AppKit;
 using Foundation;
@@ -81,19 +82,37 @@ namespace GarroVik.Tests
 		}
 
 		// Clipboard: a text copied on the desktop reaches the phone's clipboard; one copied on the phone reaches
-		// the desktop's pasteboard.
+		// the desktop's pasteboard. The watcher is the one that this sign-in makes: the user is signed out (which
+		// stops the watcher that an earlier sign-in made) and that watcher dropped. The main loop runs on its own
+		// thread, as NSApplication.Main runs it (until it runs, the stand-in takes every thread for the main one),
+		// so the sign-in's login thread is not the main one.
 		[Fact]
 		public void ClipboardGoesBothWays ()
 		{
-			PhoneJobsTests.WithPhone ((phone, mc) => {
-				var board = NSPasteboard.GeneralPasteboard;
-				board.DeclareTypes (new [] { NSPasteboard.NSStringType.ToString () }, null);
-				board.SetStringForType ("from the desktop", NSPasteboard.NSStringType);
-				string clipboard = Path.Combine (StandIns.PhoneData, "clipboard.txt");
-				Assert.True (Until (() => { PhoneJobsTests.RunMainLoop (); return File.ReadAllText (clipboard) == "from the desktop"; }));
-				Assert.StartsWith ("ok", StandIns.PhoneCommand ("clipboard from the phone"));
-				Assert.True (Until (() => { PhoneJobsTests.RunMainLoop (); return board.GetStringForType (NSPasteboard.NSStringType) == "from the phone"; }));
-			});
+			AirSocket.Shares.Logout ();
+			typeof (PasteboardWatcher).GetField ("sharedWatcher", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, null);
+			var loop = typeof (NSObject).Assembly.GetType ("Foundation.MainLoop");
+			var main = new Thread (() => loop.GetMethod ("Run").Invoke (null, null));
+			main.Start ();
+			try {
+				Assert.True (Until (() => !NSThread.IsMain));
+				PhoneJobsTests.WithPhone ((phone, mc) => {
+					var board = NSPasteboard.GeneralPasteboard;
+					board.DeclareTypes (new [] { NSPasteboard.NSStringType.ToString () }, null);
+					board.SetStringForType ("from the desktop", NSPasteboard.NSStringType);
+					string clipboard = Path.Combine (StandIns.PhoneData, "clipboard.txt");
+					Assert.True (Until (() => File.ReadAllText (clipboard) == "from the desktop"));
+					Assert.StartsWith ("ok", StandIns.PhoneCommand ("clipboard from the phone"));
+					Assert.True (Until (() => board.GetStringForType (NSPasteboard.NSStringType) == "from the phone"));
+				});
+			} finally {
+				// The loop stops, and the stand-in is left as the other tests have it: no loop, its queue run.
+				loop.GetField ("mainThread", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, null);
+				loop.GetMethod ("Stop").Invoke (null, null);
+				main.Join ();
+				loop.GetField ("stopped", BindingFlags.Static | BindingFlags.NonPublic).SetValue (null, false);
+				PhoneJobsTests.RunMainLoop ();
+			}
 		}
 	}
 }
