@@ -303,15 +303,16 @@ namespace GarroVik.Tests
 				Assert.Same (records.View, ScreenTests.Outlet<NSView> (mc, "viewContent").Subviews.Single ());
 				Assert.Same (phone, records.CurrentDevice);
 				Assert.True (ScreenTests.Outlet<TBTableView> (records, "tbvNotifyRecord").SelectedRow >= 0);
-				string stored = StandIns.PhoneData + "/notifications.json", blocked = StandIns.PhoneData + "/blocklist.json";
+				string blocked = StandIns.PhoneData + "/blocklist.json";
 				ScreenTests.Outlet<NSButton> (popUp, "btnTool1").PerformClick (null);
-				Until (() => !System.IO.File.ReadAllText (stored).Contains ("Are you there"), "dismissed on the phone");
+				// By its id: the phone's data holds an older Alice notification of the same text, which stays.
+				Until (() => PhoneList ("notifications.json").All (n => n ["id"].ToString () != notify.MsgID), "dismissed on the phone");
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("notify Chat Bob Lunch?"));
 				popUp = PopUp<NotifyController> (n => ScreenTests.Outlet<NSTextField> (n, "lblTitle").StringValue == "Bob");
 				ScreenTests.Outlet<NSButton> (popUp, "btnTool2").PerformClick (null);
 				Until (() => System.IO.File.ReadAllText (blocked).Contains ("com.chat") && !phone.BlackList ["com.chat"].IsSaving, "blocked on the phone");
 				ScreenTests.Outlet<TBWebView> (records, "contactWebView").SendMessage ("{\"action\":\"notificationDisturbSetting\",\"sku\":\"com.chat\",\"noDisturb\":\"0\"}");
-				Until (() => !System.IO.File.ReadAllText (blocked).Contains ("com.chat"), "unblocked on the phone");
+				Until (() => PhoneList ("blocklist.json").All (p => (string)p != "com.chat"), "unblocked on the phone");
 			});
 		}
 	}
