@@ -308,7 +308,7 @@ namespace GarroVik.Tests
 				// By its id: the phone's data holds an older Alice notification of the same text, which stays.
 				Until (() => PhoneList ("notifications.json").All (n => n ["id"].ToString () != notify.MsgID), "dismissed on the phone");
 				Assert.StartsWith ("ok", StandIns.PhoneCommand ("notify Chat Bob Lunch?"));
-				popUp = PopUp<NotifyController> (n => ScreenTests.Outlet<NSTextField> (n, "lblTitle").StringValue == "Bob");
+				popUp = PopUp<NotifyController> (n => ScreenTests.Outlet<NSTextField> (n, "lblTitle").StringValue == "Bob" && n.Window.IsVisible);
 				ScreenTests.Outlet<NSButton> (popUp, "btnTool2").PerformClick (null);
 				Until (() => System.IO.File.ReadAllText (blocked).Contains ("com.chat") && !phone.BlackList ["com.chat"].IsSaving, "blocked on the phone");
 				ScreenTests.Outlet<TBWebView> (records, "contactWebView").SendMessage ("{\"action\":\"notificationDisturbSetting\",\"sku\":\"com.chat\",\"noDisturb\":\"0\"}");

@@ -1662,7 +1662,7 @@ namespace GarroVik
             this.Identifier = DateTimeHelper.CurrentUnixMilliseconds.ToString();
             if (this._mainController != null)
             {
-                (this._mainController as IMainWindow).AddNotifyController(this.Identify, this);
+                (this._mainController as IMainWindow).AddNotifyController(this.Identifier, this);
             }
         }
         #endregion
