@@ -3,6 +3,7 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using AppKit;
+using CoreGraphics;
 using Xunit;
 
 namespace GarroVik.Tests
@@ -36,18 +37,22 @@ namespace GarroVik.Tests
 			});
 		}
 
-		// The cloud backup tab of the signed-in phone, set up on the phone for this PC: its backup button asks the
-		// phone's state and backs the phone's photos up into the cloud folder, counting them; pressed while a
-		// backup of new photos runs, it asks, and the user's cancel stops the backup on the phone too.
+		// The cloud backup tab of the phone found nearby, set up on the phone for this PC, opened by clicks on the
+		// phone's tile in File Transfer and on the tab: its backup button asks the phone's state and backs the
+		// phone's photos up into the cloud folder, counting them; pressed while a backup of new photos runs, it
+		// asks, and the user's cancel stops the backup on the phone too.
 		[Fact]
 		public void CloudBacksThePhonesPhotosUp ()
 		{
-			PhoneJobsTests.WithPhone ((phone, mc) => {
+			NearbyTests.WithNearbyPhone ((nearby, files, panel) => {
 				File.WriteAllText (Path.Combine (StandIns.PhoneData, "cloud.json"), "{\"pc_id\": \"" + AirSocket.Shares.DeviceID + "\", \"progress\": 0, \"total\": 0, \"canceled\": false}");
-				var cloud = AirCloudManager.Shares.GetItem (phone);
+				var tabs = NearbyTests.OpenTile (files, nearby);
+				var item = tabs.Item ("aircloud");
+				NearbyTests.Click (tabs, new CGPoint (item.VisibleRect.GetMidX (), item.VisibleRect.GetMidY ()));
+				var cloud = AirCloudManager.Shares.GetItem (nearby);
+				Assert.Same (cloud.View, tabs.CurrentSubView);
 				if (Directory.Exists (cloud.AirCloudBackupPath))
 					Directory.Delete (cloud.AirCloudBackupPath, true);
-				Assert.NotNull (cloud.View);
 				var tab = typeof (AirCloudAdapter).GetField ("_viewCotroller", BindingFlags.Instance | BindingFlags.NonPublic).GetValue (cloud);
 				ScreenTests.Outlet<NSButton> (tab, "btnDoneForCloud").PerformClick (null);
 				var photos = Directory.GetFiles (Path.Combine (StandIns.PhoneData, "storage", "DCIM"), "*", SearchOption.AllDirectories);

@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using AppKit;
+using CoreGraphics;
+using Foundation;
 using Xunit;
 
 namespace GarroVik.Tests
@@ -36,6 +38,31 @@ namespace GarroVik.Tests
 			});
 		}
 
+		// A user's click at that point of the view: the pointer moved there, pressed and released.
+		internal static void Click (NSView view, CGPoint at)
+		{
+			var location = view.ConvertPointToView (at, null);
+			view.MouseMoved (NSEvent.MouseEvent (NSEventType.MouseMoved, location, 0, 0, 0, null, 0, 0, 0));
+			view.Window.PostEvent (NSEvent.MouseEvent (NSEventType.LeftMouseUp, location, 0, 0, 0, null, 0, 1, 0), false);
+			view.MouseDown (NSEvent.MouseEvent (NSEventType.LeftMouseDown, location, 0, 0, 0, null, 0, 1, 1));
+		}
+
+		// The device's tile in File Transfer's nearby view.
+		static TBCollectionItemView Tile (FileTransController files, AirDevice device)
+		{
+			var collection = ScreenTests.Outlet<NSCollectionView> (files, "collectionView");
+			return (TBCollectionItemView)collection.ItemAtIndex (Array.IndexOf (collection.Content, device)).View;
+		}
+
+		// A click on the device's tile, over its icon, opens the device's tabs in File Transfer: their panel.
+		internal static tbTabPanel OpenTile (FileTransController files, AirDevice device)
+		{
+			var tile = Tile (files, device);
+			var icon = tile.GetSubViewForIdentifier ("icon");
+			Click (tile, icon.ConvertPointToView (new CGPoint (icon.Frame.Width / 2, icon.Frame.Height / 2), tile));
+			return ScreenTests.Outlet<tbTabPanel> (files, "tabPanel");
+		}
+
 		// The panel's row of the device under its Nearby group, -1 when there is none.
 		static int NearbyRow (MenubarPanelController panel, AirDevice device)
 		{
@@ -44,9 +71,10 @@ namespace GarroVik.Tests
 		}
 
 		// The phone, found nearby, stands under the panel's Nearby group; a file dropped on that row is offered to
-		// the phone as a nearby batch, allowed, and lands in its storage.
+		// the phone as a nearby batch, allowed, and lands in its storage, as does one dropped on its tile in File
+		// Transfer. A click on the tile opens the phone's tabs there: dialog, dial and cloud.
 		[Fact]
-		public void NearbyPhoneTakesAFileDroppedOnItsPanelRow ()
+		public void NearbyPhoneTakesFilesDroppedOnItAndOpensItsTabs ()
 		{
 			WithNearbyPhone ((nearby, files, panel) => {
 				Until (() => NearbyRow (panel, nearby) != -1, "the phone under Nearby in the panel");
@@ -55,6 +83,17 @@ namespace GarroVik.Tests
 				Assert.True (PanelJobsTests.Drop (ScreenTests.Outlet<NSTableView> (panel, "tbvDevices"), NearbyRow (panel, nearby), file));
 				string landed = Path.Combine (StandIns.PhoneData, "storage", "Download", Path.GetFileName (file));
 				Until (() => File.Exists (landed) && File.ReadAllText (landed) == "from nearby", "the file on the phone");
+				File.WriteAllText (file = file.Replace (".txt", "-tile.txt"), "from the tile");
+				var board = new NSPasteboard ();
+				board.SetStringForType (NSUrl.FromFilename (file).AbsoluteString, "public.file-url");
+				board.SetPropertyListForType (NSArray.FromStrings (file), NSPasteboard.NSFilenamesType);
+				Assert.True (Tile (files, nearby).GetSubViewForIdentifier ("icon").PerformDragOperation (new NSDraggingInfo { DraggingPasteboard = board }));
+				landed = Path.Combine (StandIns.PhoneData, "storage", "Download", Path.GetFileName (file));
+				Until (() => File.Exists (landed) && File.ReadAllText (landed) == "from the tile", "the tile's file on the phone");
+				var tabs = OpenTile (files, nearby).TabItems;
+				Assert.Equal (new [] { "dialog", "airdial", "aircloud" }, tabs.Select (t => t.Key));
+				Assert.Same (AirDialManager.Shares.GetItem (nearby), tabs [1].Controller);
+				Assert.Same (AirCloudManager.Shares.GetItem (nearby).View, tabs [2].View);
 			});
 		}
 

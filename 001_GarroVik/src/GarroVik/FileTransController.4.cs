@@ -105,6 +105,8 @@ namespace GarroVik
 						case DisplayStatusEnum.DisplayRecord:
 							if (dev != null)
 							{
+								// The nearby entry stands for the nearby device it opened.
+								dev = dev.TransferDevice ?? dev;
 								if (dev.TransferFrom == AirTransferFrom.Nearby)
 								{
 									CurrentRightView = viewTab;
@@ -127,13 +129,16 @@ namespace GarroVik
                                         // also get dial and cloud tabs.
                                         if (dev.DeviceType != AirDeviceType.iOS)
                                         {
+                                            // The dial and the cloud backup talk to the phone as its
+                                            // pairing allows: the user's own device of that id, if any.
+                                            var own = _socket.UserDevices.Find(aa => aa.Equals(dev)) ?? dev;
                                             tabItems.Add(new tbTabPanelItem
                                             {
                                                 Text = "Common_dialpad_title".LocalString(),
                                                 Key = "airdial",
                                                 AllowsClose = false,
-                                                View = AirDialManager.Shares.GetItem(dev).View,
-                                                Controller = AirDialManager.Shares.GetItem(dev),
+                                                View = AirDialManager.Shares.GetItem(own).View,
+                                                Controller = AirDialManager.Shares.GetItem(own),
                                                 IsFocus = false
                                             });
                                             tabItems.Add(new tbTabPanelItem
@@ -141,7 +146,7 @@ namespace GarroVik
                                                 Text = "AirCloud_Page_Title".LocalString(),
                                                 Key = "aircloud",
                                                 AllowsClose = false,
-                                                View = AirCloudManager.Shares.GetItem(dev).View,
+                                                View = AirCloudManager.Shares.GetItem(own).View,
                                                 IsFocus = false
                                             });
                                         }
@@ -294,7 +299,6 @@ namespace GarroVik
 				index = _dsDevices.IndexOf(selDev);
 				if (index != -1)
 					tbvDevices.OnSelectRow(index);
-				CurrentRightView = viewRecord;
 				changeActionButton(dev);
                 changeActionEnable(dev, !dev.DisConnected);
 				changeWebView(dev);
@@ -344,10 +348,12 @@ namespace GarroVik
 				}
 			}
             // Lets a nearby entry remember which device it opened, which switchModuleView uses to
-            // reopen it later.
+            // reopen it later and DisplayRecord shows the tabs of. Set only after the row is
+            // selected, as selecting the entry reopens the device it remembers.
             if (selDev.TransferFrom == dev.TransferFrom && dev.TransferFrom == AirTransferFrom.Nearby)
             {
                 selDev.TransferDevice = dev;
+                DisplayStatus = DisplayStatusEnum.DisplayRecord;
             }
         }
         void changeRenameHighlighted(bool highlight)

@@ -263,9 +263,12 @@ namespace GarroVik
 			showNotFoundPopover();
 		}
 
+		/// <summary>
+		/// A click on a tile: the tile's view raises it with itself as sender.
+		/// </summary>
 		void collectionView_Activated(object sender, EventArgs e)
 		{
-			var dev = sender as AirDevice;
+			var dev = (sender as TBCollectionItemView)?.Device;
 			if (dev != null)
 			{
 				bringDeviceRowToTop(dev, CurrentDevice, true);
@@ -276,9 +279,12 @@ namespace GarroVik
 		{
 		}
 
+		/// <summary>
+		/// Files dropped on a tile: the tile's icon raises it with itself as sender.
+		/// </summary>
 		void collectionView_DragFiles(object sender, NSUrl[] urls)
 		{
-			var dev = sender as AirDevice;
+			var dev = (sender as ActionView)?.Object as AirDevice;
 			if (dev != null && urls != null)
 			{
 				sendFiles(dev, urls);

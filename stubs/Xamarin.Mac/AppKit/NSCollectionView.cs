@@ -1,6 +1,10 @@
-// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's collection views and their items. Content
-// keeps the represented objects; nothing is laid out.
+// Stand-in for Apple's frameworks (Xamarin.Mac): AppKit's collection views and their items. Setting
+// Content makes an item for each object (NewItemForRepresentedObject: a copy of the item prototype,
+// whose view the nib makes anew) and puts the items' views, in rows of MaxItemSize, in place of the
+// old ones. Nothing is drawn.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using CoreGraphics;
 using Foundation;
 
@@ -14,7 +18,32 @@ namespace AppKit
 		public NSCollectionView (NSCoder coder) : base (coder) { }
 		protected NSCollectionView (NSObjectFlag t) : base (t) { }
 
-		public virtual NSObject [] Content { get; set; } = new NSObject [0];
+		NSObject [] content = new NSObject [0];
+		readonly List<NSCollectionViewItem> items = new List<NSCollectionViewItem> ();
+
+		public virtual NSObject [] Content {
+			get { return content; }
+			set {
+				content = value ?? new NSObject [0];
+				foreach (var item in items)
+					item.View.RemoveFromSuperview ();
+				items.Clear ();
+				items.AddRange (content.Select (NewItemForRepresentedObject));
+				for (int i = 0; i < items.Count; i++) {
+					var size = MaxItemSize.Width > 0 ? MaxItemSize : items [i].View.Frame.Size;
+					int columns = Math.Max (1, (int)(Frame.Width / size.Width));
+					items [i].View.Frame = new CGRect (i % columns * size.Width, i / columns * size.Height, size.Width, size.Height);
+					AddSubview (items [i].View);
+				}
+			}
+		}
+
+		public virtual NSCollectionViewItem ItemAtIndex (nint index)
+		{
+			return items [(int)index];
+		}
+
+		public virtual NSCollectionViewItem ItemPrototype { get; set; }
 		public virtual CGSize MaxItemSize { get; set; }
 		public virtual CGSize MinItemSize { get; set; }
 		public virtual bool Selectable { get; set; }
@@ -24,7 +53,10 @@ namespace AppKit
 
 		public virtual NSCollectionViewItem NewItemForRepresentedObject (NSObject obj)
 		{
-			return new NSCollectionViewItem { RepresentedObject = obj };
+			var item = new NSCollectionViewItem { RepresentedObject = obj };
+			if (ItemPrototype != null && ItemPrototype.MakeView != null)
+				item.View = ItemPrototype.MakeView ();
+			return item;
 		}
 
 		public virtual NSCollectionViewItem MakeItem (string identifier, NSIndexPath indexPath)
@@ -39,6 +71,9 @@ namespace AppKit
 		public NSCollectionViewItem (IntPtr handle) : base (handle) { }
 		public NSCollectionViewItem (NSCoder coder) : base (coder) { }
 		protected NSCollectionViewItem (NSObjectFlag t) : base (t) { }
+
+		// The prototype's view as the nib holds it, made anew for each copy.
+		internal Func<NSView> MakeView;
 
 		public new virtual NSObject RepresentedObject { get; set; }
 		public virtual NSImageView ImageView { get; set; }

@@ -4,8 +4,9 @@
 // subviews, and calls AwakeFromNib as a loaded nib would. Where the app ships a subset of the nib as
 // <NibName>.xib in its resources, the outlets it names get the custom class, frame and button type
 // it gives them, sit in the views it puts them in (e.g. a scroll view's clip view) and, for a table
-// view, get its columns and the prototype cell views that MakeView makes by identifier. The main menu
-// is read from the subset of MainMenu.xib that the app ships in its resources.
+// view, get its columns and the prototype cell views that MakeView makes by identifier (for a
+// collection view, its item prototype, whose view MakeView makes). The main menu is read from the
+// subset of MainMenu.xib that the app ships in its resources.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -232,8 +233,9 @@ namespace AppKit
 		}
 
 		// Gives the object what its element holds: its frame, the views it sits in (e.g. a text view in
-		// its scroll view's clip view) and, for a table view, its columns and the prototype cell views
-		// of each, made anew by MakeView with their identifier. Returns the outermost of those views.
+		// its scroll view's clip view), for a table view its columns and the prototype cell views of
+		// each, made anew by MakeView with their identifier, and for a collection view its item
+		// prototype. Returns the outermost of those views.
 		internal NSObject Apply (NSObject o, XElement e, Assembly assembly)
 		{
 			if (made.ContainsKey (e))
@@ -249,6 +251,10 @@ namespace AppKit
 					table.Prototypes [(string)cell.Attribute ("identifier")] = () => MakeView (prototype, assembly);
 				}
 			}
+			// A collection view's item prototype, whose view each copy makes anew.
+			var tile = o is NSCollectionView ? Destination (Destination (e, "itemPrototype"), "view") : null;
+			if (tile != null)
+				((NSCollectionView)o).ItemPrototype = new NSCollectionViewItem { MakeView = () => MakeView (tile, assembly) };
 			return Enclose (o, e, assembly);
 		}
 

@@ -256,8 +256,21 @@ namespace AppKit
 
 		public virtual void AddChildWindow (NSWindow childWin, NSWindowOrderingMode place) { }
 
-		// No events come from a screen here: there is never a next event.
-		public virtual NSEvent NextEventMatchingMask (NSEventMask mask) { return null; }
+		// No events come from a screen here: the next event is the first posted one that the mask
+		// takes, else none.
+		readonly List<NSEvent> events = new List<NSEvent> ();
+
+		public virtual void PostEvent (NSEvent theEvent, bool atStart)
+		{
+			events.Insert (atStart ? 0 : events.Count, theEvent);
+		}
+
+		public virtual NSEvent NextEventMatchingMask (NSEventMask mask)
+		{
+			var next = events.Find (e => ((ulong)mask & (1UL << (int)e.Type)) != 0);
+			events.Remove (next);
+			return next;
+		}
 	}
 
 	public partial class NSPanel : NSWindow
