@@ -148,7 +148,9 @@ namespace Foundation
 
 		// Asks for the found service's SRV and TXT records, then its host's IPv4 addresses; once all
 		// have come (within timeOut seconds), fills Port, Addresses and the TXT record and raises
-		// AddressResolved on the main loop.
+		// AddressResolved on the main loop. The questions go again after 1, 2, 4 ... seconds until
+		// then, as mDNS retransmits them (a responder takes the same question within a second for a
+		// duplicate and leaves it unanswered).
 		public void Resolve (double timeOut)
 		{
 			var mdns = Bonjour.Discovery.Mdns;
@@ -158,16 +160,29 @@ namespace Foundation
 				addresses.Clear ();
 			}
 			mdns.AnswerReceived += OnAnswer;
-			Task.Delay (TimeSpan.FromSeconds (timeOut)).ContinueWith (t => mdns.AnswerReceived -= OnAnswer);
-			mdns.SendQuery (instance, DnsClass.IN, DnsType.SRV);
-			mdns.SendQuery (instance, DnsClass.IN, DnsType.TXT);
+			Task.Run (async () => {
+				var end = DateTime.UtcNow.AddSeconds (timeOut);
+				for (int wait = 1000; DateTime.UtcNow < end && !IsResolved; wait *= 2) {
+					mdns.SendQuery (instance, DnsClass.IN, DnsType.SRV);
+					mdns.SendQuery (instance, DnsClass.IN, DnsType.TXT);
+					await Task.Delay (wait);
+				}
+				mdns.AnswerReceived -= OnAnswer;
+			});
+		}
+
+		bool IsResolved {
+			get {
+				lock (addresses)
+					return srv != null && txt != null && addresses.Count > 0;
+			}
 		}
 
 		void OnAnswer (object sender, MessageEventArgs e)
 		{
 			DomainName askAddress = null;
 			lock (addresses) {
-				if (srv != null && txt != null && addresses.Count > 0)
+				if (IsResolved)
 					return;
 				foreach (var record in e.Message.Answers.Concat (e.Message.AdditionalRecords)) {
 					if (record is SRVRecord s && s.Name == instance) {
@@ -181,7 +196,7 @@ namespace Foundation
 						askAddress = null;
 					}
 				}
-				if (srv == null || txt == null || addresses.Count == 0) {
+				if (!IsResolved) {
 					if (askAddress != null)
 						((MulticastService)sender).SendQuery (askAddress, DnsClass.IN, DnsType.A);
 					return;
