@@ -717,6 +717,9 @@ namespace GarroVik {
                 LogoutPush(accountId, puship, sessionToken, jtoken);
 
                 ResetAllDeviceStatus();
+                // The devices' mirror, keyboard, cloud and file adapters end with the session, as the
+                // next sign-in makes the devices anew.
+                UserDevices.ForEach(a => AirHelperEx.DisposeDevice(a.DeviceID));
 
                 if(bWWBzOt2ORZ != null)
 		            bWWBzOt2ORZ.Clear();

@@ -96,10 +96,11 @@ namespace GarroVik
 						var airCloudAdapter = this._lstCloud.Find(aa => aa != null && aa.Device.Equals(deviceId));
 						if (airCloudAdapter != null)
 						{
-							// Removed from the list before disposal so GetItem cannot hand out a
-							// disposed adapter.
-							this._lstCloud.RemoveAll(aa => aa != null && aa.Device.Equals(deviceId));
+							// Disposed while still listed, under the lock, so that its view's Dispose
+							// finds it (GetItem would otherwise make a new adapter for the device);
+							// removed after.
 							airCloudAdapter.Dispose();
+							this._lstCloud.RemoveAll(aa => aa != null && aa.Device.Equals(deviceId));
 						}
 					}
 				}
