@@ -70,6 +70,13 @@ namespace GarroVik.Tests
 			return items.FindIndex (d => d.DeviceID == device.DeviceID && d.TransferFrom == AirTransferFrom.Nearby);
 		}
 
+		// Waits for the file, with that text, in the phone's storage/Download.
+		static void Landed (string file, string text, string what)
+		{
+			string landed = Path.Combine (StandIns.PhoneData, "storage", "Download", Path.GetFileName (file));
+			Until (() => File.Exists (landed) && File.ReadAllText (landed) == text, what);
+		}
+
 		// The phone, found nearby, stands under the panel's Nearby group; a file dropped on that row is offered to
 		// the phone as a nearby batch, allowed, and lands in its storage, as does one dropped on its tile in File
 		// Transfer. A click on the tile opens the phone's tabs there: dialog, dial and cloud.
@@ -81,15 +88,13 @@ namespace GarroVik.Tests
 				string file = Path.Combine (Path.GetTempPath (), "nearby-" + Guid.NewGuid ().ToString ("N") + ".txt");
 				File.WriteAllText (file, "from nearby");
 				Assert.True (PanelJobsTests.Drop (ScreenTests.Outlet<NSTableView> (panel, "tbvDevices"), NearbyRow (panel, nearby), file));
-				string landed = Path.Combine (StandIns.PhoneData, "storage", "Download", Path.GetFileName (file));
-				Until (() => File.Exists (landed) && File.ReadAllText (landed) == "from nearby", "the file on the phone");
+				Landed (file, "from nearby", "the file on the phone");
 				File.WriteAllText (file = file.Replace (".txt", "-tile.txt"), "from the tile");
 				var board = new NSPasteboard ();
 				board.SetStringForType (NSUrl.FromFilename (file).AbsoluteString, "public.file-url");
 				board.SetPropertyListForType (NSArray.FromStrings (file), NSPasteboard.NSFilenamesType);
 				Assert.True (Tile (files, nearby).GetSubViewForIdentifier ("icon").PerformDragOperation (new NSDraggingInfo { DraggingPasteboard = board }));
-				landed = Path.Combine (StandIns.PhoneData, "storage", "Download", Path.GetFileName (file));
-				Until (() => File.Exists (landed) && File.ReadAllText (landed) == "from the tile", "the tile's file on the phone");
+				Landed (file, "from the tile", "the tile's file on the phone");
 				var tabs = OpenTile (files, nearby).TabItems;
 				Assert.Equal (new [] { "dialog", "airdial", "aircloud" }, tabs.Select (t => t.Key));
 				Assert.Same (AirDialManager.Shares.GetItem (nearby), tabs [1].Controller);
