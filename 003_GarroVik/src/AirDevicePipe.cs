@@ -283,7 +283,10 @@ namespace GarroVik
                 {
                     return false;
                 }, 1000);
-                CreateDevicePipe("Ws_Error", _status);
+                // Only while this is still the device's pipe: a pipe closed in the meantime (the device
+                // disposed, or another pipe opened) is not opened again.
+                if (sender.Equals(ws))
+                    CreateDevicePipe("Ws_Error", _status);
             }
         }
 
