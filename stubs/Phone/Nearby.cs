@@ -68,14 +68,15 @@ namespace Phone
 			return "ok nearby " + state;
 		}
 
-		// The name and nick name as the app's GetDecryptString reads them: hex of DES-ECB under "CHANGEME", the
-		// placeholder key that it holds.
+		// The name and nick name as the app's GetDecryptString reads them: hex of DES-CBC with PKCS7 padding under
+		// "CHANGEME", the placeholder key that it holds, which is also the IV.
 		static string Hidden (string text)
 		{
 			var key = Encoding.UTF8.GetBytes ("CHANGEME");
 			var bytes = Encoding.UTF8.GetBytes (text);
 			using (var des = DES.Create ()) {
-				des.Mode = CipherMode.ECB;
+				des.Mode = CipherMode.CBC;
+				des.Padding = PaddingMode.PKCS7;
 				return BitConverter.ToString (des.CreateEncryptor (key, key).TransformFinalBlock (bytes, 0, bytes.Length)).Replace ("-", "");
 			}
 		}

@@ -79,12 +79,18 @@ namespace GarroVik.Tests
 
 		// The phone, found nearby, stands under the panel's Nearby group; a file dropped on that row is offered to
 		// the phone as a nearby batch, allowed, and lands in its storage, as does one dropped on its tile in File
-		// Transfer. A click on the tile opens the phone's tabs there: dialog, dial and cloud.
+		// Transfer. Both show its names. A click on the tile opens the phone's tabs there: dialog, dial and cloud.
 		[Fact]
 		public void NearbyPhoneTakesFilesDroppedOnItAndOpensItsTabs ()
 		{
 			WithNearbyPhone ((nearby, files, panel) => {
 				Until (() => NearbyRow (panel, nearby) != -1, "the phone under Nearby in the panel");
+				// It bears the account's nick name and its own name, as the phone sends them (name and NN).
+				var tile = Tile (files, nearby);
+				Assert.Equal ("Test User", ((NSTextField)tile.GetSubViewForIdentifier ("name")).StringValue);
+				Assert.Equal ("Test Phone", ((NSTextField)tile.GetSubViewForIdentifier ("description")).StringValue);
+				var row = ScreenTests.Outlet<NSTableView> (panel, "tbvDevices").GetView (0, NearbyRow (panel, nearby), true);
+				Assert.Equal ("Test User", row.Subviews.OfType<NSTextField> ().First (v => v.Identifier == "name").StringValue);
 				string file = Path.Combine (Path.GetTempPath (), "nearby-" + Guid.NewGuid ().ToString ("N") + ".txt");
 				File.WriteAllText (file, "from nearby");
 				Assert.True (PanelJobsTests.Drop (ScreenTests.Outlet<NSTableView> (panel, "tbvDevices"), NearbyRow (panel, nearby), file));

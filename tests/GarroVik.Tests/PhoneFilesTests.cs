@@ -26,7 +26,7 @@ namespace GarroVik.Tests
 			view.PerformDragOperation (new NSDraggingInfo { DraggingPasteboard = board });
 		}
 
-		// File Transfer: a text typed and sent, and a file dropped on the text box, land in the phone's
+		// File Transfer: texts typed and sent, and a file dropped on the text box, land in the phone's
 		// storage, and a dropped folder once the account may send folders; a file that the phone sends reaches the received-files folder through the app's file server.
 		[Fact]
 		public void FileTransferSendsAndReceives ()
@@ -36,8 +36,14 @@ namespace GarroVik.Tests
 				var files = (FileTransController)PanelScreenTests.Field<System.Collections.Generic.Dictionary<ViewKeyEnum, ICWindow>> (mc, "_views") [ViewKeyEnum.FileTrans];
 				ScreenTests.Outlet<NSTableView> (files, "tbvDevices").SelectRow (0, false);
 				Assert.Same (phone, files.CurrentDevice);
-				ScreenTests.Outlet<NSTextView> (files, "txtContent").Value = "hello phone";
+				var text = ScreenTests.Outlet<NSTextView> (files, "txtContent");
+				text.Value = "hello phone";
 				ScreenTests.Outlet<NSButton> (files, "btnSend").PerformClick (null);
+				// Texts typed after a send go too: one by Send, one by Return.
+				text.InsertText (new NSString ("and eggs"));
+				ScreenTests.Outlet<NSButton> (files, "btnSend").PerformClick (null);
+				text.InsertText (new NSString ("and tea"));
+				text.Delegate.DoCommandBySelector (text, new ObjCRuntime.Selector ("insertNewline:"));
 				string sent = Path.Combine (Path.GetTempPath (), "note-" + Guid.NewGuid ().ToString ("N") + ".txt");
 				File.WriteAllText (sent, "a note");
 				Drop (ScreenTests.Outlet<NSTextView> (files, "txtContent"), sent);
@@ -61,7 +67,7 @@ namespace GarroVik.Tests
 				Assert.True (Until (() => File.Exists (album) && File.ReadAllText (album) == "in the album"));
 				Assert.Single (PanelScreenTests.Field<System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<TaskInfo>>> (files, "_dictTask") [phone.DeviceID], t => t.IsDirectory);
 				Assert.True (Until (() => File.Exists (Path.Combine (inbox, "texts.txt"))));
-				Assert.Equal ("hello phone\n", File.ReadAllText (Path.Combine (inbox, "texts.txt")));
+				Assert.True (Until (() => File.ReadAllText (Path.Combine (inbox, "texts.txt")) == "hello phone\nand eggs\nand tea\n"));
 				// The sent text hides only the phone's notifications about it, not every later one.
 				Assert.False (AirConfig.Shares.IsFileNotifyFiltered (phone.DeviceID, "Chat: are you there"));
 				string photo = Path.Combine (StandIns.PhoneData, "storage", "Download", "photo-" + Guid.NewGuid ().ToString ("N") + ".png");

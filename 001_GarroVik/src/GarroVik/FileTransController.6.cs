@@ -708,7 +708,6 @@ namespace GarroVik
 		void settxtContentValue(string value)
 		{
 			txtContent.Value = value ?? "";
-			btnSend.Enabled = txtContent.Value.Length > 0;
 			cleartxtContentStyle();
 		}
 
