@@ -38,10 +38,11 @@ namespace GarroVik.Tests
 				Assert.Same (phone, files.CurrentDevice);
 				var text = ScreenTests.Outlet<NSTextView> (files, "txtContent");
 				text.Value = "hello phone";
-				ScreenTests.Outlet<NSButton> (files, "btnSend").PerformClick (null);
+				var send = ScreenTests.Outlet<NSButton> (files, "btnSend");
+				send.PerformClick (null);
 				// Texts typed after a send go too: one by Send, one by Return.
 				text.InsertText (new NSString ("and eggs"));
-				ScreenTests.Outlet<NSButton> (files, "btnSend").PerformClick (null);
+				send.PerformClick (null);
 				text.InsertText (new NSString ("and tea"));
 				text.Delegate.DoCommandBySelector (text, new ObjCRuntime.Selector ("insertNewline:"));
 				string sent = Path.Combine (Path.GetTempPath (), "note-" + Guid.NewGuid ().ToString ("N") + ".txt");
@@ -66,8 +67,8 @@ namespace GarroVik.Tests
 				string album = Path.Combine (inbox, Path.GetFileName (folder), "a.txt");
 				Assert.True (Until (() => File.Exists (album) && File.ReadAllText (album) == "in the album"));
 				Assert.Single (PanelScreenTests.Field<System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<TaskInfo>>> (files, "_dictTask") [phone.DeviceID], t => t.IsDirectory);
-				Assert.True (Until (() => File.Exists (Path.Combine (inbox, "texts.txt"))));
-				Assert.True (Until (() => File.ReadAllText (Path.Combine (inbox, "texts.txt")) == "hello phone\nand eggs\nand tea\n"));
+				string texts = Path.Combine (inbox, "texts.txt");
+				Assert.True (Until (() => File.Exists (texts) && File.ReadAllText (texts) == "hello phone\nand eggs\nand tea\n"));
 				// The sent text hides only the phone's notifications about it, not every later one.
 				Assert.False (AirConfig.Shares.IsFileNotifyFiltered (phone.DeviceID, "Chat: are you there"));
 				string photo = Path.Combine (StandIns.PhoneData, "storage", "Download", "photo-" + Guid.NewGuid ().ToString ("N") + ".png");
