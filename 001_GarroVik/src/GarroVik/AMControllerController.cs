@@ -765,7 +765,7 @@ namespace GarroVik
                     }
                 case AirMsgType.DeviceNameChanged:
                     {
-                        if (e.Device == null) {
+                        if (e.Device == null || _dsDevices == null) {
                             break;
                         }
                         int index = _dsDevices.FindIndex(aa => aa.DeviceID.Compare(e.Device.DeviceID));
@@ -793,6 +793,9 @@ namespace GarroVik
                         }
                         // Leaves the non-root view before the socket-selected device is shown.
                         deactivateSubView("#nonroot#");
+                        if (_dsDevices == null) {
+                            break;
+                        }
                         var index = _dsDevices.FindIndex(aa => aa.DeviceID.Compare(e.Device.DeviceID));
                         if (index == -1) {
                             break;
@@ -806,6 +809,9 @@ namespace GarroVik
                     }
                 case AirMsgType.UseNonRoot:
                     {
+                        if (_dsDevices == null) {
+                            break;
+                        }
                         var index = _dsDevices.FindIndex(aa => aa.DeviceID.Compare("#nonroot#"));
                         if (index != -1) {
 
