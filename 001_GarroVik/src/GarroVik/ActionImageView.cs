@@ -85,16 +85,17 @@ namespace GarroVik
 		public void StopAnimate ()
 		{
 			_animated = false;
-			NSRunLoop.Current.Stop ();
-			if (_tmrAnimate != null) {
-				_tmrAnimate.Invalidate ();
-				_tmrAnimate.Dispose ();
-				_tmrAnimate = null;
-			}
+			_tmrAnimate = null;
 			if (_thdAnimate != null) {
 				_thdAnimate.Cancel ();
+				PerformSelector (new ObjCRuntime.Selector ("animateWake"), _thdAnimate, null, false);
 				_thdAnimate = null;
 			}
+		}
+
+		[Export ("animateWake")]
+		void animateWake ()
+		{
 		}
 
 		[Export ("animateStart")]
@@ -102,8 +103,12 @@ namespace GarroVik
 		{
 			try {
 				runGifAnimate ();
-				_tmrAnimate = NSTimer.CreateScheduledTimer (_interval, this, new ObjCRuntime.Selector ("runGifAnimate"), null, true);
-				NSRunLoop.Current.Run ();
+				var timer = NSTimer.CreateScheduledTimer (_interval, this, new ObjCRuntime.Selector ("runGifAnimate"), null, true);
+				_tmrAnimate = timer;
+				while (!NSThread.Current.IsCancelled && NSRunLoop.Current.RunUntil (NSRunLoopMode.Default, NSDate.DistantFuture)) {
+				}
+				timer.Invalidate ();
+				timer.Dispose ();
 			} catch (Exception ex) {
 				Log.Warning (ex.ToString (), "animateStart");
 			}

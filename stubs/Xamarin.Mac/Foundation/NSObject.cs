@@ -45,6 +45,33 @@ namespace Foundation
 				MainLoop.Post (() => CallExported (selector, withObject));
 		}
 
+		// Runs on the thread's run loop; the current thread runs it at once when waiting for it.
+		public virtual void PerformSelector (Selector selector, NSThread onThread, NSObject withObject, bool waitUntilDone)
+		{
+			var loop = onThread.RunLoop;
+			if (loop == NSRunLoop.Main) {
+				PerformSelector (selector, withObject, waitUntilDone);
+				return;
+			}
+			if (!waitUntilDone) {
+				loop.Perform (() => CallExported (selector, withObject));
+				return;
+			}
+			if (onThread == NSThread.Current) {
+				CallExported (selector, withObject);
+				return;
+			}
+			using (var done = new System.Threading.ManualResetEventSlim ()) {
+				Exception error = null;
+				loop.Perform (() => {
+					try { CallExported (selector, withObject); } catch (Exception e) { error = e; } finally { done.Set (); }
+				});
+				done.Wait ();
+				if (error != null)
+					throw error;
+			}
+		}
+
 		public virtual NSObject PerformSelector (Selector selector)
 		{
 			return CallExported (selector, null) as NSObject;

@@ -1,6 +1,6 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): NSRunLoop. The main thread's run loop is the
-// main loop; another thread's run loop serves the timers scheduled on that thread while its Run
-// goes on, as Cocoa's does.
+// main loop; another thread's run loop serves the timers scheduled on that thread, and the
+// selectors performed on that thread, while its Run or RunUntil goes on, as Cocoa's does.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -20,10 +20,10 @@ namespace Foundation
 	public partial class NSRunLoop : NSObject
 	{
 		static readonly NSRunLoop main = new NSRunLoop ();
-		[ThreadStatic] static NSRunLoop current;
 
 		readonly object gate = new object ();
 		readonly List<NSTimer> timers = new List<NSTimer> ();
+		readonly Queue<Action> performed = new Queue<Action> ();
 		bool stopped;
 
 		public static NSRunLoop Main { get { return main; } }
@@ -32,7 +32,7 @@ namespace Foundation
 			get {
 				if (MainLoop.IsLoopThread)
 					return main;
-				return current ?? (current = new NSRunLoop ());
+				return NSThread.Current.RunLoop;
 			}
 		}
 
@@ -68,24 +68,60 @@ namespace Foundation
 				Monitor.PulseAll (gate);
 		}
 
-		// On a thread other than the main one: fires this loop's timers until none is left or Stop.
+		// A selector performed on this loop's thread: it runs when the loop next runs.
+		internal void Perform (Action action)
+		{
+			if (this == main) {
+				MainLoop.Post (action);
+				return;
+			}
+			lock (gate) {
+				performed.Enqueue (action);
+				Monitor.PulseAll (gate);
+			}
+		}
+
+		// On a thread other than the main one: fires this loop's timers and runs the performed
+		// selectors until none is left or Stop.
 		public void Run ()
 		{
 			if (this == main) {
 				MainLoop.Run ();
 				return;
 			}
+			Serve (DateTime.MaxValue, false);
+		}
+
+		// On a thread other than the main one: runs the loop once, until a performed selector has
+		// run, the date comes or Stop; false when the loop has nothing to serve, so it could not run.
+		// The main loop is run by NSApplication.Main only.
+		public bool RunUntil (NSRunLoopMode mode, NSDate limitDate)
+		{
+			return this != main && Serve (limitDate.Utc, true);
+		}
+
+		bool Serve (DateTime limit, bool once)
+		{
 			lock (gate)
 				stopped = false;
 			while (true) {
 				NSTimer due = null;
+				Action work = null;
 				lock (gate) {
-					while (due == null) {
+					while (due == null && work == null) {
 						timers.RemoveAll (t => !t.IsValid);
-						if (stopped || timers.Count == 0)
-							return;
+						if (stopped)
+							return true;
+						if (performed.Count > 0) {
+							work = performed.Dequeue ();
+							break;
+						}
+						if (timers.Count == 0)
+							return false;
 						var now = DateTime.UtcNow;
-						var next = DateTime.MaxValue;
+						if (now >= limit)
+							return true;
+						var next = limit;
 						foreach (var t in timers) {
 							if (t.FireDate <= now) {
 								due = t;
@@ -95,10 +131,16 @@ namespace Foundation
 								next = t.FireDate;
 						}
 						if (due == null)
-							Monitor.Wait (gate, next - now);
+							Monitor.Wait (gate, (int)Math.Min (Math.Ceiling ((next - now).TotalMilliseconds), int.MaxValue));
 					}
 				}
-				due.FireScheduled ();
+				if (work == null) {
+					due.FireScheduled ();
+					continue;
+				}
+				work ();
+				if (once)
+					return true;
 			}
 		}
 

@@ -1,5 +1,5 @@
 // Stand-in for Apple's frameworks (Xamarin.Mac): NSThread over System.Threading.Thread; the main
-// thread is the one that runs the main loop.
+// thread is the one that runs the main loop. Each thread has its own run loop.
 using System;
 using System.Threading;
 using ObjCRuntime;
@@ -8,7 +8,13 @@ namespace Foundation
 {
 	public partial class NSThread : NSObject
 	{
+		static readonly NSThread main = new NSThread ();
+		[ThreadStatic] static NSThread current;
+
+		readonly object gate = new object ();
 		readonly Action action;
+		volatile bool cancelled;
+		NSRunLoop runLoop;
 
 		public NSThread () { }
 
@@ -20,13 +26,33 @@ namespace Foundation
 
 		public static bool IsMain { get { return MainLoop.IsMainThread; } }
 
-		// Cocoa's Cancel only marks the thread for its code to read; nothing here reads the mark.
-		public void Cancel () { }
+		public static NSThread Current {
+			get {
+				if (MainLoop.IsLoopThread)
+					return main;
+				return current ?? (current = new NSThread ());
+			}
+		}
+
+		// The thread's run loop; the main thread's is the main loop.
+		internal NSRunLoop RunLoop {
+			get {
+				if (this == main)
+					return NSRunLoop.Main;
+				lock (gate)
+					return runLoop ?? (runLoop = new NSRunLoop ());
+			}
+		}
+
+		// As Cocoa's, Cancel only marks the thread; its code reads the mark through IsCancelled.
+		public void Cancel () { cancelled = true; }
+
+		public bool IsCancelled { get { return cancelled; } }
 
 		public void Start ()
 		{
 			if (action != null)
-				new Thread (() => action ()) { IsBackground = true }.Start ();
+				new Thread (() => { current = this; action (); }) { IsBackground = true }.Start ();
 		}
 	}
 }
