@@ -105,9 +105,10 @@ namespace GarroVik
 			base.MouseDown (theEvent);
 			if (CanClick && Activated != null) {
 				ActionViewEventArgs args=new ActionViewEventArgs();
-				if (theEvent.LocationInWindow.X <= Frame.Width / 3) {
+				var location = ConvertPointFromView (theEvent.LocationInWindow, null);
+				if (location.X <= Frame.Width / 3) {
 					args.Orietation = RotationOrietation.Left;
-				} else if (theEvent.LocationInWindow.X >= Frame.Width - Frame.Width / 3) {
+				} else if (location.X >= Frame.Width - Frame.Width / 3) {
 					args.Orietation = RotationOrietation.Right;
 				} else {
 					args.Orietation = RotationOrietation.Middle;
