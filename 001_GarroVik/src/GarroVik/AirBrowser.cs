@@ -594,6 +594,7 @@ namespace GarroVik
                     if (!urlString.StartsWith("http", StringComparison.OrdinalIgnoreCase))
                     {
                         urlString = string.Format("http://{0}", urlString.TrimStart('/'));
+                        UrlString = urlString;
                     }
                     url = new NSUrl(urlString);
                     // NSMutableUrlRequest takes the timeout in seconds, so 60 here becomes 60000.
