@@ -310,7 +310,7 @@ namespace GarroVik
 										}
 
 										var localFileMd5 = AirHelper.GetFileHash (localFile);
-										// A checksum mismatch deletes the file and moves on
+										// A checksum mismatch deletes the file and stops the run
 										// without recording it; Progress is not advanced for it.
 										if (!localFileMd5.Compare (item.MD5)) {
 											Log.Information ("AirCloud.startBackup -> file not match -> {0}, file md5: {1}, name: {2}",
@@ -318,7 +318,7 @@ namespace GarroVik
 												localFileMd5,
 												Device.Name);
 											LocalizationExtensions.DeleteFile (localFile);
-											continue;
+											break;
 										}
 
 										Progress = progressRecord + 1;
@@ -333,6 +333,9 @@ namespace GarroVik
 										// JObject.Add throws on a key that already exists.
 										jobjContents.Remove (item.FilePath);
 										jobjContents.Add (item.FilePath, jobj);
+									} else {
+										Log.Information ("AirCloud.startBackup -> save failed: {0}, name: {1}", item.FilePath, Device.Name);
+										break;
 									}
 								}
 
@@ -377,6 +380,8 @@ namespace GarroVik
 				// To suppress the exception log output.
 			} catch (Exception ex) {
 				Log.Warning (ex, "AirCloud.startBackup, name: {0}", Device.Name);
+				AirCloudManager.Manager.OnCallBack (Device, AirCloudType.Failure, this);
+				AirCloudManager.Manager.OnCallBack (Device, AirCloudType.Ended, this);
 			}
 			// Set on every exit, including errors, so Start can run again.
 			State = AirCloudStateEnum.Complete;
