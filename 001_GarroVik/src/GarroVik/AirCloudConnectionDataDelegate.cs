@@ -41,7 +41,11 @@ namespace GarroVik
 
 		public void WaitOne()
 		{
-			this._waitOne.WaitOne();
+			var waitOne = this._waitOne;
+			if (waitOne != null)
+			{
+				waitOne.WaitOne();
+			}
 		}
 
 		private void close()
@@ -269,9 +273,10 @@ namespace GarroVik
 					urlResponse.Dispose();
 				}
 				Folder.CreateFolder(Path.GetDirectoryName(_item.DownItem.TempFile));
-				// FileMode.Create truncates any existing temp file, so every response writes from
-				// offset 0 in a fresh file.
-				_stream = new FileStream(_item.DownItem.TempFile, FileMode.Create, FileAccess.Write);
+				// A resumed transfer keeps the existing temp file and writes at the saved offset;
+				// otherwise FileMode.Create truncates it and writing starts at offset 0.
+				var mode = (_item.UseBreakpoint && _item.DownItem.ReceiveSize > 0) ? FileMode.OpenOrCreate : FileMode.Create;
+				_stream = new FileStream(_item.DownItem.TempFile, mode, FileAccess.Write);
 			}
 			catch (IOException io)
 			{
