@@ -39,19 +39,22 @@ namespace GarroVik
         {
             try
             {
-                _tasks.Enqueue(new AirDataCollectorCommonTask(handler, objData));
-
-                // A sending thread is created only when none exists or the last one has finished.
-                // Otherwise the running loop will pick up the newly queued task.
-                if (_thdTask == null || _thdTask.ThreadState == ThreadState.Stopped)
+                lock (_tasks)
                 {
-                    _thdTask = new Thread(ThreadSendCommonData)
-                    {
-                        Name = "AirDataCollector.AddTask." + handler.Method.Name,
-                        IsBackground = true
-                    };
+                    _tasks.Enqueue(new AirDataCollectorCommonTask(handler, objData));
 
-                    _thdTask.Start();
+                    // A sending thread is created only when none exists or the last one has finished.
+                    // Otherwise the running loop will pick up the newly queued task.
+                    if (_thdTask == null || _thdTask.ThreadState == ThreadState.Stopped)
+                    {
+                        _thdTask = new Thread(ThreadSendCommonData)
+                        {
+                            Name = "AirDataCollector.AddTask." + handler.Method.Name,
+                            IsBackground = true
+                        };
+
+                        _thdTask.Start();
+                    }
                 }
             }
             catch (ThreadStateException)
@@ -72,12 +75,16 @@ namespace GarroVik
         {
             try
             {
-                while (_tasks.Count > 0)
+                while (HasPendingTasks())
                 {
                     string taskName = "";
                     try
                     {
-                        AirDataCollectorCommonTask task = _tasks.Dequeue();
+                        AirDataCollectorCommonTask task;
+                        lock (_tasks)
+                        {
+                            task = _tasks.Dequeue();
+                        }
                         if (task != null)
                         {
                             // Only retried tasks pause, so first attempts are never delayed.
@@ -103,7 +110,10 @@ namespace GarroVik
                                     if (task.CurrentRetry < MAX_RETYR)
                                     {
                                         task.CurrentRetry++;
-                                        _tasks.Enqueue(task);
+                                        lock (_tasks)
+                                        {
+                                            _tasks.Enqueue(task);
+                                        }
                                     }
                                 }
                             }
@@ -122,6 +132,19 @@ namespace GarroVik
             catch (Exception ex)
             {
                 Log.Warning(ex, "AirDataCollector.SendCommonDataOuter", null);
+            }
+        }
+
+        private bool HasPendingTasks()
+        {
+            lock (_tasks)
+            {
+                if (_tasks.Count > 0)
+                {
+                    return true;
+                }
+                _thdTask = null;
+                return false;
             }
         }
         #endregion 发送普通数据
@@ -488,13 +511,13 @@ namespace GarroVik
                     (AirConfig.Share.EnableSendFailPushStat && pushState == AirPushState.SendFailed) ||
                     (AirConfig.Share.EnablePreSendSuccesPushStat && pushState == AirPushState.PreSend)))
                 {
-                    // Each missing key leaves its token as the empty string it was initialised
-                    // with, so the field is sent as "".
+                    // TryGetValue sets the token of a missing key to null, so a missing etype
+                    // counts as 0 and the other missing fields are sent as null.
                     JToken jtokenEtype = string.Empty;
                     dictMsg.TryGetValue("etype", out jtokenEtype);
 
                     int intEtype = 0;
-                    int.TryParse(jtokenEtype.ToString(), out intEtype);
+                    int.TryParse(jtokenEtype == null ? "" : jtokenEtype.ToString(), out intEtype);
 
 
                     retObj.Add("key", AirSocket.Shares.GetAcctKey());
