@@ -1411,7 +1411,7 @@ namespace GarroVik
 
 		private void sendRSHeartbeat(AirDevice dev)
 		{
-			var pid = dev.CurrentPid;
+			var pid = createPid(cntUrlRemoteSupportHeartbeat, dev.CurrentPid);
 			var body = new JObject();
 			body.Add("command", cntUrlRemoteSupportHeartbeat);
 			body.Add("pid", pid);
@@ -1433,6 +1433,7 @@ namespace GarroVik
 						return;
 					}
 
+					rsheartBeartSuccess = false;
 					sendRSHeartbeat(_device);
 					foreach (var item in airSocket.SOSDevices)
 					{
