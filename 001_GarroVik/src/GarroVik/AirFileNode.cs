@@ -1006,7 +1006,7 @@ namespace GarroVik
         {
             // This relies on the child's FullName starting with this node's path; each path step
             // that is missing gets a placeholder directory with IsLoad false.
-            var childNames = child.FullName.Replace(FullName, "").Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+            var childNames = (child.FullName.StartsWith(FullName, StringComparison.Ordinal) ? child.FullName.Substring(FullName.Length) : child.FullName.Replace(FullName, "")).Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
             if (childNames.Length == 0) return;
             AirFileNode parent = this;
             foreach (var subchild in childNames)
