@@ -46,6 +46,7 @@ namespace GarroVik
         {
             if (_ws != null)
             {
+                _ws.Closed -= ws_Closed;
                 _ws.Close();
                 _ws = null;
             }
@@ -60,6 +61,7 @@ namespace GarroVik
         public void Start(AirSocket socket)
         {
             Socket = socket;
+            createConnect();
         }
 
         private void createConnect()
