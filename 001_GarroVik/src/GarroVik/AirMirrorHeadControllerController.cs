@@ -954,8 +954,8 @@ namespace GarroVik
 
 				if (window != null)
 				{
-					window.ReleasedWhenClosed = true;
-					// Releasing on close frees the native window that held the view, so it does
+					window.ReleasedWhenClosed = false;
+					// Closing and then disposing frees the native window that held the view, so it does
 					// not remain open but empty after the view has moved out.
 					window.Close();
 					window.Dispose();
