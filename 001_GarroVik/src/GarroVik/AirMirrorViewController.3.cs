@@ -361,7 +361,7 @@ namespace GarroVik
                 {
                     _screenZoomScale = (float)1.5;
                 }
-                else if (_screenZoomScale >= 0.7 && _screenZoomScale < 1)
+                else if (_screenZoomScale >= (float)0.7 && _screenZoomScale < 1)
                 {
                     _screenZoomScale = 1;
                 }
