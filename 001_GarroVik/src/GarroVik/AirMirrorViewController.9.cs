@@ -557,7 +557,7 @@ namespace GarroVik
             // stat.
             if (_currError == AirMirrorError.Unknow)
             {
-                if (error != AirMirrorError.RS_ScreenIsntReady || error != AirMirrorError.RS_ScreenIsStop)
+                if (error != AirMirrorError.RS_ScreenIsntReady && error != AirMirrorError.RS_ScreenIsStop)
                 {
                     //当关闭投屏时，把收声筒的状态置off
                     AirConfig.Share.MicrophoneState.Set(Device.DeviceID, false);
