@@ -173,19 +173,22 @@ namespace GarroVik
                 if (obj != null && obj.GetValue<int>("code") == 1)
                 {
                     AirMyFavorite fav = this.Convert(result.ToString());
-                    if (fav != null && fav.LastModify > LastModify)
+                    lock (_locker)
                     {
-                        // Take all four values from the server together so the default and
-                        // allow-delete lists always match the favourites they came with.
-                        this.MyFavorites = fav.MyFavorites;
-                        this.AllowDeleteFavorites = fav.AllowDeleteFavorites;
-                        this.DefaultFavorites = fav.DefaultFavorites;
-                        this.LastModify = fav.LastModify;
-                        IsUpdate = true;
-                        // Saving with isUpdate true records the server timestamp locally. For
-                        // example, local 1000 and server 1500 give a stored LastModify of 1500.
-                        this.Save(true, this.LastModify);
+                        if (fav != null && fav.LastModify > LastModify && !this.IsDirty)
+                        {
+                            // Take all four values from the server together so the default and
+                            // allow-delete lists always match the favourites they came with.
+                            this.MyFavorites = fav.MyFavorites;
+                            this.AllowDeleteFavorites = fav.AllowDeleteFavorites;
+                            this.DefaultFavorites = fav.DefaultFavorites;
+                            this.LastModify = fav.LastModify;
+                            IsUpdate = true;
+                            // Saving with isUpdate true records the server timestamp locally. For
+                            // example, local 1000 and server 1500 give a stored LastModify of 1500.
+                            this.Save(true, this.LastModify);
 
+                        }
                     }
                     IsSyncFromServer = true;
                 }
@@ -255,13 +258,15 @@ namespace GarroVik
                 this.Save(false, DateTimeHelper.CurrentUnixMilliseconds);
             }
 
+            var user = _user;
+            string favorites = this.ToString();
             ThreadStart start = delegate ()
             {
                 JObject objParam = new JObject();
-                objParam.Add("accountId", this._user.AccountId);
+                objParam.Add("accountId", user.AccountId);
                 // The favourites go up as a JSON string built by ToString, not as a nested array,
                 // matching the "Favorite" field that Convert reads.
-                objParam.Add("favorites", this.ToString());
+                objParam.Add("favorites", favorites);
                 objParam.Add("device_type", AirHelper.Device_Type);
                 byte[] bArray = AirHelper.GetEncryptArrayForParamQ(objParam.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_New_Key);
 
@@ -272,7 +277,7 @@ namespace GarroVik
                     if (objParam != null && objParam.GetValue<int>("code") == 1)
                     {
                         var data = objParam.GetValue<JObject>("data");
-                        if (data != null)
+                        if (data != null && ReferenceEquals(_user, user))
                         {
                             var lastmodify = data.GetValue<long>("LastModify");
                             this.IsDirty = false;
@@ -302,18 +307,21 @@ namespace GarroVik
                     this.SyncFromServer();
                 }
 
-                JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
-                if (favor == null)
+                lock (_locker)
                 {
-                    MyFavorites[deviceId] = DefaultFavorites.DeepClone() as JArray;
-                    favor = MyFavorites[deviceId];
-                }
-
-                if (favor != null)
-                {
-                    foreach (JToken item in favor)
+                    JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
+                    if (favor == null)
                     {
-                        list.Add(item.ToString());
+                        MyFavorites[deviceId] = DefaultFavorites.DeepClone() as JArray;
+                        favor = MyFavorites[deviceId];
+                    }
+
+                    if (favor != null)
+                    {
+                        foreach (JToken item in favor)
+                        {
+                            list.Add(item.ToString());
+                        }
                     }
                 }
             }
@@ -330,38 +338,41 @@ namespace GarroVik
         /// <param name="syncToServer"></param>
         public void Insert(string deviceId, string[] pathNames, bool syncToServer = true)
         {
-            JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
-            bool exist = false;
-            foreach (var pathName in pathNames)
+            lock (_locker)
             {
-                if (favor != null)
+                JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
+                bool exist = false;
+                foreach (var pathName in pathNames)
                 {
-                    foreach (var item in favor)
+                    if (favor != null)
                     {
-                        // The flag is reassigned on every comparison, so it keeps the result for
-                        // the current path only.
-                        exist = item.ToString().Compare(pathName);
-                        if (exist)
+                        foreach (var item in favor)
                         {
-                            break;
+                            // The flag is reassigned on every comparison, so it keeps the result for
+                            // the current path only.
+                            exist = item.ToString().Compare(pathName);
+                            if (exist)
+                            {
+                                break;
+                            }
                         }
                     }
-                }
-                if (!exist)
-                {
-                    if (favor == null)
+                    if (!exist)
                     {
-                        favor = new JArray();
+                        if (favor == null)
+                        {
+                            favor = new JArray();
+                        }
+                        favor.Add(JToken.FromObject(pathName));
                     }
-                    favor.Add(JToken.FromObject(pathName));
                 }
+
+                // Storing the array back creates an entry when the device had none. If pathNames is
+                // empty and the device had no entry, this stores null under that key.
+                MyFavorites[deviceId] = favor;
+
+                this.IsDirty = true;
             }
-
-            // Storing the array back creates an entry when the device had none. If pathNames is
-            // empty and the device had no entry, this stores null under that key.
-            MyFavorites[deviceId] = favor;
-
-            this.IsDirty = true;
 
             if (syncToServer)
             {
@@ -377,30 +388,33 @@ namespace GarroVik
         /// <param name="syncToServer"></param>
         public void Insert(string deviceId, string pathName, bool syncToServer = true)
         {
-            JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
-            bool exist = false;
-            if (favor != null)
+            lock (_locker)
             {
-                foreach (var item in favor)
+                JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
+                bool exist = false;
+                if (favor != null)
                 {
-                    exist = item.ToString().Compare(pathName);
-                    if (exist)
+                    foreach (var item in favor)
                     {
-                        break;
+                        exist = item.ToString().Compare(pathName);
+                        if (exist)
+                        {
+                            break;
+                        }
                     }
                 }
-            }
-            if (!exist)
-            {
-                if (favor == null)
+                if (!exist)
                 {
-                    favor = new JArray();
+                    if (favor == null)
+                    {
+                        favor = new JArray();
+                    }
+                    favor.Add(JToken.FromObject(pathName));
                 }
-                favor.Add(JToken.FromObject(pathName));
-            }
-            MyFavorites[deviceId] = favor;
+                MyFavorites[deviceId] = favor;
 
-            this.IsDirty = true;
+                this.IsDirty = true;
+            }
 
             if (syncToServer)
             {
@@ -434,21 +448,24 @@ namespace GarroVik
         /// <param name="syncToserver"></param>
         public void Remove(string deviceId, string pathName, bool syncToserver = true)
         {
-            JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
-            JArray values = new JArray();
-            if (favor != null)
+            lock (_locker)
             {
-                foreach (JToken item in favor)
+                JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
+                JArray values = new JArray();
+                if (favor != null)
                 {
-                    if (!item.ToString().Compare(pathName))
+                    foreach (JToken item in favor)
                     {
-                        values.Add(item);
+                        if (!item.ToString().Compare(pathName))
+                        {
+                            values.Add(item);
+                        }
                     }
                 }
-            }
-            MyFavorites[deviceId] = values;
+                MyFavorites[deviceId] = values;
 
-            this.IsDirty = true;
+                this.IsDirty = true;
+            }
 
             if (syncToserver)
             {
@@ -463,30 +480,33 @@ namespace GarroVik
         /// <param name="pathNames"></param>
         public void Remove(string deviceId, string[] pathNames)
         {
-            JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
-            JArray values = new JArray();
-            if (favor != null)
+            lock (_locker)
             {
-                foreach (JToken item in favor)
+                JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
+                JArray values = new JArray();
+                if (favor != null)
                 {
-                    string tmp = item.ToString();
-                    bool exist = false;
-                    foreach (var pathName in pathNames)
+                    foreach (JToken item in favor)
                     {
-                        exist = pathName.Compare(tmp) && this.AllowRemove(pathName);
-                        if (exist)
+                        string tmp = item.ToString();
+                        bool exist = false;
+                        foreach (var pathName in pathNames)
                         {
-                            break;
+                            exist = pathName.Compare(tmp) && this.AllowRemove(pathName);
+                            if (exist)
+                            {
+                                break;
+                            }
+                        }
+                        if (!exist)
+                        {
+                            values.Add(item);
                         }
                     }
-                    if (!exist)
-                    {
-                        values.Add(item);
-                    }
                 }
+                MyFavorites[deviceId] = values;
+                this.IsDirty = true;
             }
-            MyFavorites[deviceId] = values;
-            this.IsDirty = true;
             this.SyncToServer();
         }
 
@@ -498,25 +518,28 @@ namespace GarroVik
         /// <param name="newName"></param>
         public void Replace(string deviceId, string oldName, string newName, bool syncToServer = true)
         {
-            JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
-            JArray values = new JArray();
-            if (favor != null)
+            lock (_locker)
             {
-                foreach (JToken item in favor)
+                JArray favor = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
+                JArray values = new JArray();
+                if (favor != null)
                 {
-                    if (item.ToString().Compare(oldName))
+                    foreach (JToken item in favor)
                     {
-                        values.Add(JToken.FromObject(newName));
-                    }
-                    else
-                    {
-                        values.Add(item);
+                        if (item.ToString().Compare(oldName))
+                        {
+                            values.Add(JToken.FromObject(newName));
+                        }
+                        else
+                        {
+                            values.Add(item);
+                        }
                     }
                 }
-            }
-            MyFavorites[deviceId] = values;
+                MyFavorites[deviceId] = values;
 
-            this.IsDirty = true;
+                this.IsDirty = true;
+            }
 
             if (syncToServer)
             {
@@ -646,15 +669,18 @@ namespace GarroVik
         public new string ToString()
         {
             JArray objParam = new JArray();
-            if (MyFavorites.Count > 0)
+            lock (_locker)
             {
-                JObject obj = null;
-                foreach (KeyValuePair<string, JArray> keyValuePair in MyFavorites)
+                if (MyFavorites.Count > 0)
                 {
-                    obj = new JObject();
-                    obj.Add("deviceid", keyValuePair.Key);
-                    obj.Add("favorites", keyValuePair.Value);
-                    objParam.Add(obj);
+                    JObject obj = null;
+                    foreach (KeyValuePair<string, JArray> keyValuePair in MyFavorites)
+                    {
+                        obj = new JObject();
+                        obj.Add("deviceid", keyValuePair.Key);
+                        obj.Add("favorites", keyValuePair.Value);
+                        objParam.Add(obj);
+                    }
                 }
             }
             return objParam.ToString(Newtonsoft.Json.Formatting.None);
