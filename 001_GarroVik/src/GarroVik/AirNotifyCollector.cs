@@ -21,9 +21,9 @@ namespace GarroVik
                 // A missing or unreadable store file gives an empty DataSet; any exception here is
                 // swallowed, so the collector still starts.
                 if (File.Exists(mDBFile)) { mDataSet = Common.Deserialize<DataSet>(mDBFile); }
-                if (mDataSet == null) { mDataSet = new DataSet(); }
             }
             catch { }
+            if (mDataSet == null) { mDataSet = new DataSet(); }
         }
 
         private static readonly object locker = new object();
@@ -60,8 +60,15 @@ namespace GarroVik
         public void Send()
         {
             // Tables whose name does not split into exactly two parts on '|' are never sent and
-            // never trimmed.
-            foreach (DataTable dt in mDataSet.Tables)
+            // never trimmed. A copy of the table list is taken under the lock, as AddNotify may
+            // add a table meanwhile.
+            DataTable[] tables;
+            lock (lockerDataTable)
+            {
+                tables = new DataTable[mDataSet.Tables.Count];
+                mDataSet.Tables.CopyTo(tables, 0);
+            }
+            foreach (DataTable dt in tables)
             {
                 string[] split = dt.TableName.Split('|');
                 if (split.Length == 2)
@@ -106,12 +113,12 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// Returns true on a non-1 response code, since ret starts true; false only when an
-        /// exception is thrown or the decrypted reply is not a success.
+        /// Returns false on a non-1 response code, when an exception is thrown, or when the
+        /// decrypted reply is not a success.
         /// </summary>
         public bool SendAppMsgStat(string strReq)
         {
-            bool ret = true;
+            bool ret = false;
             try
             {
                 string strResult = AirHelper.GetEncryptString(strReq);
@@ -144,26 +151,30 @@ namespace GarroVik
             // arrives, not under the phone's own ID.
             string tableName = string.Format("{0}|{1}", AirSocket.Shares.User.AccountId, AirSocket.Shares.DeviceID);
             DataTable dt = null;
-            if (mDataSet.Tables[tableName] == null)
+            // Under the table lock, so Send never enumerates the tables while one is added.
+            lock (lockerDataTable)
             {
-                dt = new DataTable();
-                dt.TableName = tableName;
-                // RowID auto-increments from 1 and is the key AddOrDeleteRow uses to remove
-                // uploaded rows.
-                DataColumn mId = new DataColumn("RowID");
-                mId.DataType = System.Type.GetType("System.Int32");
-                mId.AutoIncrement = true;
-                mId.AutoIncrementSeed = 1;
-                mId.AutoIncrementStep = 1;
-                dt.Columns.Add(mId);
-                dt.Columns.Add("Json", System.Type.GetType("System.String"));
-                mDataSet.Tables.Add(dt);
+                if (mDataSet.Tables[tableName] == null)
+                {
+                    dt = new DataTable();
+                    dt.TableName = tableName;
+                    // RowID auto-increments from 1 and is the key AddOrDeleteRow uses to remove
+                    // uploaded rows.
+                    DataColumn mId = new DataColumn("RowID");
+                    mId.DataType = System.Type.GetType("System.Int32");
+                    mId.AutoIncrement = true;
+                    mId.AutoIncrementSeed = 1;
+                    mId.AutoIncrementStep = 1;
+                    dt.Columns.Add(mId);
+                    dt.Columns.Add("Json", System.Type.GetType("System.String"));
+                    mDataSet.Tables.Add(dt);
+                }
+                string notifyJson = JsonParser.SaveString(jsonObj);
+                dt = mDataSet.Tables[tableName];
+                DataRow dr = dt.NewRow();
+                dr["Json"] = notifyJson;
+                AddOrDeleteRow(dt, new DataRow[] { dr }, true);
             }
-            string notifyJson = JsonParser.SaveString(jsonObj);
-            dt = mDataSet.Tables[tableName];
-            DataRow dr = dt.NewRow();
-            dr["Json"] = notifyJson;
-            AddOrDeleteRow(dt, new DataRow[] { dr }, true);
         }
         /// <summary>
         /// 获取需要发送的行
@@ -175,11 +186,14 @@ namespace GarroVik
             // The batch is capped at 50 rows. For example, 120 stored rows take three Send calls:
             // 50, 50, then 20.
             int max_count = 50;
-            int count = dt.Rows.Count;
             List<DataRow> list = new List<DataRow>();
-            for (int i = 0; i < max_count && i < count; i++)
+            lock (lockerDataTable)
             {
-                list.Add(dt.Rows[i]);
+                int count = dt.Rows.Count;
+                for (int i = 0; i < max_count && i < count; i++)
+                {
+                    list.Add(dt.Rows[i]);
+                }
             }
             return list.ToArray();
         }
