@@ -227,20 +227,28 @@ namespace GarroVik
 
         public void DeleteSMS(SMSMessage sms)
         {
-            if (!Messages.Remove(sms))
+            var removed = Messages.Remove(sms) ? sms : null;
+            if (removed == null)
             {
                 // Can not find exact object, let's try find others object which have same MessageROWId.
                 var index = Messages.FindLastIndex(aa => !aa.MessageRowID.Compare("0") && aa.MessageRowID.Compare(sms.MessageRowID));
                 if (index != -1)
                 {
+                    removed = Messages[index];
                     Messages.RemoveAt(index);
                 }
             }
 
-            // Both counters are decremented even when nothing was removed. The unread count is
-            // decremented even when the deleted message was read.
-            MessageCount--;
-            UnReadMessageCount--;
+            // The counters drop only when a message was removed. The unread count drops only for a
+            // received message that is still unread.
+            if (removed != null)
+            {
+                MessageCount--;
+                if (!removed.IsSend && !removed.Read)
+                {
+                    UnReadMessageCount--;
+                }
+            }
 
             var num = Messages.Count;
             if (num > 0)
@@ -253,12 +261,13 @@ namespace GarroVik
 
         public void DeleteSMS(List<SMSMessage> smsList)
         {
+            var unreadCount = Messages.Count(aa => !aa.IsSend && !aa.Read && smsList.Any(bb => bb.MessageRowID.Compare(aa.MessageRowID)));
             var removeCount = Messages.RemoveAll(aa => smsList.Any(bb => bb.MessageRowID.Compare(aa.MessageRowID)));
 
-            // The counters drop by the size of the request, not by removeCount, so ids that are
-            // not found still lower them.
-            MessageCount -= smsList.Count;
-            UnReadMessageCount -= smsList.Count;
+            // The counters drop by the messages actually removed, the unread count only by those
+            // still unread.
+            MessageCount -= removeCount;
+            UnReadMessageCount -= unreadCount;
 
             var num = Messages.Count;
             if (num > 0)
