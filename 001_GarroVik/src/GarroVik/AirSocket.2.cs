@@ -584,6 +584,10 @@ namespace GarroVik
 				{
 					_objInvoker.BeginInvokeOnMainThread(() =>
 					{
+						if (_serviceBrowser == null)
+						{
+							return;
+						}
 						_tmrCheckNearbyDeviceConnect = NSTimer.CreateScheduledTimer(LAN_CONN_TIMEOUT, (obj) =>
 						{
 							tmrCheckNearbyDeviceConnect_Action();
