@@ -590,8 +590,8 @@ namespace GarroVik
                         }
 
                         //加载联系人结束
-                        mUser.UserState = mUser.UserState ^ AirUserStateEnum.AfterGetFriend;
-                        // The flag is toggled with XOR, so calling this twice clears it again. The
+                        mUser.UserState = mUser.UserState | AirUserStateEnum.AfterGetFriend;
+                        // The flag is set with OR, so calling this again keeps it set. The
                         // follow-up loads start only once every state flag is set. Cloud downloads
                         // are queued before offline messages.
                         if (mUser.UserState == AirUserStateEnum.All)
