@@ -44,7 +44,7 @@ namespace GarroVik
 
                     // Second formatting pass: fills the number and token into the placeholders
                     // left in the path.
-                    meth = string.Format(meth, phoneNumber, dev.Token7bb);
+                    meth = string.Format(meth, WebHelper.Share.UrlEncode(phoneNumber), dev.Token7bb);
                 }
                 else if (dev.Status == AirDeviceStatus.Wan)
                 {
@@ -57,7 +57,7 @@ namespace GarroVik
                         WebHelper.Share.UrlEncode(dev.LBSData.WebUrl),
                         WebHelper.Share.UrlEncode(dev.LBSBitData.DsUrl), dev.LBSBitData.DsPort,
                         WebHelper.Share.UrlEncode("/sdcard/garrovik/upload/"),
-                        phoneNumber);
+                        WebHelper.Share.UrlEncode(phoneNumber));
                     // Wan requests go to the LBS bit-data web URL, while the dfurl parameter
                     // carries the LBS data web URL.
                     meth = dev.LBSBitData.WebUrl + suburl;
