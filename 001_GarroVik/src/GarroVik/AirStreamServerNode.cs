@@ -24,12 +24,12 @@ namespace GarroVik
             Featuretype = featuretyp;
         }
         /// <summary>
-        /// Joins all Uris with no separator. Uris must be set, or the loop throws.
+        /// Joins all Uris with no separator; an unassigned Uris yields an empty string.
         /// </summary>
-        public string ToString()
+        public override string ToString()
         {
             var uriAll = "";
-            foreach (var url in Uris)
+            foreach (var url in Uris ?? new string[0])
             {
                 uriAll += url;
             }
