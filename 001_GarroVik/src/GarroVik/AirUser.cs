@@ -717,8 +717,9 @@ namespace GarroVik
 			JsonArray arrResults = configs.GetArray ("data");
 			if (arrResults == null)
 				return;
-			// The store list is not cleared here, so a second successful call appends to the
+			// The store list is cleared here, so a second successful call replaces the
 			// entries already present.
+			this.StoreConfigs.Clear();
 			foreach(IJsonType jItem in arrResults)
 			{
 				AirStoreConfig oConfig = new AirStoreConfig ();
