@@ -942,10 +942,10 @@ namespace GarroVik
         PSZero = 7,
 
 	    /// <summary>
-	    /// WebsocketError and StartConnect both equal 8, so a stored or received 8 cannot tell them
-	    /// apart, and a switch cannot have cases for both.
+	    /// WebsocketError takes 12, the first value after RefreshStatus, so it has its own value
+	    /// distinct from StartConnect and the values that follow StartManager.
 	    /// </summary>
-	    WebsocketError = 8,
+	    WebsocketError = 12,
 
 	    /// <summary>
 	    /// StartManager follows at 9.
