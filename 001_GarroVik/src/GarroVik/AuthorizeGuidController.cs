@@ -157,6 +157,7 @@ namespace GarroVik
         // Called when created from unmanaged code
         public AuthorizeGuidController(IntPtr handle) : base(handle)
         {
+            _socket = AirSocket.Shares;
             Initialize();
         }
 
@@ -164,6 +165,7 @@ namespace GarroVik
         [Export("initWithCoder:")]
         public AuthorizeGuidController(NSCoder coder) : base(coder)
         {
+            _socket = AirSocket.Shares;
             Initialize();
         }
 
