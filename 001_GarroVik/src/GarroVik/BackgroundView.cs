@@ -66,9 +66,8 @@ namespace GarroVik
                         yRadius = cornerRadius;
                     }
 
-                    // The path is built from Frame, which is in the parent's coordinates. It
-                    // matches the view only when the view sits at the parent's origin.
-                    var path = NSBezierPath.FromRoundedRect(this.Frame, xRadius, yRadius);
+                    // The path is built from Bounds, which is in the view's own coordinates.
+                    var path = NSBezierPath.FromRoundedRect(this.Bounds, xRadius, yRadius);
 
                     if (BackgroundColor == null)
                     {
