@@ -229,6 +229,7 @@ namespace GarroVik
 			catch (Exception ex)
 			{
 				Log.Warning(ex, "SendVerify");
+				TransferManager.Shares.FailBatchTask(Identity);
 			}
 			finally
 			{
