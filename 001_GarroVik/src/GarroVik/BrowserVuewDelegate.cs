@@ -295,12 +295,12 @@ namespace GarroVik
                     return null;
                 }
                 var node = item as AirFileNode;
-                // A load is asked for each time IsLoad is null or true, not only when it is false,
-                // and the root is excluded. This can fire on every GetChild call, so ExpandItem
-                // handlers need to tolerate repeats.
-                if (node.IsLoad != false && !node.IsRoot)
+                // A load is asked for when the first child is fetched and IsLoad is null or true,
+                // and the root is excluded. This can fire on each pass over the children, so
+                // ExpandItem handlers need to tolerate repeats.
+                if (index == 0 && node.IsLoad != false && !node.IsRoot)
 				{
-                    WillExpandItem("GetChild", node, index);
+                    WillExpandItem("GetChild", node, browser.SelectedColumn() + 1);
 				}
                 // An index beyond the loaded children gives null, since an asynchronous load may
                 // not have filled the list yet.
@@ -712,9 +712,8 @@ namespace GarroVik
 
         public void ReloadData() {
             _browser.ReloadColumn(0);
-            // Column 0 is reloaded first. The loop stops before LastColumn, so the last column
-            // itself is not reloaded by this loop.
-            for (int i = 1; i < _browser.LastColumn; i++)
+            // Column 0 is reloaded first. The loop runs up to and including LastColumn.
+            for (int i = 1; i <= _browser.LastColumn; i++)
             {
                 _browser.ReloadColumn(i);
             }
