@@ -886,6 +886,7 @@ namespace GarroVik
             Window.CloseWindow();
             // Unsubscribing stops the shared socket from calling back into a closed window.
             _socket.CallBack -= airSocket_Callback;
+            if (removeDevice) ThreadManager.ShareInstance.Abort(_runTimestamp.ToString());
             if (removeDevice && _device != null)
             {
                 // The ID is copied because _device is set to null afterwards, and the removal
