@@ -784,7 +784,7 @@ namespace GarroVik
 
                 if (win != null)//remove old window for this mirrorController
                 {
-                    win.ReleasedWhenClosed = true;
+                    win.ReleasedWhenClosed = false;
                     win.Close();
                     win.Dispose();
                 }
@@ -1518,8 +1518,8 @@ namespace GarroVik
             ThreadManager.ShareInstance.Start("GetRemoteSupportDeviceInfo", () =>
                 {
                     var jobj = _device.PipeWebSocket.GetRemoteSupportDeviceInfo(loadpid);
-                    //设备返回的load_pid不是本窗口在请求设备信息时发送的pid时，丢弃
-                    if (jobj.GetLong("load_pid") == loadpid)
+                    //设备返回的client_lpid不是本窗口在请求设备信息时发送的pid时，丢弃
+                    if (jobj == null || jobj.GetLong("client_lpid") == loadpid)
                     {
                         loadDeviceInfo(jobj);
                     }
