@@ -140,6 +140,11 @@ namespace GarroVik
 		{
 			return this.Id.Equals(other.Id);
 		}
+
+		public override int GetHashCode()
+		{
+			return mId == null ? 0 : mId.GetHashCode();
+		}
 		#endregion
 	}
 }
