@@ -139,9 +139,9 @@ namespace GarroVik {
                     }
                 case AirMsgType.DeviceNameChanged:
                     {
-                        // isDisplayState is checked before the null test on e.Device, so a null
-                        // device with a displayed state throws here.
-                        if (isDisplayState && e.Device.Equals(_currDevice))
+                        // The title is updated only for a non-null device matching the current one
+                        // while a call log state is displayed.
+                        if (isDisplayState && e.Device != null && e.Device.Equals(_currDevice))
                         {
                             btnSelectedDevice.Title = e.Device.Name;
                             btnSelectedDevice.ToolTip = e.Device.Name;
@@ -564,6 +564,7 @@ namespace GarroVik {
                             strimgTmpFile = Path.Combine(SeldeVia.Folder.ContactImageCacheFolder, strFileName);
                             if (strimgTmpFile.IsValidImageFile())
                             {
+                                callInfo.IsBusy = false;
                                 strimgFile = strimgTmpFile;
                             }
                             else
@@ -1209,13 +1210,13 @@ namespace GarroVik {
                     history = new CallHistory<CallInfo>(strkey, 0);
                     this._dictHistory.Add(strkey, history);
                 }
-                else if (!blncontinueload)
+                else if (!blncontinueload && !history.IsLoading)
                 {
                     history.Clear();
                 }
 
                 // Returns when this key already has a fetch in flight. By this point the status
-                // has been switched and a fresh load has already cleared the cached items, so the
+                // has been switched and the cached items are left to the running fetch, so the
                 // new request reuses the running one and does not start a second fetch.
                 if (history.IsLoading)
                 {
@@ -1839,11 +1840,11 @@ namespace GarroVik {
 										history.Items.InsertRange (0, callInfoList.ToArray ());
 										if (isCurrentDevice) {
 											this.settbvCallRecordDataSource (history.Items);
-											// nRow was read before the reload, so the same row
-											// index is reselected. After inserting at the top,
-											// that index now points at a different call.
+											// nRow was read before the reload. It is shifted by the
+											// number of calls inserted at the top, so the same call
+											// stays selected.
 											if (nRow != -1) {
-												((tbTableViewDelegate)this.tbvCallRecord.Delegate).OnSelectRow ((int)nRow);
+												((tbTableViewDelegate)this.tbvCallRecord.Delegate).OnSelectRow ((int)nRow + callInfoList.Count);
 											}
 										}
 									}
@@ -2041,7 +2042,10 @@ namespace GarroVik {
                                                                 if (!img.Invalid())
                                                                 {
                                                                     item.Photo = img;
-                                                                    rowView.ImageView.Image = img.GetRoundImage(false);
+                                                                    if (tableView.RowForView(rowView) == row)
+                                                                    {
+                                                                        rowView.ImageView.Image = img.GetRoundImage(false);
+                                                                    }
 
 
 
@@ -2226,10 +2230,12 @@ namespace GarroVik {
                         {
                             ThreadStart st = () =>
                             {
-                                // Runs on a worker thread. The cached lists are changed off the
-                                // main thread, and only the table reload is posted back.
+                                // Runs on a worker thread. The cached lists are changed on the
+                                // main thread, and the table reload is posted back after that.
                                 if (_socket.DeleteCalllog(currdev, item.Id))
                                 {
+                                    this.InvokeOnMainThread(() =>
+                                    {
                                     CallHistory<CallInfo> dicStore = null;
 
                                     ds.Items.Remove(item);
@@ -2298,6 +2304,7 @@ namespace GarroVik {
                                             }
                                         });
                                     }
+                                    });
                                 }
                             };
                             ThreadManager.Shares.Start("CallRecordController.btnDelete_Activated", st);
