@@ -36,7 +36,7 @@ namespace GarroVik
 		{
 			
 			// Registered as the window.external object so page script can call SendMessage.
-			windowObject.SetValueForKey(new ChatJavaScriptObject(), new NSString("window.external"));
+			windowObject.SetValueForKey(new ChatJavaScriptObject(), new NSString("external"));
 
 		}
 
