@@ -287,7 +287,10 @@ namespace GarroVik
                 if (_loaded)
                 {
                     Uri url;
-                    return Uri.TryCreate(_webViewChat.MainFrame.DataSource.Request.Url.AbsoluteString, UriKind.Absolute, out url) ? url : null;
+                    var dataSource = _webViewChat.MainFrame.DataSource;
+                    if (dataSource == null)
+                        return null;
+                    return Uri.TryCreate(dataSource.Request.Url.AbsoluteString, UriKind.Absolute, out url) ? url : null;
                 }
                 else
                 {
