@@ -48,12 +48,8 @@ namespace GarroVik
 
         private void stopAnimate()
         {
-            NSRunLoop.Current.Stop();
-
             if (_tmrClick != null)
             {
-                _tmrClick.Invalidate();
-                _tmrClick.Dispose();
                 _tmrClick = null;
             }
 
@@ -71,8 +67,9 @@ namespace GarroVik
             {
                 _tmrClick = NSTimer.CreateRepeatingScheduledTimer(0.2, delegate (NSTimer obj)
                 {
-                    // Ignores ticks from a timer that has already been replaced or cleared.
-                    if ( ! obj.Equals(_tmrClick)) {
+                    // Stops this timer on its own thread once the thread has been cancelled.
+                    if (NSThread.Current.IsCancelled) {
+                        obj.Invalidate();
                         return;
                     }
 
