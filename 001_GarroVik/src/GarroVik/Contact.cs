@@ -1679,13 +1679,12 @@ namespace GarroVik
         }
 
         /// <summary>
-        /// The hash covers the display name as well as all numbers, while Equals looks only at the
-        /// first number. Contacts that Equals treats as the same can therefore land in different
-        /// buckets, and Distinct will then keep both.
+        /// The hash covers only the first number, trimmed and compared without case as Compare
+        /// does, so contacts that Equals treats as the same land in the same bucket.
         /// </summary>
         public int GetHashCode(Contact obj)
         {
-            return obj.ToString().GetHashCode();
+            return obj.PhoneNumbers.Count > 0 && obj.PhoneNumbers[0].Value != null ? StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.PhoneNumbers[0].Value.Trim()) : 0;
         }
     }
 
