@@ -925,7 +925,12 @@ namespace GarroVik
 																var img = NSImage_Extension.ToImage (contact.PhotoData,"callDelegate_GetTableCellViewForItem");
 																if (!img.Invalid ()) {
 																	contact.Photo = img;
-																	if (arg.DisplayView != null)
+																	// The cell view may have been reused for another row while the
+																	// download ran, so it is updated only if it still shows this contact.
+																	var rowNow = tableView.RowForView (cellView);
+																	var dsNow = tableView.DataSource as TBTableViewDataSourceForContact;
+																	if (arg.DisplayView != null && rowNow >= 0 && dsNow != null &&
+																	    rowNow < dsNow.Items.Count && ReferenceEquals (dsNow.Items [(int)rowNow], contact))
 																		arg.DisplayView.ToObject<NSImageView> ().Image = img.GetRoundImage (false);
 																}
 															});
