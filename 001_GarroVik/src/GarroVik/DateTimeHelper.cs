@@ -84,8 +84,8 @@ namespace GarroVik {
 		}
 
 		/// <summary>
-		/// Accepts either seconds or milliseconds. A value whose default string form has 13 or more
-		/// characters is treated as milliseconds: 1700000000000 is milliseconds, 1700000000 is
+		/// Accepts either seconds or milliseconds. A value whose integer part, in its default string
+		/// form, has 13 or more characters is treated as milliseconds: 1700000000000 is milliseconds, 1700000000 is
 		/// seconds. Negative input clamps to the epoch, and any overflow falls back to the current
 		/// time.
 		/// </summary>
@@ -96,7 +96,7 @@ namespace GarroVik {
             {
                 DateTime time = Epoch;
                 if (seconds < 0) seconds = 0;
-                if (seconds.ToString().Length >= 13)
+                if (Math.Truncate(seconds).ToString().Length >= 13)
                 {
                     val = time.AddMilliseconds(seconds);
                     val = val.ToLocalTime();
