@@ -49,12 +49,12 @@ namespace GarroVik
 		/// </summary>
 		public override NSWindowLevel Level => NSWindowLevel.ScreenSaver;
 
-		public override NSWindowCollectionBehavior CollectionBehavior => NSWindowCollectionBehavior.FullScreenPrimary | NSWindowCollectionBehavior.FullScreenAuxiliary;
+		public override NSWindowCollectionBehavior CollectionBehavior => NSWindowCollectionBehavior.CanJoinAllSpaces;
 
 		void updateFullScreenStatus()
         {
-			// The window shows on full-screen spaces as an auxiliary, so not being on the active
-			// space is taken to mean a full-screen app owns it.
+			// The window joins every space but a full-screen app's, which takes only auxiliary
+			// windows, so not being on the active space is taken to mean a full-screen app owns it.
 			var spaceIsFullScreen = !IsOnActiveSpace;
 
 			// Skips the write when the stored value already matches.
