@@ -215,6 +215,7 @@ namespace GarroVik
 		{
 			_isDisposed = true;
 			_socket.CallBack -= airSocket_CallBack;
+			stopDialTimer ();
 
 			AppDelegate.Share.EndSheet (null);
 			if (_msgWin != null) {
