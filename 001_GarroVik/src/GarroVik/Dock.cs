@@ -304,9 +304,9 @@ namespace GarroVik
                     currentPoint.X += deltaPoint.X;
                     currentPoint.Y += deltaPoint.Y;
 
-                    // MouseMove carries the offset from the starting touch, not an absolute
-                    // position.
-                    onMouseEvent(deltaPoint, MouseEventType.MouseMove);
+                    // MouseMove carries the starting point plus the offset from the starting
+                    // touch, as an absolute position.
+                    onMouseEvent(currentPoint, MouseEventType.MouseMove);
                 }
             } catch (Exception ex) {
                 Log.Warning(ex, "TouchesMovedWithEvent");
@@ -334,7 +334,7 @@ namespace GarroVik
                 currentPoint.X += deltaPoint.X;
                 currentPoint.Y += deltaPoint.Y;
 
-                onMouseEvent(deltaPoint, MouseEventType.MouseUp);
+                onMouseEvent(currentPoint, MouseEventType.MouseUp);
 
             } catch (Exception ex) {
                 Log.Warning(ex, "TouchesEndedWithEvent");
