@@ -232,7 +232,7 @@ namespace GarroVik
             if (_alertInfo.AllowCloseWindow)
             {
                 // The window is hidden, closed and then its sheet ended, in that order.
-                Window.ReleasedWhenClosed = true;
+                Window.ReleasedWhenClosed = false;
                 Window.OrderOut(null);
                 Window.Close();
                 AppDelegate.Share.EndSheet(Window);
