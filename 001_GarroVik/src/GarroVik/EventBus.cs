@@ -22,7 +22,10 @@ namespace GarroVik
 				{
 					lock (_locker)
 					{
-						_instance = new EventBus();
+						if (_instance == null)
+						{
+							_instance = new EventBus();
+						}
 					}
 				}
 				return _instance;
@@ -63,7 +66,14 @@ namespace GarroVik
 							// never receives derived events.
 							if (method.GetParameters()[0].ParameterType == e.GetType())
 							{
-								Shares.invoke(entry, method, e);
+								try
+								{
+									Shares.invoke(entry, method, e);
+								}
+								catch (Exception ex)
+								{
+									Log.Warning(ex, "Post");
+								}
 							}
 						}
 					}
@@ -71,7 +81,8 @@ namespace GarroVik
 			}
 			catch (Exception ex)
 			{
-				// Any handler exception stops delivery to the rest of the listeners for this post.
+				// Handler exceptions are caught above, so only an error outside a handler ends
+				// this post.
 				Log.Warning(ex, "Post");
 			}
 		}
