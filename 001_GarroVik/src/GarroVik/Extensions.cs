@@ -453,14 +453,15 @@ namespace GarroVik
             if (textColor != null)
                 mutAttrString.AddAttribute(NSStringAttributeKey.ForegroundColor, textColor, range);
 
+            int insertedCount = 0;
             foreach (var item in items)
             {
                 if (item.Key.IsEmpty()) continue;
                 var fn = item.FontName.IsNotEmpty() ? item.FontName : tfn;
                 nfloat fz = item.FontSize > 0 ? (nfloat)item.FontSize : tfz;
-                // Built before any image insertion; inserting an attachment character shifts later
-                // text by one, which this range does not take into account.
-                var rg = new NSRange(item.Location, item.Value.Length);
+                // Inserting an attachment character shifts later text by one, so the range is
+                // offset by the number of attachments inserted so far.
+                var rg = new NSRange(item.Location + insertedCount, item.Value.Length);
                 if (item.Key.Compare("bold"))
                     mutAttrString.AddAttribute(NSStringAttributeKey.Font, ThemeFont.BoldFontOfSize(fn, fz), rg);
                 else if (item.Key.Compare("italic"))
@@ -484,7 +485,8 @@ namespace GarroVik
                         if (att != null)
                         {
                             var at = NSAttributedString.FromAttachment(att);
-                            mutAttrString.Insert(at, item.Location);
+                            mutAttrString.Insert(at, item.Location + insertedCount);
+                            insertedCount++;
                             item.AttachmentCell = att;
                         }
                     }
