@@ -72,9 +72,8 @@ namespace GarroVik
             };
             chkDontShow.Activated += (sender, e) =>
             {
-                // Every activation stores "1" for this device, whatever the box's new state.
-                // Nothing here clears it.
-                AirConfig.Share.SetFileManager4x4Guid(this._deviceId, "1");
+                // Stores "1" for this device while the box is ticked and clears it when unticked.
+                AirConfig.Share.SetFileManager4x4Guid(this._deviceId, chkDontShow.State == NSCellStateValue.On ? "1" : "");
             };
             chkDontShow.Hidden = !_showOption;
         }
