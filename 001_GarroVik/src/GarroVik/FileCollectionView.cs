@@ -310,7 +310,7 @@ namespace GarroVik
 														 });
 													}, null);
 					}
-					else
+					else if (fileNode.ThumbnailImage.IsValid())
 					{
 						viewItem.ImageView.Image = fileNode.ThumbnailImage;
 
