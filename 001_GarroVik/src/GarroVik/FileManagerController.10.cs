@@ -93,7 +93,7 @@ public partial class FileManagerController : NSViewController, ICWindow
 
         // Only the catalog node now on screen replaces the browser contents. Counts for other
         // nodes are still refreshed above.
-        if (_currCatalogNode != null && _currCatalogNode.FullName.Compare(rootNode.FullName))
+        if (_currCatalogNode != null && rootNode != null && _currCatalogNode.FullName.Compare(rootNode.FullName))
         {
             // Each item reloads the whole browser when its image refreshes.
             // refreshbrowserPhotoCell moves that reload onto the main thread.
