@@ -453,7 +453,7 @@ namespace GarroVik
                 // it if another tip or hide comes first.
                 _tmrCloseTip = NSTimer.CreateScheduledTimer(showTimer, delegate
                 {
-                    hideGuidTip("_tmrCloseTip");
+                    hideGuidTip("_tmrCloseTip", true, hideBrowserPhoto);
                 });
             }
         }
