@@ -340,7 +340,7 @@ namespace GarroVik
                         {
                             // The selection must also be refreshed when any deleted photo belonged
                             // to the album on screen, not only when all pictures is shown.
-                            lastSelectedItemIsCataLog = items.Any(a => a.ThumbnailID.Compare(_currCatalogNode.Name));                            
+                            lastSelectedItemIsCataLog = items.Any(a => a.ThumbnailID.Compare(_currCatalogNode.ThumbnailID));                            
                         }
                     }
                  
