@@ -480,7 +480,7 @@ public class GarrovikContact
 					deleteAllContactImageByDeviceId(_device.DeviceID);
 				}
 
-				if (!success & blnIsNeedRefreshContact)
+				if (res != 1 & res != -1000 & blnIsNeedRefreshContact)
 				{
 					// Resetting the stored time to "0" makes the next check see the phone's
 					// timestamp as newer, so it retries the full load.
@@ -649,7 +649,7 @@ public class GarrovikContact
 			{
 				jsonstr = JSonHelper.GetJsonError(result.ToString(), dev);
 				Log.Warning("getRaw_contacts.Error->{0}", jsonstr);
-				return null;
+				return ExecuteResult.Empty;
 			}
 
 			arr = jsonstr.ToJArray();
@@ -781,7 +781,7 @@ public class GarrovikContact
 
 	private int loadFromDevice()
 	{
-		int rtnVal = 1;
+		int rtnVal = 0;
 		try
 		{
 			bool success = false;
@@ -803,10 +803,14 @@ public class GarrovikContact
 					writer.Write(jsonVal);
 					writer.Close();
 				}
+				else
+				{
+					jsonResult.Code = 0;
+				}
 
 				// The file is already written at this point. An empty address book is then
 				// reported as -1000, which becomes LoadContactIsEmpty.
-				if (mListContact.Count == 0)
+				if (success && mListContact.Count == 0)
 				{
 					jsonResult.Code = -1000;
 				}
@@ -838,11 +842,11 @@ public class GarrovikContact
 				return result;
 			}
 
-			// A payload with an "err" key counts as success and leaves the previously loaded lists
+			// A payload with an "err" key counts as failure and leaves the previously loaded lists
 			// untouched.
 			if (oJson.ContainsKey("err"))
 			{
-				return true;
+				return result;
 			}
 
 			if (!oJson.ContainsKey("data") || !oJson.ContainsKey("groups") || !oJson.ContainsKey("raw_contacts"))
