@@ -197,7 +197,7 @@ namespace GarroVik
 
                 View.SetFrameSize(new CGSize(90, height));
 
-                View.SetFrameOrigin((new CGPoint((subView.Frame.Width - View.Frame.Width) / 2, top)).ToInt());
+                View.SetFrameOrigin((new CGPoint(subView.Frame.Left + (subView.Frame.Width - View.Frame.Width) / 2, top)).ToInt());
 
                 imgGuidTip.Image = ResourcesHelper.GetResourceGifImage("ime_editing.gif");
 
