@@ -59,6 +59,10 @@ namespace GarroVik
                             connection.Start();
                         });
                     }
+                    else
+                    {
+                        return false;
+                    }
                 }
                 // The outcome of the request arrives later through ProgressChanged, not through
                 // this return value.
