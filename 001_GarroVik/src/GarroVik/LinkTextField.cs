@@ -99,9 +99,9 @@ namespace GarroVik
                 {
                     foreach (var node in this.AttributeItems)
                     {
-                        // The end bound is inclusive, so a click on the character just after a
-                        // node still matches it; the first match wins.
-                        if ((int)charIdx >= node.Location && (int)charIdx <= node.Location + node.Value.Length)
+                        // The end bound is exclusive, so only characters inside a node match it;
+                        // the first match wins.
+                        if ((int)charIdx >= node.Location && (int)charIdx < node.Location + node.Value.Length)
                         {
                             onActivated(theEvent, EventTypeEnum.TextStorageActivated, node);
                             break;
