@@ -46,7 +46,7 @@ namespace GarroVik
 			{
 				// Daily logs are "Log" followed by eight date digits starting at index 3.
 				var slectcachefile = from ai in cachefile
-									 where Path.GetFileName(ai).Substring(0, 3) == "Log" && Path.GetFileName(ai).Length > 10 
+									 where Path.GetFileName(ai).StartsWith("Log", StringComparison.Ordinal) && Path.GetFileName(ai).Length > 10 
 									 && Path.GetFileName(ai).Substring(3, length).ToInt32() < deltimes
 									 select ai;
 
@@ -60,7 +60,7 @@ namespace GarroVik
 
 				// Files named "Stream" carry their eight date digits starting at index 6.
 				var slectcachefile1 = from ai in cachefile
-									  where Path.GetFileName(ai).Substring(0, 6) == "Stream" && Path.GetFileName(ai).Length > 13
+									  where Path.GetFileName(ai).StartsWith("Stream", StringComparison.Ordinal) && Path.GetFileName(ai).Length > 13
 									  && Path.GetFileName(ai).Substring(6, length).ToInt32() < deltimes
 									  select ai;
 				if (slectcachefile1 != null)
@@ -74,7 +74,7 @@ namespace GarroVik
 				// For "streaming" files the date is the last eight characters of the name without
 				// its extension.
 				var slectcachefile2 = from ai in cachefile
-									  where Path.GetFileName(ai).Substring(0, 9) == "streaming" && Path.GetFileNameWithoutExtension(ai).Length > 10
+									  where Path.GetFileName(ai).StartsWith("streaming", StringComparison.Ordinal) && Path.GetFileNameWithoutExtension(ai).Length > 10
 									  && Path.GetFileNameWithoutExtension(ai).Substring(Path.GetFileNameWithoutExtension(ai).Length - 8).ToInt32() < deltimes
 									  select ai;
 				if (slectcachefile2 != null)
@@ -144,7 +144,7 @@ namespace GarroVik
 			}
 		}
 		/// <summary>
-		/// Masks words in the template only; property values pass through unchanged.
+		/// Masks words in the template; MaskValues does the same for string property values.
 		/// </summary>
 		private static string ReplaceMessage(string message)
 		{
@@ -154,8 +154,7 @@ namespace GarroVik
 			{
 				InitLog();
 			}
-			// The check ignores case, but Replace below is case-sensitive, so "Password" triggers
-			// the branch without being masked.
+			// The check and Replace below both ignore case, so "Password" is masked too.
 			if (message.IndexOf("mail", StringComparison.InvariantCultureIgnoreCase) >= 0
 				|| message.IndexOf("password", StringComparison.InvariantCultureIgnoreCase) >= 0
 				|| message.IndexOf("pwd", StringComparison.InvariantCultureIgnoreCase) >= 0
@@ -166,17 +165,40 @@ namespace GarroVik
 				|| message.IndexOf("dataflow", StringComparison.InvariantCultureIgnoreCase) >= 0
 				)
 			{
-				message = message.Replace("mail", "m?")
-					.Replace("password", "p?")
-					.Replace("pwd", "p?")
-					.Replace("account_id", "a?")
-					.Replace("account", "a?")
-					.Replace("token", "t?")
-					.Replace("acct", "a?")
-					.Replace("contact", "c?")
-					.Replace("dataflow", "d?");
+				message = message.Replace("mail", "m?", StringComparison.OrdinalIgnoreCase)
+					.Replace("password", "p?", StringComparison.OrdinalIgnoreCase)
+					.Replace("pwd", "p?", StringComparison.OrdinalIgnoreCase)
+					.Replace("account_id", "a?", StringComparison.OrdinalIgnoreCase)
+					.Replace("account", "a?", StringComparison.OrdinalIgnoreCase)
+					.Replace("token", "t?", StringComparison.OrdinalIgnoreCase)
+					.Replace("acct", "a?", StringComparison.OrdinalIgnoreCase)
+					.Replace("contact", "c?", StringComparison.OrdinalIgnoreCase)
+					.Replace("dataflow", "d?", StringComparison.OrdinalIgnoreCase);
 			}
 			return message;
+		}
+
+		private static object[] MaskValues(object[] values)
+		{
+			if (values == null)
+			{
+				return values;
+			}
+			return values.Select(v => v is string s ? ReplaceMessage(s) : v).ToArray();
+		}
+
+		/// <summary>
+		/// string.Replace with a comparison, which .NET Framework does not have.
+		/// </summary>
+		private static string Replace(this string text, string oldValue, string newValue, StringComparison comparison)
+		{
+			int index = text.IndexOf(oldValue, comparison);
+			while (index >= 0)
+			{
+				text = text.Substring(0, index) + newValue + text.Substring(index + oldValue.Length);
+				index = text.IndexOf(oldValue, index + newValue.Length, comparison);
+			}
+			return text;
 		}
 
 		public static void Verbose(string messageTemplate, params object[] propertyValues)
@@ -185,7 +207,7 @@ namespace GarroVik
 			{
 				// Any exception from masking or Serilog is swallowed so logging can never break
 				// the caller; the same holds for every overload below.
-				Serilog.Log.Verbose(ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Verbose(ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -196,7 +218,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Verbose(exception, ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Verbose(exception, ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -206,7 +228,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Debug(ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Debug(ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -217,7 +239,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Debug(exception, ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Debug(exception, ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -227,7 +249,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Information(ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Information(ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -238,7 +260,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Information(exception, ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Information(exception, ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -248,7 +270,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Warning(ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Warning(ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -259,7 +281,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Warning(exception, ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Warning(exception, ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -277,7 +299,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Error(ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Error(ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -288,7 +310,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Error(exception, ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Error(exception, ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -298,7 +320,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Fatal(ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Fatal(ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
@@ -308,7 +330,7 @@ namespace GarroVik
 		{
 			try
 			{
-				Serilog.Log.Fatal(exception, ReplaceMessage(messageTemplate), propertyValues);
+				Serilog.Log.Fatal(exception, ReplaceMessage(messageTemplate), MaskValues(propertyValues));
 			}
 			catch
 			{
