@@ -120,6 +120,14 @@ namespace GarroVik
 			}
 
 			TransferManager.Shares.TaskUpdate -= taskUpdate_CallBack;
+			TransferManager.Shares.TaskUpdateForDevice -= taskUpdateForDevice_CallBack;
+			TransferManager.Shares.BatchTaskUpdate -= batchTaskUpdate_CallBack;
+			AirConfig.Share.PropertyChanged -= airConfig_PropertyChanged;
+
+			if (_tmrRefreshNearby != null) {
+				_tmrRefreshNearby.Invalidate ();
+				_tmrRefreshNearby = null;
+			}
 
 			// Breaking the link to this controller and setting release-on-close lets the panel
 			// window be freed when it closes.
@@ -1485,7 +1493,7 @@ namespace GarroVik
                         tbvNotifys.ReloadData ();                    
                     }
 					// This reads the second tab, which is created only when logged in.
-					if (!((tabView as tbTabView).Items[1].IsSelected)) {
+					if ((tabView as tbTabView).Items.Length > 1 && !((tabView as tbTabView).Items[1].IsSelected)) {
 						(tabView as tbTabView).Items [1].ShowTip = true;
 					}
 				}
@@ -1626,7 +1634,7 @@ namespace GarroVik
 			case AirMsgType.TipCountChange:
 				switch ((AirMsgType)(e.Msg)) {
 				case AirMsgType.SocketNotify:
-					if (!((tabView as tbTabView).Items[1].IsSelected)) {
+					if ((tabView as tbTabView).Items.Length > 1 && !((tabView as tbTabView).Items[1].IsSelected)) {
 						(tabView as tbTabView).Items [1].ShowTip = true;
 					}
 					break;
