@@ -770,6 +770,7 @@ namespace GarroVik
         }
         private void btnCancel_Action(object sender, EventArgs e)
         {
+            IsBusy = false;
             setDeleteState(false);
         }
         private void btnSend_Action(object sender, EventArgs e)
