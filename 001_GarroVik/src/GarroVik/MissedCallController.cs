@@ -332,7 +332,7 @@ namespace GarroVik
                             intTotalHeight = _cntTopHeight + intButtonHeight + _cntBottomHeight;
                             // 对于提示内容较多的情况, 调整窗体的大小
                             if (intTotalHeight > rt.Height) {
-                                rt = new CGRect(rt.X, rt.Y, rt.Width, intTotalHeight);
+                                rt = new CGRect(rt.X, rt.Y - (intTotalHeight - rt.Height), rt.Width, intTotalHeight);
                                 this.Window.SetFrame(rt, true);
                                 intRowHeight = rt.Height - (intButtonHeight + intRowHeight);
                             }
@@ -501,7 +501,7 @@ namespace GarroVik
                         imgPerson.Image=ImageHelper.GetRoundImage(contact.Photo);
                     }
                     else {
-                        string photoKey = callState.Device.DeviceID + callState.PhoneNumber;
+                        string photoKey = callState.Device.DeviceID + contact.PhoneNumber;
                         NSData photo = airSocket.GetPersonPhotoData(photoKey);
                         //从内存里取头像
                         if (photo != null) {
@@ -511,7 +511,7 @@ namespace GarroVik
                             }
                         }
                         else
-                            loadPersonPhoto(callState.Device, callState.PhoneNumber);
+                            loadPersonPhoto(callState.Device, contact.PhoneNumber);
                     }
                 }
             }
