@@ -187,6 +187,15 @@ namespace GarroVik
 						}
 					}
 				case "System.Double":
+					result = Convert.ToDouble(x).CompareTo(Convert.ToDouble(y));
+					if (sortby == SortMode_Enum.Desc)
+					{
+						return result;
+					}
+					else
+					{
+						return -result;
+					}
 				case "System.Int64":
 					if (sortby == SortMode_Enum.Desc)
 					{
