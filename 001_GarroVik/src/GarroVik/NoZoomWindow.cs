@@ -38,7 +38,7 @@ namespace GarroVik
                 var visibleFrame = Screen.VisibleFrame;
                 // Horizontal centring within the usable area, e.g. X 0, width 1440, window 800
                 // gives x 320.
-                var p = new CGPoint(visibleFrame.X + ((visibleFrame.Width - Frame.Width) / 2), (visibleFrame.Height - Frame.Height) / 2);
+                var p = new CGPoint(visibleFrame.X + ((visibleFrame.Width - Frame.Width) / 2), visibleFrame.Y + ((visibleFrame.Height - Frame.Height) / 2));
                 SetFrameOrigin(p.ToInt());
             }
             catch (Exception ex)
