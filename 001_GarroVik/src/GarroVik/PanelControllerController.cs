@@ -243,13 +243,13 @@ namespace GarroVik
 		}
 
 		/// <summary>
-		/// The device data source is rebuilt only when at least one device is present. The old
+		/// The device data source is rebuilt whenever a socket is present. The old
 		/// source's drop handler is removed first, so a stale source no longer fires uploads. The
 		/// panel is closed after the rebuild.
 		/// </summary>
 		public void Reload (ICWindowEventArgs e)
 		{
-			if (_socket != null && _socket.DeviceCount > 0) {
+			if (_socket != null) {
 				_dsDevices.OnAcceptDrop -= tbvDevices_OnAcceptDrag;	
 				_dsDevices = new TBTableViewDataSourceForDevices (_socket, tbvDevices);
 				_dsDevices.OnAcceptDrop += tbvDevices_OnAcceptDrag;	
@@ -1154,7 +1154,7 @@ namespace GarroVik
 				// A deleted task is removed and nothing else is refreshed, because its view
 				// controller no longer belongs to a row.
 				if (sender.Status == TaskStatusEnum.Deleted) {
-					dsTask.Remove (sender);
+					dsTask.Remove (taskInfo);
 					tbvTask.ReloadData ();
 					return;
 				}
@@ -1505,7 +1505,7 @@ namespace GarroVik
 					if (tableView.Handle != tbvDevices.Handle) {
 						return;
 					}
-					var myPoint = tableView.ConvertPointToView(info.DraggingLocation,null);
+					var myPoint = tableView.ConvertPointFromView(info.DraggingLocation,null);
 					selectedRow = tableView.GetRow(myPoint);
 				}
 
