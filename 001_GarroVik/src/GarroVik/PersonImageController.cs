@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Specialized;
+using System.Globalization;
 using System.IO;
 using SeldeVia;
 using AppKit;
@@ -375,32 +376,32 @@ namespace GarroVik
 
             if (jobj.TryGetValue("x", out jtoken))
             {
-                float.TryParse(jtoken.ToObject<string>(), out x);
+                float.TryParse(jtoken.ToObject<string>(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out x);
             }
 
             if (jobj.TryGetValue("y", out jtoken))
             {
-                float.TryParse(jtoken.ToObject<string>(), out y);
+                float.TryParse(jtoken.ToObject<string>(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out y);
             }
 
             if (jobj.TryGetValue("width", out jtoken))
             {
-                float.TryParse(jtoken.ToObject<string>(), out width);
+                float.TryParse(jtoken.ToObject<string>(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out width);
             }
 
             if (jobj.TryGetValue("height", out jtoken))
             {
-                float.TryParse(jtoken.ToObject<string>(), out height);
+                float.TryParse(jtoken.ToObject<string>(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out height);
             }
 
             if (jobj.TryGetValue("cropWidth", out jtoken))
             {
-                float.TryParse(jtoken.ToObject<string>(), out cropWidth);
+                float.TryParse(jtoken.ToObject<string>(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out cropWidth);
             }
 
             if (jobj.TryGetValue("cropHeight", out jtoken))
             {
-                float.TryParse(jtoken.ToObject<string>(), out cropHeight);
+                float.TryParse(jtoken.ToObject<string>(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out cropHeight);
             }
 
             if (jobj.TryGetValue("url", out jtoken))
