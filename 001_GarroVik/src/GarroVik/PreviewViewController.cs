@@ -180,6 +180,8 @@ namespace GarroVik
                         lblModified.StringValue = _fileNode.ModifiedDate.FormatDateTime();
                     }          
 
+                    fileNode = _fileNode;
+                    device = _device;
                     //图片获取缩略图
                     if (fileNode.IsImageType)
                     {
