@@ -120,7 +120,7 @@ namespace GarroVik.Qiniu
 			if (_task.IsNotCancel && _task.Status != TaskStatusEnum.Failed)
 			{
 				//Make file
-				_task.ProgressValue = (int)((_task.CompletedSize * 100) / _task.FileSize);
+				_task.ProgressValue = _task.FileSize > 0 ? (int)((_task.CompletedSize * 100) / _task.FileSize) : 100;
 				onTaskUpdate(_task);
 
 				var cret = Mkfile(_task.CloudKey, _task.FileSize);
@@ -208,7 +208,7 @@ namespace GarroVik.Qiniu
 						Extra.Blocks[blkIdex].Ctx = result.Ctx;
 						Extra.Blocks[blkIdex].Crc32 = result.Crc32;
 						Extra.Blocks[blkIdex].CheckSum = result.CheckSum;
-						Extra.Blocks[blkIdex].OK = result.OK;
+						Extra.Blocks[blkIdex].OK = result.OK && crc32 == result.Crc32;
 					}
 				}
 				catch (Exception ex)
