@@ -113,7 +113,7 @@ namespace GarroVik
                     // The window widens by the same amount the field grew and is centred
                     // horizontally on its screen.
                     var tw = frame.Width + txtNewname.Frame.Width - originFrame.Width;
-                    var x = (Window.Screen.Frame.Width - tw) / 2;
+                    var x = ((Window.Screen ?? NSScreen.MainScreen).Frame.Width - tw) / 2;
                     var y = frame.Top;
 
                     //已设续宽度不超过正面宽度
