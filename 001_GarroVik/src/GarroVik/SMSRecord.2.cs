@@ -783,7 +783,7 @@ namespace GarroVik
                 }
                 // When the shown group is a separate object for the same conversation, for example
                 // a search row, the same placeholder swap is applied to it too.
-                if (!isCurrSMSGroup)
+                if (!isCurrSMSGroup && (_currSMSGroup != null) && _currSMSGroup.Equals(smsGroup))
                 {
                     if (_currSMSGroup.Messages.Any(a => a.IsSend))
                     {
@@ -798,7 +798,7 @@ namespace GarroVik
                 {
                     smsGroup.Append(lstSMS, false);
                 }
-                if (!isCurrSMSGroup)
+                if (!isCurrSMSGroup && (_currSMSGroup != null) && _currSMSGroup.Equals(smsGroup))
                 {
                     if (lstSMS != null)
                     {
@@ -3185,11 +3185,11 @@ namespace GarroVik
                 bg.DoWork += (s, ea) => { ea.Result = _socket.DeleteSMSGroup (dev, smsGroup.GroupId); };
                 bg.RunWorkerCompleted += (s, ea) => {
                     try {
-                        // A negative result is a failure; 900 adds the prompt to enable remote
-                        // access.
+                        // A negative result is a failure, and so is 900 (remote access off, as the
+                        // socket negates -900), which adds the prompt to enable remote access.
                         int result = (int)ea.Result;
                         tbvContact_IsDeleting (rowView, smsGroup, false);
-                        if (result >= 0) {
+                        if (result >= 0 && result != 900) {
                             deleteSMSContact (dev, smsGroup, selectRow, deleteIndex);
                         } else {
                             var res = string.Format ("SMS_Delete_Fail".LocalString (), smsGroup.Name);
@@ -3684,16 +3684,17 @@ namespace GarroVik
                     return;
                 }
                 int result = (int)deleteResult.Result;
-                // Zero or below is failure; the conversation is redrawn to bring back the messages
-                // removed from the web view ahead of time.
-                if (result <= 0)
+                // Zero or below, or 900, is failure; the conversation is redrawn to bring back the
+                // messages removed from the web view ahead of time. Remote access off comes back
+                // as -900 from the socket and adds the prompt.
+                if (result <= 0 || result == 900)
                 {
                     if (isCurrDevice && isCurrSMSGroup)
                     {
                         fillSMSMsgContent("afterDeleteSMSBySelection", _currSMSGroup);
                     }
                     var res = string.Format("SMS_Delete_Fail".LocalString(), smsGroup.Name);
-                    if (result == 900)
+                    if (result == 900 || result == -900)
                     {
                         res = string.Format("{0} \n\n {1}", res, "SMS_OpenAccess_Prompt".LocalString());
                     }
