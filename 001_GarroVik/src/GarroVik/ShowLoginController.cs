@@ -176,7 +176,7 @@ namespace GarroVik
                 rw = window.Frame;
                 // Centres the popup under the status item and places it 2 points below. Example:
                 // item at X 1000 and 20 wide with a 300-wide window gives X 860.
-                rw.X = rStatus.X - rw.Width / 2 + _statusItemView.Frame.Width / 2;
+                rw.X = rStatus.X - rw.Width / 2 + (_statusItemView != null ? _statusItemView.Frame.Width : 0) / 2;
                 rw.Y = rStatus.Y - rw.Height - 2.0f;
 
                 window.SetFrameOrigin(new CGPoint(rw.X, rw.Y));
