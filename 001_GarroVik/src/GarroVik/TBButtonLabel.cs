@@ -130,6 +130,8 @@ namespace GarroVik
         {
             this.DisplayColor = displayColor;
             this.ButtonColor = buttonColor;
+            _displayAttr = null;
+            _buttonAttr = null;
             SetButtonText(displaytext, buttonTitle);
         }
 
