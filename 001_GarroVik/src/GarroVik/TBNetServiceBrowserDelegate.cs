@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Collections.Generic;
 namespace GarroVik {
     /// <summary>
     /// Handles Bonjour browse events for the nearby-device lists of one socket. Nothing runs after
@@ -8,6 +9,7 @@ namespace GarroVik {
     public class TBNetServiceBrowserDelegate : Foundation.NSNetServiceBrowserDelegate
     {
         private AirSocket _socket;
+        private readonly Dictionary<string, Foundation.NSNetService> _resolvingServices = new Dictionary<string, Foundation.NSNetService>();
 
         public TBNetServiceBrowserDelegate(AirSocket socket)
         {
@@ -47,6 +49,7 @@ namespace GarroVik {
 	                // ago. This avoids re-resolving a device that just dropped out.
 	                if (dev == null || (dev != null && dev.DisConnected && (timestamp - dev.Timestamp) >= 5))
                     {
+                        _resolvingServices[strDeviceId] = service;
                         service.Resolve(30);
                     }
 	            }
