@@ -7,7 +7,7 @@ namespace GarroVik
 {
 	/// <summary>
 	/// Turns a resolved Bonjour service into a nearby AirDevice built from its TXT record and first
-	/// address.
+	/// IPv4 address.
 	/// </summary>
 	public class TBNetServiceDelegate : Foundation.NSNetServiceDelegate
 	{
@@ -27,8 +27,9 @@ namespace GarroVik
 		{
 		}
 		/// <summary>
-		/// Bytes 0 and 1 of the socket address stay as SocketAddress initialised them. Bytes from
-		/// index 2 on, which hold the port and address, are copied over.
+		/// Only an IPv4 socket address (family byte 2) is read; any other gives null. Bytes 0 and 1
+		/// of the socket address stay as SocketAddress initialised them. Bytes from index 2 on,
+		/// which hold the port and address, are copied over.
 		/// </summary>
 		IPAddress getIpAddressFromNSData(NSData data)
 		{
@@ -38,6 +39,8 @@ namespace GarroVik
 				data.AsStream().CopyTo(ms);
 				result = ms.ToArray();
 			}
+			if (result.Length < 2 || result[1] != 2)
+				return null;
 			var socketAddress=new SocketAddress(AddressFamily.InterNetwork,result.Length);
 			for (var i = 2; i < result.Length; i++) {
 				socketAddress[i]=result[i];
@@ -64,10 +67,14 @@ namespace GarroVik
 				string strMail = string.Empty;
 				string nickName = string.Empty;
 				AirDeviceType deviceType = AirDeviceType.Unknow;
-				// The resolved socket address takes precedence. The local_ip entry in the TXT
-				// record is used only when no address was resolved.
-				if (sender.Addresses.Length > 0) {
-					strIpAddress = getIpAddressFromNSData(sender.Addresses [0]).ToString();
+				// The first resolved IPv4 address takes precedence. The local_ip entry in the TXT
+				// record is used only when no IPv4 address was resolved.
+				foreach (var address in sender.Addresses) {
+					var ip = getIpAddressFromNSData(address);
+					if (ip != null) {
+						strIpAddress = ip.ToString();
+						break;
+					}
 				}
                 if (dict.ContainsKey (new NSString ("device_type"))) {
                     deviceType = (AirDeviceType)((NSObject)dict.ValueForKey (new NSString ("device_type"))).ToString ().ToInt32 ();
