@@ -175,7 +175,7 @@ namespace GarroVik
                 // Date: Wed, 25 Sep 2013 06:40:29 GMT
                 // Connection: keep-alive
                 // Content-Length: 275
-                if (_statusCode == 404)
+                if (_statusCode >= 400 || (_task.IsDownload && _statusCode != 200 && _statusCode != 206))
                 {
                     onTaskUpdate(TaskStatusEnum.Failed);
                     return;
@@ -188,9 +188,19 @@ namespace GarroVik
                         Folder.CreateFolder(Path.GetDirectoryName(_task.FilePath));
                         LocalizationExtensions.DeleteFile(_task.FilePath);
                         NSError error;
-                        _recvData.Save(_task.FilePath, false, out error);
+                        if (!_recvData.Save(_task.FilePath, false, out error))
+                        {
+                            Log.Debug("TBUrlConnectionDelegate.FinishedLoading.Save -> {0}", error != null ? error.LocalizedDescription : "");
+                            onTaskUpdate(TaskStatusEnum.Failed);
+                            return;
+                        }
                     }
-                    catch (Exception e) { Log.Warning(e, "TBUrlConnectionDelegate.FinishedLoading.Save"); }
+                    catch (Exception e)
+                    {
+                        Log.Warning(e, "TBUrlConnectionDelegate.FinishedLoading.Save");
+                        onTaskUpdate(TaskStatusEnum.Failed);
+                        return;
+                    }
 
                     //log for download
                     if (GatherData)
