@@ -42,10 +42,13 @@ namespace GarroVik
         {
             try
             {
-                if (!_queue.Contains(item))
+                lock (_locker)
                 {
-                    _queue.Enqueue(item);
-                    Start();
+                    if (!_queue.Contains(item))
+                    {
+                        _queue.Enqueue(item);
+                        Start();
+                    }
                 }
             }
 			catch (Exception e) { Log.Warning(e, "TaskManager.TaskCommit.Add"); }
@@ -72,10 +75,13 @@ namespace GarroVik
 		{
             _cancelCommit = true;
 
-            if (_queue != null)
+            lock (_locker)
             {
-				_queue.Clear();
-				_queue = null;
+                if (_queue != null)
+                {
+                    _queue.Clear();
+                    _queue = null;
+                }
             }
 
 			_instance = null;
@@ -91,14 +97,21 @@ namespace GarroVik
 				var accountId = _socket.Invalid() ? "0" : _socket.User.AccountId;
 				var country = _socket.Invalid() ? "cn" : _socket.User.Country;
 
-				while( _queue.Count > 0){
+				var queue = _queue;
+				while( queue != null && queue.Count > 0){
                     if (_cancelCommit)
                     {
                         break;
                     }
 
 					try {
-						TaskInfo task = _queue.Dequeue();
+						TaskInfo task;
+						lock (_locker) {
+							if (queue.Count == 0) {
+								break;
+							}
+							task = queue.Dequeue();
+						}
                         //上次下载未完成，不需要数据收集
                         if (task.Status == TaskStatusEnum.Queue && task.IsDownload) {
                             continue;
