@@ -127,7 +127,7 @@ namespace GarroVik
                             if (taskHeader.Device != null)
                             {
                                 //当对方机型升级后，可更新网络连接参数
-                                if (taskHeader.Device.NetOption.IsEmpty)
+                                if (!taskHeader.Device.NetOption.IsEmpty)
                                 {
                                     //断开连接时会重置NetOption==null
                                     if (device.NetOption.IsEmpty)
@@ -320,7 +320,7 @@ namespace GarroVik
                                         IsDownload = true,
                                         IsFromMainForm = true,
                                         Device = device,
-                                        TransferFrom = (AirTransferFrom) (device.TransferFrom == AirTransferFrom.Nearby ? 1 : device.TransferFrom == AirTransferFrom.Friend ? 2 : -1)
+                                        TransferFrom = (AirTransferFrom) (device == null ? -1 : device.TransferFrom == AirTransferFrom.Nearby ? 1 : device.TransferFrom == AirTransferFrom.Friend ? 2 : -1)
                                     };
                                     TransferManager.Shares.AddReceiveTask(task);
                                 }
@@ -521,7 +521,7 @@ namespace GarroVik
         #region events
         void OnTaskUpdate(TaskInfo task, TaskStatusEnum status)
         {
-            if (task.Status == TaskStatusEnum.Deleted || task.Status == TaskStatusEnum.Completed)
+            if (task.Status == TaskStatusEnum.Deleted || task.Status == TaskStatusEnum.Completed || status == TaskStatusEnum.Deleted || status == TaskStatusEnum.Completed)
             {
                 TransferManager.Shares.RemoveReceiveTask(task.Identify);
             }
