@@ -625,8 +625,8 @@ namespace GarroVik
                         {
                             CGSize sizeResourceImage = resourceImage.Size;
                             // The badge is drawn at the origin, the lower-left of the icon. The
-                            // source rectangle is offset by the icon width minus the badge width.
-                            fromRect = new CGRect(size.Width - sizeResourceImage.Width, 0, sizeResourceImage.Width, sizeResourceImage.Height);
+                            // source rectangle covers the whole badge image.
+                            fromRect = new CGRect(0, 0, sizeResourceImage.Width, sizeResourceImage.Height);
                             drawRect = new CGRect(0, 0, sizeResourceImage.Width, sizeResourceImage.Height);
                             resourceImage.Draw(fromRect, drawRect, NSCompositingOperation.SourceOver, 1, true, dicEmpty);
                         }
@@ -785,10 +785,9 @@ namespace GarroVik
                         this._dictImageViewOfDevices.Add(i, imgView);
                         drawX = drawX + imgWidth + imgPaddingLeft;
                     }
-                    // The initial index is 0, so setting page 1 here always differs on the first
-                    // load and triggers the first layout and button update. After a reload onto
-                    // page 1 nothing re-lays out, and the views keep the positions set in the
-                    // loop.
+                    // The index is reset to 0 first, so setting page 1 here always differs and
+                    // triggers the layout and button update on every load.
+                    this._currUpdateDevImgPgIdx = 0;
                     this.CurrentUpdateDeviceImagePageIndex = 1;
                 }
             }
