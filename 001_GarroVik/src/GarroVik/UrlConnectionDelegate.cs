@@ -216,7 +216,11 @@ namespace GarroVik
             if (challenge.ProtectionSpace.AuthenticationMethod == NSUrlProtectionSpace.AuthenticationMethodServerTrust)
             {
                 completionHandler(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
+                return;
             }
+
+            // Any other challenge also gets an answer so the task does not stall.
+            completionHandler(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
         }
 
         public override void DidReceiveData(NSUrlSession session, NSUrlSessionDataTask dataTask, NSData data)
