@@ -1090,9 +1090,7 @@ namespace GarroVik
                 // entirely.
                 if (String.Compare(e.Device.DeviceID, _currentDevice.DeviceID, true) == 0 && !_isScreenshot){
                     bool isLockScreen = e.LockScreen;
-                    // This holds the composite from before this batch is merged, and that is what
-                    // gets shown below. On the very first batch it is null, so nothing is
-                    // displayed until the next callback.
+                    // This holds the composite from before this batch is merged.
                     NSImage bmp_back = _imgScreenshot;
 
                     if (e.SocketError)
@@ -1179,9 +1177,9 @@ namespace GarroVik
                             _isLockScreen = true;
                         }
 
-                        if (bmp_back != null)
+                        if (_imgScreenshot != null)
                         {
-                            imgScreenshot.Image = GetRotateImage(bmp_back, e.RotateAngle);
+                            imgScreenshot.Image = GetRotateImage(_imgScreenshot, e.RotateAngle);
                         }
                     }
                 }
@@ -1613,7 +1611,8 @@ namespace GarroVik
 		[Export("btnClose.Action")]
 		void btnClose_Action (NSButton sender)
 		{
-			WhenClose (new ICWindowEventArgs ());
+			if (_currentDevice == null)
+				WhenClose (new ICWindowEventArgs ());
 			Window.Close ();
 		}
 
