@@ -232,12 +232,22 @@ namespace GarroVik
                 ipr.AddonPhoneVersion = jo.GetInt("ver");
                  
                 // 比较插件中的mac对应的最小版本号
-                if (string.Compare(SeldeVia.Common.GetSoftVersion(), ipr.Device.AirMirror.AddonMatchMacVersion) < 0)
+                if (CompareVersion(SeldeVia.Common.GetSoftVersion(), ipr.Device.AirMirror.AddonMatchMacVersion) < 0)
                 {
                     ipr.MACUpgrade = true;
                 }
             }
             return ipr;
+        }
+
+        private static int CompareVersion(string a, string b)
+        {
+            Version va, vb;
+            if (Version.TryParse(a, out va) && Version.TryParse(b, out vb))
+            {
+                return va.CompareTo(vb);
+            }
+            return string.Compare(a, b);
         }
 
         public override string ToString()
