@@ -57,7 +57,7 @@ namespace GarroVik
             CGRect frame = Window.Frame;
             CGRect screenFrame = (screen ?? NSScreen.MainScreen).Frame;
             // Passing true makes the window redisplay at once at its new frame.
-            Window.SetFrame(new CGRect(screenFrame.Left + (screenFrame.Width - frame.Width) / 2, 100, frame.Width, frame.Height).ToInt(), true);
+            Window.SetFrame(new CGRect(screenFrame.Left + (screenFrame.Width - frame.Width) / 2, screenFrame.Y + 100, frame.Width, frame.Height).ToInt(), true);
             Window.MakeKeyAndOrderFront(null);
         }
         /// <summary>
