@@ -159,6 +159,7 @@ namespace GarroVik
 							// callbacks.
 							sessionDelegate.WaitOne();
 
+							session.FinishTasksAndInvalidate();
 							session.Dispose();
 							sessionTask.Dispose();
 
@@ -271,6 +272,7 @@ namespace GarroVik
 
 							sessionDelegate.WaitOne();
 
+							session.FinishTasksAndInvalidate();
 							session.Dispose();
 							sessionTask.Dispose();
 
@@ -1213,9 +1215,8 @@ namespace GarroVik
 					if (contentType.IsNotEmpty ()) {
 						request.AddValue (contentType, "Content-Type");
 					}
-					// The length comes from the NSData's string form rather than from the
-					// NSData.Length byte count.
-					request.AddValue ((postdata.ToString ().Length).ToString (), "Content-Length");
+					// The length comes from the NSData.Length byte count.
+					request.AddValue (postdata.Length.ToString (), "Content-Length");
 					request.Body = postdata;
 					request.TimeoutInterval = timeout;
 
