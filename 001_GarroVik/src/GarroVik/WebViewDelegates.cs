@@ -158,7 +158,12 @@ namespace GarroVik
 					//跳出页面
 					string href = url.Substring ("garrovik://triggerNavigating?url=".Length);
 					href = WebHelper.Share.UrlDecode (href);
-					href = string.Format ("{0}?token={1}&fromType={2}", href, AirConfig.Share.AutoToken, 506.ToString ());
+					NSUrl targetUrl = NSUrl.FromString (href);
+					NSUrl pageUrl = sender.MainFrame?.DataSource?.Request?.Url;
+					if (targetUrl != null && pageUrl != null && !string.IsNullOrEmpty (targetUrl.Host) &&
+						string.Equals (targetUrl.Host, pageUrl.Host, StringComparison.OrdinalIgnoreCase)) {
+						href = string.Format ("{0}?token={1}&fromType={2}", href, AirConfig.Share.AutoToken, 506.ToString ());
+					}
 					AirHelper.OpenUrl (href);
 				}
 
