@@ -99,10 +99,18 @@ namespace GarroVik {
 			{
 				runGifAnimate();
 
-				// Scheduled on the worker thread's run loop, which Run then keeps alive so the
-				// timer keeps firing.
-				_tmrAnimate = NSTimer.CreateScheduledTimer(_interval, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
-				NSRunLoop.Current.Run();
+				// Scheduled on the worker thread's run loop, which is run until the thread is
+				// cancelled; the timer is then invalidated on this same thread.
+				var interval = _interval;
+				var timer = NSTimer.CreateScheduledTimer(interval, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
+				_tmrAnimate = timer;
+				var thread = NSThread.Current;
+				while (!thread.IsCancelled)
+				{
+					NSRunLoop.Current.RunUntil(NSDate.FromTimeIntervalSinceNow(interval));
+				}
+				timer.Invalidate();
+				timer.Dispose();
 			}
 			catch (Exception e)
 			{
@@ -225,12 +233,9 @@ namespace GarroVik {
 
 		private void stopAnimate()
 		{
-			// Acts on the run loop of the calling thread.
-			NSRunLoop.Current.Stop();
+			// The worker thread invalidates its own timer and leaves its run loop once cancelled.
 			if (_tmrAnimate != null)
 			{
-				_tmrAnimate.Invalidate();
-				_tmrAnimate.Dispose();
 				_tmrAnimate = null;
 			}
 			if (_thdAnimate != null)

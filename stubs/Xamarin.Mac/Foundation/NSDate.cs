@@ -13,5 +13,10 @@ namespace Foundation
 		internal DateTime Utc { get; private set; }
 
 		public static NSDate DistantFuture { get { return new NSDate (DateTime.MaxValue); } }
+
+		public static NSDate FromTimeIntervalSinceNow (double secs)
+		{
+			return new NSDate (DateTime.UtcNow.AddSeconds (secs));
+		}
 	}
 }

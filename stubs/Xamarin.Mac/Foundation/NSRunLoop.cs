@@ -92,9 +92,16 @@ namespace Foundation
 			Serve (DateTime.MaxValue, false);
 		}
 
+		// On a thread other than the main one: runs the loop until the date, or until none is left
+		// or Stop. The main loop is run by NSApplication.Main only.
+		public void RunUntil (NSDate date)
+		{
+			if (this != main)
+				Serve (date.Utc, false);
+		}
+
 		// On a thread other than the main one: runs the loop once, until a performed selector has
 		// run, the date comes or Stop; false when the loop has nothing to serve, so it could not run.
-		// The main loop is run by NSApplication.Main only.
 		public bool RunUntil (NSRunLoopMode mode, NSDate limitDate)
 		{
 			return this != main && Serve (limitDate.Utc, true);
