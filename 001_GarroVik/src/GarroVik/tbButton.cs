@@ -822,11 +822,13 @@ namespace GarroVik
 				if (this.Interval == 0) {
 					this.Interval = 0.02;
 				}
-				// The timer is scheduled on this secondary thread's run loop, and Run() keeps that
-				// loop alive so the timer keeps firing until it is invalidated. RunAnimation
-				// therefore runs off the main thread.
-				this._tmrAnimation = NSTimer.CreateScheduledTimer (this.Interval, this, new ObjCRuntime.Selector ("runAnimation"), null, true);
-				NSRunLoop.Current.Run ();
+				// The timer is scheduled on this secondary thread's run loop, and the loop below
+				// keeps it firing until the thread is cancelled, then invalidates it on this
+				// thread. RunAnimation therefore runs off the main thread.
+				var timer = NSTimer.CreateScheduledTimer (this.Interval, this, new ObjCRuntime.Selector ("runAnimation"), null, true);
+				while (!NSThread.Current.IsCancelled)
+					NSRunLoop.Current.RunUntil (NSDate.FromTimeIntervalSinceNow (this.Interval));
+				timer.Invalidate ();
 			}
 			catch(Exception ex)
 			{
