@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using Foundation;
 using AppKit;
@@ -12,6 +13,8 @@ namespace GarroVik
 {
     public static class tbCommon
     {
+        private static readonly HashSet<AVAudioPlayer> playingSounds = new HashSet<AVAudioPlayer>();
+
         /// <summary>
         /// 播放音樂
         /// </summary>
@@ -24,11 +27,15 @@ namespace GarroVik
                 using (var pool = new NSAutoreleasePool())
                 {
                     AVAudioPlayer player;
-                    // The player is a local and no callback is attached, so finishedPlaying is
-                    // never called by this method.
+                    // The player is held until it finishes, and finishedPlaying is attached when given.
                     player = AVAudioPlayer.FromUrl(NSUrl.FromFilename(soundFile));
                     player.Volume = 1f;
-                    player.Play();
+                    player.FinishedPlaying += (sender, e) => { lock (playingSounds) playingSounds.Remove(player); };
+                    if (finishedPlaying != null)
+                        player.FinishedPlaying += finishedPlaying;
+                    lock (playingSounds) playingSounds.Add(player);
+                    if (!player.Play())
+                        lock (playingSounds) playingSounds.Remove(player);
                 }
             }
             catch (Exception ex)
