@@ -17,6 +17,7 @@ namespace GarroVik
         private NSTimer _tmrGifAnimate = null;
         private NSThread _thdTimer = null;
         private NSThread _thdAnimate = null;
+        private NSRunLoop _loopTimer = null;
         private CGPoint _mousePoint = CGPoint.Empty;
         private CGRect _rtOfProgress = CGRect.Empty;
         private float _value = 0f;
@@ -60,6 +61,7 @@ namespace GarroVik
             if (this.AllowResize)
             {
                 _totalHeight = 0;
+                this.Refresh();
             }
         }
         public bool ForceButton { get; set; }
@@ -596,6 +598,7 @@ namespace GarroVik
                     _tmrAnimation.Dispose();
                 }
                 _tmrAnimation = NSTimer.CreateScheduledTimer(Interval, this, new ObjCRuntime.Selector("runAnimation"), null, true);
+                _loopTimer = NSRunLoop.Current;
                 NSRunLoop.Current.Run();
             }
             catch (Exception ex) { Log.Warning(((object)ex).ToString(), "timerStart"); }
@@ -631,7 +634,8 @@ namespace GarroVik
                 {
                     this.SetNeedsDisplayInRect(_rtOfProgress);
                 }
-                NSRunLoop.Current.Stop();
+                _loopTimer?.Stop();
+                _loopTimer = null;
             }
             catch (Exception ex) { Log.Warning(ex, "tbDrawItemImage.StopAnimation"); }
         }
