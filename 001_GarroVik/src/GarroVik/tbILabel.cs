@@ -226,7 +226,7 @@ namespace GarroVik
                             }
                             else
                             {
-                                attrX = this.AttributedStringValue.Size.Width + space;
+                                attrX = x + this.AttributedStringValue.Size.Width + space;
                             }
 
                         }
