@@ -319,7 +319,7 @@ namespace GarroVik {
             if (AllowsDrawTextCenter == true) {
                 switch ((int)ImagePosition) {
                 case (int)NSCellImagePosition.ImageRight:
-                    textx = (int)((rtOfButton.Width - allWidth) / 2) + sizeOfImage.Width + space;
+                    textx = (int)((rtOfButton.Width - allWidth) / 2);
                     break;
                 case (int)NSCellImagePosition.ImageOnly:
                 case (int)NSCellImagePosition.ImageAbove:
@@ -812,6 +812,11 @@ namespace GarroVik {
             if (Interval <= 0) {
                 Interval = 0.02;
             }
+            if (_tmrAnimates != null) {
+                _tmrAnimates.Invalidate ();
+                _tmrAnimates.Dispose ();
+                _tmrAnimates = null;
+            }
             if (_thdAnimates != null) {
                 _thdAnimates.Cancel ();
                 _thdAnimates = null;
@@ -1064,10 +1069,10 @@ namespace GarroVik {
                         }
                     }
                     else if (mouseIn && _isMouseDownButton && !this.Hidden && _mouseClick == true) {
-                        // A click count over 3 raises DoubleClick; any other release in the main
+                        // A click count over 1 raises DoubleClick; any other release in the main
                         // area is passed to the base with the mouse-up event so the normal action
                         // fires.
-                        if (theEvent.ClickCount > 3 && this.DoubleClick != null) {
+                        if (theEvent.ClickCount > 1 && this.DoubleClick != null) {
                             DoubleClick (this, EventArgs.Empty);
                         }
                         else
