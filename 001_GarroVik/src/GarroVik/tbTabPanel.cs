@@ -712,7 +712,7 @@ namespace GarroVik
 			// 10-point overlap of each adjacent pair. Example: frame 800, title 175, 5 tabs gives
 			// 800-175-16+4*10 = 649.
 			nfloat noFoucsWidth = rect.Width - TitleWidth - 16 + (TabItems.Count - 1) * _itemSplitWidth;
-			if (tabSumWidth > noFoucsWidth)
+			if (TabItems.Count > 0 && tabSumWidth > noFoucsWidth)
 			{
 				var focusTab = TabItems.Find(a => a.IsFocus);
 				int noFocusCount = TabItems.Count(a => a.IsFocus == false);
