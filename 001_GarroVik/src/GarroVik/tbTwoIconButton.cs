@@ -112,11 +112,11 @@ namespace GarroVik
                 if (RightImage != null && ShowRightImage)
                     titleWidth -= cutSize * 2 + RightImage.Size.Width;
 
-                // A title that is too long gets the full remaining width and is centered; a short
-                // title is narrowed to its own width.
+                // A title that is too long gets the full remaining width and starts right after the
+                // left icon's space; a short title is narrowed to its own width.
                 if (AttributedTitle.Size.Width > titleWidth)
                 {
-                    posX = (nfloat)(int)((r.Width - titleWidth) / 2f);
+                    posX = (Image != null && ShowImage) ? (nfloat)(int)(cutSize * 2 + Image.Size.Width) : (nfloat)0;
                 }
                 else
                 {
