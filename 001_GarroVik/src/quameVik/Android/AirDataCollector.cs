@@ -56,13 +56,16 @@ namespace quameVik.Android
 			{
 				AirDataCollectorCommonTask task = new AirDataCollectorCommonTask(handler, objData);
 				
-				mTasks.Enqueue(task);
-
-				if (mCommonDataCollectThread == null || mCommonDataCollectThread.ThreadState == ThreadState.Stopped)
+				lock (mTasks)
 				{
-					mCommonDataCollectThread = new Thread(ThreadSendCommonData);
-					mCommonDataCollectThread.IsBackground = true;
-					mCommonDataCollectThread.Start();
+					mTasks.Enqueue(task);
+
+					if (mCommonDataCollectThread == null || mCommonDataCollectThread.ThreadState == ThreadState.Stopped)
+					{
+						mCommonDataCollectThread = new Thread(ThreadSendCommonData);
+						mCommonDataCollectThread.IsBackground = true;
+						mCommonDataCollectThread.Start();
+					}
 				}
 				
 			}
@@ -76,11 +79,20 @@ namespace quameVik.Android
 		{
 			try
 			{
-				while (mTasks.Count > 0)
+				while (true)
 				{
 					try
 					{
-						AirDataCollectorCommonTask task = mTasks.Dequeue();
+						AirDataCollectorCommonTask task;
+						lock (mTasks)
+						{
+							if (mTasks.Count == 0)
+							{
+								mCommonDataCollectThread = null;
+								break;
+							}
+							task = mTasks.Dequeue();
+						}
 
 						if (task.CurrentRetry > 0)
 						{
@@ -92,7 +104,10 @@ namespace quameVik.Android
 						if (!blnResult && task.CurrentRetry < 10)
 						{
 							task.CurrentRetry++;
-							mTasks.Enqueue(task);
+							lock (mTasks)
+							{
+								mTasks.Enqueue(task);
+							}
 						}
 					}
 					catch (Exception ex)
@@ -203,7 +218,7 @@ namespace quameVik.Android
 				JToken strEType = string.Empty;
 				dictMsg.TryGetValue("etype", out strEType);
 				int intEType = 0;
-				int.TryParse(strEType.ToString(), out intEType);
+				int.TryParse(strEType == null ? "" : strEType.ToString(), out intEType);
 
 				dictItem.Add("key",AirSocket.Instance.GetAcctKey());
 				dictItem.Add("device_id",AirSocket.Instance.DeviceID);
