@@ -50,7 +50,7 @@ namespace quameVik.Android
             {
                 // A new listener thread starts only if none exists or the last one has ended, so
                 // repeated calls do not bind the port twice.
-                if (mListeningThread == null || mListeningThread.ThreadState == System.Threading.ThreadState.Stopped)
+                if (mListeningThread == null || (mListeningThread.ThreadState & System.Threading.ThreadState.Stopped) != 0)
                 {
                     Common.Log("File server stated");
                     if (mListeningThread != null)
