@@ -29,7 +29,9 @@ namespace quameVik.Android
 				}
 			}
 			catch
-			{ }
+			{
+				mDataSet = new DataSet();
+			}
 		}
 
 		private static AirNotifyCollector instance = null;
@@ -75,7 +77,13 @@ namespace quameVik.Android
 		/// </summary>
 		public void Send()
 		{
-			foreach (DataTable dt in mDataSet.Tables)
+			DataTable[] tables;
+			lock (lockerDataTable)
+			{
+				tables = new DataTable[mDataSet.Tables.Count];
+				mDataSet.Tables.CopyTo(tables, 0);
+			}
+			foreach (DataTable dt in tables)
 			{
 				String[] arrFuid_tid = dt.TableName.Split('|');
 				if (arrFuid_tid.Length != 2)
@@ -95,20 +103,24 @@ namespace quameVik.Android
 				reqJson.Add("device_type", 3);
 				reqJson.Add("unique_id", quameVik.CoreFoundation.Common.GetMacAddress());
 				JsonArray dataArr = new JsonArray();
-				DataRow[] SendData = GetSendRows(dt);
-				foreach (DataRow row in SendData)
+				DataRow[] SendData;
+				lock (lockerDataTable)
 				{
-					if (row == null)
+					SendData = GetSendRows(dt);
+					foreach (DataRow row in SendData)
 					{
-						continue;
+						if (row == null)
+						{
+							continue;
+						}
+						String json = row["Json"].ToString();
+						var jsonObj = JsonParser.ParseString(json);
+						if (jsonObj == null)
+						{
+							continue;
+						}
+						dataArr.Add(jsonObj);
 					}
-					String json = row["Json"].ToString();
-					var jsonObj = JsonParser.ParseString(json);
-					if (jsonObj == null)
-					{
-						continue;
-					}
-					dataArr.Add(jsonObj);
 				}
 				// Tables with no parsable rows send no request.
 				if (dataArr.Count == 0)
@@ -169,24 +181,27 @@ namespace quameVik.Android
 			dictStatItem.Add("ptype", ptype);
 			String strTableName = String.Format("{0}|{1}", AirSocket.Instance.User.ID, AirSocket.Instance.DeviceID);
 			DataTable dataTable = null;
-			if (mDataSet.Tables[strTableName] == null)
+			lock (lockerDataTable)
 			{
-				DataTable dt = new DataTable();
-				dt.TableName = strTableName;
-				DataColumn dc = new DataColumn("RowID");
-				dc.DataType = typeof(System.Int32);
-				dc.AutoIncrement = true;
-				dc.AutoIncrementSeed = 1;
-				dc.AutoIncrementStep = 1;
-				dt.Columns.Add(dc);
-				dt.Columns.Add("Json", typeof(System.String));
-				mDataSet.Tables.Add(dt);
+				if (mDataSet.Tables[strTableName] == null)
+				{
+					DataTable dt = new DataTable();
+					dt.TableName = strTableName;
+					DataColumn dc = new DataColumn("RowID");
+					dc.DataType = typeof(System.Int32);
+					dc.AutoIncrement = true;
+					dc.AutoIncrementSeed = 1;
+					dc.AutoIncrementStep = 1;
+					dt.Columns.Add(dc);
+					dt.Columns.Add("Json", typeof(System.String));
+					mDataSet.Tables.Add(dt);
+				}
+				String strJson = quameVik.CoreFoundation.JsonParser.SaveString(dictStatItem);
+				dataTable = mDataSet.Tables[strTableName];
+				DataRow row = dataTable.NewRow();
+				row["Json"] = strJson;
+				AddOrDeleteRow(dataTable, new DataRow[] { row }, true);
 			}
-			String strJson = quameVik.CoreFoundation.JsonParser.SaveString(dictStatItem);
-			dataTable = mDataSet.Tables[strTableName];
-			DataRow row = dataTable.NewRow();
-			row["Json"] = strJson;
-			AddOrDeleteRow(dataTable, new DataRow[] { row }, true);
 		}
 		#region 辅助
 
