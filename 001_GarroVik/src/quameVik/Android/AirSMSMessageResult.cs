@@ -170,6 +170,7 @@ namespace quameVik.Android
             {
                 this.ListSMSMessage.AddRange(smsMessageResult.ListSMSMessage);
                 this.GroupId = smsMessageResult.GroupId;
+                this.IsEnd = smsMessageResult.IsEnd;
                 this.MinTimestamp = this.MinTimestamp <= smsMessageResult.MinTimestamp ? this.MinTimestamp : smsMessageResult.MinTimestamp;
                 smsMessageResult = null;
             }
