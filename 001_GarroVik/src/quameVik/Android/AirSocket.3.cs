@@ -785,11 +785,13 @@ namespace quameVik.Android
                 // The network-change handler is detached first, so a reconnect is not attempted
                 // while teardown is in progress.
                 SCNetworkReachability.GetInstance().NetworkConnectChange -= new System.EventHandler(networkConnectChange);
+                var closingUser = mUser;
                 Thread thrClose = new Thread(() =>
                 {
-                    // The remote-listen stop runs on a background thread and reads mUser there.
-                    // mUser is set to null further down, so that read can race with the reset.
-                    StopRemoteListen(mUser.ID, mUser.SessionToken);
+                    // The remote-listen stop runs on a background thread and uses the user
+                    // captured before mUser is set to null further down.
+                    if (closingUser != null)
+                        StopRemoteListen(closingUser.ID, closingUser.SessionToken);
                 });
                 thrClose.IsBackground = true;
                 thrClose.Start();
