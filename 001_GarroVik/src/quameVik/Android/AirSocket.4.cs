@@ -199,8 +199,8 @@ namespace quameVik.Android
 
         /// <summary>
         /// Posts the already-serialized message, repeating the post while the server reports the
-        /// device public key as overdue. The URL is rebuilt on each pass, and the counter does not
-        /// end the loop.
+        /// device public key as overdue. The URL is rebuilt on each pass, and the counter ends the
+        /// loop after three repeats.
         /// </summary>
         private bool SendToPubAllEncry(AirDevice dev, int intExpire, string strPost)
         {
@@ -213,7 +213,7 @@ namespace quameVik.Android
                 response = WebHelper.PostData(url, 6, response);
                 // The overdue check also stores any "new_pubkey" from the response on the device,
                 // so that key is the one in place for the next pass.
-                if (!IsPublicKeyOverdue(dev, response))
+                if (!IsPublicKeyOverdue(dev, response) || i >= 3)
                 {
                     break;
                 }
@@ -282,10 +282,15 @@ namespace quameVik.Android
                     // The first post allows 60 seconds. The retries below allow only 6.
                     response = WebHelper.PostData(strUrl, 60, strPost);
                     // A null response counts as a failed attempt and loops again without the
-                    // overdue check. This pushes ct toward the etype "1" fallback.
+                    // overdue check, until one etype "1" fallback attempt has also failed. This
+                    // pushes ct toward the etype "1" fallback.
                     if (response == null)
                     {
                         ct++;
+                        if (ct > 2)
+                        {
+                            break;
+                        }
                         continue;
                     }
 
@@ -295,6 +300,10 @@ namespace quameVik.Android
                         break;
                     }
                     ct++;
+                    if (ct > 2)
+                    {
+                        break;
+                    }
                 }
 
                 int it = 0;
