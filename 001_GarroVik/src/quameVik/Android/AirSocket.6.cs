@@ -381,17 +381,14 @@ namespace quameVik.Android
 						JsonObject d = jsonArr[i] as JsonObject;
 						if (d != null && d.ContainsKey("mid"))
 						{
-							// Only a message whose mid is greater than every mid seen before it is
-							// passed to RecvRemote, so a message that comes after a larger mid in
-							// the array is skipped. For mids 5, 3, 7, messages 5 and 7 are
-							// delivered and 3 is not.
+							// Every message that carries a mid is passed to RecvRemote, whatever
+							// its order in the array, and lmax keeps the largest mid seen.
 							long lv = (long)(d["mid"] as JsonNumber).Value;
 							if (lv > lmax)
 							{
 								lmax = lv;
-								RecvRemote(JsonParser.SaveString(jsonArr[i]));
-
 							}
+							RecvRemote(JsonParser.SaveString(jsonArr[i]));
 						}
 					}
 					// lmax stays -1 when no entry carries a mid, and mMaxMsgMid is then set to -1.
@@ -530,8 +527,10 @@ namespace quameVik.Android
 				if (mPushConnectState == AirPushConnectState.Connecting)
 				{
 					Common.Log("push config is null");
+					AirUser user = mUser;
 					FailToConnectPush(AirErrorCode.RecvHeartbeatConfig, string.Empty, string.Empty);
-					StopRemoteListen(mUser.ID, mUser.SessionToken);
+					if (user != null)
+						StopRemoteListen(user.ID, user.SessionToken);
 				}
 				tmrListenTimer.Stop();
 			}
