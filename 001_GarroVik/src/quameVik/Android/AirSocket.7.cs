@@ -108,7 +108,7 @@ namespace quameVik.Android
                         {
                             // 没有body没有from的消息
                             case "mps_config":
-                                OnRecvMpsConfig(msgBody);
+                                OnRecvMpsConfig(msgBody ?? msg);
                                 break;
 
                             default:
@@ -452,9 +452,9 @@ namespace quameVik.Android
 
         private void closeWebSocket()
         {
-            // The null check looks only at mTcpSocket, even in WebSocket mode, where mRemoteSocket
-            // is the one closed.
-            if (this.mTcpSocket == null)
+            // The null check looks at the socket of the current mode: mTcpSocket in TCP mode,
+            // mRemoteSocket in WebSocket mode.
+            if (this.mUseTCP ? this.mTcpSocket == null : this.mRemoteSocket == null)
                 return;
             if (this.mUseTCP)
             {
