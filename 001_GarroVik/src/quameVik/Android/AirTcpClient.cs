@@ -131,6 +131,7 @@ namespace quameVik.Android
 			}
 		}
 		SocketAsyncEventArgs mSendArgs;
+		bool mSending;
 		SocketAsyncEventArgs mRecvArgs;
 		AirTcpState mState = AirTcpState.None;
 		string mUri = string.Empty;
@@ -170,14 +171,14 @@ namespace quameVik.Android
 		}
 
 		/// <summary>
-		/// Returns true only if this call closed a connected socket, so the Closed event fires at
+		/// Returns true only if this call closed the socket, so the Closed event fires at
 		/// most once per socket.
 		/// </summary>
 		private bool EnsureSocketClosed ()
 		{
 			bool r = false;
 			try {
-				if (mClient != null && mClient.Connected) {
+				if (mClient != null) {
 					r = true;
 					mClient.Close ();
 					mClient = null;
@@ -282,6 +283,9 @@ namespace quameVik.Android
 		{
 			try {
 				if (e.SocketError != SocketError.Success) {
+					lock (mLocker) {
+						mSending = false;
+					}
 					if (!IsIgnorableSocketError ((int)e.SocketError)) {
 						mState = AirTcpState.Error;
 						OnError ("Receive failed.");
@@ -290,6 +294,9 @@ namespace quameVik.Android
 				}
 				if (e.BytesTransferred == 0) {
 					//连接被关闭
+					lock (mLocker) {
+						mSending = false;
+					}
 					if (EnsureSocketClosed ()) {
 						this.OnClosed ();
 					}
@@ -400,7 +407,12 @@ namespace quameVik.Android
 					mSendArgs.Completed -= ProcessSend;
 				}
 				mSendArgs = CreateAsyncSend ();
-				var msg=QueueMsg(string.Empty);
+				string msg;
+				lock (mLocker) {
+					msg=QueueMsg(string.Empty);
+					if (string.IsNullOrEmpty (msg))
+						mSending = false;
+				}
 				if (string.IsNullOrEmpty (msg))
 				    return;
 
@@ -413,6 +425,9 @@ namespace quameVik.Android
 			
 			}catch(Exception ex){
 				Common.LogException(ex.ToString(),"AirTcpClient.ThreadSend");
+				lock (mLocker) {
+					mSending = false;
+				}
 			}
 
 
@@ -456,7 +471,8 @@ namespace quameVik.Android
 					OnError ("无法解析域名.\t"+this.mUri);
 				} else {
 					SocketAsyncEventArgs args=CreateAsyncConnect (uri);
-					this.mClient.ConnectAsync (args);
+					if (!this.mClient.ConnectAsync (args))
+						ProcessConnect (this.mClient, args);
 				}
 			} catch (Exception ex) {
 				Common.LogException(ex.ToString(),"AirTcpClient.Open");
@@ -467,7 +483,7 @@ namespace quameVik.Android
 		public void Close ()
 		{
 			try {
-				if (this.mClient != null && this.mClient.Connected) {
+				if (this.mClient != null) {
 					this.mClient.Close ();
 					this.mClient = null;
 				}
@@ -478,14 +494,20 @@ namespace quameVik.Android
 		}
 
 		/// <summary>
-		/// Send can be called again while an earlier send is still in flight, since StartSend does
-		/// not check for a pending send.
+		/// Send can be called again while an earlier send is still in flight; the message is queued
+		/// and goes out when the pending send completes.
 		/// </summary>
 		public void Send (string msg)
 		{
 			try {
-				this.QueueMsg(msg);
-				StartSend();
+				bool start;
+				lock (mLocker) {
+					this.QueueMsg(msg);
+					start = !mSending;
+					mSending = true;
+				}
+				if (start)
+					StartSend();
 			} catch (Exception ex) {
 				Common.LogException(ex.ToString(),"AirTcpClient.Send");
 			}
