@@ -86,9 +86,12 @@ namespace quameVik.Android
                     {
                         Common.LogException(ex.ToString(), "ThreadPing");
                     }
-                    // The lock is released before the sleep, so RemoveDevice only waits for one
-                    // pass, not for the whole interval.
-                    Monitor.Exit(mLock);
+                    finally
+                    {
+                        // The lock is released before the sleep, so RemoveDevice only waits for one
+                        // pass, not for the whole interval.
+                        Monitor.Exit(mLock);
+                    }
                     quameVik.CoreFoundation.Utility.WaitSeconds(mConfig.PingDeviceInterval);
                 }
             }
