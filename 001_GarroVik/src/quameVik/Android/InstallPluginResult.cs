@@ -54,13 +54,44 @@ namespace quameVik.Android
                 }
             }
 
-            // Versions are compared as strings, not numbers: "1.10" sorts before "1.9".
-            if (string.Compare(Common.GetSoftVersion(), msg.Device.PluginVNCMACVersions) < 0)
+            // Versions are compared part by part as numbers: "1.9" sorts before "1.10".
+            if (CompareVersions(Common.GetSoftVersion(), msg.Device.PluginVNCMACVersions) < 0)
             {
                 msg.MACUpgrade = true;
             }
 
             return msg;
+        }
+
+        private static int CompareVersions(string a, string b)
+        {
+            if (a == null || b == null)
+            {
+                return string.Compare(a, b);
+            }
+            string[] pa = a.Split('.');
+            string[] pb = b.Split('.');
+            int n = Math.Max(pa.Length, pb.Length);
+            for (int i = 0; i < n; i++)
+            {
+                string sa = i < pa.Length ? pa[i] : "0";
+                string sb = i < pb.Length ? pb[i] : "0";
+                long na, nb;
+                int c;
+                if (long.TryParse(sa, out na) && long.TryParse(sb, out nb))
+                {
+                    c = na.CompareTo(nb);
+                }
+                else
+                {
+                    c = string.Compare(sa, sb);
+                }
+                if (c != 0)
+                {
+                    return c;
+                }
+            }
+            return 0;
         }
 
         public override string ToString()
