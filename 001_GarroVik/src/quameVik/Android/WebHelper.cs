@@ -199,7 +199,7 @@ namespace quameVik.Android
 
                 // Nothing is logged for URLs carrying a password, and session values are masked in
                 // the log.
-                if (!url.Contains("&pwd="))
+                if (!Regex.IsMatch(url, @"[?&]pwd="))
 				Common.Log(String.Format("GetString.url = {0}, strContect = {1}", Regex.Replace(url, @"([?&]session=)[^&]*", "$1***"), strContect));
 			}
 			catch(Exception e)
