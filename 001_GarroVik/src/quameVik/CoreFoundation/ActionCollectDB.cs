@@ -87,14 +87,17 @@ namespace quameVik.CoreFoundation
         /// </summary>
         public System.Data.DataRow[] GetAllRow()
         {
-            int rowsCount = mDataTable.Rows.Count;
-            DataRow[] rows = new DataRow[rowsCount];
-            for (int i = 0; i < rowsCount; i++)
+            lock (lockerDataTable)
             {
-                rows[i] = mDataTable.Rows[i];
-            }
+                int rowsCount = mDataTable.Rows.Count;
+                DataRow[] rows = new DataRow[rowsCount];
+                for (int i = 0; i < rowsCount; i++)
+                {
+                    rows[i] = mDataTable.Rows[i];
+                }
 
-            return rows;
+                return rows;
+            }
         }
 
         public void AddRow(string strJson)
@@ -102,7 +105,9 @@ namespace quameVik.CoreFoundation
             try
             {
                 // NewRow assigns the next RowID at this point, before the row joins the table.
-                DataRow rowtmp = mDataTable.NewRow();
+                DataRow rowtmp;
+                lock (lockerDataTable)
+                    rowtmp = mDataTable.NewRow();
                 rowtmp["Json"] = strJson;
                 DataRow[] rows = new DataRow[1];
                 rows[0] = rowtmp;
