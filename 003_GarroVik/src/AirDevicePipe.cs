@@ -1552,6 +1552,7 @@ namespace GarroVik
         private void SosDoHeartBeat(AirDevice device)
         {
             var pid = device.CurrentPid;
+            PidKeys[RemoteSupportServerNoticeCmd.Response_Keep_Alive] = pid;
             var msgBody =  new JObject
             {
                 { "type", RemoteSupportServerNoticeCmd.Response_Keep_Alive },
@@ -1567,6 +1568,7 @@ namespace GarroVik
             try
             {
                 heartBeatTimer0?.Change(-1, -1);
+                webSocket0HeartBeat = false;
 
                 var retryCount = 0;
                 var CheckCounter = 3;
