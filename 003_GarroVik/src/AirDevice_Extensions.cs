@@ -280,7 +280,7 @@ namespace GarroVik
             var valid = false;
             if (dev != null && int.TryParse(dev.AppVersion, out var AppVersion))
             {
-                valid = AppVersion >= 30211;
+                valid = AppVersion <= 30211;
             }
             return valid;
         }
