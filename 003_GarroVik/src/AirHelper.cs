@@ -47,7 +47,7 @@ namespace GarroVik
         {
             try
             {
-                Process.Start("/bin/chmod", string.Format("-R 777 \"{0}\"", fname));
+                Process.Start("/bin/chmod", string.Format("-R +x \"{0}\"", fname));
             }
             catch (Exception err)
             {
@@ -60,7 +60,7 @@ namespace GarroVik
         {
             try
             {
-                Process.Start("/bin/chmod", string.Format("-R 777 \"{0}\"", fname));
+                Process.Start("/bin/chmod", string.Format("-R +x \"{0}\"", fname));
             }
             catch (Exception err)
             {
