@@ -85,10 +85,12 @@ namespace GarroVik
 
         private static void HttpServerProc(HttpListener listener)
         {
+            bool accepted = false;
 			try {
                 if (listener != null && listener.IsListening)
                 {
                     HttpListenerContext httpContext = listener.GetContext();
+                    accepted = true;
                     if (httpContext == null) {
                         Console.WriteLine(" handler is null");
                         return;
@@ -135,10 +137,12 @@ namespace GarroVik
                 else
                 {
                     Console.WriteLine(" listener invalid");
+                    throw new InvalidOperationException("listener invalid");
                 }
 			}
 			catch (Exception e) {
                 Log.Warning(e, "Failed.");
+                if (!accepted) throw;
             }
         }
 		private static void ResponseWithJson(HttpListenerResponse response, JsonObject obj)
