@@ -33,9 +33,8 @@ namespace GarroVik
         public string ToString()
         {
             string a = "";
-            // Uris is never set by the constructor, so this throws when called before Uris is
-            // assigned.
-            foreach(string r in Uris) {
+            // Uris is never set by the constructor, so an unassigned Uris yields an empty string.
+            foreach(string r in Uris ?? new string[0]) {
                 a += r;
             }
 
