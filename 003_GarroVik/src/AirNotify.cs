@@ -920,6 +920,7 @@ namespace GarroVik
 			catch (Exception e)
 			{
 				Log.Warning(e, "select message ANS");
+				airNotify = null;
 			}
 			return airNotify;
 		}
