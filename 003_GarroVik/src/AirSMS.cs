@@ -294,6 +294,7 @@ namespace GarroVik
 			catch (Exception ex)
 			{
 				Log.Warning(ex, "AirSMS TryParse failed.", Array.Empty<object>());
+				airSMS = null;
 			}
 			return airSMS;
 		}

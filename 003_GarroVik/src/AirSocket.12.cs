@@ -703,6 +703,10 @@ namespace GarroVik
                 return;
             }
             var sms = AirSMS.Parse(objData);
+            if (sms == null)
+            {
+                return;
+            }
             sms.Device = dev;
             sms.SMSType = SMSTypeEnum.Inbox;
             OnSMSCallBack(AirMsgType.SocketSmsRevice, sms);
