@@ -39,11 +39,11 @@ namespace GarroVik
         /// </summary>
         public static void LoadDomains()
         {
-            // Recomputed on every call, even after the domains have loaded, so the culture check
-            // runs again each time. Only the China branch below can override it later in the same
-            // call.
-            InChina = System.Globalization.CultureInfo.CurrentCulture.Name
-			.Contains("CN");
+            // Recomputed only while no lookup has started or the last one failed, so the result of
+            // the China branch is kept afterwards. Only the China branch below can override it
+            // later in the same call.
+            if (HadLoadedDomains == null)
+                InChina = System.Globalization.CultureInfo.CurrentCulture.Name.Contains("CN");
 
             bool is_zh_Hans = false;
 
@@ -1405,6 +1405,7 @@ namespace GarroVik
                             if (pushCon.IsNotEmpty())
                             {
                                 _UrlPostBase_ = pushCon;
+                                _UrlPost_ = string.Format("http://{0}", _UrlPostBase_);
                             }
                             string tempPushUrl = pushs.GetString("push_tcp", false);
                             if (tempPushUrl.IsNotEmpty())
