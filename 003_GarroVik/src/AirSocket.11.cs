@@ -42,8 +42,8 @@ namespace GarroVik
                 GW6BzmTwsIT.Invalidate();
             }
 
-            // Every 10 seconds the timer calls the method exported below, which restarts the
-            // search.
+            // After 10 seconds the one-shot timer calls the method exported below, which restarts
+            // the search; CheckTask then schedules each next check itself.
             GW6BzmTwsIT = NSTimer.CreateScheduledTimer(10, a93BcxFWQ1t);
         }
 
@@ -463,7 +463,7 @@ namespace GarroVik
                     tmpDevice.NickName = strNickName;
                     // The default file port is 30001 for PCs and 8765 for other devices.
                     tmpDevice.NetOption = new AirNetOption() { IPAddress = strIpAddress, FilePort = tmpDevice.IsPC ? 30001 : 8765 };
-                    int.TryParse(strPort, out tmpDevice.NetOption.FilePort);
+                    if (int.TryParse(strPort, out var nPort)) tmpDevice.NetOption.FilePort = nPort;
                     tmpDevice.Status = AirDeviceStatus.Lan;
                     OnCallBack(AirMsgType.NearbyDeviceFound, tmpDevice);
                 }
