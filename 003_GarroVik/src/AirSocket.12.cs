@@ -149,11 +149,15 @@ namespace GarroVik
             Array.Clear(arrayClone, 0, arrayClone.Length);
             arrayClone = null;
             // The next check is scheduled only after this pass ends and only while still in Nearby
-            // mode, so passes never overlap. Leaving Nearby stops the cycle.
+            // mode, so passes never overlap. Leaving Nearby, or StopBoujour, stops the cycle.
             if (AirConfig.Shares.NearbyShowState == NearbyShowEnum.Nearby)
             {
                 L2kBzhi13LD.InvokeOnMainThread(delegate
                 {
+                    if (dwyBz7wIeQq == null)
+                    {
+                        return;
+                    }
                     // This is a one-shot 10-second timer created on the main thread. Its reference
                     // is stored so TimerTestCallback can tell it apart from stale timers.
                     GW6BzmTwsIT = NSTimer.CreateScheduledTimer(10, delegate (NSTimer obj)
@@ -279,8 +283,14 @@ namespace GarroVik
                                             findGroup.UnReadMessageCount = 0;
                                         }
 
-                                        arrSMSGroups.Groups.Add(findGroup);
-                                        tmpGroup.Dispose();
+                                        if (ReferenceEquals(findGroup, tmpGroup))
+                                        {
+                                            arrSMSGroups.Groups.Add(findGroup);
+                                        }
+                                        else
+                                        {
+                                            tmpGroup.Dispose();
+                                        }
                                     }
                                 }
                             }
