@@ -35,7 +35,7 @@ namespace GarroVik
             array.ForEach((aitem) =>
             {
                 //不是 IOS 设备
-                if ((arrayClone.Find((aa) => aa.DeviceID.Compare(aitem.DeviceID)) == null) && aitem.DeviceType == AirDeviceType.Android)
+                if ((arrayClone.Find((aa) => aa.DeviceID.Compare(aitem.DeviceID)) == aitem) && aitem.DeviceType == AirDeviceType.Android)
                 {
                     ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508816) + aitem.DeviceID, () =>
                     {
@@ -111,8 +111,7 @@ namespace GarroVik
                     // on the last completion, so the callback is not raised twice.
                     ThreadManager.Shares.Add(threadName, thread, () =>
                     {
-                        count--;
-                        if (count == 0)
+                        if (Interlocked.Decrement(ref count) == 0)
                         {
                             OnCallBack(AirMsgType.CheckAllDeviceStatus, null, null, string.Empty);
                         }
@@ -120,7 +119,10 @@ namespace GarroVik
                 }
                 else
                 {
-                    count--;
+                    if (Interlocked.Decrement(ref count) == 0 && hasThread)
+                    {
+                        OnCallBack(AirMsgType.CheckAllDeviceStatus, null, null, string.Empty);
+                    }
                 }
 			}
             // This covers an empty list, or every device being skipped, where no completion would
