@@ -173,13 +173,13 @@ namespace GarroVik
 
 						// The wait key is DeviceID plus the request key, so waits on different
 						// devices cannot share an entry. A reply is only taken if CxGBzYOuwAS
-						// holds this same id once the event is signaled.
+						// holds this same id, already or once the event is signaled.
 						string id = dev.DeviceID + key;
 						gbuBz5WCLiW[id] = new ManualResetEvent(false);
 						gbuBz5WCLiW[id].Reset();
 						// inWanTimeOut is in seconds, for example 30 gives a 30000 ms wait. On
 						// timeout content stays empty and the no-response branch below runs.
-						bool signaled = gbuBz5WCLiW[id].WaitOne(inWanTimeOut * 1000, false);
+						bool signaled = CxGBzYOuwAS.ContainsKey(id) || gbuBz5WCLiW[id].WaitOne(inWanTimeOut * 1000, false);
 
 						if (signaled && CxGBzYOuwAS.ContainsKey(id))
 						{
