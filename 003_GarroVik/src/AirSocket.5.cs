@@ -41,9 +41,8 @@ namespace GarroVik
                     {
                         url = string.Format("http://{0}:{1}{2}", dev.NetOption.IPAddress, dev.NetOption.Port, "/getlocalimage?addr={0}&token={1}");
                     }
-                    // The phone number goes into the query as given and is not URL-encoded, unlike
-                    // the values in the WAN branch.
-                    url = string.Format(url, phoneNumber, dev.Token7bb);
+                    // The phone number is URL-encoded, as in the WAN branch.
+                    url = string.Format(url, WebHelper.Share.UrlEncode(phoneNumber), dev.Token7bb);
                 }
                 else if (dev.Status == AirDeviceStatus.Wan)
                 {
@@ -57,7 +56,7 @@ namespace GarroVik
                                                      WebHelper.Share.UrlEncode(dev.LBSBitData.DsUrl),
                                                      dev.LBSBitData.DsPort,
                                                      WebHelper.Share.UrlEncode("/getlocalimage"),
-                                                     phoneNumber);
+                                                     WebHelper.Share.UrlEncode(phoneNumber));
                     url = dev.LBSBitData.WebUrl + strLbsWan;
                 }
 
@@ -414,7 +413,7 @@ namespace GarroVik
                 dicBlackList = this.GetAppBlacklist(user.AccountId, user.SessionToken);
 
                 // A null result leaves both the local database and the config list unchanged. An
-                // empty dictionary, which comes back after an exception, still replaces them.
+                // exception while fetching also comes back as null.
                 if (dicBlackList != null)
                 {
                     AirNotifyDB.Instance.UpdateBlacklist(dicBlackList.Values.ToList(), user.AccountId);
@@ -494,6 +493,7 @@ namespace GarroVik
             catch (Exception ex)
             {
                 Log.Warning(ex, "获取黑名单列表时出现异常");
+                return null;
             }
 
             return dicBlackList;
