@@ -456,7 +456,7 @@ namespace GarroVik
                 // form, plus the device type in the clear, so the phone can pick a decoder before
                 // it decrypts.
                 builder.Query = string.Format("p={0}&_device_type={1}", AirHelper.EncryptCheckLoginString(checklogin, dev), AirHelper.Device_Type);
-                cmd = string.Format("{0}?{1}", builder.Path, builder.Query);
+                cmd = string.Format("{0}?{1}", builder.Path, builder.Query.TrimStart('?'));
             }
             dev.SendCommand(cmd, out strPid);
         }
