@@ -843,6 +843,8 @@ namespace GarroVik
             if (arr_dict == null)
                 return;
 
+            StoreConfigs.Clear();
+
             foreach (JsonObject cfg_dict in arr_dict)
             {
                 var config = new AirStoreConfig();
