@@ -22,6 +22,7 @@ namespace GarroVik
 		string mName;
         public bool IsStarted;
         private static Dictionary<string, ManualResetEvent> msGlobalWaitEvents;
+        private static readonly object msWaitLock = new object();
         public AirWatch()
         {
             mStart = DateTime.UtcNow;
@@ -56,16 +57,22 @@ namespace GarroVik
         /// </summary>
         public static void StartWait(int timer, string key)
 		{
+            ManualResetEvent waitEvent = new ManualResetEvent(false);
+            lock (msWaitLock)
+            {
 			if (msGlobalWaitEvents == null)
             {
                 msGlobalWaitEvents = new Dictionary<string, ManualResetEvent>();
             }
-            msGlobalWaitEvents[key] = new ManualResetEvent(false);
-            msGlobalWaitEvents[key].Reset();
-            msGlobalWaitEvents[key].WaitOne(timer * 1000);
+            msGlobalWaitEvents[key] = waitEvent;
+            }
+            waitEvent.Reset();
+            waitEvent.WaitOne(timer * 1000);
 		}
         public static void StopWait(string key)
 		{
+            lock (msWaitLock)
+            {
 			if (msGlobalWaitEvents == null)
             {
                 msGlobalWaitEvents = new Dictionary<string, ManualResetEvent>();
@@ -75,6 +82,7 @@ namespace GarroVik
                 msGlobalWaitEvents[key].Set();
                 msGlobalWaitEvents.Remove(key);
 			}
+            }
 		}
 		/// <summary>
 		/// Sets the previous event first so a thread still waiting on the last run is released
@@ -160,20 +168,24 @@ namespace GarroVik
 		/// </summary>
 		public void Wait()
 		{
-			if (mEvent == null)
+			ManualResetEvent waitEvent = mEvent;
+			if (waitEvent == null)
 			{
-                mEvent = new ManualResetEvent(false);
+                waitEvent = new ManualResetEvent(false);
+                mEvent = waitEvent;
 			}
-            mEvent.WaitOne();
+            waitEvent.WaitOne();
 		}
 		public void Wait(int seconds)
 		{
 			mTimeout = seconds * 1000;
-			if (mEvent == null)
+			ManualResetEvent waitEvent = mEvent;
+			if (waitEvent == null)
 			{
-				mEvent = new ManualResetEvent(false);
+				waitEvent = new ManualResetEvent(false);
+				mEvent = waitEvent;
 			}
-			mEvent.WaitOne(mTimeout);
+			waitEvent.WaitOne(mTimeout);
 		}
 		public void Cancel()
 		{
@@ -186,12 +198,14 @@ namespace GarroVik
 		public void Continues()
 		{
 			mWaitCount++;
-			if (mEvent == null)
+			ManualResetEvent waitEvent = mEvent;
+			if (waitEvent == null)
 			{
-				mEvent = new ManualResetEvent(false);
+				waitEvent = new ManualResetEvent(false);
+				mEvent = waitEvent;
 			}
-            mEvent.Reset();
-			mEvent.WaitOne(mTimeout);
+            waitEvent.Reset();
+			waitEvent.WaitOne(mTimeout);
 		}
 		void StopWatch()
 		{
