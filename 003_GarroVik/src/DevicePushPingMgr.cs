@@ -57,12 +57,12 @@ namespace GarroVik
 			{
 				while (true)
 				{
-					// The key list is copied here, but the filter runs again on each enumeration.
-					var devices = mDevices.Keys.ToList().Where(a => mDevices[a] < mConfig.PingDeviceMax + 1);
-					if (devices.Count() == 0)
-						break;
 					lock (mLock)
 					{
+						// The filtered key list is copied once, under the lock.
+						var devices = mDevices.Keys.Where(a => mDevices[a] < mConfig.PingDeviceMax + 1).ToList();
+						if (devices.Count() == 0)
+							break;
 						try
 						{
 							foreach (var dev in devices) 
