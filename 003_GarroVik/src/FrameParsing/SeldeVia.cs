@@ -361,7 +361,7 @@ namespace SeldeVia
 
 		/// <summary>
 		/// Never returns null. A reader failure yields an empty table with its text in errMsg; a
-		/// later failure is only written to the console.
+		/// later failure is written to the console and to errMsg, with the rows read so far.
 		/// </summary>
 		public static DataTable ExecuteSQL(string sql, SQLiteConnection conn, ref string errMsg)
 		{
@@ -397,6 +397,7 @@ namespace SeldeVia
 			catch (Exception ex)
 			{
 				Console.WriteLine(ex.ToString());
+				errMsg = ex.ToString();
 			}
 			return dataTable;
 		}
