@@ -507,9 +507,10 @@ namespace GarroVik
 
 
                     // The stored timestamp is reset to "0" when the phone reported a change but
-                    // loading failed. GetModifyTimeFromPhone had already saved the new time, and
-                    // without this reset the next run would treat the phone as unchanged.
-                    if (!ret_phone && Have_Phone)
+                    // the fresh fetch failed, even if the cache loaded. GetModifyTimeFromPhone had
+                    // already saved the new time, and without this reset the next run would treat
+                    // the phone as unchanged.
+                    if (Have_Phone && returnCode_phone != 1 && returnCode_phone != -1000)
                     {
                         AirConfig.Shares.SetLatestContactTime(m_Device.DeviceID, "0");
                     }
@@ -876,7 +877,7 @@ namespace GarroVik
         /// <returns>返回码 1:成功，-1000:联系人为空，其他为手机端返回的错误码</returns>
         private int LoadPhoneData()
         {
-            int returnCode = 1;
+            int returnCode = 0;
 
             try
             {
@@ -907,10 +908,14 @@ namespace GarroVik
                         writer.Write(message);
                         writer.Close();
                     }
+                    else
+                    {
+                        result.Code = 0;
+                    }
 
                     // Zero contacts after a successful call is reported as -1000 rather than
                     // success.
-                    if (m_Contacts.Count == 0)
+                    if (ret && m_Contacts.Count == 0)
                     {
                         result.Code = -1000;
                     }
@@ -1700,15 +1705,15 @@ namespace GarroVik
 
 
         /// <summary>
-        /// Only numbers longer than 11 characters that start with "+86" are changed. Remove(0, 2)
-        /// drops "+8" and keeps the "6". For example, "+8613800000000" becomes "613800000000".
+        /// Only numbers longer than 11 characters that start with "+86" are changed. Remove(0, 3)
+        /// drops "+86". For example, "+8613800000000" becomes "13800000000".
         /// Dashes are removed in every case.
         /// </summary>
         public static string RemoveNationCode(string strPhoneNumber)
         {
             if (strPhoneNumber.Length > 11 && strPhoneNumber.StartsWith("+86"))
             {
-                strPhoneNumber = strPhoneNumber.Remove(0, 2);
+                strPhoneNumber = strPhoneNumber.Remove(0, 3);
             }
 
             return strPhoneNumber.Replace("-", "");
