@@ -174,17 +174,39 @@ namespace GarroVik
 			{
 				InitDefaultLog();
 			}
-			// Only the message template is masked, not propertyValues. Matching ignores case but
-			// Replace is case-sensitive, so only lowercase forms are rewritten; "pin" also matches
-			// inside ordinary words.
+			// The message template and string propertyValues are masked. Matching and Replace
+			// both ignore case; "pin" also matches inside ordinary words.
 			if (text.IndexOf("ssid:", StringComparison.CurrentCultureIgnoreCase) >= 0 || text.IndexOf("pwd:", StringComparison.CurrentCultureIgnoreCase) >= 0 || text.IndexOf("psw:", StringComparison.CurrentCultureIgnoreCase) >= 0 || text.IndexOf("password", StringComparison.CurrentCultureIgnoreCase) >= 0 || text.IndexOf("pw:", StringComparison.CurrentCultureIgnoreCase) >= 0 || text.IndexOf("psk", StringComparison.CurrentCultureIgnoreCase) >= 0 || text.IndexOf("pin", StringComparison.CurrentCultureIgnoreCase) >= 0 || text.IndexOf("subject_alt_name", StringComparison.CurrentCultureIgnoreCase) >= 0)
 			{
-				text = text.Replace("ssid:", "xSSIDx:").Replace("pwd:", "xxPWDx:").Replace("psw:", "xxPWDx:")
-					.Replace("password", "xxPASSWORDx")
-					.Replace("pw:", "xxPWx:")
-					.Replace("psk", "xxPASSWORDx")
-					.Replace("pin", "xxPIN")
-					.Replace("subject_alt_name", "xxxSUBJECT_ALT_NAMEx");
+				text = text.Replace("ssid:", "xSSIDx:", StringComparison.OrdinalIgnoreCase).Replace("pwd:", "xxPWDx:", StringComparison.OrdinalIgnoreCase).Replace("psw:", "xxPWDx:", StringComparison.OrdinalIgnoreCase)
+					.Replace("password", "xxPASSWORDx", StringComparison.OrdinalIgnoreCase)
+					.Replace("pw:", "xxPWx:", StringComparison.OrdinalIgnoreCase)
+					.Replace("psk", "xxPASSWORDx", StringComparison.OrdinalIgnoreCase)
+					.Replace("pin", "xxPIN", StringComparison.OrdinalIgnoreCase)
+					.Replace("subject_alt_name", "xxxSUBJECT_ALT_NAMEx", StringComparison.OrdinalIgnoreCase);
+			}
+			return text;
+		}
+
+		private static object[] MaskValues(object[] values)
+		{
+			if (values == null)
+			{
+				return values;
+			}
+			return values.Select(v => v is string s ? MaskSensitiveText(s) : v).ToArray();
+		}
+
+		/// <summary>
+		/// string.Replace with a comparison, which .NET Framework does not have.
+		/// </summary>
+		private static string Replace(this string text, string oldValue, string newValue, StringComparison comparison)
+		{
+			int index = text.IndexOf(oldValue, comparison);
+			while (index >= 0)
+			{
+				text = text.Substring(0, index) + newValue + text.Substring(index + oldValue.Length);
+				index = text.IndexOf(oldValue, index + newValue.Length, comparison);
 			}
 			return text;
 		}
@@ -199,7 +221,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Verbose(MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Verbose(MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -213,7 +235,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Verbose(exception, MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Verbose(exception, MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -227,7 +249,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Debug(MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Debug(MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -241,7 +263,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Debug(exception, MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Debug(exception, MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -255,7 +277,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Information(MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Information(MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -269,7 +291,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Information(exception, MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Information(exception, MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -283,7 +305,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Warning(MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Warning(MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -297,7 +319,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Warning(exception, MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Warning(exception, MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -311,7 +333,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Error(MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Error(MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -325,7 +347,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Error(exception, MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Error(exception, MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -339,7 +361,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Fatal(MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Fatal(MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
@@ -353,7 +375,7 @@ namespace GarroVik
 			{
 				WriteConsoleJointly(delegate
 				{
-					Serilog.Log.Fatal(exception, MaskSensitiveText(messageTemplate), propertyValues);
+					Serilog.Log.Fatal(exception, MaskSensitiveText(messageTemplate), MaskValues(propertyValues));
 				});
 			}
 			catch
