@@ -105,6 +105,8 @@ namespace GarroVik {
 				} else {
 					completionHandler(NSUrlSessionAuthChallengeDisposition.CancelAuthenticationChallenge, null);
 				}
+			} else {
+				completionHandler(NSUrlSessionAuthChallengeDisposition.PerformDefaultHandling, null);
 			}
 		}
 
