@@ -31,11 +31,9 @@ namespace GarroVik
         /// <param name="obj">Object.</param>
         public int GetHashCode(SMSMessage obj)
         {
-            // The hash comes from the lower-cased JSON of ToString, which leaves out Timestamp,
-            // while Equals compares only Timestamp. Messages that are equal here can therefore
-            // hash differently. Hash-based collections only treat them as the same when their JSON
-            // also matches, e.g. same name, group, row ID, number and content.
-            return obj.ToString().ToLower().GetHashCode();
+            // The hash comes from Identity, the same value Equals compares, so messages that are
+            // equal here always hash alike.
+            return obj.Identity.GetHashCode();
         }
     }
 
