@@ -99,16 +99,20 @@ namespace SeldeVia
         public override void FinishedLoading (NSUrlConnection connection)
         {
             try {
-                if (mFilepath.Length > 0) {
+                if (mFilepath.Length > 0 && mStatusCode != 200) {
+                    mArgs.DownloadStatus = NSHttpDownloadStatus.kFailedWithError;
+                    mArgs.ErrorMsg = "HTTP status " + mStatusCode;
+                } else if (mFilepath.Length > 0) {
                     String tempfile = mFilepath + ".x";
                     NSError error;
                     // The data goes to a ".x" sibling first, so the target path only appears after
                     // the whole buffer has been written.
-                    mData.Save (tempfile, NSDataWritingOptions.FileProtectionComplete, out error);
-                    // If the write fails, the temp file is absent and the status stays at
-                    // kReceivingData with no error message, so the handler gets neither success
-                    // nor failure.
-                    if (File.Exists (tempfile)) {
+                    bool saved = mData.Save (tempfile, NSDataWritingOptions.FileProtectionComplete, out error);
+                    // If the write fails, the handler gets kFailedWithError with the write error.
+                    if (!saved) {
+                        mArgs.DownloadStatus = NSHttpDownloadStatus.kFailedWithError;
+                        mArgs.ErrorMsg = error != null ? error.ToString () : "write failed";
+                    } else if (File.Exists (tempfile)) {
                         // File.Move throws if the target already exists; the catch then reports
                         // kFailedWithError.
                         File.Move (tempfile, mFilepath);
