@@ -39,6 +39,8 @@ namespace GarroVik
                 a.AsStream().CopyTo(ms);
                 data = ms.ToArray();
             }
+            if (data.Length < 2 || data[1] != 2)
+                return null;
             // Copies the raw sockaddr bytes, skipping the first two (length and family), into an
             // IPv4 SocketAddress, which supplies its own family bytes. The result is read as an
             // IPEndPoint address.
@@ -70,8 +72,15 @@ namespace GarroVik
                 string strNickName = string.Empty;
                 AirDeviceType devType = AirDeviceType.Unknow;
 
-                if (sender.Addresses.Length > 0)
-                    strIp = _bytesToIP(sender.Addresses[0]).ToString();
+                foreach (var address in sender.Addresses)
+                {
+                    var ip = _bytesToIP(address);
+                    if (ip != null)
+                    {
+                        strIp = ip.ToString();
+                        break;
+                    }
+                }
                 if (data.ContainsKey(new NSString("deviceType")))
                     devType = (AirDeviceType)data.ValueForKey(new NSString("deviceType")).ToString().ToInt32();
                 if (data.ContainsKey(new NSString("deviceId")))
