@@ -188,9 +188,8 @@ namespace GarroVik
 		public override void FinishedLoading(NSUrlConnection connection)
 		{
 			try {
-				// Only 404 is treated as failure here; other non-success codes go on to Completed
-				// with an empty or partial body.
-				if (_statusCode == 404)
+				// 404, and any download status other than 200 or 206, is treated as failure here.
+				if (_statusCode == 404 || (_task.IsDownload && _statusCode != 200 && _statusCode != 206))
 				{
 					DbFailed (TaskStatusEnum.Failed);
 					return;
@@ -199,13 +198,18 @@ namespace GarroVik
 					// create file here
 					try {
 						// Any existing file is removed first, so the save replaces it. A failed
-						// write is only logged and the task is still marked Completed.
+						// write marks the task Failed.
 						Folder.CreateFolder (Path.GetDirectoryName (_task.FilePath));
 						_task.FilePath.DeleteFile ();
 						NSError err;
-						_recvData.Save (_task.FilePath, false, out err); 
+						if (!_recvData.Save (_task.FilePath, false, out err)) {
+							DbFailed (TaskStatusEnum.Failed);
+							return;
+						}
 					} catch (Exception e) {
 						Log.Warning (e, "FinishedLoading");
+						DbFailed (TaskStatusEnum.Failed);
+						return;
 					}
 
 					// download finished
