@@ -416,6 +416,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
+                body = null;
                 Serilog.Log.Warning(ex, "UploadQiNiu Exception:");
             }
         }
@@ -786,6 +787,7 @@ namespace GarroVik
                                 Array.Reverse(bRepLength);
                                 reply = (TaskReplyType)System.BitConverter.ToInt32(bRepLength, 0);
                                 Serilog.Log.Information("RepLength:{0} {1} file:{2}", reply, bRepLength.Length, curFilePath);
+                                result = (reply == TaskReplyType.Success);
                             }
                             catch (SocketException se)
                             {
@@ -795,7 +797,6 @@ namespace GarroVik
                                 }
                                 Serilog.Log.Warning(se, "");
                             }
-                            result = (reply == TaskReplyType.Success);
                         }
                     }
                     catch (Exception ex)
@@ -1310,7 +1311,7 @@ namespace GarroVik
             try
             {
                 // This throws if post_data_map or https_post_url is missing. The exception is
-                // logged and the body stays as the caller passed it.
+                // logged and the body is set to null.
                 JsonObject cloudToken = jo["post_data_map"] as JsonObject;
                 var CloudType = jo["https_post_url"].ToString();
                 task.CloudType = CloudType;
@@ -1370,6 +1371,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
+                body = null;
                 Serilog.Log.Warning(ex, "UploadQiNiu Exception:");
             }
         }
