@@ -146,7 +146,7 @@ namespace GarroVik
                         }
                         else
                         {
-                            if (socketHeader.Device != null && socketHeader.Device.NetOption.IsEmpty)
+                            if (socketHeader.Device != null && !socketHeader.Device.NetOption.IsEmpty)
                             {
                                 if (device.NetOption.IsEmpty)
                                 {
@@ -308,7 +308,7 @@ namespace GarroVik
                                     IsDownload = true,
                                     IsFromMainForm = true,
                                     Device = device,
-                                    TransferFrom = (AirTransferFrom)(device.TransferFrom == AirTransferFrom.Nearby ? TransferFrom.Nearby : device.TransferFrom == AirTransferFrom.Friend ? TransferFrom.Friend : TransferFrom.Unknow)
+                                    TransferFrom = (AirTransferFrom)(device == null ? TransferFrom.Unknow : device.TransferFrom == AirTransferFrom.Nearby ? TransferFrom.Nearby : device.TransferFrom == AirTransferFrom.Friend ? TransferFrom.Friend : TransferFrom.Unknow)
                                 };
                                 TransferManager.Shares.AddReceiveTask(task);
                             }
@@ -509,7 +509,7 @@ namespace GarroVik
 
         private void CompleteTask(TaskInfo task, TaskStatusEnum status)
         {
-            if(task.Status == TaskStatusEnum.Deleted || task.Status == TaskStatusEnum.Completed)
+            if(task.Status == TaskStatusEnum.Deleted || task.Status == TaskStatusEnum.Completed || status == TaskStatusEnum.Deleted || status == TaskStatusEnum.Completed)
             {
                 TransferManager.Shares.RemoveReceiveTask(task.Identify);
             }
