@@ -21,9 +21,9 @@ namespace GarroVik
             // block disposes whichever one was used.
             using (var fman = NSFontManager.SharedFontManager ?? new NSFontManager())
             {
-                // Asks for a fixed-pitch face; FontWithFamily returns null when the family has no
-                // such face, so callers must handle null.
-                var font = fman.FontWithFamily(familyName, NSFontTraitMask.FixedPitch, 0, fontSize);
+                // Asks for a plain face with no required traits; FontWithFamily returns null when the
+                // family is not found, so callers must handle null.
+                var font = fman.FontWithFamily(familyName, (NSFontTraitMask)0, 0, fontSize);
                 return font;
             }
         }
