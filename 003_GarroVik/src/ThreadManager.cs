@@ -522,10 +522,9 @@ namespace GarroVik
                 {
                     if (thd.IsAlive)
                     {
-                        // Despite the name, this calls plain Abort and never
-                        // ThreadItem.AbortWithJoin, so it does not wait for the thread to end
+                        // This calls ThreadItem.AbortWithJoin, so it waits for the thread to end
                         // before removing it.
-                        thd.Abort();
+                        thd.AbortWithJoin();
                     }
                     Remove(name);
                 }
