@@ -163,6 +163,7 @@ namespace GarroVik
 				{
 					var filePath = Path.Combine(Path.Combine(NSString.FromHandle(USBDetector.NSHomeDirectory()), Constants.DotAndroidFolder), Constants.ADBIniFile);
 					var changed = false;
+					Folder.CreateFolder(Path.GetDirectoryName(filePath));
 					using (var filestream = new FileStream(filePath, FileMode.Append))
 					{
 						// All new vids go in one append stream; a duplicate within the same batch
