@@ -84,8 +84,9 @@ namespace GarroVik {
 				&& IsTrusted(challenge.ProtectionSpace.ServerSecTrust)) {
 				challenge.Sender.UseCredential(
 					NSUrlCredential.FromTrust(challenge.ProtectionSpace.ServerSecTrust), challenge);
+			} else {
+				challenge.Sender.ContinueWithoutCredential(challenge);
 			}
-			challenge.Sender.ContinueWithoutCredential(challenge);
 		}
 
 		/// <summary>
