@@ -46,7 +46,7 @@ namespace GarroVik
 			catch(Exception ex)
 			{
 				Console.WriteLine(ex.ToString());
-				lVersion = Convert.ToInt64(strVersion);
+				long.TryParse(strVersion, out lVersion);
 			}
 
 			if(lVersion == 0) lVersion = posFirst;
