@@ -95,43 +95,42 @@ namespace GarroVik
                     return ret;
                 }
 
-                // The offset skips the key's length minus one, so the slice starts at its closing
-                // quote and colon and int.Parse fails unless the separators are adjusted. Each
-                // value ends at the next comma or closing bracket.
-                int start = strReceive.IndexOf("\"x\"") + 2;
+                // The offset skips the key and the colon after it, so the slice starts at the
+                // value. Each value ends at the next comma or closing bracket.
+                int start = strReceive.IndexOf("\"x\"") + 4;
                 int end = strReceive.IndexOfAny(new char[]{',',']'},start);
                 int x = int.Parse(strReceive.Substring(start,end-start));
 
-                start = strReceive.IndexOf("\"y\"") + 2;
+                start = strReceive.IndexOf("\"y\"") + 4;
                 end = strReceive.IndexOfAny(new char[]{',',']'},start);
                 int y = int.Parse(strReceive.Substring(start,end-start));
 
-                start = strReceive.IndexOf("\"w\"") + 2;
+                start = strReceive.IndexOf("\"w\"") + 4;
                 end = strReceive.IndexOfAny(new char[]{',',']'},start);
                 int w = int.Parse(strReceive.Substring(start,end-start));
 
-                start = strReceive.IndexOf("\"h\"") + 2;
+                start = strReceive.IndexOf("\"h\"") + 4;
                 end = strReceive.IndexOfAny(new char[]{',',']'},start);
                 int h = int.Parse(strReceive.Substring(start,end-start));
 
                 // The keys end, rotation and ime_board are not checked above. If one is absent,
                 // IndexOf returns -1 and the slice starts near the string's beginning, so the
                 // parse can throw or read the wrong text.
-                start = strReceive.IndexOf("\"len\"") + 4;
+                start = strReceive.IndexOf("\"len\"") + 6;
                 end = strReceive.IndexOfAny(new char[]{',',']'},start);
                 int len = int.Parse(strReceive.Substring(start,end-start));
 
-                start = strReceive.IndexOf("\"end\"") + 4;
+                start = strReceive.IndexOf("\"end\"") + 6;
                 end = strReceive.IndexOfAny(new char[]{',',']'},start);
                 // Only the exact text "true" sets IsEnd; any other slice, spacing included, gives
                 // false.
                 bool isEnd = strReceive.Substring(start,end-start) == "true";
 
-                start = strReceive.IndexOf("\"rotation\"") + 7;
+                start = strReceive.IndexOf("\"rotation\"") + 11;
                 end = strReceive.IndexOfAny(new char[]{',',']'},start);
                 string rotation = strReceive.Substring(start,end-start);
 
-                start = strReceive.IndexOf("\"ime_board\"") + 5;
+                start = strReceive.IndexOf("\"ime_board\"") + 12;
                 end = strReceive.IndexOfAny(new char[]{',',']'},start);
                 int imeBoard = int.Parse(strReceive.Substring(start,end-start));
 
