@@ -205,6 +205,7 @@ namespace GarroVik
                             // blocking. The session and task are disposed only after the delegate
                             // has all the data.
                             myUrlSessionDelegate.WaitOne();
+                            session.FinishTasksAndInvalidate();
                             session.Dispose();
                             dataTask.Dispose();
                             result.Data = myUrlSessionDelegate.Data;
@@ -321,6 +322,7 @@ namespace GarroVik
                             NSUrlSessionDataTask dataTask = session.CreateDataTask(request);
                             dataTask.Resume();
                             myUrlSessionDelegate.WaitOne();
+                            session.FinishTasksAndInvalidate();
                             session.Dispose();
                             dataTask.Dispose();
                             result.Data = myUrlSessionDelegate.Data;
@@ -681,7 +683,7 @@ namespace GarroVik
                     }
                     else if (sendResult.Data != null && sendResult.Data.Length > 0)
                     {
-                        result = sendResult.ToString();
+                        result = sendResult.Data.ToString();
                     }
 
                     response?.Dispose();
@@ -1374,8 +1376,8 @@ namespace GarroVik
                         request[GarroVikApiUtilty.ContentType] = contentType;
                     }
 
-                    // Content-Length is taken from the length of the body's string form.
-                    request[GarroVikApiUtilty.ContentLength] = body.ToString().Length.ToString();
+                    // Content-Length is taken from the body's byte length.
+                    request[GarroVikApiUtilty.ContentLength] = body.Length.ToString();
                     request.Body = body;
                     request.TimeoutInterval = timeout;
                     SendSynchronousRequestResult responseResult = SendSynchronousRequestFoundation(request, timeout, versionAfter9);

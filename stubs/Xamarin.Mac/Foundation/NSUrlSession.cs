@@ -63,7 +63,18 @@ namespace Foundation
 			return new NSUrlSession (sessionDelegate);
 		}
 
-		public NSUrlSessionDataTask CreateDataTask (NSUrlRequest request) { return new NSUrlSessionDataTask (this, request); }
+		volatile bool invalidated;
+
+		public NSUrlSessionDataTask CreateDataTask (NSUrlRequest request)
+		{
+			if (invalidated)
+				throw new InvalidOperationException ("Task created in a session that has been invalidated");
+			return new NSUrlSessionDataTask (this, request);
+		}
+
+		// The tasks already started run to their end and still report to the delegate; the
+		// session takes no new task.
+		public void FinishTasksAndInvalidate () { invalidated = true; }
 
 		internal NSUrlSessionDelegate Delegate { get { return sessionDelegate; } }
 	}
