@@ -54,8 +54,8 @@ namespace GarroVik
 
         public void Post(object e)
         {
-            // An exception from any handler lands here and the remaining handlers for this post
-            // are skipped.
+            // An exception from any handler is logged and the remaining handlers for this post
+            // still run.
             try
             {
                 // Handlers run synchronously on the posting thread while the list lock is held, so
@@ -72,7 +72,14 @@ namespace GarroVik
                             // type or interface of the posted event is never called.
                             if (method.GetParameters()[0].ParameterType == e.GetType())
                             {
-                                Shares.Invoke(item, method, e);
+                                try
+                                {
+                                    Shares.Invoke(item, method, e);
+                                }
+                                catch (Exception handlerEx)
+                                {
+                                    Log.Warning(handlerEx, "eventbus post error", new object[0]);
+                                }
                             }
                         }
                     }
@@ -139,6 +146,7 @@ namespace GarroVik
         private AirSocket _socket;
         private bool _hasStarted;
         private static object _syncRoot;
+        private readonly object _timerLock = new object();
         public static HeartBeatMgr Instance
         {
             get
@@ -202,15 +210,18 @@ namespace GarroVik
 
         public void StopHeartBeat()
         {
-            _hasStarted = false;
-            if (_timer != null)
+            lock (_timerLock)
             {
-                // The handler is detached before disposal so a tick already queued does not
-                // reschedule a disposed timer.
-                _timer.Elapsed -= new ElapsedEventHandler(OnTimerElapsed);
-                _timer.Stop();
-                _timer.Dispose();
-                _timer = null;
+                _hasStarted = false;
+                if (_timer != null)
+                {
+                    // The handler is detached before disposal so a tick already queued does not
+                    // reschedule a disposed timer.
+                    _timer.Elapsed -= new ElapsedEventHandler(OnTimerElapsed);
+                    _timer.Stop();
+                    _timer.Dispose();
+                    _timer = null;
+                }
             }
         }
 
@@ -236,11 +247,25 @@ namespace GarroVik
                 {
                     // Stopping first clears the timer, so the restart below is not scheduled and
                     // listening is restarted instead.
-                    StopHeartBeat();
+                    lock (_timerLock)
+                    {
+                        if (!ReferenceEquals(_timer, sender))
+                        {
+                            return;
+                        }
+                        StopHeartBeat();
+                    }
                     _socket.RestartPushListen(false, "ping fail error");
+                    return;
                 }
             }
-            _timer?.Start();
+            lock (_timerLock)
+            {
+                if (ReferenceEquals(_timer, sender))
+                {
+                    _timer.Start();
+                }
+            }
         }
 
         private bool SendHeartBeat(int attempt)
