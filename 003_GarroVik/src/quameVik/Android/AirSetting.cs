@@ -100,7 +100,7 @@ namespace quameVik.Android
                 }
                 else
                 {
-                    return IsTestMode ? "http://lbpull-qa.sandbox.service.example/getpushserver/v1.0.0:8080" : "http://lbpull.service.example:8080/getpushserver/v1.0.0/";
+                    return IsTestMode ? "http://lbpull-qa.sandbox.service.example:8080/getpushserver/v1.0.0/" : "http://lbpull.service.example:8080/getpushserver/v1.0.0/";
                 }
 
             }
