@@ -53,6 +53,8 @@ namespace GarroVik
             // far is returned.
             return (name ?? "").Trim();
         }
+        private static readonly System.Collections.Generic.List<AVAudioPlayer> _players = new System.Collections.Generic.List<AVAudioPlayer>();
+
         public static void PlaySound(string soundFile, EventHandler<AVStatusEventArgs> finishedPlaying = null)
         {
             try
@@ -63,7 +65,12 @@ namespace GarroVik
                 {
                     AVAudioPlayer player = AVAudioPlayer.FromUrl(NSUrl.FromFilename(soundFile));
                     player.Volume = 1f;
-                    player.Play();
+                    lock (_players) _players.Add(player);
+                    player.FinishedPlaying += (s, e) => { lock (_players) _players.Remove(player); };
+                    if (finishedPlaying != null)
+                        player.FinishedPlaying += finishedPlaying;
+                    if (!player.Play())
+                        lock (_players) _players.Remove(player);
                 }
             }
             catch (Exception e)
