@@ -71,15 +71,24 @@ namespace quameVik.CoreFoundation
 
 			// An empty name, as set by the two-argument constructor, keeps the data in memory and
 			// reports success without writing a file.
-			if (_fname.Length > 0) {
+			if (_statusCode != 200) {
+				_httpArgs.DownloadStatus = NSHttpDownloadStatus.kFailedWithError;
+				_httpArgs.ErrorMsg = "HTTP status " + _statusCode;
+			} else if (_fname.Length > 0) {
 				// Writing to "<name>.tmp" first means the target path is only filled once the
 				// whole body is saved.
 				string tmpFilePath = _fname + ".tmp";
 				NSError err;
 				_datas.Save (tmpFilePath, NSDataWritingOptions.FileProtectionComplete, out err);
-				// The move happens only if the temporary file exists, so a failed Save leaves the
-				// status unchanged and still fires the handler.
-				if (System.IO.File.Exists (tmpFilePath)) {
+				// The move happens only if the temporary file exists; a failed Save is reported
+				// as an error.
+				if (err != null) {
+					_httpArgs.DownloadStatus = NSHttpDownloadStatus.kFailedWithError;
+					_httpArgs.ErrorMsg = err.ToString ();
+				} else if (System.IO.File.Exists (tmpFilePath)) {
+					if (System.IO.File.Exists (_fname)) {
+						System.IO.File.Delete (_fname);
+					}
 					System.IO.File.Move (tmpFilePath, _fname);
 					_httpArgs.DownloadStatus = NSHttpDownloadStatus.kFinishedloadingSuccess;
 					_httpArgs.ErrorMsg = "Success";
