@@ -5,7 +5,7 @@ using ObjCRuntime ;
 namespace quameVik.CoreFoundation
 {
     /// <summary>
-    /// Most properties are write-only. Only receivedData and receivedLength can be read back.
+    /// Some properties are write-only. Only receivedData, receivedLength, DownloadStatus, ErrorMsg and StatusCode can be read back.
     /// </summary>
     public class NSHttpDownloadEventArgs : EventArgs
     {
@@ -37,6 +37,10 @@ namespace quameVik.CoreFoundation
         }
         public NSHttpDownloadStatus DownloadStatus
         {
+            get
+            {
+                return _downloadStatus;
+            }
             set
             {
                 _downloadStatus = value;
@@ -44,6 +48,10 @@ namespace quameVik.CoreFoundation
         }
         public String ErrorMsg
         {
+            get
+            {
+                return _errorMsg;
+            }
             set
             {
                 _errorMsg = value;
@@ -60,6 +68,10 @@ namespace quameVik.CoreFoundation
 
         public Int32 StatusCode
         {
+            get
+            {
+                return _statusCode;
+            }
             set
             {
                 _statusCode = value;
