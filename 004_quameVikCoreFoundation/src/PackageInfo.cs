@@ -61,7 +61,7 @@ namespace quameVik.CoreFoundation
 
         public override int GetHashCode()
         {
-            return m_VersionId;
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(Identifier.Length > 0 ? Identifier : PackagePath);
         }
 
         public override bool Equals(object obj)
