@@ -289,11 +289,10 @@ namespace GarroVik
                             }
                         }
 
-                        // XOR toggles the flag rather than setting it, so a second successful call
-                        // clears AfterGetFriend again. Once every state flag is present, cloud
-                        // downloads and offline messages are fetched, which chains the startup
-                        // sequence after the friend list.
-                        User.UserState = User.UserState ^ AirUserStateEnum.AfterGetFriend;
+                        // OR sets the flag, so a second successful call keeps AfterGetFriend. Once
+                        // every state flag is present, cloud downloads and offline messages are
+                        // fetched, which chains the startup sequence after the friend list.
+                        User.UserState = User.UserState | AirUserStateEnum.AfterGetFriend;
                         if (User.UserState == AirUserStateEnum.All)
                         {
                             GetCloudDownload();
