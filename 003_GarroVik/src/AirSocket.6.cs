@@ -671,14 +671,13 @@ namespace GarroVik
 								if (obj != null && obj.ContainsKey ("mid")) {
 									Log.Debug ("OfflineGCM: {0}", obj.ToSaveString ());
 									long mid = obj.GetLong ("mid");
-									// Only messages whose mid is higher than every earlier one are
-									// passed on, so a repeated or older mid later in the list is
-									// dropped. The highest mid is stored even when the status
-									// check failed.
+									// Every message that carries a mid is passed on, whatever its
+									// order in the list. The highest mid is stored even when the
+									// status check failed.
 									if (mid > maxMid) {
 										maxMid = mid;
-										OnSocketWriteData (obj, "GetOffLineMsg");
 									}
+									OnSocketWriteData (obj, "GetOffLineMsg");
 								}
 							}
 							umEBzbOD2vo = maxMid;
