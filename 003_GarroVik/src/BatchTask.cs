@@ -297,9 +297,10 @@ namespace GarroVik
             }
             catch (Exception e)
             {
-                // Send and receive errors, including timeouts, are only logged; the batch state is
-                // left unchanged.
+                // Send and receive errors, including timeouts, fail the batch, as an unreachable
+                // target does.
                 Log.Warning(e,"Task Verify EXCEPTION");
+                TransferManager.Shares.FailBatchTask(Identity);
             }
             finally
             {
