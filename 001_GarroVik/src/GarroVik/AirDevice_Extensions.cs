@@ -285,8 +285,7 @@ namespace GarroVik
             {
                 if (int.TryParse(dev.AppVersion, out int ver))
                 {
-                    // Despite the name, this is true for codes from 30211 upward.
-                    result = ver >= 30211;
+                    result = ver <= 30211;
                 }
             }
             return result;
