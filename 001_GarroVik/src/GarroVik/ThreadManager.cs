@@ -263,7 +263,7 @@ namespace GarroVik
                 {
                     if (th.IsAlive)
                     {
-                        th.Abort();
+                        th.AbortWithJoin();
                     }
 
                     Remove(name);
