@@ -413,6 +413,7 @@ namespace GarroVik
 				}
 				data = WebHelper.Share.GetPostDataFromFile (_task.FilePath, hdrs, boundary);
 			} catch (Exception ex) {
+				data = null;
 				Log.Warning (ex, "getSingleUploadData");
 			}
 		}
@@ -700,13 +701,13 @@ namespace GarroVik
 								Array.Reverse (arrRecv);
 								replyType = (TaskReplyType)(BitConverter.ToInt32 (arrRecv, 0));
 								Log.Information ("TaskAction->replyType: {0}, arrRecv.Length: {1}, file: {2}", replyType, arrRecv.Length, strCurrentPath);
+								bRet = replyType == TaskReplyType.Success;
 							} catch (SocketException sockEx) {
 								if (client != null) {
 									Log.Information ("TaskAction.startSocketTask.Receive.Receipt error -> Connected = {0}", client.Connected);
 								}
 								Log.Warning (sockEx, "TaskAction.startSocketTask.Receipt");
 							}
-							bRet = replyType == TaskReplyType.Success;
 						}
 					} catch (Exception ex) {
 						Log.Warning (ex.ToString (), "TaskAction.startSocketTask");
@@ -1132,6 +1133,7 @@ namespace GarroVik
 				}
 				data = WebHelper.Share.GetPostDataFromFile (_task.FilePath, hdrs, boundary);
 			} catch (Exception ex) {
+				data = null;
 				Log.Warning (ex, "getSingleUploadData");
 			}
 		}
