@@ -79,6 +79,9 @@ namespace GarroVik.Tests
 				var names = new [] { "hello phone", Path.GetFileName (sent), Path.GetFileName (photo) };
 				var listed = PanelScreenTests.Field<System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<TaskInfo>>> (files, "_dictTask") [phone.DeviceID];
 				Assert.True (Until (() => names.All (n => listed.Any (t => t.FileName == n || t.Body == n))));
+				// The received file, once complete, leaves the list of files still coming in.
+				var got = listed.First (t => t.FileName == Path.GetFileName (photo));
+				Assert.True (Until (() => TransferManager.Shares.GetReceiveTask (got.Identify) == null));
 				// The history is read back from AirFileTransfer05.db, as the next start opens it.
 				var db = quameVik.Android.AirFileTransferDB.Shares;
 				db.Dispose ();
