@@ -60,7 +60,8 @@ namespace GarroVik.Tests
 			Assert.False (File.Exists (Path.Combine (dir, "escape.txt")));
 		}
 
-		// Serves each request once: the body of a POST is echoed back, a GET gets "payload".
+		// Serves each request once: the body of a POST is echoed back, a GET gets "payload", and a path
+		// "missing" gets 404 with a short page.
 		static string Serve (out HttpListener listener)
 		{
 			var free = new TcpListener (IPAddress.Loopback, 0);
@@ -81,6 +82,10 @@ namespace GarroVik.Tests
 						using (var ms = new MemoryStream ()) { ctx.Request.InputStream.CopyTo (ms); body = ms.ToArray (); }
 					else
 						body = Encoding.UTF8.GetBytes ("payload");
+					if (ctx.Request.Url.AbsolutePath == "/missing") {
+						ctx.Response.StatusCode = 404;
+						body = Encoding.UTF8.GetBytes ("not found");
+					}
 					ctx.Response.ContentLength64 = body.Length;
 					ctx.Response.OutputStream.Write (body, 0, body.Length);
 					ctx.Response.Close ();
@@ -138,6 +143,30 @@ namespace GarroVik.Tests
 				Assert.True (done.Wait (10000));
 				Assert.Equal (7UL, received);
 				Assert.Equal ("payload", File.ReadAllText (file));
+			} finally {
+				listener.Stop ();
+			}
+		}
+
+		[Fact]
+		public void DownloadDelegateReportsANotFoundAndWritesNoFile ()
+		{
+			HttpListener listener;
+			var url = Serve (out listener);
+			try {
+				var file = Path.Combine (TempDir (), "d.bin");
+				var done = new ManualResetEventSlim ();
+				var status = NSHttpDownloadStatus.kUnknow;
+				var handler = new NSHttpDelegate (file, url + "missing", 0);
+				handler.OnHttpDownloadHandler = args => {
+					status = args.DownloadStatus;
+					if (status == NSHttpDownloadStatus.kFailedWithError || status == NSHttpDownloadStatus.kFinishedloadingSuccess)
+						done.Set ();
+				};
+				new NSUrlConnection (new NSUrlRequest (new NSUrl (url + "missing")), handler, true);
+				Assert.True (done.Wait (10000));
+				Assert.Equal (NSHttpDownloadStatus.kFailedWithError, status);
+				Assert.False (File.Exists (file));
 			} finally {
 				listener.Stop ();
 			}
