@@ -10,11 +10,11 @@ namespace GarroVik
         IPChanged,
         Manual,
         PSZero,
-        WebsocketError,
         /// <summary>
-        /// StartConnect repeats the value 8 that WebsocketError already gets implicitly, so the two
-        /// are equal; StartManager is 9.
+        /// WebsocketError takes 12, the first value after RefreshStatus, so it does not share 8
+        /// with StartConnect; StartManager is 9.
         /// </summary>
+        WebsocketError = 12,
         StartConnect = 8,
         StartManager,
         CreateTcpSocketFailed,
