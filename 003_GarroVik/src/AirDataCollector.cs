@@ -70,7 +70,10 @@ namespace GarroVik
 		{
 			try
 			{
-				queCollect.Enqueue(new AirDataCollectorCommonTask(handler, objData));
+				lock (queCollect)
+				{
+					queCollect.Enqueue(new AirDataCollectorCommonTask(handler, objData));
+				}
 				// A ThreadStateException from this call is ignored below. The task stays queued
 				// and will be sent by whichever worker drains the queue next.
 				ThreadManager.Shares.Start(handler.Method.Name, new ThreadStart(ThreadWorker));
@@ -97,7 +100,12 @@ namespace GarroVik
 					string strMethodName = "";
 					try
 					{
-						AirDataCollectorCommonTask task = queCollect.Dequeue();
+						AirDataCollectorCommonTask task;
+						// Each AddTask starts a worker, so several may drain the queue together.
+						lock (queCollect)
+						{
+							task = queCollect.Count > 0 ? queCollect.Dequeue() : null;
+						}
 						if (task != null)
 						{
 							// SpinUntil with a condition that is always false acts as a plain 1000
@@ -118,7 +126,10 @@ namespace GarroVik
 									if (task.CurrentRetry < 10)
 									{
 										task.CurrentRetry++;
-										queCollect.Enqueue(task);
+										lock (queCollect)
+										{
+											queCollect.Enqueue(task);
+										}
 									}
 							}
 							else
@@ -477,7 +488,7 @@ namespace GarroVik
 					dictMsg.TryGetValue("msg_id", out msg_id);
 
 					int msgID = 0;
-					int.TryParse(msg_id.ToString(), out msgID);
+					int.TryParse(msg_id?.ToString(), out msgID);
 					dictStatItem.Add("dev_key", AirSocket.Shares.GetAcctKey());
 					dictStatItem.Add("device_id", AirSocket.Shares.DeviceID);
 					dictStatItem.Add("account_id", AirSocket.Shares.User.AccountId);
