@@ -74,7 +74,15 @@ namespace GarroVik
 
 		public void Send()
 		{
-			foreach (DataTable table in statData.Tables)
+			// A copy of the table list is taken under updateLock, as AddNotify may add a table
+			// meanwhile.
+			DataTable[] tables;
+			lock (updateLock)
+			{
+				tables = new DataTable[statData.Tables.Count];
+				statData.Tables.CopyTo(tables, 0);
+			}
+			foreach (DataTable table in tables)
 			{
 				// Table names have the form "account|device", as built in AddNotify; any table
 				// whose name does not split into exactly two parts is skipped.
@@ -134,7 +142,7 @@ namespace GarroVik
 		/// </summary>
 		public bool SendAppMsgStat(string strReq)
 		{
-			bool result = true;
+			bool result = false;
 			try
 			{
 				string encrypted = AirHelper.GetEncryptString(strReq);
@@ -170,37 +178,44 @@ namespace GarroVik
 			string str2;
 			DataRow dataRow;
 			DataRow[] source;
-			if (statData.Tables[str] == null)
+			// Under updateLock, so Send never enumerates the tables while one is added.
+			lock (updateLock)
 			{
-				DataTable dataTable = new DataTable();
-				dataTable.TableName = str;
-				DataColumn idColumn = new DataColumn("c");
-				// The auto-increment "c" column gives each row in a table a unique id starting at
-				// 1, and the removal step matches rows by this id.
-				idColumn.DataType = Type.GetType("System.Int32");
-				idColumn.AutoIncrement = true;
-				idColumn.AutoIncrementSeed = 1L;
-				idColumn.AutoIncrementStep = 1L;
-				dataTable.Columns.Add(idColumn);
-				dataTable.Columns.Add("jsonstr", Type.GetType("System.String"));
-				statData.Tables.Add(dataTable);
+				if (statData.Tables[str] == null)
+				{
+					DataTable dataTable = new DataTable();
+					dataTable.TableName = str;
+					DataColumn idColumn = new DataColumn("c");
+					// The auto-increment "c" column gives each row in a table a unique id starting at
+					// 1, and the removal step matches rows by this id.
+					idColumn.DataType = Type.GetType("System.Int32");
+					idColumn.AutoIncrement = true;
+					idColumn.AutoIncrementSeed = 1L;
+					idColumn.AutoIncrementStep = 1L;
+					dataTable.Columns.Add(idColumn);
+					dataTable.Columns.Add("jsonstr", Type.GetType("System.String"));
+					statData.Tables.Add(dataTable);
+				}
+				str2 = JsonParser.SaveString(notifyJson);
+				table = statData.Tables[str];
+				dataRow = table.NewRow();
+				dataRow["jsonstr"] = str2;
+				source = new DataRow[1] { dataRow };
+				UpdateRows(table, source, add: true);
 			}
-			str2 = JsonParser.SaveString(notifyJson);
-			table = statData.Tables[str];
-			dataRow = table.NewRow();
-			dataRow["jsonstr"] = str2;
-			source = new DataRow[1] { dataRow };
-			UpdateRows(table, source, add: true);
 		}
 
 		public DataRow[] GetSendRows(DataTable dt)
 		{
 			int num = 50;
-			int count = dt.Rows.Count;
 			List<DataRow> list = new List<DataRow>();
-			for (int i = 0; i < num && i < count; i++)
+			lock (updateLock)
 			{
-				list.Add(dt.Rows[i]);
+				int count = dt.Rows.Count;
+				for (int i = 0; i < num && i < count; i++)
+				{
+					list.Add(dt.Rows[i]);
+				}
 			}
 			return list.ToArray();
 		}
