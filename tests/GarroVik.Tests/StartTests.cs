@@ -8,7 +8,8 @@ using Xunit;
 namespace GarroVik.Tests
 {
 	// The app, started as the README starts it: it shows its menu-bar item and main window, with no
-	// exception logged at launch. In the helper's collection, since the helper's tests stop every app.
+	// exception logged at launch, and deletes the logs older than seven days, whatever else the logs
+	// folder holds. In the helper's collection, since the helper's tests stop every app.
 	[Collection ("GarroVik.exe")]
 	public class StartTests
 	{
@@ -19,6 +20,10 @@ namespace GarroVik.Tests
 		{
 			var home = Path.Combine (Path.GetTempPath (), "garrovik-start-" + Guid.NewGuid ().ToString ("N"));
 			Directory.CreateDirectory (home);
+			var logs = Path.Combine (home, "Library/Application Support/GarroVik/Logs");
+			Directory.CreateDirectory (logs);
+			File.WriteAllText (Path.Combine (logs, "streaming20000101.log"), "old");
+			File.WriteAllText (Path.Combine (logs, "a.txt"), "a file with a short name");
 			var info = new ProcessStartInfo ("mono", "GarroVik.exe") { WorkingDirectory = MacOS, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
 			info.EnvironmentVariables ["HOME"] = home;
 			var stderr = new StringBuilder ();
@@ -32,7 +37,9 @@ namespace GarroVik.Tests
 			try {
 				Assert.True (shown.Wait (30000), "the main window is shown within 30 s");
 				Assert.False (app.HasExited, "the app keeps running");
-				var log = File.ReadAllText (Directory.GetFiles (Path.Combine (home, "Library/Application Support/GarroVik/Logs"), "Log*.log").Single ());
+				Assert.True (System.Threading.SpinWait.SpinUntil (() => !File.Exists (Path.Combine (logs, "streaming20000101.log")), 10000), "the old log is deleted");
+				Assert.True (File.Exists (Path.Combine (logs, "a.txt")));
+				var log = File.ReadAllText (Directory.GetFiles (logs, "Log*.log").Single ());
 				Assert.Contains ("FinishedLaunching => IsLaunchAtLogin: false", log);
 				Assert.DoesNotContain ("WillFinishLaunching", log);
 				Assert.DoesNotContain ("DidFinishLaunching", log);
