@@ -284,18 +284,25 @@ namespace GarroVik
         {
             // Removal by reference is tried first. If that fails, the last message with the same
             // row id is removed, and messages whose row id is "0" are never matched.
-            if (!Messages.Remove(sms))
+            SMSMessage removed = Messages.Remove(sms) ? sms : null;
+            if (removed == null)
             {
                 int index = Messages.FindLastIndex(aa => (!aa.MessageRowID.Compare("0") && aa.MessageRowID.Compare(sms.MessageRowID)));
                 if (index != -1)
                 {
+                    removed = Messages[index];
                     Messages.RemoveAt(index);
                 }
             }
 
             //保证ConversationListAdapter的更新通知
-            MessageCount--;
-            UnReadMessageCount--;
+            // The counts drop only for a message removed, the unread count only if it was unread.
+            if (removed != null)
+            {
+                MessageCount--;
+                if (!removed.IsSend && !removed.Read)
+                    UnReadMessageCount--;
+            }
             int length = Messages.Count;
             // This takes the last element as the newest, so it relies on Messages being sorted in
             // ascending time order.
@@ -309,12 +316,13 @@ namespace GarroVik
         /// <param name="smsList">Sms list.</param>
         public void DeleteSMS(List<SMSMessage> smsList)
         {
-            // Counts drop by the size of smsList, not by how many messages matched. Three ids with
-            // one match still subtract 3, and the result is floored at 0.
-            Messages.RemoveAll(aa => smsList.Any(bb => bb.MessageRowID.Compare(aa.MessageRowID)));
+            // Counts drop by the messages that matched, the unread count only by those still
+            // unread.
+            int unreadCount = Messages.Count(aa => !aa.IsSend && !aa.Read && smsList.Any(bb => bb.MessageRowID.Compare(aa.MessageRowID)));
+            int removeCount = Messages.RemoveAll(aa => smsList.Any(bb => bb.MessageRowID.Compare(aa.MessageRowID)));
             //保证ConversationListAdapter的更新通知
-            MessageCount = MessageCount - smsList.Count;
-            UnReadMessageCount = UnReadMessageCount - smsList.Count;
+            MessageCount = MessageCount - removeCount;
+            UnReadMessageCount = UnReadMessageCount - unreadCount;
 
             int length = Messages.Count;
             if (length > 0)
