@@ -247,9 +247,11 @@ namespace quameVik.Android
         /// <param name="sms"></param>
         public void DeleteSMS(SMSMessage sms)
         {
-            this.SMSMessageResult.ListSMSMessage.Remove(sms);
-            // MessageCount drops even if the message was not in the list, and can go below zero.
-            this.MessageCount--;
+            // MessageCount drops only when the message was in the list.
+            if (this.SMSMessageResult.ListSMSMessage.Remove(sms))
+            {
+                this.MessageCount--;
+            }
             if (this.Count > 0)
             {
                 // MaxDate follows the last message in the list and is left as is once the list is
