@@ -30,11 +30,16 @@ namespace GarroVik
 
         /// <summary>
         /// Equality depends only on Id, so two calls with the same Id count as equal whatever their
-        /// other fields; GetHashCode is not overridden to match.
+        /// other fields; GetHashCode follows Id to match.
         /// </summary>
         public bool Equals(CallInfo other)
         {
             return this.Id.Equals(other.Id);
+        }
+
+        public override int GetHashCode()
+        {
+            return Id == null ? 0 : Id.GetHashCode();
         }
 
 
