@@ -214,5 +214,10 @@ namespace quameVik.Android
         {
             return this.Id.Equals(other.Id);
         }
+
+        public override int GetHashCode()
+        {
+            return mId == null ? 0 : mId.GetHashCode();
+        }
     }
 }
