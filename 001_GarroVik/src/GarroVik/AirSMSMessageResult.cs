@@ -112,6 +112,7 @@ namespace GarroVik
             {
                 this.ListSMSMessage.AddRange(smsMessageResult.ListSMSMessage);
                 this.GroupId = smsMessageResult.GroupId;
+                this.IsEnd = smsMessageResult.IsEnd;
                 this.MinTimestamp = this.MinTimestamp > smsMessageResult.MinTimestamp ? smsMessageResult.MinTimestamp : this.MinTimestamp;
             }
         }
