@@ -90,8 +90,8 @@ namespace GarroVik
 
 
         /// <summary>
-        /// Returns null when dict is null or parsing throws. A message that is half filled in when
-        /// an exception hits is still returned, because cm was already assigned.
+        /// Returns null when dict is null or parsing throws, so a half filled message is never
+        /// returned.
         /// </summary>
         public static AirSMS Parse(JsonObject dict)
         {
@@ -153,6 +153,7 @@ namespace GarroVik
             catch (Exception ex)
             {
                 Log.Warning(ex, "AirSMS.Convert");
+                cm = null;
             }
             return cm;
         }
@@ -214,10 +215,9 @@ namespace GarroVik
 
         public int GetHashCode(SMSMessage obj)
         {
-            // The hash comes from the JSON built by ToString, not from Timestamp as Equals uses.
-            // Equal messages with different content therefore get different hashes, and hash-based
-            // lookups can miss them.
-            return obj.ToString().ToLower().GetHashCode();
+            // The hash comes from Identity, the same value Equals compares, so equal messages
+            // always hash alike.
+            return obj.Identity.GetHashCode();
         }
     }
 
