@@ -104,6 +104,7 @@ namespace quameVik.Android
             catch (Exception ex)
             {
                 Common.LogException(ex.ToString(), "AirSMS.Convert");
+                asSmsObj = null;
             }
             return asSmsObj;
         }
