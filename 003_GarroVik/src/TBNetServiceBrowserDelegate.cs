@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using Foundation;
 using Serilog;
@@ -11,6 +12,7 @@ namespace GarroVik
     public class TBNetServiceBrowserDelegate : NSNetServiceBrowserDelegate
     {
         private AirSocket _socket;
+        private readonly Dictionary<string, NSNetService> _resolvingServices = new Dictionary<string, NSNetService>();
 
         public TBNetServiceBrowserDelegate(AirSocket socket)
         {
@@ -53,7 +55,9 @@ namespace GarroVik
                 {
                     if (find == null || (find != null && find.DisConnected && lastTimestamp - find.Timestamp >= 5))
                     {
-                        // Resolve times out after 30 seconds.
+                        // Resolve times out after 30 seconds. The service is held, so it and its
+                        // delegate are not released mid-resolve.
+                        _resolvingServices[strDeviceId] = service;
                         service.Resolve(30);
                     }
                 }
