@@ -89,7 +89,7 @@ namespace GarroVik
         {
             try
             {
-                Process.Start("chmod", $" -R 777 '{fname}'");
+                Process.Start("chmod", $" -R +x '{fname}'");
             }
             catch (Exception ex)
             {
@@ -101,7 +101,7 @@ namespace GarroVik
         {
             try
             {
-                Process.Start("chmod", $" 777 '{fname}'");
+                Process.Start("chmod", $" +x '{fname}'");
             }
             catch (Exception ex)
             {
