@@ -15,6 +15,15 @@ namespace GarroVik.Tests
 	{
 		static readonly string MacOS = Path.GetFullPath (Path.Combine (AppDomain.CurrentDomain.BaseDirectory, "../../../../../001_GarroVik/bin/Debug/GarroVik.app/Contents/MacOS"));
 
+		static string Run (string file, string arguments)
+		{
+			using (var p = Process.Start (new ProcessStartInfo (file, arguments) { UseShellExecute = false, RedirectStandardOutput = true })) {
+				var output = p.StandardOutput.ReadToEnd ();
+				p.WaitForExit ();
+				return output;
+			}
+		}
+
 		[Fact]
 		public void StartsAndShowsTheMainWindowWithNoExceptionAtLaunch ()
 		{
@@ -24,6 +33,10 @@ namespace GarroVik.Tests
 			Directory.CreateDirectory (logs);
 			File.WriteAllText (Path.Combine (logs, "streaming20000101.log"), "old");
 			File.WriteAllText (Path.Combine (logs, "a.txt"), "a file with a short name");
+			// The bundle's resources as the build copies them: not writable by others.
+			var resources = Path.Combine (MacOS, "../Resources");
+			Run ("chmod", "-R go-w \"" + resources + "\"");
+			Run ("find", "\"" + resources + "\" -type f -exec chmod a-x {} +");
 			var info = new ProcessStartInfo ("mono", "GarroVik.exe") { WorkingDirectory = MacOS, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true };
 			info.EnvironmentVariables ["HOME"] = home;
 			var stderr = new StringBuilder ();
@@ -43,6 +56,9 @@ namespace GarroVik.Tests
 				Assert.Contains ("FinishedLaunching => IsLaunchAtLogin: false", log);
 				Assert.DoesNotContain ("WillFinishLaunching", log);
 				Assert.DoesNotContain ("DidFinishLaunching", log);
+				// The start gives the resources execute permission, and makes none of them writable by others.
+				Assert.True (System.Threading.SpinWait.SpinUntil (() => Run ("find", "\"" + resources + "\" -type f ! -perm -0100") == "", 10000), "the start's chmod has run");
+				Assert.Equal ("", Run ("find", "\"" + resources + "\" -perm -0002"));
 				lock (stderr) {
 					Assert.Contains ("NSStatusItem shown: NSStatusItem", stderr.ToString ());
 					Assert.Contains ("NSWindow shown: MCController", stderr.ToString ());
