@@ -57,30 +57,11 @@ namespace GarroVik
                 re.AddonPhoneVersion = jObj.GetInt ("version");
 
                 // Numeric comparison of each dot-separated component; for example "10.0" sorts after "9.0".
-                if (CompareVersions(Common.GetSoftVersion (), re.Device.AirMirror.AddonMatchMacVersion) < 0) 
+                if (VersionFormation.FormatVersion(Common.GetSoftVersion ()) < VersionFormation.FormatVersion(re.Device.AirMirror.AddonMatchMacVersion)) 
                     re.MACUpgrade = true;
             }    
 
             return re;
-        }
-
-        private static int CompareVersions(string a, string b)
-        {
-            string[] pa = (a ?? "").Split('.');
-            string[] pb = (b ?? "").Split('.');
-            for (int i = 0; i < Math.Max(pa.Length, pb.Length); i++) {
-                string sa = i < pa.Length ? pa[i] : "0";
-                string sb = i < pb.Length ? pb[i] : "0";
-                long na, nb;
-                int c;
-                if (long.TryParse(sa, out na) && long.TryParse(sb, out nb))
-                    c = na.CompareTo(nb);
-                else
-                    c = string.Compare(sa, sb);
-                if (c != 0)
-                    return c;
-            }
-            return 0;
         }
 
         public override string ToString ()
