@@ -1404,8 +1404,7 @@ namespace GarroVik
                             // reply keeps the earlier addresses for the missing keys.
                             if (pushCon.IsNotEmpty())
                             {
-                                _UrlPostBase_ = pushCon;
-                                _UrlPost_ = string.Format("http://{0}", _UrlPostBase_);
+                                UrlPostBase = pushCon;
                             }
                             string tempPushUrl = pushs.GetString("push_tcp", false);
                             if (tempPushUrl.IsNotEmpty())
