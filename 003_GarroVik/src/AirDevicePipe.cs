@@ -1551,8 +1551,7 @@ namespace GarroVik
 
         private void SosDoHeartBeat(AirDevice device)
         {
-            var pid = device.CurrentPid;
-            PidKeys[RemoteSupportServerNoticeCmd.Response_Keep_Alive] = pid;
+            var pid = sos_GetLpidOrRpid_for_cmd_body(RemoteSupportServerNoticeCmd.Response_Keep_Alive, device.CurrentPid);
             var msgBody =  new JObject
             {
                 { "type", RemoteSupportServerNoticeCmd.Response_Keep_Alive },
