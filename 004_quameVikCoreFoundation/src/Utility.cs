@@ -106,6 +106,7 @@ namespace quameVik.CoreFoundation
 						break;
 					}
 				}
+				length2 = 0;
 				while (j < length && IsUTF8)
 				{
 					byte b;
@@ -313,12 +314,12 @@ namespace quameVik.CoreFoundation
 		{
 			// Blocks the calling thread and polls every 50 ms, so the wait may run over by up to
 			// that much.
-			var startTime = DateAndTime.Timer;
+			var startTime = System.Diagnostics.Stopwatch.StartNew();
 			do
 			{
 				System.Threading.Thread.Sleep(50);
 			}
-			while (DateAndTime.Timer - startTime <= timer);
+			while (startTime.Elapsed.TotalSeconds <= timer);
 		}
 
 	}
