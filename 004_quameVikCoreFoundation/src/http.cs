@@ -47,7 +47,7 @@ namespace quameVik.CoreFoundation
             NSData data = sendSynchronousRequest(url, out error);
 
             Boolean downloadSuccess = false;
-            if (data != null)
+            if (data != null && error == null)
             {
 
                 try {
