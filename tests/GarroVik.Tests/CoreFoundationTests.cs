@@ -113,7 +113,7 @@ namespace GarroVik.Tests
 		}
 
 		[Fact]
-		public void HttpPostReportsAnUnreachableServer ()
+		public void HttpPostAndDownloadReportAnUnreachableServer ()
 		{
 			HttpListener listener;
 			var url = Serve (out listener);
@@ -122,6 +122,11 @@ namespace GarroVik.Tests
 			var text = Http.GetInstance ().HttpPostData (url, "x", 5, out error);
 			Assert.NotNull (error);
 			Assert.Equal (error.ToString (), text);
+
+			var file = Path.Combine (TempDir (), "f.bin");
+			File.WriteAllText (file, "old");
+			Assert.False (Http.GetInstance ().DownloadFileForSync (url + "file", file));
+			Assert.Equal ("old", File.ReadAllText (file));
 		}
 
 		[Fact]
