@@ -3,7 +3,7 @@ namespace GarroVik
 	/// <summary>
 	/// The keys, addresses and log texts of the friend calls (MacSocket.Friend) and of the SMS calls
 	/// to the phone (MacSocket.SMS). The values are the ones that the older friend and SMS calls
-	/// of 001 (AirSocket.3, AirPhoneInterface, SMSRecord) send and read.
+	/// of 001 (AirSocket.NearbyFriendsAndCallLog, AirPhoneInterface, SMSRecord) send and read.
 	/// </summary>
 	public static class ConstantsString
 	{
