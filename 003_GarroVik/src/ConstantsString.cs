@@ -1,8 +1,8 @@
 namespace GarroVik
 {
 	/// <summary>
-	/// The keys, addresses and log texts of the friend calls (MacSocket.Friend) and of the SMS calls
-	/// to the phone (MacSocket.SMS). The values are the ones that the older friend and SMS calls
+	/// The keys, addresses and log texts of the friend calls (AirSocket.Friend.cs) and of the SMS calls
+	/// to the phone (AirSocket.SMS.cs). The values are the ones that the older friend and SMS calls
 	/// of 001 (AirSocket.3, AirPhoneInterface, SMSRecord) send and read.
 	/// </summary>
 	public static class ConstantsString

@@ -1,5 +1,5 @@
 // Stand-in for the Android phone: the SMS paths as the app's SMS screen sends them and as its parsers
-// (AirSMSGroup.Parse, SMSMessage.Parse, SendSingleSMS, MacSocket.SMS) read the replies. Not the phone's own code.
+// (AirSMSGroup.Parse, SMSMessage.Parse, SendSingleSMS, AirSocket.SMS.cs) read the replies. Not the phone's own code.
 using System;
 using System.Linq;
 using System.Text;
@@ -31,7 +31,7 @@ namespace Phone
 		static IOrderedEnumerable<IGrouping<int, JToken>> Threads () =>
 			LoadList ("sms.json").GroupBy (m => (int)m ["thread"]).OrderByDescending (t => t.Max (m => (long)m ["time"]));
 
-		/// <summary>Removes the messages that match; answers how many went (MacSocket.SMS reads delcounts).</summary>
+		/// <summary>Removes the messages that match; answers how many went (AirSocket.SMS.cs reads delcounts).</summary>
 		static Reply DeleteSms (Func<JToken, bool> match)
 		{
 			lock (routes) {
