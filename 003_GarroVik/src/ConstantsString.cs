@@ -1,9 +1,9 @@
 namespace GarroVik
 {
 	/// <summary>
-	/// The keys, addresses and log texts of the friend calls (MacSocket.Friend) and of the SMS calls
-	/// to the phone (MacSocket.SMS). The values are the ones that the older friend and SMS calls
-	/// of 001 (AirSocket.NearbyFriendsAndCallLog, AirPhoneInterface, SMSRecord) send and read.
+	/// The keys, addresses and log texts of the friend calls (AirSocket.Friend.cs) and of the SMS calls
+	/// to the phone (AirSocket.SMS.cs). The values are the ones that the older friend and SMS calls
+	/// of 001 (AirSocket.NearbyFriendsAndCallLog, AirPhoneInterface, SMSRecordController) send and read.
 	/// </summary>
 	public static class ConstantsString
 	{
