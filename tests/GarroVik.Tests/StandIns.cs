@@ -6,7 +6,7 @@ using System.Net.Sockets;
 
 namespace GarroVik.Tests
 {
-	// Starts the server and phone stand-ins (CONTRACT.md) once per test run, as child processes on free ports,
+	// Starts the server and phone stand-ins once per test run, as child processes on free ports,
 	// and points this process's HTTP at the server, as the README's command points the app at it.
 	public static class StandIns
 	{
