@@ -77,7 +77,7 @@ namespace GarroVik
                 }
                 e.Downward = this.ShowPushFailedView;
                 CGRect cgSize = View.Superview.Frame;
-                int downwardAdd = this.ShowPushFailedView ? (int)AirConfig.Share.MCPushFailedViewHeight : 0;
+                int downwardAdd = this.ShowPushFailedView ? AirConfig.Share.MCPushFailedViewHeight : 0;
                 contactSplitView.Frame = new CGRect(CGPoint.Empty, cgSize.Size);
                 if (_socket != null) {
                     int userDevicesCount = _socket.DeviceCount;
@@ -129,7 +129,7 @@ namespace GarroVik
                 viewAdv.Hidden = !isShow;
 
                 //获取下移量
-                int downwardAdd = this.ShowPushFailedView ? (int)AirConfig.Share.MCPushFailedViewHeight : 0;
+                int downwardAdd = this.ShowPushFailedView ? AirConfig.Share.MCPushFailedViewHeight : 0;
 
                 CGRect cgSize = viewAdv.Superview.Frame;
                 // The banner is centred horizontally and pinned 15 points from the bottom edge of

@@ -274,7 +274,7 @@ namespace GarroVik
         {
             if (State != AirCloudStateEnum.Running)
             {
-                ThreadManager.Shares.Add("aircloud." + Device.DeviceID, (ThreadStart)delegate
+                ThreadManager.Shares.Add("aircloud." + Device.DeviceID, delegate
                 {
                     startBackup(uts, 0);
                 });
@@ -285,7 +285,7 @@ namespace GarroVik
         {
             if (State != AirCloudStateEnum.Running)
             {
-                ThreadManager.Shares.Add("aircloud." + Device.DeviceID, (ThreadStart)delegate
+                ThreadManager.Shares.Add("aircloud." + Device.DeviceID, delegate
                 {
                     startBackup(uts, vdouts, isAuto);
                 });

@@ -736,7 +736,7 @@ namespace GarroVik
             this.imgGuidTip.Tag = isShowLoading ? 1 : 0;
             if(isShowLoading) {
                 this.viewGuidTip.SetFrameSize(new CGSize(90, 31));
-                this.viewGuidTip.SetFrameOrigin(new CGPoint((float)(int)((subView.Frame.Width - this.viewGuidTip.Frame.Width) / 2), y).ToInt());
+                this.viewGuidTip.SetFrameOrigin(new CGPoint((int)((subView.Frame.Width - this.viewGuidTip.Frame.Width) / 2), y).ToInt());
             } else {
                 var attrs = tip.ToLinkNodes();
                 tip = attrs.ToJoin();

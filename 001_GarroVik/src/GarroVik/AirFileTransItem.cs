@@ -92,7 +92,7 @@ namespace GarroVik
                 {
                     var total = TotalFileSize;
                     var done = _children.Sum(a => a.IsCompleted ? a.TotalFileSize : a.TransferredSize);
-                    return total <= 0 ? (int)(100 * _children.Count(a => a.IsCompleted) / _children.Count) : (int)(done * 100 / total);
+                    return total <= 0 ? 100 * _children.Count(a => a.IsCompleted) / _children.Count : (int)(done * 100 / total);
                 }
                 if (TaskState == AirFileTaskStateEnum.Completed)
                     return 100;

@@ -1527,7 +1527,7 @@ namespace GarroVik
 
 
                 cmd = string.Format("'{0}' -s {1} shell /data/local/tmp/getport -l {2} -s {3}", adb, QuoteShellArg(sn), localPort, globalPort);
-                returnStr = DoTaskAndReturn("/bin/bash", "-c", cmd) as string; //越狱设备, 查询可用端口
+                returnStr = DoTaskAndReturn("/bin/bash", "-c", cmd); //越狱设备, 查询可用端口
                 Log.Debug("StartStreamMirrorWithoutRoot->getport({0})->{1}", deviceName, returnStr);
                 SpinWait.SpinUntil(() => { return false; }, 1000);
                 
@@ -1600,7 +1600,7 @@ namespace GarroVik
 
 
                     cmd = string.Format("'{0}' -s {1} shell /data/local/tmp/getport -l {2} -s {3}", adb, QuoteShellArg(sn), localPortCos, globalPortCos);
-                    returnStr = DoTaskAndReturn("/bin/bash", "-c", cmd) as string; //越狱设备, 查询可用端口
+                    returnStr = DoTaskAndReturn("/bin/bash", "-c", cmd); //越狱设备, 查询可用端口
                     if (returnStr.IsNotEmpty())
                     {
                         var iindex = returnStr.IndexOf('{');

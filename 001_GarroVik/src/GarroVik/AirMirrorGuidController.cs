@@ -103,7 +103,7 @@ namespace GarroVik
             // Bounds changes of the clip view fire while scrolling, keeping the arrow buttons in
             // step with the visible page.
             NSNotificationCenter.DefaultCenter.AddObserver(this, new Selector("scrvGuidBoundsDidChange:"),
-                (NSString)NSView.BoundsChangedNotification, scrvGuid.ContentView);
+                NSView.BoundsChangedNotification, scrvGuid.ContentView);
             #endregion
 
             #region Controls Events
@@ -157,7 +157,7 @@ namespace GarroVik
 
         void btnLeft_Activated(object sender, EventArgs e)
         {
-            var clipView = scrvGuid.ContentView as NSClipView;
+            var clipView = scrvGuid.ContentView;
             var rect = clipView.Bounds;
             nfloat docWidth = clipView.DocumentRect.Width;
 

@@ -929,7 +929,7 @@ namespace GarroVik
 			setCurrentContentView(viewError);
 			imgError.ToObject<tbDrawItemsImage>().RebindCursor();
 			// The event is recorded without a device, with the mode key as its extra value.
-			TDConnector.Shares.Collect((AirDevice)null, AirModelKey.AirMirror, AirModelKey.ShowOpenRemoteAccess, key);
+			TDConnector.Shares.Collect(null, AirModelKey.AirMirror, AirModelKey.ShowOpenRemoteAccess, key);
 		}
 
 		void airmirror_WillMoveToMainWindow(object sender, string deviceId)

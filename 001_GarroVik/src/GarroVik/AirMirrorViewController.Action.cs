@@ -823,7 +823,7 @@ namespace GarroVik
 
                 string title = _videoRecoder == null ? (sockCount > 1 ? string.Format("{0} - {1}", getWindowTitle(), Device.Name) : getWindowTitle()) : _videoRecoder.TickerValue;
 
-                (lblTitle as NSControl).StringValue = title;
+                lblTitle.StringValue = title;
 
                 if (!IsInline)
                 {

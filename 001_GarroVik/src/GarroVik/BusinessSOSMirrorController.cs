@@ -2865,7 +2865,7 @@ namespace GarroVik
             AirAlert alert = new AirAlert("", "Common_Cancel".LocalString(), "Common_OK".LocalString(), "SOS_Window_StopConnect_Text".LocalString());
             alert.Action = delegate(nint code)
             {
-                if (code == (int)AirAlert.AlternateButton)
+                if (code == AirAlert.AlternateButton)
                 {
                     closeWindow(openInputCodeWin: true);
                 }
@@ -3092,7 +3092,7 @@ namespace GarroVik
                                     _splitMirror = (float)(this.viewMirror.Frame.Width / viewMain.Frame.Width);
                                 }
 
-                                var tmpMirrorWidth = (nfloat)(_splitMirror * viewMain.Frame.Width);
+                                var tmpMirrorWidth = _splitMirror * viewMain.Frame.Width;
                                 viewMirror.Frame = new CGRect(0, 0, tmpMirrorWidth, viewMain.Frame.Height).ToInt();
                             }
                             else
@@ -3103,7 +3103,7 @@ namespace GarroVik
                         }
                         else
                         {
-                            var tmpMirrorWidth = (nfloat)(_splitMirror * viewMain.Frame.Width);
+                            var tmpMirrorWidth = _splitMirror * viewMain.Frame.Width;
                             if (tmpMirrorWidth < _mixMirrorSize.Width)
                             {
                                 tmpMirrorWidth = _mixMirrorSize.Width;

@@ -2382,8 +2382,8 @@ namespace GarroVik {
             var vBounds = this.viewBack.Superview.ConvertPointToView(
                 new CGPoint(viewBack.Frame.X, viewBack.Frame.Y - 4), null);
             NSEvent evt = NSEvent.OtherEvent(NSEventType.ApplicationDefined, vBounds, 0,
-                0, (nint)viewBack.Window.WindowNumber, viewBack.Window.GraphicsContext,
-                (short)15, 0, 0);
+                0, viewBack.Window.WindowNumber, viewBack.Window.GraphicsContext,
+                15, 0, 0);
 
             NSMenu.PopUpContextMenu(menu, evt, viewBack);
         }

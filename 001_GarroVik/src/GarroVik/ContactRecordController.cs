@@ -500,7 +500,7 @@ namespace GarroVik
 			{				
 			if (ShowPushFailedView)
 				AppDelegate.Share.MCController.SendAction ("resizePushFailedView",
-					(float)(float)contactSplitView.Subviews [0].Frame.Width);
+					(float)contactSplitView.Subviews [0].Frame.Width);
 			var currDev = CurrentDevice;
 			refreshCursor ();
 			// On later activations, a current device that was removed from the list is cleared.
@@ -1607,7 +1607,7 @@ namespace GarroVik
 					btnFilterContact.Superview.ConvertPointToView (new CGPoint (
 						btnFilterContact.Frame.X + (btnFilterContact.Frame.Width - m.Size.Width) / 2,
 						btnFilterContact.Frame.Y - 6).ToInt (), null), 
-					(NSEventModifierMask)0, 0, btnFilterContact.Window.WindowNumber, btnFilterContact.Window.GraphicsContext, (short)15, 0, 0);
+					0, 0, btnFilterContact.Window.WindowNumber, btnFilterContact.Window.GraphicsContext, 15, 0, 0);
 				NSMenu.PopUpContextMenu (m, evtForMenu, btnFilterContact);
 			}catch(Exception ex){
 				Log.Warning (ex, "btnFilterContact_Action");
@@ -1653,8 +1653,8 @@ namespace GarroVik
 			});
 			var evt = NSEvent.OtherEvent (NSEventType.ApplicationDefined, 
 				viewBack.Superview.ConvertPointToView(new CGPoint(viewBack.Frame.X, viewBack.Frame.Y - 4),null), 
-				(NSEventModifierMask)0, 0, viewBack.Window.WindowNumber, 
-				viewBack.Window.GraphicsContext, (short)15, 0, 0);
+				0, 0, viewBack.Window.WindowNumber, 
+				viewBack.Window.GraphicsContext, 15, 0, 0);
 			NSMenu.PopUpContextMenu (menu, evt, viewBack);
 		}
 		void btnBack_Activated(object sender, EventArgs e)

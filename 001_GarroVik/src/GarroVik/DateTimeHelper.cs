@@ -168,7 +168,7 @@ namespace GarroVik {
 
 		public static DateTime FromSeconds (long seconds)
 		{
-			return Epoch.AddSeconds ((double)seconds);
+			return Epoch.AddSeconds (seconds);
 		}
 
 		public static DateTime FromString (string dateString)

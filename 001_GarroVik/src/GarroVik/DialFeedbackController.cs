@@ -82,7 +82,7 @@ namespace GarroVik
             viewWhite.CornerRadius = (float)2.0;
 
             txtContent.UsesFontPanel = false;
-            txtContent.Font = ThemeFont.SystemFontOfSize((float)13);
+            txtContent.Font = ThemeFont.SystemFontOfSize(13);
             txtContent.TextColor = ThemeColor.BlackTextColor;
 
             txtContent.ToObject<tbPlaceHolderTextView>().DidTextChange+=(sender, e)=> {

@@ -75,7 +75,7 @@ namespace GarroVik
             viewWhite.DrawOuterBorder = true;
             viewWhite.LineColor = ThemeColor.LineColor;
 
-            txtNumbers.Font = ThemeFont.SystemFontOfSize((float)13);
+            txtNumbers.Font = ThemeFont.SystemFontOfSize(13);
             txtNumbers.TextColor = ThemeColor.BlackTextColor;
 
             // The prompt and the dashed separator line are typed into the editable text itself and

@@ -2107,7 +2107,7 @@ namespace GarroVik
 
 			alert.Action = code => 
 				{
-					if (code == (int)AirAlert.DefaultButton)
+					if (code == AirAlert.DefaultButton)
 					{
 						_dsCallNumber.Items = new List<DialNumberItem>();
 						tbvCallNumber.ReloadData ();
@@ -2152,7 +2152,7 @@ namespace GarroVik
 
 					alert.Action = alertCode =>
 						{
-							if (alertCode == (int)AirAlert.DefaultButton)
+							if (alertCode == AirAlert.DefaultButton)
 							{
 								foreach (var aa in _dsCallNumber?.Items) {
 									aa.Reset ();

@@ -296,7 +296,7 @@ namespace GarroVik
 
             // y centres the tip vertically in subView. For a 400-high view and a 31-high tip, y is
             // 184.5 before ToInt rounds it.
-            nfloat y = (nfloat)(subView.Frame.Height - viewGuidTip.Frame.Height) / 2;
+            nfloat y = (subView.Frame.Height - viewGuidTip.Frame.Height) / 2;
 
             if (viewGuidTip.Superview != null)
             {
@@ -326,9 +326,9 @@ namespace GarroVik
 
                 // Labels wider than the host minus 40 points are clipped to that width, and the
                 // full text goes into the tooltip.
-                if (lblGuidTip.AttributedStringValue.Size.Width > (nfloat)(viewGuidTip.Superview.Frame.Width - 40))
+                if (lblGuidTip.AttributedStringValue.Size.Width > viewGuidTip.Superview.Frame.Width - 40)
                 {
-                    lblGuidTip.SetFrameSize(new CGSize((nfloat)(viewGuidTip.Superview.Frame.Width - 40), lblGuidTip.Frame.Height));
+                    lblGuidTip.SetFrameSize(new CGSize(viewGuidTip.Superview.Frame.Width - 40, lblGuidTip.Frame.Height));
                     lblGuidTip.ToolTip = tip;
                 }
                 else

@@ -834,7 +834,7 @@ namespace GarroVik
 
             hideGuidTip("showEx_SDAuthorizeGuidFor5x");    //隐藏引导
 
-            var authorize = new Android5xAuthorizeController(_fileAdapter, refreshView) as Android5xAuthorizeController;
+            var authorize = new Android5xAuthorizeController(_fileAdapter, refreshView);
             // On close the sheet is ended and the reference dropped; without EndSheet the parent
             // window would stay blocked.
             authorize.Window.WillClose += (sender1, e1) =>
@@ -863,7 +863,7 @@ namespace GarroVik
                 return;
             }
 
-            var authorize = new File4x4PromptWindowController(_device.DeviceID, showOption) as File4x4PromptWindowController;
+            var authorize = new File4x4PromptWindowController(_device.DeviceID, showOption);
             authorize.Window.WillClose += (sender, e) =>
                 {
                     AppDelegate.Share.EndSheet(authorize.Window);

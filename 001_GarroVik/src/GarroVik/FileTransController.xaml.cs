@@ -115,7 +115,7 @@ namespace GarroVik
 									body = contentJson["body"] as JsonObject;
 									if (body.ContainsKey("datas"))
 									{
-										var array = (body["datas"] as JsonArray) as JsonArray;
+										var array = body["datas"] as JsonArray;
 										foreach (var aitem in array)
 										{
 											JsonObject jItem = aitem as JsonObject;

@@ -400,7 +400,7 @@ namespace GarroVik
  
             var subview = View.ToObject<WhiteView>();
 
-            subview.CornerRadius = (float)cornerRadius;
+            subview.CornerRadius = cornerRadius;
             subview.BackgroundColor = backgroundColor ?? ThemeColor.TipBackgroundColor.ToAlpha(.8f);
 
             nfloat totalSize;

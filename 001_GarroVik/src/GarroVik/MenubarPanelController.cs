@@ -256,7 +256,7 @@ namespace GarroVik
 
 		private void initControls()
 		{
-			NSWindow win = (NSWindow)this.Window;
+			NSWindow win = Window;
 			win.AcceptsMouseMovedEvents = true;
 			win.Level = NSWindowLevel.PopUpMenu;
 			win.CollectionBehavior = (NSWindowCollectionBehavior.CanJoinAllSpaces |
@@ -1280,7 +1280,7 @@ namespace GarroVik
 											(view as tbILabel).StringValue = title;
 											(view as tbILabel).NormalTextColor = ThemeColor.Black;
 											(view as tbILabel).SelectedTextColor = ThemeColor.White;
-											(view as NSView).Hidden=false;
+											view.Hidden=false;
 										}
 										break;
 											case "content":
@@ -1289,7 +1289,7 @@ namespace GarroVik
 											(view as tbILabel).MultiLine = true;
 											(view as tbILabel).NormalTextColor = ThemeColor.GrayTextColor;
 											(view as tbILabel).SelectedTextColor = ThemeColor.White;
-											(view as NSView).Hidden=false;
+											view.Hidden=false;
 										}
 										break;
 									case "action_delete":
@@ -1300,17 +1300,17 @@ namespace GarroVik
 
 											(view as tbIView).Activated-=tbvNotifys_Activated;
 											(view as tbIView).Activated += tbvNotifys_Activated;
-											(view as NSView).Hidden=true;
+											view.Hidden=true;
 										}
 										break;
 									case "from":
 										{
 											string from = string.Empty;
 											if (dev == null) {
-												(view as NSView).Hidden = true;
+												view.Hidden = true;
 											} else {
 												from = string.Format ("{0} {1}", ResourcesHelper.GetString ("Common_From"), dev.Name);
-												(view as NSView).Hidden = false;
+												view.Hidden = false;
 											}
 
 											(view as NSTextField).StringValue = from;
@@ -1323,7 +1323,7 @@ namespace GarroVik
 											(view as NSTextField).StringValue = notify.Date.FormatTime();
 											(view as tbILabel).NormalTextColor = ThemeColor.LightGray;
 											(view as tbILabel).SelectedTextColor = ThemeColor.White;
-											(view as NSView).Hidden=isGroupRow;
+											view.Hidden=isGroupRow;
 										}
 										break;
 										default:
@@ -1453,7 +1453,7 @@ namespace GarroVik
 				return;
 			}
 
-			AirDevice dev = e.Device as AirDevice;
+			AirDevice dev = e.Device;
 			switch (e.Type) {
 			case AirMsgType.DeviceChanged:
 				Reload (ICWindowEventArgs.Empty);	
@@ -1668,7 +1668,7 @@ namespace GarroVik
                     break;
                 frd.Remark = dev.Remark;
                 // The full redraw runs only while the Transfer tab is shown.
-                if ((int)Module != 0) break;
+                if (Module != 0) break;
                 (tbvDevices as TBTableView).ReloadAllRow();
                 break;
 			case AirMsgType.RefreshUserImage:
@@ -2187,7 +2187,7 @@ namespace GarroVik
 					Socket.OnCallBack (AirMsgType.CreateBonjour);
 				}
 
-				NSWindow window = Window as NSWindow;
+				NSWindow window = Window;
 				CGRect a = statusRectForWindow();
 				CGRect b = window.Frame;
 
@@ -2214,7 +2214,7 @@ namespace GarroVik
 
 			if (StatusItemView != null) {
 				StatusItemView.setHighlighted (false);
-				(Window as NSWindow).OrderOut(null);
+				Window.OrderOut(null);
 			}
 
 		}
@@ -2431,7 +2431,7 @@ namespace GarroVik
 					}
 					break;
 				}
-				(imgGeneral as NSImageView).NeedsDisplay = true;
+				imgGeneral.NeedsDisplay = true;
 				(imgGeneral as tbDrawItemsImage).RebindCursor ();
 			}
 		}
@@ -2488,7 +2488,7 @@ namespace GarroVik
 
 			int cnt_file = 0, cnt_folder = 0;
             IsSheetMode = true;
-            nsp.BeginSheet ((Window as NSWindow), (result) => {   
+            nsp.BeginSheet (Window, (result) => {   
 				// Result 1 is the OK button. Cancelling still logs zero counts.
 				if (result == 1) {
 					foreach (var item in nsp.Urls) {
@@ -2550,8 +2550,8 @@ namespace GarroVik
 					break;
 				}
 
-				(lblNikeName as NSTextField).StringValue = Socket.User.NickName;
-				var lblNikeNameLen=(lblNikeName as NSTextField).AttributedStringValue.Size.Width;
+				lblNikeName.StringValue = Socket.User.NickName;
+				var lblNikeNameLen=lblNikeName.AttributedStringValue.Size.Width;
 				// Six points of padding keep the measured name from being truncated.
 				lblNikeName.SetFrameSize ((new CGSize (lblNikeNameLen+6, lblNikeName.Frame.Height)).ToInt());
 

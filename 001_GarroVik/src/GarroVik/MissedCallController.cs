@@ -171,7 +171,7 @@ namespace GarroVik
                 _rtShowDetailFrame = new CGRect(rtInitialWindow.X, rtInitialWindow.Top, rtInitialWindow.Width, _cntShowDetailHeight);
                 _rtInitialFrame = rtInitialWindow;
                 _rtShowContentFrame = rtInitialWindow;
-                NSPanel notifyPanel = (NSPanel)this.Window;
+                NSPanel notifyPanel = Window;
                 notifyPanel.BackgroundColor = NSColor.Clear;
                 // Status level keeps the notice above normal windows; the collection flags show it
                 // on every Space and over full-screen apps.

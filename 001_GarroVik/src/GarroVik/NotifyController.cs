@@ -911,7 +911,7 @@ namespace GarroVik
                                 }
                                 if (AirConfig.Share.UseAirMirror == 1)
                                 {
-                                    TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.GotoAirMirrorFromNotificatin, "");
+                                    TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.GotoAirMirrorFromNotificatin, "");
                                     if (mc != null)
                                     {
                                         mc.SendAction("Open_AirMirror", new object[] { airNotify.Device });
@@ -1033,14 +1033,14 @@ namespace GarroVik
         {
             //ModifierFlags:NSShiftKeyMask | NSAlternateKeyMask| KeyCode: 36(return) ,76(Enter)
             //http://stackoverflow.com/questions/1967469/how-to-add-a-line-break-to-an-nstextview
-            if (((int)e.EventArg.ModifierFlags & (int)524288/*NSAlternateKeyMask*/) == (int)524288/*NSAlternateKeyMask*/)
+            if (((int)e.EventArg.ModifierFlags & 524288/*NSAlternateKeyMask*/) == 524288/*NSAlternateKeyMask*/)
             {
                 if (e.EventArg.KeyCode == 36 || e.EventArg.KeyCode == 76)
                 {
                     return;
                 }
             }
-            if (((int)e.EventArg.ModifierFlags & (int)262144/*NSShiftKeyMask*/) == (int)262144/*NSShiftKeyMask*/)
+            if (((int)e.EventArg.ModifierFlags & 262144/*NSShiftKeyMask*/) == 262144/*NSShiftKeyMask*/)
             {
                 if (e.EventArg.KeyCode == 36 || e.EventArg.KeyCode == 76)
                 {
@@ -1144,7 +1144,7 @@ namespace GarroVik
             // stays open.
             if (strtext.IsEmpty()) return;
 
-            TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.SendReply, "");
+            TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.SendReply, "");
             // The reply goes out on a worker thread. The window closes immediately without waiting
             // for the result, and failures are reported later as a separate custom notification.
             ThreadManager.Shares.Start("NotifyController.replyAction", delegate
@@ -1189,7 +1189,7 @@ namespace GarroVik
             }
             if (result)
             {
-                TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.SendReplyStatus, FunctionSucceed.Succeed, getBehaviorAction(airNotify, _cntReplayKey));
+                TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.SendReplyStatus, FunctionSucceed.Succeed, getBehaviorAction(airNotify, _cntReplayKey));
             }
         }
         /// <summary>
@@ -1226,7 +1226,7 @@ namespace GarroVik
             {
                 case _cntReplayKey:
                     {
-                        TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.NotifyAction, getBehaviorAction(pushMessage, strKey));
+                        TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.NotifyAction, getBehaviorAction(pushMessage, strKey));
 
                         //Mac下用户可以点击回复按钮进行操作
                         this.setReplayState(true);
@@ -1244,7 +1244,7 @@ namespace GarroVik
                     }
                 case _cntDismissKey:
                     {
-                        TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.NotifyDismissAction, strKey);
+                        TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.NotifyDismissAction, strKey);
                         this.airSocket.ClearSingleNotificationThread(pushMessage.Device, pushMessage);
                         break;
                     }
@@ -1254,7 +1254,7 @@ namespace GarroVik
                     {
                         if (pushMessage.NotifyType == AirNotifyType.Phone)
                         {
-                            TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.NotifyAction, getBehaviorAction(pushMessage, strKey));
+                            TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.NotifyAction, getBehaviorAction(pushMessage, strKey));
                             this.airSocket.ClickActionThread(pushMessage.Device, pushMessage, WebHelper.Share.UrlEncode(strKey));
                         }
                         else if (pushMessage.NotifyType == AirNotifyType.FriendAdd)
@@ -1265,12 +1265,12 @@ namespace GarroVik
                             if (strKey.Compare("accept"))
                             {
                                 nResult = 1;
-                                TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.AllowAddFriend, "");
+                                TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.AllowAddFriend, "");
                             }
                             else if (strKey.Compare("refuse"))
                             {
                                 nResult = 2;
-                                TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.DenyAddFriend, "");
+                                TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.DenyAddFriend, "");
                             }
 
                             this.airSocket.ResponseOfAddFriendThread(aFrd.FriendID, nResult, delegate(object s1, BooleanEventArgs e1)
@@ -1292,7 +1292,7 @@ namespace GarroVik
                                             //refresh friend UI
                                             delegate2.MC.SendAction("refreshSystem", new object[] { e1.Result });
                                         }
-                                        TDConnector.Shares.Collect((AirDevice)null, AirModelKey.NoActionEvent, AirModelKey.ResponseAddFriendResult, e1.Result ? "1" : "0");
+                                        TDConnector.Shares.Collect(null, AirModelKey.NoActionEvent, AirModelKey.ResponseAddFriendResult, e1.Result ? "1" : "0");
                                     }
                                     catch (Exception ex)
                                     {
@@ -1316,13 +1316,13 @@ namespace GarroVik
             // recorded under the login statistics.
             bool checkState = this.chkNotAgain.State == NSCellStateValue.On;
             AirConfig.Share.NotShowPushFailure = checkState;
-            TDConnector.Shares.Collect((AirDevice)null, AirModelKey.Login, AirModelKey.AirSocketReConnectingNoHint, checkState ? "1" : "0");
+            TDConnector.Shares.Collect(null, AirModelKey.Login, AirModelKey.AirSocketReConnectingNoHint, checkState ? "1" : "0");
         }
         private void disableApk(AirNotify notify)
         {
             try
             {
-                TDConnector.Shares.Collect((AirDevice)null, 
+                TDConnector.Shares.Collect(null, 
                                            AirModelKey.PopupNotification, 
                                            AirModelKey.NotifyBlockAction, 
                                            _cntDisableKey);
@@ -1425,14 +1425,14 @@ namespace GarroVik
                     }
                 case _cntDismissKey:
                     {
-                        TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.NotifyDismissAction, strKey);
+                        TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.NotifyDismissAction, strKey);
                         this.airSocket.ClearSingleNotificationThread(pushMessage.Device, pushMessage);
                         break;
                     }
                 default:
                     {
                         string strAction = this.getBehaviorAction(pushMessage, strKey);
-                        TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.NotifyAction, strAction);
+                        TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.NotifyAction, strAction);
                         this.airSocket.ClickActionThread(pushMessage.Device, pushMessage, WebHelper.Share.UrlEncode(strKey));
                         break;
                     }
@@ -1464,7 +1464,7 @@ namespace GarroVik
                 {
                     if (notify.NotifyType == AirNotifyType.FriendAdd)
                     {
-                        TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.CloseFriendVerify, "");
+                        TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.CloseFriendVerify, "");
                     }
                     else
                     {
@@ -1474,7 +1474,7 @@ namespace GarroVik
                         {
                             AirDataCollector.Instance.SendPushClickStat(notify.MsgID, airSocket.User.AccountId, airSocket.DeviceID, "5");
                         }
-                        TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.CloseNotification, "");
+                        TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.CloseNotification, "");
                     }
                 }
             }
@@ -1518,7 +1518,7 @@ namespace GarroVik
                                 }
                                 if (AirConfig.Share.UseAirMirror == 1)
                                 {
-                                    TDConnector.Shares.Collect((AirDevice)null, AirModelKey.PopupNotification, AirModelKey.GotoAirMirrorFromNotificatin, "");
+                                    TDConnector.Shares.Collect(null, AirModelKey.PopupNotification, AirModelKey.GotoAirMirrorFromNotificatin, "");
                                     if (mc != null)
                                     {
                                         mc.SendAction("Open_AirMirror", new object[] { airNotify.Device });

@@ -802,7 +802,7 @@ namespace GarroVik
             // converted to window coordinates (null converts to window space).
             var evt = NSEvent.OtherEvent(NSEventType.ApplicationDefined,
                                          viewBack.Superview.ConvertPointToView(new CGPoint(viewBack.Frame.X, viewBack.Frame.Y - 4), null),
-                                         (NSEventModifierMask)0,
+                                         0,
                                          0, viewBack.Window.WindowNumber,
                                          viewBack.Window.GraphicsContext, 15, 0, 0);
             NSMenu.PopUpContextMenu(menu, evt, viewBack);
@@ -1126,7 +1126,7 @@ namespace GarroVik
                     int row = ds.IndexOf(a);
 
                     if ((row != -1) && (row < tbvNotifyRecord.RowCount)) {
-                        NSTableRowView rowView = tbvNotifyRecord.GetRowView(row, false) as NSTableRowView;
+                        NSTableRowView rowView = tbvNotifyRecord.GetRowView(row, false);
                         if (rowView == null) {
                             continue;
                         }
@@ -1194,7 +1194,7 @@ namespace GarroVik
 
                 if ((row != -1) && (row < tbvBlock.RowCount)) {
                     bool isSelected = false;
-                    NSTableRowView rowView = tbvBlock.GetRowView(row, false) as NSTableRowView;
+                    NSTableRowView rowView = tbvBlock.GetRowView(row, false);
                     if (rowView != null) {
                         foreach (NSView b in rowView.Subviews) {
                             if (!b.Identifier.IsEmpty()) {
@@ -1256,7 +1256,7 @@ namespace GarroVik
 
                     if ((row != -1) && (row < tbvNotifyRecord.RowCount)) {
                         bool isSelected = false;
-                        NSTableRowView rowView = tbvNotifyRecord.GetRowView(row, false) as NSTableRowView;
+                        NSTableRowView rowView = tbvNotifyRecord.GetRowView(row, false);
                         if (rowView != null) {
                             foreach (NSView b in rowView.Subviews) {
                                 if (string.IsNullOrEmpty(b.Identifier)) {
@@ -1666,7 +1666,7 @@ namespace GarroVik
                 // The device table must not allow an empty selection. Its selection change both
                 // loads a device and is the ShouldSelectRow hook.
                 this._dsDevices = new TBTableViewDataSourceForDevices("NotifyRecordsController", this.tbvDevices);
-                TBTableView tvD = this.tbvDevices as TBTableView;
+                TBTableView tvD = tbvDevices;
                 tbTableViewDelegateForDevicesEx delegateD = new tbTableViewDelegateForDevicesEx(this.tbvDevices, tbvDevices_SelectionDidChange);
                 tvD.Delegate = delegateD;
                 tvD.AllowsEmptySelection = false;
@@ -1948,7 +1948,7 @@ namespace GarroVik
 
                         bool isSelected = false;
 
-                        NSTableRowView rowView = tableView.GetRowView(i, false) as NSTableRowView;
+                        NSTableRowView rowView = tableView.GetRowView(i, false);
                         if (rowView == null) {
                             continue;
                         }
@@ -1996,7 +1996,7 @@ namespace GarroVik
                         continue;
                     }
 
-                    rowView = tbv.GetRowView(rows[i], true) as NSTableRowView;
+                    rowView = tbv.GetRowView(rows[i], true);
                     if (rowView == null) {
                         continue;
                     }
@@ -2048,7 +2048,7 @@ namespace GarroVik
                         if (i >= tableView.RowCount) {
                             break;
                         }
-                        NSTableRowView rowView = tableView.GetRowView(i, false) as NSTableRowView;
+                        NSTableRowView rowView = tableView.GetRowView(i, false);
                         if (rowView != null) {
                             foreach (NSView b in rowView.Subviews) {
                                 foreach (NSView c in b.Subviews) {
@@ -2114,7 +2114,7 @@ namespace GarroVik
                         continue;
                     }
 
-                    rowView = tbv.GetRowView(s_row, false) as NSTableRowView;
+                    rowView = tbv.GetRowView(s_row, false);
                     if (rowView == null) {
                         continue;
                     }
@@ -2198,7 +2198,7 @@ namespace GarroVik
                 TBTableRowView rowView = null;
                 // Row views are reused by app id. A fresh TBTableRowView is made when none is
                 // cached, and it is reset before use.
-                view = tableView.MakeView(Identifier, tableView) as NSView;
+                view = tableView.MakeView(Identifier, tableView);
                 if (view == null) {
                     rowView = new TBTableRowView();
                     view = rowView;
@@ -2273,7 +2273,7 @@ namespace GarroVik
                 var item = ds.Items[row];
                 var Identifier = item.PID;
 
-                view = tableView.MakeView(Identifier, tableView) as NSView;
+                view = tableView.MakeView(Identifier, tableView);
                 if (view == null) {
                     view = new TBTableRowView() { Identifier = Identifier };
                 }
@@ -2300,7 +2300,7 @@ namespace GarroVik
                     AirNotify msg = items[row];
                     if (msg.ApkID.Compare(apkId)) {
                         if (row < tbvBlock.RowCount) {
-                            NSTableRowView rowView = tbvBlock.GetRowView(row, false) as NSTableRowView;
+                            NSTableRowView rowView = tbvBlock.GetRowView(row, false);
                             if (rowView != null) {
                                 foreach (NSView b in rowView.Subviews) {
                                     if (b.Identifier == null) {
@@ -2441,7 +2441,7 @@ namespace GarroVik
                     AirNotify msg = items[row];
                     if (msg.ApkID.Compare(apkId)) {
                         if (row < tbvNotifyRecord.RowCount) {
-                            NSTableRowView rowView = tbvNotifyRecord.GetRowView(row, false) as NSTableRowView;
+                            NSTableRowView rowView = tbvNotifyRecord.GetRowView(row, false);
                             if (rowView != null) {
                                 foreach (NSView b in rowView.Subviews) {
                                     if (b.Identifier == null) {

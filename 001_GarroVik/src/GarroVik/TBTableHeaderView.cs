@@ -115,7 +115,7 @@ namespace GarroVik
             try
             {
                 // The header sits inside a clip view inside the scroll view, hence two levels up.
-                var temp = Superview?.Superview?.ToObject<NSScrollView>() as NSScrollView;
+                var temp = Superview?.Superview?.ToObject<NSScrollView>();
                 if (temp != null)
                 {
                     // A top line is drawn only when the scroll view has no border of its own,
@@ -163,7 +163,7 @@ namespace GarroVik
             for (int i = 0; i < TableView.TableColumns().Length; i++)
             {
                 NSTableColumn column = TableView.TableColumns()[i];
-                var cell = column.HeaderCell.ToObject<TBTableHeaderCell>() as TBTableHeaderCell;
+                var cell = column.HeaderCell.ToObject<TBTableHeaderCell>();
                 if (cell != null)
                 {
                     cell.SortAscending = null;
@@ -205,7 +205,7 @@ namespace GarroVik
             {
                 var currentColumn = TableView.GetColumn(ConvertPointFromView(theEvent.LocationInWindow, null));
                 var column = TableView.TableColumns()[_currentColumn];
-                var headerCell = column.HeaderCell.ToObject<TBTableHeaderCell>() as TBTableHeaderCell;
+                var headerCell = column.HeaderCell.ToObject<TBTableHeaderCell>();
                 // Sorting toggles only when the button is released over the same column that was
                 // pressed.
                 if (currentColumn == _currentColumn)

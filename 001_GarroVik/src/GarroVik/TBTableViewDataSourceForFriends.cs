@@ -213,7 +213,7 @@ namespace GarroVik
 				// before the table reloads.
 				if (index != -1 && index < _tableView.RowCount)
 				{
-					NSTableRowView row = _tableView.GetRowView(index, false) as NSTableRowView;
+					NSTableRowView row = _tableView.GetRowView(index, false);
 					if (row != null)
 					{
 						AirDevice device = e.Device;

@@ -197,7 +197,7 @@ namespace GarroVik
 				// The web request runs off the main thread; every UI helper it calls posts itself
 				// back to the main thread, and the second delegate restores the controls whether
 				// or not the request succeeded.
-				ThreadManager.Shares.Start("dounbinddevice",(ThreadStart)delegate
+				ThreadManager.Shares.Start("dounbinddevice",delegate
 					{
 						setSelectDeviceState(false);
 						showprgDoing();
@@ -241,11 +241,11 @@ namespace GarroVik
 							showlblError("UnbindDevice_Fail_Text".LocalString());
 						}
 					},
-					(Action)(() => {
+					() => {
 						hideprgDoing();
 						setSelectDeviceState(true);
 					}
-				));
+				);
 			};
 		}
 

@@ -994,8 +994,8 @@ namespace GarroVik
                 });
                 ((tbButton)this.btnCheckUpdateDevices).SetStyle(true, "3,3,3,3", ThemeColor.White, ThemeColor.White, true, true);
                 ((tbButton)this.btnGotoUpdate).SetStyle(true, "3,3,3,3", ThemeColor.White, ThemeColor.White, true, true);
-                ((tbFlatButton)this.btnExitUpdateDevices).SetStyle((NSColor)null, colorDoderBlue, false, true, true);
-                this.btnCancelUpdate.SetStyle((NSColor)null, colorDoderBlue, false, true, true);
+                ((tbFlatButton)this.btnExitUpdateDevices).SetStyle(null, colorDoderBlue, false, true, true);
+                this.btnCancelUpdate.SetStyle(null, colorDoderBlue, false, true, true);
                 
                 // The guide page is shown first. Because _currView is null here, nothing is moved
                 // away.

@@ -395,7 +395,7 @@ namespace GarroVik
         /// </summary>
         void resizeRightButton()
         {
-            var control = (_isCN || _isPCBeta) ? (NSView)imgRight : (NSView)btnGooglePlay;
+            var control = (_isCN || _isPCBeta) ? imgRight : (NSView)btnGooglePlay;
 
             if (control.Frame.Width >= btnRight.Frame.Width)
                 btnRight.SetFrameOrigin(new CGPoint(control.Frame.X + (control.Frame.Width - btnRight.Frame.Width) / 2, btnRight.Frame.Y).ToInt());

@@ -235,8 +235,8 @@ namespace GarroVik
 							var width = newSize.Width - oldSize.Width;
 							var height = newSize.Height - oldSize.Height;
 
-							((NSView)sender).AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable;
-							((NSView)sender).Superview.AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable;
+							sender.AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable;
+							sender.Superview.AutoresizingMask = NSViewResizingMask.WidthSizable | NSViewResizingMask.HeightSizable;
 
 							var r = (NSView)sender;
 							var winFrame = r.Window.Frame;

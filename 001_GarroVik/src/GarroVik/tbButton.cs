@@ -681,7 +681,7 @@ namespace GarroVik
                         // This is the area the arc can cover, widened by LineWidth on both sides
                         // so the stroke is fully repainted. For example, x 10, radius 6 and line 2
                         // give a rectangle starting at 2 with width 16.
-                        _rtOfProgress = new CoreGraphics.CGRect((nfloat)(x - (radius) - LineWidth), 0, (nfloat)(radius * 2 + LineWidth * 2), rtSrc.Height);
+                        _rtOfProgress = new CoreGraphics.CGRect(x - (radius) - LineWidth, 0, (nfloat)(radius * 2 + LineWidth * 2), rtSrc.Height);
 						startAngle = Angle + stepValue;
 						// Radian is the arc's length in degrees, and it stays fixed while the
 						// start point rotates.

@@ -115,10 +115,10 @@ namespace GarroVik
 				}
 				// Blocks until the next drag or left-up event; no other events reach this window
 				// while the loop runs.
-				theEvent = Window.NextEventMatchingMask ((NSEventMask)(NSEventMask.LeftMouseUp | NSEventMask.LeftMouseDragged));
+				theEvent = Window.NextEventMatchingMask (NSEventMask.LeftMouseUp | NSEventMask.LeftMouseDragged);
 				absLocation = ConvertPointFromView (theEvent.LocationInWindow, null);
 				bInner = IsMouseInRect (absLocation, rcBound);
-				switch ((NSEventType)theEvent.Type) {
+				switch (theEvent.Type) {
 				case NSEventType.LeftMouseUp:
 					bRet = false;
 					isMouseDown = false;

@@ -354,7 +354,7 @@ namespace GarroVik
                             h = data.Margin.Height;
                             if (h == 0)
                             {
-                                var current = new NSMutableAttributedString(data.Content as string, (NSDictionary)data.Attrible);
+                                var current = new NSMutableAttributedString(data.Content as string, data.Attrible);
                                 if (data.LinkNodes != null && data.LinkNodes.Count > 1)
                                 {
                                     for (var i = 1; i < data.LinkNodes.Count; i++)
@@ -601,7 +601,7 @@ namespace GarroVik
                 _loopTimer = NSRunLoop.Current;
                 NSRunLoop.Current.Run();
             }
-            catch (Exception ex) { Log.Warning(((object)ex).ToString(), "timerStart"); }
+            catch (Exception ex) { Log.Warning(ex.ToString(), "timerStart"); }
         }
         [Export("runAnimation")]
         void runAnimation()
@@ -699,7 +699,7 @@ namespace GarroVik
                 _tmrGifAnimate = NSTimer.CreateScheduledTimer(0.1, this, new ObjCRuntime.Selector("runGifAnimate"), null, true);
                 NSRunLoop.Current.Run();
             }
-            catch (Exception ex) { Log.Warning(((object)ex).ToString(), "animateStart"); }
+            catch (Exception ex) { Log.Warning(ex.ToString(), "animateStart"); }
 
         }
         [Export("runGifAnimate")]
@@ -801,7 +801,7 @@ namespace GarroVik
                                 }
                                 break;
                             case DrawControlTypeEnum.Text:
-                                current = new NSMutableAttributedString(data.Content as string, (NSDictionary)data.Attrible);
+                                current = new NSMutableAttributedString(data.Content as string, data.Attrible);
                                 rt = new CGRect(data.Margin.Left, currentHeight - data.Margin.Height, data.Margin.Width, data.Margin.Height).ToInt();
                                 if (data.LinkNodes != null && data.LinkNodes.Count > 1)
                                 {
@@ -826,7 +826,7 @@ namespace GarroVik
                                 var img = data.Content as NSImage;
                                 rt = new CGRect(data.Margin.Left, currentHeight - data.Margin.Height, data.Margin.Width, data.Margin.Height).ToInt();
                                 imgRect = new CGRect(0, 0, img.Size.Width, img.Size.Height);
-                                img.Draw(rt, imgRect, NSCompositingOperation.SourceOver, 1.0f, true, (NSDictionary)data.Attrible);
+                                img.Draw(rt, imgRect, NSCompositingOperation.SourceOver, 1.0f, true, data.Attrible);
                                 break;
                             case DrawControlTypeEnum.Gif:
                                 try
@@ -852,13 +852,13 @@ namespace GarroVik
                                     var img1 = new NSImage(cgimage, new CGSize(cgimage.Width, cgimage.Height));
                                     rt = new CGRect(data.Margin.Left, currentHeight - data.Margin.Height, data.Margin.Width, data.Margin.Height).ToInt();
                                     imgRect = new CGRect(0, 0, img1.Size.Width, img1.Size.Height);
-                                    img1.Draw(rt, imgRect, NSCompositingOperation.SourceOver, 1.0f, true, (NSDictionary)data.Attrible);
+                                    img1.Draw(rt, imgRect, NSCompositingOperation.SourceOver, 1.0f, true, data.Attrible);
                                 }
                                 catch (Exception ex) { Log.Warning(ex, "tbDrawItemImage.DrawRect.Gif"); }
                                 break;
                             case DrawControlTypeEnum.Button:
                                 //draw background 
-                                current = new NSMutableAttributedString(data.Content as string, (NSDictionary)data.Attrible);
+                                current = new NSMutableAttributedString(data.Content as string, data.Attrible);
                                 CGSize real = CGSize.Empty;
                                 nfloat minWidth = data.Margin.Left;
                                 real = current.Size;
@@ -907,7 +907,7 @@ namespace GarroVik
                                         NSImage img3patchedTree = null;
                                         // Style 0 stretches only the width (three parts). Any
                                         // other style stretches in both directions (nine parts).
-                                        if ((int)data.ButtonBackgroundStyle == 0) //default 3part
+                                        if (data.ButtonBackgroundStyle == 0) //default 3part
                                             img3patchedTree = data.ButtonBackground.GetThreePartImage(data.ButtonPosition.Width, data.ButtonSplit);
                                         else
                                             img3patchedTree = data.ButtonBackground.GetNinePartImage(data.ButtonPosition, data.ButtonSplit);
@@ -974,7 +974,7 @@ namespace GarroVik
                                     }
                                     rt = new CGRect(point, size);
                                     imgRect = new CGRect(new CGPoint(0, 0), size);
-                                    data.ButtonImage.Draw(rt, imgRect, NSCompositingOperation.SourceOver, 1.0f, true, (NSDictionary)data.Attrible);
+                                    data.ButtonImage.Draw(rt, imgRect, NSCompositingOperation.SourceOver, 1.0f, true, data.Attrible);
                                 }
 
                                 break;

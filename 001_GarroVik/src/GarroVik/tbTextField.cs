@@ -123,7 +123,7 @@ namespace GarroVik
                 paragraph.Alignment = Alignment;
                 paragraph.LineBreakMode = Cell.LineBreakMode;
 
-                value.SetValueForKey ((NSObject)textColor, NSStringAttributeKey.ForegroundColor);
+                value.SetValueForKey (textColor, NSStringAttributeKey.ForegroundColor);
                 value.SetValueForKey (paragraph, NSStringAttributeKey.ParagraphStyle);
                 if (IsFontBold) {
                     // A positive stroke width draws an outline around the glyphs; this is how bold

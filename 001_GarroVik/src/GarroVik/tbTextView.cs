@@ -128,7 +128,7 @@ namespace GarroVik
             nfloat thisheight = this.LayoutManager.GetUsedRectForTextContainer (TextContainer).Height;
             this.SetFrameSize ( new CGSize (this.Frame.Width,thisheight).ToInt ());
 
-            NSScrollView scroll = ((NSView)this.Superview.Superview).ToObject<NSScrollView> ();
+            NSScrollView scroll = Superview.Superview.ToObject<NSScrollView> ();
             float newHeight = (float)(thisheight - scroll.Frame.Height);
             if (newHeight == 0) {
                 return 0;
@@ -136,7 +136,7 @@ namespace GarroVik
             CGRect frame = scroll.Frame;
             scroll.Frame = new CGRect (frame.X, frame.Y-newHeight, frame.Width, thisheight).ToInt ();
 
-            return ((NSView)scroll).Frame.Height;
+            return scroll.Frame.Height;
         }
 
         public override void KeyDown (NSEvent theEvent)

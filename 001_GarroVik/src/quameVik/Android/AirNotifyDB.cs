@@ -567,7 +567,7 @@ WHERE
                 url = string.Format(GarroVik.AirSetting.UrlGetBlackList, query);
                 strResult = WebHelper.Share.GetString(url, user.SessionToken).Value as string;
 
-                var result = JsonParser.ParseString(strResult) as JsonObject;
+                var result = JsonParser.ParseString(strResult);
                 if ((result == null) || (!result.ContainsKey("data")))
                     return;
                 if (result.ContainsKey("code") && result["code"].ToString() != "1")
