@@ -354,10 +354,10 @@ namespace GarroVik
 													  {"highest_rate", highestRate},
 													  {"language", AirConfig.Shares.CurrentUILanguage },
 													  { "forward_type", forwardType} };
-				var obj = new JsonArray(){ (IJsonType)post };
+				var obj = new JsonArray(){ post };
 				var dict = new JsonObject()
 				{
-					{"data",(IJsonType)obj}
+					{"data",obj}
 				};
 				var textPost = dict.ToSaveString();
 				ExecuteResult objResult = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlForwardClient, textPost, 20);
@@ -1472,7 +1472,7 @@ namespace GarroVik
 					{"function_name", strFunctionName},
 				};
 				var jsonPara = new JsonArray();
-				jsonPara.Add((IJsonType)dictPara);
+				jsonPara.Add(dictPara);
 				string strEncrypt = AirHelper.GetEncryptString(jsonPara.ToSaveString());
 				string url = AirSetting.UrlLog;
 				ExecuteResult objResult = WebHelper.Share.PostDataForTextHtml(url, strEncrypt, 20);

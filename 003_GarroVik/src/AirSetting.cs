@@ -1756,7 +1756,7 @@ namespace GarroVik
             set
             {
                 // Stores the raw int under MirrorOptions/quality in the config ini file.
-                IniClass.SetIniSectionKey("MirrorOptions", "quality", ((int)value).ToString(), Folder.ConfigIniFile);
+                IniClass.SetIniSectionKey("MirrorOptions", "quality", value.ToString(), Folder.ConfigIniFile);
             }
         }
         #endregion

@@ -763,7 +763,7 @@ namespace GarroVik
             {
                 var config = new AirStoreConfig();
 
-                var dict = (cfg_dict as JsonObject);
+                var dict = cfg_dict;
                 if (dict.ContainsKey("url"))
                     config.URL = dict["url"].ToString();
                 if (dict.ContainsKey("pos"))
@@ -849,7 +849,7 @@ namespace GarroVik
             {
                 var config = new AirStoreConfig();
 
-                var dict = (cfg_dict as JsonObject);
+                var dict = cfg_dict;
                 if (dict.ContainsKey("url"))
                 {
                     config.URL = dict["url"].ToString();

@@ -212,7 +212,7 @@ namespace GarroVik
                             {
                                 // Carries the account id when the device's TransferFrom is 0,
                                 // otherwise the device id.
-                                msg.Add("accountId", (int)Device.TransferFrom == 0 ? accountId : deviceId);
+                                msg.Add("accountId", Device.TransferFrom == 0 ? accountId : deviceId);
                                 msg.Add("fromDeviceId",deviceId);
                                 msg.Add("fromDeviceName",SeldeVia.Common.GetComputerName());
                                 msg.Add("filename",task.FileName);

@@ -86,7 +86,7 @@ namespace GarroVik
                         }
                         else
                         {
-                            int t = (int)p.PinYin.ToCharArray()[0];
+                            int t = p.PinYin.ToCharArray()[0];
                             // Only ASCII letters A–Z (65–90) and a–z (97–122) form their own
                             // group. Anything else, including an empty result, goes to "#".
                             if ((t >= 65 && t <= 90) || (t >= 97 && t <= 122))
@@ -117,7 +117,7 @@ namespace GarroVik
                     }
                     else
                     {
-                        m.GroupCode = (int)m.GroupKey.ToCharArray()[0];
+                        m.GroupCode = m.GroupKey.ToCharArray()[0];
                     }
                     groupKeys.Add(m);
                 }

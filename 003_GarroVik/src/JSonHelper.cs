@@ -19,7 +19,7 @@ namespace GarroVik
                 if ((long)((JsonNumber)jsonObject["stat"]).Value == 1)
                     return true;
                 if (jsonObject.ContainsKey("content"))
-                    Log.Debug("Web API returned error, ({0}), {1}", (object)funcName, (object)((JsonString)jsonObject["content"]).Value);
+                    Log.Debug("Web API returned error, ({0}), {1}", funcName, ((JsonString)jsonObject["content"]).Value);
             }
             return false;
         }

@@ -46,7 +46,7 @@ namespace GarroVik {
 				return;
 			this.timerMonit.Invalidate();
 			this.timerMonit.Dispose();
-			this.timerMonit = (NSTimer)null;
+			this.timerMonit = null;
 		}
 
 		public void ResumeMonitor() {
@@ -60,9 +60,9 @@ namespace GarroVik {
 				// The current change count is taken first, so changes made while paused are not
 				// reported.
 				this._count = _pasteBoard.ChangeCount;
-				timerMonit = NSTimer.CreateRepeatingScheduledTimer(2.0, (Action<NSTimer>)(a => {
+				timerMonit = NSTimer.CreateRepeatingScheduledTimer(2.0, a => {
 					// Callbacks from a timer that has already been replaced are ignored.
-					if (!a.Equals((NSObject)timerMonit))
+					if (!a.Equals(timerMonit))
 						return;
 					if (this.timerMonit == null || this.state)
 						return;
@@ -88,7 +88,7 @@ namespace GarroVik {
 							Log.Warning(ex, "获取数据出错！");
 						}
 					}
-				}));
+				});
 				// Also adds the timer for the modal panel mode so checks continue while a modal
 				// dialog is showing.
 				timerMonit.Run(NSRunLoopMode.ModalPanel);

@@ -223,7 +223,7 @@ namespace GarroVik
 				}
 				// Forces 100% even if the throttled progress never reached it.
 				_task.ProgressSize = _task.FileSize;
-				_task.ProgressValue = (int)100;
+				_task.ProgressValue = 100;
 				DbFailed (TaskStatusEnum.Completed);
 			} catch (Exception e) {
 				Log.Warning (e, "FinishedLoading");

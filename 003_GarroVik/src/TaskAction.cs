@@ -619,7 +619,7 @@ namespace GarroVik
                 }
 
                 Newtonsoft.Json.Linq.JObject followInfo = new Newtonsoft.Json.Linq.JObject();
-                followInfo.Add("uiUserId", ((int)task.TransferFrom == 0) ? accountId : sourceId);
+                followInfo.Add("uiUserId", (task.TransferFrom == 0) ? accountId : sourceId);
                 followInfo.Add("source_id", sourceId);
                 followInfo.Add("batch_id", task.BatchIdentity.ToLong());
                 followInfo.Add("source_name", (type == TaskType.File ? fileInfo.Name : name));
@@ -889,7 +889,7 @@ namespace GarroVik
                         Newtonsoft.Json.Linq.JObject ntfData = new Newtonsoft.Json.Linq.JObject();
                         ntfData.Add("user_name", SeldeVia.Common.GetComputerName());
                         ntfData.Add("msg", task.Body);
-                        ntfData.Add("message_type", (int)0);
+                        ntfData.Add("message_type", 0);
                         // ntf_data is sent as a JSON string nested inside the header, not as an
                         // object.
                         jo.Add("ntf_data", ntfData.ToString());

@@ -308,7 +308,7 @@ namespace GarroVik
                                     IsDownload = true,
                                     IsFromMainForm = true,
                                     Device = device,
-                                    TransferFrom = (AirTransferFrom)(device == null ? TransferFrom.Unknow : device.TransferFrom == AirTransferFrom.Nearby ? TransferFrom.Nearby : device.TransferFrom == AirTransferFrom.Friend ? TransferFrom.Friend : TransferFrom.Unknow)
+                                    TransferFrom = device == null ? TransferFrom.Unknow : device.TransferFrom == AirTransferFrom.Nearby ? TransferFrom.Nearby : device.TransferFrom == AirTransferFrom.Friend ? TransferFrom.Friend : TransferFrom.Unknow
                                 };
                                 TransferManager.Shares.AddReceiveTask(task);
                             }

@@ -23,7 +23,7 @@ namespace GarroVik
             {
                 // Asks for a plain face with no required traits; FontWithFamily returns null when the
                 // family is not found, so callers must handle null.
-                var font = fman.FontWithFamily(familyName, (NSFontTraitMask)0, 0, fontSize);
+                var font = fman.FontWithFamily(familyName, 0, 0, fontSize);
                 return font;
             }
         }

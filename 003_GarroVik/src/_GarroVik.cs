@@ -200,7 +200,7 @@ namespace GarroVik
                 }
                 _timer = new System.Timers.Timer
                 {
-                    Interval = (double)((_config.PingInterval - _config.PingTimeout - 5) * 1000),
+                    Interval = (_config.PingInterval - _config.PingTimeout - 5) * 1000,
                     AutoReset = false
                 };
                 _timer.Elapsed += new ElapsedEventHandler(OnTimerElapsed);

@@ -13,7 +13,7 @@ namespace ListHelpers
             List<T> objList =
                 list.GetRange(index, count);
             list.RemoveRange(index, count);
-            list.InsertRange(index, (IEnumerable<T>) objects);
+            list.InsertRange(index, objects);
             return objList;
         }
         /// <summary>

@@ -9,8 +9,8 @@ namespace PayloadStates
 		{
 			// For example, offset 6 and a 100-byte payload need 106 bytes; a 110-byte frame
 			// returns 4.
-			long requiredLength = (long)(offset + frame.ActualPayloadLength);
-			if ((long)frame.Length < requiredLength)
+			long requiredLength = offset + frame.ActualPayloadLength;
+			if (frame.Length < requiredLength)
 			{
 				nextState = this;
 				return -1;

@@ -24,12 +24,12 @@ namespace quameVik.CoreFoundation
 
 		public void Add(double value)
 		{
-			Add((IJsonType)new JsonNumber(value));
+			Add(new JsonNumber(value));
 		}
 
 		public void Add(bool value)
 		{
-			Add((IJsonType)new JsonBoolean(value));
+			Add(new JsonBoolean(value));
 		}
 
 		public void Write(IJsonWriter writer)

@@ -25,12 +25,12 @@ namespace quameVik.CoreFoundation
 
 		public void Add(string key, double value)
 		{
-			Add(key, (IJsonType)new JsonNumber(value));
+			Add(key, new JsonNumber(value));
 		}
 
 		public void Add(string key, bool value)
 		{
-			Add(key, (IJsonType)new JsonBoolean(value));
+			Add(key, new JsonBoolean(value));
 		}
 
 		public void Write(IJsonWriter writer)
