@@ -140,7 +140,7 @@ namespace Server
 				SerialNumber = Guid.NewGuid ().ToByteArray (), IssuerName = CaName, SubjectName = "CN=" + name,
 				NotBefore = DateTime.UtcNow.AddDays (-1), NotAfter = DateTime.UtcNow.AddYears (10), SubjectPublicKey = key, Hash = "SHA256"
 			};
-			builder.Extensions.Add (host == null ? (X509Extension)new BasicConstraintsExtension { CertificateAuthority = true }
+			builder.Extensions.Add (host == null ? new BasicConstraintsExtension { CertificateAuthority = true }
 				: new SubjectAltNameExtension (null, new [] { host }, null, null));
 			return builder.Sign (key);
 		}

@@ -23,7 +23,7 @@ namespace Foundation
 
 		public NSAttributedString () { }
 
-		public NSAttributedString (string str) : this (str, (NSDictionary)null) { }
+		public NSAttributedString (string str) : this (str, null) { }
 
 		public NSAttributedString (string str, NSDictionary attributes)
 		{
