@@ -126,7 +126,7 @@ namespace GarroVik.Tests
 		public void NotifyShowsTitleAndTwoLines ()
 		{
 			var notify = new AirNotify { Title = "Chat", Content = "one\ntwo\nthree" };
-			var controller = PopUp<NotifyController> (() => AirSocket.Shares.OnCallBack (AirMsgType.SocketNotify, (object)notify));
+			var controller = PopUp<NotifyController> (() => AirSocket.Shares.OnCallBack (AirMsgType.SocketNotify, notify));
 			Assert.Equal ("Chat", Outlet<NSTextField> (controller, "lblTitle").StringValue);
 			Assert.Equal ("one\ntwo~three", Outlet<NSTextField> (controller, "lblMessage").StringValue);
 		}
@@ -136,7 +136,7 @@ namespace GarroVik.Tests
 		{
 			var call = new AirCallState { CallStateType = AirCallStateType.MissCall, Device = new AirDevice { DeviceID = "d1", Name = "Pixel" }, PhoneNumber = "+15550101" };
 			call.Contacts.Add (new PhoneContact { Name = "Ann", PhoneNumber = "+15550101", CompanyName = "Acme", MissCount = 1 });
-			var controller = PopUp<MissedCallController> (() => AirSocket.Shares.OnCallBack (AirMsgType.CallState, (object)call));
+			var controller = PopUp<MissedCallController> (() => AirSocket.Shares.OnCallBack (AirMsgType.CallState, call));
 			Assert.Equal ("Ann", Outlet<NSTextField> (controller, "lblCallNumber").StringValue);
 			Assert.Equal ("Acme", Outlet<NSTextField> (controller, "lblBusiness").StringValue);
 		}
