@@ -27,16 +27,14 @@ namespace GarroVik
         /// </summary>
         private byte[] GetLegalKey()
         {
-            string sTemp = this.Key;
-            return System.Text.ASCIIEncoding.ASCII.GetBytes(sTemp);
+            return System.Text.ASCIIEncoding.ASCII.GetBytes(this.Key);
         }
         /// <summary>
         /// 获取向量
         /// </summary>
         private byte[] GetLegalIV()
         {
-            string sTemp = ivStr;
-            return System.Text.ASCIIEncoding.ASCII.GetBytes(sTemp);
+            return System.Text.ASCIIEncoding.ASCII.GetBytes(ivStr);
         }
 
         /// <summary>

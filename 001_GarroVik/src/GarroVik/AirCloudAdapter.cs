@@ -836,8 +836,7 @@ namespace GarroVik
         {
             var status = success ? 1 : 0;
             var url = $"/sdctl/cloud/request_update_lts/?backup_status={status}";
-            var statusResult = _socket.GetDataFromPhone(Device, url);
-            return statusResult;
+            return _socket.GetDataFromPhone(Device, url);
         }
 
         private AirCloudStateEnum downloadFileFromPhone(AirCloudItem aItem, string filePath)

@@ -819,8 +819,7 @@ namespace GarroVik
                 // One file per day, for example Stream20240105 under the logs folder, with .log
                 // added by the caller.
                 var filename = "Stream" + DateTime.Now.ToString("yyyyMMdd");
-                var path = Path.Combine(Folder.LogsFolder, filename);
-                return path;
+                return Path.Combine(Folder.LogsFolder, filename);
             }
         }
 

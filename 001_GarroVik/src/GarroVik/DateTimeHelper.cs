@@ -157,8 +157,7 @@ namespace GarroVik {
             {
                 if (milliseconds < 0)
                     milliseconds = 0;
-                DateTime startTime = Epoch;
-                return startTime.AddMilliseconds(milliseconds);
+                return Epoch.AddMilliseconds(milliseconds);
             }
             catch
             {

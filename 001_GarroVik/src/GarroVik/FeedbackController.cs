@@ -380,8 +380,7 @@ namespace GarroVik
 				JObject root = new JObject();
 				root.Add("id", identify);
 				root.Add("operation", 1);
-				JObject json = root;
-				webFeedbackCallWebScript("fileOperate", json.ToString(), false);
+				webFeedbackCallWebScript("fileOperate", root.ToString(), false);
 			}
 			catch (Exception e)
 			{
@@ -586,8 +585,7 @@ namespace GarroVik
 												JObject rootfile = new JObject();
 												rootfile.Add("key", task.CloudKey);
 												rootfile.Add("feedback_id", feedbackID);
-												JObject file = rootfile;
-												arryWhere.Add(file);
+												arryWhere.Add(rootfile);
 											}
 											cipherData = AirHelper.GetEncryptArrayForParamQ(arryWhere.ToString(Formatting.None), null);
 											result = WebHelper.Share.PostData(AirSetting.UrlFeedbackBind, cipherData,
@@ -957,8 +955,7 @@ namespace GarroVik
 					JObject root = new JObject();
 					root.Add("id", item.DeviceID);
 					root.Add("name", item.Name);
-					JObject obj = root;
-					arry.Add(obj);
+					arry.Add(root);
 				}
 			}
 			return arry;
@@ -980,8 +977,7 @@ namespace GarroVik
 			{
 				JObject root = new JObject();
 				root.Add("deviceList", getDeviceList());
-				JObject json = root;
-				webFeedbackCallWebScript("deviceChanged", json.ToString(Formatting.None), false);
+				webFeedbackCallWebScript("deviceChanged", root.ToString(Formatting.None), false);
 			}
 		}
 	}

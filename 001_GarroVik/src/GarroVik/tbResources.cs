@@ -81,8 +81,7 @@ namespace GarroVik
 
         public static string GetHtmlResource(string fileName)
         {
-            string path = Path.Combine(Folder.ExtendResourceFolder, "views/module/" + fileName);
-            return path;
+            return Path.Combine(Folder.ExtendResourceFolder, "views/module/" + fileName);
         }
 
         /// <summary>

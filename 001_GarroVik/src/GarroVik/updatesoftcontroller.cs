@@ -438,8 +438,7 @@ namespace GarroVik
 								var json = new JObject ();
 								json.Add ("check_code", _updateArgs.HashCode);
 								json.Add ("md5", md5);
-								var cmd04 = json;
-								AirDataCollector.Instance.SendUpdateStat (UpdateSoftStatEnum.MD5NoMatch, AirSocket.Shares.User, cmd04.ToString (Formatting.None), "");
+								AirDataCollector.Instance.SendUpdateStat (UpdateSoftStatEnum.MD5NoMatch, AirSocket.Shares.User, json.ToString (Formatting.None), "");
 								_taskInfo.FilePath.DeleteFile ();
 								updateFail ();
 							}
