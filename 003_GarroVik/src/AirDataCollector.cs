@@ -253,8 +253,7 @@ namespace GarroVik
 					// This reply is decrypted with the Get_New_Key variant, unlike the other
 					// handlers.
 					strResult = AirHelper.GetDecryptString(strResult, SeldeVia.Common.Get_New_Key);
-					bool res = JSonHelper.IsStatSuccess(strResult);
-					return res;
+					return JSonHelper.IsStatSuccess(strResult);
 				}
 			}
 			return false;
@@ -285,8 +284,7 @@ namespace GarroVik
 				string strResult = objResult.ToString();
 				if (strResult.IsNotEmpty())
 				{
-					bool res = JSonHelper.IsStatSuccess(strResult);
-					return res;
+					return JSonHelper.IsStatSuccess(strResult);
 				}
 			}
 			return false;
@@ -368,8 +366,7 @@ namespace GarroVik
 					string strResult = objResult.ToString();
 					if (strResult.IsNotEmpty())
 					{
-						bool res = JSonHelper.IsStatSuccess(strResult);
-						return res;
+						return JSonHelper.IsStatSuccess(strResult);
 					}
 				}
 			}
@@ -405,8 +402,7 @@ namespace GarroVik
 					if (strResult.IsNotEmpty())
 					{
 						strResult = AirHelper.GetDecryptString(strResult);
-						bool res = JSonHelper.IsStatSuccess(strResult);
-						return res;
+						return JSonHelper.IsStatSuccess(strResult);
 					}
 				}
 			}

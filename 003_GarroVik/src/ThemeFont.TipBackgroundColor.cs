@@ -23,8 +23,7 @@ namespace GarroVik
             {
                 // Asks for a plain face with no required traits; FontWithFamily returns null when the
                 // family is not found, so callers must handle null.
-                var font = fman.FontWithFamily(familyName, 0, 0, fontSize);
-                return font;
+                return fman.FontWithFamily(familyName, 0, 0, fontSize);
             }
         }
 
@@ -55,8 +54,7 @@ namespace GarroVik
         {
             using (var fman = NSFontManager.SharedFontManager ?? new NSFontManager())
             {
-                var font = fman.FontWithFamily(familyName, NSFontTraitMask.Italic, 0, fontSize);
-                return font;
+                return fman.FontWithFamily(familyName, NSFontTraitMask.Italic, 0, fontSize);
             }
         }
 
@@ -66,8 +64,7 @@ namespace GarroVik
             {
                 // Requests a condensed face and passes the Thin weight constant cast to an integer
                 // as the weight; a family without such a face yields null.
-                var font = fman.FontWithFamily(familyName, NSFontTraitMask.Condensed, (nint)(long)NSFontWeight.Thin, fontSize);
-                return font;
+                return fman.FontWithFamily(familyName, NSFontTraitMask.Condensed, (nint)(long)NSFontWeight.Thin, fontSize);
             }
         }
 
@@ -75,8 +72,7 @@ namespace GarroVik
         {
             using (var fman = NSFontManager.SharedFontManager ?? new NSFontManager())
             {
-                var font = fman.FontWithFamily(familyName, NSFontTraitMask.Bold | NSFontTraitMask.Italic, 0, fontSize);
-                return font;
+                return fman.FontWithFamily(familyName, NSFontTraitMask.Bold | NSFontTraitMask.Italic, 0, fontSize);
             }
         }
 
@@ -84,8 +80,7 @@ namespace GarroVik
         {
             using (var fman = NSFontManager.SharedFontManager ?? new NSFontManager())
             {
-                var font = fman.FontWithFamily(familyName, NSFontTraitMask.Bold, 0, fontSize);
-                return font;
+                return fman.FontWithFamily(familyName, NSFontTraitMask.Bold, 0, fontSize);
             }
         }
 

@@ -91,8 +91,7 @@ namespace quameVik.Android
         {
             var waitHandle = GetOrSet(ResetType.Get, groupKey, itemKey, timeoutAsSecond);
             if (waitHandle == null) return true;
-            bool ret = waitHandle.WaitOne((int)(timeoutAsSecond * 1000));
-            return ret;
+            return waitHandle.WaitOne((int)(timeoutAsSecond * 1000));
         }
 
         public static void Set(string groupKey, string itemKey = "")
