@@ -140,7 +140,7 @@ namespace GarroVik
 			nsp.BeginSheet(Window, (nint code) =>
 			{
 				string strimgFile = string.Empty;
-				if (code == 1)
+				if (code == (int)NSPanelButtonType.Ok)
 				{//用户点击确认button
 					strimgFile = nsp.Url.Path;
 					// A path already in the list is rejected with tip code -2 instead of uploading

@@ -557,7 +557,7 @@ namespace GarroVik
 
 			nsp.BeginSheet (Window, (nint code) => {
 				// 1 is the OK response of the open panel. On cancel the path is left unchanged.
-				if (code == 1)
+				if (code == (int)NSPanelButtonType.Ok)
 				{
 					var path = nsp.Url.Path;
 					string[] paths = null;
@@ -668,7 +668,7 @@ namespace GarroVik
 			};
 			
 			nsp.BeginSheet (Window, (nint code) => {
-				if (code == 1)
+				if (code == (int)NSPanelButtonType.Ok)
 				{
 					var path = nsp.Url.Path;
 					string[] paths = null;
@@ -719,7 +719,7 @@ namespace GarroVik
 			};
 			
 			nsp.BeginSheet (Window, (nint code) => {
-				if (code == 1)
+				if (code == (int)NSPanelButtonType.Ok)
 				{
 					var path = nsp.Url.Path;
 					string[] paths = null;

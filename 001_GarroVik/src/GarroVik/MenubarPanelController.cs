@@ -2490,7 +2490,7 @@ namespace GarroVik
             IsSheetMode = true;
             nsp.BeginSheet (Window, (result) => {   
 				// Result 1 is the OK button. Cancelling still logs zero counts.
-				if (result == 1) {
+				if (result == (int)NSPanelButtonType.Ok) {
 					foreach (var item in nsp.Urls) {
 						if (File.Exists (item.Path)) {
 							cnt_file++;

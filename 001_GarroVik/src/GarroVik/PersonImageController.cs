@@ -141,7 +141,7 @@ namespace GarroVik
 
                 // Only code 1 means the user confirmed a file; any other code keeps file empty and
                 // falls back to the stored image.
-                if (code == 1)
+                if (code == (int)NSPanelButtonType.Ok)
                 {
                     file = nsp.Url.Path;
                     // Paths with '#', '?' or a backslash are copied to a temporary file with a
