@@ -1668,7 +1668,7 @@ namespace GarroVik
                     break;
                 frd.Remark = dev.Remark;
                 // The full redraw runs only while the Transfer tab is shown.
-                if (Module != 0) break;
+                if (Module != MenubarTabItemEnum.Transfer) break;
                 (tbvDevices as TBTableView).ReloadAllRow();
                 break;
 			case AirMsgType.RefreshUserImage:

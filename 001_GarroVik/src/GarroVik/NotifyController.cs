@@ -1033,14 +1033,14 @@ namespace GarroVik
         {
             //ModifierFlags:NSShiftKeyMask | NSAlternateKeyMask| KeyCode: 36(return) ,76(Enter)
             //http://stackoverflow.com/questions/1967469/how-to-add-a-line-break-to-an-nstextview
-            if (((int)e.EventArg.ModifierFlags & 524288/*NSAlternateKeyMask*/) == 524288/*NSAlternateKeyMask*/)
+            if ((e.EventArg.ModifierFlags & NSEventModifierMask.AlternateKeyMask) == NSEventModifierMask.AlternateKeyMask)
             {
                 if (e.EventArg.KeyCode == 36 || e.EventArg.KeyCode == 76)
                 {
                     return;
                 }
             }
-            if (((int)e.EventArg.ModifierFlags & 262144/*NSShiftKeyMask*/) == 262144/*NSShiftKeyMask*/)
+            if ((e.EventArg.ModifierFlags & NSEventModifierMask.ShiftKeyMask) == NSEventModifierMask.ShiftKeyMask)
             {
                 if (e.EventArg.KeyCode == 36 || e.EventArg.KeyCode == 76)
                 {

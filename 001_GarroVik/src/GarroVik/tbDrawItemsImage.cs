@@ -907,7 +907,7 @@ namespace GarroVik
                                         NSImage img3patchedTree = null;
                                         // Style 0 stretches only the width (three parts). Any
                                         // other style stretches in both directions (nine parts).
-                                        if (data.ButtonBackgroundStyle == 0) //default 3part
+                                        if (data.ButtonBackgroundStyle == DrawControlButtonBackgroundStyle.ThreePart) //default 3part
                                             img3patchedTree = data.ButtonBackground.GetThreePartImage(data.ButtonPosition.Width, data.ButtonSplit);
                                         else
                                             img3patchedTree = data.ButtonBackground.GetNinePartImage(data.ButtonPosition, data.ButtonSplit);
