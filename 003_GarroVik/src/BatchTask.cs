@@ -210,9 +210,9 @@ namespace GarroVik
                             JObject msg = new JObject();
                             if(!task.FileName.ContainsEx("#recycle",false))
                             {
-                                // Carries the account id when the device's TransferFrom is 0,
+                                // Carries the account id when the device's TransferFrom is Transfer,
                                 // otherwise the device id.
-                                msg.Add("accountId", Device.TransferFrom == 0 ? accountId : deviceId);
+                                msg.Add("accountId", Device.TransferFrom == AirTransferFrom.Transfer ? accountId : deviceId);
                                 msg.Add("fromDeviceId",deviceId);
                                 msg.Add("fromDeviceName",SeldeVia.Common.GetComputerName());
                                 msg.Add("filename",task.FileName);

@@ -619,7 +619,7 @@ namespace GarroVik
                 }
 
                 Newtonsoft.Json.Linq.JObject followInfo = new Newtonsoft.Json.Linq.JObject();
-                followInfo.Add("uiUserId", (task.TransferFrom == 0) ? accountId : sourceId);
+                followInfo.Add("uiUserId", (task.TransferFrom == AirTransferFrom.Transfer) ? accountId : sourceId);
                 followInfo.Add("source_id", sourceId);
                 followInfo.Add("batch_id", task.BatchIdentity.ToLong());
                 followInfo.Add("source_name", (type == TaskType.File ? fileInfo.Name : name));
