@@ -74,7 +74,7 @@ namespace GarroVik
                 var result = _socket.GetDataFromPhone(Device, "/sdctl/cloud/heartbeat/");
                 var isRunning = false;
                 Log.Information("AirCloud -> HeartBeat.FireMethod Result = {0}, Code = {1}", result.ToString(), result.ReturnCode);
-                if (result.Code == 1)
+                if (result.Code == ResultCode.Success)
                 {
                     var r = result.ToString().GetIntFromJson("result");
                     isRunning = r == 1;
@@ -334,7 +334,7 @@ namespace GarroVik
             {
                 return -4;
             }
-            if (r.Code != 1)
+            if (r.Code != ResultCode.Success)
             {
                 return -3;
             }
@@ -442,7 +442,7 @@ namespace GarroVik
                 {
                     var r = _socket.GetDataFromPhone(Device, string.Format("/sdctl/cloud/connect_status/?islocal={0}", 0));
                     Log.Information("AirCloud -> retConnectStatus -> {0}, isOnLan: {1}, Device = {2}", r, isLinked, Device.Info);
-                    if (r.Code != 1)
+                    if (r.Code != ResultCode.Success)
                     {
                         onCallback(AirCloudType.LinkFailed, _eventArgs);
                         onCallback(AirCloudType.Ended, _eventArgs);
@@ -524,7 +524,7 @@ namespace GarroVik
                                                       _videoLTS,
                                                       Common.GetVersionNumber());
                         var phoneValue = _socket.GetDataFromPhone(Device, postData);
-                        if (phoneValue.Code != 1)
+                        if (phoneValue.Code != ResultCode.Success)
                         {
                             onCallback(AirCloudType.LinkFailed, _eventArgs);
                             onCallback(AirCloudType.Ended, _eventArgs);

@@ -201,7 +201,7 @@ namespace GarroVik
             var url = useV21(path) ? string.Format(AirPhoneInterface.URL_File_V21_Query, encode(path), encode(uri), encode(childUri))
                                    : string.Format(AirPhoneInterface.URL_File_Query, encode(path));
             var data = getData(url, nameof(GetFiles));
-            if (data.Code != 1)
+            if (data.Code != ResultCode.Success)
                 return new AirGetFilesResult { Code = data.Code, Message = data.Message };
             var result = ParseFiles(data.ToString(), path.EndsWith("/") ? path : path + "/");
             foreach (var node in result.Value)
@@ -251,7 +251,7 @@ namespace GarroVik
         {
             var father = path.Substring(0, path.TrimEnd('/').LastIndexOf('/') + 1);
             var data = getData(string.Format(AirPhoneInterface.URL_Query_File, encode(path), encode(father)) + "&uri=" + encode(Ex_SDCard_Uri), nameof(GetEx_SDCardFileContent));
-            if (data.Code != 1)
+            if (data.Code != ResultCode.Success)
                 return null;
             var result = ParseFiles(data.ToString(), father);
             return result.Code == 1 ? result.Value.FirstOrDefault() : null;
@@ -267,7 +267,7 @@ namespace GarroVik
                 var e = new AirFileOperateArgs(AirFileOperateEnum.Refresh, this, node, AirCloudStateEnum.Start) { OperateCatalog = catalog, IsRefreshRoot = isRootNode, CallFrom = callFrom };
                 OnCallback(e);
                 var result = GetFiles(node);
-                OnCallback(e.Clone().Set(result.Code == 1 ? AirCloudStateEnum.End : AirCloudStateEnum.Fail, result.Message));
+                OnCallback(e.Clone().Set(result.Code == ResultCode.Success ? AirCloudStateEnum.End : AirCloudStateEnum.Fail, result.Message));
             });
         }
 
@@ -309,7 +309,7 @@ namespace GarroVik
         public AirGetFilesResult GetPhotosByBucket_ID(string bucket_id)
         {
             var data = getData(string.Format(URL_Media_Image_List, encode(bucket_id)), nameof(GetPhotosByBucket_ID));
-            if (data.Code != 1)
+            if (data.Code != ResultCode.Success)
                 return new AirGetFilesResult { Code = data.Code, Message = data.Message };
             var result = ParseFiles(data.ToString(), "");
             foreach (var node in result.Value)
@@ -322,7 +322,7 @@ namespace GarroVik
             var result = new SetPhotoOrientationResult();
             var data = getData(AirPhoneInterface.URL_File_Media_Image_Set_Orientation_V2, nameof(SetPhotoOrientation),
                                new NameValueCollection { { "path", fullName }, { "orientation", orientation.ToString() }, { "uri", tokenUri } });
-            var dict = data.Code == 1 ? JsonParser.ParseString(data.ToString()) : null;
+            var dict = data.Code == ResultCode.Success ? JsonParser.ParseString(data.ToString()) : null;
             if (dict != null)
             {
                 // The phone answers result 1; the screen takes Code 0 as success.
@@ -344,7 +344,7 @@ namespace GarroVik
         {
             var data = getData((useV21(path) ? AirPhoneInterface.URL_File_V21_Delete : AirPhoneInterface.URL_File_Delete) +
                                $"cur_path={encode(path)}&files={encode(name)}&uris={encode(uri)}&child_uris={encode(childUri)}", nameof(DeleteFile));
-            var dict = data.Code == 1 ? JsonParser.ParseString(data.ToString()) : null;
+            var dict = data.Code == ResultCode.Success ? JsonParser.ParseString(data.ToString()) : null;
             return dict == null ? -1 : dict.GetInt("result");
         }
 
@@ -388,7 +388,7 @@ namespace GarroVik
                 var url = string.Format(useV21(father) ? AirPhoneInterface.URL_File_V21_Rename : AirPhoneInterface.URL_File_Rename,
                                         encode(father), encode(oldName), encode(newName), node.IsDirectory ? 1 : 0, encode(node.Uri), encode(node.ChildUri));
                 var data = getData(url, nameof(Rename));
-                var dict = data.Code == 1 ? JsonParser.ParseString(data.ToString()) : null;
+                var dict = data.Code == ResultCode.Success ? JsonParser.ParseString(data.ToString()) : null;
                 var ok = dict != null && dict.GetInt("result") == 1;
                 if (ok)
                     node.Name = newName;
@@ -415,7 +415,7 @@ namespace GarroVik
                 var url = useV21(parent.FullName) ? string.Format(AirPhoneInterface.URL_File_V21_CreateDir, encode(parent.FullName), encode(name), encode(parent.Uri), encode(parent.ChildUri))
                                                   : string.Format(AirPhoneInterface.URL_File_CreateDir, encode(parent.FullName), encode(name));
                 var data = getData(url, nameof(CreateDirectory));
-                var dict = data.Code == 1 ? JsonParser.ParseString(data.ToString()) : null;
+                var dict = data.Code == ResultCode.Success ? JsonParser.ParseString(data.ToString()) : null;
                 AirFileNode node = null;
                 if (dict != null && dict.GetInt("result") == 1)
                 {
@@ -447,7 +447,7 @@ namespace GarroVik
                                             encode(string.Join("|", group.Select(a => a.Uri))), encode(string.Join("|", group.Select(a => a.ChildUri))),
                                             encode(dest.Uri), encode(dest.ChildUri), isCut ? 1 : 0);
                     var data = getData(url, nameof(MoveTo));
-                    var dict = data.Code == 1 ? JsonParser.ParseString(data.ToString()) : null;
+                    var dict = data.Code == ResultCode.Success ? JsonParser.ParseString(data.ToString()) : null;
                     ok &= dict != null && dict.GetInt("result") == 1;
                 }
                 if (ok && isCut)

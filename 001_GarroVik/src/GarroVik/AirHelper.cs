@@ -569,7 +569,7 @@ namespace GarroVik
                     {
                         Utility.WaitSeconds(1);
                         er = WebHelper.Share.PostDataNoChecked(url, postData);
-                        if (er.Code == 1)
+                        if (er.Code == ResultCode.Success)
                         {
                             responseStr = er.ToString();
                             if (responseStr.Contains("\"code\""))
@@ -820,7 +820,7 @@ namespace GarroVik
 
 			string liveUrl = string.Format("{0}?{1}", AirSetting.UrlLbPrefix, strParameters);
 			var er = WebHelper.Share.GetString(liveUrl);
-			if (er.Code == 1)
+			if (er.Code == ResultCode.Success)
 			{
 				var str = er.ToString();
 				if (str.IsNotEmpty())
@@ -844,7 +844,7 @@ namespace GarroVik
             {
                 var dataLBUrl = string.Format(AirSetting.UrlDataLB, WebHelper.Share.UrlEncode(deviceID));
                 erResult = WebHelper.Share.GetString(dataLBUrl);
-                if (erResult.Code == 1)
+                if (erResult.Code == ResultCode.Success)
                 {
                     var resultString = erResult.ToString();
                     if (!resultString.IsEmpty())
@@ -888,7 +888,7 @@ namespace GarroVik
             {
                 var bitDataLBUrl = string.Format(AirSetting.UrlBitDataLB, WebHelper.Share.UrlEncode(deviceID), WebHelper.Share.UrlEncode(imsi));
                 var er = WebHelper.Share.GetString(bitDataLBUrl);
-                if (er.Code == 1)
+                if (er.Code == ResultCode.Success)
                 {
                     var result = er.ToString();
 

@@ -205,7 +205,7 @@ namespace GarroVik
 
             // Code 1 is success. -400 and -200 are treated as connection failures, and every other
             // code as a refused authorization.
-            if (result.Code == 1)
+            if (result.Code == ResultCode.Success)
 			{
 				var resultstr = result.ToString();
                 if (_refreshNode)

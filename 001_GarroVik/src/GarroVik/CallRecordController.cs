@@ -1823,7 +1823,7 @@ namespace GarroVik {
 							ExecuteResult result = e.Result as ExecuteResult;
 							// Only code 1 is treated as success here, unlike loadCallLog, which
 							// uses NoError. Any other code silently drops the refresh.
-							if (result.Code == 1) {
+							if (result.Code == ResultCode.Success) {
 								CallLog calllog = result.Value as CallLog;
 								if (calllog != null && calllog.Count != 0) {
 									this._dictHistory.TryGetValue (strkey, out history);

@@ -415,7 +415,7 @@ namespace GarroVik
 							return;
 						}
 
-						if (result.Code == 1)
+						if (result.Code == ResultCode.Success)
 						{
 							JsonObject json = JsonParser.ParseString(result.ToString());
 							if (json.ContainsKey("err"))
@@ -645,7 +645,7 @@ namespace GarroVik
 			int newState = -2;
 			string relativeUri = string.Format("/sdctl/comm/checkpermission/?type={0}", 8);
 			ExecuteResult result = _socket.GetDataFromPhone(_device, relativeUri);
-			if (result.Code == 1)
+			if (result.Code == ResultCode.Success)
 			{
 				JsonObject json = JsonParser.ParseString(result.ToString());
 				if (json.ContainsKey("result"))
@@ -1892,7 +1892,7 @@ namespace GarroVik
 					}
 
 					//还是挂断失败，弹窗提示挂断失败
-					if (result.Code != 1 && result.ServiceCode == -4) {
+					if (result.Code != ResultCode.Success && result.ServiceCode == -4) {
 						showHangupFail ();
 					}
 				});

@@ -595,7 +595,7 @@ namespace GarroVik
 											// checked separately. Because code is already 1,
 											// either failure is only logged and the success page
 											// still shows.
-											if (result.Code != 1)
+											if (result.Code != ResultCode.Success)
 											{
 												Log.Information("FeedbackControler->submitFeedback.Bind-> Code={0},Message={1}",
 													result.ReturnCode, result.Message);

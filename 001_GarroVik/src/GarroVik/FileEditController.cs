@@ -713,7 +713,7 @@ namespace GarroVik
         {
             var result = _fileAdapter.ApplyFilePatch(_fileNode, diffText);
 
-            if (result.Code == 1)
+            if (result.Code == ResultCode.Success)
             {
                 var dict = JsonParser.ParseString(result.ToString());
 

@@ -512,7 +512,7 @@ namespace GarroVik
                             result = WebHelper.Share.PostData(AirSetting.UrlQiniu, sendData, uuid, 20);
                             // A Code of 1 is required on top of NoError; the response body is then
                             // checked again in afterUploadImage.
-                            if (result.NoError && result.Code == 1)
+                            if (result.NoError && result.Code == ResultCode.Success)
                             {
                                 afterUploadImage(result.ToString(), imageFile, strImgUrl);
                             }
@@ -578,7 +578,7 @@ namespace GarroVik
 
                             sendData = WebHelper.Share.GetPostDataFromFile(imageFile, nav, uuid);
                             result = WebHelper.Share.PostData(strUrl, sendData, uuid, (uint) sendData.Length);
-                            if (result.NoError && result.Code == 1)
+                            if (result.NoError && result.Code == ResultCode.Success)
                             {
                                 afterUploadImage(result.ToString(), imageFile, strImgUrl);
                             }
