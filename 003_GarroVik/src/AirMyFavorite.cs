@@ -201,7 +201,7 @@ namespace GarroVik
 			string param = AirHelper.GetEncryptString(jobj.ToString(Formatting.None), AirCommon.Get_New_Key);
 			string url = string.Format(AirSetting.UrlGetFavorites, param);
 			ExecuteResult result = WebHelper.Share.GetString(url);
-			bool flag = result.Code == 1;
+			bool flag = result.Code == ResultCode.Success;
 			if (flag)
 			{
 				JObject jr = result.ToString().ToJObject();
@@ -695,7 +695,7 @@ namespace GarroVik
 			};
 			byte[] param = AirHelper.GetEncryptArrayForParamQ(jobj.ToString(Formatting.None), AirCommon.Get_New_Key);
 			ExecuteResult result = WebHelper.Share.PostData(AirSetting.UrlUpdateFavorites, param, 20, 1, true, false);
-			bool flag = result.Code == 1;
+			bool flag = result.Code == ResultCode.Success;
 			if (flag)
 			{
 				JObject jr = result.ToString().ToJObject();

@@ -147,7 +147,7 @@ namespace GarroVik
 			{
 				string encrypted = AirHelper.GetEncryptString(strReq);
 				ExecuteResult response = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlAppMsgStat, encrypted, 20);
-				if (response.Code == 1)
+				if (response.Code == ResultCode.Success)
 				{
 					result = JSonHelper.IsStatSuccess(AirHelper.GetDecryptString(response.ToString()));
 				}

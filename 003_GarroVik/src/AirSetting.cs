@@ -110,7 +110,7 @@ namespace GarroVik
                     Log.Information("PreLoad result {0}", result.Code);
                     // Any code other than 1 adds nothing, but the lookup is still marked as
                     // finished below and is not tried again.
-                    if (result.Code == 1)
+                    if (result.Code == ResultCode.Success)
                     {
                         foreach (var item in (result.JsonObject.GetObject("lbs")))
                         {
@@ -1381,7 +1381,7 @@ namespace GarroVik
             {
                 // UrlPushLB takes the account id as {0} and the account's push key as {1}.
                 ExecuteResult re = WebHelper.Share.GetString(string.Format(UrlPushLB, acctID, AirHelper.GetPCPushKey(acctID)));
-                if (re.Code == 1)
+                if (re.Code == ResultCode.Success)
                 {
                     strRet = re.ToString();
                 }
@@ -1542,7 +1542,7 @@ namespace GarroVik
                 var result = WebHelper.Share.GetString(strP);
                 var public_string = result.ToString();
                 returnValue = public_string;
-                if (result.Code != 1)
+                if (result.Code != ResultCode.Success)
                 {
                     error = result.Message;
                 }

@@ -31,7 +31,7 @@ namespace GarroVik
         /// <summary>
         /// Success needs both no ErrorCode and Code equal to 1; NoError only checks ErrorCode.
         /// </summary>
-        public bool IsOk { get { return ErrorCode == null && Code == 1; } }
+        public bool IsOk { get { return ErrorCode == null && Code == ResultCode.Success; } }
         public ExecuteResult(int code, string message)
         {
             this.Code = code;

@@ -580,7 +580,7 @@ namespace GarroVik
                 long contactsModifyTime = 0;
 
                 ExecuteResult result = m_Socket.GetDataFromPhone(dev, "/contact/modify", true);
-                if (result.Code == 1)
+                if (result.Code == ResultCode.Success)
                 {
                     string body = JSonHelper.GetJsonContent(result.ToString(), dev);
 
@@ -712,7 +712,7 @@ namespace GarroVik
 
             //Contact.data.query
             ret = m_Socket.GetDataFromPhone(dev, "/?action=data.query&" + queryParam, jsonParam: requestFormValue);
-            if (ret.Code == 1)
+            if (ret.Code == ResultCode.Success)
             {
                 string strBody = JSonHelper.GetJsonContent(ret.ToString(), dev);
 
@@ -783,7 +783,7 @@ namespace GarroVik
 
                     //Contact.data.query
                     result = m_Socket.GetDataFromPhone(dev, "/?action=data.query&" + queryParam, jsonParam: requestFormValue);
-                    if (result.Code == 1)
+                    if (result.Code == ResultCode.Success)
                     {
                         strJson = JSonHelper.GetJsonContent(result.ToString(), dev);
                         if (!LocalizationExtensions.IsEmpty(strJson))
@@ -816,7 +816,7 @@ namespace GarroVik
 
                     //Contact.data.query
                     result = m_Socket.GetDataFromPhone(dev, "/?action=data.query&" + queryParam, jsonParam: requestFormValue);
-                    if (result.Code == 1)
+                    if (result.Code == ResultCode.Success)
                     {
                         message = JSonHelper.GetJsonContent(result.ToString(), dev);
                     }
@@ -885,7 +885,7 @@ namespace GarroVik
 
                 ExecuteResult result = GetPhoneData(m_Device);
 
-                ret = result.Code == 1;
+                ret = result.Code == ResultCode.Success;
 
 
 

@@ -473,7 +473,7 @@ namespace GarroVik
                 // The statistic records success only for state 1, and the transport code is
                 // reported only when it differs from 1.
                 AirDataCollector.Instance.SendDeviceOpStat(AirDeviceOpStatEnum.Mail, errResult == 1, -71000,
-                    User, null, res.Code == 1 ? string.Empty : res.Code.ToString(), false);
+                    User, null, res.Code == ResultCode.Success ? string.Empty : res.Code.ToString(), false);
             }
             catch (Exception ex)
             {

@@ -34,7 +34,7 @@ namespace GarroVik
             try
             {
                 var res = GetDataFromPhone(dev, strUrl, true);
-                if (res.Code == 1)
+                if (res.Code == ResultCode.Success)
                 {
                     string jsonResult = res.ToString();
 
@@ -112,7 +112,7 @@ namespace GarroVik
                 //阅读内容搜索
                 url = string.Format(ConstantsString.searchAllByValue, strText);
                 res = GetDataFromPhone(dev, url, searchTimeCount, dataTimeCount, true);
-                if (res.Code == 1)
+                if (res.Code == ResultCode.Success)
                 {
                     result = res.ToString();
                     if (!result.IsEmpty())
@@ -124,7 +124,7 @@ namespace GarroVik
                 //电话和日期搜索
                 url = string.Format(ConstantsString.searchAllByCondition, strText);
                 res = GetDataFromPhone(dev, url, searchTimeCount, dataTimeCount, true);
-                if (res.Code == 1)
+                if (res.Code == ResultCode.Success)
                 {
                     result = res.ToString();
                     if (!result.IsEmpty())
@@ -216,7 +216,7 @@ namespace GarroVik
             try
             {
                 var res = GetDataFromPhone(dev, strUrl, true);
-                if (res.Code == 1)
+                if (res.Code == ResultCode.Success)
                 {
                     string jsonResult = res.ToString();
                     jsonResult = JSonHelper.GetJsonContent(jsonResult, dev);
