@@ -563,9 +563,9 @@ namespace GarroVik
                             errorCode = AirCloudStatEnum.AirCloudLinkFailed;
                             guidTip = "Common_Device_Link_GuidForAirCloud".LocalString();
                         } else {
-                            // Only start from the idle state (0). The state may have changed
+                            // Only start from the idle state (None). The state may have changed
                             // during the check.
-                            if (airCloud.State == 0) {
+                            if (airCloud.State == AirCloudStateEnum.None) {
                                 airCloud.Start();
                             }
                         }

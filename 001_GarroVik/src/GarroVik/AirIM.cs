@@ -125,7 +125,7 @@ namespace GarroVik
 
                 if (!Socket.Invalid())
                 {
-                    if (transferFrom == 0)
+                    if (transferFrom == AirTransferFrom.Transfer)
                     {
                         task.TransferFrom = AirTransferFrom.Transfer;
                         device = Socket.User.GetDevice(devId);
