@@ -253,8 +253,7 @@ namespace GarroVik
 					// This reply is decrypted with the Get_New_Key variant, unlike the other
 					// handlers.
 					strResult = AirHelper.GetDecryptString(strResult, SeldeVia.Common.Get_New_Key);
-					bool res = JSonHelper.IsStatSuccess(strResult);
-					return res;
+					return JSonHelper.IsStatSuccess(strResult);
 				}
 			}
 			return false;
@@ -285,8 +284,7 @@ namespace GarroVik
 				string strResult = objResult.ToString();
 				if (strResult.IsNotEmpty())
 				{
-					bool res = JSonHelper.IsStatSuccess(strResult);
-					return res;
+					return JSonHelper.IsStatSuccess(strResult);
 				}
 			}
 			return false;
@@ -354,10 +352,10 @@ namespace GarroVik
 													  {"highest_rate", highestRate},
 													  {"language", AirConfig.Shares.CurrentUILanguage },
 													  { "forward_type", forwardType} };
-				var obj = new JsonArray(){ (IJsonType)post };
+				var obj = new JsonArray(){ post };
 				var dict = new JsonObject()
 				{
-					{"data",(IJsonType)obj}
+					{"data",obj}
 				};
 				var textPost = dict.ToSaveString();
 				ExecuteResult objResult = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlForwardClient, textPost, 20);
@@ -368,8 +366,7 @@ namespace GarroVik
 					string strResult = objResult.ToString();
 					if (strResult.IsNotEmpty())
 					{
-						bool res = JSonHelper.IsStatSuccess(strResult);
-						return res;
+						return JSonHelper.IsStatSuccess(strResult);
 					}
 				}
 			}
@@ -405,8 +402,7 @@ namespace GarroVik
 					if (strResult.IsNotEmpty())
 					{
 						strResult = AirHelper.GetDecryptString(strResult);
-						bool res = JSonHelper.IsStatSuccess(strResult);
-						return res;
+						return JSonHelper.IsStatSuccess(strResult);
 					}
 				}
 			}
@@ -1472,7 +1468,7 @@ namespace GarroVik
 					{"function_name", strFunctionName},
 				};
 				var jsonPara = new JsonArray();
-				jsonPara.Add((IJsonType)dictPara);
+				jsonPara.Add(dictPara);
 				string strEncrypt = AirHelper.GetEncryptString(jsonPara.ToSaveString());
 				string url = AirSetting.UrlLog;
 				ExecuteResult objResult = WebHelper.Share.PostDataForTextHtml(url, strEncrypt, 20);

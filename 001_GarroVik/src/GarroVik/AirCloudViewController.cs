@@ -563,9 +563,9 @@ namespace GarroVik
                             errorCode = AirCloudStatEnum.AirCloudLinkFailed;
                             guidTip = "Common_Device_Link_GuidForAirCloud".LocalString();
                         } else {
-                            // Only start from the idle state (0). The state may have changed
+                            // Only start from the idle state (None). The state may have changed
                             // during the check.
-                            if (airCloud.State == 0) {
+                            if (airCloud.State == AirCloudStateEnum.None) {
                                 airCloud.Start();
                             }
                         }
@@ -736,7 +736,7 @@ namespace GarroVik
             this.imgGuidTip.Tag = isShowLoading ? 1 : 0;
             if(isShowLoading) {
                 this.viewGuidTip.SetFrameSize(new CGSize(90, 31));
-                this.viewGuidTip.SetFrameOrigin(new CGPoint((float)(int)((subView.Frame.Width - this.viewGuidTip.Frame.Width) / 2), y).ToInt());
+                this.viewGuidTip.SetFrameOrigin(new CGPoint((int)((subView.Frame.Width - this.viewGuidTip.Frame.Width) / 2), y).ToInt());
             } else {
                 var attrs = tip.ToLinkNodes();
                 tip = attrs.ToJoin();

@@ -569,7 +569,7 @@ namespace GarroVik
                     {
                         Utility.WaitSeconds(1);
                         er = WebHelper.Share.PostDataNoChecked(url, postData);
-                        if (er.Code == 1)
+                        if (er.Code == ResultCode.Success)
                         {
                             responseStr = er.ToString();
                             if (responseStr.Contains("\"code\""))
@@ -820,7 +820,7 @@ namespace GarroVik
 
 			string liveUrl = string.Format("{0}?{1}", AirSetting.UrlLbPrefix, strParameters);
 			var er = WebHelper.Share.GetString(liveUrl);
-			if (er.Code == 1)
+			if (er.Code == ResultCode.Success)
 			{
 				var str = er.ToString();
 				if (str.IsNotEmpty())
@@ -844,7 +844,7 @@ namespace GarroVik
             {
                 var dataLBUrl = string.Format(AirSetting.UrlDataLB, WebHelper.Share.UrlEncode(deviceID));
                 erResult = WebHelper.Share.GetString(dataLBUrl);
-                if (erResult.Code == 1)
+                if (erResult.Code == ResultCode.Success)
                 {
                     var resultString = erResult.ToString();
                     if (!resultString.IsEmpty())
@@ -888,7 +888,7 @@ namespace GarroVik
             {
                 var bitDataLBUrl = string.Format(AirSetting.UrlBitDataLB, WebHelper.Share.UrlEncode(deviceID), WebHelper.Share.UrlEncode(imsi));
                 var er = WebHelper.Share.GetString(bitDataLBUrl);
-                if (er.Code == 1)
+                if (er.Code == ResultCode.Success)
                 {
                     var result = er.ToString();
 
@@ -1527,7 +1527,7 @@ namespace GarroVik
 
 
                 cmd = string.Format("'{0}' -s {1} shell /data/local/tmp/getport -l {2} -s {3}", adb, QuoteShellArg(sn), localPort, globalPort);
-                returnStr = DoTaskAndReturn("/bin/bash", "-c", cmd) as string; //越狱设备, 查询可用端口
+                returnStr = DoTaskAndReturn("/bin/bash", "-c", cmd); //越狱设备, 查询可用端口
                 Log.Debug("StartStreamMirrorWithoutRoot->getport({0})->{1}", deviceName, returnStr);
                 SpinWait.SpinUntil(() => { return false; }, 1000);
                 
@@ -1600,7 +1600,7 @@ namespace GarroVik
 
 
                     cmd = string.Format("'{0}' -s {1} shell /data/local/tmp/getport -l {2} -s {3}", adb, QuoteShellArg(sn), localPortCos, globalPortCos);
-                    returnStr = DoTaskAndReturn("/bin/bash", "-c", cmd) as string; //越狱设备, 查询可用端口
+                    returnStr = DoTaskAndReturn("/bin/bash", "-c", cmd); //越狱设备, 查询可用端口
                     if (returnStr.IsNotEmpty())
                     {
                         var iindex = returnStr.IndexOf('{');

@@ -1823,7 +1823,7 @@ namespace GarroVik {
 							ExecuteResult result = e.Result as ExecuteResult;
 							// Only code 1 is treated as success here, unlike loadCallLog, which
 							// uses NoError. Any other code silently drops the refresh.
-							if (result.Code == 1) {
+							if (result.Code == ResultCode.Success) {
 								CallLog calllog = result.Value as CallLog;
 								if (calllog != null && calllog.Count != 0) {
 									this._dictHistory.TryGetValue (strkey, out history);
@@ -2382,8 +2382,8 @@ namespace GarroVik {
             var vBounds = this.viewBack.Superview.ConvertPointToView(
                 new CGPoint(viewBack.Frame.X, viewBack.Frame.Y - 4), null);
             NSEvent evt = NSEvent.OtherEvent(NSEventType.ApplicationDefined, vBounds, 0,
-                0, (nint)viewBack.Window.WindowNumber, viewBack.Window.GraphicsContext,
-                (short)15, 0, 0);
+                0, viewBack.Window.WindowNumber, viewBack.Window.GraphicsContext,
+                15, 0, 0);
 
             NSMenu.PopUpContextMenu(menu, evt, viewBack);
         }

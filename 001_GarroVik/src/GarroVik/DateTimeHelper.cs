@@ -157,8 +157,7 @@ namespace GarroVik {
             {
                 if (milliseconds < 0)
                     milliseconds = 0;
-                DateTime startTime = Epoch;
-                return startTime.AddMilliseconds(milliseconds);
+                return Epoch.AddMilliseconds(milliseconds);
             }
             catch
             {
@@ -168,7 +167,7 @@ namespace GarroVik {
 
 		public static DateTime FromSeconds (long seconds)
 		{
-			return Epoch.AddSeconds ((double)seconds);
+			return Epoch.AddSeconds (seconds);
 		}
 
 		public static DateTime FromString (string dateString)

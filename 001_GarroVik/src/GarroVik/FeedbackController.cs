@@ -140,7 +140,7 @@ namespace GarroVik
 			nsp.BeginSheet(Window, (nint code) =>
 			{
 				string strimgFile = string.Empty;
-				if (code == 1)
+				if (code == (int)NSPanelButtonType.Ok)
 				{//用户点击确认button
 					strimgFile = nsp.Url.Path;
 					// A path already in the list is rejected with tip code -2 instead of uploading
@@ -380,8 +380,7 @@ namespace GarroVik
 				JObject root = new JObject();
 				root.Add("id", identify);
 				root.Add("operation", 1);
-				JObject json = root;
-				webFeedbackCallWebScript("fileOperate", json.ToString(), false);
+				webFeedbackCallWebScript("fileOperate", root.ToString(), false);
 			}
 			catch (Exception e)
 			{
@@ -586,8 +585,7 @@ namespace GarroVik
 												JObject rootfile = new JObject();
 												rootfile.Add("key", task.CloudKey);
 												rootfile.Add("feedback_id", feedbackID);
-												JObject file = rootfile;
-												arryWhere.Add(file);
+												arryWhere.Add(rootfile);
 											}
 											cipherData = AirHelper.GetEncryptArrayForParamQ(arryWhere.ToString(Formatting.None), null);
 											result = WebHelper.Share.PostData(AirSetting.UrlFeedbackBind, cipherData,
@@ -597,7 +595,7 @@ namespace GarroVik
 											// checked separately. Because code is already 1,
 											// either failure is only logged and the success page
 											// still shows.
-											if (result.Code != 1)
+											if (result.Code != ResultCode.Success)
 											{
 												Log.Information("FeedbackControler->submitFeedback.Bind-> Code={0},Message={1}",
 													result.ReturnCode, result.Message);
@@ -957,8 +955,7 @@ namespace GarroVik
 					JObject root = new JObject();
 					root.Add("id", item.DeviceID);
 					root.Add("name", item.Name);
-					JObject obj = root;
-					arry.Add(obj);
+					arry.Add(root);
 				}
 			}
 			return arry;
@@ -980,8 +977,7 @@ namespace GarroVik
 			{
 				JObject root = new JObject();
 				root.Add("deviceList", getDeviceList());
-				JObject json = root;
-				webFeedbackCallWebScript("deviceChanged", json.ToString(Formatting.None), false);
+				webFeedbackCallWebScript("deviceChanged", root.ToString(Formatting.None), false);
 			}
 		}
 	}

@@ -141,7 +141,7 @@ namespace GarroVik
 
                 // Only code 1 means the user confirmed a file; any other code keeps file empty and
                 // falls back to the stored image.
-                if (code == 1)
+                if (code == (int)NSPanelButtonType.Ok)
                 {
                     file = nsp.Url.Path;
                     // Paths with '#', '?' or a backslash are copied to a temporary file with a
@@ -512,7 +512,7 @@ namespace GarroVik
                             result = WebHelper.Share.PostData(AirSetting.UrlQiniu, sendData, uuid, 20);
                             // A Code of 1 is required on top of NoError; the response body is then
                             // checked again in afterUploadImage.
-                            if (result.NoError && result.Code == 1)
+                            if (result.NoError && result.Code == ResultCode.Success)
                             {
                                 afterUploadImage(result.ToString(), imageFile, strImgUrl);
                             }
@@ -578,7 +578,7 @@ namespace GarroVik
 
                             sendData = WebHelper.Share.GetPostDataFromFile(imageFile, nav, uuid);
                             result = WebHelper.Share.PostData(strUrl, sendData, uuid, (uint) sendData.Length);
-                            if (result.NoError && result.Code == 1)
+                            if (result.NoError && result.Code == ResultCode.Success)
                             {
                                 afterUploadImage(result.ToString(), imageFile, strImgUrl);
                             }
