@@ -1,35 +1,6 @@
 // The kinds of the phone's contact fields, under the names that ContactTypeConverter uses.
 // The numbers are the ones the phone sends for each kind.
 
-namespace eHpGC2ZSPskW8ade6mN
-{
-	// Phone number kind
-	internal enum OF5SBAZ7ww1gulWRspg
-	{
-		CUSTOM = 0,
-		HOME = 1,
-		MOBILE = 2,
-		WORK = 3,
-		FAX_WORK = 4,
-		FAX_HOME = 5,
-		PAGER = 6,
-		OTHER = 7,
-		CALLBACK = 8,
-		CAR = 9,
-		COMPANY_MAIN = 10,
-		ISDN = 11,
-		MAIN = 12,
-		OTHER_FAX = 13,
-		RADIO = 14,
-		TELEX = 15,
-		TTY_TDD = 16,
-		WORK_MOBILE = 17,
-		WORK_PAGER = 18,
-		ASSISTANT = 19,
-		MMS = 20
-	}
-}
-
 namespace PTkO7kZlSBftOjFuMlD
 {
 	// Email kind

@@ -10,7 +10,7 @@ namespace Contacts
 		/// Maps a phone number kind to the app's label. Any kind without a case here, including
 		/// CUSTOM, becomes LabelType.Custom.
 		/// </summary>
-		public static LabelType PhoneTypeToLabel(eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg value)
+		public static LabelType PhoneTypeToLabel(PhoneLabelType value)
 		{
 			// This initial value is always overwritten by the switch, since the default branch
 			// also assigns.
@@ -19,66 +19,66 @@ namespace Contacts
 			{
 			// Each case must have a matching case in LabelToPhoneType, or a label will not survive
 			// a round trip and comes back as CUSTOM.
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ASSISTANT:
+			case PhoneLabelType.TYPE_ASSISTANT:
 				result = LabelType.Assistant;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CALLBACK:
+			case PhoneLabelType.TYPE_CALLBACK:
 				result = LabelType.CALLBACK;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CAR:
+			case PhoneLabelType.TYPE_CAR:
 				result = LabelType.CAR;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.COMPANY_MAIN:
+			case PhoneLabelType.TYPE_COMPANY_MAIN:
 				result = LabelType.COMPANY_MAIN;
 				break;
 			// The phone's FAX_HOME and FAX_WORK map to HomeFax and WorkFax, so the names differ
 			// between the two enums.
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_HOME:
+			case PhoneLabelType.TYPE_FAX_HOME:
 				result = LabelType.HomeFax;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_WORK:
+			case PhoneLabelType.TYPE_FAX_WORK:
 				result = LabelType.WorkFax;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.HOME:
+			case PhoneLabelType.TYPE_HOME:
 				result = LabelType.Home;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ISDN:
+			case PhoneLabelType.TYPE_ISDN:
 				result = LabelType.ISDN;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MAIN:
+			case PhoneLabelType.TYPE_MAIN:
 				result = LabelType.Main;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MMS:
+			case PhoneLabelType.TYPE_MMS:
 				result = LabelType.MMS;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MOBILE:
+			case PhoneLabelType.TYPE_MOBILE:
 				result = LabelType.Mobile;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER:
+			case PhoneLabelType.TYPE_OTHER:
 				result = LabelType.Other;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER_FAX:
+			case PhoneLabelType.TYPE_OTHER_FAX:
 				result = LabelType.OTHER_FAX;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.PAGER:
+			case PhoneLabelType.TYPE_PAGER:
 				result = LabelType.Pager;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.RADIO:
+			case PhoneLabelType.TYPE_RADIO:
 				result = LabelType.RADIO;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TELEX:
+			case PhoneLabelType.TYPE_TELEX:
 				result = LabelType.TELEX;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TTY_TDD:
+			case PhoneLabelType.TYPE_TTY_TDD:
 				result = LabelType.TTY_TDD;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK:
+			case PhoneLabelType.TYPE_WORK:
 				result = LabelType.Work;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_MOBILE:
+			case PhoneLabelType.TYPE_WORK_MOBILE:
 				result = LabelType.WORK_MOBILE;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_PAGER:
+			case PhoneLabelType.TYPE_WORK_PAGER:
 				result = LabelType.WORK_PAGER;
 				break;
 			default:
@@ -92,73 +92,73 @@ namespace Contacts
 		/// Reverse of PhoneTypeToLabel. Labels meant for other kinds, such as Birthday or Spouse,
 		/// fall to CUSTOM rather than failing.
 		/// </summary>
-		public static eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg LabelToPhoneType(LabelType value)
+		public static PhoneLabelType LabelToPhoneType(LabelType value)
 		{
-			eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.HOME;
+			PhoneLabelType result = PhoneLabelType.TYPE_HOME;
 			switch (value)
 			{
 			case LabelType.Assistant:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ASSISTANT;
+				result = PhoneLabelType.TYPE_ASSISTANT;
 				break;
 			case LabelType.CALLBACK:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CALLBACK;
+				result = PhoneLabelType.TYPE_CALLBACK;
 				break;
 			case LabelType.CAR:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CAR;
+				result = PhoneLabelType.TYPE_CAR;
 				break;
 			case LabelType.COMPANY_MAIN:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.COMPANY_MAIN;
+				result = PhoneLabelType.TYPE_COMPANY_MAIN;
 				break;
 			case LabelType.HomeFax:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_HOME;
+				result = PhoneLabelType.TYPE_FAX_HOME;
 				break;
 			case LabelType.WorkFax:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_WORK;
+				result = PhoneLabelType.TYPE_FAX_WORK;
 				break;
 			case LabelType.Home:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.HOME;
+				result = PhoneLabelType.TYPE_HOME;
 				break;
 			case LabelType.ISDN:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ISDN;
+				result = PhoneLabelType.TYPE_ISDN;
 				break;
 			case LabelType.Main:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MAIN;
+				result = PhoneLabelType.TYPE_MAIN;
 				break;
 			case LabelType.MMS:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MMS;
+				result = PhoneLabelType.TYPE_MMS;
 				break;
 			case LabelType.Mobile:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MOBILE;
+				result = PhoneLabelType.TYPE_MOBILE;
 				break;
 			case LabelType.Other:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER;
+				result = PhoneLabelType.TYPE_OTHER;
 				break;
 			case LabelType.OTHER_FAX:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER_FAX;
+				result = PhoneLabelType.TYPE_OTHER_FAX;
 				break;
 			case LabelType.Pager:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.PAGER;
+				result = PhoneLabelType.TYPE_PAGER;
 				break;
 			case LabelType.RADIO:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.RADIO;
+				result = PhoneLabelType.TYPE_RADIO;
 				break;
 			case LabelType.TELEX:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TELEX;
+				result = PhoneLabelType.TYPE_TELEX;
 				break;
 			case LabelType.TTY_TDD:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TTY_TDD;
+				result = PhoneLabelType.TYPE_TTY_TDD;
 				break;
 			case LabelType.Work:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK;
+				result = PhoneLabelType.TYPE_WORK;
 				break;
 			case LabelType.WORK_MOBILE:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_MOBILE;
+				result = PhoneLabelType.TYPE_WORK_MOBILE;
 				break;
 			case LabelType.WORK_PAGER:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_PAGER;
+				result = PhoneLabelType.TYPE_WORK_PAGER;
 				break;
 			default:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CUSTOM;
+				result = PhoneLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
