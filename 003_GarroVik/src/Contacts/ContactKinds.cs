@@ -1,19 +1,6 @@
 // The kinds of the phone's contact fields, under the names that ContactTypeConverter uses.
 // The numbers are the ones the phone sends for each kind.
 
-namespace PTkO7kZlSBftOjFuMlD
-{
-	// Email kind
-	internal enum cQ1UI3ZdX6IfNkegNqc
-	{
-		CUSTOM = 0,
-		HOME = 1,
-		WORK = 2,
-		OTHER = 3,
-		MOBILE = 4
-	}
-}
-
 namespace IY4FCTZM0yAO2kK1mXx
 {
 	// Event kind

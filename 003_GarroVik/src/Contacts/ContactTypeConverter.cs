@@ -168,21 +168,21 @@ namespace Contacts
 		/// Only four email kinds are known; all others become Custom. A phone-only label such as
 		/// Pager is never produced here.
 		/// </summary>
-		public static LabelType EmailTypeToLabel(PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc value)
+		public static LabelType EmailTypeToLabel(EmailLabelType value)
 		{
 			LabelType result = LabelType.Home;
 			switch (value)
 			{
-			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.HOME:
+			case EmailLabelType.TYPE_HOME:
 				result = LabelType.Home;
 				break;
-			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.MOBILE:
+			case EmailLabelType.TYPE_MOBILE:
 				result = LabelType.Mobile;
 				break;
-			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.OTHER:
+			case EmailLabelType.TYPE_OTHER:
 				result = LabelType.Other;
 				break;
-			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.WORK:
+			case EmailLabelType.TYPE_WORK:
 				result = LabelType.Work;
 				break;
 			default:
@@ -196,25 +196,25 @@ namespace Contacts
 		/// Labels outside Home, Mobile, Other and Work become CUSTOM, so a phone label like WorkFax
 		/// cannot be stored on an email.
 		/// </summary>
-		public static PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc LabelToEmailType(LabelType value)
+		public static EmailLabelType LabelToEmailType(LabelType value)
 		{
-			PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.HOME;
+			EmailLabelType result = EmailLabelType.TYPE_HOME;
 			switch (value)
 			{
 			case LabelType.Home:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.HOME;
+				result = EmailLabelType.TYPE_HOME;
 				break;
 			case LabelType.Mobile:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.MOBILE;
+				result = EmailLabelType.TYPE_MOBILE;
 				break;
 			case LabelType.Other:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.OTHER;
+				result = EmailLabelType.TYPE_OTHER;
 				break;
 			case LabelType.Work:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.WORK;
+				result = EmailLabelType.TYPE_WORK;
 				break;
 			default:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.CUSTOM;
+				result = EmailLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
