@@ -1,18 +1,6 @@
 // The kinds of the phone's contact fields, under the names that ContactTypeConverter uses.
 // The numbers are the ones the phone sends for each kind.
 
-namespace IY4FCTZM0yAO2kK1mXx
-{
-	// Event kind
-	internal enum aM6QPwZfKhwCOGqnWly
-	{
-		CUSTOM = 0,
-		ANNIVERSARY = 1,
-		OTHER = 2,
-		BIRTHDAY = 3
-	}
-}
-
 namespace jJYM32ZztwN8tlMgxY5
 {
 	// Instant messaging protocol

@@ -223,18 +223,18 @@ namespace Contacts
 		/// <summary>
 		/// Event kinds map to Anniversary, Birthday or Other; anything else becomes Custom.
 		/// </summary>
-		public static LabelType EventTypeToLabel(IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly value)
+		public static LabelType EventTypeToLabel(EventLabelType value)
 		{
 			LabelType result = LabelType.Anniversary;
 			switch (value)
 			{
-			case IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.ANNIVERSARY:
+			case EventLabelType.TYPE_ANNIVERSARY:
 				result = LabelType.Anniversary;
 				break;
-			case IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.BIRTHDAY:
+			case EventLabelType.TYPE_BIRTHDAY:
 				result = LabelType.Birthday;
 				break;
-			case IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.OTHER:
+			case EventLabelType.TYPE_OTHER:
 				result = LabelType.Other;
 				break;
 			default:
@@ -248,22 +248,22 @@ namespace Contacts
 		/// Labels other than Anniversary, Birthday and Other give CUSTOM; Home or Work, for
 		/// example, do not carry over to events.
 		/// </summary>
-		public static IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly LabelToEventType(LabelType value)
+		public static EventLabelType LabelToEventType(LabelType value)
 		{
-			IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.ANNIVERSARY;
+			EventLabelType result = EventLabelType.TYPE_ANNIVERSARY;
 			switch (value)
 			{
 			case LabelType.Anniversary:
-				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.ANNIVERSARY;
+				result = EventLabelType.TYPE_ANNIVERSARY;
 				break;
 			case LabelType.Birthday:
-				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.BIRTHDAY;
+				result = EventLabelType.TYPE_BIRTHDAY;
 				break;
 			case LabelType.Other:
-				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.OTHER;
+				result = EventLabelType.TYPE_OTHER;
 				break;
 			default:
-				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.CUSTOM;
+				result = EventLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
