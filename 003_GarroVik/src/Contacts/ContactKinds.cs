@@ -1,24 +1,6 @@
 // The kinds of the phone's contact fields, under the names that ContactTypeConverter uses.
 // The numbers are the ones the phone sends for each kind.
 
-namespace jJYM32ZztwN8tlMgxY5
-{
-	// Instant messaging protocol
-	internal enum GHjFbtZN76Jx2kcgaFf
-	{
-		CUSTOM = -1,
-		AIM = 0,
-		MSN = 1,
-		YAHOO = 2,
-		SKYPE = 3,
-		QQ = 4,
-		GOOGLE_TALK = 5,
-		ICQ = 6,
-		JABBER = 7,
-		NETMEETING = 8
-	}
-}
-
 namespace M75QCAcIsNAqbPPuwtd
 {
 	// Relation kind

@@ -273,36 +273,36 @@ namespace Contacts
 		/// Converts the phone's messenger protocol to the app's IMType; an unknown protocol becomes
 		/// IMType.Custom, not AIM.
 		/// </summary>
-		public static IMType ImProtocolToImType(jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf value)
+		public static IMType ImProtocolToImType(IMLabelType value)
 		{
 			IMType result = IMType.AIM;
 			switch (value)
 			{
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.AIM:
+			case IMLabelType.PROTOCOL_AIM:
 				result = IMType.AIM;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.GOOGLE_TALK:
+			case IMLabelType.PROTOCOL_GOOGLE_TALK:
 				result = IMType.GoogleTalk;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.ICQ:
+			case IMLabelType.PROTOCOL_ICQ:
 				result = IMType.ICQ;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.JABBER:
+			case IMLabelType.PROTOCOL_JABBER:
 				result = IMType.Jabber;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.MSN:
+			case IMLabelType.PROTOCOL_MSN:
 				result = IMType.MSN;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.NETMEETING:
+			case IMLabelType.PROTOCOL_NETMEETING:
 				result = IMType.NetMeeting;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.QQ:
+			case IMLabelType.PROTOCOL_QQ:
 				result = IMType.QQ;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.SKYPE:
+			case IMLabelType.PROTOCOL_SKYPE:
 				result = IMType.Skype;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.YAHOO:
+			case IMLabelType.PROTOCOL_YAHOO:
 				result = IMType.Yahoo;
 				break;
 			default:
@@ -316,40 +316,40 @@ namespace Contacts
 		/// Reverse of ImProtocolToImType. Adding a protocol means adding a case in both methods to
 		/// keep the mapping symmetric.
 		/// </summary>
-		public static jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf ImTypeToImProtocol(IMType value)
+		public static IMLabelType ImTypeToImProtocol(IMType value)
 		{
-			jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.AIM;
+			IMLabelType result = IMLabelType.PROTOCOL_AIM;
 			switch (value)
 			{
 			case IMType.AIM:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.AIM;
+				result = IMLabelType.PROTOCOL_AIM;
 				break;
 			case IMType.GoogleTalk:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.GOOGLE_TALK;
+				result = IMLabelType.PROTOCOL_GOOGLE_TALK;
 				break;
 			case IMType.ICQ:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.ICQ;
+				result = IMLabelType.PROTOCOL_ICQ;
 				break;
 			case IMType.Jabber:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.JABBER;
+				result = IMLabelType.PROTOCOL_JABBER;
 				break;
 			case IMType.MSN:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.MSN;
+				result = IMLabelType.PROTOCOL_MSN;
 				break;
 			case IMType.NetMeeting:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.NETMEETING;
+				result = IMLabelType.PROTOCOL_NETMEETING;
 				break;
 			case IMType.QQ:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.QQ;
+				result = IMLabelType.PROTOCOL_QQ;
 				break;
 			case IMType.Skype:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.SKYPE;
+				result = IMLabelType.PROTOCOL_SKYPE;
 				break;
 			case IMType.Yahoo:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.YAHOO;
+				result = IMLabelType.PROTOCOL_YAHOO;
 				break;
 			default:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.CUSTOM;
+				result = IMLabelType.PROTOCOL_CUSTOM;
 				break;
 			}
 			return result;
