@@ -359,51 +359,51 @@ namespace Contacts
 		/// Relation kinds map one to one onto labels; Assistant is shared with the phone kinds, so
 		/// the same label value can mean either.
 		/// </summary>
-		public static LabelType RelationTypeToLabel(M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH value)
+		public static LabelType RelationTypeToLabel(RelationLabelType value)
 		{
 			LabelType result = LabelType.Parent;
 			switch (value)
 			{
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.ASSISTANT:
+			case RelationLabelType.TYPE_ASSISTANT:
 				result = LabelType.Assistant;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.BROTHER:
+			case RelationLabelType.TYPE_BROTHER:
 				result = LabelType.Brother;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.CHILD:
+			case RelationLabelType.TYPE_CHILD:
 				result = LabelType.Child;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.DOMESTIC_PARTNER:
+			case RelationLabelType.TYPE_DOMESTIC_PARTNER:
 				result = LabelType.DOMESTIC_PARTNER;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FATHER:
+			case RelationLabelType.TYPE_FATHER:
 				result = LabelType.Father;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FRIEND:
+			case RelationLabelType.TYPE_FRIEND:
 				result = LabelType.Friend;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MANAGER:
+			case RelationLabelType.TYPE_MANAGER:
 				result = LabelType.Manager;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MOTHER:
+			case RelationLabelType.TYPE_MOTHER:
 				result = LabelType.Mother;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARENT:
+			case RelationLabelType.TYPE_PARENT:
 				result = LabelType.Parent;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARTNER:
+			case RelationLabelType.TYPE_PARTNER:
 				result = LabelType.Partner;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.REFERRED_BY:
+			case RelationLabelType.TYPE_REFERRED_BY:
 				result = LabelType.REFERRED_BY;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.RELATIVE:
+			case RelationLabelType.TYPE_RELATIVE:
 				result = LabelType.RELATIVE;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SISTER:
+			case RelationLabelType.TYPE_SISTER:
 				result = LabelType.Sister;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SPOUSE:
+			case RelationLabelType.TYPE_SPOUSE:
 				result = LabelType.Spouse;
 				break;
 			default:
@@ -417,55 +417,55 @@ namespace Contacts
 		/// Reverse of RelationTypeToLabel. Labels not listed, including Home and Work, become
 		/// CUSTOM.
 		/// </summary>
-		public static M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH LabelToRelationType(LabelType value)
+		public static RelationLabelType LabelToRelationType(LabelType value)
 		{
-			M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARENT;
+			RelationLabelType result = RelationLabelType.TYPE_PARENT;
 			switch (value)
 			{
 			case LabelType.Assistant:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.ASSISTANT;
+				result = RelationLabelType.TYPE_ASSISTANT;
 				break;
 			case LabelType.Brother:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.BROTHER;
+				result = RelationLabelType.TYPE_BROTHER;
 				break;
 			case LabelType.Child:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.CHILD;
+				result = RelationLabelType.TYPE_CHILD;
 				break;
 			case LabelType.DOMESTIC_PARTNER:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.DOMESTIC_PARTNER;
+				result = RelationLabelType.TYPE_DOMESTIC_PARTNER;
 				break;
 			case LabelType.Father:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FATHER;
+				result = RelationLabelType.TYPE_FATHER;
 				break;
 			case LabelType.Friend:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FRIEND;
+				result = RelationLabelType.TYPE_FRIEND;
 				break;
 			case LabelType.Manager:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MANAGER;
+				result = RelationLabelType.TYPE_MANAGER;
 				break;
 			case LabelType.Mother:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MOTHER;
+				result = RelationLabelType.TYPE_MOTHER;
 				break;
 			case LabelType.Parent:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARENT;
+				result = RelationLabelType.TYPE_PARENT;
 				break;
 			case LabelType.Partner:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARTNER;
+				result = RelationLabelType.TYPE_PARTNER;
 				break;
 			case LabelType.REFERRED_BY:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.REFERRED_BY;
+				result = RelationLabelType.TYPE_REFERRED_BY;
 				break;
 			case LabelType.RELATIVE:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.RELATIVE;
+				result = RelationLabelType.TYPE_RELATIVE;
 				break;
 			case LabelType.Sister:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SISTER;
+				result = RelationLabelType.TYPE_SISTER;
 				break;
 			case LabelType.Spouse:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SPOUSE;
+				result = RelationLabelType.TYPE_SPOUSE;
 				break;
 			default:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.CUSTOM;
+				result = RelationLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
