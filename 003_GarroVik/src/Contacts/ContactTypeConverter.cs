@@ -475,30 +475,30 @@ namespace Contacts
 		/// HOME and HOMEPAGE are separate website kinds and map to separate labels, Home and
 		/// HomePage; merging them would lose one on the way back.
 		/// </summary>
-		public static LabelType WebsiteTypeToLabel(ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL value)
+		public static LabelType WebsiteTypeToLabel(UrlLabelType value)
 		{
 			LabelType result = LabelType.HomePage;
 			switch (value)
 			{
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.BLOG:
+			case UrlLabelType.TYPE_BLOG:
 				result = LabelType.BLOG;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.FTP:
+			case UrlLabelType.TYPE_FTP:
 				result = LabelType.FTP;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOME:
+			case UrlLabelType.TYPE_HOME:
 				result = LabelType.Home;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOMEPAGE:
+			case UrlLabelType.TYPE_HOMEPAGE:
 				result = LabelType.HomePage;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.OTHER:
+			case UrlLabelType.TYPE_OTHER:
 				result = LabelType.Other;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.PROFILE:
+			case UrlLabelType.TYPE_PROFILE:
 				result = LabelType.PROFILE;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.WORK:
+			case UrlLabelType.TYPE_WORK:
 				result = LabelType.Work;
 				break;
 			default:
@@ -511,34 +511,34 @@ namespace Contacts
 		/// <summary>
 		/// Reverse of WebsiteTypeToLabel; unlisted labels become CUSTOM.
 		/// </summary>
-		public static ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL LabelToWebsiteType(LabelType value)
+		public static UrlLabelType LabelToWebsiteType(LabelType value)
 		{
-			ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOMEPAGE;
+			UrlLabelType result = UrlLabelType.TYPE_HOMEPAGE;
 			switch (value)
 			{
 			case LabelType.BLOG:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.BLOG;
+				result = UrlLabelType.TYPE_BLOG;
 				break;
 			case LabelType.FTP:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.FTP;
+				result = UrlLabelType.TYPE_FTP;
 				break;
 			case LabelType.Home:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOME;
+				result = UrlLabelType.TYPE_HOME;
 				break;
 			case LabelType.HomePage:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOMEPAGE;
+				result = UrlLabelType.TYPE_HOMEPAGE;
 				break;
 			case LabelType.Other:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.OTHER;
+				result = UrlLabelType.TYPE_OTHER;
 				break;
 			case LabelType.PROFILE:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.PROFILE;
+				result = UrlLabelType.TYPE_PROFILE;
 				break;
 			case LabelType.Work:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.WORK;
+				result = UrlLabelType.TYPE_WORK;
 				break;
 			default:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.CUSTOM;
+				result = UrlLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
