@@ -37,9 +37,9 @@ namespace GarroVik
                 //不是 IOS 设备
                 if ((arrayClone.Find((aa) => aa.DeviceID.Compare(aitem.DeviceID)) == aitem) && aitem.DeviceType == AirDeviceType.Android)
                 {
-                    ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508816) + aitem.DeviceID, () =>
+                    ThreadManager.Shares.Add(HiddenStrings.Get(508816) + aitem.DeviceID, () =>
                     {
-                        LinkDevice(aitem, true, AirLinkDeviceType.Startup, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508844), false);
+                        LinkDevice(aitem, true, AirLinkDeviceType.Startup, HiddenStrings.Get(508844), false);
                     });
                 }
             });
@@ -89,7 +89,7 @@ namespace GarroVik
 					if ((dev.DeviceType == AirDeviceType.iOS && allowSendDevInfoRequest))
                     {
                         thread = () => Shares.SendDevInfoRequest(dev);
-                        threadName = cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508932) + dev.DeviceID;
+                        threadName = HiddenStrings.Get(508932) + dev.DeviceID;
 					}
                     else if (dev.DeviceType == AirDeviceType.Android && dev.IsAlive)
                     {
@@ -99,9 +99,9 @@ namespace GarroVik
 							if (allowSendDevInfoRequest) {
                                 Shares.SendDevInfoRequest(dev);
 		                    }
-							LinkDevice(dev, true, AirLinkDeviceType.Startup, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509084), false);
+							LinkDevice(dev, true, AirLinkDeviceType.Startup, HiddenStrings.Get(509084), false);
 						};
-                        threadName = cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509016) + dev.DeviceID;
+                        threadName = HiddenStrings.Get(509016) + dev.DeviceID;
 					}
                 }
                 if (thread != null)
@@ -288,7 +288,7 @@ namespace GarroVik
 
         public void qhhbiwxZzYb(AirUser user, EventHandler callBack)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509176), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509176), () =>
             {
                 qttBiLHZMLq(user);
                 callBack?.Invoke(this, EventArgs.Empty);
@@ -304,7 +304,7 @@ namespace GarroVik
         /// <returns></returns>
         public void PDEbivm5Q0a(AirDevice dev, AirNotify notify, string strReplyMsg)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509220), () => {
+            ThreadManager.Shares.Add(HiddenStrings.Get(509220), () => {
                 ClickReply(dev, notify, strReplyMsg);
             });
         }
@@ -318,7 +318,7 @@ namespace GarroVik
         /// <returns></returns>
         public void webwGcYxdsT(AirDevice dev, AirNotify notify, string strAction)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509260), () => {
+            ThreadManager.Shares.Add(HiddenStrings.Get(509260), () => {
                 ClickAction(dev, notify, strAction);
             });
         }
@@ -330,7 +330,7 @@ namespace GarroVik
         /// <param name="apkId"></param>
         public void iEjbRxSlYwZ(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509292), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509292), () =>
             {
                 var isOk = AddBlackList(dev, apkId);
                 callBack?.Invoke(dev, new BooleanEventArgs(isOk));
@@ -339,21 +339,21 @@ namespace GarroVik
 
 		public void IDRbTNWoocU(AirDevice dev, AirNotify notify)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509328), () => {
+			ThreadManager.Shares.Add(HiddenStrings.Get(509328), () => {
                 AddBlackList(dev, notify);
 			});
 		}
 
         public void pVTbQeCIeRt(AirDevice dev, AirNotify notify)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509368), () => {
+			ThreadManager.Shares.Add(HiddenStrings.Get(509368), () => {
                 RemoveBlackList(dev, notify);
 			});
 		}
 
         public void fCobxdEOBfX(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509404), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509404), () =>
             {
                 var isOk = RemoveBlackList(dev, apkId);
                 callBack?.Invoke(dev, new BooleanEventArgs(isOk));
@@ -366,7 +366,7 @@ namespace GarroVik
         /// <returns></returns>
         public void FERbz9gwyo4(AirDevice dev, AirNotify notify)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509444), () => {
+            ThreadManager.Shares.Add(HiddenStrings.Get(509444), () => {
                 ClearSingleNotification(dev, notify);
             });
         }
@@ -378,7 +378,7 @@ namespace GarroVik
         /// <returns></returns>
         public void XsRsDo9mHY(AirDevice dev, AirNotify notify)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509484), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509484), () =>
             {
                 OpenNotification(dev, notify);
             });
@@ -390,7 +390,7 @@ namespace GarroVik
         /// <returns></returns>
         public void yQYbDvcWXyB(AirDevice dev)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509528), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509528), () =>
             {
                 // The inner delegate runs immediately inside the queued job. The DeviceID
                 // assignment writes back the value it already holds.
@@ -415,7 +415,7 @@ namespace GarroVik
 		/// <param name="count">取出记录的数量</param>
 		public void myWbpR50g6g(long offset, int count, Action<ExecuteResult> callback)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509564), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509564), () =>
             {
 				// Note the argument order: the helper takes count first, then offset.
 				callback?.Invoke(FileTransferHelper.Shared.FTBiLvAfIbt0().GetFileTransferHistory(count, offset));
@@ -428,7 +428,7 @@ namespace GarroVik
 		/// <returns>The infos with image.</returns>
 		public void YeXbEEXy5S4(List<AirDevice> devices, List<AirFriend> friends, Action<List<TaskInfo>> callback)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509624), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509624), () =>
 			{
                 callback?.Invoke(GetInfosWithImage(devices, friends));
 			});
@@ -436,7 +436,7 @@ namespace GarroVik
 
         public void slSbeJZB7XB(string strDeviceId, Action<List<TaskInfo>> callback)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509668), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509668), () =>
             {
                 callback?.Invoke(GetInfosFromDevice(strDeviceId));
             });
@@ -467,26 +467,26 @@ namespace GarroVik
 		/// </summary>
 		void BDbbJhbTojy(TaskInfo task)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509712), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509712), () =>
 			{
 				try
 				{
 					var dic = new JObject();
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40730), task.Pid.ToString());
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(41016), DgkBzU7APgZ?.AccountId ?? "");  //解决server收不到情况
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(42126), DgkBzU7APgZ?.AccountId ?? "");
+                    dic.Add(HiddenStrings.Get(40730), task.Pid.ToString());
+					dic.Add(HiddenStrings.Get(41016), DgkBzU7APgZ?.AccountId ?? "");  //解决server收不到情况
+                    dic.Add(HiddenStrings.Get(42126), DgkBzU7APgZ?.AccountId ?? "");
 					
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(68990), task.Device?.DeviceID ?? "");
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69086), DgkBzU7APgZ?.NickName ?? "");
+					dic.Add(HiddenStrings.Get(68990), task.Device?.DeviceID ?? "");
+                    dic.Add(HiddenStrings.Get(69086), DgkBzU7APgZ?.NickName ?? "");
                     // An upload is encoded as 1 and a download as 0.
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69040), task.IsDownload ? 0 : 1);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(210), task.Body);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69000), task.CloudKey);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(48240), Common.GetSoftVersion());
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(41162), 3);
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69020), (int) task.Type);
+                    dic.Add(HiddenStrings.Get(69040), task.IsDownload ? 0 : 1);
+                    dic.Add(HiddenStrings.Get(210), task.Body);
+                    dic.Add(HiddenStrings.Get(69000), task.CloudKey);
+                    dic.Add(HiddenStrings.Get(48240), Common.GetSoftVersion());
+					dic.Add(HiddenStrings.Get(41162), 3);
+					dic.Add(HiddenStrings.Get(69020), (int) task.Type);
                     // A GarroVikTeam account sends 1, and any other account, or no account, sends 2.
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69058), DgkBzU7APgZ?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
+                    dic.Add(HiddenStrings.Get(69058), DgkBzU7APgZ?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
 					 
 					// The JSON is compact and encrypted with the same key that is used to decrypt
 					// the reply.
@@ -498,7 +498,7 @@ namespace GarroVik
 					do
 					{
 						var result = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlSaveTeamMsg, s);
-						if (result.NoError && JsonParser.ParseString(AirHelper.GetDecryptString(result.ToString(), AirCommon.Get_New_Key)).GetString(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(198)).Compare(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(39972)))
+						if (result.NoError && JsonParser.ParseString(AirHelper.GetDecryptString(result.ToString(), AirCommon.Get_New_Key)).GetString(HiddenStrings.Get(198)).Compare(HiddenStrings.Get(39972)))
 						{
 							break;
 						}
@@ -514,7 +514,7 @@ namespace GarroVik
 				}
 				catch (Exception ex)
 				{
-					Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508890));
+					Log.Warning(ex, HiddenStrings.Get(508890));
 				}
 			});
 
@@ -625,25 +625,25 @@ namespace GarroVik
 				try
 				{
                     var dic = new JObject();
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40730), task.Pid.ToString());
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(41016), DgkBzU7APgZ?.AccountId ?? "");  //解决server收不到情况
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(42126), DgkBzU7APgZ?.AccountId ?? "");
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(68990), task.Device?.DeviceID ?? "");
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69086), DgkBzU7APgZ?.NickName ?? "");
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69040), task.IsDownload ? 0 : 1);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(210), task.Body);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69000), task.CloudKey);
+                    dic.Add(HiddenStrings.Get(40730), task.Pid.ToString());
+                    dic.Add(HiddenStrings.Get(41016), DgkBzU7APgZ?.AccountId ?? "");  //解决server收不到情况
+                    dic.Add(HiddenStrings.Get(42126), DgkBzU7APgZ?.AccountId ?? "");
+                    dic.Add(HiddenStrings.Get(68990), task.Device?.DeviceID ?? "");
+                    dic.Add(HiddenStrings.Get(69086), DgkBzU7APgZ?.NickName ?? "");
+                    dic.Add(HiddenStrings.Get(69040), task.IsDownload ? 0 : 1);
+                    dic.Add(HiddenStrings.Get(210), task.Body);
+                    dic.Add(HiddenStrings.Get(69000), task.CloudKey);
 
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(48240), Common.GetSoftVersion());
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(41162), 3);
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69020), (int) task.Type);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69058), DgkBzU7APgZ?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
+                    dic.Add(HiddenStrings.Get(48240), Common.GetSoftVersion());
+					dic.Add(HiddenStrings.Get(41162), 3);
+					dic.Add(HiddenStrings.Get(69020), (int) task.Type);
+                    dic.Add(HiddenStrings.Get(69058), DgkBzU7APgZ?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
 					var result = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlSaveTeamMsg, 
 						AirHelper.GetEncryptString(dic.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_New_Key));
 				}
 				catch (Exception ex)
 				{
-					Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508968));
+					Log.Warning(ex, HiddenStrings.Get(508968));
                 }
 			});
 		}
@@ -653,7 +653,7 @@ namespace GarroVik
         /// </summary>
         public void AppEnterBackgound(bool useUrlPushBack = false)
         {
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509728), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509728), () =>
 			{
                 // This queues a job that queues another job, so the background call runs two hops
                 // from the caller.
@@ -663,7 +663,7 @@ namespace GarroVik
 
         public void EjgbqtFApGM(Action callBack)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509776), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509776), () =>
             {
                 AppEnterForeground();
 
@@ -673,7 +673,7 @@ namespace GarroVik
 
 		public void rSWbwaoagZB(List<AirDevice> lstDev, List<AirFriend> lstFriend, Action<List<TaskInfo>> callBack = null)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509812), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509812), () =>
 			{
 				var tasks = GetTasksWithImageCode(lstDev,lstFriend);
 				callBack?.Invoke(tasks);			
@@ -682,7 +682,7 @@ namespace GarroVik
 
 		public void XrWbxDp0ge0(TaskInfo task, Action callback)
 		{
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509856), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509856), () =>
             {
 				SendResetFileTransferFromTask(task);
 				callback?.Invoke();
@@ -691,7 +691,7 @@ namespace GarroVik
 
 		public void FJZbL3JXiS0(TaskInfo task, Action callback)
 		{
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509888), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509888), () =>
             {
 				SendStopFileTransferFromTask(task);
 				callback?.Invoke();
@@ -700,7 +700,7 @@ namespace GarroVik
 
 		public void F69bW3ItuTP(TaskInfo task)
 		{
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509920), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509920), () =>
             {
 				SendClearFileTransferFromTask(task);
             });
@@ -708,7 +708,7 @@ namespace GarroVik
 
 		public void VJybnMvXRGf(AirDevice dev)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509948), () => {
+			ThreadManager.Shares.Add(HiddenStrings.Get(509948), () => {
 				SendShowScreenFile(dev);
 			});
 		}
@@ -718,14 +718,14 @@ namespace GarroVik
 		/// </summary>
 		public void zLMBiAcAot1(string accountId, bool useUrlPushBack)
 		{
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509972), () => {
+            ThreadManager.Shares.Add(HiddenStrings.Get(509972), () => {
                 try
                 {
                     AppEnterBackground(accountId, useUrlPushBack);
                 }
                 catch (Exception ex)
                 {
-                    Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508992));
+                    Log.Warning(ex, HiddenStrings.Get(508992));
                 }
             });
 		}

@@ -23,7 +23,7 @@ namespace GarroVik
         {
             AirSocket.gr b = new AirSocket.gr();
 
-            int cloudID = LocalizationExtensions.ToInt32(LocalizationExtensions.GetString(JObject, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(46232), false));
+            int cloudID = LocalizationExtensions.ToInt32(LocalizationExtensions.GetString(JObject, HiddenStrings.Get(46232), false));
             b.strDeviceId = LocalizationExtensions.GetString(JObject, "deviceId", false);
             string fileName = AirHelper.GetDecryptString(LocalizationExtensions.GetString(JObject, "fileName", false), (byte[])null);
             // A cloud ID of zero skips the duplicate check, so such tasks are always queued again.
@@ -32,7 +32,7 @@ namespace GarroVik
             if (cloudID != 0
                 && (TransferManager.Shares.CheckExistsCloudTask(b.strDeviceId, cloudID) || AirFileTransferDB.Shares.ExistsCloudID(b.strDeviceId, cloudID.ToString())))
             {
-                Log.Information(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(456752), fileName, cloudID);
+                Log.Information(HiddenStrings.Get(456752), fileName, cloudID);
                 return;
             }
 
@@ -79,7 +79,7 @@ namespace GarroVik
                     }
                 }
             }
-            Log.Information(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(456872), b.task.FileName);
+            Log.Information(HiddenStrings.Get(456872), b.task.FileName);
             if (device == null)
             {
                 return;
@@ -159,10 +159,10 @@ namespace GarroVik
                 int status = Int32.Parse(cloudData[1].ToString()); //开始下载传1 others传0
                 int cloudId = Int32.Parse(cloudData[2].ToString());
                 var reqData = new JObject();
-                reqData.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(112), JToken.FromObject(status));
-                reqData.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(42126), JToken.FromObject(DgkBzU7APgZ?.AccountId ?? string.Empty));
+                reqData.Add(HiddenStrings.Get(112), JToken.FromObject(status));
+                reqData.Add(HiddenStrings.Get(42126), JToken.FromObject(DgkBzU7APgZ?.AccountId ?? string.Empty));
                 reqData.Add("securityId", JToken.FromObject(cloudKey));
-                reqData.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(46232), JToken.FromObject(cloudId));
+                reqData.Add(HiddenStrings.Get(46232), JToken.FromObject(cloudId));
 
                 string sData = AirHelper.GetEncryptString(reqData.ToString(), (byte[])null);
                 string uri = string.Format(AirSetting.UrlCloudResponse, sData);
@@ -173,7 +173,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(456988));
+                Log.Warning(ex, HiddenStrings.Get(456988));
             }
             return bSuccess;
         }
@@ -184,16 +184,16 @@ namespace GarroVik
         /// </summary>
         void UpdateDeviceNetState(AirDevice Device, JsonObject JObject, bool enable, string callType = "")
         {
-            if (!JObject.ContainsKey(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(59610)))
+            if (!JObject.ContainsKey(HiddenStrings.Get(59610)))
                 return;
 
             if (Device == null)
                 return;
 
-            var netstate = JsonParser.ParseString(LocalizationExtensions.GetString(JObject, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(59610), false));
-            if (netstate.ContainsKey(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(445984)) && enable)
+            var netstate = JsonParser.ParseString(LocalizationExtensions.GetString(JObject, HiddenStrings.Get(59610), false));
+            if (netstate.ContainsKey(HiddenStrings.Get(445984)) && enable)
             {
-                var name = LocalizationExtensions.GetString(netstate, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(445984), false);
+                var name = LocalizationExtensions.GetString(netstate, HiddenStrings.Get(445984), false);
                 if (!Device.Name.Compare(name))
                 {
                     Device.Name = name;
@@ -206,17 +206,17 @@ namespace GarroVik
             var lport = 0;
             var rport = 0;
             string ip = String.Empty;
-            if (netstate.ContainsKey(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457034)))
-                lport = LocalizationExtensions.GetInt(netstate, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457034));
-            if (netstate.ContainsKey(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(445998)))
-                rport = LocalizationExtensions.GetInt(netstate, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(445998));
+            if (netstate.ContainsKey(HiddenStrings.Get(457034)))
+                lport = LocalizationExtensions.GetInt(netstate, HiddenStrings.Get(457034));
+            if (netstate.ContainsKey(HiddenStrings.Get(445998)))
+                rport = LocalizationExtensions.GetInt(netstate, HiddenStrings.Get(445998));
             if (rport != 0)
                 Device.NetOption.FilePort = rport;
 
-            if (netstate.ContainsKey(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(232)))
+            if (netstate.ContainsKey(HiddenStrings.Get(232)))
             {
-                ip = LocalizationExtensions.GetString(netstate, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(232), false);
-                if (ip.IsNotEmpty() && ip.IsNotEqual(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(245062)))
+                ip = LocalizationExtensions.GetString(netstate, HiddenStrings.Get(232), false);
+                if (ip.IsNotEmpty() && ip.IsNotEqual(HiddenStrings.Get(245062)))
                 {
                     // A change of either address or local port counts as a move. Both links are
                     // dropped so the next connection uses the new address; only Android devices
@@ -243,7 +243,7 @@ namespace GarroVik
 
             // The notification guide is raised at most once while the flag stays set, and only
             // when the state says the feature is off.
-            if (netstate.ContainsKey(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457178)) && !netstate.GetBool(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457178)) && !ceqBzlKOinb && AirHelper.CanShowNotificationServiceGuide(Device))
+            if (netstate.ContainsKey(HiddenStrings.Get(457178)) && !netstate.GetBool(HiddenStrings.Get(457178)) && !ceqBzlKOinb && AirHelper.CanShowNotificationServiceGuide(Device))
             {
                 ceqBzlKOinb = true;
                 OnCallBack(AirMsgType.NotificationNotSupport, Device);
@@ -262,7 +262,7 @@ namespace GarroVik
             {
                 // Only a push config message of the expected type replaces the stored config and
                 // triggers a server list refresh; other messages are ignored.
-                if (JObject != null && JObject.ContainsKey("msgType") && JObject.GetString("msgType", false).Compare(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(47482)))
+                if (JObject != null && JObject.ContainsKey("msgType") && JObject.GetString("msgType", false).Compare(HiddenStrings.Get(47482)))
                 {
                     BxDBzRrniAy = AirPushConfig.Convert(JObject);
 
@@ -271,27 +271,27 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457222));
+                Log.Warning(ex, HiddenStrings.Get(457222));
             }
         }
 
         void OnWebSocketError(AirErrorCode errorCode, string errorInfo, string callType)
         {
-            var eventCode = cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(39972);
+            var eventCode = HiddenStrings.Get(39972);
             var accountId = string.Empty;
             var ssid = taWBzoQkv4U;
             if (DgkBzU7APgZ != null)
                 accountId = DgkBzU7APgZ.AccountId;
 
-            AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40548), accountId, FcjBzgPm0gc, XpqBzEpI6Fi, ssid, ((int)errorCode).ToString(), errorInfo, callType });
+            AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, FcjBzgPm0gc, XpqBzEpI6Fi, ssid, ((int)errorCode).ToString(), errorInfo, callType });
         }
 
         void AfterLoginSent(AirUser user, string loginStep, AirErrorCode errorCode, string errorInfo, string callType, bool isAuto)
         {
-            var eventCode = cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(39972);
+            var eventCode = HiddenStrings.Get(39972);
             var accountId = string.Empty;
             var ssid2 = taWBzoQkv4U;
-            var countryCode = cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457266);
+            var countryCode = HiddenStrings.Get(457266);
             var deviceID = FcjBzgPm0gc;
 
             // The given user wins over the current one. With neither, the country stays at its
@@ -312,9 +312,9 @@ namespace GarroVik
             var remoteConnectTime = XPiBzsmKgZK != null ? XPiBzsmKgZK.CurrentSeconds.ToString() : "??";
 
             // Step statistics are sent for every step except the one named by this value.
-            if (!loginStep.Compare(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(39972)))
+            if (!loginStep.Compare(HiddenStrings.Get(39972)))
             {
-                AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40548), accountId, FcjBzgPm0gc, XpqBzEpI6Fi, ssid2, ((int)errorCode).ToString(), errorInfo, callType });
+                AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, FcjBzgPm0gc, XpqBzEpI6Fi, ssid2, ((int)errorCode).ToString(), errorInfo, callType });
                 AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendPCLoginStat), new string[] { eventCode, loginStep, accountId, deviceID, XpqBzEpI6Fi, ssid2, LoginTpType.ToString(), pushconnectTime, remoteConnectTime });
             }
 
@@ -332,41 +332,41 @@ namespace GarroVik
                 string model = AirHelper.Device_Type;
                 string privateIp = SeldeVia.Common.GetIPAddress();
                 string country = countryCode;
-                string route = cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457274);
+                string route = HiddenStrings.Get(457274);
                 string osVer = SeldeVia.Common.GetMacOSVersion();
                 string loginId = "";
                 string appVer = SeldeVia.Common.GetSoftVersion();
-                string network = SCNetworkReachability.Shares.NetworkIsConnected ? cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40530) : cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(154796);
+                string network = SCNetworkReachability.Shares.NetworkIsConnected ? HiddenStrings.Get(40530) : HiddenStrings.Get(154796);
                 int accountType = from;
                 int status = errorCode == AirErrorCode.Success ? 1 : 0;
                 string deviceId = UniqueID;
                 // Only for this one step is the numeric error code sent; for any other step the
                 // step name takes its place.
-                var errCode = loginStep.Compare(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40548)) ? ((int)errorCode).ToString() : loginStep;
+                var errCode = loginStep.Compare(HiddenStrings.Get(40548)) ? ((int)errorCode).ToString() : loginStep;
                 var errmsg = errorInfo;
                 var timelog = pushconnectTime;
                 string devChannel = SeldeVia.Common.GetChannelID();
                 string lastSerial = "";
                 JObject jObject = new JObject();
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(42126), accountId);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(46112), ssid2);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69246), deviceID);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(41162), model);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(45830), privateIp);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(49230), country);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(386914), route);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(45932), osVer);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457282), loginId);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(45906), appVer);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(385548), network);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457306), accountType);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(46736), status);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(45808), deviceId);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(387166), errCode);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457330), errmsg);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457352), timelog);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(184866), devChannel);
-                jObject.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(114330), lastSerial);
+                jObject.Add(HiddenStrings.Get(42126), accountId);
+                jObject.Add(HiddenStrings.Get(46112), ssid2);
+                jObject.Add(HiddenStrings.Get(69246), deviceID);
+                jObject.Add(HiddenStrings.Get(41162), model);
+                jObject.Add(HiddenStrings.Get(45830), privateIp);
+                jObject.Add(HiddenStrings.Get(49230), country);
+                jObject.Add(HiddenStrings.Get(386914), route);
+                jObject.Add(HiddenStrings.Get(45932), osVer);
+                jObject.Add(HiddenStrings.Get(457282), loginId);
+                jObject.Add(HiddenStrings.Get(45906), appVer);
+                jObject.Add(HiddenStrings.Get(385548), network);
+                jObject.Add(HiddenStrings.Get(457306), accountType);
+                jObject.Add(HiddenStrings.Get(46736), status);
+                jObject.Add(HiddenStrings.Get(45808), deviceId);
+                jObject.Add(HiddenStrings.Get(387166), errCode);
+                jObject.Add(HiddenStrings.Get(457330), errmsg);
+                jObject.Add(HiddenStrings.Get(457352), timelog);
+                jObject.Add(HiddenStrings.Get(184866), devChannel);
+                jObject.Add(HiddenStrings.Get(114330), lastSerial);
                 JObject stat = jObject;
                 AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendLoginStat), stat.ToString(Formatting.None));
             }
@@ -380,11 +380,11 @@ namespace GarroVik
         void OnLocalIPAddressChanged(object sender, EventArgs e)
         {
             AirFileServer.Shares.Stop();
-            AirFileServer.Shares.Start(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457378));
+            AirFileServer.Shares.Start(HiddenStrings.Get(457378));
             OnCallBack(AirMsgType.IpaddressChanged);
             if (AirConfig.Shares.NearbyShowState == NearbyShowEnum.Nearby)
             {
-                ThreadManager.Shares.Start(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457448), SearchNearbyDevicesOfHot, null);
+                ThreadManager.Shares.Start(HiddenStrings.Get(457448), SearchNearbyDevicesOfHot, null);
             }
         }
 
@@ -423,11 +423,11 @@ namespace GarroVik
                 }
                 catch (Exception ex)
                 {
-                    Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457500));
+                    Log.Warning(ex, HiddenStrings.Get(457500));
                 }
             }
 
-            Log.Information(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457544), new object[]{ sc.NetworkIsConnected, PushConnectState });
+            Log.Information(HiddenStrings.Get(457544), new object[]{ sc.NetworkIsConnected, PushConnectState });
         }
 
         void StartOpenTimer()
@@ -468,7 +468,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457692));
+                Log.Warning(ex, HiddenStrings.Get(457692));
             }
         }
 
@@ -502,7 +502,7 @@ namespace GarroVik
             }
             catch (Exception ex)
             {
-                Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457740));
+                Log.Warning(ex, HiddenStrings.Get(457740));
             }
         }
 
@@ -543,13 +543,13 @@ namespace GarroVik
                 while (true)
                 {
                     var dataObj = new JObject();
-                    dataObj.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(42126), JToken.FromObject(accountId));
-                    dataObj.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(35530), JToken.FromObject(AirConfig.Shares.GetCloudIndex(accountId)));
-                    dataObj.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69246), JToken.FromObject(accountId));
-                    dataObj.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(21532), 20);
+                    dataObj.Add(HiddenStrings.Get(42126), JToken.FromObject(accountId));
+                    dataObj.Add(HiddenStrings.Get(35530), JToken.FromObject(AirConfig.Shares.GetCloudIndex(accountId)));
+                    dataObj.Add(HiddenStrings.Get(69246), JToken.FromObject(accountId));
+                    dataObj.Add(HiddenStrings.Get(21532), 20);
 
                     var stringData = AirHelper.GetEncryptString(dataObj.ToString(), (byte[])null);
-                    var uri = string.Format(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(457792), challenge, stringData);
+                    var uri = string.Format(HiddenStrings.Get(457792), challenge, stringData);
 
                     var result = WebHelper.Share.GetString(uri, XpqBzEpI6Fi).ToString();
                     if (result.IsEmpty())
@@ -558,19 +558,19 @@ namespace GarroVik
                     result = AirHelper.GetDecryptString(result, (byte[])null);
 
                     var retData = JsonParser.ParseString(result);
-                    if (retData == null || retData.GetInt(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(198)) != 1)
+                    if (retData == null || retData.GetInt(HiddenStrings.Get(198)) != 1)
                         break;
 
                     // Success is set once the server accepts any page, even if a later page fails.
                     bSuccess = true;
 
-                    if (!retData.ContainsKey(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(35530)))
+                    if (!retData.ContainsKey(HiddenStrings.Get(35530)))
                         break;
 
-                    var cloudIndex = retData.GetLong(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(35530));
+                    var cloudIndex = retData.GetLong(HiddenStrings.Get(35530));
                     AirConfig.Shares.SetCloudIndex(accountId, cloudIndex);
 
-                    var tasks = retData.GetArray(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(4842));
+                    var tasks = retData.GetArray(HiddenStrings.Get(4842));
                     if (tasks == null)
                         break;
 
@@ -600,11 +600,11 @@ namespace GarroVik
             canPlainText = true;
             needDecrypt = false;
 
-            cryptoType = LocalizationExtensions.GetInt(JObject, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40516));
+            cryptoType = LocalizationExtensions.GetInt(JObject, HiddenStrings.Get(40516));
             if (cryptoType != 0)
             {
                 needDecrypt = true;
-                var data = LocalizationExtensions.GetString(JObject, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40480), false);
+                var data = LocalizationExtensions.GetString(JObject, HiddenStrings.Get(40480), false);
                 switch (cryptoType)
                 {
                     case 1:
@@ -621,7 +621,7 @@ namespace GarroVik
 
                 // The decrypted text replaces the data entry in place, so later readers get a
                 // parsed object.
-                JObject[cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40480)] = JsonParser.ParseString(data);
+                JObject[HiddenStrings.Get(40480)] = JsonParser.ParseString(data);
             }
         }
     }

@@ -44,8 +44,8 @@ namespace GarroVik
 		public static int Compare(string xKey, string yKey)
 		{
 			int result = 0;
-			int num = Strings.InStrRev(xKey, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(22820), 0);
-			int num2 = Strings.InStrRev(yKey, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(22820), 0);
+			int num = Strings.InStrRev(xKey, HiddenStrings.Get(22820), 0);
+			int num2 = Strings.InStrRev(yKey, HiddenStrings.Get(22820), 0);
 			int num3 = 0;
 			int num4 = 0;
 			if (num == 0 || num2 == 0)

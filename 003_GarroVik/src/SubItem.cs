@@ -12,7 +12,7 @@ namespace GarroVik
 		/// </summary>
 		public SubItem()
 		{
-			this.id = cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40548);
+			this.id = HiddenStrings.Get(40548);
 			this.mKey = string.Empty;
 			this.changeType = ChangeType.None;
 			this.mKey = NewGuidString();
@@ -62,7 +62,7 @@ namespace GarroVik
 		/// </summary>
 		public static string NewGuidString()
 		{
-			return Guid.NewGuid().ToString(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(46946)).ToUpper();
+			return Guid.NewGuid().ToString(HiddenStrings.Get(46946)).ToUpper();
 		}
 
 		public ChangeType ChangeType

@@ -10,20 +10,20 @@ namespace Formatting
 		{
 			if (alternate)
 			{
-				return string.Format(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(502834), new object[]
+				return string.Format(GarroVik.HiddenStrings.Get(502834), new object[]
 				{
 					first,
 					second,
-					cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(502896),
+					GarroVik.HiddenStrings.Get(502896),
 					third,
 					fourth
 				});
 			}
-			return string.Format(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(502956), new object[]
+			return string.Format(GarroVik.HiddenStrings.Get(502956), new object[]
 			{
 				first,
 				second,
-				cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(502896),
+				GarroVik.HiddenStrings.Get(502896),
 				third,
 				fourth
 			});

@@ -1,12 +1,12 @@
-namespace cIe2iEP5ZmycDvXr3LV
+namespace GarroVik
 {
 	/// <summary>
 	/// The hidden strings of 003 are called by number. Their text is not decoded: each number
 	/// gives the placeholder "STR_" + number, the form that AirSocket.8.cs already holds.
 	/// </summary>
-	internal class GE3kaYPL4woEF5LBk8s
+	internal class HiddenStrings
 	{
-		internal static string QGrWmOB6j1a(int n)
+		internal static string Get(int n)
 		{
 			return "STR_" + n;
 		}
