@@ -518,7 +518,7 @@ namespace GarroVik
             bool updated = false;
             
             // Nothing is fetched without an account object, and the result stays false.
-            if(DgkBzU7APgZ != null)
+            if(user != null)
             {
                 try
                 {
@@ -673,7 +673,7 @@ namespace GarroVik
                 // Connected, when the account is missing, or when an exception leaves it.
                 while(PushConnectState != AirPushConnectState.Connected)
                 {
-                    if(DgkBzU7APgZ == null || DgkBzU7APgZ.AccountId.IsEmpty())
+                    if(user == null || user.AccountId.IsEmpty())
                     {
                         break;
                     }
@@ -865,7 +865,7 @@ namespace GarroVik
             int intExpire)
         {
             // With no account object, nothing is sent and the method reports true.
-            if(DgkBzU7APgZ == null)
+            if(user == null)
             {
                 return true;
             }
@@ -877,7 +877,7 @@ namespace GarroVik
 				// The current Unix time in seconds serves as the request id.
 				jSonPara.Add("pid", DateTimeHelper.CurrentUnixSeconds);
 				jSonPara.Add("action", action);
-				jSonPara.Add("id_udid", DgkBzU7APgZ?.AccountId??"");
+				jSonPara.Add("id_udid", user?.AccountId??"");
 				jSonPara.Add("pub_key", AirEncryption.Shares.PublicKey);
                         
             return SendDeviceRequest(
@@ -891,7 +891,7 @@ namespace GarroVik
 
         public void PushPCInfo()
 		{
-			if(DgkBzU7APgZ == null) { return; }
+			if(user == null) { return; }
 			
 			try
 			{
@@ -899,7 +899,7 @@ namespace GarroVik
 				data.Add("name", SeldeVia.Common.GetComputerName());
 				data.Add("ip", SeldeVia.Common.GetIPAddress());
 				data.Add("port", AirFileServer.FILE_SERVER_PORT);
-				data.Add("id_udid", DgkBzU7APgZ?.AccountId??"");
+				data.Add("id_udid", user?.AccountId??"");
 				
 				JObject para = new JObject();
 				para.Add("pid", AirCommon.CreatePid());
@@ -908,13 +908,13 @@ namespace GarroVik
 				
 				//通知资源服务器修改推送PC连通状态
 				string url = string.Format(AirSetting.UrlPushToDevice, 
-					AirSetting.UrlPostNoPrivate(DgkBzU7APgZ?.AccountId??""),
+					AirSetting.UrlPostNoPrivate(user?.AccountId??""),
 				    	AirConfig.Shares.AppType, 
-				    	DgkBzU7APgZ?.AccountId??"",
+				    	user?.AccountId??"",
 				    	"mail",
 				    	WebHelper.Share.UrlEncode(para.ToString()),
 				    	"ok",
-				    	GetAccountSign(DgkBzU7APgZ?.AccountId??""));
+				    	GetAccountSign(user?.AccountId??""));
 				url = WebHelper.Share.AppendBasicInfoToUrl(
 				    url, true, true);
 				// Two separate requests update the PC state: one through the push relay and one
@@ -966,9 +966,9 @@ namespace GarroVik
 			// empty strings.
 			if (!this.Invalid())
 			{
-				uid = DgkBzU7APgZ?.AccountId??"";
-				account = DgkBzU7APgZ?.Account??"";
-				nickname = DgkBzU7APgZ?.NickName??"";
+				uid = user?.AccountId??"";
+				account = user?.Account??"";
+				nickname = user?.NickName??"";
 			}
 
 			o9MBzZVVmny = new NSNetService(

@@ -530,13 +530,13 @@ namespace GarroVik
                 string strDeviceID;
 
                 strDeviceID = DeviceID;
-                if (DgkBzU7APgZ != null)
+                if (user != null)
                 {
                     // Account fields stay empty strings when no account object is present, and a
                     // null member also becomes an empty string.
-                    strUserID = DgkBzU7APgZ?.AccountId ?? "";
-                    strUserName = DgkBzU7APgZ?.NickName ?? "";
-                    strUserEmail = DgkBzU7APgZ?.Account ?? "";
+                    strUserID = user?.AccountId ?? "";
+                    strUserName = user?.NickName ?? "";
+                    strUserEmail = user?.Account ?? "";
                 }
                 Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject();
                 json.Add("device_ip", Common.GetIPAddress());

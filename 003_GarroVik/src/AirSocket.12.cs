@@ -35,7 +35,7 @@ namespace GarroVik
 
         void refreshUserFile()
         {
-            DgkBzU7APgZ?.GetDataFlow(null);
+            user?.GetDataFlow(null);
         }
 
         void checkDeviceStatus()
@@ -44,10 +44,10 @@ namespace GarroVik
             if (result.IsNotEmpty())
             {
                 JsonObject obj = JsonParser.ParseString(result);
-                if (obj != null && obj.ContainsKey("Devices") && DgkBzU7APgZ != null)
+                if (obj != null && obj.ContainsKey("Devices") && user != null)
                 {
 
-                    var newDevices = AirDevice.Convert(DgkBzU7APgZ?.AccountId ?? "", UserDevices, obj["Devices"] as JsonArray);
+                    var newDevices = AirDevice.Convert(user?.AccountId ?? "", UserDevices, obj["Devices"] as JsonArray);
                     // Iterate over a snapshot because items are disposed inside the loop and the
                     // list is replaced afterwards. Every existing device loses its "new" mark
                     // here.
@@ -176,7 +176,7 @@ namespace GarroVik
         {
             //对于系统设备过滤，过滤自己，多点登录并且当前是自己的帐号自己设备
             return LocalizationExtensions.Compare(a.DeviceID, DeviceID) ||
-                   LocalizationExtensions.Compare(a.AccountId, DgkBzU7APgZ?.AccountId);
+                   LocalizationExtensions.Compare(a.AccountId, user?.AccountId);
         }
 
         void ScheduleStatusCheck()
@@ -501,7 +501,7 @@ namespace GarroVik
             // type.
             if (code != AirErrorCode.UnSet)
             {
-                AirDataCollector.Instance.SendDeviceOpStat(AirDeviceOpStatEnum.SMS,false, (int)code, DgkBzU7APgZ, dev, type,
+                AirDataCollector.Instance.SendDeviceOpStat(AirDeviceOpStatEnum.SMS,false, (int)code, user, dev, type,
                     dev.Status == AirDeviceStatus.Wan, false);
             }
         }

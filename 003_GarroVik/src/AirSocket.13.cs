@@ -31,7 +31,7 @@ namespace GarroVik
             // its DeviceID, so jobs for different devices never share a name.
             var array = UpdateArrayDevice();
             var arrayClone = array.ToList();
-            var currAccountID = DgkBzU7APgZ?.AccountId;
+            var currAccountID = user?.AccountId;
             array.ForEach((aitem) =>
             {
                 //不是 IOS 设备
@@ -473,11 +473,11 @@ namespace GarroVik
 				{
 					var dic = new JObject();
                     dic.Add(HiddenStrings.Get(40730), task.Pid.ToString());
-					dic.Add(HiddenStrings.Get(41016), DgkBzU7APgZ?.AccountId ?? "");  //解决server收不到情况
-                    dic.Add(HiddenStrings.Get(42126), DgkBzU7APgZ?.AccountId ?? "");
+					dic.Add(HiddenStrings.Get(41016), user?.AccountId ?? "");  //解决server收不到情况
+                    dic.Add(HiddenStrings.Get(42126), user?.AccountId ?? "");
 					
 					dic.Add(HiddenStrings.Get(68990), task.Device?.DeviceID ?? "");
-                    dic.Add(HiddenStrings.Get(69086), DgkBzU7APgZ?.NickName ?? "");
+                    dic.Add(HiddenStrings.Get(69086), user?.NickName ?? "");
                     // An upload is encoded as 1 and a download as 0.
                     dic.Add(HiddenStrings.Get(69040), task.IsDownload ? 0 : 1);
                     dic.Add(HiddenStrings.Get(210), task.Body);
@@ -486,7 +486,7 @@ namespace GarroVik
 					dic.Add(HiddenStrings.Get(41162), 3);
 					dic.Add(HiddenStrings.Get(69020), (int) task.Type);
                     // A GarroVikTeam account sends 1, and any other account, or no account, sends 2.
-                    dic.Add(HiddenStrings.Get(69058), DgkBzU7APgZ?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
+                    dic.Add(HiddenStrings.Get(69058), user?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
 					 
 					// The JSON is compact and encrypted with the same key that is used to decrypt
 					// the reply.
@@ -574,11 +574,11 @@ namespace GarroVik
 				{ AirModelKey.ToKey("act"), "fileTransferIn" },
 				{ AirModelKey.ToKey("taskId"), task.DeviceTaskId },
 				{ AirModelKey.ToKey("body"), task.Body },
-				{ AirModelKey.ToKey("userId"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.AccountId : "" },
+				{ AirModelKey.ToKey("userId"), this.user != null ? this.user.AccountId : "" },
 				{ AirModelKey.ToKey("deviceType"), AirHelper.Device_Type },
-				{ AirModelKey.ToKey("nickname"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.NickName : "" },
+				{ AirModelKey.ToKey("nickname"), this.user != null ? this.user.NickName : "" },
 			};
-			if (!SendFriendMsg(friend.FriendID, data, AirHelper.InnerSendMsg, AirHelper.FriendExpire, this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.JToken : "", ""))
+			if (!SendFriendMsg(friend.FriendID, data, AirHelper.InnerSendMsg, AirHelper.FriendExpire, this.user != null ? this.user.JToken : "", ""))
 			{
 				task.Status = TaskStatusEnum.Failed;
 			}
@@ -626,10 +626,10 @@ namespace GarroVik
 				{
                     var dic = new JObject();
                     dic.Add(HiddenStrings.Get(40730), task.Pid.ToString());
-                    dic.Add(HiddenStrings.Get(41016), DgkBzU7APgZ?.AccountId ?? "");  //解决server收不到情况
-                    dic.Add(HiddenStrings.Get(42126), DgkBzU7APgZ?.AccountId ?? "");
+                    dic.Add(HiddenStrings.Get(41016), user?.AccountId ?? "");  //解决server收不到情况
+                    dic.Add(HiddenStrings.Get(42126), user?.AccountId ?? "");
                     dic.Add(HiddenStrings.Get(68990), task.Device?.DeviceID ?? "");
-                    dic.Add(HiddenStrings.Get(69086), DgkBzU7APgZ?.NickName ?? "");
+                    dic.Add(HiddenStrings.Get(69086), user?.NickName ?? "");
                     dic.Add(HiddenStrings.Get(69040), task.IsDownload ? 0 : 1);
                     dic.Add(HiddenStrings.Get(210), task.Body);
                     dic.Add(HiddenStrings.Get(69000), task.CloudKey);
@@ -637,7 +637,7 @@ namespace GarroVik
                     dic.Add(HiddenStrings.Get(48240), Common.GetSoftVersion());
 					dic.Add(HiddenStrings.Get(41162), 3);
 					dic.Add(HiddenStrings.Get(69020), (int) task.Type);
-                    dic.Add(HiddenStrings.Get(69058), DgkBzU7APgZ?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
+                    dic.Add(HiddenStrings.Get(69058), user?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
 					var result = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlSaveTeamMsg, 
 						AirHelper.GetEncryptString(dic.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_New_Key));
 				}
@@ -657,7 +657,7 @@ namespace GarroVik
 			{
                 // This queues a job that queues another job, so the background call runs two hops
                 // from the caller.
-                zLMBiAcAot1(DgkBzU7APgZ?.AccountId ?? "", useUrlPushBack);
+                zLMBiAcAot1(user?.AccountId ?? "", useUrlPushBack);
 			});
         }
 

@@ -348,7 +348,7 @@ namespace GarroVik
         /// </summary>
         string GetAppToken()
         {
-            return DgkBzU7APgZ?.JToken ?? "";
+            return user?.JToken ?? "";
         }
 
         string GetSignature(string acctKey)
@@ -511,7 +511,7 @@ namespace GarroVik
         /// </summary>
         public bool SendPushPingCmd(AirDevice dev, int intExpire = 0)
         {
-            if (DgkBzU7APgZ == null) {
+            if (user == null) {
                 Log.Information("SendPushPingCmd: no user");
                 return false;
             }
@@ -519,7 +519,7 @@ namespace GarroVik
             JObject dictCmd = new JObject();
             dictCmd.Add("uri", "/cfunc/login_sub_msg/");
             dictCmd.Add("pid", DateTimeHelper.CurrentUnixSeconds);
-            dictCmd.Add("channel_id", DgkBzU7APgZ.AccountId);
+            dictCmd.Add("channel_id", user.AccountId);
             dictCmd.Add("pub_key", AirEncryption.Shares.PublicKey);
             return SendDeviceRequest(dev, dictCmd, "comm_function", intExpire, false);
         }
@@ -727,7 +727,7 @@ namespace GarroVik
         /// The apps whose notifications the account blocks, as the server last confirmed them.
         /// </summary>
         Dictionary<string, AirNotify> NormalBlacklist {
-            get { return AirNotifyDB.Instance.GetBlacklistFromLocal(DgkBzU7APgZ?.AccountId ?? "", 0); }
+            get { return AirNotifyDB.Instance.GetBlacklistFromLocal(user?.AccountId ?? "", 0); }
         }
 
         /// <summary>
@@ -802,7 +802,7 @@ namespace GarroVik
         void AppEnterForeground()
         {
             Log.Information("AppEnterForeground: {0}", PushConnectState);
-            if (DgkBzU7APgZ != null && PushConnectState != AirPushConnectState.Connected) {
+            if (user != null && PushConnectState != AirPushConnectState.Connected) {
                 StartPushServer(true, UseUrlPushBack);
             }
         }

@@ -16,7 +16,7 @@ namespace GarroVik {
         /// <param name="dev">Dev.</param>
         public void LinkWan(AirDevice dev)
         {
-            if (DgkBzU7APgZ == null || dev == null || !dev.IsAlive) {
+            if (user == null || dev == null || !dev.IsAlive) {
                 Log.Information("[AirServivce] LinkWan is canceled because of no more account or the device is not alive");
                 return;
             }
@@ -558,7 +558,7 @@ namespace GarroVik {
 		            if(json != null && json.GetInt("err") == 1 && json.ContainsKey("devices"))
 		            {
 		                var changedDevices = AirDevice.Convert(
-		                    DgkBzU7APgZ?.AccountId,
+		                    user?.AccountId,
 		                    UserDevices,
 		                    json["devices"] as JsonArray);
 
@@ -599,19 +599,19 @@ namespace GarroVik {
 			// Never returns null: without an account or device list it returns a new empty list.
 			// Changes to that list are not kept.
 			get{
-				if(DgkBzU7APgZ != null)
-					if(DgkBzU7APgZ.Devices != null)
-						return DgkBzU7APgZ.Devices;
+				if(user != null)
+					if(user.Devices != null)
+						return user.Devices;
 				return new List<AirDevice>();
 			}
 			set{
 				// Ignored when no account is signed in.
-				if(DgkBzU7APgZ != null){
+				if(user != null){
 					
 					// A snapshot of the old list is taken before the swap, so removals can be
 					// found by comparing against it.
 					var arrayClone = UserDevices.ToList();
-					DgkBzU7APgZ.Devices = value;
+					user.Devices = value;
 
 					if (value != null)
 					{
@@ -661,10 +661,10 @@ namespace GarroVik {
 				var count = 0;
                 // Zero when no account or device list exists. When limited types are set, only
                 // devices of those types count; a type listed twice is counted twice.
-                if (DgkBzU7APgZ != null && DgkBzU7APgZ.Devices != null)
+                if (user != null && user.Devices != null)
                 {
-					if (DgkBzU7APgZ.NeedLimitDeviceType != null) {
-	                	foreach (IJsonType item in DgkBzU7APgZ.NeedLimitDeviceType) {
+					if (user.NeedLimitDeviceType != null) {
+	                	foreach (IJsonType item in user.NeedLimitDeviceType) {
 	                		var type = item.ToInt();
 	                		count += this.UserDevices.Count(p => p.DevicesType == type);
 	                	}
@@ -707,11 +707,11 @@ namespace GarroVik {
                 SCNetworkReachability.Shares.NetworkConnectChange -= OnNetworkConnectivityChanged;
                 SCNetworkReachability.Shares.IpAddressChanged -= OnLocalIPAddressChanged;
                 
-                if(DgkBzU7APgZ != null)
+                if(user != null)
 				{
-					accountId = DgkBzU7APgZ?.AccountId ?? "";
-					sessionToken = DgkBzU7APgZ?.SessionToken ?? "";
-					jtoken = DgkBzU7APgZ?.JToken ?? "";
+					accountId = user?.AccountId ?? "";
+					sessionToken = user?.SessionToken ?? "";
+					jtoken = user?.JToken ?? "";
 				}
 
                 LogoutPush(accountId, puship, sessionToken, jtoken);

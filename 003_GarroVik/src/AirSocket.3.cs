@@ -321,10 +321,10 @@ namespace GarroVik
                     { AirModelKey.ToKey("pid"), task.Pid },
                     { AirModelKey.ToKey("act"), "shareNotify" },
                     { AirModelKey.ToKey("body"), task.Body },
-                    { AirModelKey.ToKey("userId"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.AccountId : "" },
+                    { AirModelKey.ToKey("userId"), this.user != null ? this.user.AccountId : "" },
                     { AirModelKey.ToKey("deviceType"), AirHelper.Device_Type },
                     { AirModelKey.ToKey("transferFrom"), (int)task.TransferFrom },
-                    { AirModelKey.ToKey("nickname"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.NickName : ""},
+                    { AirModelKey.ToKey("nickname"), this.user != null ? this.user.NickName : ""},
                 };
 
                 JObject jsonExtra = new JObject
@@ -338,7 +338,7 @@ namespace GarroVik
                 if (task.TransferFrom == AirTransferFrom.Friend)
                 {//来自好友列表的，发送给好友，不会收到自己已读
                     AirFriend friend = (AirFriend)task.Device;
-                    ok = SendFriendMsg(friend.FriendID, data, AirHelper.InnerSendMsg, AirHelper.FriendExpire, this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.JToken : "", apns_extra);
+                    ok = SendFriendMsg(friend.FriendID, data, AirHelper.InnerSendMsg, AirHelper.FriendExpire, this.user != null ? this.user.JToken : "", apns_extra);
                 }
                 else
                 {
@@ -377,7 +377,7 @@ namespace GarroVik
         {
             // Only messages where the device or the signed-in account is an GarroVikTeam account
             // go on; a null device returns early.
-            if (task.Device == null || task.Device.AccountType != AirAccountType.GarroVikTeam && !(this.DgkBzU7APgZ != null && this.DgkBzU7APgZ.AccountType == AirAccountType.GarroVikTeam))
+            if (task.Device == null || task.Device.AccountType != AirAccountType.GarroVikTeam && !(this.user != null && this.user.AccountType == AirAccountType.GarroVikTeam))
             {
                 return;
             }
@@ -392,7 +392,7 @@ namespace GarroVik
                 { AirModelKey.ToKey("computerName"), SeldeVia.Common.GetComputerName()},
                 { AirModelKey.ToKey("ip"), SeldeVia.Common.GetIPAddress()},
                 { AirModelKey.ToKey("port"), AirFileServer.FILE_SERVER_PORT},
-                { AirModelKey.ToKey("userId"), DgkBzU7APgZ != null ? DgkBzU7APgZ.AccountId : ""}
+                { AirModelKey.ToKey("userId"), user != null ? user.AccountId : ""}
             };
 
             JObject data = new JObject
@@ -436,7 +436,7 @@ namespace GarroVik
 
             string acctKey = GetAcctKey();
 
-            var strC = AirSetting.UrlPost(DgkBzU7APgZ != null ? DgkBzU7APgZ.AccountId : "", out string myAccountId, out string strUrl);
+            var strC = AirSetting.UrlPost(user != null ? user.AccountId : "", out string myAccountId, out string strUrl);
             string url1 = string.Format(strC, deviceId);
 
             string url = string.Format(AirSetting.UrlPostToDevice, url1, WebHelper.Share.UrlEncode(pushKey), GetValidateCode(pushKey), urlExtra, "mac", "default", intExpire.ToString(), XpqBzEpI6Fi, a == null ? "" : a.PubKeyMd5, WebHelper.Share.UrlEncode(acctKey));
@@ -649,7 +649,7 @@ namespace GarroVik
             JObject data = new JObject
             {
                 { AirModelKey.ToKey("id"), "1" },
-                { AirModelKey.ToKey("key"), DgkBzU7APgZ != null ? DgkBzU7APgZ.AccountId : "" },
+                { AirModelKey.ToKey("key"), user != null ? user.AccountId : "" },
                 { AirModelKey.ToKey("val"), innerSendString },
                 { AirModelKey.ToKey("vers"), SeldeVia.Common.GetSoftVersion() },
                 { AirModelKey.ToKey("PTM"), DateTimeHelper.CurrentUnixMilliseconds },
@@ -798,7 +798,7 @@ namespace GarroVik
         {
 
             // With no signed-in user there is nothing to wake, and this counts as success.
-            if (DgkBzU7APgZ == null)
+            if (user == null)
                 return true;
 
             Log.Information("SendWakeupCmd send{0}[{1}]", dev.Info, fromWhere);

@@ -121,11 +121,11 @@ namespace GarroVik
 					}
 					else if (dev.Status == AirDeviceStatus.Wan)
 					{
-						if (DgkBzU7APgZ != null)
+						if (user != null)
 						{
-							if (DgkBzU7APgZ?.AccountType == AirAccountType.Free)
+							if (user?.AccountType == AirAccountType.Free)
 							{
-								if (DgkBzU7APgZ?.TotalDataFlow > 0 && DgkBzU7APgZ?.UsedDataFlow >= DgkBzU7APgZ?.TotalDataFlow)
+								if (user?.TotalDataFlow > 0 && user?.UsedDataFlow >= user?.TotalDataFlow)
 								{
 									OnCallBack(AirMsgType.DataFlowInsufficient);
 								}
@@ -193,7 +193,7 @@ namespace GarroVik
 						// The data flow is refreshed only when YZkBzakavUy is a multiple of 10.
 						if (YZkBzakavUy % 10 == 0)
 						{
-							DgkBzU7APgZ?.GetDataFlow(null);
+							user?.GetDataFlow(null);
 						}
 					}
 
@@ -394,8 +394,8 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				// Each count returns 0 while DgkBzU7APgZ is null, whatever the device lists hold.
-				if (DgkBzU7APgZ != null)
+				// Each count returns 0 while user is null, whatever the device lists hold.
+				if (user != null)
 				{
 					UserDevices.ForEach((dev) =>
 					{
@@ -411,7 +411,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					UserDevices.ForEach((dev) =>
 					{
@@ -427,7 +427,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					UserDevices.ForEach((dev) =>
 					{
@@ -445,11 +445,11 @@ namespace GarroVik
 				int count = 0;
 				try
 				{
-					if (DgkBzU7APgZ != null)
+					if (user != null)
 					{
 						// Exceptions while walking the lists are logged and the partial count so
 						// far is returned.
-						if (DgkBzU7APgZ.Devices.Count > 0)
+						if (user.Devices.Count > 0)
 						{
 							UserDevices.ForEach((dev) =>
 							{
@@ -492,7 +492,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					UserDevices.ForEach((dev) =>
 					{
@@ -509,7 +509,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					if (NearbyDevices.Count > 0)
 					{
@@ -528,7 +528,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					if (Friends.Count > 0)
 					{

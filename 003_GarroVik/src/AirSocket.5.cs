@@ -336,7 +336,7 @@ namespace GarroVik
 
                 var jo = new JObject
                 {
-                    { "account_id", DgkBzU7APgZ?.AccountId??"" },
+                    { "account_id", user?.AccountId??"" },
                     { "keyword_json", blackListJson },
                     { "remove_ids", delItemsJson }
                 };
@@ -362,15 +362,15 @@ namespace GarroVik
                 // removals as 2, the rest as 0.
                 if ((jsonObj.GetInt("result") == 1) && (notifys != null))
                 {
-                    AirNotifyDB.Instance.UpdateBlacklist(notifys,DgkBzU7APgZ?.AccountId??"");
+                    AirNotifyDB.Instance.UpdateBlacklist(notifys,user?.AccountId??"");
                 }
                 else
                 {
                     var temp = notifys.Where(aa => !addItems.Any(bb => bb.ApkID == aa.ApkID))
                                       .ToList();
-                    AirNotifyDB.Instance.UpdateBlacklist(temp, DgkBzU7APgZ?.AccountId??"", 0);
-                    AirNotifyDB.Instance.UpdateBlacklist(addItems, DgkBzU7APgZ?.AccountId??"", 1);
-                    AirNotifyDB.Instance.UpdateBlacklist(delItems, DgkBzU7APgZ?.AccountId ?? "", 2);
+                    AirNotifyDB.Instance.UpdateBlacklist(temp, user?.AccountId??"", 0);
+                    AirNotifyDB.Instance.UpdateBlacklist(addItems, user?.AccountId??"", 1);
+                    AirNotifyDB.Instance.UpdateBlacklist(delItems, user?.AccountId ?? "", 2);
                 }
             }
             catch (Exception ex)
@@ -652,7 +652,7 @@ namespace GarroVik
                     apkId = notify.ApkID;
                     // An unknown country is sent as an empty string here, while the apkId overload
                     // sends "86".
-                    strCommand = string.Format(AirSetting.UrlAppIcon, apkId, DgkBzU7APgZ?.Country ?? "");
+                    strCommand = string.Format(AirSetting.UrlAppIcon, apkId, user?.Country ?? "");
                     strResult = WebHelper.Share.GetString(strCommand, XpqBzEpI6Fi).ToString();
 
                     var jsonObj = JsonParser.ParseString(strResult);
@@ -722,7 +722,7 @@ namespace GarroVik
 
                 var tmpApkId = apkId.ToString();
 
-                strCommand = string.Format(AirSetting.UrlAppIcon, tmpApkId, DgkBzU7APgZ?.Country ?? "86");
+                strCommand = string.Format(AirSetting.UrlAppIcon, tmpApkId, user?.Country ?? "86");
                 strResult = WebHelper.Share.GetString(strCommand, XpqBzEpI6Fi).ToString();
                 var jsonObj = JsonParser.ParseString(strResult);
                 if ((jsonObj == null) || (!jsonObj.ContainsKey("list")))

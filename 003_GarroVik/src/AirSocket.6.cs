@@ -220,7 +220,7 @@ namespace GarroVik
 		{
 			// No push connect without a user that has an account id; this entry also clears the
 			// reconnect flag.
-			if (DgkBzU7APgZ == null || DgkBzU7APgZ.AccountId.IsEmpty())
+			if (user == null || user.AccountId.IsEmpty())
 			{
 				return;
 			}
@@ -235,7 +235,7 @@ namespace GarroVik
 
 		public void StartPushServer(bool isReconnecting, bool useUrlPushBack = false)
 		{
-            if(DgkBzU7APgZ == null ){
+            if(user == null ){
                 Log.Information("would not login!");
                 return;
             }
@@ -331,7 +331,7 @@ namespace GarroVik
                 string sSoftVersion = SeldeVia.Common.GetSoftVersion();
                 string text5 = WebHelper.Share.UrlEncode(SeldeVia.Common.GetChannelID());
                 string url = string.Format(AirSetting.UrlRegPC, 
-					         text3, DgkBzU7APgZ?.AccountId??"", strMacAddress, AirHelper.Device_Type, strMacAddress, strIpAddress, 
+					         text3, user?.AccountId??"", strMacAddress, AirHelper.Device_Type, strMacAddress, strIpAddress, 
 					         AirFileServer.FILE_SERVER_PORT, text4, sSoftVersion, text5);
 
 				ExecuteResult executeResult = WebHelper.Share.GetString(url, XpqBzEpI6Fi);
@@ -572,10 +572,10 @@ namespace GarroVik
 				new string[] {
 					value == AirMsgType.WebSocketListenSuccess ? "0" : "1", 
 					"0", 
-					DgkBzU7APgZ?.AccountId??"",
+					user?.AccountId??"",
 					FcjBzgPm0gc, 
 					XpqBzEpI6Fi, 
-					DgkBzU7APgZ?.Account??"",
+					user?.Account??"",
 					LoginTpType.ToString(),
 					tot, 
 					cn,
@@ -605,10 +605,10 @@ namespace GarroVik
 				new string[]{
 					"0", 
 					"0", 
-					DgkBzU7APgZ?.AccountId??"",
+					user?.AccountId??"",
 					FcjBzgPm0gc, 
 					XpqBzEpI6Fi, 
-					DgkBzU7APgZ?.Account??"",
+					user?.Account??"",
 					LoginTpType.ToString(), 
 					tot, 
 					cn
@@ -635,14 +635,14 @@ namespace GarroVik
 		{
 			// Returns true when there is no mid or no user, so callers do not treat the skip as a
 			// failure.
-			if (objMaxMid == null || DgkBzU7APgZ == null) {
+			if (objMaxMid == null || user == null) {
 				return true;
 			}
 			bool result = false;
 			try
 			{
 				string midmax = objMaxMid.ToString();
-				string strAccountId = DgkBzU7APgZ?.AccountId??"";
+				string strAccountId = user?.AccountId??"";
 
 				// A max mid of "0" means none was stored; the start is then one hour before server
 				// time, scaled by 1000 (a server time of 3,600,000 gives "0").

@@ -57,7 +57,7 @@ namespace GarroVik
             b.task.IsCloud = true;
             b.task.IsDownload = true;
 
-            AirDevice device = DgkBzU7APgZ?.GetDevice(b.strDeviceId);
+            AirDevice device = user?.GetDevice(b.strDeviceId);
             if (device == null)
             {
                 // Falls back to the friend list when the device is not one of the user's own.
@@ -153,14 +153,14 @@ namespace GarroVik
                 object[] cloudData = objData as object[];
                 // Expects exactly three items: cloud key, status, cloud ID, in that order, as
                 // queued by AddCloudTask.
-                if (DgkBzU7APgZ == null || objData == null || cloudData == null || cloudData.Length != 3)
+                if (user == null || objData == null || cloudData == null || cloudData.Length != 3)
                     return true;
                 string cloudKey = cloudData[0].ToString();
                 int status = Int32.Parse(cloudData[1].ToString()); //开始下载传1 others传0
                 int cloudId = Int32.Parse(cloudData[2].ToString());
                 var reqData = new JObject();
                 reqData.Add(HiddenStrings.Get(112), JToken.FromObject(status));
-                reqData.Add(HiddenStrings.Get(42126), JToken.FromObject(DgkBzU7APgZ?.AccountId ?? string.Empty));
+                reqData.Add(HiddenStrings.Get(42126), JToken.FromObject(user?.AccountId ?? string.Empty));
                 reqData.Add("securityId", JToken.FromObject(cloudKey));
                 reqData.Add(HiddenStrings.Get(46232), JToken.FromObject(cloudId));
 
@@ -280,8 +280,8 @@ namespace GarroVik
             var eventCode = HiddenStrings.Get(39972);
             var accountId = string.Empty;
             var ssid = taWBzoQkv4U;
-            if (DgkBzU7APgZ != null)
-                accountId = DgkBzU7APgZ.AccountId;
+            if (user != null)
+                accountId = user.AccountId;
 
             AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, FcjBzgPm0gc, XpqBzEpI6Fi, ssid, ((int)errorCode).ToString(), errorInfo, callType });
         }
@@ -297,7 +297,7 @@ namespace GarroVik
             // The given user wins over the current one. With neither, the country stays at its
             // default and the device ID falls back to the stored value or, if empty, the network
             // ID.
-            var user2 = user ?? DgkBzU7APgZ;
+            var user2 = user ?? this.user;
             if (user2 != null)
             {
                 accountId = user2.AccountId;
@@ -508,7 +508,7 @@ namespace GarroVik
 
         public string GetAcctKey()
         {
-            return AirHelper.GetPCPushKey(DgkBzU7APgZ?.AccountId ?? string.Empty);
+            return AirHelper.GetPCPushKey(user?.AccountId ?? string.Empty);
         }
 
         string GetChallenge()
