@@ -114,7 +114,7 @@ namespace GarroVik {
         {
             try
             {
-                DVTBz6P6FGk?.Invoke(this, new AirEventArgs(t, changedDevices){ CallFrom = callFrom });
+                CallBack?.Invoke(this, new AirEventArgs(t, changedDevices){ CallFrom = callFrom });
             }
             catch (Exception ex)
             {
@@ -162,7 +162,7 @@ namespace GarroVik {
                 }
 
                 // DeviceCount is read when the event is raised, not when the change happened.
-                DVTBz6P6FGk?.Invoke(this, new AirEventArgs(t, msg, dev, err){DeviceCount = AirSocket.Shares.DeviceCount, Value = value});
+                CallBack?.Invoke(this, new AirEventArgs(t, msg, dev, err){DeviceCount = AirSocket.Shares.DeviceCount, Value = value});
             }
             catch (Exception ex)
             {

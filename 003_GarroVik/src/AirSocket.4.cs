@@ -372,10 +372,10 @@ namespace GarroVik
 
 		public void OnTipCountChanged(AirMsgType msgType, AirMsgType msgFrom, AirDevice dev)
 		{
-			if (DVTBz6P6FGk != null && dev != null)
+			if (CallBack != null && dev != null)
 			{
 				AirEventArgs msg = new AirEventArgs(msgType, msgFrom, dev);
-				DVTBz6P6FGk(this, msg);
+				CallBack(this, msg);
 			}
 		}
 

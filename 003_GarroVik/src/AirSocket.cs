@@ -149,7 +149,6 @@ namespace GarroVik
         Action<AirMsgType, AirSMS> smsChanged;
 
         // The fields above under the names that the other pieces use.
-        EventHandler<AirEventArgs> DVTBz6P6FGk { get { return CallBack; } }
         string XpqBzEpI6Fi { get { return token; } set { token = value; } }
         string FcjBzgPm0gc { get { return KGarroVikID; } set { KGarroVikID = value; } }
         string Q1OBzTkkmDu { get { return UserUniqueID; } set { UserUniqueID = value; } }
