@@ -920,7 +920,7 @@ namespace GarroVik
 				// Two separate requests update the PC state: one through the push relay and one
 				// straight to the update endpoint. A failure in the first skips the second,
 				// because both share one try.
-				WebHelper.Share.GetString(url, XpqBzEpI6Fi);
+				WebHelper.Share.GetString(url, token);
 				
 				// 简单粗暴地通知服务器修改此PC状态
 				string url2 = string.Format(AirSetting.UrlUpdatePC,
@@ -930,7 +930,7 @@ namespace GarroVik
 				    	AirFileServer.FILE_SERVER_PORT);
 				url2 = WebHelper.Share.AppendBasicInfoToUrl(
 				    url2, true, true);
-				WebHelper.Share.GetString(url2, XpqBzEpI6Fi);
+				WebHelper.Share.GetString(url2, token);
 			}
 			catch(Exception ex)
 			{

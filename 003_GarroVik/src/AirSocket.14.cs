@@ -98,7 +98,7 @@ namespace GarroVik
         /// </summary>
         string DeviceInfo()
         {
-            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetUserInfo, true, true), XpqBzEpI6Fi);
+            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetUserInfo, true, true), token);
             if (!result.NoError) {
                 Log.Information("DeviceInfo: {0}, {1}", result.ReturnCode, result.Message);
                 return string.Empty;
@@ -112,7 +112,7 @@ namespace GarroVik
         /// </summary>
         string getDeviceStatus()
         {
-            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetConnectStatus, true, true), XpqBzEpI6Fi);
+            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetConnectStatus, true, true), token);
             if (!result.NoError) {
                 Log.Information("getDeviceStatus: {0}, {1}", result.ReturnCode, result.Message);
                 return string.Empty;
@@ -315,7 +315,7 @@ namespace GarroVik
         string GetCheckLoginToken(AirDevice dev, string fromModule)
         {
             Log.Debug("GetCheckLoginToken from {0}: {1}", fromModule, dev?.Info);
-            return WebHelper.Share.UrlEncode(XpqBzEpI6Fi);
+            return WebHelper.Share.UrlEncode(token);
         }
 
         /// <summary>

@@ -855,13 +855,13 @@ namespace GarroVik {
 					
 					// These are stored before the empty-token check, so a failed session still
 					// leaves the device ID and unique ID from this reply.
-					XpqBzEpI6Fi = resp.User.SessionToken ?? "";
+					token = resp.User.SessionToken ?? "";
 					FcjBzgPm0gc = resp.User.DeviceID ?? "";
 					Q1OBzTkkmDu = resp.User.UniqueId;
 					
-					if (XpqBzEpI6Fi.IsEmpty()) {
+					if (token.IsEmpty()) {
 						Log.Information("[AirSocket] Get SessionToken fails , call back the fail state");
-	                    OnCallBackForLogin(AirErrorCode.GetSession, req, XpqBzEpI6Fi);
+	                    OnCallBackForLogin(AirErrorCode.GetSession, req, token);
 	                    return;
 	                }
 					

@@ -134,7 +134,7 @@ namespace GarroVik
                 string strUrl = "";
                 if (isThirdLogin == true)//第三方登录
                 {
-                    strUrl = string.Format(AirSetting.UrlLoginWithUid, this.taWBzoQkv4U, XpqBzEpI6Fi, FcjBzgPm0gc, AirConfig.Shares.ClientName, "mac");
+                    strUrl = string.Format(AirSetting.UrlLoginWithUid, this.taWBzoQkv4U, token, FcjBzgPm0gc, AirConfig.Shares.ClientName, "mac");
                 }
                 else
                 {
@@ -180,7 +180,7 @@ namespace GarroVik
                                 if (json.ContainsKey(Key.SESSION_TOKEN))
                                 {
                                     User.SessionToken = json.GetString(Key.SESSION_TOKEN);
-                                    XpqBzEpI6Fi = User.SessionToken;
+                                    token = User.SessionToken;
                                 }
 
                                 if (json.ContainsKey(Key.EXPIRE))
@@ -439,7 +439,7 @@ namespace GarroVik
             var strC = AirSetting.UrlPost(user != null ? user.AccountId : "", out string myAccountId, out string strUrl);
             string url1 = string.Format(strC, deviceId);
 
-            string url = string.Format(AirSetting.UrlPostToDevice, url1, WebHelper.Share.UrlEncode(pushKey), GetValidateCode(pushKey), urlExtra, "mac", "default", intExpire.ToString(), XpqBzEpI6Fi, a == null ? "" : a.PubKeyMd5, WebHelper.Share.UrlEncode(acctKey));
+            string url = string.Format(AirSetting.UrlPostToDevice, url1, WebHelper.Share.UrlEncode(pushKey), GetValidateCode(pushKey), urlExtra, "mac", "default", intExpire.ToString(), token, a == null ? "" : a.PubKeyMd5, WebHelper.Share.UrlEncode(acctKey));
             switch (type)
             {
                 // GCM and APNs pushes both dereference the device, so they need a non-null device.

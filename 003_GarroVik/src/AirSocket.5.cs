@@ -347,7 +347,7 @@ namespace GarroVik
 
                 var req_url = string.Format(AirSetting.UrlUpdateBlacklist, parms);
 
-                var result = WebHelper.Share.GetString(req_url, XpqBzEpI6Fi);
+                var result = WebHelper.Share.GetString(req_url, token);
                 var strRetResult = result.ToString();
                 var jsonObj = JsonParser.ParseString(strRetResult);
                 // A reply that does not parse, or has no "result", returns without touching the
@@ -653,7 +653,7 @@ namespace GarroVik
                     // An unknown country is sent as an empty string here, while the apkId overload
                     // sends "86".
                     strCommand = string.Format(AirSetting.UrlAppIcon, apkId, user?.Country ?? "");
-                    strResult = WebHelper.Share.GetString(strCommand, XpqBzEpI6Fi).ToString();
+                    strResult = WebHelper.Share.GetString(strCommand, token).ToString();
 
                     var jsonObj = JsonParser.ParseString(strResult);
                     if ((jsonObj == null) || (!jsonObj.ContainsKey("list")))
@@ -723,7 +723,7 @@ namespace GarroVik
                 var tmpApkId = apkId.ToString();
 
                 strCommand = string.Format(AirSetting.UrlAppIcon, tmpApkId, user?.Country ?? "86");
-                strResult = WebHelper.Share.GetString(strCommand, XpqBzEpI6Fi).ToString();
+                strResult = WebHelper.Share.GetString(strCommand, token).ToString();
                 var jsonObj = JsonParser.ParseString(strResult);
                 if ((jsonObj == null) || (!jsonObj.ContainsKey("list")))
                 {

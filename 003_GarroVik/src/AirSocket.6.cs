@@ -29,7 +29,7 @@ namespace GarroVik
 				param.Add("account", User.Account);
 				string data = AirHelper.GetEncryptString(param.ToString(Formatting.None), AirCommon.Get_New_Key);
 				string url = string.Format(AirSetting.UrlSystemNotify, data);
-				JsonObject json = JsonParser.ParseString(AirHelper.GetDecryptString(WebHelper.Share.GetString(url, XpqBzEpI6Fi).ToString(), AirCommon.Get_New_Key));
+				JsonObject json = JsonParser.ParseString(AirHelper.GetDecryptString(WebHelper.Share.GetString(url, token).ToString(), AirCommon.Get_New_Key));
 				// Only code 1 returns a list; any other code, a missing result or an exception
 				// gives null.
 				if (json.GetInt("code") == 1)
@@ -59,7 +59,7 @@ namespace GarroVik
 				string data = AirHelper.GetEncryptString(param.ToString(Formatting.None), AirCommon.Get_New_Key);
 				string url = string.Format(AirSetting.UrlSystemNotifyResp, data);
 				// True only when the server answers code 1; errors give false.
-				if (JsonParser.ParseString(AirHelper.GetDecryptString(WebHelper.Share.GetString(url, XpqBzEpI6Fi).ToString(), AirCommon.Get_New_Key)).GetInt("code") == 1)
+				if (JsonParser.ParseString(AirHelper.GetDecryptString(WebHelper.Share.GetString(url, token).ToString(), AirCommon.Get_New_Key)).GetInt("code") == 1)
 				{
 					return true;
 				}
@@ -334,7 +334,7 @@ namespace GarroVik
 					         text3, user?.AccountId??"", strMacAddress, AirHelper.Device_Type, strMacAddress, strIpAddress, 
 					         AirFileServer.FILE_SERVER_PORT, text4, sSoftVersion, text5);
 
-				ExecuteResult executeResult = WebHelper.Share.GetString(url, XpqBzEpI6Fi);
+				ExecuteResult executeResult = WebHelper.Share.GetString(url, token);
 				// On a failed request the error text is returned through b and an empty string is
 				// parsed.
 				if (!executeResult.NoError)
@@ -384,7 +384,7 @@ namespace GarroVik
 				string strMsg = string.Format("0x01{0}{1}0x02{2}{3}{4}0x06{5}{6}{7}",
 					acctKey.Length, acctKey, 
 					appToken.Length, appToken,
-                    XpqBzEpI6Fi.Length, XpqBzEpI6Fi, 
+                    token.Length, token, 
                     strMac.Length, strMac);
 
 				if (xF8Bz8A0QL5 != null) 
@@ -574,7 +574,7 @@ namespace GarroVik
 					"0", 
 					user?.AccountId??"",
 					FcjBzgPm0gc, 
-					XpqBzEpI6Fi, 
+					token, 
 					user?.Account??"",
 					LoginTpType.ToString(),
 					tot, 
@@ -607,7 +607,7 @@ namespace GarroVik
 					"0", 
 					user?.AccountId??"",
 					FcjBzgPm0gc, 
-					XpqBzEpI6Fi, 
+					token, 
 					user?.Account??"",
 					LoginTpType.ToString(), 
 					tot, 
@@ -652,7 +652,7 @@ namespace GarroVik
 				string acctKey = GetAcctKey();
 				string url = string.Format (AirSetting.UrlOffLineMsg, 
 					AirSetting.UrlPostNoPrivate(strAccountId), acctKey, midmax, GetSignature(acctKey));
-				ExecuteResult executeResult = WebHelper.Share.GetString (url, XpqBzEpI6Fi);
+				ExecuteResult executeResult = WebHelper.Share.GetString (url, token);
 				if (!executeResult.NoError) {
 					Log.Debug("GetOffLineMsg: {0}, {1}, {2}", executeResult.ErrorCode.Value, executeResult.Message, url);
 				}

@@ -166,7 +166,7 @@ namespace GarroVik
 
                 string sData = AirHelper.GetEncryptString(reqData.ToString(), (byte[])null);
                 string uri = string.Format(AirSetting.UrlCloudResponse, sData);
-                string resString = WebHelper.Share.GetString(uri, XpqBzEpI6Fi).ToString();
+                string resString = WebHelper.Share.GetString(uri, token).ToString();
                 if (resString.IsNotEmpty())
                     resString = AirHelper.GetDecryptString(resString, (byte[])null);
                 bSuccess = JSonHelper.IsStatSuccess(resString);
@@ -283,7 +283,7 @@ namespace GarroVik
             if (user != null)
                 accountId = user.AccountId;
 
-            AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, FcjBzgPm0gc, XpqBzEpI6Fi, ssid, ((int)errorCode).ToString(), errorInfo, callType });
+            AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, FcjBzgPm0gc, token, ssid, ((int)errorCode).ToString(), errorInfo, callType });
         }
 
         void AfterLoginSent(AirUser user, string loginStep, AirErrorCode errorCode, string errorInfo, string callType, bool isAuto)
@@ -314,8 +314,8 @@ namespace GarroVik
             // Step statistics are sent for every step except the one named by this value.
             if (!loginStep.Compare(HiddenStrings.Get(39972)))
             {
-                AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, FcjBzgPm0gc, XpqBzEpI6Fi, ssid2, ((int)errorCode).ToString(), errorInfo, callType });
-                AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendPCLoginStat), new string[] { eventCode, loginStep, accountId, deviceID, XpqBzEpI6Fi, ssid2, LoginTpType.ToString(), pushconnectTime, remoteConnectTime });
+                AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, FcjBzgPm0gc, token, ssid2, ((int)errorCode).ToString(), errorInfo, callType });
+                AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendPCLoginStat), new string[] { eventCode, loginStep, accountId, deviceID, token, ssid2, LoginTpType.ToString(), pushconnectTime, remoteConnectTime });
             }
 
             if (!isAuto)
@@ -551,7 +551,7 @@ namespace GarroVik
                     var stringData = AirHelper.GetEncryptString(dataObj.ToString(), (byte[])null);
                     var uri = string.Format(HiddenStrings.Get(457792), challenge, stringData);
 
-                    var result = WebHelper.Share.GetString(uri, XpqBzEpI6Fi).ToString();
+                    var result = WebHelper.Share.GetString(uri, token).ToString();
                     if (result.IsEmpty())
                         break;
 
