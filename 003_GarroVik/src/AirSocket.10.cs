@@ -924,7 +924,7 @@ namespace GarroVik
 				
 				// 简单粗暴地通知服务器修改此PC状态
 				string url2 = string.Format(AirSetting.UrlUpdatePC,
-				    	FcjBzgPm0gc,
+				    	KGarroVikID,
 				    	SeldeVia.Common.GetMacAddress(),
 				    	SeldeVia.Common.GetIPAddress(),
 				    	AirFileServer.FILE_SERVER_PORT);

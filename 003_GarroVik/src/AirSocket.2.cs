@@ -691,7 +691,7 @@ namespace GarroVik {
 				var jtoken = "";
                 // Read before any state is cleared, because the push logout below needs the push
                 // device ID.
-                var puship = FcjBzgPm0gc;
+                var puship = KGarroVikID;
 
                 ceqBzlKOinb = false;
                 PushConnectState = AirPushConnectState.NotConnected;
@@ -856,7 +856,7 @@ namespace GarroVik {
 					// These are stored before the empty-token check, so a failed session still
 					// leaves the device ID and unique ID from this reply.
 					token = resp.User.SessionToken ?? "";
-					FcjBzgPm0gc = resp.User.DeviceID ?? "";
+					KGarroVikID = resp.User.DeviceID ?? "";
 					Q1OBzTkkmDu = resp.User.UniqueId;
 					
 					if (token.IsEmpty()) {

@@ -129,17 +129,17 @@ namespace GarroVik
                 // A fresh user object is built for every attempt so fields from a previous account
                 // never leak into this session.
                 User = new AirUser();
-                User.DeviceID = FcjBzgPm0gc;
+                User.DeviceID = KGarroVikID;
 
                 string strUrl = "";
                 if (isThirdLogin == true)//第三方登录
                 {
-                    strUrl = string.Format(AirSetting.UrlLoginWithUid, this.taWBzoQkv4U, token, FcjBzgPm0gc, AirConfig.Shares.ClientName, "mac");
+                    strUrl = string.Format(AirSetting.UrlLoginWithUid, this.taWBzoQkv4U, token, KGarroVikID, AirConfig.Shares.ClientName, "mac");
                 }
                 else
                 {
                     GoogleAnalyticsApi.TrackEvent(AirModelKey.System.ToString(), AirModelKey.JumpClick.ToString());
-                    strUrl = string.Format(AirSetting.UrlLogin, this.taWBzoQkv4U, WebHelper.Share.UrlEncode(this.InMBzrZOdrA), AirConfig.Shares.AppType, FcjBzgPm0gc, AirConfig.Shares.ClientName, AirHelper.Device_Type);
+                    strUrl = string.Format(AirSetting.UrlLogin, this.taWBzoQkv4U, WebHelper.Share.UrlEncode(this.InMBzrZOdrA), AirConfig.Shares.AppType, KGarroVikID, AirConfig.Shares.ClientName, AirHelper.Device_Type);
                 }
 
                 var RecvString = WebHelper.Share.GetStringWithoutTry(strUrl).ToString();
@@ -418,7 +418,7 @@ namespace GarroVik
 
         private string createPushUrl(AirDevice a, int intExpire, PushTypeEnum type, String urlExtra, String apns_extra)
         {
-            var deviceId = FcjBzgPm0gc;
+            var deviceId = KGarroVikID;
 
             // iOS devices use the non-push key form; with no device given, this client's own
             // device ID and the push key form are used.
@@ -626,7 +626,7 @@ namespace GarroVik
                 JObject data = new JObject
                 {
                     { AirModelKey.ToKey("id"), "1" },
-                    { AirModelKey.ToKey("key"), FcjBzgPm0gc },
+                    { AirModelKey.ToKey("key"), KGarroVikID },
                     { AirModelKey.ToKey("val"), innerSendString },
                     { AirModelKey.ToKey("vers"), SeldeVia.Common.GetSoftVersion() },
                     { AirModelKey.ToKey("PTM"), DateTimeHelper.CurrentUnixMilliseconds.ToString() },
@@ -808,7 +808,7 @@ namespace GarroVik
             {
                 { AirModelKey.ToKey("act"), 1 },
                 { AirModelKey.ToKey("pid"), pid },
-                { AirModelKey.ToKey("userId"), FcjBzgPm0gc },
+                { AirModelKey.ToKey("userId"), KGarroVikID },
             };
 
             // Wake-ups go unencrypted as GCM pushes, and the wake-up string is also put in the

@@ -351,8 +351,8 @@ namespace GarroVik
                 // registration fails whatever the status says.
                 if (obj2 != null && obj2.ContainsKey("result"))
 				{
-                    FcjBzgPm0gc = obj2.GetString("result", false);
-					if (string.IsNullOrEmpty(FcjBzgPm0gc))
+                    KGarroVikID = obj2.GetString("result", false);
+					if (string.IsNullOrEmpty(KGarroVikID))
 					{
                         Log.Information("RegisterPC string is null! {0}", text);
 						return false;
@@ -573,7 +573,7 @@ namespace GarroVik
 					value == AirMsgType.WebSocketListenSuccess ? "0" : "1", 
 					"0", 
 					user?.AccountId??"",
-					FcjBzgPm0gc, 
+					KGarroVikID, 
 					token, 
 					user?.Account??"",
 					LoginTpType.ToString(),
@@ -606,7 +606,7 @@ namespace GarroVik
 					"0", 
 					"0", 
 					user?.AccountId??"",
-					FcjBzgPm0gc, 
+					KGarroVikID, 
 					token, 
 					user?.Account??"",
 					LoginTpType.ToString(), 

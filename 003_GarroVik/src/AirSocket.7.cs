@@ -283,7 +283,7 @@ namespace GarroVik
             if (user != null)
                 accountId = user.AccountId;
 
-            AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, FcjBzgPm0gc, token, ssid, ((int)errorCode).ToString(), errorInfo, callType });
+            AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, KGarroVikID, token, ssid, ((int)errorCode).ToString(), errorInfo, callType });
         }
 
         void AfterLoginSent(AirUser user, string loginStep, AirErrorCode errorCode, string errorInfo, string callType, bool isAuto)
@@ -292,7 +292,7 @@ namespace GarroVik
             var accountId = string.Empty;
             var ssid2 = taWBzoQkv4U;
             var countryCode = HiddenStrings.Get(457266);
-            var deviceID = FcjBzgPm0gc;
+            var deviceID = KGarroVikID;
 
             // The given user wins over the current one. With neither, the country stays at its
             // default and the device ID falls back to the stored value or, if empty, the network
@@ -314,7 +314,7 @@ namespace GarroVik
             // Step statistics are sent for every step except the one named by this value.
             if (!loginStep.Compare(HiddenStrings.Get(39972)))
             {
-                AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, FcjBzgPm0gc, token, ssid2, ((int)errorCode).ToString(), errorInfo, callType });
+                AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendErrorStat), new string[] { eventCode, HiddenStrings.Get(40548), accountId, KGarroVikID, token, ssid2, ((int)errorCode).ToString(), errorInfo, callType });
                 AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendPCLoginStat), new string[] { eventCode, loginStep, accountId, deviceID, token, ssid2, LoginTpType.ToString(), pushconnectTime, remoteConnectTime });
             }
 
