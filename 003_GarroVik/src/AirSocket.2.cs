@@ -857,7 +857,7 @@ namespace GarroVik {
 					// leaves the device ID and unique ID from this reply.
 					token = resp.User.SessionToken ?? "";
 					KGarroVikID = resp.User.DeviceID ?? "";
-					Q1OBzTkkmDu = resp.User.UniqueId;
+					UserUniqueID = resp.User.UniqueId;
 					
 					if (token.IsEmpty()) {
 						Log.Information("[AirSocket] Get SessionToken fails , call back the fail state");

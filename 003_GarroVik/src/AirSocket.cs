@@ -149,7 +149,6 @@ namespace GarroVik
         Action<AirMsgType, AirSMS> smsChanged;
 
         // The fields above under the names that the other pieces use.
-        string Q1OBzTkkmDu { get { return UserUniqueID; } set { UserUniqueID = value; } }
         WebSocket xF8Bz8A0QL5 { get { return xSocket; } set { xSocket = value; } }
         NSNetService o9MBzZVVmny { get { return PublishedNetService; } set { PublishedNetService = value; } }
         NSNetServiceBrowser dwyBz7wIeQq { get { return MyBrowser; } set { MyBrowser = value; } }
