@@ -832,9 +832,9 @@ namespace GarroVik
         
         private void ClosePushSocket()
         {
-            if(xF8Bz8A0QL5 != null)
+            if(xSocket != null)
             {
-                SafeCloseWebSocket(xF8Bz8A0QL5);
+                SafeCloseWebSocket(xSocket);
             }
         }
         

@@ -407,8 +407,8 @@ namespace GarroVik
             } catch (Exception ex) {
                 Log.Warning(ex, "SafeCloseWebSocket");
             }
-            if (xF8Bz8A0QL5 == socket) {
-                xF8Bz8A0QL5 = null;
+            if (xSocket == socket) {
+                xSocket = null;
             }
         }
 

@@ -387,11 +387,11 @@ namespace GarroVik
                     token.Length, token, 
                     strMac.Length, strMac);
 
-				if (xF8Bz8A0QL5 != null) 
+				if (xSocket != null) 
 				{
-					xF8Bz8A0QL5?.Send (strMsg);
+					xSocket?.Send (strMsg);
                     // A "ping" follows the handshake straight away.
-                    xF8Bz8A0QL5?.Send("ping");
+                    xSocket?.Send("ping");
 				}
 			}
 			catch (Exception ex) 
@@ -512,15 +512,15 @@ namespace GarroVik
                 url, AirHelper.GetPCPushKey(User.AccountId), GetAppToken(), User.SessionToken);
 			// Only TLS 1.0, 1.1 and 1.2 are allowed for the push socket.
 			SslProtocols protocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
-            xF8Bz8A0QL5 = new WebSocket (uri, "", null, null, 
+            xSocket = new WebSocket (uri, "", null, null, 
                 String.Format (AirSetting.UrlGarroVik.CheckDomain (),AirConfig.Shares.FilterLanguageName),
                 "", WebSocketVersion.None, null, protocols);
-			xF8Bz8A0QL5.Opened += new EventHandler(OnWsOpened);
-			xF8Bz8A0QL5.Closed += new EventHandler(OnWsClosed);
-			xF8Bz8A0QL5.Error += new EventHandler<ErrorEventArgs>(OnWsError);
-			xF8Bz8A0QL5.MessageReceived += new EventHandler<MessageReceivedEventArgs>(OnWsMessageReceived);
-			xF8Bz8A0QL5.DataReceived += new EventHandler<DataReceivedEventArgs>(OnWsDataReceived);
-            xF8Bz8A0QL5.Open();
+			xSocket.Opened += new EventHandler(OnWsOpened);
+			xSocket.Closed += new EventHandler(OnWsClosed);
+			xSocket.Error += new EventHandler<ErrorEventArgs>(OnWsError);
+			xSocket.MessageReceived += new EventHandler<MessageReceivedEventArgs>(OnWsMessageReceived);
+			xSocket.DataReceived += new EventHandler<DataReceivedEventArgs>(OnWsDataReceived);
+            xSocket.Open();
 		}
 
 		private void OnPushConnected()

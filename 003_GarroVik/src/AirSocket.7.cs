@@ -478,20 +478,20 @@ namespace GarroVik
             {
                 // Handlers are detached before closing so closing does not call back into this
                 // class.
-                if (xF8Bz8A0QL5 != null)
+                if (xSocket != null)
                 {
-                    xF8Bz8A0QL5.Opened -= OnWsOpened;
-                    xF8Bz8A0QL5.Closed -= OnWsClosed;
-                    xF8Bz8A0QL5.Error -= OnWsError;
-                    xF8Bz8A0QL5.MessageReceived -= OnWsMessageReceived;
+                    xSocket.Opened -= OnWsOpened;
+                    xSocket.Closed -= OnWsClosed;
+                    xSocket.Error -= OnWsError;
+                    xSocket.MessageReceived -= OnWsMessageReceived;
 
-                    if (LocalizationExtensions.IsAlive(xF8Bz8A0QL5))
+                    if (LocalizationExtensions.IsAlive(xSocket))
                     {
-                        xF8Bz8A0QL5.Close();
+                        xSocket.Close();
                     }
 
-                    xF8Bz8A0QL5.Dispose();
-                    xF8Bz8A0QL5 = null;
+                    xSocket.Dispose();
+                    xSocket = null;
 
                 }
                 // The heartbeat is stopped and the disconnect reported even when there was no

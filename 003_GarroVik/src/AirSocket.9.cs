@@ -212,7 +212,7 @@ namespace GarroVik
             bdNBzvw8lby = false;
             try
             {
-                xF8Bz8A0QL5.Send("h");
+                xSocket.Send("h");
                 WaitEventSigned("RecvedMsg", nTimeOutInSecond);
             }
             catch (Exception ex)
