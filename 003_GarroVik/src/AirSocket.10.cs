@@ -971,9 +971,9 @@ namespace GarroVik
 				nickname = user?.NickName??"";
 			}
 
-			o9MBzZVVmny = new NSNetService(
+			PublishedNetService = new NSNetService(
 					"", "_garrovikdesktop._tcp.", deviceId, port);
-			o9MBzZVVmny.Delegate = 
+			PublishedNetService.Delegate = 
 				new TBNetServiceDelegate(this);
 			
 			// Values and keys are parallel arrays, and their order must match exactly. Adding a
@@ -1005,17 +1005,17 @@ namespace GarroVik
 					"updatetime"
 				});
 				
-			o9MBzZVVmny.SetTxtRecordData(
+			PublishedNetService.SetTxtRecordData(
 				NSNetService.DataFromTxtRecord(dict)
 				);
 				
 			// The service is scheduled on the current run loop in common modes, which is the main
 			// loop given the check above.
-			o9MBzZVVmny.Schedule(NSRunLoop.Current, 
+			PublishedNetService.Schedule(NSRunLoop.Current, 
 			    NSRunLoopMode.Common.ToString()
 				);
 			#pragma warning disable CS0618
-			o9MBzZVVmny.Publish();
+			PublishedNetService.Publish();
 			#pragma warning restore CS0618
 		}
 	}

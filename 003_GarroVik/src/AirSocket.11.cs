@@ -171,12 +171,12 @@ namespace GarroVik
                     // always builds fresh objects and a second stop does nothing.
                     GW6BzmTwsIT = null;
 
-                    if (o9MBzZVVmny != null)
+                    if (PublishedNetService != null)
                     {
-                        o9MBzZVVmny.Stop();
-                        o9MBzZVVmny.Dispose();
+                        PublishedNetService.Stop();
+                        PublishedNetService.Dispose();
                     }
-                    o9MBzZVVmny = null;
+                    PublishedNetService = null;
 
                     if (dwyBz7wIeQq != null)
                     {
