@@ -25,15 +25,15 @@ namespace GarroVik
                 return;
             }
 
-            dwyBz7wIeQq = new NSNetServiceBrowser
+            MyBrowser = new NSNetServiceBrowser
             {
                 Delegate = new TBNetServiceBrowserDelegate(this)
             };
 
             // The browser is scheduled in the common run-loop mode so its callbacks still arrive
             // while the main loop is in other modes.
-            dwyBz7wIeQq.Schedule(NSRunLoop.Current, NSRunLoopMode.Common.ToString());
-            dwyBz7wIeQq.SearchForServices(BonjourServerType, DomainType);
+            MyBrowser.Schedule(NSRunLoop.Current, NSRunLoopMode.Common.ToString());
+            MyBrowser.SearchForServices(BonjourServerType, DomainType);
 
             // Any earlier timer is invalidated before a new one is created, so repeated calls
             // leave only one periodic check running.
@@ -61,8 +61,8 @@ namespace GarroVik
         {
             // The browser is stopped before searching again so a fresh search replays the current
             // services instead of running two searches at once.
-            dwyBz7wIeQq.Stop();
-            dwyBz7wIeQq.SearchForServices(BonjourServerType, DomainType);
+            MyBrowser.Stop();
+            MyBrowser.SearchForServices(BonjourServerType, DomainType);
             // The follow-up check runs on a worker thread so the main thread is not blocked by it.
             ThreadManager.Shares.Start("NearbyDeviceCheck", CheckTask);
         }
@@ -178,12 +178,12 @@ namespace GarroVik
                     }
                     PublishedNetService = null;
 
-                    if (dwyBz7wIeQq != null)
+                    if (MyBrowser != null)
                     {
-                        dwyBz7wIeQq.Stop();
-                        dwyBz7wIeQq.Dispose();
+                        MyBrowser.Stop();
+                        MyBrowser.Dispose();
                     }
-                    dwyBz7wIeQq = null;
+                    MyBrowser = null;
                 }
                 catch (Exception ex)
                 {

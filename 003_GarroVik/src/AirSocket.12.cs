@@ -154,7 +154,7 @@ namespace GarroVik
             {
                 L2kBzhi13LD.InvokeOnMainThread(delegate
                 {
-                    if (dwyBz7wIeQq == null)
+                    if (MyBrowser == null)
                     {
                         return;
                     }
