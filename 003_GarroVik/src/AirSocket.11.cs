@@ -37,14 +37,14 @@ namespace GarroVik
 
             // Any earlier timer is invalidated before a new one is created, so repeated calls
             // leave only one periodic check running.
-            if (GW6BzmTwsIT != null)
+            if (BonjourTimer != null)
             {
-                GW6BzmTwsIT.Invalidate();
+                BonjourTimer.Invalidate();
             }
 
             // After 10 seconds the one-shot timer calls the method exported below, which restarts
             // the search; CheckTask then schedules each next check itself.
-            GW6BzmTwsIT = NSTimer.CreateScheduledTimer(10, a93BcxFWQ1t);
+            BonjourTimer = NSTimer.CreateScheduledTimer(10, a93BcxFWQ1t);
         }
 
         void a93BcxFWQ1t(NSTimer timer)
@@ -163,13 +163,13 @@ namespace GarroVik
             {
                 try
                 {
-                    if (GW6BzmTwsIT != null)
+                    if (BonjourTimer != null)
                     {
-                        GW6BzmTwsIT.Invalidate();
+                        BonjourTimer.Invalidate();
                     }
                     // Each field is set to null even when it was already null, so a later start
                     // always builds fresh objects and a second stop does nothing.
-                    GW6BzmTwsIT = null;
+                    BonjourTimer = null;
 
                     if (PublishedNetService != null)
                     {

@@ -90,8 +90,8 @@ namespace GarroVik
 
         void TimerTestCallback(NSTimer timer)
         {
-            // Ticks from any timer other than the one currently stored in GW6BzmTwsIT are ignored.
-            if (!timer.Equals(GW6BzmTwsIT))
+            // Ticks from any timer other than the one currently stored in BonjourTimer are ignored.
+            if (!timer.Equals(BonjourTimer))
             {
                 return;
             }
@@ -160,7 +160,7 @@ namespace GarroVik
                     }
                     // This is a one-shot 10-second timer created on the main thread. Its reference
                     // is stored so TimerTestCallback can tell it apart from stale timers.
-                    GW6BzmTwsIT = NSTimer.CreateScheduledTimer(10, delegate (NSTimer obj)
+                    BonjourTimer = NSTimer.CreateScheduledTimer(10, delegate (NSTimer obj)
                     {
                         RunCheckTask();
                     });
