@@ -797,9 +797,9 @@ namespace GarroVik
                 // The socket is closed before the second component is stopped. Errors from either
                 // step are logged, not thrown.
                 ClosePushSocket();
-                if(fpgBzKhEKNI != null)
+                if(PushPingMgr != null)
                 {
-                    fpgBzKhEKNI.Stop();
+                    PushPingMgr.Stop();
                 }
             }
             catch(Exception ex)
@@ -816,9 +816,9 @@ namespace GarroVik
             try
             {
                 ClosePushSocket();
-                if(fpgBzKhEKNI != null)
+                if(PushPingMgr != null)
                 {
-                    fpgBzKhEKNI.Stop();
+                    PushPingMgr.Stop();
                 }
             }
             catch(Exception ex)

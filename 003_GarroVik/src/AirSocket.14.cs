@@ -372,11 +372,11 @@ namespace GarroVik
         /// </summary>
         void StartPushPing()
         {
-            if (fpgBzKhEKNI != null) {
-                fpgBzKhEKNI.Stop();
+            if (PushPingMgr != null) {
+                PushPingMgr.Stop();
             }
-            fpgBzKhEKNI = new DevicePushPingMgr(BxDBzRrniAy, this);
-            fpgBzKhEKNI.Start();
+            PushPingMgr = new DevicePushPingMgr(BxDBzRrniAy, this);
+            PushPingMgr.Start();
         }
 
         /// <summary>
@@ -434,9 +434,9 @@ namespace GarroVik
         {
             Log.Information("LogoutPush: {0}, {1}", accountId, pushDeviceId);
             StopRemoteListen(null);
-            if (fpgBzKhEKNI != null) {
-                fpgBzKhEKNI.Stop();
-                fpgBzKhEKNI = null;
+            if (PushPingMgr != null) {
+                PushPingMgr.Stop();
+                PushPingMgr = null;
             }
         }
 

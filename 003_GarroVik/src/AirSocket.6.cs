@@ -622,12 +622,12 @@ namespace GarroVik
 
 			// The earlier ping manager is stopped before its field is replaced, so only one runs
 			// at a time.
-			if (fpgBzKhEKNI != null) {
-				fpgBzKhEKNI.Stop ();
+			if (PushPingMgr != null) {
+				PushPingMgr.Stop ();
 			}
 
-			fpgBzKhEKNI = new DevicePushPingMgr(BxDBzRrniAy, this);
-			fpgBzKhEKNI.Start ();
+			PushPingMgr = new DevicePushPingMgr(BxDBzRrniAy, this);
+			PushPingMgr.Start ();
 		}
 
 

@@ -449,9 +449,9 @@ namespace GarroVik
                         case "friend/unpair":
                             if (dev != null)
                             {
-                                if (fpgBzKhEKNI != null)
+                                if (PushPingMgr != null)
                                 {
-                                    fpgBzKhEKNI.RemoveDevice(dev);
+                                    PushPingMgr.RemoveDevice(dev);
                                 }
                                 if (dict.ContainsKey("state"))
                                 {
@@ -466,9 +466,9 @@ namespace GarroVik
                         case "device/unpair":
                             if (dev != null)
                             {
-                                if (fpgBzKhEKNI != null)
+                                if (PushPingMgr != null)
                                 {
-                                    fpgBzKhEKNI.RemoveDevice(dev);
+                                    PushPingMgr.RemoveDevice(dev);
                                 }
                                 // Unpairing runs only when a state is present, but the device is
                                 // still removed and taken offline either way.
