@@ -705,13 +705,13 @@ namespace GarroVik
                     StartPushServer(true, useUrlPushBack);
                     // The timeout is configured in seconds but is passed here in milliseconds.
                     AirWatch.StartWait(
-						                             BxDBzRrniAy.ConnectingTimeout * 1000,
+						                             PushConfig.ConnectingTimeout * 1000,
 						                             "ConnectingTimeout"
 					                             );
 
 					// 自定义失败通知
 					if(
-							rBrBztQ3bUC == BxDBzRrniAy.BatchRetryCount &&
+							rBrBztQ3bUC == PushConfig.BatchRetryCount &&
 							!AirConfig.Shares.NotShowPushFailure
 					)
                     {
@@ -846,7 +846,7 @@ namespace GarroVik
         }
         private int GetReconnectDelay(int addValue)
         {
-            int cInterval = BxDBzRrniAy.CnnInterval;
+            int cInterval = PushConfig.CnnInterval;
             return GetRandomDelay(cInterval) + 
 				addValue * cInterval;
         }

@@ -375,7 +375,7 @@ namespace GarroVik
             if (PushPingMgr != null) {
                 PushPingMgr.Stop();
             }
-            PushPingMgr = new DevicePushPingMgr(BxDBzRrniAy, this);
+            PushPingMgr = new DevicePushPingMgr(PushConfig, this);
             PushPingMgr.Start();
         }
 

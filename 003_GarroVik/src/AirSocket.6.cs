@@ -553,7 +553,7 @@ namespace GarroVik
             {
                 try
                 {
-                    HeartBeatMgr.Instance.StartHeartBeat(BxDBzRrniAy, this);
+                    HeartBeatMgr.Instance.StartHeartBeat(PushConfig, this);
                 }
                 catch (Exception exception)
                 {
@@ -618,7 +618,7 @@ namespace GarroVik
 		void StartPushedListener()
 		{
             Log.Information ("StartPushedListener");
-            HeartBeatMgr.Instance.StartHeartBeat (BxDBzRrniAy, this);
+            HeartBeatMgr.Instance.StartHeartBeat (PushConfig, this);
 
 			// The earlier ping manager is stopped before its field is replaced, so only one runs
 			// at a time.
@@ -626,7 +626,7 @@ namespace GarroVik
 				PushPingMgr.Stop ();
 			}
 
-			PushPingMgr = new DevicePushPingMgr(BxDBzRrniAy, this);
+			PushPingMgr = new DevicePushPingMgr(PushConfig, this);
 			PushPingMgr.Start ();
 		}
 

@@ -264,7 +264,7 @@ namespace GarroVik
                 // triggers a server list refresh; other messages are ignored.
                 if (JObject != null && JObject.ContainsKey("msgType") && JObject.GetString("msgType", false).Compare(HiddenStrings.Get(47482)))
                 {
-                    BxDBzRrniAy = AirPushConfig.Convert(JObject);
+                    PushConfig = AirPushConfig.Convert(JObject);
 
                     RequestServerListByCacheAsync();
                 }
