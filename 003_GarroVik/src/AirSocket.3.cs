@@ -17,7 +17,7 @@ namespace GarroVik
         {
 
             var ret = false;
-            lock (AeXBzuc0HH5)
+            lock (loginLocker)
             {
                 // Refreshes within 20 seconds of the last one are skipped and reported as success,
                 // so concurrent callers queued on the lock don't each hit the server.
