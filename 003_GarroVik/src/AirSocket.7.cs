@@ -434,22 +434,22 @@ namespace GarroVik
         {
             // Stopping first keeps at most one timer alive and its handler attached only once.
             StopOpenTimer();
-            K8BBzIM0BWb = new Timer
+            checkTimer = new Timer
             {
                 Interval = TimeSpan.FromSeconds(20.0).TotalMilliseconds
             };
-            K8BBzIM0BWb.Elapsed += OnOpenTimerElapsed;
-            K8BBzIM0BWb.Start();
+            checkTimer.Elapsed += OnOpenTimerElapsed;
+            checkTimer.Start();
         }
 
         void StopOpenTimer()
         {
-            if (K8BBzIM0BWb != null)
+            if (checkTimer != null)
             {
-                K8BBzIM0BWb.Elapsed -= OnOpenTimerElapsed;
-                K8BBzIM0BWb.Stop();
-                K8BBzIM0BWb.Dispose();
-                K8BBzIM0BWb = null;
+                checkTimer.Elapsed -= OnOpenTimerElapsed;
+                checkTimer.Stop();
+                checkTimer.Dispose();
+                checkTimer = null;
             }
         }
 
