@@ -682,19 +682,19 @@ namespace GarroVik
                     // The old socket is closed before the wait, so the new connection never
                     // overlaps the old one.
                     StopPushListen();
-                    rBrBztQ3bUC++;
+                    reconnectCount++;
                     yNQBzk1kT09 = true;
 
                     Log.Information(
 						"Try reconect {RetryCount} by \"{FromModule}\" state:{PushConnectState}",
-						rBrBztQ3bUC,
+						reconnectCount,
 						fromModule,
 						PushConnectState
 						);
 
                     SeldeVia.Utility.WaitSeconds
 						(
-						GetReconnectDelay(rBrBztQ3bUC)
+						GetReconnectDelay(reconnectCount)
 						);
                     
                     // Push and post URLs are reset before the restart, so StartPushServer fetches
@@ -711,7 +711,7 @@ namespace GarroVik
 
 					// 自定义失败通知
 					if(
-							rBrBztQ3bUC == PushConfig.BatchRetryCount &&
+							reconnectCount == PushConfig.BatchRetryCount &&
 							!AirConfig.Shares.NotShowPushFailure
 					)
                     {

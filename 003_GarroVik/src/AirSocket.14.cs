@@ -155,7 +155,7 @@ namespace GarroVik
         void CheckAllDeviceStatus(bool needClearReconnectCount, bool notifyDevicesChanged)
         {
             if (needClearReconnectCount) {
-                rBrBztQ3bUC = 0;
+                reconnectCount = 0;
             }
             XmZHTWR44wi(null, null, false, true, true);
             if (notifyDevicesChanged) {

@@ -538,7 +538,7 @@ namespace GarroVik
 				value = AirMsgType.WebSocketReListenSuccess;
 			}
 			// The counter is reset on each successful connect.
-			rBrBztQ3bUC = 0;
+			reconnectCount = 0;
 			PushConnectState = AirPushConnectState.Connected;
 			AirWatch.StopWait("PushConnecting");
 			if (XPiBzsmKgZK != null)
