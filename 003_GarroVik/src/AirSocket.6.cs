@@ -275,9 +275,9 @@ namespace GarroVik
 				if (SocketLastState == AirMsgType.WebSocketListenFail)
 				{
 					AirSetting.ResetPushAndPostUrl();
-					Ic9Bzq6IgD9 = AirConfig.Shares.RetryConnectPushCount + 1;
+					pushRetryCount = AirConfig.Shares.RetryConnectPushCount + 1;
 				}
-				string surl = AirSetting.GetPushUrl(server, Ic9Bzq6IgD9, useUrlPushBack, out refPort, out refIp);
+				string surl = AirSetting.GetPushUrl(server, pushRetryCount, useUrlPushBack, out refPort, out refIp);
 				// An empty URL only counts as an error on a first connect; while reconnecting it
 				// is just logged and no socket is opened.
 				if (surl.IsEmpty())
@@ -414,10 +414,10 @@ namespace GarroVik
                     {
                         // Wraps to 0 before the increment so the index never overflows; after wrap
                         // it becomes 1.
-                        if (Ic9Bzq6IgD9 >= Int32.MaxValue){
-                            Ic9Bzq6IgD9 = 0;
+                        if (pushRetryCount >= Int32.MaxValue){
+                            pushRetryCount = 0;
                         }
-                        Ic9Bzq6IgD9++;
+                        pushRetryCount++;
                         UrlReport(AirErrorCode.PushSocketClosedOnReconnect, string.Empty, string.Empty);
                     }
                     else
@@ -425,7 +425,7 @@ namespace GarroVik
                         UrlReport(AirErrorCode.PushSocketClosedOnLogin, string.Empty, string.Empty);
                     }
 				}
-				Log.Information("CounterrePushConnect:{0}", Ic9Bzq6IgD9);
+				Log.Information("CounterrePushConnect:{0}", pushRetryCount);
 				CancelCheckNetwork();
 				// Waits 2 seconds before closing and deciding on a reconnect, so a dropped link is
 				// not retried in a tight loop.
