@@ -721,8 +721,8 @@ namespace GarroVik {
                 // next sign-in makes the devices anew.
                 UserDevices.ForEach(a => AirHelperEx.DisposeDevice(a.DeviceID));
 
-                if(bWWBzOt2ORZ != null)
-		            bWWBzOt2ORZ.Clear();
+                if(dataCache != null)
+		            dataCache.Clear();
 
 				// Errors in this service shutdown are caught on their own, so User is still
 				// cleared even if one of them fails.

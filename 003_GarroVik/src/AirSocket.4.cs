@@ -728,18 +728,18 @@ namespace GarroVik
 		public NSData GetPersonPhotoData(string key)
 		{
 			NSData retData = null;
-			if (bWWBzOt2ORZ.ContainsKey(key))
+			if (dataCache.ContainsKey(key))
 			{
-				retData = bWWBzOt2ORZ[key];
+				retData = dataCache[key];
 			}
 			return retData;
 		}
 
 		public void RemovePersonPhotoData(string key)
 		{
-			if (bWWBzOt2ORZ.ContainsKey(key))
+			if (dataCache.ContainsKey(key))
 			{
-				bWWBzOt2ORZ.Remove(key);
+				dataCache.Remove(key);
 			}
 		}
 

@@ -22,9 +22,9 @@ namespace GarroVik
                 var keyId = dev.DeviceID + phoneNumber;
                 // A cached photo is returned without touching the network. Nothing here removes
                 // entries, so a number is fetched at most once per key after a successful fetch.
-                if (bWWBzOt2ORZ.ContainsKey(keyId))
+                if (dataCache.ContainsKey(keyId))
                 {
-                    return bWWBzOt2ORZ[keyId];
+                    return dataCache[keyId];
                 }
 
                 string url = string.Empty;
@@ -71,7 +71,7 @@ namespace GarroVik
                     {
                         try
                         {
-                            bWWBzOt2ORZ[keyId] = data;
+                            dataCache[keyId] = data;
                         }
                         catch (Exception ex)
                         {
@@ -82,7 +82,7 @@ namespace GarroVik
                 }
                 // The result is read back from the cache rather than from the reply. A fetched
                 // reply of 300 bytes or less therefore comes back as null, not as the short data.
-                data = bWWBzOt2ORZ.ContainsKey(keyId) ? bWWBzOt2ORZ[keyId] : null;
+                data = dataCache.ContainsKey(keyId) ? dataCache[keyId] : null;
             }
             catch (Exception ex)
             {
