@@ -792,8 +792,8 @@ namespace GarroVik {
 				var req = string.Empty;
 
                 var isAuto = AirHelper.IsAutoChannel;
-                LTqBz2XpsQm = new AirWatch("API.Log");
-                LTqBz2XpsQm.Start();
+                LoginWatch = new AirWatch("API.Log");
+                LoginWatch.Start();
 			    if (isAutoLogin)
 			    {
 			        msg = AirHelper.AutoLogin(acct, pwd, isThirdParty);
@@ -803,9 +803,9 @@ namespace GarroVik {
 			        msg = AirHelper.Login(acct, pwd);   
 			    }
 
-                LTqBz2XpsQm.Finish();
+                LoginWatch.Finish();
 
-			    Log.Debug("[AirServivce] _netWithResTimer LoginCallBack need time=" + LTqBz2XpsQm.ElapsedMilliseconds);
+			    Log.Debug("[AirServivce] _netWithResTimer LoginCallBack need time=" + LoginWatch.ElapsedMilliseconds);
 			    
 
 				if (msg.Value != null)

@@ -252,11 +252,11 @@ namespace GarroVik
                 AirWatch watch = new AirWatch("PushConnecting");
 				// Kept in a field so OnPushConnected can report the total seconds of this connect
 				// attempt in the login stats.
-				LTqBz2XpsQm = watch;
+				LoginWatch = watch;
 				watch.Start();
 				ConnectPushServer(Server_IP, useUrlPushBack);
-				LTqBz2XpsQm.Finish();
-				Log.Debug("StartPushServer: " + LTqBz2XpsQm.ElapsedMilliseconds, "");
+				LoginWatch.Finish();
+				Log.Debug("StartPushServer: " + LoginWatch.ElapsedMilliseconds, "");
             }, true);
 		}
 
@@ -566,7 +566,7 @@ namespace GarroVik
 
 			Log.Information("WebSocket listen success");
 			OnCallBack(value);
-			string tot = LTqBz2XpsQm != null ? LTqBz2XpsQm.CurrentSeconds.ToString() : "NA";
+			string tot = LoginWatch != null ? LoginWatch.CurrentSeconds.ToString() : "NA";
 			string cn = XPiBzsmKgZK != null ? XPiBzsmKgZK.CurrentSeconds.ToString() : "NA";
 			AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendPCLoginStat), 
 				new string[] {
@@ -598,7 +598,7 @@ namespace GarroVik
 
 			AirDataCollector.Instance.AddTask (new AirDataCollectorTaskHandler (User.GetDataFlow), null);
 
-			string tot = LTqBz2XpsQm != null ? LTqBz2XpsQm.CurrentSeconds.ToString() : "NA";
+			string tot = LoginWatch != null ? LoginWatch.CurrentSeconds.ToString() : "NA";
 			string cn = "NA";
 
 			AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendPCLoginStat), 

@@ -308,7 +308,7 @@ namespace GarroVik
                 deviceID = ssid2;
 
             // "??" marks a timer that was never created.
-            var pushconnectTime = LTqBz2XpsQm != null ? LTqBz2XpsQm.CurrentSeconds.ToString() : "??";
+            var pushconnectTime = LoginWatch != null ? LoginWatch.CurrentSeconds.ToString() : "??";
             var remoteConnectTime = XPiBzsmKgZK != null ? XPiBzsmKgZK.CurrentSeconds.ToString() : "??";
 
             // Step statistics are sent for every step except the one named by this value.
