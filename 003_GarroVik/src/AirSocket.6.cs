@@ -264,8 +264,8 @@ namespace GarroVik
 		{
 			try
 			{
-				XPiBzsmKgZK = new AirWatch("StartPushServer:");
-				XPiBzsmKgZK.Start();
+				PushWatch = new AirWatch("StartPushServer:");
+				PushWatch.Start();
 				ShutdownPushWatch();
 				Log.Information("StartPushServer!");
 				string refIp = string.Empty;
@@ -541,10 +541,10 @@ namespace GarroVik
 			reconnectCount = 0;
 			PushConnectState = AirPushConnectState.Connected;
 			AirWatch.StopWait("PushConnecting");
-			if (XPiBzsmKgZK != null)
+			if (PushWatch != null)
 			{
-				XPiBzsmKgZK.Finish();
-                Log.Debug("StartPushServer Finish: " + XPiBzsmKgZK.ElapsedMilliseconds, "");
+				PushWatch.Finish();
+                Log.Debug("StartPushServer Finish: " + PushWatch.ElapsedMilliseconds, "");
             }
 
             // The heartbeat is started on the main thread; a failure there is logged and does not
@@ -567,7 +567,7 @@ namespace GarroVik
 			Log.Information("WebSocket listen success");
 			OnCallBack(value);
 			string tot = LoginWatch != null ? LoginWatch.CurrentSeconds.ToString() : "NA";
-			string cn = XPiBzsmKgZK != null ? XPiBzsmKgZK.CurrentSeconds.ToString() : "NA";
+			string cn = PushWatch != null ? PushWatch.CurrentSeconds.ToString() : "NA";
 			AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendPCLoginStat), 
 				new string[] {
 					value == AirMsgType.WebSocketListenSuccess ? "0" : "1", 

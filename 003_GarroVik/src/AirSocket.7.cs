@@ -309,7 +309,7 @@ namespace GarroVik
 
             // "??" marks a timer that was never created.
             var pushconnectTime = LoginWatch != null ? LoginWatch.CurrentSeconds.ToString() : "??";
-            var remoteConnectTime = XPiBzsmKgZK != null ? XPiBzsmKgZK.CurrentSeconds.ToString() : "??";
+            var remoteConnectTime = PushWatch != null ? PushWatch.CurrentSeconds.ToString() : "??";
 
             // Step statistics are sent for every step except the one named by this value.
             if (!loginStep.Compare(HiddenStrings.Get(39972)))
