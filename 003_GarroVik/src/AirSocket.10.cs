@@ -774,7 +774,7 @@ namespace GarroVik
         {
             get
             {
-                return jKJBznXZR35 == 
+                return pushConnectState == 
 					AirPushConnectState.Connected;
             }
             set

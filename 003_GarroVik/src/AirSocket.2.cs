@@ -221,7 +221,7 @@ namespace GarroVik {
 		public bool Knockout {
 			set{
 				if ( value ) {
-                    jKJBznXZR35 = AirPushConnectState.NotConnected;
+                    pushConnectState = AirPushConnectState.NotConnected;
 					SocketState = GarroVikStateEnum.Knockout;
 			    }
 			}

@@ -202,12 +202,12 @@ namespace GarroVik
 
 		public AirPushConnectState PushConnectState
         {
-            get { return jKJBznXZR35; }
+            get { return pushConnectState; }
             // The previous state is kept before overwriting, so LastPushConnectState always holds
             // the value that was replaced, even when the new value is the same.
             set {
-                CRqBz97GnHf = jKJBznXZR35;
-                jKJBznXZR35 = value;
+                CRqBz97GnHf = pushConnectState;
+                pushConnectState = value;
             }
         }
 
