@@ -206,14 +206,14 @@ namespace GarroVik
             // The previous state is kept before overwriting, so LastPushConnectState always holds
             // the value that was replaced, even when the new value is the same.
             set {
-                CRqBz97GnHf = pushConnectState;
+                lastPushConnectState = pushConnectState;
                 pushConnectState = value;
             }
         }
 
 		public AirPushConnectState LastPushConnectState
 		{
-			get { return CRqBz97GnHf; }
+			get { return lastPushConnectState; }
 		}
 
 		public void StartPushServer()
