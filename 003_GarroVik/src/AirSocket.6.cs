@@ -371,7 +371,7 @@ namespace GarroVik
 		{
 			try
 			{
-				wZRBzGb3kbp = DateTime.Now;
+				lastMessageTime = DateTime.Now;
 				OnPushConnected();
 				StartPushPing();
 				Log.Information("_WebSocket_onOpened");
@@ -408,7 +408,7 @@ namespace GarroVik
 				// A close within 7 seconds of the last open counts as a rejected connection: on a
 				// reconnect it advances the push-URL index and reports it, otherwise it reports a
 				// close during login.
-				if((DateTime.Now - wZRBzGb3kbp).TotalSeconds < 7)
+				if((DateTime.Now - lastMessageTime).TotalSeconds < 7)
 				{
                     if (yNQBzk1kT09)
                     {

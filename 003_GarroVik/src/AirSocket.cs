@@ -149,7 +149,6 @@ namespace GarroVik
         Action<AirMsgType, AirSMS> smsChanged;
 
         // The fields above under the names that the other pieces use.
-        DateTime wZRBzGb3kbp { get { return lastMessageTime; } set { lastMessageTime = value; } }
         bool yNQBzk1kT09 { get { return isReconnecting; } set { isReconnecting = value; } }
         Queue<string> UUEBzHJlN3f { get { return messageQueue; } }
         object V7sBzwEh5xh { get { return messageQueueLocker; } }
