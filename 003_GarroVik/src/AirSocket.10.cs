@@ -683,7 +683,7 @@ namespace GarroVik
                     // overlaps the old one.
                     StopPushListen();
                     reconnectCount++;
-                    yNQBzk1kT09 = true;
+                    isReconnecting = true;
 
                     Log.Information(
 						"Try reconect {RetryCount} by \"{FromModule}\" state:{PushConnectState}",

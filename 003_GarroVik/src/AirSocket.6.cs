@@ -224,7 +224,7 @@ namespace GarroVik
 			{
 				return;
 			}
-			yNQBzk1kT09 = false;
+			isReconnecting = false;
 			StartPushServer(false, UseUrlPushBack);
 		}
 
@@ -410,7 +410,7 @@ namespace GarroVik
 				// close during login.
 				if((DateTime.Now - lastMessageTime).TotalSeconds < 7)
 				{
-                    if (yNQBzk1kT09)
+                    if (isReconnecting)
                     {
                         // Wraps to 0 before the increment so the index never overflows; after wrap
                         // it becomes 1.
