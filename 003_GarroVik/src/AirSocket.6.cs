@@ -477,19 +477,19 @@ namespace GarroVik
 
         private void OnWsMessageReceived(object a, MessageReceivedEventArgs b)
         {
-            UUEBzHJlN3f.Enqueue(b.Message);
+            messageQueue.Enqueue(b.Message);
             // Drain loop: every receive callback enqueues, then whichever caller holds the lock
             // dequeues one message at a time, so messages are handled in arrival order and never
             // two at once.
-            while (UUEBzHJlN3f.Count > 0)
+            while (messageQueue.Count > 0)
             {
                 lock (V7sBzwEh5xh)
                 {
                     // Count is checked again inside the lock because another receive callback may
                     // have emptied the queue between the outer check and taking the lock.
-                    if (UUEBzHJlN3f.Count > 0)
+                    if (messageQueue.Count > 0)
                     {
-                        string message = UUEBzHJlN3f.Dequeue();
+                        string message = messageQueue.Dequeue();
                         RecvedMsg(message);
                     }
                 }
