@@ -483,7 +483,7 @@ namespace GarroVik
             // two at once.
             while (messageQueue.Count > 0)
             {
-                lock (V7sBzwEh5xh)
+                lock (messageQueueLocker)
                 {
                     // Count is checked again inside the lock because another receive callback may
                     // have emptied the queue between the outer check and taking the lock.
