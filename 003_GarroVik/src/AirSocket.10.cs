@@ -947,7 +947,7 @@ namespace GarroVik
 			// re-posted there and returns at once.
 			if(!NSThread.IsMain)
 			{
-				L2kBzhi13LD.BeginInvokeOnMainThread(
+				invoker.BeginInvokeOnMainThread(
 				    CreateBonjourPublish);
 				
 				return;

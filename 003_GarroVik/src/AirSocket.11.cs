@@ -21,7 +21,7 @@ namespace GarroVik
             // so calls from other threads re-enter this method there and return.
             if (!NSThread.IsMain)
             {
-                L2kBzhi13LD.BeginInvokeOnMainThread(CreateBonjourSearch);
+                invoker.BeginInvokeOnMainThread(CreateBonjourSearch);
                 return;
             }
 
@@ -73,7 +73,7 @@ namespace GarroVik
             // thread.
             if (!NSThread.IsMain)
             {
-                L2kBzhi13LD.BeginInvokeOnMainThread(CreateBonjour);
+                invoker.BeginInvokeOnMainThread(CreateBonjour);
                 return;
             }
 
@@ -343,7 +343,7 @@ namespace GarroVik
                             if (!Wt6BzQR6Mhr)
                             {
                                 Wt6BzQR6Mhr = true;
-                                L2kBzhi13LD.InvokeOnMainThread(I9gBcz9S6el);
+                                invoker.InvokeOnMainThread(I9gBcz9S6el);
                             }
                         }
                     }
@@ -655,7 +655,7 @@ namespace GarroVik
                                             if (!Wt6BzQR6Mhr)
                                             {
                                                 Wt6BzQR6Mhr = true;
-                                                L2kBzhi13LD.InvokeOnMainThread(I9gBcz9S6el);
+                                                invoker.InvokeOnMainThread(I9gBcz9S6el);
                                             }
                                         }
                                     }

@@ -24,7 +24,7 @@ namespace GarroVik
 
             // The watcher takes the pasteboard only when it is made on the main thread, and this runs on
             // the login thread.
-            L2kBzhi13LD.BeginInvokeOnMainThread(() => PasteboardWatcher.ShareWatcher.StartPolling(this));
+            invoker.BeginInvokeOnMainThread(() => PasteboardWatcher.ShareWatcher.StartPolling(this));
         }
 
         #endregion
@@ -152,7 +152,7 @@ namespace GarroVik
             // mode, so passes never overlap. Leaving Nearby, or StopBoujour, stops the cycle.
             if (AirConfig.Shares.NearbyShowState == NearbyShowEnum.Nearby)
             {
-                L2kBzhi13LD.InvokeOnMainThread(delegate
+                invoker.InvokeOnMainThread(delegate
                 {
                     if (MyBrowser == null)
                     {

@@ -586,7 +586,7 @@ namespace GarroVik
 		public void LoginSuccess()
 		{
 			AirFileServer.Shares.Start("LoginSuccess");
-			L2kBzhi13LD.BeginInvokeOnMainThread (delegate {
+			invoker.BeginInvokeOnMainThread (delegate {
 				AirNotifyMgr.Instance.ServerChanged();
 				AirNotifyMgr.Instance.UnreadCount = -1;
 			});

@@ -90,7 +90,7 @@ namespace GarroVik
 
             // UI work is posted to the main thread; the task is still added to the transfer list
             // on the current thread right after.
-            L2kBzhi13LD.BeginInvokeOnMainThread(b.agd);
+            invoker.BeginInvokeOnMainThread(b.agd);
 
             SaveGarroVikTeamMsg(b.task);
             //将任务添加到任务列表中
