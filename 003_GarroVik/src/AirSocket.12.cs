@@ -702,7 +702,7 @@ namespace GarroVik
 
         public void OnSMSCallBack(AirMsgType type, AirSMS sms)
         {
-            R0vBzXVTssN?.Invoke(type, sms);
+            SMSCallBack?.Invoke(type, sms);
         }
         public void ReceivedSMS(AirDevice dev, JsonObject objData)
         {

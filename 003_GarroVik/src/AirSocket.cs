@@ -149,7 +149,6 @@ namespace GarroVik
         Action<AirMsgType, AirSMS> smsChanged;
 
         // The fields above under the names that the other pieces use.
-        Action<AirMsgType, AirSMS> R0vBzXVTssN { get { return SMSCallBack; } set { SMSCallBack = value; } }
         Dictionary<string, ManualResetEvent> gbuBz5WCLiW { get { return WaittingLoginResultLocker; } }
         Dictionary<string, string> CxGBzYOuwAS { get { return WaittingLoginResultCache; } }
 
