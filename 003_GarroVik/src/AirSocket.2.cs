@@ -741,8 +741,8 @@ namespace GarroVik {
                     if (CxGBzYOuwAS != null)
                         CxGBzYOuwAS.Clear();
 
-                    if (gbuBz5WCLiW != null)
-                        gbuBz5WCLiW.Clear();
+                    if (WaittingLoginResultLocker != null)
+                        WaittingLoginResultLocker.Clear();
 
                     if (RemoveNearbyDevices != null)
 		                RemoveNearbyDevices.Clear();

@@ -175,11 +175,11 @@ namespace GarroVik
 						// devices cannot share an entry. A reply is only taken if CxGBzYOuwAS
 						// holds this same id, already or once the event is signaled.
 						string id = dev.DeviceID + key;
-						gbuBz5WCLiW[id] = new ManualResetEvent(false);
-						gbuBz5WCLiW[id].Reset();
+						WaittingLoginResultLocker[id] = new ManualResetEvent(false);
+						WaittingLoginResultLocker[id].Reset();
 						// inWanTimeOut is in seconds, for example 30 gives a 30000 ms wait. On
 						// timeout content stays empty and the no-response branch below runs.
-						bool signaled = CxGBzYOuwAS.ContainsKey(id) || gbuBz5WCLiW[id].WaitOne(inWanTimeOut * 1000, false);
+						bool signaled = CxGBzYOuwAS.ContainsKey(id) || WaittingLoginResultLocker[id].WaitOne(inWanTimeOut * 1000, false);
 
 						if (signaled && CxGBzYOuwAS.ContainsKey(id))
 						{
@@ -188,7 +188,7 @@ namespace GarroVik
 						}
 						// The event entry is removed whether or not it was signaled, so each
 						// request leaves no wait entry behind.
-						gbuBz5WCLiW.Remove(id);
+						WaittingLoginResultLocker.Remove(id);
 
 						// The data flow is refreshed only when YZkBzakavUy is a multiple of 10.
 						if (YZkBzakavUy % 10 == 0)

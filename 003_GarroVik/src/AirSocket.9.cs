@@ -176,9 +176,9 @@ namespace GarroVik
         /// </summary>
         void SetEventSigned(string strResponseHandle)
         {
-            if (gbuBz5WCLiW.ContainsKey(strResponseHandle))
+            if (WaittingLoginResultLocker.ContainsKey(strResponseHandle))
             {
-                gbuBz5WCLiW[strResponseHandle].Set();
+                WaittingLoginResultLocker[strResponseHandle].Set();
             }
         }
 
@@ -189,17 +189,17 @@ namespace GarroVik
         /// </summary>
         void WaitEventSigned(string strResponseHandle, int nTimeOutInSecond)
         {
-            if (gbuBz5WCLiW.ContainsKey(strResponseHandle))
+            if (WaittingLoginResultLocker.ContainsKey(strResponseHandle))
             {
-                gbuBz5WCLiW[strResponseHandle].Reset();
+                WaittingLoginResultLocker[strResponseHandle].Reset();
             }
             else
             {
-                gbuBz5WCLiW[strResponseHandle] = new System.Threading.ManualResetEvent(false);
+                WaittingLoginResultLocker[strResponseHandle] = new System.Threading.ManualResetEvent(false);
             }
 
             // The timeout is given in seconds, so 5 waits 5000 ms.
-            gbuBz5WCLiW[strResponseHandle].WaitOne((nTimeOutInSecond) * 1000, false);
+            WaittingLoginResultLocker[strResponseHandle].WaitOne((nTimeOutInSecond) * 1000, false);
         }
 
         /// <summary>
