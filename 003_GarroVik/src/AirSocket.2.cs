@@ -738,8 +738,8 @@ namespace GarroVik {
 					NearbyDevices.Clear();
                     StopBoujour();
 
-                    if (CxGBzYOuwAS != null)
-                        CxGBzYOuwAS.Clear();
+                    if (WaittingLoginResultCache != null)
+                        WaittingLoginResultCache.Clear();
 
                     if (WaittingLoginResultLocker != null)
                         WaittingLoginResultLocker.Clear();

@@ -172,19 +172,19 @@ namespace GarroVik
 
 
 						// The wait key is DeviceID plus the request key, so waits on different
-						// devices cannot share an entry. A reply is only taken if CxGBzYOuwAS
+						// devices cannot share an entry. A reply is only taken if WaittingLoginResultCache
 						// holds this same id, already or once the event is signaled.
 						string id = dev.DeviceID + key;
 						WaittingLoginResultLocker[id] = new ManualResetEvent(false);
 						WaittingLoginResultLocker[id].Reset();
 						// inWanTimeOut is in seconds, for example 30 gives a 30000 ms wait. On
 						// timeout content stays empty and the no-response branch below runs.
-						bool signaled = CxGBzYOuwAS.ContainsKey(id) || WaittingLoginResultLocker[id].WaitOne(inWanTimeOut * 1000, false);
+						bool signaled = WaittingLoginResultCache.ContainsKey(id) || WaittingLoginResultLocker[id].WaitOne(inWanTimeOut * 1000, false);
 
-						if (signaled && CxGBzYOuwAS.ContainsKey(id))
+						if (signaled && WaittingLoginResultCache.ContainsKey(id))
 						{
-							content = CxGBzYOuwAS[id];
-							CxGBzYOuwAS.Remove(id);
+							content = WaittingLoginResultCache[id];
+							WaittingLoginResultCache.Remove(id);
 						}
 						// The event entry is removed whether or not it was signaled, so each
 						// request leaves no wait entry behind.

@@ -164,9 +164,9 @@ namespace GarroVik
         /// </summary>
         void FileDataCallBack(string strEventHandle, string strResponse)
         {
-            if (CxGBzYOuwAS != null)
+            if (WaittingLoginResultCache != null)
             {
-                CxGBzYOuwAS[strEventHandle] = strResponse;
+                WaittingLoginResultCache[strEventHandle] = strResponse;
             }
         }
 

@@ -149,7 +149,6 @@ namespace GarroVik
         Action<AirMsgType, AirSMS> smsChanged;
 
         // The fields above under the names that the other pieces use.
-        Dictionary<string, string> CxGBzYOuwAS { get { return WaittingLoginResultCache; } }
 
         // Fields that the other pieces use and that have no twin above.
         string taWBzoQkv4U = string.Empty;
