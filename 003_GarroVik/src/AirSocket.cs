@@ -148,8 +148,6 @@ namespace GarroVik
 
         Action<AirMsgType, AirSMS> smsChanged;
 
-        // The fields above under the names that the other pieces use.
-
         // Fields that the other pieces use and that have no twin above.
         string taWBzoQkv4U = string.Empty;
         string InMBzrZOdrA = string.Empty;
