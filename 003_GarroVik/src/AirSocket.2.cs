@@ -845,8 +845,8 @@ namespace GarroVik {
 
 					// A server account that differs from the one typed, ignoring case and outer
 					// spaces, is rejected before any session data is stored.
-					if ( resp.User.Account.IsNotEmpty() && string.Compare(resp.User.Account.Trim(), taWBzoQkv4U.Trim(), true) != 0 ) {
-					    req = AirHelper.GetLoginReq(taWBzoQkv4U, InMBzrZOdrA);
+					if ( resp.User.Account.IsNotEmpty() && string.Compare(resp.User.Account.Trim(), mAcct.Trim(), true) != 0 ) {
+					    req = AirHelper.GetLoginReq(mAcct, InMBzrZOdrA);
 						OnCallBackForLogin(resp.User, "0", AirErrorCode.UserAccountDontMatch, req, responseJsonString, false);
 
 						OnCallBackForLogin(AirMsgType.UserAccountDoesNotMatch);

@@ -110,7 +110,7 @@ namespace GarroVik
 
         public void Login(string acct, string pwd, bool useToken, bool isThirdLogin)
         {
-            this.taWBzoQkv4U = acct;
+            this.mAcct = acct;
             this.InMBzrZOdrA = pwd;
 
             // Only one login thread runs at a time; a second call still overwrites the stored
@@ -134,12 +134,12 @@ namespace GarroVik
                 string strUrl = "";
                 if (isThirdLogin == true)//第三方登录
                 {
-                    strUrl = string.Format(AirSetting.UrlLoginWithUid, this.taWBzoQkv4U, token, KGarroVikID, AirConfig.Shares.ClientName, "mac");
+                    strUrl = string.Format(AirSetting.UrlLoginWithUid, this.mAcct, token, KGarroVikID, AirConfig.Shares.ClientName, "mac");
                 }
                 else
                 {
                     GoogleAnalyticsApi.TrackEvent(AirModelKey.System.ToString(), AirModelKey.JumpClick.ToString());
-                    strUrl = string.Format(AirSetting.UrlLogin, this.taWBzoQkv4U, WebHelper.Share.UrlEncode(this.InMBzrZOdrA), AirConfig.Shares.AppType, KGarroVikID, AirConfig.Shares.ClientName, AirHelper.Device_Type);
+                    strUrl = string.Format(AirSetting.UrlLogin, this.mAcct, WebHelper.Share.UrlEncode(this.InMBzrZOdrA), AirConfig.Shares.AppType, KGarroVikID, AirConfig.Shares.ClientName, AirHelper.Device_Type);
                 }
 
                 var RecvString = WebHelper.Share.GetStringWithoutTry(strUrl).ToString();
@@ -165,7 +165,7 @@ namespace GarroVik
                                     return;
                                 }
 
-                                User.Account = this.taWBzoQkv4U;
+                                User.Account = this.mAcct;
 
                                 if (json.ContainsKey(Key.D_TOKEN))
                                 {
@@ -246,7 +246,7 @@ namespace GarroVik
                                 // seconds is skipped.
                                 User.LastJTokenTime = currentTime;
 
-                                AirConfig.Shares.UpdateUserInfo(taWBzoQkv4U, InMBzrZOdrA, AirHelper.GenerateModelNumber(taWBzoQkv4U), DateTimeHelper.CurrentUnixMilliseconds, User);
+                                AirConfig.Shares.UpdateUserInfo(mAcct, InMBzrZOdrA, AirHelper.GenerateModelNumber(mAcct), DateTimeHelper.CurrentUnixMilliseconds, User);
 
                                 this.SocketState = GarroVikStateEnum.Connected;
                                 AirSocket.Shares.OnCallbackForLogin(User);

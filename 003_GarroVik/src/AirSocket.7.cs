@@ -279,7 +279,7 @@ namespace GarroVik
         {
             var eventCode = HiddenStrings.Get(39972);
             var accountId = string.Empty;
-            var ssid = taWBzoQkv4U;
+            var ssid = mAcct;
             if (user != null)
                 accountId = user.AccountId;
 
@@ -290,7 +290,7 @@ namespace GarroVik
         {
             var eventCode = HiddenStrings.Get(39972);
             var accountId = string.Empty;
-            var ssid2 = taWBzoQkv4U;
+            var ssid2 = mAcct;
             var countryCode = HiddenStrings.Get(457266);
             var deviceID = KGarroVikID;
 

@@ -149,7 +149,7 @@ namespace GarroVik
         Action<AirMsgType, AirSMS> smsChanged;
 
         // Fields that the other pieces use and that have no twin above.
-        string taWBzoQkv4U = string.Empty;
+        string mAcct = string.Empty;
         string InMBzrZOdrA = string.Empty;
         int rjaBzLQLB9a;
         int YZkBzakavUy;
