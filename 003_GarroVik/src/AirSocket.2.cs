@@ -846,7 +846,7 @@ namespace GarroVik {
 					// A server account that differs from the one typed, ignoring case and outer
 					// spaces, is rejected before any session data is stored.
 					if ( resp.User.Account.IsNotEmpty() && string.Compare(resp.User.Account.Trim(), mAcct.Trim(), true) != 0 ) {
-					    req = AirHelper.GetLoginReq(mAcct, InMBzrZOdrA);
+					    req = AirHelper.GetLoginReq(mAcct, mPwd);
 						OnCallBackForLogin(resp.User, "0", AirErrorCode.UserAccountDontMatch, req, responseJsonString, false);
 
 						OnCallBackForLogin(AirMsgType.UserAccountDoesNotMatch);

@@ -111,7 +111,7 @@ namespace GarroVik
         public void Login(string acct, string pwd, bool useToken, bool isThirdLogin)
         {
             this.mAcct = acct;
-            this.InMBzrZOdrA = pwd;
+            this.mPwd = pwd;
 
             // Only one login thread runs at a time; a second call still overwrites the stored
             // account and password but starts no new request.
@@ -139,7 +139,7 @@ namespace GarroVik
                 else
                 {
                     GoogleAnalyticsApi.TrackEvent(AirModelKey.System.ToString(), AirModelKey.JumpClick.ToString());
-                    strUrl = string.Format(AirSetting.UrlLogin, this.mAcct, WebHelper.Share.UrlEncode(this.InMBzrZOdrA), AirConfig.Shares.AppType, KGarroVikID, AirConfig.Shares.ClientName, AirHelper.Device_Type);
+                    strUrl = string.Format(AirSetting.UrlLogin, this.mAcct, WebHelper.Share.UrlEncode(this.mPwd), AirConfig.Shares.AppType, KGarroVikID, AirConfig.Shares.ClientName, AirHelper.Device_Type);
                 }
 
                 var RecvString = WebHelper.Share.GetStringWithoutTry(strUrl).ToString();
@@ -246,7 +246,7 @@ namespace GarroVik
                                 // seconds is skipped.
                                 User.LastJTokenTime = currentTime;
 
-                                AirConfig.Shares.UpdateUserInfo(mAcct, InMBzrZOdrA, AirHelper.GenerateModelNumber(mAcct), DateTimeHelper.CurrentUnixMilliseconds, User);
+                                AirConfig.Shares.UpdateUserInfo(mAcct, mPwd, AirHelper.GenerateModelNumber(mAcct), DateTimeHelper.CurrentUnixMilliseconds, User);
 
                                 this.SocketState = GarroVikStateEnum.Connected;
                                 AirSocket.Shares.OnCallbackForLogin(User);

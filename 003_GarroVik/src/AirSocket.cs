@@ -150,7 +150,7 @@ namespace GarroVik
 
         // Fields that the other pieces use and that have no twin above.
         string mAcct = string.Empty;
-        string InMBzrZOdrA = string.Empty;
+        string mPwd = string.Empty;
         int rjaBzLQLB9a;
         int YZkBzakavUy;
         int XEWBzPWyBXh;
