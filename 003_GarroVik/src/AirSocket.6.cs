@@ -680,7 +680,7 @@ namespace GarroVik
 									OnSocketWriteData (obj, "GetOffLineMsg");
 								}
 							}
-							umEBzbOD2vo = maxMid;
+							mMaxMsgMid = maxMid;
 							result = true;
 						}
 					}

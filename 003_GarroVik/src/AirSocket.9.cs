@@ -104,9 +104,9 @@ namespace GarroVik
                 // pushed id is remembered.
                 if (dict.ContainsKey("mid"))
                 {
-                    umEBzbOD2vo = dict.GetLong("mid");
+                    mMaxMsgMid = dict.GetLong("mid");
 
-                    AirConfig.Shares.LatestPushMid = umEBzbOD2vo;
+                    AirConfig.Shares.LatestPushMid = mMaxMsgMid;
                 }
 
                 // A message with a type field takes precedence over one with a body field, and a

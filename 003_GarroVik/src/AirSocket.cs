@@ -158,7 +158,7 @@ namespace GarroVik
         bool ceqBzlKOinb;
         bool bdNBzvw8lby;
         bool bO9BzJ4ueE0;
-        long umEBzbOD2vo;
+        long mMaxMsgMid;
 
         #endregion
 
