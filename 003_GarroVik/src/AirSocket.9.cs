@@ -132,7 +132,7 @@ namespace GarroVik
             {
                 // The "> " prompt markers are removed before the text is checked or parsed.
                 msg = msg.Replace("> ", "");
-                bdNBzvw8lby = msg.IsNotEmpty();
+                mIsHeartBeatSuccess = msg.IsNotEmpty();
 
                 // Waiters on "RecvedMsg" are released on every incoming message, including the
                 // plain OK acknowledgement.
@@ -209,7 +209,7 @@ namespace GarroVik
         /// </summary>
         public bool PostHeartBeat(int nTimeOutInSecond, int attempt)
         {
-            bdNBzvw8lby = false;
+            mIsHeartBeatSuccess = false;
             try
             {
                 xSocket.Send("h");
@@ -219,8 +219,8 @@ namespace GarroVik
             {
                 Log.Warning(ex, "AirSocket.PostHeartBeat");
             }
-            Log.Information("AirSocket.PostHeartBeat try {0}: {1}", attempt, bdNBzvw8lby);
-            return bdNBzvw8lby;
+            Log.Information("AirSocket.PostHeartBeat try {0}: {1}", attempt, mIsHeartBeatSuccess);
+            return mIsHeartBeatSuccess;
         }
 
         public void RecvResponse(AirDevice dev, JsonObject dict)

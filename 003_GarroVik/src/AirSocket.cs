@@ -156,7 +156,7 @@ namespace GarroVik
         int XEWBzPWyBXh;
         bool Wt6BzQR6Mhr;
         bool ceqBzlKOinb;
-        bool bdNBzvw8lby;
+        bool mIsHeartBeatSuccess;
         bool bO9BzJ4ueE0;
         long mMaxMsgMid;
 
