@@ -693,7 +693,7 @@ namespace GarroVik {
                 // device ID.
                 var puship = KGarroVikID;
 
-                ceqBzlKOinb = false;
+                mHasShowNoNotificationGuide = false;
                 PushConnectState = AirPushConnectState.NotConnected;
                 AirSetting.UrlPush = "";
                 AirSetting.UrlPushBack = "";

@@ -243,9 +243,9 @@ namespace GarroVik
 
             // The notification guide is raised at most once while the flag stays set, and only
             // when the state says the feature is off.
-            if (netstate.ContainsKey(HiddenStrings.Get(457178)) && !netstate.GetBool(HiddenStrings.Get(457178)) && !ceqBzlKOinb && AirHelper.CanShowNotificationServiceGuide(Device))
+            if (netstate.ContainsKey(HiddenStrings.Get(457178)) && !netstate.GetBool(HiddenStrings.Get(457178)) && !mHasShowNoNotificationGuide && AirHelper.CanShowNotificationServiceGuide(Device))
             {
-                ceqBzlKOinb = true;
+                mHasShowNoNotificationGuide = true;
                 OnCallBack(AirMsgType.NotificationNotSupport, Device);
             }
 

@@ -155,7 +155,7 @@ namespace GarroVik
         int YZkBzakavUy;
         int XEWBzPWyBXh;
         bool Wt6BzQR6Mhr;
-        bool ceqBzlKOinb;
+        bool mHasShowNoNotificationGuide;
         bool mIsHeartBeatSuccess;
         bool bO9BzJ4ueE0;
         long mMaxMsgMid;
