@@ -236,7 +236,7 @@ namespace GarroVik
                         OnCallBack(AirMsgType.NearbyDeviceRemove, mDevice);
                         // The counter goes down only when a matching LAN device was found, so it
                         // stays in step with the increments made when devices are reported.
-                        rjaBzLQLB9a--;
+                        nearbyDeviceCount--;
                     }
                 }
             }
@@ -336,7 +336,7 @@ namespace GarroVik
                         {
                             Log.Information("Search found a device that can be connected. , device name: {name}, mail: {mail}, device ip: {ip}, device port: {port}, device id: {id}", bbDevice.Name, bbDevice.Mail, bbDevice.NetOption.IPAddress, bbDevice.NetOption.FilePort, strDeviceId);
                             OnCallBack(AirMsgType.NearbyDeviceFound, bbDevice);
-                            rjaBzLQLB9a++;
+                            nearbyDeviceCount++;
 
                             // The flag makes the main-thread action run only once, however many
                             // devices are found.
@@ -354,7 +354,7 @@ namespace GarroVik
                         if (!bbDevice.CheckNearbyConnectStatus("mDNS"))
                         {
                             OnCallBack(AirMsgType.NearbyDeviceRemove, bbDevice);
-                            rjaBzLQLB9a--;
+                            nearbyDeviceCount--;
                         }
                     }
                 }
@@ -512,7 +512,7 @@ namespace GarroVik
         {
            // The current value of the found-device counter is sent as the nearby-device count
            // event.
-           TDConnector.Shares.Collect(null, AirModelKey.NoActionEvent, AirModelKey.NearbyDeviceCount, rjaBzLQLB9a.ToString());
+           TDConnector.Shares.Collect(null, AirModelKey.NoActionEvent, AirModelKey.NearbyDeviceCount, nearbyDeviceCount.ToString());
         }
 
         #region 附近设备
@@ -647,7 +647,7 @@ namespace GarroVik
                                         {
                                             Log.Information("Search found a device that can be connected. , device name: {name}, mail: {mail}, device ip: {ip}, device port: {port}, device id: {id}", airDevice.Name, airDevice.Mail, airDevice.NetOption.IPAddress, airDevice.NetOption.FilePort, strDeviceId);
                                             OnCallBack(AirMsgType.NearbyDeviceFound, airDevice);
-                                            rjaBzLQLB9a++;
+                                            nearbyDeviceCount++;
 
                                             // This shares the once-only flag with the mDNS path,
                                             // so whichever path finds a device first triggers its

@@ -151,7 +151,7 @@ namespace GarroVik
         // Fields that the other pieces use and that have no twin above.
         string mAcct = string.Empty;
         string mPwd = string.Empty;
-        int rjaBzLQLB9a;
+        int nearbyDeviceCount;
         int YZkBzakavUy;
         int XEWBzPWyBXh;
         bool Wt6BzQR6Mhr;
