@@ -340,9 +340,9 @@ namespace GarroVik
 
                             // The flag makes the main-thread action run only once, however many
                             // devices are found.
-                            if (!Wt6BzQR6Mhr)
+                            if (!isNearbyDeviceCountScheduled)
                             {
-                                Wt6BzQR6Mhr = true;
+                                isNearbyDeviceCountScheduled = true;
                                 invoker.InvokeOnMainThread(I9gBcz9S6el);
                             }
                         }
@@ -652,9 +652,9 @@ namespace GarroVik
                                             // This shares the once-only flag with the mDNS path,
                                             // so whichever path finds a device first triggers its
                                             // main-thread action and the other never runs its own.
-                                            if (!Wt6BzQR6Mhr)
+                                            if (!isNearbyDeviceCountScheduled)
                                             {
-                                                Wt6BzQR6Mhr = true;
+                                                isNearbyDeviceCountScheduled = true;
                                                 invoker.InvokeOnMainThread(I9gBcz9S6el);
                                             }
                                         }

@@ -154,7 +154,7 @@ namespace GarroVik
         int nearbyDeviceCount;
         int YZkBzakavUy;
         int XEWBzPWyBXh;
-        bool Wt6BzQR6Mhr;
+        bool isNearbyDeviceCountScheduled;
         bool mHasShowNoNotificationGuide;
         bool mIsHeartBeatSuccess;
         bool bO9BzJ4ueE0;
