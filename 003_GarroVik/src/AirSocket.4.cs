@@ -546,7 +546,7 @@ namespace GarroVik
 		{
 			get
 			{
-				return XEWBzPWyBXh;
+				return _tipCountOfSystem;
 			}
 			set
 			{
@@ -556,10 +556,10 @@ namespace GarroVik
 				{
 					value = 0;
 				}
-				if (XEWBzPWyBXh != value)
+				if (_tipCountOfSystem != value)
 				{
-					XEWBzPWyBXh = value;
-					OnCallBack(AirMsgType.TipCountOfSystemChanged, XEWBzPWyBXh);
+					_tipCountOfSystem = value;
+					OnCallBack(AirMsgType.TipCountOfSystemChanged, _tipCountOfSystem);
 				}
 			}
 		}

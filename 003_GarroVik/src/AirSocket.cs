@@ -153,7 +153,7 @@ namespace GarroVik
         string mPwd = string.Empty;
         int nearbyDeviceCount;
         int YZkBzakavUy;
-        int XEWBzPWyBXh;
+        int _tipCountOfSystem;
         bool isNearbyDeviceCountScheduled;
         bool mHasShowNoNotificationGuide;
         bool mIsHeartBeatSuccess;
