@@ -196,8 +196,8 @@ namespace GarroVik
 
 		public bool UseUrlPushBack
 		{
-			get { return bO9BzJ4ueE0; }
-			set { bO9BzJ4ueE0 = value; }
+			get { return _useUrlPushBack; }
+			set { _useUrlPushBack = value; }
 		}
 
 		public AirPushConnectState PushConnectState

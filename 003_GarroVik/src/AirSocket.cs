@@ -157,7 +157,7 @@ namespace GarroVik
         bool isNearbyDeviceCountScheduled;
         bool mHasShowNoNotificationGuide;
         bool mIsHeartBeatSuccess;
-        bool bO9BzJ4ueE0;
+        bool _useUrlPushBack;
         long mMaxMsgMid;
 
         #endregion
