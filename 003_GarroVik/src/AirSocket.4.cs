@@ -190,8 +190,8 @@ namespace GarroVik
 						// request leaves no wait entry behind.
 						WaittingLoginResultLocker.Remove(id);
 
-						// The data flow is refreshed only when YZkBzakavUy is a multiple of 10.
-						if (YZkBzakavUy % 10 == 0)
+						// The data flow is refreshed only when wanRequestCount is a multiple of 10.
+						if (wanRequestCount % 10 == 0)
 						{
 							user?.GetDataFlow(null);
 						}

@@ -152,7 +152,7 @@ namespace GarroVik
         string mAcct = string.Empty;
         string mPwd = string.Empty;
         int nearbyDeviceCount;
-        int YZkBzakavUy;
+        int wanRequestCount;
         int _tipCountOfSystem;
         bool isNearbyDeviceCountScheduled;
         bool mHasShowNoNotificationGuide;
