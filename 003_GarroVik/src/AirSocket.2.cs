@@ -765,7 +765,7 @@ namespace GarroVik {
 		#region LoginDelegate
 		private void OnCallBackForLogin(AirMsgType a, object b)
 		{
-			var handler = rLaBz1SFNt0;
+			var handler = CallBackForLogin;
 			
 			if (handler != null)
                 handler(this, new AirEventArgs(a, b, null, string.Empty));
@@ -773,7 +773,7 @@ namespace GarroVik {
 		
 		private void OnCallBackForLogin(AirMsgType a)
 		{
-			var handler = rLaBz1SFNt0;
+			var handler = CallBackForLogin;
 			
 			if (handler != null)
                 handler(this, new AirEventArgs(a, null, null, string.Empty));

@@ -180,7 +180,7 @@ namespace GarroVik
         /// <summary>
         /// 登录回调
         /// </summary>
-        public event EventHandler<AirEventArgs> rLaBz1SFNt0;
+        public event EventHandler<AirEventArgs> CallBackForLogin;
         /// <summary>
         /// 注册回调
         /// </summary>

@@ -34,7 +34,7 @@ namespace GarroVik
 		public LoginController (AirSocket socket) : base("Login")
 		{
 			_socket = socket;
-			_socket.rLaBz1SFNt0 += socket_LoginCallBack;
+			_socket.CallBackForLogin += socket_LoginCallBack;
 		}
 
 		#endregion
@@ -74,7 +74,7 @@ namespace GarroVik
 			this.Window.MakeFirstResponder (txtAcct);
 			// Pressing Return fires Sign in.
 			this.Window.DefaultButtonCell = this.btnSignin.Cell;
-			this.Window.WillClose += (sender, e) => _socket.rLaBz1SFNt0 -= socket_LoginCallBack;
+			this.Window.WillClose += (sender, e) => _socket.CallBackForLogin -= socket_LoginCallBack;
 			setFormEnabled (true);
 		}
 

@@ -49,7 +49,7 @@ namespace GarroVik
             _socket = AppDelegate.Share.AirSocket;
             _socket.CallBack += airSocket_CallBack;
             _socket.SMSCallBack += airSocket_SMSCallBack;
-            _socket.rLaBz1SFNt0 += airSocket_CallBack;
+            _socket.CallBackForLogin += airSocket_CallBack;
             AppDelegate.Share.MCController = new MCController(_socket, this);
         }
 

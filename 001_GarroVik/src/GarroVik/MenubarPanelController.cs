@@ -108,7 +108,7 @@ namespace GarroVik
 				// Handlers are removed so the shared socket and transfer manager stop calling into
 				// a closed panel.
 				Socket.CallBack -= airSocket_CallBack;
-				Socket.rLaBz1SFNt0 -= airSocket_CallBack;
+				Socket.CallBackForLogin -= airSocket_CallBack;
 
 				if (Socket.User != null) {
 					Socket.User.OnUserInfoRefresh -= refreshUserInfo;
@@ -220,8 +220,8 @@ namespace GarroVik
 					Socket.CallBack += airSocket_CallBack;
 					// The sign-in is told on the login event, where UserLoginSuccess subscribes the
 					// signed-in user.
-					Socket.rLaBz1SFNt0 -= airSocket_CallBack;
-					Socket.rLaBz1SFNt0 += airSocket_CallBack;
+					Socket.CallBackForLogin -= airSocket_CallBack;
+					Socket.CallBackForLogin += airSocket_CallBack;
 
 					// The panel loads at launch, before anyone signs in: with no user yet, the
 					// sign-in subscribes it. WhenClose checks for null before removing it.
