@@ -276,7 +276,7 @@ namespace GarroVik {
 		/// </summary>
 		private void OnCallBackForRegister(AirMsgType a, object b)
 		{
-			var handler = HgfBzpULBwo;
+			var handler = CallBackForRegister;
 			
 			if (handler != null)
                 handler(this, new AirEventArgs(a, b, null, string.Empty));
@@ -284,7 +284,7 @@ namespace GarroVik {
 		
 		private void OnCallBackForRegister(AirMsgType a)
 		{
-			var handler = HgfBzpULBwo;
+			var handler = CallBackForRegister;
 			
 			if (handler != null)
                 handler(this, new AirEventArgs(a, null, null, string.Empty));

@@ -184,7 +184,7 @@ namespace GarroVik
         /// <summary>
         /// 注册回调
         /// </summary>
-        public event EventHandler<AirEventArgs> HgfBzpULBwo;
+        public event EventHandler<AirEventArgs> CallBackForRegister;
 
         public event EventHandler<AirEventArgs> CallBack;
 
