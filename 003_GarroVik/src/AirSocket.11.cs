@@ -343,7 +343,7 @@ namespace GarroVik
                             if (!isNearbyDeviceCountScheduled)
                             {
                                 isNearbyDeviceCountScheduled = true;
-                                invoker.InvokeOnMainThread(I9gBcz9S6el);
+                                invoker.InvokeOnMainThread(ScheduleNearbyDeviceCount);
                             }
                         }
                     }
@@ -503,7 +503,7 @@ namespace GarroVik
         /// Runs on the main thread when the first nearby device is found: the found-device count
         /// is reported once, 120 seconds later, so it includes every device found in that time.
         /// </summary>
-        void I9gBcz9S6el()
+        void ScheduleNearbyDeviceCount()
         {
             NSTimer.CreateScheduledTimer(120, (NSTimer timer) => CollectNearbyDeviceCount());
         }
@@ -655,7 +655,7 @@ namespace GarroVik
                                             if (!isNearbyDeviceCountScheduled)
                                             {
                                                 isNearbyDeviceCountScheduled = true;
-                                                invoker.InvokeOnMainThread(I9gBcz9S6el);
+                                                invoker.InvokeOnMainThread(ScheduleNearbyDeviceCount);
                                             }
                                         }
                                     }
