@@ -44,10 +44,10 @@ namespace GarroVik
 
             // After 10 seconds the one-shot timer calls the method exported below, which restarts
             // the search; CheckTask then schedules each next check itself.
-            BonjourTimer = NSTimer.CreateScheduledTimer(10, a93BcxFWQ1t);
+            BonjourTimer = NSTimer.CreateScheduledTimer(10, OnBonjourTimer);
         }
 
-        void a93BcxFWQ1t(NSTimer timer)
+        void OnBonjourTimer(NSTimer timer)
         {
             CheckNearbyDeviceConnect();
         }
