@@ -418,7 +418,7 @@ namespace GarroVik
 			ThreadManager.Shares.Add(HiddenStrings.Get(509564), () =>
             {
 				// Note the argument order: the helper takes count first, then offset.
-				callback?.Invoke(FileTransferHelper.Shared.FTBiLvAfIbt0().GetFileTransferHistory(count, offset));
+				callback?.Invoke(FileTransferHelper.Shared.GetFileTransferHistory(count, offset));
 			});
 		}
 
@@ -450,7 +450,7 @@ namespace GarroVik
 		{
             // The local receive registration runs on the caller's thread. A blank task id means
             // nothing was registered, and no message is sent.
-            task.DeviceTaskId = FileTransferHelper.Shared.FTBiLvAfIbt0().FileTransferLocalReceive(task);
+            task.DeviceTaskId = FileTransferHelper.Shared.FileTransferLocalReceive(task);
             if (!string.IsNullOrWhiteSpace(task.DeviceTaskId))
             {
                 // The message goes to the task's RemoteFriend, not to the account parameter.

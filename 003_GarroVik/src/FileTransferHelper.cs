@@ -14,14 +14,6 @@ namespace GarroVik
 		public static FileTransferHelper Shared { get; } = new FileTransferHelper();
 
 		/// <summary>
-		/// The helper that does the work: this one.
-		/// </summary>
-		public FileTransferHelper FTBiLvAfIbt0()
-		{
-			return this;
-		}
-
-		/// <summary>
 		/// count records of every device, skipping the offset newest ones, oldest first; Value holds the
 		/// List&lt;TaskInfo&gt;.
 		/// </summary>
