@@ -290,7 +290,7 @@ namespace GarroVik
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509176), () =>
             {
-                qttBiLHZMLq(user);
+                GetAppBlacklistFromServer(user);
                 callBack?.Invoke(this, EventArgs.Empty);
             });
         }

@@ -746,11 +746,6 @@ namespace GarroVik
             UpdateAppBlacklist(notifys, addItems ?? new List<AirNotify>(), delItems ?? new List<AirNotify>());
         }
 
-        void qttBiLHZMLq(AirUser user)
-        {
-            GetAppBlacklistFromServer(user);
-        }
-
         bool ClearNotification(AirDevice dev)
         {
             return ClearAllNotification(dev);
