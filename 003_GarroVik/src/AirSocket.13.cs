@@ -25,7 +25,7 @@ namespace GarroVik
         /// <summary>
 		/// 初始化所有连接的设备
 		/// </summary>
-		void hVeBiPixBbs()
+		void InitConnectedDevices()
         {
             // Each Android device gets its own startup link job, named from a fixed prefix plus
             // its DeviceID, so jobs for different devices never share a name.
