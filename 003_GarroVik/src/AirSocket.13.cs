@@ -47,7 +47,7 @@ namespace GarroVik
 
         public void YP7HTeWh0Sa(AirDevice dev)
         {
-            var aaa = Shares.VdMk4PBuU16(dev);
+            var aaa = Shares.TryLinkDeviceForInterface(dev);
         }
 		/// <summary>
 		/// Checks every connected device and raises CheckAllDeviceStatus exactly once, after the

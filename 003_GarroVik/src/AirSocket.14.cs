@@ -171,9 +171,9 @@ namespace GarroVik
             callBack?.Invoke();
         }
 
-        bool VdMk4PBuU16(AirDevice dev)
+        bool TryLinkDeviceForInterface(AirDevice dev)
         {
-            return LinkDevice(dev, false, AirLinkDeviceType.Interface, "VdMk4PBuU16");
+            return LinkDevice(dev, false, AirLinkDeviceType.Interface, "TryLinkDeviceForInterface");
         }
 
         /// <summary>
