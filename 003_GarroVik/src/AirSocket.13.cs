@@ -45,7 +45,7 @@ namespace GarroVik
             });
         }
 
-        public void YP7HTeWh0Sa(AirDevice dev)
+        public void LinkDeviceForInterface(AirDevice dev)
         {
             var aaa = Shares.TryLinkDeviceForInterface(dev);
         }
