@@ -53,7 +53,7 @@ namespace GarroVik
 		/// Checks every connected device and raises CheckAllDeviceStatus exactly once, after the
 		/// last queued check finishes. If no check was queued, it raises it straight away.
 		/// </summary>
-		public void XmZHTWR44wi(AirDevice aDevice, System.Action callBack, bool refreshDeviceStatus, bool allowSendDevInfoRequest, bool allowCheckDeviceStatus)
+		public void CheckConnectedDevicesStatus(AirDevice aDevice, System.Action callBack, bool refreshDeviceStatus, bool allowSendDevInfoRequest, bool allowCheckDeviceStatus)
 		{
 			// A null device list is treated as empty, which leads to the immediate callback below.
 			var devs = AllConnectedDevices ?? new List<AirDevice>();

@@ -157,7 +157,7 @@ namespace GarroVik
             if (needClearReconnectCount) {
                 reconnectCount = 0;
             }
-            XmZHTWR44wi(null, null, false, true, true);
+            CheckConnectedDevicesStatus(null, null, false, true, true);
             if (notifyDevicesChanged) {
                 OnCallBack(AirMsgType.DeviceChanged, UserDevices);
             }
@@ -166,7 +166,7 @@ namespace GarroVik
         void cUHBiZiwNPe(Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
         {
             if (allowCheckDeviceStatus) {
-                XmZHTWR44wi(null, null, refreshDeviceStatus, true, true);
+                CheckConnectedDevicesStatus(null, null, refreshDeviceStatus, true, true);
             }
             callBack?.Invoke();
         }
