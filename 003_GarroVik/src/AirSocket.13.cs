@@ -139,7 +139,7 @@ namespace GarroVik
         /// </summary>
         public void oKFHTxfmVvT(AirDevice aDevice, System.Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
         {
-            ThreadStart thread = () => cUHBiZiwNPe(callBack, refreshDeviceStatus, allowCheckDeviceStatus);
+            ThreadStart thread = () => DoCheckDevicesStatus(callBack, refreshDeviceStatus, allowCheckDeviceStatus);
             thread.Invoke();
         }
 

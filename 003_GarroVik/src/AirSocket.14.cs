@@ -163,7 +163,7 @@ namespace GarroVik
             }
         }
 
-        void cUHBiZiwNPe(Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
+        void DoCheckDevicesStatus(Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
         {
             if (allowCheckDeviceStatus) {
                 CheckConnectedDevicesStatus(null, null, refreshDeviceStatus, true, true);
