@@ -137,7 +137,7 @@ namespace GarroVik
         /// The delegate is invoked directly, so this runs on the caller's thread rather than
         /// through ThreadManager.
         /// </summary>
-        public void oKFHTxfmVvT(AirDevice aDevice, System.Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
+        public void CheckDevicesStatus(AirDevice aDevice, System.Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
         {
             ThreadStart thread = () => DoCheckDevicesStatus(callBack, refreshDeviceStatus, allowCheckDeviceStatus);
             thread.Invoke();
