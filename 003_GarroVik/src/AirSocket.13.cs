@@ -143,7 +143,7 @@ namespace GarroVik
             thread.Invoke();
         }
 
-        public int kRkHTYkr6ul
+        public int ConnectedTipCountOfNotify
         {
             // This is the sum over MyConnectedDevices, and it is 0 when no device is connected.
             get
