@@ -154,7 +154,7 @@ namespace GarroVik
             }
         }
 
-        public int OpBBECEClhu
+        public int ConnectedTipCountOfCall
         {
             get {
                 var count = 0;
