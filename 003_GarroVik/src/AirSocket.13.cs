@@ -163,7 +163,7 @@ namespace GarroVik
             }
         }
 
-        public int WCDshtRYvfs
+        public int ConnectedTipCountOfSMS
         {
             get
             {
