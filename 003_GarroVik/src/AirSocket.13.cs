@@ -173,7 +173,7 @@ namespace GarroVik
             }
         }
 
-        public int IrZ4ghA6h2
+        public int ConnectedTipCountOfFileTransfer
         {
             get
             {
