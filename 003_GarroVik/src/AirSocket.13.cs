@@ -206,7 +206,7 @@ namespace GarroVik
         /// <summary>
         /// This sums over MyConnectedFriends instead of devices.
         /// </summary>
-        public int ivBR6Fdjcik
+        public int FriendsTipCountOfFileTransfer
         {
             get
             {
