@@ -221,7 +221,7 @@ namespace GarroVik
         /// is null when there is no photo, and in that case neither the save nor the callback
         /// happens.
         /// </summary>
-        public NSData FyThcqBb4bo(AirDevice dev, string phoneNumber, string saveFile = null, Action<NSData, string> callBack = null)
+        public NSData LoadPersonPhoto(AirDevice dev, string phoneNumber, string saveFile = null, Action<NSData, string> callBack = null)
         {
             NSData imgData = null;
             ThreadStart thread = () => {
