@@ -244,7 +244,7 @@ namespace GarroVik
         /// 更新通知
         /// </summary>
         /// <param name="dev">Dev.</param>
-        public void Ug1laaEenlR1(AirDevice dev, List<AirNotify> notifys)
+        public void UpdateNotification(AirDevice dev, List<AirNotify> notifys)
         {
             UpdateNotificationWithDevice(dev, notifys, null, null);
         }
