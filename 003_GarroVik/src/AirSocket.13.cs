@@ -256,14 +256,14 @@ namespace GarroVik
 		public void eQ9bbCWj5Fq(AirDevice dev, List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
 		{
 			ThreadManager.Shares.Add(dev.DeviceID, () => {
-                Bw0BiQYJtmn(notifys, addItems, delItems);
+                CompareWithBlacklist(notifys, addItems, delItems);
 			});
 		}
 
         /// <summary>
         /// Every comparison here matches notifications by ApkID only.
         /// </summary>
-        void Bw0BiQYJtmn(List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
+        void CompareWithBlacklist(List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
         {
             //先过滤相同的
             var normalBlacklist = NormalBlacklist;
