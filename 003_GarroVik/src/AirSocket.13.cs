@@ -253,7 +253,7 @@ namespace GarroVik
 		/// The comparison is queued under the device's ID as the job name. Results are appended
 		/// into the caller's addItems and delItems lists, not returned.
 		/// </summary>
-		public void eQ9bbCWj5Fq(AirDevice dev, List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
+		public void QueueCompareWithBlacklist(AirDevice dev, List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
 		{
 			ThreadManager.Shares.Add(dev.DeviceID, () => {
                 CompareWithBlacklist(notifys, addItems, delItems);
