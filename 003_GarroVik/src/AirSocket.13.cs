@@ -286,7 +286,7 @@ namespace GarroVik
             }
         }
 
-        public void qhhbiwxZzYb(AirUser user, EventHandler callBack)
+        public void QueueGetAppBlacklistFromServer(AirUser user, EventHandler callBack)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509176), () =>
             {
