@@ -302,7 +302,7 @@ namespace GarroVik
         /// <param name="notify"></param>
         /// <param name="strReplyMsg"></param>
         /// <returns></returns>
-        public void PDEbivm5Q0a(AirDevice dev, AirNotify notify, string strReplyMsg)
+        public void QueueClickReply(AirDevice dev, AirNotify notify, string strReplyMsg)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509220), () => {
                 ClickReply(dev, notify, strReplyMsg);
