@@ -316,7 +316,7 @@ namespace GarroVik
         /// <param name="notify"></param>
         /// <param name="strAction"></param>
         /// <returns></returns>
-        public void webwGcYxdsT(AirDevice dev, AirNotify notify, string strAction)
+        public void QueueClickAction(AirDevice dev, AirNotify notify, string strAction)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509260), () => {
                 ClickAction(dev, notify, strAction);
