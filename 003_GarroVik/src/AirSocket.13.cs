@@ -328,7 +328,7 @@ namespace GarroVik
         /// </summary>
         /// <param name="dev"></param>
         /// <param name="apkId"></param>
-        public void iEjbRxSlYwZ(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
+        public void QueueAddBlackList(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509292), () =>
             {
