@@ -337,7 +337,7 @@ namespace GarroVik
             });
         }
 
-		public void IDRbTNWoocU(AirDevice dev, AirNotify notify)
+		public void QueueAddBlackList(AirDevice dev, AirNotify notify)
 		{
 			ThreadManager.Shares.Add(HiddenStrings.Get(509328), () => {
                 AddBlackList(dev, notify);
