@@ -344,7 +344,7 @@ namespace GarroVik
 			});
 		}
 
-        public void pVTbQeCIeRt(AirDevice dev, AirNotify notify)
+        public void QueueRemoveBlackList(AirDevice dev, AirNotify notify)
 		{
 			ThreadManager.Shares.Add(HiddenStrings.Get(509368), () => {
                 RemoveBlackList(dev, notify);
