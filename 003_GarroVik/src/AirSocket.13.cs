@@ -351,7 +351,7 @@ namespace GarroVik
 			});
 		}
 
-        public void fCobxdEOBfX(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
+        public void QueueRemoveBlackList(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509404), () =>
             {
