@@ -364,7 +364,7 @@ namespace GarroVik
         /// 清除单条通知
         /// </summary>
         /// <returns></returns>
-        public void FERbz9gwyo4(AirDevice dev, AirNotify notify)
+        public void QueueClearSingleNotification(AirDevice dev, AirNotify notify)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509444), () => {
                 ClearSingleNotification(dev, notify);
