@@ -376,7 +376,7 @@ namespace GarroVik
         /// </summary>
         /// <param name="notify"></param>
         /// <returns></returns>
-        public void XsRsDo9mHY(AirDevice dev, AirNotify notify)
+        public void QueueOpenNotification(AirDevice dev, AirNotify notify)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509484), () =>
             {
