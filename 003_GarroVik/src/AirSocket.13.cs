@@ -388,7 +388,7 @@ namespace GarroVik
         /// 清除通知
         /// </summary>
         /// <returns></returns>
-        public void yQYbDvcWXyB(AirDevice dev)
+        public void QueueClearNotification(AirDevice dev)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509528), () =>
             {
