@@ -413,7 +413,7 @@ namespace GarroVik
 		/// <returns>The local send history.</returns>
 		/// <param name="offset">以前记录的偏移量</param>
 		/// <param name="count">取出记录的数量</param>
-		public void myWbpR50g6g(long offset, int count, Action<ExecuteResult> callback)
+		public void QueueGetFileTransferHistory(long offset, int count, Action<ExecuteResult> callback)
 		{
 			ThreadManager.Shares.Add(HiddenStrings.Get(509564), () =>
             {
