@@ -426,7 +426,7 @@ namespace GarroVik
 		/// 获取传输信息与缩略图
 		/// </summary>
 		/// <returns>The infos with image.</returns>
-		public void YeXbEEXy5S4(List<AirDevice> devices, List<AirFriend> friends, Action<List<TaskInfo>> callback)
+		public void QueueGetInfosWithImage(List<AirDevice> devices, List<AirFriend> friends, Action<List<TaskInfo>> callback)
 		{
 			ThreadManager.Shares.Add(HiddenStrings.Get(509624), () =>
 			{
