@@ -434,7 +434,7 @@ namespace GarroVik
 			});
 		}
 
-        public void slSbeJZB7XB(string strDeviceId, Action<List<TaskInfo>> callback)
+        public void QueueGetInfosFromDevice(string strDeviceId, Action<List<TaskInfo>> callback)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509668), () =>
             {
