@@ -671,7 +671,7 @@ namespace GarroVik
             });
 		}
 
-		public void rSWbwaoagZB(List<AirDevice> lstDev, List<AirFriend> lstFriend, Action<List<TaskInfo>> callBack = null)
+		public void QueueGetTasksWithImageCode(List<AirDevice> lstDev, List<AirFriend> lstFriend, Action<List<TaskInfo>> callBack = null)
 		{
 			ThreadManager.Shares.Add(HiddenStrings.Get(509812), () =>
 			{
