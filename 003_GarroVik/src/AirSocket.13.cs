@@ -446,7 +446,7 @@ namespace GarroVik
 		/// 发起传入任务
 		/// </summary>
 		/// <param name="task">Task.</param>
-		public void IYcbKZrqZzM(TaskInfo task, AirFriend account)
+		public void StartFileTransferIn(TaskInfo task, AirFriend account)
 		{
             // The local receive registration runs on the caller's thread. A blank task id means
             // nothing was registered, and no message is sent.
