@@ -465,7 +465,7 @@ namespace GarroVik
 		/// Reports a transfer record to the cloud service, retrying until the reply's status field
 		/// matches the expected value.
 		/// </summary>
-		void BDbbJhbTojy(TaskInfo task)
+		void UploadTaskInfoToServerWithRetry(TaskInfo task)
 		{
 			ThreadManager.Shares.Add(HiddenStrings.Get(509712), () =>
 			{
