@@ -661,7 +661,7 @@ namespace GarroVik
 			});
         }
 
-        public void EjgbqtFApGM(Action callBack)
+        public void QueueAppEnterForeground(Action callBack)
         {
             ThreadManager.Shares.Add(HiddenStrings.Get(509776), () =>
             {
