@@ -657,7 +657,7 @@ namespace GarroVik
 			{
                 // This queues a job that queues another job, so the background call runs two hops
                 // from the caller.
-                zLMBiAcAot1(user?.AccountId ?? "", useUrlPushBack);
+                QueueAppEnterBackground(user?.AccountId ?? "", useUrlPushBack);
 			});
         }
 
@@ -716,7 +716,7 @@ namespace GarroVik
 		/// <summary>
 		/// Exceptions from the background transition are logged and do not reach the caller.
 		/// </summary>
-		public void zLMBiAcAot1(string accountId, bool useUrlPushBack)
+		public void QueueAppEnterBackground(string accountId, bool useUrlPushBack)
 		{
             ThreadManager.Shares.Add(HiddenStrings.Get(509972), () => {
                 try
