@@ -680,7 +680,7 @@ namespace GarroVik
 			});
 		}
 
-		public void XrWbxDp0ge0(TaskInfo task, Action callback)
+		public void QueueResetFileTransfer(TaskInfo task, Action callback)
 		{
             ThreadManager.Shares.Add(HiddenStrings.Get(509856), () =>
             {
