@@ -689,7 +689,7 @@ namespace GarroVik
             });
 		}
 
-		public void FJZbL3JXiS0(TaskInfo task, Action callback)
+		public void QueueStopFileTransfer(TaskInfo task, Action callback)
 		{
             ThreadManager.Shares.Add(HiddenStrings.Get(509888), () =>
             {
