@@ -698,7 +698,7 @@ namespace GarroVik
             });
 		}
 
-		public void F69bW3ItuTP(TaskInfo task)
+		public void QueueClearFileTransfer(TaskInfo task)
 		{
             ThreadManager.Shares.Add(HiddenStrings.Get(509920), () =>
             {
