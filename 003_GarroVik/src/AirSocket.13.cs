@@ -706,7 +706,7 @@ namespace GarroVik
             });
 		}
 
-		public void VJybnMvXRGf(AirDevice dev)
+		public void QueueShowScreenFile(AirDevice dev)
 		{
 			ThreadManager.Shares.Add(HiddenStrings.Get(509948), () => {
 				SendShowScreenFile(dev);
