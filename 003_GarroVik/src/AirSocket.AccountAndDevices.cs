@@ -16,7 +16,7 @@ namespace GarroVik {
         /// <param name="dev">Dev.</param>
         public void LinkWan(AirDevice dev)
         {
-            if (DgkBzU7APgZ == null || dev == null || !dev.IsAlive) {
+            if (user == null || dev == null || !dev.IsAlive) {
                 Log.Information("[AirServivce] LinkWan is canceled because of no more account or the device is not alive");
                 return;
             }
@@ -114,7 +114,7 @@ namespace GarroVik {
         {
             try
             {
-                DVTBz6P6FGk?.Invoke(this, new AirEventArgs(t, changedDevices){ CallFrom = callFrom });
+                CallBack?.Invoke(this, new AirEventArgs(t, changedDevices){ CallFrom = callFrom });
             }
             catch (Exception ex)
             {
@@ -162,7 +162,7 @@ namespace GarroVik {
                 }
 
                 // DeviceCount is read when the event is raised, not when the change happened.
-                DVTBz6P6FGk?.Invoke(this, new AirEventArgs(t, msg, dev, err){DeviceCount = AirSocket.Shares.DeviceCount, Value = value});
+                CallBack?.Invoke(this, new AirEventArgs(t, msg, dev, err){DeviceCount = AirSocket.Shares.DeviceCount, Value = value});
             }
             catch (Exception ex)
             {
@@ -221,7 +221,7 @@ namespace GarroVik {
 		public bool Knockout {
 			set{
 				if ( value ) {
-                    jKJBznXZR35 = AirPushConnectState.NotConnected;
+                    pushConnectState = AirPushConnectState.NotConnected;
 					SocketState = GarroVikStateEnum.Knockout;
 			    }
 			}
@@ -276,7 +276,7 @@ namespace GarroVik {
 		/// </summary>
 		private void OnCallBackForRegister(AirMsgType a, object b)
 		{
-			var handler = HgfBzpULBwo;
+			var handler = CallBackForRegister;
 			
 			if (handler != null)
                 handler(this, new AirEventArgs(a, b, null, string.Empty));
@@ -284,7 +284,7 @@ namespace GarroVik {
 		
 		private void OnCallBackForRegister(AirMsgType a)
 		{
-			var handler = HgfBzpULBwo;
+			var handler = CallBackForRegister;
 			
 			if (handler != null)
                 handler(this, new AirEventArgs(a, null, null, string.Empty));
@@ -558,7 +558,7 @@ namespace GarroVik {
 		            if(json != null && json.GetInt("err") == 1 && json.ContainsKey("devices"))
 		            {
 		                var changedDevices = AirDevice.Convert(
-		                    DgkBzU7APgZ?.AccountId,
+		                    user?.AccountId,
 		                    UserDevices,
 		                    json["devices"] as JsonArray);
 
@@ -599,19 +599,19 @@ namespace GarroVik {
 			// Never returns null: without an account or device list it returns a new empty list.
 			// Changes to that list are not kept.
 			get{
-				if(DgkBzU7APgZ != null)
-					if(DgkBzU7APgZ.Devices != null)
-						return DgkBzU7APgZ.Devices;
+				if(user != null)
+					if(user.Devices != null)
+						return user.Devices;
 				return new List<AirDevice>();
 			}
 			set{
 				// Ignored when no account is signed in.
-				if(DgkBzU7APgZ != null){
+				if(user != null){
 					
 					// A snapshot of the old list is taken before the swap, so removals can be
 					// found by comparing against it.
 					var arrayClone = UserDevices.ToList();
-					DgkBzU7APgZ.Devices = value;
+					user.Devices = value;
 
 					if (value != null)
 					{
@@ -661,10 +661,10 @@ namespace GarroVik {
 				var count = 0;
                 // Zero when no account or device list exists. When limited types are set, only
                 // devices of those types count; a type listed twice is counted twice.
-                if (DgkBzU7APgZ != null && DgkBzU7APgZ.Devices != null)
+                if (user != null && user.Devices != null)
                 {
-					if (DgkBzU7APgZ.NeedLimitDeviceType != null) {
-	                	foreach (IJsonType item in DgkBzU7APgZ.NeedLimitDeviceType) {
+					if (user.NeedLimitDeviceType != null) {
+	                	foreach (IJsonType item in user.NeedLimitDeviceType) {
 	                		var type = item.ToInt();
 	                		count += this.UserDevices.Count(p => p.DevicesType == type);
 	                	}
@@ -691,9 +691,9 @@ namespace GarroVik {
 				var jtoken = "";
                 // Read before any state is cleared, because the push logout below needs the push
                 // device ID.
-                var puship = FcjBzgPm0gc;
+                var puship = KGarroVikID;
 
-                ceqBzlKOinb = false;
+                mHasShowNoNotificationGuide = false;
                 PushConnectState = AirPushConnectState.NotConnected;
                 AirSetting.UrlPush = "";
                 AirSetting.UrlPushBack = "";
@@ -707,11 +707,11 @@ namespace GarroVik {
                 SCNetworkReachability.Shares.NetworkConnectChange -= OnNetworkConnectivityChanged;
                 SCNetworkReachability.Shares.IpAddressChanged -= OnLocalIPAddressChanged;
                 
-                if(DgkBzU7APgZ != null)
+                if(user != null)
 				{
-					accountId = DgkBzU7APgZ?.AccountId ?? "";
-					sessionToken = DgkBzU7APgZ?.SessionToken ?? "";
-					jtoken = DgkBzU7APgZ?.JToken ?? "";
+					accountId = user?.AccountId ?? "";
+					sessionToken = user?.SessionToken ?? "";
+					jtoken = user?.JToken ?? "";
 				}
 
                 LogoutPush(accountId, puship, sessionToken, jtoken);
@@ -721,8 +721,8 @@ namespace GarroVik {
                 // next sign-in makes the devices anew.
                 UserDevices.ForEach(a => AirHelperEx.DisposeDevice(a.DeviceID));
 
-                if(bWWBzOt2ORZ != null)
-		            bWWBzOt2ORZ.Clear();
+                if(dataCache != null)
+		            dataCache.Clear();
 
 				// Errors in this service shutdown are caught on their own, so User is still
 				// cleared even if one of them fails.
@@ -738,11 +738,11 @@ namespace GarroVik {
 					NearbyDevices.Clear();
                     StopBoujour();
 
-                    if (CxGBzYOuwAS != null)
-                        CxGBzYOuwAS.Clear();
+                    if (WaittingLoginResultCache != null)
+                        WaittingLoginResultCache.Clear();
 
-                    if (gbuBz5WCLiW != null)
-                        gbuBz5WCLiW.Clear();
+                    if (WaittingLoginResultLocker != null)
+                        WaittingLoginResultLocker.Clear();
 
                     if (RemoveNearbyDevices != null)
 		                RemoveNearbyDevices.Clear();
@@ -765,7 +765,7 @@ namespace GarroVik {
 		#region LoginDelegate
 		private void OnCallBackForLogin(AirMsgType a, object b)
 		{
-			var handler = rLaBz1SFNt0;
+			var handler = CallBackForLogin;
 			
 			if (handler != null)
                 handler(this, new AirEventArgs(a, b, null, string.Empty));
@@ -773,7 +773,7 @@ namespace GarroVik {
 		
 		private void OnCallBackForLogin(AirMsgType a)
 		{
-			var handler = rLaBz1SFNt0;
+			var handler = CallBackForLogin;
 			
 			if (handler != null)
                 handler(this, new AirEventArgs(a, null, null, string.Empty));
@@ -792,8 +792,8 @@ namespace GarroVik {
 				var req = string.Empty;
 
                 var isAuto = AirHelper.IsAutoChannel;
-                LTqBz2XpsQm = new AirWatch("API.Log");
-                LTqBz2XpsQm.Start();
+                LoginWatch = new AirWatch("API.Log");
+                LoginWatch.Start();
 			    if (isAutoLogin)
 			    {
 			        msg = AirHelper.AutoLogin(acct, pwd, isThirdParty);
@@ -803,9 +803,9 @@ namespace GarroVik {
 			        msg = AirHelper.Login(acct, pwd);   
 			    }
 
-                LTqBz2XpsQm.Finish();
+                LoginWatch.Finish();
 
-			    Log.Debug("[AirServivce] _netWithResTimer LoginCallBack need time=" + LTqBz2XpsQm.ElapsedMilliseconds);
+			    Log.Debug("[AirServivce] _netWithResTimer LoginCallBack need time=" + LoginWatch.ElapsedMilliseconds);
 			    
 
 				if (msg.Value != null)
@@ -845,8 +845,8 @@ namespace GarroVik {
 
 					// A server account that differs from the one typed, ignoring case and outer
 					// spaces, is rejected before any session data is stored.
-					if ( resp.User.Account.IsNotEmpty() && string.Compare(resp.User.Account.Trim(), taWBzoQkv4U.Trim(), true) != 0 ) {
-					    req = AirHelper.GetLoginReq(taWBzoQkv4U, InMBzrZOdrA);
+					if ( resp.User.Account.IsNotEmpty() && string.Compare(resp.User.Account.Trim(), mAcct.Trim(), true) != 0 ) {
+					    req = AirHelper.GetLoginReq(mAcct, mPwd);
 						OnCallBackForLogin(resp.User, "0", AirErrorCode.UserAccountDontMatch, req, responseJsonString, false);
 
 						OnCallBackForLogin(AirMsgType.UserAccountDoesNotMatch);
@@ -855,13 +855,13 @@ namespace GarroVik {
 					
 					// These are stored before the empty-token check, so a failed session still
 					// leaves the device ID and unique ID from this reply.
-					XpqBzEpI6Fi = resp.User.SessionToken ?? "";
-					FcjBzgPm0gc = resp.User.DeviceID ?? "";
-					Q1OBzTkkmDu = resp.User.UniqueId;
+					token = resp.User.SessionToken ?? "";
+					KGarroVikID = resp.User.DeviceID ?? "";
+					UserUniqueID = resp.User.UniqueId;
 					
-					if (XpqBzEpI6Fi.IsEmpty()) {
+					if (token.IsEmpty()) {
 						Log.Information("[AirSocket] Get SessionToken fails , call back the fail state");
-	                    OnCallBackForLogin(AirErrorCode.GetSession, req, XpqBzEpI6Fi);
+	                    OnCallBackForLogin(AirErrorCode.GetSession, req, token);
 	                    return;
 	                }
 					

@@ -25,35 +25,35 @@ namespace GarroVik
         /// <summary>
 		/// 初始化所有连接的设备
 		/// </summary>
-		void hVeBiPixBbs()
+		void InitConnectedDevices()
         {
             // Each Android device gets its own startup link job, named from a fixed prefix plus
             // its DeviceID, so jobs for different devices never share a name.
             var array = UpdateArrayDevice();
             var arrayClone = array.ToList();
-            var currAccountID = DgkBzU7APgZ?.AccountId;
+            var currAccountID = user?.AccountId;
             array.ForEach((aitem) =>
             {
                 //不是 IOS 设备
                 if ((arrayClone.Find((aa) => aa.DeviceID.Compare(aitem.DeviceID)) == aitem) && aitem.DeviceType == AirDeviceType.Android)
                 {
-                    ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508816) + aitem.DeviceID, () =>
+                    ThreadManager.Shares.Add(HiddenStrings.Get(508816) + aitem.DeviceID, () =>
                     {
-                        LinkDevice(aitem, true, AirLinkDeviceType.Startup, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508844), false);
+                        LinkDevice(aitem, true, AirLinkDeviceType.Startup, HiddenStrings.Get(508844), false);
                     });
                 }
             });
         }
 
-        public void YP7HTeWh0Sa(AirDevice dev)
+        public void LinkDeviceForInterface(AirDevice dev)
         {
-            var aaa = Shares.VdMk4PBuU16(dev);
+            var aaa = Shares.TryLinkDeviceForInterface(dev);
         }
 		/// <summary>
 		/// Checks every connected device and raises CheckAllDeviceStatus exactly once, after the
 		/// last queued check finishes. If no check was queued, it raises it straight away.
 		/// </summary>
-		public void XmZHTWR44wi(AirDevice aDevice, System.Action callBack, bool refreshDeviceStatus, bool allowSendDevInfoRequest, bool allowCheckDeviceStatus)
+		public void CheckConnectedDevicesStatus(AirDevice aDevice, System.Action callBack, bool refreshDeviceStatus, bool allowSendDevInfoRequest, bool allowCheckDeviceStatus)
 		{
 			// A null device list is treated as empty, which leads to the immediate callback below.
 			var devs = AllConnectedDevices ?? new List<AirDevice>();
@@ -89,7 +89,7 @@ namespace GarroVik
 					if ((dev.DeviceType == AirDeviceType.iOS && allowSendDevInfoRequest))
                     {
                         thread = () => Shares.SendDevInfoRequest(dev);
-                        threadName = cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508932) + dev.DeviceID;
+                        threadName = HiddenStrings.Get(508932) + dev.DeviceID;
 					}
                     else if (dev.DeviceType == AirDeviceType.Android && dev.IsAlive)
                     {
@@ -99,9 +99,9 @@ namespace GarroVik
 							if (allowSendDevInfoRequest) {
                                 Shares.SendDevInfoRequest(dev);
 		                    }
-							LinkDevice(dev, true, AirLinkDeviceType.Startup, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509084), false);
+							LinkDevice(dev, true, AirLinkDeviceType.Startup, HiddenStrings.Get(509084), false);
 						};
-                        threadName = cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509016) + dev.DeviceID;
+                        threadName = HiddenStrings.Get(509016) + dev.DeviceID;
 					}
                 }
                 if (thread != null)
@@ -137,13 +137,13 @@ namespace GarroVik
         /// The delegate is invoked directly, so this runs on the caller's thread rather than
         /// through ThreadManager.
         /// </summary>
-        public void oKFHTxfmVvT(AirDevice aDevice, System.Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
+        public void CheckDevicesStatus(AirDevice aDevice, System.Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
         {
-            ThreadStart thread = () => cUHBiZiwNPe(callBack, refreshDeviceStatus, allowCheckDeviceStatus);
+            ThreadStart thread = () => DoCheckDevicesStatus(callBack, refreshDeviceStatus, allowCheckDeviceStatus);
             thread.Invoke();
         }
 
-        public int kRkHTYkr6ul
+        public int ConnectedTipCountOfNotify
         {
             // This is the sum over MyConnectedDevices, and it is 0 when no device is connected.
             get
@@ -154,7 +154,7 @@ namespace GarroVik
             }
         }
 
-        public int OpBBECEClhu
+        public int ConnectedTipCountOfCall
         {
             get {
                 var count = 0;
@@ -163,7 +163,7 @@ namespace GarroVik
             }
         }
 
-        public int WCDshtRYvfs
+        public int ConnectedTipCountOfSMS
         {
             get
             {
@@ -173,7 +173,7 @@ namespace GarroVik
             }
         }
 
-        public int IrZ4ghA6h2
+        public int ConnectedTipCountOfFileTransfer
         {
             get
             {
@@ -206,7 +206,7 @@ namespace GarroVik
         /// <summary>
         /// This sums over MyConnectedFriends instead of devices.
         /// </summary>
-        public int ivBR6Fdjcik
+        public int FriendsTipCountOfFileTransfer
         {
             get
             {
@@ -221,7 +221,7 @@ namespace GarroVik
         /// is null when there is no photo, and in that case neither the save nor the callback
         /// happens.
         /// </summary>
-        public NSData FyThcqBb4bo(AirDevice dev, string phoneNumber, string saveFile = null, Action<NSData, string> callBack = null)
+        public NSData LoadPersonPhoto(AirDevice dev, string phoneNumber, string saveFile = null, Action<NSData, string> callBack = null)
         {
             NSData imgData = null;
             ThreadStart thread = () => {
@@ -244,7 +244,7 @@ namespace GarroVik
         /// 更新通知
         /// </summary>
         /// <param name="dev">Dev.</param>
-        public void Ug1laaEenlR1(AirDevice dev, List<AirNotify> notifys)
+        public void UpdateNotification(AirDevice dev, List<AirNotify> notifys)
         {
             UpdateNotificationWithDevice(dev, notifys, null, null);
         }
@@ -253,17 +253,17 @@ namespace GarroVik
 		/// The comparison is queued under the device's ID as the job name. Results are appended
 		/// into the caller's addItems and delItems lists, not returned.
 		/// </summary>
-		public void eQ9bbCWj5Fq(AirDevice dev, List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
+		public void QueueCompareWithBlacklist(AirDevice dev, List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
 		{
 			ThreadManager.Shares.Add(dev.DeviceID, () => {
-                Bw0BiQYJtmn(notifys, addItems, delItems);
+                CompareWithBlacklist(notifys, addItems, delItems);
 			});
 		}
 
         /// <summary>
         /// Every comparison here matches notifications by ApkID only.
         /// </summary>
-        void Bw0BiQYJtmn(List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
+        void CompareWithBlacklist(List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
         {
             //先过滤相同的
             var normalBlacklist = NormalBlacklist;
@@ -286,11 +286,11 @@ namespace GarroVik
             }
         }
 
-        public void qhhbiwxZzYb(AirUser user, EventHandler callBack)
+        public void QueueGetAppBlacklistFromServer(AirUser user, EventHandler callBack)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509176), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509176), () =>
             {
-                qttBiLHZMLq(user);
+                GetAppBlacklistFromServer(user);
                 callBack?.Invoke(this, EventArgs.Empty);
             });
         }
@@ -302,9 +302,9 @@ namespace GarroVik
         /// <param name="notify"></param>
         /// <param name="strReplyMsg"></param>
         /// <returns></returns>
-        public void PDEbivm5Q0a(AirDevice dev, AirNotify notify, string strReplyMsg)
+        public void QueueClickReply(AirDevice dev, AirNotify notify, string strReplyMsg)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509220), () => {
+            ThreadManager.Shares.Add(HiddenStrings.Get(509220), () => {
                 ClickReply(dev, notify, strReplyMsg);
             });
         }
@@ -316,9 +316,9 @@ namespace GarroVik
         /// <param name="notify"></param>
         /// <param name="strAction"></param>
         /// <returns></returns>
-        public void webwGcYxdsT(AirDevice dev, AirNotify notify, string strAction)
+        public void QueueClickAction(AirDevice dev, AirNotify notify, string strAction)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509260), () => {
+            ThreadManager.Shares.Add(HiddenStrings.Get(509260), () => {
                 ClickAction(dev, notify, strAction);
             });
         }
@@ -328,32 +328,32 @@ namespace GarroVik
         /// </summary>
         /// <param name="dev"></param>
         /// <param name="apkId"></param>
-        public void iEjbRxSlYwZ(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
+        public void QueueAddBlackList(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509292), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509292), () =>
             {
                 var isOk = AddBlackList(dev, apkId);
                 callBack?.Invoke(dev, new BooleanEventArgs(isOk));
             });
         }
 
-		public void IDRbTNWoocU(AirDevice dev, AirNotify notify)
+		public void QueueAddBlackList(AirDevice dev, AirNotify notify)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509328), () => {
+			ThreadManager.Shares.Add(HiddenStrings.Get(509328), () => {
                 AddBlackList(dev, notify);
 			});
 		}
 
-        public void pVTbQeCIeRt(AirDevice dev, AirNotify notify)
+        public void QueueRemoveBlackList(AirDevice dev, AirNotify notify)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509368), () => {
+			ThreadManager.Shares.Add(HiddenStrings.Get(509368), () => {
                 RemoveBlackList(dev, notify);
 			});
 		}
 
-        public void fCobxdEOBfX(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
+        public void QueueRemoveBlackList(AirDevice dev, string apkId, EventHandler<BooleanEventArgs> callBack)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509404), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509404), () =>
             {
                 var isOk = RemoveBlackList(dev, apkId);
                 callBack?.Invoke(dev, new BooleanEventArgs(isOk));
@@ -364,9 +364,9 @@ namespace GarroVik
         /// 清除单条通知
         /// </summary>
         /// <returns></returns>
-        public void FERbz9gwyo4(AirDevice dev, AirNotify notify)
+        public void QueueClearSingleNotification(AirDevice dev, AirNotify notify)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509444), () => {
+            ThreadManager.Shares.Add(HiddenStrings.Get(509444), () => {
                 ClearSingleNotification(dev, notify);
             });
         }
@@ -376,9 +376,9 @@ namespace GarroVik
         /// </summary>
         /// <param name="notify"></param>
         /// <returns></returns>
-        public void XsRsDo9mHY(AirDevice dev, AirNotify notify)
+        public void QueueOpenNotification(AirDevice dev, AirNotify notify)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509484), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509484), () =>
             {
                 OpenNotification(dev, notify);
             });
@@ -388,9 +388,9 @@ namespace GarroVik
         /// 清除通知
         /// </summary>
         /// <returns></returns>
-        public void yQYbDvcWXyB(AirDevice dev)
+        public void QueueClearNotification(AirDevice dev)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509528), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509528), () =>
             {
                 // The inner delegate runs immediately inside the queued job. The DeviceID
                 // assignment writes back the value it already holds.
@@ -413,12 +413,12 @@ namespace GarroVik
 		/// <returns>The local send history.</returns>
 		/// <param name="offset">以前记录的偏移量</param>
 		/// <param name="count">取出记录的数量</param>
-		public void myWbpR50g6g(long offset, int count, Action<ExecuteResult> callback)
+		public void QueueGetFileTransferHistory(long offset, int count, Action<ExecuteResult> callback)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509564), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509564), () =>
             {
 				// Note the argument order: the helper takes count first, then offset.
-				callback?.Invoke(FileTransferHelper.Shared.FTBiLvAfIbt0().GetFileTransferHistory(count, offset));
+				callback?.Invoke(FileTransferHelper.Shared.GetFileTransferHistory(count, offset));
 			});
 		}
 
@@ -426,17 +426,17 @@ namespace GarroVik
 		/// 获取传输信息与缩略图
 		/// </summary>
 		/// <returns>The infos with image.</returns>
-		public void YeXbEEXy5S4(List<AirDevice> devices, List<AirFriend> friends, Action<List<TaskInfo>> callback)
+		public void QueueGetInfosWithImage(List<AirDevice> devices, List<AirFriend> friends, Action<List<TaskInfo>> callback)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509624), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509624), () =>
 			{
                 callback?.Invoke(GetInfosWithImage(devices, friends));
 			});
 		}
 
-        public void slSbeJZB7XB(string strDeviceId, Action<List<TaskInfo>> callback)
+        public void QueueGetInfosFromDevice(string strDeviceId, Action<List<TaskInfo>> callback)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509668), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509668), () =>
             {
                 callback?.Invoke(GetInfosFromDevice(strDeviceId));
             });
@@ -446,11 +446,11 @@ namespace GarroVik
 		/// 发起传入任务
 		/// </summary>
 		/// <param name="task">Task.</param>
-		public void IYcbKZrqZzM(TaskInfo task, AirFriend account)
+		public void StartFileTransferIn(TaskInfo task, AirFriend account)
 		{
             // The local receive registration runs on the caller's thread. A blank task id means
             // nothing was registered, and no message is sent.
-            task.DeviceTaskId = FileTransferHelper.Shared.FTBiLvAfIbt0().FileTransferLocalReceive(task);
+            task.DeviceTaskId = FileTransferHelper.Shared.FileTransferLocalReceive(task);
             if (!string.IsNullOrWhiteSpace(task.DeviceTaskId))
             {
                 // The message goes to the task's RemoteFriend, not to the account parameter.
@@ -465,28 +465,28 @@ namespace GarroVik
 		/// Reports a transfer record to the cloud service, retrying until the reply's status field
 		/// matches the expected value.
 		/// </summary>
-		void BDbbJhbTojy(TaskInfo task)
+		void UploadTaskInfoToServerWithRetry(TaskInfo task)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509712), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509712), () =>
 			{
 				try
 				{
 					var dic = new JObject();
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40730), task.Pid.ToString());
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(41016), DgkBzU7APgZ?.AccountId ?? "");  //解决server收不到情况
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(42126), DgkBzU7APgZ?.AccountId ?? "");
+                    dic.Add(HiddenStrings.Get(40730), task.Pid.ToString());
+					dic.Add(HiddenStrings.Get(41016), user?.AccountId ?? "");  //解决server收不到情况
+                    dic.Add(HiddenStrings.Get(42126), user?.AccountId ?? "");
 					
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(68990), task.Device?.DeviceID ?? "");
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69086), DgkBzU7APgZ?.NickName ?? "");
+					dic.Add(HiddenStrings.Get(68990), task.Device?.DeviceID ?? "");
+                    dic.Add(HiddenStrings.Get(69086), user?.NickName ?? "");
                     // An upload is encoded as 1 and a download as 0.
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69040), task.IsDownload ? 0 : 1);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(210), task.Body);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69000), task.CloudKey);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(48240), Common.GetSoftVersion());
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(41162), 3);
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69020), (int) task.Type);
+                    dic.Add(HiddenStrings.Get(69040), task.IsDownload ? 0 : 1);
+                    dic.Add(HiddenStrings.Get(210), task.Body);
+                    dic.Add(HiddenStrings.Get(69000), task.CloudKey);
+                    dic.Add(HiddenStrings.Get(48240), Common.GetSoftVersion());
+					dic.Add(HiddenStrings.Get(41162), 3);
+					dic.Add(HiddenStrings.Get(69020), (int) task.Type);
                     // A GarroVikTeam account sends 1, and any other account, or no account, sends 2.
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69058), DgkBzU7APgZ?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
+                    dic.Add(HiddenStrings.Get(69058), user?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
 					 
 					// The JSON is compact and encrypted with the same key that is used to decrypt
 					// the reply.
@@ -498,7 +498,7 @@ namespace GarroVik
 					do
 					{
 						var result = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlSaveTeamMsg, s);
-						if (result.NoError && JsonParser.ParseString(AirHelper.GetDecryptString(result.ToString(), AirCommon.Get_New_Key)).GetString(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(198)).Compare(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(39972)))
+						if (result.NoError && JsonParser.ParseString(AirHelper.GetDecryptString(result.ToString(), AirCommon.Get_New_Key)).GetString(HiddenStrings.Get(198)).Compare(HiddenStrings.Get(39972)))
 						{
 							break;
 						}
@@ -514,7 +514,7 @@ namespace GarroVik
 				}
 				catch (Exception ex)
 				{
-					Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508890));
+					Log.Warning(ex, HiddenStrings.Get(508890));
 				}
 			});
 
@@ -574,11 +574,11 @@ namespace GarroVik
 				{ AirModelKey.ToKey("act"), "fileTransferIn" },
 				{ AirModelKey.ToKey("taskId"), task.DeviceTaskId },
 				{ AirModelKey.ToKey("body"), task.Body },
-				{ AirModelKey.ToKey("userId"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.AccountId : "" },
+				{ AirModelKey.ToKey("userId"), this.user != null ? this.user.AccountId : "" },
 				{ AirModelKey.ToKey("deviceType"), AirHelper.Device_Type },
-				{ AirModelKey.ToKey("nickname"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.NickName : "" },
+				{ AirModelKey.ToKey("nickname"), this.user != null ? this.user.NickName : "" },
 			};
-			if (!SendFriendMsg(friend.FriendID, data, AirHelper.InnerSendMsg, AirHelper.FriendExpire, this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.JToken : "", ""))
+			if (!SendFriendMsg(friend.FriendID, data, AirHelper.InnerSendMsg, AirHelper.FriendExpire, this.user != null ? this.user.JToken : "", ""))
 			{
 				task.Status = TaskStatusEnum.Failed;
 			}
@@ -625,25 +625,25 @@ namespace GarroVik
 				try
 				{
                     var dic = new JObject();
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(40730), task.Pid.ToString());
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(41016), DgkBzU7APgZ?.AccountId ?? "");  //解决server收不到情况
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(42126), DgkBzU7APgZ?.AccountId ?? "");
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(68990), task.Device?.DeviceID ?? "");
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69086), DgkBzU7APgZ?.NickName ?? "");
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69040), task.IsDownload ? 0 : 1);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(210), task.Body);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69000), task.CloudKey);
+                    dic.Add(HiddenStrings.Get(40730), task.Pid.ToString());
+                    dic.Add(HiddenStrings.Get(41016), user?.AccountId ?? "");  //解决server收不到情况
+                    dic.Add(HiddenStrings.Get(42126), user?.AccountId ?? "");
+                    dic.Add(HiddenStrings.Get(68990), task.Device?.DeviceID ?? "");
+                    dic.Add(HiddenStrings.Get(69086), user?.NickName ?? "");
+                    dic.Add(HiddenStrings.Get(69040), task.IsDownload ? 0 : 1);
+                    dic.Add(HiddenStrings.Get(210), task.Body);
+                    dic.Add(HiddenStrings.Get(69000), task.CloudKey);
 
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(48240), Common.GetSoftVersion());
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(41162), 3);
-					dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69020), (int) task.Type);
-                    dic.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(69058), DgkBzU7APgZ?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
+                    dic.Add(HiddenStrings.Get(48240), Common.GetSoftVersion());
+					dic.Add(HiddenStrings.Get(41162), 3);
+					dic.Add(HiddenStrings.Get(69020), (int) task.Type);
+                    dic.Add(HiddenStrings.Get(69058), user?.AccountType == AirAccountType.GarroVikTeam ? 1 : 2);
 					var result = WebHelper.Share.PostDataForTextHtml(AirSetting.UrlSaveTeamMsg, 
 						AirHelper.GetEncryptString(dic.ToString(Newtonsoft.Json.Formatting.None), AirCommon.Get_New_Key));
 				}
 				catch (Exception ex)
 				{
-					Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508968));
+					Log.Warning(ex, HiddenStrings.Get(508968));
                 }
 			});
 		}
@@ -653,17 +653,17 @@ namespace GarroVik
         /// </summary>
         public void AppEnterBackgound(bool useUrlPushBack = false)
         {
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509728), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509728), () =>
 			{
                 // This queues a job that queues another job, so the background call runs two hops
                 // from the caller.
-                zLMBiAcAot1(DgkBzU7APgZ?.AccountId ?? "", useUrlPushBack);
+                QueueAppEnterBackground(user?.AccountId ?? "", useUrlPushBack);
 			});
         }
 
-        public void EjgbqtFApGM(Action callBack)
+        public void QueueAppEnterForeground(Action callBack)
         {
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509776), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509776), () =>
             {
                 AppEnterForeground();
 
@@ -671,44 +671,44 @@ namespace GarroVik
             });
 		}
 
-		public void rSWbwaoagZB(List<AirDevice> lstDev, List<AirFriend> lstFriend, Action<List<TaskInfo>> callBack = null)
+		public void QueueGetTasksWithImageCode(List<AirDevice> lstDev, List<AirFriend> lstFriend, Action<List<TaskInfo>> callBack = null)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509812), () =>
+			ThreadManager.Shares.Add(HiddenStrings.Get(509812), () =>
 			{
 				var tasks = GetTasksWithImageCode(lstDev,lstFriend);
 				callBack?.Invoke(tasks);			
 			});
 		}
 
-		public void XrWbxDp0ge0(TaskInfo task, Action callback)
+		public void QueueResetFileTransfer(TaskInfo task, Action callback)
 		{
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509856), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509856), () =>
             {
 				SendResetFileTransferFromTask(task);
 				callback?.Invoke();
             });
 		}
 
-		public void FJZbL3JXiS0(TaskInfo task, Action callback)
+		public void QueueStopFileTransfer(TaskInfo task, Action callback)
 		{
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509888), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509888), () =>
             {
 				SendStopFileTransferFromTask(task);
 				callback?.Invoke();
             });
 		}
 
-		public void F69bW3ItuTP(TaskInfo task)
+		public void QueueClearFileTransfer(TaskInfo task)
 		{
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509920), () =>
+            ThreadManager.Shares.Add(HiddenStrings.Get(509920), () =>
             {
 				SendClearFileTransferFromTask(task);
             });
 		}
 
-		public void VJybnMvXRGf(AirDevice dev)
+		public void QueueShowScreenFile(AirDevice dev)
 		{
-			ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509948), () => {
+			ThreadManager.Shares.Add(HiddenStrings.Get(509948), () => {
 				SendShowScreenFile(dev);
 			});
 		}
@@ -716,16 +716,16 @@ namespace GarroVik
 		/// <summary>
 		/// Exceptions from the background transition are logged and do not reach the caller.
 		/// </summary>
-		public void zLMBiAcAot1(string accountId, bool useUrlPushBack)
+		public void QueueAppEnterBackground(string accountId, bool useUrlPushBack)
 		{
-            ThreadManager.Shares.Add(cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(509972), () => {
+            ThreadManager.Shares.Add(HiddenStrings.Get(509972), () => {
                 try
                 {
                     AppEnterBackground(accountId, useUrlPushBack);
                 }
                 catch (Exception ex)
                 {
-                    Log.Warning(ex, cIe2iEP5ZmycDvXr3LV.GE3kaYPL4woEF5LBk8s.QGrWmOB6j1a(508992));
+                    Log.Warning(ex, HiddenStrings.Get(508992));
                 }
             });
 		}

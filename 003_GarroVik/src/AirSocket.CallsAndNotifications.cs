@@ -22,9 +22,9 @@ namespace GarroVik
                 var keyId = dev.DeviceID + phoneNumber;
                 // A cached photo is returned without touching the network. Nothing here removes
                 // entries, so a number is fetched at most once per key after a successful fetch.
-                if (bWWBzOt2ORZ.ContainsKey(keyId))
+                if (dataCache.ContainsKey(keyId))
                 {
-                    return bWWBzOt2ORZ[keyId];
+                    return dataCache[keyId];
                 }
 
                 string url = string.Empty;
@@ -71,7 +71,7 @@ namespace GarroVik
                     {
                         try
                         {
-                            bWWBzOt2ORZ[keyId] = data;
+                            dataCache[keyId] = data;
                         }
                         catch (Exception ex)
                         {
@@ -82,7 +82,7 @@ namespace GarroVik
                 }
                 // The result is read back from the cache rather than from the reply. A fetched
                 // reply of 300 bytes or less therefore comes back as null, not as the short data.
-                data = bWWBzOt2ORZ.ContainsKey(keyId) ? bWWBzOt2ORZ[keyId] : null;
+                data = dataCache.ContainsKey(keyId) ? dataCache[keyId] : null;
             }
             catch (Exception ex)
             {
@@ -336,7 +336,7 @@ namespace GarroVik
 
                 var jo = new JObject
                 {
-                    { "account_id", DgkBzU7APgZ?.AccountId??"" },
+                    { "account_id", user?.AccountId??"" },
                     { "keyword_json", blackListJson },
                     { "remove_ids", delItemsJson }
                 };
@@ -347,7 +347,7 @@ namespace GarroVik
 
                 var req_url = string.Format(AirSetting.UrlUpdateBlacklist, parms);
 
-                var result = WebHelper.Share.GetString(req_url, XpqBzEpI6Fi);
+                var result = WebHelper.Share.GetString(req_url, token);
                 var strRetResult = result.ToString();
                 var jsonObj = JsonParser.ParseString(strRetResult);
                 // A reply that does not parse, or has no "result", returns without touching the
@@ -362,15 +362,15 @@ namespace GarroVik
                 // removals as 2, the rest as 0.
                 if ((jsonObj.GetInt("result") == 1) && (notifys != null))
                 {
-                    AirNotifyDB.Instance.UpdateBlacklist(notifys,DgkBzU7APgZ?.AccountId??"");
+                    AirNotifyDB.Instance.UpdateBlacklist(notifys,user?.AccountId??"");
                 }
                 else
                 {
                     var temp = notifys.Where(aa => !addItems.Any(bb => bb.ApkID == aa.ApkID))
                                       .ToList();
-                    AirNotifyDB.Instance.UpdateBlacklist(temp, DgkBzU7APgZ?.AccountId??"", 0);
-                    AirNotifyDB.Instance.UpdateBlacklist(addItems, DgkBzU7APgZ?.AccountId??"", 1);
-                    AirNotifyDB.Instance.UpdateBlacklist(delItems, DgkBzU7APgZ?.AccountId ?? "", 2);
+                    AirNotifyDB.Instance.UpdateBlacklist(temp, user?.AccountId??"", 0);
+                    AirNotifyDB.Instance.UpdateBlacklist(addItems, user?.AccountId??"", 1);
+                    AirNotifyDB.Instance.UpdateBlacklist(delItems, user?.AccountId ?? "", 2);
                 }
             }
             catch (Exception ex)
@@ -652,8 +652,8 @@ namespace GarroVik
                     apkId = notify.ApkID;
                     // An unknown country is sent as an empty string here, while the apkId overload
                     // sends "86".
-                    strCommand = string.Format(AirSetting.UrlAppIcon, apkId, DgkBzU7APgZ?.Country ?? "");
-                    strResult = WebHelper.Share.GetString(strCommand, XpqBzEpI6Fi).ToString();
+                    strCommand = string.Format(AirSetting.UrlAppIcon, apkId, user?.Country ?? "");
+                    strResult = WebHelper.Share.GetString(strCommand, token).ToString();
 
                     var jsonObj = JsonParser.ParseString(strResult);
                     if ((jsonObj == null) || (!jsonObj.ContainsKey("list")))
@@ -722,8 +722,8 @@ namespace GarroVik
 
                 var tmpApkId = apkId.ToString();
 
-                strCommand = string.Format(AirSetting.UrlAppIcon, tmpApkId, DgkBzU7APgZ?.Country ?? "86");
-                strResult = WebHelper.Share.GetString(strCommand, XpqBzEpI6Fi).ToString();
+                strCommand = string.Format(AirSetting.UrlAppIcon, tmpApkId, user?.Country ?? "86");
+                strResult = WebHelper.Share.GetString(strCommand, token).ToString();
                 var jsonObj = JsonParser.ParseString(strResult);
                 if ((jsonObj == null) || (!jsonObj.ContainsKey("list")))
                 {

@@ -98,7 +98,7 @@ namespace GarroVik
         /// </summary>
         string DeviceInfo()
         {
-            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetUserInfo, true, true), XpqBzEpI6Fi);
+            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetUserInfo, true, true), token);
             if (!result.NoError) {
                 Log.Information("DeviceInfo: {0}, {1}", result.ReturnCode, result.Message);
                 return string.Empty;
@@ -112,7 +112,7 @@ namespace GarroVik
         /// </summary>
         string getDeviceStatus()
         {
-            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetConnectStatus, true, true), XpqBzEpI6Fi);
+            var result = WebHelper.Share.GetString(WebHelper.Share.AppendBasicInfoToUrl(AirSetting.UrlGetConnectStatus, true, true), token);
             if (!result.NoError) {
                 Log.Information("getDeviceStatus: {0}, {1}", result.ReturnCode, result.Message);
                 return string.Empty;
@@ -155,25 +155,25 @@ namespace GarroVik
         void CheckAllDeviceStatus(bool needClearReconnectCount, bool notifyDevicesChanged)
         {
             if (needClearReconnectCount) {
-                rBrBztQ3bUC = 0;
+                reconnectCount = 0;
             }
-            XmZHTWR44wi(null, null, false, true, true);
+            CheckConnectedDevicesStatus(null, null, false, true, true);
             if (notifyDevicesChanged) {
                 OnCallBack(AirMsgType.DeviceChanged, UserDevices);
             }
         }
 
-        void cUHBiZiwNPe(Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
+        void DoCheckDevicesStatus(Action callBack, bool refreshDeviceStatus, bool allowCheckDeviceStatus)
         {
             if (allowCheckDeviceStatus) {
-                XmZHTWR44wi(null, null, refreshDeviceStatus, true, true);
+                CheckConnectedDevicesStatus(null, null, refreshDeviceStatus, true, true);
             }
             callBack?.Invoke();
         }
 
-        bool VdMk4PBuU16(AirDevice dev)
+        bool TryLinkDeviceForInterface(AirDevice dev)
         {
-            return LinkDevice(dev, false, AirLinkDeviceType.Interface, "VdMk4PBuU16");
+            return LinkDevice(dev, false, AirLinkDeviceType.Interface, "TryLinkDeviceForInterface");
         }
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace GarroVik
         string GetCheckLoginToken(AirDevice dev, string fromModule)
         {
             Log.Debug("GetCheckLoginToken from {0}: {1}", fromModule, dev?.Info);
-            return WebHelper.Share.UrlEncode(XpqBzEpI6Fi);
+            return WebHelper.Share.UrlEncode(token);
         }
 
         /// <summary>
@@ -348,7 +348,7 @@ namespace GarroVik
         /// </summary>
         string GetAppToken()
         {
-            return DgkBzU7APgZ?.JToken ?? "";
+            return user?.JToken ?? "";
         }
 
         string GetSignature(string acctKey)
@@ -372,11 +372,11 @@ namespace GarroVik
         /// </summary>
         void StartPushPing()
         {
-            if (fpgBzKhEKNI != null) {
-                fpgBzKhEKNI.Stop();
+            if (PushPingMgr != null) {
+                PushPingMgr.Stop();
             }
-            fpgBzKhEKNI = new DevicePushPingMgr(BxDBzRrniAy, this);
-            fpgBzKhEKNI.Start();
+            PushPingMgr = new DevicePushPingMgr(PushConfig, this);
+            PushPingMgr.Start();
         }
 
         /// <summary>
@@ -407,8 +407,8 @@ namespace GarroVik
             } catch (Exception ex) {
                 Log.Warning(ex, "SafeCloseWebSocket");
             }
-            if (xF8Bz8A0QL5 == socket) {
-                xF8Bz8A0QL5 = null;
+            if (xSocket == socket) {
+                xSocket = null;
             }
         }
 
@@ -434,9 +434,9 @@ namespace GarroVik
         {
             Log.Information("LogoutPush: {0}, {1}", accountId, pushDeviceId);
             StopRemoteListen(null);
-            if (fpgBzKhEKNI != null) {
-                fpgBzKhEKNI.Stop();
-                fpgBzKhEKNI = null;
+            if (PushPingMgr != null) {
+                PushPingMgr.Stop();
+                PushPingMgr = null;
             }
         }
 
@@ -511,7 +511,7 @@ namespace GarroVik
         /// </summary>
         public bool SendPushPingCmd(AirDevice dev, int intExpire = 0)
         {
-            if (DgkBzU7APgZ == null) {
+            if (user == null) {
                 Log.Information("SendPushPingCmd: no user");
                 return false;
             }
@@ -519,7 +519,7 @@ namespace GarroVik
             JObject dictCmd = new JObject();
             dictCmd.Add("uri", "/cfunc/login_sub_msg/");
             dictCmd.Add("pid", DateTimeHelper.CurrentUnixSeconds);
-            dictCmd.Add("channel_id", DgkBzU7APgZ.AccountId);
+            dictCmd.Add("channel_id", user.AccountId);
             dictCmd.Add("pub_key", AirEncryption.Shares.PublicKey);
             return SendDeviceRequest(dev, dictCmd, "comm_function", intExpire, false);
         }
@@ -727,7 +727,7 @@ namespace GarroVik
         /// The apps whose notifications the account blocks, as the server last confirmed them.
         /// </summary>
         Dictionary<string, AirNotify> NormalBlacklist {
-            get { return AirNotifyDB.Instance.GetBlacklistFromLocal(DgkBzU7APgZ?.AccountId ?? "", 0); }
+            get { return AirNotifyDB.Instance.GetBlacklistFromLocal(user?.AccountId ?? "", 0); }
         }
 
         /// <summary>
@@ -744,11 +744,6 @@ namespace GarroVik
         void UpdateNotificationWithDevice(AirDevice dev, List<AirNotify> notifys, List<AirNotify> addItems, List<AirNotify> delItems)
         {
             UpdateAppBlacklist(notifys, addItems ?? new List<AirNotify>(), delItems ?? new List<AirNotify>());
-        }
-
-        void qttBiLHZMLq(AirUser user)
-        {
-            GetAppBlacklistFromServer(user);
         }
 
         bool ClearNotification(AirDevice dev)
@@ -802,7 +797,7 @@ namespace GarroVik
         void AppEnterForeground()
         {
             Log.Information("AppEnterForeground: {0}", PushConnectState);
-            if (DgkBzU7APgZ != null && PushConnectState != AirPushConnectState.Connected) {
+            if (user != null && PushConnectState != AirPushConnectState.Connected) {
                 StartPushServer(true, UseUrlPushBack);
             }
         }

@@ -17,7 +17,7 @@ namespace GarroVik
         {
 
             var ret = false;
-            lock (AeXBzuc0HH5)
+            lock (loginLocker)
             {
                 // Refreshes within 20 seconds of the last one are skipped and reported as success,
                 // so concurrent callers queued on the lock don't each hit the server.
@@ -110,8 +110,8 @@ namespace GarroVik
 
         public void Login(string acct, string pwd, bool useToken, bool isThirdLogin)
         {
-            this.taWBzoQkv4U = acct;
-            this.InMBzrZOdrA = pwd;
+            this.mAcct = acct;
+            this.mPwd = pwd;
 
             // Only one login thread runs at a time; a second call still overwrites the stored
             // account and password but starts no new request.
@@ -129,17 +129,17 @@ namespace GarroVik
                 // A fresh user object is built for every attempt so fields from a previous account
                 // never leak into this session.
                 User = new AirUser();
-                User.DeviceID = FcjBzgPm0gc;
+                User.DeviceID = KGarroVikID;
 
                 string strUrl = "";
                 if (isThirdLogin == true)//第三方登录
                 {
-                    strUrl = string.Format(AirSetting.UrlLoginWithUid, this.taWBzoQkv4U, XpqBzEpI6Fi, FcjBzgPm0gc, AirConfig.Shares.ClientName, "mac");
+                    strUrl = string.Format(AirSetting.UrlLoginWithUid, this.mAcct, token, KGarroVikID, AirConfig.Shares.ClientName, "mac");
                 }
                 else
                 {
                     GoogleAnalyticsApi.TrackEvent(AirModelKey.System.ToString(), AirModelKey.JumpClick.ToString());
-                    strUrl = string.Format(AirSetting.UrlLogin, this.taWBzoQkv4U, WebHelper.Share.UrlEncode(this.InMBzrZOdrA), AirConfig.Shares.AppType, FcjBzgPm0gc, AirConfig.Shares.ClientName, AirHelper.Device_Type);
+                    strUrl = string.Format(AirSetting.UrlLogin, this.mAcct, WebHelper.Share.UrlEncode(this.mPwd), AirConfig.Shares.AppType, KGarroVikID, AirConfig.Shares.ClientName, AirHelper.Device_Type);
                 }
 
                 var RecvString = WebHelper.Share.GetStringWithoutTry(strUrl).ToString();
@@ -165,7 +165,7 @@ namespace GarroVik
                                     return;
                                 }
 
-                                User.Account = this.taWBzoQkv4U;
+                                User.Account = this.mAcct;
 
                                 if (json.ContainsKey(Key.D_TOKEN))
                                 {
@@ -180,7 +180,7 @@ namespace GarroVik
                                 if (json.ContainsKey(Key.SESSION_TOKEN))
                                 {
                                     User.SessionToken = json.GetString(Key.SESSION_TOKEN);
-                                    XpqBzEpI6Fi = User.SessionToken;
+                                    token = User.SessionToken;
                                 }
 
                                 if (json.ContainsKey(Key.EXPIRE))
@@ -246,7 +246,7 @@ namespace GarroVik
                                 // seconds is skipped.
                                 User.LastJTokenTime = currentTime;
 
-                                AirConfig.Shares.UpdateUserInfo(taWBzoQkv4U, InMBzrZOdrA, AirHelper.GenerateModelNumber(taWBzoQkv4U), DateTimeHelper.CurrentUnixMilliseconds, User);
+                                AirConfig.Shares.UpdateUserInfo(mAcct, mPwd, AirHelper.GenerateModelNumber(mAcct), DateTimeHelper.CurrentUnixMilliseconds, User);
 
                                 this.SocketState = GarroVikStateEnum.Connected;
                                 AirSocket.Shares.OnCallbackForLogin(User);
@@ -321,10 +321,10 @@ namespace GarroVik
                     { AirModelKey.ToKey("pid"), task.Pid },
                     { AirModelKey.ToKey("act"), "shareNotify" },
                     { AirModelKey.ToKey("body"), task.Body },
-                    { AirModelKey.ToKey("userId"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.AccountId : "" },
+                    { AirModelKey.ToKey("userId"), this.user != null ? this.user.AccountId : "" },
                     { AirModelKey.ToKey("deviceType"), AirHelper.Device_Type },
                     { AirModelKey.ToKey("transferFrom"), (int)task.TransferFrom },
-                    { AirModelKey.ToKey("nickname"), this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.NickName : ""},
+                    { AirModelKey.ToKey("nickname"), this.user != null ? this.user.NickName : ""},
                 };
 
                 JObject jsonExtra = new JObject
@@ -338,7 +338,7 @@ namespace GarroVik
                 if (task.TransferFrom == AirTransferFrom.Friend)
                 {//来自好友列表的，发送给好友，不会收到自己已读
                     AirFriend friend = (AirFriend)task.Device;
-                    ok = SendFriendMsg(friend.FriendID, data, AirHelper.InnerSendMsg, AirHelper.FriendExpire, this.DgkBzU7APgZ != null ? this.DgkBzU7APgZ.JToken : "", apns_extra);
+                    ok = SendFriendMsg(friend.FriendID, data, AirHelper.InnerSendMsg, AirHelper.FriendExpire, this.user != null ? this.user.JToken : "", apns_extra);
                 }
                 else
                 {
@@ -377,7 +377,7 @@ namespace GarroVik
         {
             // Only messages where the device or the signed-in account is an GarroVikTeam account
             // go on; a null device returns early.
-            if (task.Device == null || task.Device.AccountType != AirAccountType.GarroVikTeam && !(this.DgkBzU7APgZ != null && this.DgkBzU7APgZ.AccountType == AirAccountType.GarroVikTeam))
+            if (task.Device == null || task.Device.AccountType != AirAccountType.GarroVikTeam && !(this.user != null && this.user.AccountType == AirAccountType.GarroVikTeam))
             {
                 return;
             }
@@ -392,7 +392,7 @@ namespace GarroVik
                 { AirModelKey.ToKey("computerName"), SeldeVia.Common.GetComputerName()},
                 { AirModelKey.ToKey("ip"), SeldeVia.Common.GetIPAddress()},
                 { AirModelKey.ToKey("port"), AirFileServer.FILE_SERVER_PORT},
-                { AirModelKey.ToKey("userId"), DgkBzU7APgZ != null ? DgkBzU7APgZ.AccountId : ""}
+                { AirModelKey.ToKey("userId"), user != null ? user.AccountId : ""}
             };
 
             JObject data = new JObject
@@ -418,7 +418,7 @@ namespace GarroVik
 
         private string createPushUrl(AirDevice a, int intExpire, PushTypeEnum type, String urlExtra, String apns_extra)
         {
-            var deviceId = FcjBzgPm0gc;
+            var deviceId = KGarroVikID;
 
             // iOS devices use the non-push key form; with no device given, this client's own
             // device ID and the push key form are used.
@@ -436,10 +436,10 @@ namespace GarroVik
 
             string acctKey = GetAcctKey();
 
-            var strC = AirSetting.UrlPost(DgkBzU7APgZ != null ? DgkBzU7APgZ.AccountId : "", out string myAccountId, out string strUrl);
+            var strC = AirSetting.UrlPost(user != null ? user.AccountId : "", out string myAccountId, out string strUrl);
             string url1 = string.Format(strC, deviceId);
 
-            string url = string.Format(AirSetting.UrlPostToDevice, url1, WebHelper.Share.UrlEncode(pushKey), GetValidateCode(pushKey), urlExtra, "mac", "default", intExpire.ToString(), XpqBzEpI6Fi, a == null ? "" : a.PubKeyMd5, WebHelper.Share.UrlEncode(acctKey));
+            string url = string.Format(AirSetting.UrlPostToDevice, url1, WebHelper.Share.UrlEncode(pushKey), GetValidateCode(pushKey), urlExtra, "mac", "default", intExpire.ToString(), token, a == null ? "" : a.PubKeyMd5, WebHelper.Share.UrlEncode(acctKey));
             switch (type)
             {
                 // GCM and APNs pushes both dereference the device, so they need a non-null device.
@@ -626,7 +626,7 @@ namespace GarroVik
                 JObject data = new JObject
                 {
                     { AirModelKey.ToKey("id"), "1" },
-                    { AirModelKey.ToKey("key"), FcjBzgPm0gc },
+                    { AirModelKey.ToKey("key"), KGarroVikID },
                     { AirModelKey.ToKey("val"), innerSendString },
                     { AirModelKey.ToKey("vers"), SeldeVia.Common.GetSoftVersion() },
                     { AirModelKey.ToKey("PTM"), DateTimeHelper.CurrentUnixMilliseconds.ToString() },
@@ -649,7 +649,7 @@ namespace GarroVik
             JObject data = new JObject
             {
                 { AirModelKey.ToKey("id"), "1" },
-                { AirModelKey.ToKey("key"), DgkBzU7APgZ != null ? DgkBzU7APgZ.AccountId : "" },
+                { AirModelKey.ToKey("key"), user != null ? user.AccountId : "" },
                 { AirModelKey.ToKey("val"), innerSendString },
                 { AirModelKey.ToKey("vers"), SeldeVia.Common.GetSoftVersion() },
                 { AirModelKey.ToKey("PTM"), DateTimeHelper.CurrentUnixMilliseconds },
@@ -798,7 +798,7 @@ namespace GarroVik
         {
 
             // With no signed-in user there is nothing to wake, and this counts as success.
-            if (DgkBzU7APgZ == null)
+            if (user == null)
                 return true;
 
             Log.Information("SendWakeupCmd send{0}[{1}]", dev.Info, fromWhere);
@@ -808,7 +808,7 @@ namespace GarroVik
             {
                 { AirModelKey.ToKey("act"), 1 },
                 { AirModelKey.ToKey("pid"), pid },
-                { AirModelKey.ToKey("userId"), FcjBzgPm0gc },
+                { AirModelKey.ToKey("userId"), KGarroVikID },
             };
 
             // Wake-ups go unencrypted as GCM pushes, and the wake-up string is also put in the

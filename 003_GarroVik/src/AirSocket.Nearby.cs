@@ -21,33 +21,33 @@ namespace GarroVik
             // so calls from other threads re-enter this method there and return.
             if (!NSThread.IsMain)
             {
-                L2kBzhi13LD.BeginInvokeOnMainThread(CreateBonjourSearch);
+                invoker.BeginInvokeOnMainThread(CreateBonjourSearch);
                 return;
             }
 
-            dwyBz7wIeQq = new NSNetServiceBrowser
+            MyBrowser = new NSNetServiceBrowser
             {
                 Delegate = new TBNetServiceBrowserDelegate(this)
             };
 
             // The browser is scheduled in the common run-loop mode so its callbacks still arrive
             // while the main loop is in other modes.
-            dwyBz7wIeQq.Schedule(NSRunLoop.Current, NSRunLoopMode.Common.ToString());
-            dwyBz7wIeQq.SearchForServices(BonjourServerType, DomainType);
+            MyBrowser.Schedule(NSRunLoop.Current, NSRunLoopMode.Common.ToString());
+            MyBrowser.SearchForServices(BonjourServerType, DomainType);
 
             // Any earlier timer is invalidated before a new one is created, so repeated calls
             // leave only one periodic check running.
-            if (GW6BzmTwsIT != null)
+            if (BonjourTimer != null)
             {
-                GW6BzmTwsIT.Invalidate();
+                BonjourTimer.Invalidate();
             }
 
             // After 10 seconds the one-shot timer calls the method exported below, which restarts
             // the search; CheckTask then schedules each next check itself.
-            GW6BzmTwsIT = NSTimer.CreateScheduledTimer(10, a93BcxFWQ1t);
+            BonjourTimer = NSTimer.CreateScheduledTimer(10, OnBonjourTimer);
         }
 
-        void a93BcxFWQ1t(NSTimer timer)
+        void OnBonjourTimer(NSTimer timer)
         {
             CheckNearbyDeviceConnect();
         }
@@ -61,8 +61,8 @@ namespace GarroVik
         {
             // The browser is stopped before searching again so a fresh search replays the current
             // services instead of running two searches at once.
-            dwyBz7wIeQq.Stop();
-            dwyBz7wIeQq.SearchForServices(BonjourServerType, DomainType);
+            MyBrowser.Stop();
+            MyBrowser.SearchForServices(BonjourServerType, DomainType);
             // The follow-up check runs on a worker thread so the main thread is not blocked by it.
             ThreadManager.Shares.Start("NearbyDeviceCheck", CheckTask);
         }
@@ -73,7 +73,7 @@ namespace GarroVik
             // thread.
             if (!NSThread.IsMain)
             {
-                L2kBzhi13LD.BeginInvokeOnMainThread(CreateBonjour);
+                invoker.BeginInvokeOnMainThread(CreateBonjour);
                 return;
             }
 
@@ -163,27 +163,27 @@ namespace GarroVik
             {
                 try
                 {
-                    if (GW6BzmTwsIT != null)
+                    if (BonjourTimer != null)
                     {
-                        GW6BzmTwsIT.Invalidate();
+                        BonjourTimer.Invalidate();
                     }
                     // Each field is set to null even when it was already null, so a later start
                     // always builds fresh objects and a second stop does nothing.
-                    GW6BzmTwsIT = null;
+                    BonjourTimer = null;
 
-                    if (o9MBzZVVmny != null)
+                    if (PublishedNetService != null)
                     {
-                        o9MBzZVVmny.Stop();
-                        o9MBzZVVmny.Dispose();
+                        PublishedNetService.Stop();
+                        PublishedNetService.Dispose();
                     }
-                    o9MBzZVVmny = null;
+                    PublishedNetService = null;
 
-                    if (dwyBz7wIeQq != null)
+                    if (MyBrowser != null)
                     {
-                        dwyBz7wIeQq.Stop();
-                        dwyBz7wIeQq.Dispose();
+                        MyBrowser.Stop();
+                        MyBrowser.Dispose();
                     }
-                    dwyBz7wIeQq = null;
+                    MyBrowser = null;
                 }
                 catch (Exception ex)
                 {
@@ -236,7 +236,7 @@ namespace GarroVik
                         OnCallBack(AirMsgType.NearbyDeviceRemove, mDevice);
                         // The counter goes down only when a matching LAN device was found, so it
                         // stays in step with the increments made when devices are reported.
-                        rjaBzLQLB9a--;
+                        nearbyDeviceCount--;
                     }
                 }
             }
@@ -336,14 +336,14 @@ namespace GarroVik
                         {
                             Log.Information("Search found a device that can be connected. , device name: {name}, mail: {mail}, device ip: {ip}, device port: {port}, device id: {id}", bbDevice.Name, bbDevice.Mail, bbDevice.NetOption.IPAddress, bbDevice.NetOption.FilePort, strDeviceId);
                             OnCallBack(AirMsgType.NearbyDeviceFound, bbDevice);
-                            rjaBzLQLB9a++;
+                            nearbyDeviceCount++;
 
                             // The flag makes the main-thread action run only once, however many
                             // devices are found.
-                            if (!Wt6BzQR6Mhr)
+                            if (!isNearbyDeviceCountScheduled)
                             {
-                                Wt6BzQR6Mhr = true;
-                                L2kBzhi13LD.InvokeOnMainThread(I9gBcz9S6el);
+                                isNearbyDeviceCountScheduled = true;
+                                invoker.InvokeOnMainThread(ScheduleNearbyDeviceCount);
                             }
                         }
                     }
@@ -354,7 +354,7 @@ namespace GarroVik
                         if (!bbDevice.CheckNearbyConnectStatus("mDNS"))
                         {
                             OnCallBack(AirMsgType.NearbyDeviceRemove, bbDevice);
-                            rjaBzLQLB9a--;
+                            nearbyDeviceCount--;
                         }
                     }
                 }
@@ -503,7 +503,7 @@ namespace GarroVik
         /// Runs on the main thread when the first nearby device is found: the found-device count
         /// is reported once, 120 seconds later, so it includes every device found in that time.
         /// </summary>
-        void I9gBcz9S6el()
+        void ScheduleNearbyDeviceCount()
         {
             NSTimer.CreateScheduledTimer(120, (NSTimer timer) => CollectNearbyDeviceCount());
         }
@@ -512,7 +512,7 @@ namespace GarroVik
         {
            // The current value of the found-device counter is sent as the nearby-device count
            // event.
-           TDConnector.Shares.Collect(null, AirModelKey.NoActionEvent, AirModelKey.NearbyDeviceCount, rjaBzLQLB9a.ToString());
+           TDConnector.Shares.Collect(null, AirModelKey.NoActionEvent, AirModelKey.NearbyDeviceCount, nearbyDeviceCount.ToString());
         }
 
         #region 附近设备
@@ -530,13 +530,13 @@ namespace GarroVik
                 string strDeviceID;
 
                 strDeviceID = DeviceID;
-                if (DgkBzU7APgZ != null)
+                if (user != null)
                 {
                     // Account fields stay empty strings when no account object is present, and a
                     // null member also becomes an empty string.
-                    strUserID = DgkBzU7APgZ?.AccountId ?? "";
-                    strUserName = DgkBzU7APgZ?.NickName ?? "";
-                    strUserEmail = DgkBzU7APgZ?.Account ?? "";
+                    strUserID = user?.AccountId ?? "";
+                    strUserName = user?.NickName ?? "";
+                    strUserEmail = user?.Account ?? "";
                 }
                 Newtonsoft.Json.Linq.JObject json = new Newtonsoft.Json.Linq.JObject();
                 json.Add("device_ip", Common.GetIPAddress());
@@ -647,15 +647,15 @@ namespace GarroVik
                                         {
                                             Log.Information("Search found a device that can be connected. , device name: {name}, mail: {mail}, device ip: {ip}, device port: {port}, device id: {id}", airDevice.Name, airDevice.Mail, airDevice.NetOption.IPAddress, airDevice.NetOption.FilePort, strDeviceId);
                                             OnCallBack(AirMsgType.NearbyDeviceFound, airDevice);
-                                            rjaBzLQLB9a++;
+                                            nearbyDeviceCount++;
 
                                             // This shares the once-only flag with the mDNS path,
                                             // so whichever path finds a device first triggers its
                                             // main-thread action and the other never runs its own.
-                                            if (!Wt6BzQR6Mhr)
+                                            if (!isNearbyDeviceCountScheduled)
                                             {
-                                                Wt6BzQR6Mhr = true;
-                                                L2kBzhi13LD.InvokeOnMainThread(I9gBcz9S6el);
+                                                isNearbyDeviceCountScheduled = true;
+                                                invoker.InvokeOnMainThread(ScheduleNearbyDeviceCount);
                                             }
                                         }
                                     }

@@ -29,7 +29,7 @@ namespace GarroVik
 				param.Add("account", User.Account);
 				string data = AirHelper.GetEncryptString(param.ToString(Formatting.None), AirCommon.Get_New_Key);
 				string url = string.Format(AirSetting.UrlSystemNotify, data);
-				JsonObject json = JsonParser.ParseString(AirHelper.GetDecryptString(WebHelper.Share.GetString(url, XpqBzEpI6Fi).ToString(), AirCommon.Get_New_Key));
+				JsonObject json = JsonParser.ParseString(AirHelper.GetDecryptString(WebHelper.Share.GetString(url, token).ToString(), AirCommon.Get_New_Key));
 				// Only code 1 returns a list; any other code, a missing result or an exception
 				// gives null.
 				if (json.GetInt("code") == 1)
@@ -59,7 +59,7 @@ namespace GarroVik
 				string data = AirHelper.GetEncryptString(param.ToString(Formatting.None), AirCommon.Get_New_Key);
 				string url = string.Format(AirSetting.UrlSystemNotifyResp, data);
 				// True only when the server answers code 1; errors give false.
-				if (JsonParser.ParseString(AirHelper.GetDecryptString(WebHelper.Share.GetString(url, XpqBzEpI6Fi).ToString(), AirCommon.Get_New_Key)).GetInt("code") == 1)
+				if (JsonParser.ParseString(AirHelper.GetDecryptString(WebHelper.Share.GetString(url, token).ToString(), AirCommon.Get_New_Key)).GetInt("code") == 1)
 				{
 					return true;
 				}
@@ -196,35 +196,35 @@ namespace GarroVik
 
 		public bool UseUrlPushBack
 		{
-			get { return bO9BzJ4ueE0; }
-			set { bO9BzJ4ueE0 = value; }
+			get { return _useUrlPushBack; }
+			set { _useUrlPushBack = value; }
 		}
 
 		public AirPushConnectState PushConnectState
         {
-            get { return jKJBznXZR35; }
+            get { return pushConnectState; }
             // The previous state is kept before overwriting, so LastPushConnectState always holds
             // the value that was replaced, even when the new value is the same.
             set {
-                CRqBz97GnHf = jKJBznXZR35;
-                jKJBznXZR35 = value;
+                lastPushConnectState = pushConnectState;
+                pushConnectState = value;
             }
         }
 
 		public AirPushConnectState LastPushConnectState
 		{
-			get { return CRqBz97GnHf; }
+			get { return lastPushConnectState; }
 		}
 
 		public void StartPushServer()
 		{
 			// No push connect without a user that has an account id; this entry also clears the
 			// reconnect flag.
-			if (DgkBzU7APgZ == null || DgkBzU7APgZ.AccountId.IsEmpty())
+			if (user == null || user.AccountId.IsEmpty())
 			{
 				return;
 			}
-			yNQBzk1kT09 = false;
+			isReconnecting = false;
 			StartPushServer(false, UseUrlPushBack);
 		}
 
@@ -235,7 +235,7 @@ namespace GarroVik
 
 		public void StartPushServer(bool isReconnecting, bool useUrlPushBack = false)
 		{
-            if(DgkBzU7APgZ == null ){
+            if(user == null ){
                 Log.Information("would not login!");
                 return;
             }
@@ -252,11 +252,11 @@ namespace GarroVik
                 AirWatch watch = new AirWatch("PushConnecting");
 				// Kept in a field so OnPushConnected can report the total seconds of this connect
 				// attempt in the login stats.
-				LTqBz2XpsQm = watch;
+				LoginWatch = watch;
 				watch.Start();
 				ConnectPushServer(Server_IP, useUrlPushBack);
-				LTqBz2XpsQm.Finish();
-				Log.Debug("StartPushServer: " + LTqBz2XpsQm.ElapsedMilliseconds, "");
+				LoginWatch.Finish();
+				Log.Debug("StartPushServer: " + LoginWatch.ElapsedMilliseconds, "");
             }, true);
 		}
 
@@ -264,8 +264,8 @@ namespace GarroVik
 		{
 			try
 			{
-				XPiBzsmKgZK = new AirWatch("StartPushServer:");
-				XPiBzsmKgZK.Start();
+				PushWatch = new AirWatch("StartPushServer:");
+				PushWatch.Start();
 				ShutdownPushWatch();
 				Log.Information("StartPushServer!");
 				string refIp = string.Empty;
@@ -275,9 +275,9 @@ namespace GarroVik
 				if (SocketLastState == AirMsgType.WebSocketListenFail)
 				{
 					AirSetting.ResetPushAndPostUrl();
-					Ic9Bzq6IgD9 = AirConfig.Shares.RetryConnectPushCount + 1;
+					pushRetryCount = AirConfig.Shares.RetryConnectPushCount + 1;
 				}
-				string surl = AirSetting.GetPushUrl(server, Ic9Bzq6IgD9, useUrlPushBack, out refPort, out refIp);
+				string surl = AirSetting.GetPushUrl(server, pushRetryCount, useUrlPushBack, out refPort, out refIp);
 				// An empty URL only counts as an error on a first connect; while reconnecting it
 				// is just logged and no socket is opened.
 				if (surl.IsEmpty())
@@ -331,10 +331,10 @@ namespace GarroVik
                 string sSoftVersion = SeldeVia.Common.GetSoftVersion();
                 string text5 = WebHelper.Share.UrlEncode(SeldeVia.Common.GetChannelID());
                 string url = string.Format(AirSetting.UrlRegPC, 
-					         text3, DgkBzU7APgZ?.AccountId??"", strMacAddress, AirHelper.Device_Type, strMacAddress, strIpAddress, 
+					         text3, user?.AccountId??"", strMacAddress, AirHelper.Device_Type, strMacAddress, strIpAddress, 
 					         AirFileServer.FILE_SERVER_PORT, text4, sSoftVersion, text5);
 
-				ExecuteResult executeResult = WebHelper.Share.GetString(url, XpqBzEpI6Fi);
+				ExecuteResult executeResult = WebHelper.Share.GetString(url, token);
 				// On a failed request the error text is returned through b and an empty string is
 				// parsed.
 				if (!executeResult.NoError)
@@ -351,8 +351,8 @@ namespace GarroVik
                 // registration fails whatever the status says.
                 if (obj2 != null && obj2.ContainsKey("result"))
 				{
-                    FcjBzgPm0gc = obj2.GetString("result", false);
-					if (string.IsNullOrEmpty(FcjBzgPm0gc))
+                    KGarroVikID = obj2.GetString("result", false);
+					if (string.IsNullOrEmpty(KGarroVikID))
 					{
                         Log.Information("RegisterPC string is null! {0}", text);
 						return false;
@@ -371,7 +371,7 @@ namespace GarroVik
 		{
 			try
 			{
-				wZRBzGb3kbp = DateTime.Now;
+				lastMessageTime = DateTime.Now;
 				OnPushConnected();
 				StartPushPing();
 				Log.Information("_WebSocket_onOpened");
@@ -384,14 +384,14 @@ namespace GarroVik
 				string strMsg = string.Format("0x01{0}{1}0x02{2}{3}{4}0x06{5}{6}{7}",
 					acctKey.Length, acctKey, 
 					appToken.Length, appToken,
-                    XpqBzEpI6Fi.Length, XpqBzEpI6Fi, 
+                    token.Length, token, 
                     strMac.Length, strMac);
 
-				if (xF8Bz8A0QL5 != null) 
+				if (xSocket != null) 
 				{
-					xF8Bz8A0QL5?.Send (strMsg);
+					xSocket?.Send (strMsg);
                     // A "ping" follows the handshake straight away.
-                    xF8Bz8A0QL5?.Send("ping");
+                    xSocket?.Send("ping");
 				}
 			}
 			catch (Exception ex) 
@@ -408,16 +408,16 @@ namespace GarroVik
 				// A close within 7 seconds of the last open counts as a rejected connection: on a
 				// reconnect it advances the push-URL index and reports it, otherwise it reports a
 				// close during login.
-				if((DateTime.Now - wZRBzGb3kbp).TotalSeconds < 7)
+				if((DateTime.Now - lastMessageTime).TotalSeconds < 7)
 				{
-                    if (yNQBzk1kT09)
+                    if (isReconnecting)
                     {
                         // Wraps to 0 before the increment so the index never overflows; after wrap
                         // it becomes 1.
-                        if (Ic9Bzq6IgD9 >= Int32.MaxValue){
-                            Ic9Bzq6IgD9 = 0;
+                        if (pushRetryCount >= Int32.MaxValue){
+                            pushRetryCount = 0;
                         }
-                        Ic9Bzq6IgD9++;
+                        pushRetryCount++;
                         UrlReport(AirErrorCode.PushSocketClosedOnReconnect, string.Empty, string.Empty);
                     }
                     else
@@ -425,7 +425,7 @@ namespace GarroVik
                         UrlReport(AirErrorCode.PushSocketClosedOnLogin, string.Empty, string.Empty);
                     }
 				}
-				Log.Information("CounterrePushConnect:{0}", Ic9Bzq6IgD9);
+				Log.Information("CounterrePushConnect:{0}", pushRetryCount);
 				CancelCheckNetwork();
 				// Waits 2 seconds before closing and deciding on a reconnect, so a dropped link is
 				// not retried in a tight loop.
@@ -477,19 +477,19 @@ namespace GarroVik
 
         private void OnWsMessageReceived(object a, MessageReceivedEventArgs b)
         {
-            UUEBzHJlN3f.Enqueue(b.Message);
+            messageQueue.Enqueue(b.Message);
             // Drain loop: every receive callback enqueues, then whichever caller holds the lock
             // dequeues one message at a time, so messages are handled in arrival order and never
             // two at once.
-            while (UUEBzHJlN3f.Count > 0)
+            while (messageQueue.Count > 0)
             {
-                lock (V7sBzwEh5xh)
+                lock (messageQueueLocker)
                 {
                     // Count is checked again inside the lock because another receive callback may
                     // have emptied the queue between the outer check and taking the lock.
-                    if (UUEBzHJlN3f.Count > 0)
+                    if (messageQueue.Count > 0)
                     {
-                        string message = UUEBzHJlN3f.Dequeue();
+                        string message = messageQueue.Dequeue();
                         RecvedMsg(message);
                     }
                 }
@@ -512,15 +512,15 @@ namespace GarroVik
                 url, AirHelper.GetPCPushKey(User.AccountId), GetAppToken(), User.SessionToken);
 			// Only TLS 1.0, 1.1 and 1.2 are allowed for the push socket.
 			SslProtocols protocols = SslProtocols.Tls | SslProtocols.Tls11 | SslProtocols.Tls12;
-            xF8Bz8A0QL5 = new WebSocket (uri, "", null, null, 
+            xSocket = new WebSocket (uri, "", null, null, 
                 String.Format (AirSetting.UrlGarroVik.CheckDomain (),AirConfig.Shares.FilterLanguageName),
                 "", WebSocketVersion.None, null, protocols);
-			xF8Bz8A0QL5.Opened += new EventHandler(OnWsOpened);
-			xF8Bz8A0QL5.Closed += new EventHandler(OnWsClosed);
-			xF8Bz8A0QL5.Error += new EventHandler<ErrorEventArgs>(OnWsError);
-			xF8Bz8A0QL5.MessageReceived += new EventHandler<MessageReceivedEventArgs>(OnWsMessageReceived);
-			xF8Bz8A0QL5.DataReceived += new EventHandler<DataReceivedEventArgs>(OnWsDataReceived);
-            xF8Bz8A0QL5.Open();
+			xSocket.Opened += new EventHandler(OnWsOpened);
+			xSocket.Closed += new EventHandler(OnWsClosed);
+			xSocket.Error += new EventHandler<ErrorEventArgs>(OnWsError);
+			xSocket.MessageReceived += new EventHandler<MessageReceivedEventArgs>(OnWsMessageReceived);
+			xSocket.DataReceived += new EventHandler<DataReceivedEventArgs>(OnWsDataReceived);
+            xSocket.Open();
 		}
 
 		private void OnPushConnected()
@@ -538,13 +538,13 @@ namespace GarroVik
 				value = AirMsgType.WebSocketReListenSuccess;
 			}
 			// The counter is reset on each successful connect.
-			rBrBztQ3bUC = 0;
+			reconnectCount = 0;
 			PushConnectState = AirPushConnectState.Connected;
 			AirWatch.StopWait("PushConnecting");
-			if (XPiBzsmKgZK != null)
+			if (PushWatch != null)
 			{
-				XPiBzsmKgZK.Finish();
-                Log.Debug("StartPushServer Finish: " + XPiBzsmKgZK.ElapsedMilliseconds, "");
+				PushWatch.Finish();
+                Log.Debug("StartPushServer Finish: " + PushWatch.ElapsedMilliseconds, "");
             }
 
             // The heartbeat is started on the main thread; a failure there is logged and does not
@@ -553,7 +553,7 @@ namespace GarroVik
             {
                 try
                 {
-                    HeartBeatMgr.Instance.StartHeartBeat(BxDBzRrniAy, this);
+                    HeartBeatMgr.Instance.StartHeartBeat(PushConfig, this);
                 }
                 catch (Exception exception)
                 {
@@ -566,16 +566,16 @@ namespace GarroVik
 
 			Log.Information("WebSocket listen success");
 			OnCallBack(value);
-			string tot = LTqBz2XpsQm != null ? LTqBz2XpsQm.CurrentSeconds.ToString() : "NA";
-			string cn = XPiBzsmKgZK != null ? XPiBzsmKgZK.CurrentSeconds.ToString() : "NA";
+			string tot = LoginWatch != null ? LoginWatch.CurrentSeconds.ToString() : "NA";
+			string cn = PushWatch != null ? PushWatch.CurrentSeconds.ToString() : "NA";
 			AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendPCLoginStat), 
 				new string[] {
 					value == AirMsgType.WebSocketListenSuccess ? "0" : "1", 
 					"0", 
-					DgkBzU7APgZ?.AccountId??"",
-					FcjBzgPm0gc, 
-					XpqBzEpI6Fi, 
-					DgkBzU7APgZ?.Account??"",
+					user?.AccountId??"",
+					KGarroVikID, 
+					token, 
+					user?.Account??"",
 					LoginTpType.ToString(),
 					tot, 
 					cn,
@@ -586,7 +586,7 @@ namespace GarroVik
 		public void LoginSuccess()
 		{
 			AirFileServer.Shares.Start("LoginSuccess");
-			L2kBzhi13LD.BeginInvokeOnMainThread (delegate {
+			invoker.BeginInvokeOnMainThread (delegate {
 				AirNotifyMgr.Instance.ServerChanged();
 				AirNotifyMgr.Instance.UnreadCount = -1;
 			});
@@ -598,17 +598,17 @@ namespace GarroVik
 
 			AirDataCollector.Instance.AddTask (new AirDataCollectorTaskHandler (User.GetDataFlow), null);
 
-			string tot = LTqBz2XpsQm != null ? LTqBz2XpsQm.CurrentSeconds.ToString() : "NA";
+			string tot = LoginWatch != null ? LoginWatch.CurrentSeconds.ToString() : "NA";
 			string cn = "NA";
 
 			AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(AirDataCollector.Instance.SendPCLoginStat), 
 				new string[]{
 					"0", 
 					"0", 
-					DgkBzU7APgZ?.AccountId??"",
-					FcjBzgPm0gc, 
-					XpqBzEpI6Fi, 
-					DgkBzU7APgZ?.Account??"",
+					user?.AccountId??"",
+					KGarroVikID, 
+					token, 
+					user?.Account??"",
 					LoginTpType.ToString(), 
 					tot, 
 					cn
@@ -618,16 +618,16 @@ namespace GarroVik
 		void StartPushedListener()
 		{
             Log.Information ("StartPushedListener");
-            HeartBeatMgr.Instance.StartHeartBeat (BxDBzRrniAy, this);
+            HeartBeatMgr.Instance.StartHeartBeat (PushConfig, this);
 
 			// The earlier ping manager is stopped before its field is replaced, so only one runs
 			// at a time.
-			if (fpgBzKhEKNI != null) {
-				fpgBzKhEKNI.Stop ();
+			if (PushPingMgr != null) {
+				PushPingMgr.Stop ();
 			}
 
-			fpgBzKhEKNI = new DevicePushPingMgr(BxDBzRrniAy, this);
-			fpgBzKhEKNI.Start ();
+			PushPingMgr = new DevicePushPingMgr(PushConfig, this);
+			PushPingMgr.Start ();
 		}
 
 
@@ -635,14 +635,14 @@ namespace GarroVik
 		{
 			// Returns true when there is no mid or no user, so callers do not treat the skip as a
 			// failure.
-			if (objMaxMid == null || DgkBzU7APgZ == null) {
+			if (objMaxMid == null || user == null) {
 				return true;
 			}
 			bool result = false;
 			try
 			{
 				string midmax = objMaxMid.ToString();
-				string strAccountId = DgkBzU7APgZ?.AccountId??"";
+				string strAccountId = user?.AccountId??"";
 
 				// A max mid of "0" means none was stored; the start is then one hour before server
 				// time, scaled by 1000 (a server time of 3,600,000 gives "0").
@@ -652,7 +652,7 @@ namespace GarroVik
 				string acctKey = GetAcctKey();
 				string url = string.Format (AirSetting.UrlOffLineMsg, 
 					AirSetting.UrlPostNoPrivate(strAccountId), acctKey, midmax, GetSignature(acctKey));
-				ExecuteResult executeResult = WebHelper.Share.GetString (url, XpqBzEpI6Fi);
+				ExecuteResult executeResult = WebHelper.Share.GetString (url, token);
 				if (!executeResult.NoError) {
 					Log.Debug("GetOffLineMsg: {0}, {1}, {2}", executeResult.ErrorCode.Value, executeResult.Message, url);
 				}
@@ -680,7 +680,7 @@ namespace GarroVik
 									OnSocketWriteData (obj, "GetOffLineMsg");
 								}
 							}
-							umEBzbOD2vo = maxMid;
+							mMaxMsgMid = maxMid;
 							result = true;
 						}
 					}

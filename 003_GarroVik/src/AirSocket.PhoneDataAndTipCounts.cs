@@ -121,11 +121,11 @@ namespace GarroVik
 					}
 					else if (dev.Status == AirDeviceStatus.Wan)
 					{
-						if (DgkBzU7APgZ != null)
+						if (user != null)
 						{
-							if (DgkBzU7APgZ?.AccountType == AirAccountType.Free)
+							if (user?.AccountType == AirAccountType.Free)
 							{
-								if (DgkBzU7APgZ?.TotalDataFlow > 0 && DgkBzU7APgZ?.UsedDataFlow >= DgkBzU7APgZ?.TotalDataFlow)
+								if (user?.TotalDataFlow > 0 && user?.UsedDataFlow >= user?.TotalDataFlow)
 								{
 									OnCallBack(AirMsgType.DataFlowInsufficient);
 								}
@@ -172,28 +172,28 @@ namespace GarroVik
 
 
 						// The wait key is DeviceID plus the request key, so waits on different
-						// devices cannot share an entry. A reply is only taken if CxGBzYOuwAS
+						// devices cannot share an entry. A reply is only taken if WaittingLoginResultCache
 						// holds this same id, already or once the event is signaled.
 						string id = dev.DeviceID + key;
-						gbuBz5WCLiW[id] = new ManualResetEvent(false);
-						gbuBz5WCLiW[id].Reset();
+						WaittingLoginResultLocker[id] = new ManualResetEvent(false);
+						WaittingLoginResultLocker[id].Reset();
 						// inWanTimeOut is in seconds, for example 30 gives a 30000 ms wait. On
 						// timeout content stays empty and the no-response branch below runs.
-						bool signaled = CxGBzYOuwAS.ContainsKey(id) || gbuBz5WCLiW[id].WaitOne(inWanTimeOut * 1000, false);
+						bool signaled = WaittingLoginResultCache.ContainsKey(id) || WaittingLoginResultLocker[id].WaitOne(inWanTimeOut * 1000, false);
 
-						if (signaled && CxGBzYOuwAS.ContainsKey(id))
+						if (signaled && WaittingLoginResultCache.ContainsKey(id))
 						{
-							content = CxGBzYOuwAS[id];
-							CxGBzYOuwAS.Remove(id);
+							content = WaittingLoginResultCache[id];
+							WaittingLoginResultCache.Remove(id);
 						}
 						// The event entry is removed whether or not it was signaled, so each
 						// request leaves no wait entry behind.
-						gbuBz5WCLiW.Remove(id);
+						WaittingLoginResultLocker.Remove(id);
 
-						// The data flow is refreshed only when YZkBzakavUy is a multiple of 10.
-						if (YZkBzakavUy % 10 == 0)
+						// The data flow is refreshed only when wanRequestCount is a multiple of 10.
+						if (wanRequestCount % 10 == 0)
 						{
-							DgkBzU7APgZ?.GetDataFlow(null);
+							user?.GetDataFlow(null);
 						}
 					}
 
@@ -372,10 +372,10 @@ namespace GarroVik
 
 		public void OnTipCountChanged(AirMsgType msgType, AirMsgType msgFrom, AirDevice dev)
 		{
-			if (DVTBz6P6FGk != null && dev != null)
+			if (CallBack != null && dev != null)
 			{
 				AirEventArgs msg = new AirEventArgs(msgType, msgFrom, dev);
-				DVTBz6P6FGk(this, msg);
+				CallBack(this, msg);
 			}
 		}
 
@@ -394,8 +394,8 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				// Each count returns 0 while DgkBzU7APgZ is null, whatever the device lists hold.
-				if (DgkBzU7APgZ != null)
+				// Each count returns 0 while user is null, whatever the device lists hold.
+				if (user != null)
 				{
 					UserDevices.ForEach((dev) =>
 					{
@@ -411,7 +411,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					UserDevices.ForEach((dev) =>
 					{
@@ -427,7 +427,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					UserDevices.ForEach((dev) =>
 					{
@@ -445,11 +445,11 @@ namespace GarroVik
 				int count = 0;
 				try
 				{
-					if (DgkBzU7APgZ != null)
+					if (user != null)
 					{
 						// Exceptions while walking the lists are logged and the partial count so
 						// far is returned.
-						if (DgkBzU7APgZ.Devices.Count > 0)
+						if (user.Devices.Count > 0)
 						{
 							UserDevices.ForEach((dev) =>
 							{
@@ -492,7 +492,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					UserDevices.ForEach((dev) =>
 					{
@@ -509,7 +509,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					if (NearbyDevices.Count > 0)
 					{
@@ -528,7 +528,7 @@ namespace GarroVik
 			get
 			{
 				int count = 0;
-				if (DgkBzU7APgZ != null)
+				if (user != null)
 				{
 					if (Friends.Count > 0)
 					{
@@ -546,7 +546,7 @@ namespace GarroVik
 		{
 			get
 			{
-				return XEWBzPWyBXh;
+				return _tipCountOfSystem;
 			}
 			set
 			{
@@ -556,10 +556,10 @@ namespace GarroVik
 				{
 					value = 0;
 				}
-				if (XEWBzPWyBXh != value)
+				if (_tipCountOfSystem != value)
 				{
-					XEWBzPWyBXh = value;
-					OnCallBack(AirMsgType.TipCountOfSystemChanged, XEWBzPWyBXh);
+					_tipCountOfSystem = value;
+					OnCallBack(AirMsgType.TipCountOfSystemChanged, _tipCountOfSystem);
 				}
 			}
 		}
@@ -728,18 +728,18 @@ namespace GarroVik
 		public NSData GetPersonPhotoData(string key)
 		{
 			NSData retData = null;
-			if (bWWBzOt2ORZ.ContainsKey(key))
+			if (dataCache.ContainsKey(key))
 			{
-				retData = bWWBzOt2ORZ[key];
+				retData = dataCache[key];
 			}
 			return retData;
 		}
 
 		public void RemovePersonPhotoData(string key)
 		{
-			if (bWWBzOt2ORZ.ContainsKey(key))
+			if (dataCache.ContainsKey(key))
 			{
-				bWWBzOt2ORZ.Remove(key);
+				dataCache.Remove(key);
 			}
 		}
 

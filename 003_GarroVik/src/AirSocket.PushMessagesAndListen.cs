@@ -518,7 +518,7 @@ namespace GarroVik
             bool updated = false;
             
             // Nothing is fetched without an account object, and the result stays false.
-            if(DgkBzU7APgZ != null)
+            if(user != null)
             {
                 try
                 {
@@ -673,7 +673,7 @@ namespace GarroVik
                 // Connected, when the account is missing, or when an exception leaves it.
                 while(PushConnectState != AirPushConnectState.Connected)
                 {
-                    if(DgkBzU7APgZ == null || DgkBzU7APgZ.AccountId.IsEmpty())
+                    if(user == null || user.AccountId.IsEmpty())
                     {
                         break;
                     }
@@ -682,19 +682,19 @@ namespace GarroVik
                     // The old socket is closed before the wait, so the new connection never
                     // overlaps the old one.
                     StopPushListen();
-                    rBrBztQ3bUC++;
-                    yNQBzk1kT09 = true;
+                    reconnectCount++;
+                    isReconnecting = true;
 
                     Log.Information(
 						"Try reconect {RetryCount} by \"{FromModule}\" state:{PushConnectState}",
-						rBrBztQ3bUC,
+						reconnectCount,
 						fromModule,
 						PushConnectState
 						);
 
                     SeldeVia.Utility.WaitSeconds
 						(
-						GetReconnectDelay(rBrBztQ3bUC)
+						GetReconnectDelay(reconnectCount)
 						);
                     
                     // Push and post URLs are reset before the restart, so StartPushServer fetches
@@ -705,13 +705,13 @@ namespace GarroVik
                     StartPushServer(true, useUrlPushBack);
                     // The timeout is configured in seconds but is passed here in milliseconds.
                     AirWatch.StartWait(
-						                             BxDBzRrniAy.ConnectingTimeout * 1000,
+						                             PushConfig.ConnectingTimeout * 1000,
 						                             "ConnectingTimeout"
 					                             );
 
 					// 自定义失败通知
 					if(
-							rBrBztQ3bUC == BxDBzRrniAy.BatchRetryCount &&
+							reconnectCount == PushConfig.BatchRetryCount &&
 							!AirConfig.Shares.NotShowPushFailure
 					)
                     {
@@ -774,7 +774,7 @@ namespace GarroVik
         {
             get
             {
-                return jKJBznXZR35 == 
+                return pushConnectState == 
 					AirPushConnectState.Connected;
             }
             set
@@ -797,9 +797,9 @@ namespace GarroVik
                 // The socket is closed before the second component is stopped. Errors from either
                 // step are logged, not thrown.
                 ClosePushSocket();
-                if(fpgBzKhEKNI != null)
+                if(PushPingMgr != null)
                 {
-                    fpgBzKhEKNI.Stop();
+                    PushPingMgr.Stop();
                 }
             }
             catch(Exception ex)
@@ -816,9 +816,9 @@ namespace GarroVik
             try
             {
                 ClosePushSocket();
-                if(fpgBzKhEKNI != null)
+                if(PushPingMgr != null)
                 {
-                    fpgBzKhEKNI.Stop();
+                    PushPingMgr.Stop();
                 }
             }
             catch(Exception ex)
@@ -832,9 +832,9 @@ namespace GarroVik
         
         private void ClosePushSocket()
         {
-            if(xF8Bz8A0QL5 != null)
+            if(xSocket != null)
             {
-                SafeCloseWebSocket(xF8Bz8A0QL5);
+                SafeCloseWebSocket(xSocket);
             }
         }
         
@@ -846,7 +846,7 @@ namespace GarroVik
         }
         private int GetReconnectDelay(int addValue)
         {
-            int cInterval = BxDBzRrniAy.CnnInterval;
+            int cInterval = PushConfig.CnnInterval;
             return GetRandomDelay(cInterval) + 
 				addValue * cInterval;
         }
@@ -865,7 +865,7 @@ namespace GarroVik
             int intExpire)
         {
             // With no account object, nothing is sent and the method reports true.
-            if(DgkBzU7APgZ == null)
+            if(user == null)
             {
                 return true;
             }
@@ -877,7 +877,7 @@ namespace GarroVik
 				// The current Unix time in seconds serves as the request id.
 				jSonPara.Add("pid", DateTimeHelper.CurrentUnixSeconds);
 				jSonPara.Add("action", action);
-				jSonPara.Add("id_udid", DgkBzU7APgZ?.AccountId??"");
+				jSonPara.Add("id_udid", user?.AccountId??"");
 				jSonPara.Add("pub_key", AirEncryption.Shares.PublicKey);
                         
             return SendDeviceRequest(
@@ -891,7 +891,7 @@ namespace GarroVik
 
         public void PushPCInfo()
 		{
-			if(DgkBzU7APgZ == null) { return; }
+			if(user == null) { return; }
 			
 			try
 			{
@@ -899,7 +899,7 @@ namespace GarroVik
 				data.Add("name", SeldeVia.Common.GetComputerName());
 				data.Add("ip", SeldeVia.Common.GetIPAddress());
 				data.Add("port", AirFileServer.FILE_SERVER_PORT);
-				data.Add("id_udid", DgkBzU7APgZ?.AccountId??"");
+				data.Add("id_udid", user?.AccountId??"");
 				
 				JObject para = new JObject();
 				para.Add("pid", AirCommon.CreatePid());
@@ -908,29 +908,29 @@ namespace GarroVik
 				
 				//通知资源服务器修改推送PC连通状态
 				string url = string.Format(AirSetting.UrlPushToDevice, 
-					AirSetting.UrlPostNoPrivate(DgkBzU7APgZ?.AccountId??""),
+					AirSetting.UrlPostNoPrivate(user?.AccountId??""),
 				    	AirConfig.Shares.AppType, 
-				    	DgkBzU7APgZ?.AccountId??"",
+				    	user?.AccountId??"",
 				    	"mail",
 				    	WebHelper.Share.UrlEncode(para.ToString()),
 				    	"ok",
-				    	GetAccountSign(DgkBzU7APgZ?.AccountId??""));
+				    	GetAccountSign(user?.AccountId??""));
 				url = WebHelper.Share.AppendBasicInfoToUrl(
 				    url, true, true);
 				// Two separate requests update the PC state: one through the push relay and one
 				// straight to the update endpoint. A failure in the first skips the second,
 				// because both share one try.
-				WebHelper.Share.GetString(url, XpqBzEpI6Fi);
+				WebHelper.Share.GetString(url, token);
 				
 				// 简单粗暴地通知服务器修改此PC状态
 				string url2 = string.Format(AirSetting.UrlUpdatePC,
-				    	FcjBzgPm0gc,
+				    	KGarroVikID,
 				    	SeldeVia.Common.GetMacAddress(),
 				    	SeldeVia.Common.GetIPAddress(),
 				    	AirFileServer.FILE_SERVER_PORT);
 				url2 = WebHelper.Share.AppendBasicInfoToUrl(
 				    url2, true, true);
-				WebHelper.Share.GetString(url2, XpqBzEpI6Fi);
+				WebHelper.Share.GetString(url2, token);
 			}
 			catch(Exception ex)
 			{
@@ -947,7 +947,7 @@ namespace GarroVik
 			// re-posted there and returns at once.
 			if(!NSThread.IsMain)
 			{
-				L2kBzhi13LD.BeginInvokeOnMainThread(
+				invoker.BeginInvokeOnMainThread(
 				    CreateBonjourPublish);
 				
 				return;
@@ -966,14 +966,14 @@ namespace GarroVik
 			// empty strings.
 			if (!this.Invalid())
 			{
-				uid = DgkBzU7APgZ?.AccountId??"";
-				account = DgkBzU7APgZ?.Account??"";
-				nickname = DgkBzU7APgZ?.NickName??"";
+				uid = user?.AccountId??"";
+				account = user?.Account??"";
+				nickname = user?.NickName??"";
 			}
 
-			o9MBzZVVmny = new NSNetService(
+			PublishedNetService = new NSNetService(
 					"", "_garrovikdesktop._tcp.", deviceId, port);
-			o9MBzZVVmny.Delegate = 
+			PublishedNetService.Delegate = 
 				new TBNetServiceDelegate(this);
 			
 			// Values and keys are parallel arrays, and their order must match exactly. Adding a
@@ -1005,17 +1005,17 @@ namespace GarroVik
 					"updatetime"
 				});
 				
-			o9MBzZVVmny.SetTxtRecordData(
+			PublishedNetService.SetTxtRecordData(
 				NSNetService.DataFromTxtRecord(dict)
 				);
 				
 			// The service is scheduled on the current run loop in common modes, which is the main
 			// loop given the check above.
-			o9MBzZVVmny.Schedule(NSRunLoop.Current, 
+			PublishedNetService.Schedule(NSRunLoop.Current, 
 			    NSRunLoopMode.Common.ToString()
 				);
 			#pragma warning disable CS0618
-			o9MBzZVVmny.Publish();
+			PublishedNetService.Publish();
 			#pragma warning restore CS0618
 		}
 	}

@@ -104,9 +104,9 @@ namespace GarroVik
                 // pushed id is remembered.
                 if (dict.ContainsKey("mid"))
                 {
-                    umEBzbOD2vo = dict.GetLong("mid");
+                    mMaxMsgMid = dict.GetLong("mid");
 
-                    AirConfig.Shares.LatestPushMid = umEBzbOD2vo;
+                    AirConfig.Shares.LatestPushMid = mMaxMsgMid;
                 }
 
                 // A message with a type field takes precedence over one with a body field, and a
@@ -132,7 +132,7 @@ namespace GarroVik
             {
                 // The "> " prompt markers are removed before the text is checked or parsed.
                 msg = msg.Replace("> ", "");
-                bdNBzvw8lby = msg.IsNotEmpty();
+                mIsHeartBeatSuccess = msg.IsNotEmpty();
 
                 // Waiters on "RecvedMsg" are released on every incoming message, including the
                 // plain OK acknowledgement.
@@ -164,9 +164,9 @@ namespace GarroVik
         /// </summary>
         void FileDataCallBack(string strEventHandle, string strResponse)
         {
-            if (CxGBzYOuwAS != null)
+            if (WaittingLoginResultCache != null)
             {
-                CxGBzYOuwAS[strEventHandle] = strResponse;
+                WaittingLoginResultCache[strEventHandle] = strResponse;
             }
         }
 
@@ -176,9 +176,9 @@ namespace GarroVik
         /// </summary>
         void SetEventSigned(string strResponseHandle)
         {
-            if (gbuBz5WCLiW.ContainsKey(strResponseHandle))
+            if (WaittingLoginResultLocker.ContainsKey(strResponseHandle))
             {
-                gbuBz5WCLiW[strResponseHandle].Set();
+                WaittingLoginResultLocker[strResponseHandle].Set();
             }
         }
 
@@ -189,17 +189,17 @@ namespace GarroVik
         /// </summary>
         void WaitEventSigned(string strResponseHandle, int nTimeOutInSecond)
         {
-            if (gbuBz5WCLiW.ContainsKey(strResponseHandle))
+            if (WaittingLoginResultLocker.ContainsKey(strResponseHandle))
             {
-                gbuBz5WCLiW[strResponseHandle].Reset();
+                WaittingLoginResultLocker[strResponseHandle].Reset();
             }
             else
             {
-                gbuBz5WCLiW[strResponseHandle] = new System.Threading.ManualResetEvent(false);
+                WaittingLoginResultLocker[strResponseHandle] = new System.Threading.ManualResetEvent(false);
             }
 
             // The timeout is given in seconds, so 5 waits 5000 ms.
-            gbuBz5WCLiW[strResponseHandle].WaitOne((nTimeOutInSecond) * 1000, false);
+            WaittingLoginResultLocker[strResponseHandle].WaitOne((nTimeOutInSecond) * 1000, false);
         }
 
         /// <summary>
@@ -209,18 +209,18 @@ namespace GarroVik
         /// </summary>
         public bool PostHeartBeat(int nTimeOutInSecond, int attempt)
         {
-            bdNBzvw8lby = false;
+            mIsHeartBeatSuccess = false;
             try
             {
-                xF8Bz8A0QL5.Send("h");
+                xSocket.Send("h");
                 WaitEventSigned("RecvedMsg", nTimeOutInSecond);
             }
             catch (Exception ex)
             {
                 Log.Warning(ex, "AirSocket.PostHeartBeat");
             }
-            Log.Information("AirSocket.PostHeartBeat try {0}: {1}", attempt, bdNBzvw8lby);
-            return bdNBzvw8lby;
+            Log.Information("AirSocket.PostHeartBeat try {0}: {1}", attempt, mIsHeartBeatSuccess);
+            return mIsHeartBeatSuccess;
         }
 
         public void RecvResponse(AirDevice dev, JsonObject dict)
@@ -449,9 +449,9 @@ namespace GarroVik
                         case "friend/unpair":
                             if (dev != null)
                             {
-                                if (fpgBzKhEKNI != null)
+                                if (PushPingMgr != null)
                                 {
-                                    fpgBzKhEKNI.RemoveDevice(dev);
+                                    PushPingMgr.RemoveDevice(dev);
                                 }
                                 if (dict.ContainsKey("state"))
                                 {
@@ -466,9 +466,9 @@ namespace GarroVik
                         case "device/unpair":
                             if (dev != null)
                             {
-                                if (fpgBzKhEKNI != null)
+                                if (PushPingMgr != null)
                                 {
-                                    fpgBzKhEKNI.RemoveDevice(dev);
+                                    PushPingMgr.RemoveDevice(dev);
                                 }
                                 // Unpairing runs only when a state is present, but the device is
                                 // still removed and taken offline either way.
@@ -593,7 +593,7 @@ namespace GarroVik
                             return;
 
                         case "fw_proto/change_flow":
-                            DgkBzU7APgZ.ConvertDataFlow(dict);
+                            user.ConvertDataFlow(dict);
                             return;
 
                         case "fw_proto/tunnel_notify":

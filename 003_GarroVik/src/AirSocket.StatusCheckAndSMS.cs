@@ -24,7 +24,7 @@ namespace GarroVik
 
             // The watcher takes the pasteboard only when it is made on the main thread, and this runs on
             // the login thread.
-            L2kBzhi13LD.BeginInvokeOnMainThread(() => PasteboardWatcher.ShareWatcher.StartPolling(this));
+            invoker.BeginInvokeOnMainThread(() => PasteboardWatcher.ShareWatcher.StartPolling(this));
         }
 
         #endregion
@@ -35,7 +35,7 @@ namespace GarroVik
 
         void refreshUserFile()
         {
-            DgkBzU7APgZ?.GetDataFlow(null);
+            user?.GetDataFlow(null);
         }
 
         void checkDeviceStatus()
@@ -44,10 +44,10 @@ namespace GarroVik
             if (result.IsNotEmpty())
             {
                 JsonObject obj = JsonParser.ParseString(result);
-                if (obj != null && obj.ContainsKey("Devices") && DgkBzU7APgZ != null)
+                if (obj != null && obj.ContainsKey("Devices") && user != null)
                 {
 
-                    var newDevices = AirDevice.Convert(DgkBzU7APgZ?.AccountId ?? "", UserDevices, obj["Devices"] as JsonArray);
+                    var newDevices = AirDevice.Convert(user?.AccountId ?? "", UserDevices, obj["Devices"] as JsonArray);
                     // Iterate over a snapshot because items are disposed inside the loop and the
                     // list is replaced afterwards. Every existing device loses its "new" mark
                     // here.
@@ -90,8 +90,8 @@ namespace GarroVik
 
         void TimerTestCallback(NSTimer timer)
         {
-            // Ticks from any timer other than the one currently stored in GW6BzmTwsIT are ignored.
-            if (!timer.Equals(GW6BzmTwsIT))
+            // Ticks from any timer other than the one currently stored in BonjourTimer are ignored.
+            if (!timer.Equals(BonjourTimer))
             {
                 return;
             }
@@ -152,15 +152,15 @@ namespace GarroVik
             // mode, so passes never overlap. Leaving Nearby, or StopBoujour, stops the cycle.
             if (AirConfig.Shares.NearbyShowState == NearbyShowEnum.Nearby)
             {
-                L2kBzhi13LD.InvokeOnMainThread(delegate
+                invoker.InvokeOnMainThread(delegate
                 {
-                    if (dwyBz7wIeQq == null)
+                    if (MyBrowser == null)
                     {
                         return;
                     }
                     // This is a one-shot 10-second timer created on the main thread. Its reference
                     // is stored so TimerTestCallback can tell it apart from stale timers.
-                    GW6BzmTwsIT = NSTimer.CreateScheduledTimer(10, delegate (NSTimer obj)
+                    BonjourTimer = NSTimer.CreateScheduledTimer(10, delegate (NSTimer obj)
                     {
                         RunCheckTask();
                     });
@@ -176,7 +176,7 @@ namespace GarroVik
         {
             //对于系统设备过滤，过滤自己，多点登录并且当前是自己的帐号自己设备
             return LocalizationExtensions.Compare(a.DeviceID, DeviceID) ||
-                   LocalizationExtensions.Compare(a.AccountId, DgkBzU7APgZ?.AccountId);
+                   LocalizationExtensions.Compare(a.AccountId, user?.AccountId);
         }
 
         void ScheduleStatusCheck()
@@ -501,7 +501,7 @@ namespace GarroVik
             // type.
             if (code != AirErrorCode.UnSet)
             {
-                AirDataCollector.Instance.SendDeviceOpStat(AirDeviceOpStatEnum.SMS,false, (int)code, DgkBzU7APgZ, dev, type,
+                AirDataCollector.Instance.SendDeviceOpStat(AirDeviceOpStatEnum.SMS,false, (int)code, user, dev, type,
                     dev.Status == AirDeviceStatus.Wan, false);
             }
         }
@@ -702,7 +702,7 @@ namespace GarroVik
 
         public void OnSMSCallBack(AirMsgType type, AirSMS sms)
         {
-            R0vBzXVTssN?.Invoke(type, sms);
+            SMSCallBack?.Invoke(type, sms);
         }
         public void ReceivedSMS(AirDevice dev, JsonObject objData)
         {

@@ -148,47 +148,17 @@ namespace GarroVik
 
         Action<AirMsgType, AirSMS> smsChanged;
 
-        // The fields above under the names that the other pieces use.
-        AirUser DgkBzU7APgZ { get { return user; } set { user = value; } }
-        EventHandler<AirEventArgs> DVTBz6P6FGk { get { return CallBack; } }
-        string XpqBzEpI6Fi { get { return token; } set { token = value; } }
-        string FcjBzgPm0gc { get { return KGarroVikID; } set { KGarroVikID = value; } }
-        string Q1OBzTkkmDu { get { return UserUniqueID; } set { UserUniqueID = value; } }
-        WebSocket xF8Bz8A0QL5 { get { return xSocket; } set { xSocket = value; } }
-        NSNetService o9MBzZVVmny { get { return PublishedNetService; } set { PublishedNetService = value; } }
-        NSNetServiceBrowser dwyBz7wIeQq { get { return MyBrowser; } set { MyBrowser = value; } }
-        NSTimer GW6BzmTwsIT { get { return BonjourTimer; } set { BonjourTimer = value; } }
-        DevicePushPingMgr fpgBzKhEKNI { get { return PushPingMgr; } set { PushPingMgr = value; } }
-        AirPushConfig BxDBzRrniAy { get { return PushConfig; } set { PushConfig = value; } }
-        object AeXBzuc0HH5 { get { return loginLocker; } }
-        System.Timers.Timer K8BBzIM0BWb { get { return checkTimer; } set { checkTimer = value; } }
-        int rBrBztQ3bUC { get { return reconnectCount; } set { reconnectCount = value; } }
-        int Ic9Bzq6IgD9 { get { return pushRetryCount; } set { pushRetryCount = value; } }
-        Dictionary<string, NSData> bWWBzOt2ORZ { get { return dataCache; } }
-        AirWatch LTqBz2XpsQm { get { return LoginWatch; } set { LoginWatch = value; } }
-        AirWatch XPiBzsmKgZK { get { return PushWatch; } set { PushWatch = value; } }
-        AirPushConnectState jKJBznXZR35 { get { return pushConnectState; } set { pushConnectState = value; } }
-        AirPushConnectState CRqBz97GnHf { get { return lastPushConnectState; } set { lastPushConnectState = value; } }
-        DateTime wZRBzGb3kbp { get { return lastMessageTime; } set { lastMessageTime = value; } }
-        bool yNQBzk1kT09 { get { return isReconnecting; } set { isReconnecting = value; } }
-        Queue<string> UUEBzHJlN3f { get { return messageQueue; } }
-        object V7sBzwEh5xh { get { return messageQueueLocker; } }
-        NSObject L2kBzhi13LD { get { return invoker; } }
-        Action<AirMsgType, AirSMS> R0vBzXVTssN { get { return SMSCallBack; } set { SMSCallBack = value; } }
-        Dictionary<string, ManualResetEvent> gbuBz5WCLiW { get { return WaittingLoginResultLocker; } }
-        Dictionary<string, string> CxGBzYOuwAS { get { return WaittingLoginResultCache; } }
-
         // Fields that the other pieces use and that have no twin above.
-        string taWBzoQkv4U = string.Empty;
-        string InMBzrZOdrA = string.Empty;
-        int rjaBzLQLB9a;
-        int YZkBzakavUy;
-        int XEWBzPWyBXh;
-        bool Wt6BzQR6Mhr;
-        bool ceqBzlKOinb;
-        bool bdNBzvw8lby;
-        bool bO9BzJ4ueE0;
-        long umEBzbOD2vo;
+        string mAcct = string.Empty;
+        string mPwd = string.Empty;
+        int nearbyDeviceCount;
+        int wanRequestCount;
+        int _tipCountOfSystem;
+        bool isNearbyDeviceCountScheduled;
+        bool mHasShowNoNotificationGuide;
+        bool mIsHeartBeatSuccess;
+        bool _useUrlPushBack;
+        long mMaxMsgMid;
 
         #endregion
 
@@ -210,11 +180,11 @@ namespace GarroVik
         /// <summary>
         /// 登录回调
         /// </summary>
-        public event EventHandler<AirEventArgs> rLaBz1SFNt0;
+        public event EventHandler<AirEventArgs> CallBackForLogin;
         /// <summary>
         /// 注册回调
         /// </summary>
-        public event EventHandler<AirEventArgs> HgfBzpULBwo;
+        public event EventHandler<AirEventArgs> CallBackForRegister;
 
         public event EventHandler<AirEventArgs> CallBack;
 

@@ -10,7 +10,7 @@ namespace Contacts
 		/// Maps a phone number kind to the app's label. Any kind without a case here, including
 		/// CUSTOM, becomes LabelType.Custom.
 		/// </summary>
-		public static LabelType PhoneTypeToLabel(eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg value)
+		public static LabelType PhoneTypeToLabel(PhoneLabelType value)
 		{
 			// This initial value is always overwritten by the switch, since the default branch
 			// also assigns.
@@ -19,66 +19,66 @@ namespace Contacts
 			{
 			// Each case must have a matching case in LabelToPhoneType, or a label will not survive
 			// a round trip and comes back as CUSTOM.
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ASSISTANT:
+			case PhoneLabelType.TYPE_ASSISTANT:
 				result = LabelType.Assistant;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CALLBACK:
+			case PhoneLabelType.TYPE_CALLBACK:
 				result = LabelType.CALLBACK;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CAR:
+			case PhoneLabelType.TYPE_CAR:
 				result = LabelType.CAR;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.COMPANY_MAIN:
+			case PhoneLabelType.TYPE_COMPANY_MAIN:
 				result = LabelType.COMPANY_MAIN;
 				break;
 			// The phone's FAX_HOME and FAX_WORK map to HomeFax and WorkFax, so the names differ
 			// between the two enums.
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_HOME:
+			case PhoneLabelType.TYPE_FAX_HOME:
 				result = LabelType.HomeFax;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_WORK:
+			case PhoneLabelType.TYPE_FAX_WORK:
 				result = LabelType.WorkFax;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.HOME:
+			case PhoneLabelType.TYPE_HOME:
 				result = LabelType.Home;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ISDN:
+			case PhoneLabelType.TYPE_ISDN:
 				result = LabelType.ISDN;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MAIN:
+			case PhoneLabelType.TYPE_MAIN:
 				result = LabelType.Main;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MMS:
+			case PhoneLabelType.TYPE_MMS:
 				result = LabelType.MMS;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MOBILE:
+			case PhoneLabelType.TYPE_MOBILE:
 				result = LabelType.Mobile;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER:
+			case PhoneLabelType.TYPE_OTHER:
 				result = LabelType.Other;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER_FAX:
+			case PhoneLabelType.TYPE_OTHER_FAX:
 				result = LabelType.OTHER_FAX;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.PAGER:
+			case PhoneLabelType.TYPE_PAGER:
 				result = LabelType.Pager;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.RADIO:
+			case PhoneLabelType.TYPE_RADIO:
 				result = LabelType.RADIO;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TELEX:
+			case PhoneLabelType.TYPE_TELEX:
 				result = LabelType.TELEX;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TTY_TDD:
+			case PhoneLabelType.TYPE_TTY_TDD:
 				result = LabelType.TTY_TDD;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK:
+			case PhoneLabelType.TYPE_WORK:
 				result = LabelType.Work;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_MOBILE:
+			case PhoneLabelType.TYPE_WORK_MOBILE:
 				result = LabelType.WORK_MOBILE;
 				break;
-			case eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_PAGER:
+			case PhoneLabelType.TYPE_WORK_PAGER:
 				result = LabelType.WORK_PAGER;
 				break;
 			default:
@@ -92,73 +92,73 @@ namespace Contacts
 		/// Reverse of PhoneTypeToLabel. Labels meant for other kinds, such as Birthday or Spouse,
 		/// fall to CUSTOM rather than failing.
 		/// </summary>
-		public static eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg LabelToPhoneType(LabelType value)
+		public static PhoneLabelType LabelToPhoneType(LabelType value)
 		{
-			eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.HOME;
+			PhoneLabelType result = PhoneLabelType.TYPE_HOME;
 			switch (value)
 			{
 			case LabelType.Assistant:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ASSISTANT;
+				result = PhoneLabelType.TYPE_ASSISTANT;
 				break;
 			case LabelType.CALLBACK:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CALLBACK;
+				result = PhoneLabelType.TYPE_CALLBACK;
 				break;
 			case LabelType.CAR:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CAR;
+				result = PhoneLabelType.TYPE_CAR;
 				break;
 			case LabelType.COMPANY_MAIN:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.COMPANY_MAIN;
+				result = PhoneLabelType.TYPE_COMPANY_MAIN;
 				break;
 			case LabelType.HomeFax:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_HOME;
+				result = PhoneLabelType.TYPE_FAX_HOME;
 				break;
 			case LabelType.WorkFax:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.FAX_WORK;
+				result = PhoneLabelType.TYPE_FAX_WORK;
 				break;
 			case LabelType.Home:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.HOME;
+				result = PhoneLabelType.TYPE_HOME;
 				break;
 			case LabelType.ISDN:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.ISDN;
+				result = PhoneLabelType.TYPE_ISDN;
 				break;
 			case LabelType.Main:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MAIN;
+				result = PhoneLabelType.TYPE_MAIN;
 				break;
 			case LabelType.MMS:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MMS;
+				result = PhoneLabelType.TYPE_MMS;
 				break;
 			case LabelType.Mobile:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.MOBILE;
+				result = PhoneLabelType.TYPE_MOBILE;
 				break;
 			case LabelType.Other:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER;
+				result = PhoneLabelType.TYPE_OTHER;
 				break;
 			case LabelType.OTHER_FAX:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.OTHER_FAX;
+				result = PhoneLabelType.TYPE_OTHER_FAX;
 				break;
 			case LabelType.Pager:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.PAGER;
+				result = PhoneLabelType.TYPE_PAGER;
 				break;
 			case LabelType.RADIO:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.RADIO;
+				result = PhoneLabelType.TYPE_RADIO;
 				break;
 			case LabelType.TELEX:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TELEX;
+				result = PhoneLabelType.TYPE_TELEX;
 				break;
 			case LabelType.TTY_TDD:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.TTY_TDD;
+				result = PhoneLabelType.TYPE_TTY_TDD;
 				break;
 			case LabelType.Work:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK;
+				result = PhoneLabelType.TYPE_WORK;
 				break;
 			case LabelType.WORK_MOBILE:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_MOBILE;
+				result = PhoneLabelType.TYPE_WORK_MOBILE;
 				break;
 			case LabelType.WORK_PAGER:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.WORK_PAGER;
+				result = PhoneLabelType.TYPE_WORK_PAGER;
 				break;
 			default:
-				result = eHpGC2ZSPskW8ade6mN.OF5SBAZ7ww1gulWRspg.CUSTOM;
+				result = PhoneLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
@@ -168,21 +168,21 @@ namespace Contacts
 		/// Only four email kinds are known; all others become Custom. A phone-only label such as
 		/// Pager is never produced here.
 		/// </summary>
-		public static LabelType EmailTypeToLabel(PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc value)
+		public static LabelType EmailTypeToLabel(EmailLabelType value)
 		{
 			LabelType result = LabelType.Home;
 			switch (value)
 			{
-			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.HOME:
+			case EmailLabelType.TYPE_HOME:
 				result = LabelType.Home;
 				break;
-			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.MOBILE:
+			case EmailLabelType.TYPE_MOBILE:
 				result = LabelType.Mobile;
 				break;
-			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.OTHER:
+			case EmailLabelType.TYPE_OTHER:
 				result = LabelType.Other;
 				break;
-			case PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.WORK:
+			case EmailLabelType.TYPE_WORK:
 				result = LabelType.Work;
 				break;
 			default:
@@ -196,25 +196,25 @@ namespace Contacts
 		/// Labels outside Home, Mobile, Other and Work become CUSTOM, so a phone label like WorkFax
 		/// cannot be stored on an email.
 		/// </summary>
-		public static PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc LabelToEmailType(LabelType value)
+		public static EmailLabelType LabelToEmailType(LabelType value)
 		{
-			PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.HOME;
+			EmailLabelType result = EmailLabelType.TYPE_HOME;
 			switch (value)
 			{
 			case LabelType.Home:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.HOME;
+				result = EmailLabelType.TYPE_HOME;
 				break;
 			case LabelType.Mobile:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.MOBILE;
+				result = EmailLabelType.TYPE_MOBILE;
 				break;
 			case LabelType.Other:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.OTHER;
+				result = EmailLabelType.TYPE_OTHER;
 				break;
 			case LabelType.Work:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.WORK;
+				result = EmailLabelType.TYPE_WORK;
 				break;
 			default:
-				result = PTkO7kZlSBftOjFuMlD.cQ1UI3ZdX6IfNkegNqc.CUSTOM;
+				result = EmailLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
@@ -223,18 +223,18 @@ namespace Contacts
 		/// <summary>
 		/// Event kinds map to Anniversary, Birthday or Other; anything else becomes Custom.
 		/// </summary>
-		public static LabelType EventTypeToLabel(IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly value)
+		public static LabelType EventTypeToLabel(EventLabelType value)
 		{
 			LabelType result = LabelType.Anniversary;
 			switch (value)
 			{
-			case IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.ANNIVERSARY:
+			case EventLabelType.TYPE_ANNIVERSARY:
 				result = LabelType.Anniversary;
 				break;
-			case IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.BIRTHDAY:
+			case EventLabelType.TYPE_BIRTHDAY:
 				result = LabelType.Birthday;
 				break;
-			case IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.OTHER:
+			case EventLabelType.TYPE_OTHER:
 				result = LabelType.Other;
 				break;
 			default:
@@ -248,22 +248,22 @@ namespace Contacts
 		/// Labels other than Anniversary, Birthday and Other give CUSTOM; Home or Work, for
 		/// example, do not carry over to events.
 		/// </summary>
-		public static IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly LabelToEventType(LabelType value)
+		public static EventLabelType LabelToEventType(LabelType value)
 		{
-			IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.ANNIVERSARY;
+			EventLabelType result = EventLabelType.TYPE_ANNIVERSARY;
 			switch (value)
 			{
 			case LabelType.Anniversary:
-				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.ANNIVERSARY;
+				result = EventLabelType.TYPE_ANNIVERSARY;
 				break;
 			case LabelType.Birthday:
-				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.BIRTHDAY;
+				result = EventLabelType.TYPE_BIRTHDAY;
 				break;
 			case LabelType.Other:
-				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.OTHER;
+				result = EventLabelType.TYPE_OTHER;
 				break;
 			default:
-				result = IY4FCTZM0yAO2kK1mXx.aM6QPwZfKhwCOGqnWly.CUSTOM;
+				result = EventLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
@@ -273,36 +273,36 @@ namespace Contacts
 		/// Converts the phone's messenger protocol to the app's IMType; an unknown protocol becomes
 		/// IMType.Custom, not AIM.
 		/// </summary>
-		public static IMType ImProtocolToImType(jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf value)
+		public static IMType ImProtocolToImType(IMLabelType value)
 		{
 			IMType result = IMType.AIM;
 			switch (value)
 			{
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.AIM:
+			case IMLabelType.PROTOCOL_AIM:
 				result = IMType.AIM;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.GOOGLE_TALK:
+			case IMLabelType.PROTOCOL_GOOGLE_TALK:
 				result = IMType.GoogleTalk;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.ICQ:
+			case IMLabelType.PROTOCOL_ICQ:
 				result = IMType.ICQ;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.JABBER:
+			case IMLabelType.PROTOCOL_JABBER:
 				result = IMType.Jabber;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.MSN:
+			case IMLabelType.PROTOCOL_MSN:
 				result = IMType.MSN;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.NETMEETING:
+			case IMLabelType.PROTOCOL_NETMEETING:
 				result = IMType.NetMeeting;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.QQ:
+			case IMLabelType.PROTOCOL_QQ:
 				result = IMType.QQ;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.SKYPE:
+			case IMLabelType.PROTOCOL_SKYPE:
 				result = IMType.Skype;
 				break;
-			case jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.YAHOO:
+			case IMLabelType.PROTOCOL_YAHOO:
 				result = IMType.Yahoo;
 				break;
 			default:
@@ -316,40 +316,40 @@ namespace Contacts
 		/// Reverse of ImProtocolToImType. Adding a protocol means adding a case in both methods to
 		/// keep the mapping symmetric.
 		/// </summary>
-		public static jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf ImTypeToImProtocol(IMType value)
+		public static IMLabelType ImTypeToImProtocol(IMType value)
 		{
-			jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.AIM;
+			IMLabelType result = IMLabelType.PROTOCOL_AIM;
 			switch (value)
 			{
 			case IMType.AIM:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.AIM;
+				result = IMLabelType.PROTOCOL_AIM;
 				break;
 			case IMType.GoogleTalk:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.GOOGLE_TALK;
+				result = IMLabelType.PROTOCOL_GOOGLE_TALK;
 				break;
 			case IMType.ICQ:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.ICQ;
+				result = IMLabelType.PROTOCOL_ICQ;
 				break;
 			case IMType.Jabber:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.JABBER;
+				result = IMLabelType.PROTOCOL_JABBER;
 				break;
 			case IMType.MSN:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.MSN;
+				result = IMLabelType.PROTOCOL_MSN;
 				break;
 			case IMType.NetMeeting:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.NETMEETING;
+				result = IMLabelType.PROTOCOL_NETMEETING;
 				break;
 			case IMType.QQ:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.QQ;
+				result = IMLabelType.PROTOCOL_QQ;
 				break;
 			case IMType.Skype:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.SKYPE;
+				result = IMLabelType.PROTOCOL_SKYPE;
 				break;
 			case IMType.Yahoo:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.YAHOO;
+				result = IMLabelType.PROTOCOL_YAHOO;
 				break;
 			default:
-				result = jJYM32ZztwN8tlMgxY5.GHjFbtZN76Jx2kcgaFf.CUSTOM;
+				result = IMLabelType.PROTOCOL_CUSTOM;
 				break;
 			}
 			return result;
@@ -359,51 +359,51 @@ namespace Contacts
 		/// Relation kinds map one to one onto labels; Assistant is shared with the phone kinds, so
 		/// the same label value can mean either.
 		/// </summary>
-		public static LabelType RelationTypeToLabel(M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH value)
+		public static LabelType RelationTypeToLabel(RelationLabelType value)
 		{
 			LabelType result = LabelType.Parent;
 			switch (value)
 			{
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.ASSISTANT:
+			case RelationLabelType.TYPE_ASSISTANT:
 				result = LabelType.Assistant;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.BROTHER:
+			case RelationLabelType.TYPE_BROTHER:
 				result = LabelType.Brother;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.CHILD:
+			case RelationLabelType.TYPE_CHILD:
 				result = LabelType.Child;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.DOMESTIC_PARTNER:
+			case RelationLabelType.TYPE_DOMESTIC_PARTNER:
 				result = LabelType.DOMESTIC_PARTNER;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FATHER:
+			case RelationLabelType.TYPE_FATHER:
 				result = LabelType.Father;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FRIEND:
+			case RelationLabelType.TYPE_FRIEND:
 				result = LabelType.Friend;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MANAGER:
+			case RelationLabelType.TYPE_MANAGER:
 				result = LabelType.Manager;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MOTHER:
+			case RelationLabelType.TYPE_MOTHER:
 				result = LabelType.Mother;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARENT:
+			case RelationLabelType.TYPE_PARENT:
 				result = LabelType.Parent;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARTNER:
+			case RelationLabelType.TYPE_PARTNER:
 				result = LabelType.Partner;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.REFERRED_BY:
+			case RelationLabelType.TYPE_REFERRED_BY:
 				result = LabelType.REFERRED_BY;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.RELATIVE:
+			case RelationLabelType.TYPE_RELATIVE:
 				result = LabelType.RELATIVE;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SISTER:
+			case RelationLabelType.TYPE_SISTER:
 				result = LabelType.Sister;
 				break;
-			case M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SPOUSE:
+			case RelationLabelType.TYPE_SPOUSE:
 				result = LabelType.Spouse;
 				break;
 			default:
@@ -417,55 +417,55 @@ namespace Contacts
 		/// Reverse of RelationTypeToLabel. Labels not listed, including Home and Work, become
 		/// CUSTOM.
 		/// </summary>
-		public static M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH LabelToRelationType(LabelType value)
+		public static RelationLabelType LabelToRelationType(LabelType value)
 		{
-			M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARENT;
+			RelationLabelType result = RelationLabelType.TYPE_PARENT;
 			switch (value)
 			{
 			case LabelType.Assistant:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.ASSISTANT;
+				result = RelationLabelType.TYPE_ASSISTANT;
 				break;
 			case LabelType.Brother:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.BROTHER;
+				result = RelationLabelType.TYPE_BROTHER;
 				break;
 			case LabelType.Child:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.CHILD;
+				result = RelationLabelType.TYPE_CHILD;
 				break;
 			case LabelType.DOMESTIC_PARTNER:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.DOMESTIC_PARTNER;
+				result = RelationLabelType.TYPE_DOMESTIC_PARTNER;
 				break;
 			case LabelType.Father:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FATHER;
+				result = RelationLabelType.TYPE_FATHER;
 				break;
 			case LabelType.Friend:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.FRIEND;
+				result = RelationLabelType.TYPE_FRIEND;
 				break;
 			case LabelType.Manager:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MANAGER;
+				result = RelationLabelType.TYPE_MANAGER;
 				break;
 			case LabelType.Mother:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.MOTHER;
+				result = RelationLabelType.TYPE_MOTHER;
 				break;
 			case LabelType.Parent:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARENT;
+				result = RelationLabelType.TYPE_PARENT;
 				break;
 			case LabelType.Partner:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.PARTNER;
+				result = RelationLabelType.TYPE_PARTNER;
 				break;
 			case LabelType.REFERRED_BY:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.REFERRED_BY;
+				result = RelationLabelType.TYPE_REFERRED_BY;
 				break;
 			case LabelType.RELATIVE:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.RELATIVE;
+				result = RelationLabelType.TYPE_RELATIVE;
 				break;
 			case LabelType.Sister:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SISTER;
+				result = RelationLabelType.TYPE_SISTER;
 				break;
 			case LabelType.Spouse:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.SPOUSE;
+				result = RelationLabelType.TYPE_SPOUSE;
 				break;
 			default:
-				result = M75QCAcIsNAqbPPuwtd.dch9aJcOp1Jj9FcqjtH.CUSTOM;
+				result = RelationLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
@@ -475,30 +475,30 @@ namespace Contacts
 		/// HOME and HOMEPAGE are separate website kinds and map to separate labels, Home and
 		/// HomePage; merging them would lose one on the way back.
 		/// </summary>
-		public static LabelType WebsiteTypeToLabel(ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL value)
+		public static LabelType WebsiteTypeToLabel(UrlLabelType value)
 		{
 			LabelType result = LabelType.HomePage;
 			switch (value)
 			{
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.BLOG:
+			case UrlLabelType.TYPE_BLOG:
 				result = LabelType.BLOG;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.FTP:
+			case UrlLabelType.TYPE_FTP:
 				result = LabelType.FTP;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOME:
+			case UrlLabelType.TYPE_HOME:
 				result = LabelType.Home;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOMEPAGE:
+			case UrlLabelType.TYPE_HOMEPAGE:
 				result = LabelType.HomePage;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.OTHER:
+			case UrlLabelType.TYPE_OTHER:
 				result = LabelType.Other;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.PROFILE:
+			case UrlLabelType.TYPE_PROFILE:
 				result = LabelType.PROFILE;
 				break;
-			case ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.WORK:
+			case UrlLabelType.TYPE_WORK:
 				result = LabelType.Work;
 				break;
 			default:
@@ -511,34 +511,34 @@ namespace Contacts
 		/// <summary>
 		/// Reverse of WebsiteTypeToLabel; unlisted labels become CUSTOM.
 		/// </summary>
-		public static ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL LabelToWebsiteType(LabelType value)
+		public static UrlLabelType LabelToWebsiteType(LabelType value)
 		{
-			ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOMEPAGE;
+			UrlLabelType result = UrlLabelType.TYPE_HOMEPAGE;
 			switch (value)
 			{
 			case LabelType.BLOG:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.BLOG;
+				result = UrlLabelType.TYPE_BLOG;
 				break;
 			case LabelType.FTP:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.FTP;
+				result = UrlLabelType.TYPE_FTP;
 				break;
 			case LabelType.Home:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOME;
+				result = UrlLabelType.TYPE_HOME;
 				break;
 			case LabelType.HomePage:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.HOMEPAGE;
+				result = UrlLabelType.TYPE_HOMEPAGE;
 				break;
 			case LabelType.Other:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.OTHER;
+				result = UrlLabelType.TYPE_OTHER;
 				break;
 			case LabelType.PROFILE:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.PROFILE;
+				result = UrlLabelType.TYPE_PROFILE;
 				break;
 			case LabelType.Work:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.WORK;
+				result = UrlLabelType.TYPE_WORK;
 				break;
 			default:
-				result = ax7Vdtcyma8N8kdFuCx.U0fZVEc2N2XxKePbhPL.CUSTOM;
+				result = UrlLabelType.TYPE_CUSTOM;
 				break;
 			}
 			return result;
