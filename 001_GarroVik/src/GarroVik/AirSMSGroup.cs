@@ -1,349 +1,540 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Foundation;
 
 namespace GarroVik
 {
-    public class AirSMSOverview
+    /// <summary>
+    /// One conversation thread. Its message list is created lazily and is never null on read, so
+    /// the count and summary getters are safe to call on an empty group.
+    /// </summary>
+    public class AirSMSGroup
     {
-        private int mAll;
-        private int mUnRead;
-        private int mDraft;
-        private int mError;
-
-        private int mThreadCount;
-        private int mThreadUnreadCount;
-        private int mThreadDraftCount;
-        private int mThreadFailCount;
-
-        /// <summary>
-        /// 全部短消息数量
-        /// </summary>
-        public int All
+        private string mGroupId = "0";
+        public string GroupId
         {
             get
             {
-                return mAll;
+                // "0" means no id yet. The first message's GroupID is adopted and cached, so once
+                // messages arrive the group keeps that id even if later messages differ.
+                if (string.Compare(mGroupId, "0") == 0 && Messages.Count > 0)
+                {
+                    // 解决捉出0的情况
+                    mGroupId = Messages[0].GroupID;
+                }
+                return this.mGroupId;
             }
             set
             {
-                mAll = value;
+                this.mGroupId = value;
             }
-        }
-        /// <summary>
-        /// 未读短消息数量
-        /// </summary>
-        public int UnRead
-        {
-            get
-            {
-                return mUnRead;
-            }
-            set
-            {
-                mUnRead = value;
-            }
-        }
-        /// <summary>
-        /// 草稿箱短消息数量
-        /// </summary>
-        public int Draft
-        {
-            get
-            {
-                return mDraft;
-            }
-            set
-            {
-                mDraft = value;
-            }
-        }
-        /// <summary>
-        /// 失败箱短消息数量
-        /// </summary>
-        public int Error
-        {
-            get
-            {
-                return mError;
-            }
-            set
-            {
-                mError = value;
-            }
-        }
-        /// <summary>
-        /// 群发邮件数量
-        /// </summary>
-        public int ThreadCount
-        {
-            get
-            {
-                return mThreadCount;
-            }
-            set
-            {
-                mThreadCount = value;
-            }
-        }
-        /// <summary>
-        /// 未读群发邮件数量
-        /// </summary>
-        public int ThreadUnreadCount
-        {
-            get
-            {
-                return mThreadUnreadCount;
-            }
-            set
-            {
-                mThreadUnreadCount = value;
-            }
-        }
-        /// <summary>
-        /// 草稿箱群发邮件数量
-        /// </summary>
-        public int ThreadDraftCount
-        {
-            get
-            {
-                return mThreadDraftCount;
-            }
-            set
-            {
-                mThreadDraftCount = value;
-            }
-        }
-        /// <summary>
-        /// 失败箱群发邮件数量
-        /// </summary>
-        public int ThreadFailCount
-        {
-            get
-            {
-                return mThreadFailCount;
-            }
-            set
-            {
-                mThreadFailCount = value;
-            }
-        }
-    }
-
-    public class AirSMSGroups
-    {
-        private List<AirSMSGroup> _lstGroups;
-        /// <summary>
-        /// 所属设备
-        /// </summary>
-        public AirDevice Device { get; set; }
-        public AirSMSGroups(AirDevice dev)
-        {
-            Device = dev;
         }
 
-        /// <summary>
-        /// 获取短信列表，0为成功，其他为失败
-        /// </summary>
-        public int Code { get; set; }
+        public bool IsGroupItem { get; set; }
+        public bool IsFirstGroupItem { get; set; }
+        public bool IsLastGroupItem { get; set; }
 
-        /// <summary>
-        /// Groups的数量
-        /// </summary>
-        public int Count { get { return Groups.Count; } }
+        public int Count
+        {
+            get { return Messages.Count; }
+        }
 
-        /// <summary>
-        /// Groups最小的TS
-        /// </summary>
+        private int mMessageCount;
+        public int MessageCount
+        {
+            get
+            {
+                // A negative stored count, for example after more deletes than adds, is clamped to
+                // 0 on read. The field itself stays negative until it is set again.
+                if (mMessageCount < 0)
+                    mMessageCount = 0;
+                return mMessageCount;
+            }
+            set
+            {
+                this.mMessageCount = value;
+            }
+        }
+
+        public int TotalCount
+        {
+            get
+            {
+                // During a content search the total is the number of hit ids, not the message
+                // count. An empty hit list gives 0.
+                if (IsContentSearch)
+                {
+                    return ContentSearchIds.Count;
+                }
+                else
+                {
+                    // The larger of the reported count and the loaded messages wins. For example,
+                    // a reported count of 120 with 30 loaded gives 120, and a reported count of 0
+                    // with 5 loaded gives 5.
+                    return MessageCount >= Count ? MessageCount : Count;
+                }
+            }
+        }
+
+        private int mUnReadMessageCount;
+        public int UnReadMessageCount
+        {
+            get
+            {
+                return this.mUnReadMessageCount;
+            }
+            set
+            {
+                // Clamped at the setter, unlike MessageCount, so the decrements in DeleteSMS
+                // cannot push it below 0.
+                if (value < 0)
+                {
+                    value = 0;
+                }
+                this.mUnReadMessageCount = value;
+            }
+        }
+
+        public bool IsInitial { get; set; }
+
+        private string mContactName = string.Empty;
+        public string Name
+        {
+            get { return this.mContactName; }
+            set { this.mContactName = value; }
+        }
+
+        private string mContactPhoneNumber = string.Empty;
+        public string PhoneNumber
+        {
+            get { return this.mContactPhoneNumber; }
+            set { this.mContactPhoneNumber = value; }
+        }
+
+        private string mSummary = string.Empty;
+        public string Summary
+        {
+            get
+            {
+                // Unless the group is a new-message draft, the summary always follows the last
+                // message in list order. Sort before reading so that it is the newest message.
+                if (!this.IsNewMessage && Count > 0)
+                {
+                    this.mSummary = Messages[Count - 1].Content;
+                }
+                return this.mSummary;
+            }
+            set
+            {
+                this.mSummary = value;
+            }
+        }
+
         public long MinTimestamp
         {
             get
             {
-                if (Groups.Count == 0) return 0;
-                // This is the oldest group's newest-message time, used to page backwards; an empty
-                // list gives 0.
-                return Groups.Min(a => { return a.MaxTimestamp; });
+                if (Messages.Count == 0)
+                {
+                    return 0;
+                }
+                return Messages.Min(a => a.Timestamp);
             }
         }
 
-        public long LastTimestamp { get; set; }
-
-        /// <summary>
-        /// 创建一个分组
-        /// </summary>
-        public AirSMSGroup NewGroup(string groupID, string phoneNumber, GarrovikContact airContact, bool includeNewMessage = true, bool isNewMessage = false)
+        private long mMaxTimestamp;
+        public long MaxTimestamp
         {
-            AirSMSGroup smsGroup = new AirSMSGroup(groupID, phoneNumber)
+            get { return mMaxTimestamp; }
+            set { mMaxTimestamp = value; }
+        }
+
+        private SMSTypeEnum OriginalType { get; set; }
+
+        public bool HasPhoto { get; set; }
+
+        public NSData PhotoData { get; set; }
+
+        public bool IsNewMessage { get; set; }
+
+        public bool IsLoading { get; set; }
+
+        public bool IsDeleting { get; set; }
+
+        public string SendCache { get; set; }
+
+        public int CurrentSID { get; set; }
+
+        #region Content search
+
+        public bool IsContentSearch
+        {
+            get
             {
-                MaxTimestamp = DateTimeHelper.CurrentUnixMilliseconds,
-                IsNewMessage = isNewMessage,
-            };
-            if (includeNewMessage)
+                // Assigning any list, even an empty one, switches the group into search mode. Only
+                // null switches it off.
+                return ContentSearchIds != null;
+            }
+        }
+        public List<int> ContentSearchIds { get; set; }
+
+        #endregion
+
+        #region Constructor
+        public AirSMSGroup()
+        {
+            this.IsInitial = true;
+            this.SendCache = string.Empty;
+        }
+
+        public AirSMSGroup(string groupID, string phoneNumber) : this()
+        {
+            this.GroupId = groupID;
+            this.PhoneNumber = phoneNumber;
+            this.Name = phoneNumber;
+        }
+        #endregion
+
+        #region Manage AirSMS
+
+        public void AddSMS(SMSMessage sms, bool filtter = true, bool updateUnReadMessageCount = true)
+        {
+            // With filtter false every message is added, duplicates included. With filtter true a
+            // message whose row id is already present is skipped and the counts stay as they are.
+            if (!Messages.Any(aa =>filtter && aa.MessageRowID.Compare(sms.MessageRowID)))
             {
-                // The new group displaces equal existing groups, unless includeNewMessage is
-                // false, in which case groups flagged IsNewMessage are kept next to it.
-                this.Groups.RemoveAll(a => { return a.Equals(smsGroup); });
+                this.Messages.Add(sms);
+                this.Summary = sms.Content;
+                if (sms.Timestamp > this.MaxTimestamp)
+                {
+                    this.MaxTimestamp = sms.Timestamp;
+                }
+                MessageCount++;
+
+                // A non-short-circuit & is used, but both operands are plain bools, so the result
+                // matches &&.
+                if (!sms.IsSend & updateUnReadMessageCount)
+                {
+                    UnReadMessageCount++;
+                }
             }
             else
             {
-                this.Groups.RemoveAll(a => { return a.Equals(smsGroup) && !a.IsNewMessage; });
+                Log.Debug("AddSMS Exists MessageROWID = {0}", sms.MessageRowID);
             }
-            this.UpdateName(smsGroup, airContact);
-            this.Groups.Add(smsGroup);
-            return smsGroup;
         }
 
-        /// <summary>
-        /// Despite the name, this sorts newest first: a larger MaxTimestamp comes earlier.
-        /// </summary>
-        public void SortAscByMaxTimestamp()
+        public void DeleteSMS(SMSMessage sms)
         {
-            this.Groups.Sort((x, y) =>
+            var removed = Messages.Remove(sms) ? sms : null;
+            if (removed == null)
             {
-                if (x.MaxTimestamp < y.MaxTimestamp) return 1;
-                if (x.MaxTimestamp == y.MaxTimestamp) return 0;
+                // Can not find exact object, let's try find others object which have same MessageROWId.
+                var index = Messages.FindLastIndex(aa => !aa.MessageRowID.Compare("0") && aa.MessageRowID.Compare(sms.MessageRowID));
+                if (index != -1)
+                {
+                    removed = Messages[index];
+                    Messages.RemoveAt(index);
+                }
+            }
+
+            // The counters drop only when a message was removed. The unread count drops only for a
+            // received message that is still unread.
+            if (removed != null)
+            {
+                MessageCount--;
+                if (!removed.IsSend && !removed.Read)
+                {
+                    UnReadMessageCount--;
+                }
+            }
+
+            var num = Messages.Count;
+            if (num > 0)
+            {
+                // This takes the last list element, not the maximum, so it holds only while the
+                // list is sorted ascending.
+                MaxTimestamp = Messages[num - 1].Timestamp;
+            }
+        }
+
+        public void DeleteSMS(List<SMSMessage> smsList)
+        {
+            var unreadCount = Messages.Count(aa => !aa.IsSend && !aa.Read && smsList.Any(bb => bb.MessageRowID.Compare(aa.MessageRowID)));
+            var removeCount = Messages.RemoveAll(aa => smsList.Any(bb => bb.MessageRowID.Compare(aa.MessageRowID)));
+
+            // The counters drop by the messages actually removed, the unread count only by those
+            // still unread.
+            MessageCount -= removeCount;
+            UnReadMessageCount -= unreadCount;
+
+            var num = Messages.Count;
+            if (num > 0)
+            {
+                MaxTimestamp = Messages[num - 1].Timestamp;
+            }
+        }
+
+        public void Append(List<SMSMessage> msgs, bool removeIsSend = true)
+        {
+            // remove message which has the same ROW ID
+            if (removeIsSend)
+            {
+                // Sent messages are dropped along with replaced row ids. This lets server copies
+                // supersede locally sent ones.
+                Messages.RemoveAll(a => msgs.Any(b => b.MessageRowID.Compare(a.MessageRowID)) || a.IsSend);
+            }
+            else
+            {
+                Messages.RemoveAll(a => msgs.Any(b => b.MessageRowID.Compare(a.MessageRowID)));
+            }
+
+            // The RemoveAll calls above already dereference msgs, so this null check comes too
+            // late to guard them.
+            if (msgs != null && msgs.Count > 0)
+            {
+                this.Messages.AddRange(msgs);
+                // Sorting restores the ascending order that Summary, MaxTimestamp and DeleteSMS
+                // rely on.
+                SortAscByTimestamp();
+            }
+
+            if (Messages.Count <= 0)
+            {
+                this.Summary = "";
+                this.MessageCount = 0;
+            }
+        }
+
+        public void SortAscByTimestamp()
+        {
+            Messages.Sort((x, y) =>
+            {
+                if (x.Timestamp > y.Timestamp)
+                    return 1;
+                if (x.Timestamp == y.Timestamp)
+                    return 0;
                 return -1;
             });
         }
 
-        public void BrightFront(AirSMSGroup smsGroup)
+        public void Remove(Predicate<SMSMessage> match)
         {
-            // Moves the group to the top by setting its time one above the current maximum, e.g. a
-            // maximum of 1000 gives 1001. With an empty list the current time is used instead.
-            long ts = this.Groups.Count == 0 ? DateTimeHelper.CurrentUnixMilliseconds : this.Groups.Max(a => { return a.MaxTimestamp; });
-            smsGroup.MaxTimestamp = ts + 1;
-            this.SortAscByMaxTimestamp();
+            if (Messages != null && Messages.Count > 0)
+            {
+                var removeCount = Messages.RemoveAll(match);
+                // Only this overload and the flagged ones change MessageCount. None of them change
+                // the unread count or MaxTimestamp.
+                MessageCount -= removeCount;
+            }
+        }
+
+        public void Remove(SMSMessage sms, bool modifyMessageCount = false)
+        {
+            var removeCount = Messages.RemoveAll(a => a.MessageRowID.Compare(sms.MessageRowID));
+            if (modifyMessageCount)
+            {
+                MessageCount -= removeCount;
+            }
+        }
+
+        public void Remove(List<SMSMessage> smsList, bool modifyMessageCount = false)
+        {
+            // Matches by Equals rather than by row id, unlike the other overloads.
+            var removeCount = Messages.RemoveAll(aa => smsList.Any(bb => bb.Equals(aa)));
+            if (modifyMessageCount)
+            {
+                MessageCount -= removeCount;
+            }
+        }
+        #endregion
+
+        #region Compare
+        /// <summary>
+        /// Equals the specified obj.
+        /// </summary>
+        /// <param name="obj">Object.</param>
+        public bool Equals(AirSMSGroup obj)
+        {
+            bool ret = false;
+            if (obj != null)
+            {
+                // When either side has no id, the phone number decides. The new-message flag must
+                // also match, so a draft and a real thread are kept apart.
+                if (GroupId.Compare("0") || obj.GroupId.Compare("0"))
+                {
+                    ret = (PhoneNumber.Compare(obj.PhoneNumber)) && (IsNewMessage == obj.IsNewMessage);
+                }
+                else
+                {
+                    ret = (GroupId.Compare(obj.GroupId)) && (IsNewMessage == obj.IsNewMessage);
+                }
+            }
+            return ret;
+        }
+
+        public bool EqualsExt(AirSMSGroup obj)
+        {
+            bool ret = false;
+            if (obj != null)
+            {
+                if (GroupId.Compare("0") || obj.GroupId.Compare("0"))
+                {
+                    // Like Equals, but a search-result group never matches the normal thread.
+                    ret = (PhoneNumber.Compare(obj.PhoneNumber)) && (IsNewMessage == obj.IsNewMessage) && (IsContentSearch == obj.IsContentSearch);
+                }
+                else
+                {
+                    ret = (GroupId.Compare(obj.GroupId)) && (IsNewMessage == obj.IsNewMessage) && (IsContentSearch == obj.IsContentSearch);
+                }
+            }
+            return ret;
+        }
+
+        public bool IsSameObject(AirSMSGroup obj)
+        {
+            if (obj == null)
+            {
+                return false;
+            }
+            // Without a GetHashCode override this compares object identity.
+            return GetHashCode() == obj.GetHashCode();
         }
 
         /// <summary>
-        /// 所有消息
+        /// Equals the specified obj.
         /// </summary>
-        public List<AirSMSGroup> Groups
+        /// <param name="obj">Object.</param>
+        public bool Equals(SMSMessage obj)
+        {
+            var ret = false;
+            if (obj != null)
+            {
+                // A match on either the group id or the number counts, so a "0" id can match a
+                // message whose GroupID is "0".
+                ret = GroupId.Compare(obj.GroupID) || PhoneNumber.Compare(obj.PhoneNumber);
+            }
+            return ret;
+        }
+
+        public bool Equals(AirSMS obj)
+        {
+            var ret = false;
+            if (obj != null)
+            {
+                // With no id yet, only the phone number can tie the message to this group.
+                if (GroupId.Compare("0"))
+                {
+                    ret = PhoneNumber.Compare(obj.PhoneNumber);
+                }
+                else
+                {
+                    ret = GroupId.Compare(obj.GroupID) || PhoneNumber.Compare(obj.PhoneNumber);
+                }
+            }
+            return ret;
+        }
+        #endregion
+
+        #region JSON parse and update
+
+        /// <summary>
+        /// Parse the specified strGroup.
+        /// </summary>
+        /// <param name="strGroup">String group.</param>
+        public static AirSMSGroup Parse(string strGroup)
+        {
+            AirSMSGroup smsGroup = null;
+            if (!string.IsNullOrEmpty(strGroup))
+            {
+                var jsonObject = JsonParser.ParseString(strGroup);
+                if (jsonObject != null)
+                {
+                    smsGroup = Parse(jsonObject);
+                }
+            }
+            return smsGroup;
+        }
+
+        /// <summary>
+        /// Parse the specified jsonObject.
+        /// </summary>
+        /// <param name="joGroup">Json object.</param>
+        public static AirSMSGroup Parse(JsonObject joGroup)
+        {
+            AirSMSGroup smsGroup = null;
+            if (joGroup != null)
+            {
+                smsGroup = new AirSMSGroup();
+                // The numeric id becomes a string, so an id of 0 or a missing id yields the "0"
+                // placeholder.
+                smsGroup.GroupId = joGroup.GetInt("id").ToString();
+                smsGroup.MessageCount = joGroup.GetInt("msg_count");
+                smsGroup.UnReadMessageCount = joGroup.GetInt("unread_count");
+                smsGroup.Name = joGroup.GetString("name", false);
+                smsGroup.Summary = joGroup.GetString("summary", false);
+                // The cast is unchecked, so values outside the enum are kept as they are.
+                smsGroup.OriginalType = (SMSTypeEnum)joGroup.GetInt("type");
+
+                smsGroup.PhoneNumber = joGroup.GetString("addresses", false);
+                smsGroup.MaxTimestamp = joGroup.GetLong("date");
+
+                smsGroup.HasPhoto = joGroup.GetBool("has_photo");
+            }
+            return smsGroup;
+        }
+
+        public void Update(AirSMSGroup smsGroup)
+        {
+            if (smsGroup != null)
+            {
+                GroupId = smsGroup.GroupId;
+                MessageCount = smsGroup.MessageCount;
+                UnReadMessageCount = smsGroup.UnReadMessageCount;
+                Name = smsGroup.Name;
+
+                HasPhoto = smsGroup.HasPhoto;
+
+                // Merging also drops this group's sent messages, because removeIsSend defaults to
+                // true.
+                Append(smsGroup.Messages);
+
+                // This clears only the local parameter, not the caller's reference.
+                smsGroup = null;
+            }
+        }
+        #endregion
+
+        private List<SMSMessage> _lstMessages;
+
+        public List<SMSMessage> Messages
         {
             get
             {
-                if (_lstGroups == null)
+                if (_lstMessages == null)
                 {
-                    _lstGroups = new List<AirSMSGroup>();
+                    _lstMessages = new List<SMSMessage>();
                 }
-                return _lstGroups;
+                return _lstMessages;
             }
-            set
-            {
-                if (value == null && _lstGroups != null)
-                {
-                    _lstGroups.Clear();
-                }
-                _lstGroups = value;
-            }
-        }
-        /// <summary>
-        /// 标记当前是否正在加载更多
-        /// </summary>
-        public bool IsLoading { get; set; }
-
-        /// <summary>
-        /// Paging is finished when the stored last timestamp equals the oldest loaded one. With no
-        /// groups and a LastTimestamp of 0, this is already true.
-        /// </summary>
-        public bool IsEnd { get { return LastTimestamp == MinTimestamp; } }
-
-        /// <summary>
-        /// 尾部添加
-        /// </summary>
-        /// <param name="groups"></param>
-        public void Append(AirSMSGroups groups, GarrovikContact airContact)
-        {
-            if (groups != null)
-            {
-                if (groups.Groups.Count > 0)
-                {
-                    //去重
-                    this.Groups.RemoveAll(a =>
-                    {
-                        return groups.Groups.Any(b => { return b.GroupId.Compare(a.GroupId); });
-                    });
-                    try
-                    {
-                        // Names are filled in only when contacts are loaded; a failure here is
-                        // logged and the groups are still appended.
-                        if (airContact != null && airContact.Contacts.Count > 0)
-                        {
-                            groups.Groups.ForEach(obj =>
-                            {
-                                this.UpdateName(obj, airContact);
-                            });
-                        }
-                    }
-                    catch (Exception ex)
-                    {
-                        Log.Warning(ex, "AirSMSGroupResult.Add");
-                    }
-
-                    //添加
-                    this.Groups.AddRange(groups.Groups);
-                    groups = null;
-                }
-            }
-        }
-
-        public static AirSMSGroups TryParse(object value)
-        {
-            AirSMSGroups r = null;
-            try
-            {
-                if (value != null)
-                {
-                    r = value as AirSMSGroups;
-                }
-            }
-            catch
-            {
-
-            }
-            return r;
+            set { _lstMessages = value; }
         }
 
         public void Dispose()
         {
-            // The Groups getter never returns null, so this check always passes. Setting Groups to
-            // null clears the current list before releasing it.
-            if (this.Groups != null)
-            {
-                this.Groups.ForEach(obj => { obj.Dispose(); });
-                this.Groups.Clear();
-                this.Groups = null;
-            }
+            // The Messages getter never returns null, so this check always passes. Reading the
+            // property here allocates a list if none exists.
+            if (Messages != null) Messages.Clear();
+            _lstMessages = null;
 
-            this.Device = null;
+            if (ContentSearchIds != null) ContentSearchIds.Clear();
+            ContentSearchIds = null;
+
+            // The native image data is released. Any shared reference to PhotoData becomes
+            // unusable.
+            if (PhotoData != null) PhotoData.Dispose();
+            PhotoData = null;
         }
-
-        /// <summary>
-        /// This takes the first contact with a number matching the group's number. The name is
-        /// overwritten only when it is non-empty, but HasPhoto is always copied from the match.
-        /// </summary>
-        public void UpdateName(AirSMSGroup group, GarrovikContact airContact)
-        {
-            var ret =
-                airContact.Contacts.Find(item => {
-                    return item.HavePhoneNumber &&
-                    item.PhoneNumbers.Any(phone=> {
-                        return phone.Value != null && phone.Value.Compare(group.PhoneNumber);
-                    });
-                });
-
-            if (ret != null)
-            {
-                string name = tbCommon.GetContactName(ret);
-                group.HasPhoto = ret.HasPhoto;
-                if (name.IsNotEmpty())
-                {
-                    group.Name = name;
-                }
-            }
-        }
-
-        
     }
-
 }
