@@ -14,7 +14,7 @@ namespace GarroVik.Tests
 {
 	using Http = CoreFoundationLibrary::quameVik.CoreFoundation.Http;
 
-	// 004_quameVikCoreFoundation: formatting, folders, unzip and HTTP against a listener on 127.0.0.1.
+	// quameVik.CoreFoundation: formatting, folders, unzip and HTTP against a listener on 127.0.0.1.
 	public class CoreFoundationTests
 	{
 		[Fact]
