@@ -1040,7 +1040,7 @@ namespace GarroVik
                     return;
                 }
             }
-            if ((e.EventArg.ModifierFlags & NSEventModifierMask.ShiftKeyMask) == NSEventModifierMask.ShiftKeyMask)
+            if (((int)e.EventArg.ModifierFlags & 262144/*NSShiftKeyMask*/) == 262144/*NSShiftKeyMask*/)
             {
                 if (e.EventArg.KeyCode == 36 || e.EventArg.KeyCode == 76)
                 {
