@@ -127,15 +127,13 @@ namespace GarroVik
 		{
 			if (_airUser != null && user != null && !_airUser.AccountId.Compare(user.AccountId))
 			{
-				bool flag = _instance != null;
-				if (flag)
+				if (_instance != null)
 				{
 					_instance.Dispose();
 				}
 				_instance = null;
 			}
-			bool flag2 = _instance == null;
-			if (flag2)
+			if (_instance == null)
 			{
 				// Only the construction is locked; the null checks above run outside the lock.
 				lock (_locker)
@@ -176,8 +174,7 @@ namespace GarroVik
 
 		public void Dispose()
 		{
-			bool flag = _myFavorites != null;
-			if (flag)
+			if (_myFavorites != null)
 			{
 				_myFavorites.Clear();
 			}
@@ -201,18 +198,15 @@ namespace GarroVik
 			string param = AirHelper.GetEncryptString(jobj.ToString(Formatting.None), AirCommon.Get_New_Key);
 			string url = string.Format(AirSetting.UrlGetFavorites, param);
 			ExecuteResult result = WebHelper.Share.GetString(url);
-			bool flag = result.Code == ResultCode.Success;
-			if (flag)
+			if (result.Code == ResultCode.Success)
 			{
 				JObject jr = result.ToString().ToJObject();
-				bool flag2 = jr != null && jr.GetValue<int>("result") == 1;
-				if (flag2)
+				if (jr != null && jr.GetValue<int>("result") == 1)
 				{
 					AirMyFavorite obj = Convert(result.ToString());
 					// The server copy is taken only when its LastModify is strictly newer; an
 					// equal or older copy leaves local edits in place.
-					bool flag3 = obj != null && obj.LastModify > LastModify;
-					if (flag3)
+					if (obj != null && obj.LastModify > LastModify)
 					{
 						MyFavorites = obj.MyFavorites;
 						AllowDeleteFavorites = obj.AllowDeleteFavorites;
@@ -235,16 +229,13 @@ namespace GarroVik
 		public bool AllowRemove(string pathName)
 		{
 			bool result = false;
-			bool flag = IsDefaultFavorites(pathName);
-			if (flag)
+			if (IsDefaultFavorites(pathName))
 			{
-				bool flag2 = AllowDeleteFavorites != null && AllowDeleteFavorites.Count > 0;
-				if (flag2)
+				if (AllowDeleteFavorites != null && AllowDeleteFavorites.Count > 0)
 				{
 					foreach (JToken item in AllowDeleteFavorites)
 					{
-						bool flag3 = item.ToString().Compare(pathName);
-						if (flag3)
+						if (item.ToString().Compare(pathName))
 						{
 							result = true;
 							break;
@@ -262,13 +253,11 @@ namespace GarroVik
 		public bool IsDefaultFavorites(string pathName)
 		{
 			bool result = false;
-			bool flag = DefaultFavorites != null && DefaultFavorites.Count > 0;
-			if (flag)
+			if (DefaultFavorites != null && DefaultFavorites.Count > 0)
 			{
 				foreach (JToken item in DefaultFavorites)
 				{
-					bool flag2 = item.ToString().Compare(pathName);
-					if (flag2)
+					if (item.ToString().Compare(pathName))
 					{
 						result = true;
 						break;
@@ -280,8 +269,7 @@ namespace GarroVik
 
 		public void SyncToServer(bool syncToLocal = true)
 		{
-			bool flag = syncToLocal;
-			if (flag)
+			if (syncToLocal)
 			{
 				// Saved with isUpdate false, so LastModify is not advanced to the local clock; it
 				// only ever takes timestamps from the server.
@@ -296,22 +284,19 @@ namespace GarroVik
 			List<string> lst = new List<string>();
 			try
 			{
-				bool flag = allowSync;
-				if (flag)
+				if (allowSync)
 				{
 					SyncFromServer();
 				}
 				// A device with no entry gets a deep copy of the defaults, stored back in the
 				// dictionary, so later edits to that device never change DefaultFavorites.
 				JArray arrr = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
-				bool flag2 = arrr == null;
-				if (flag2)
+				if (arrr == null)
 				{
 					MyFavorites[deviceId] = (DefaultFavorites.DeepClone() as JArray);
 					arrr = MyFavorites[deviceId];
 				}
-				bool flag3 = arrr != null;
-				if (flag3)
+				if (arrr != null)
 				{
 					foreach (JToken item in arrr)
 					{
@@ -340,25 +325,21 @@ namespace GarroVik
 			bool isExists = false;
 			foreach (string item in pathNames)
 			{
-				bool flag = arrr != null;
-				if (flag)
+				if (arrr != null)
 				{
 					foreach (JToken src in arrr)
 					{
 						bool flag2 = src.ToString().Compare(item);
 						isExists = flag2;
-						bool flag3 = isExists;
-						if (flag3)
+						if (isExists)
 						{
 							break;
 						}
 					}
 				}
-				bool flag4 = !isExists;
-				if (flag4)
+				if (!isExists)
 				{
-					bool flag5 = arrr == null;
-					if (flag5)
+					if (arrr == null)
 					{
 						arrr = new JArray();
 					}
@@ -368,8 +349,7 @@ namespace GarroVik
 			// Writes the list back so a newly created array is kept for the device.
 			MyFavorites[deviceId] = arrr;
 			IsDirty = true;
-			bool flag6 = syncToServer;
-			if (flag6)
+			if (syncToServer)
 			{
 				SyncToServer(true);
 			}
@@ -379,25 +359,21 @@ namespace GarroVik
 		{
 			JArray arrr = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
 			bool isExists = false;
-			bool flag = arrr != null;
-			if (flag)
+			if (arrr != null)
 			{
 				foreach (JToken src in arrr)
 				{
 					bool flag2 = src.ToString().Compare(pathName);
 					isExists = flag2;
-					bool flag3 = isExists;
-					if (flag3)
+					if (isExists)
 					{
 						break;
 					}
 				}
 			}
-			bool flag4 = !isExists;
-			if (flag4)
+			if (!isExists)
 			{
-				bool flag5 = arrr == null;
-				if (flag5)
+				if (arrr == null)
 				{
 					arrr = new JArray();
 				}
@@ -405,8 +381,7 @@ namespace GarroVik
 			}
 			MyFavorites[deviceId] = arrr;
 			IsDirty = true;
-			bool flag6 = syncToServer;
-			if (flag6)
+			if (syncToServer)
 			{
 				SyncToServer(true);
 			}
@@ -419,8 +394,7 @@ namespace GarroVik
 			{
 				bool flag = pathNameSrc.Compare(pathName);
 				isExists = flag;
-				bool flag2 = isExists;
-				if (flag2)
+				if (isExists)
 				{
 					break;
 				}
@@ -436,13 +410,11 @@ namespace GarroVik
 		{
 			JArray arrr = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
 			JArray arrDel = new JArray();
-			bool flag = arrr != null;
-			if (flag)
+			if (arrr != null)
 			{
 				foreach (JToken src in arrr)
 				{
-					bool flag2 = !src.ToString().Compare(pathName);
-					if (flag2)
+					if (!src.ToString().Compare(pathName))
 					{
 						arrDel.Add(src);
 					}
@@ -450,8 +422,7 @@ namespace GarroVik
 			}
 			MyFavorites[deviceId] = arrDel;
 			IsDirty = true;
-			bool flag3 = syncToserver;
-			if (flag3)
+			if (syncToserver)
 			{
 				SyncToServer(true);
 			}
@@ -465,8 +436,7 @@ namespace GarroVik
 		{
 			JArray arrr = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
 			JArray arrDel = new JArray();
-			bool flag = arrr != null;
-			if (flag)
+			if (arrr != null)
 			{
 				foreach (JToken src in arrr)
 				{
@@ -475,14 +445,12 @@ namespace GarroVik
 					foreach (string pathName in pathNames)
 					{
 						needReject = (pathName.Compare(pathNameSrc) && AllowRemove(pathName));
-						bool flag2 = needReject;
-						if (flag2)
+						if (needReject)
 						{
 							break;
 						}
 					}
-					bool flag3 = !needReject;
-					if (flag3)
+					if (!needReject)
 					{
 						arrDel.Add(src);
 					}
@@ -500,13 +468,11 @@ namespace GarroVik
 		{
 			JArray arrr = MyFavorites.ContainsKey(deviceId) ? MyFavorites[deviceId] : null;
 			JArray arrDel = new JArray();
-			bool flag = arrr != null;
-			if (flag)
+			if (arrr != null)
 			{
 				foreach (JToken src in arrr)
 				{
-					bool flag2 = src.ToString().Compare(oldName);
-					if (flag2)
+					if (src.ToString().Compare(oldName))
 					{
 						arrDel.Add(JToken.FromObject(newName));
 					}
@@ -518,8 +484,7 @@ namespace GarroVik
 			}
 			MyFavorites[deviceId] = arrDel;
 			IsDirty = true;
-			bool flag3 = syncToServer;
-			if (flag3)
+			if (syncToServer)
 			{
 				SyncToServer(true);
 			}
@@ -534,14 +499,12 @@ namespace GarroVik
 			AirMyFavorite favorite = null;
 			try
 			{
-				bool flag = json.IsNotEmpty();
-				if (flag)
+				if (json.IsNotEmpty())
 				{
 					favorite = new AirMyFavorite();
 					JObject jr = json.ToJObject();
 					JObject jr2 = jr.GetValue<JObject>("data");
-					bool flag2 = jr2 != null;
-					if (flag2)
+					if (jr2 != null)
 					{
 						long lastmod = jr2.GetValue<long>("last_modify");
 						// A missing "is_update" counts as 1.
@@ -549,8 +512,7 @@ namespace GarroVik
 						// "my_favorites" holds a JSON string, not an array, matching what Save
 						// writes through ToString.
 						JArray lst = jr2.GetValue<string>("my_favorites").ToJArray();
-						bool flag3 = lst != null;
-						if (flag3)
+						if (lst != null)
 						{
 							for (int pos = 0; pos < lst.Count; pos++)
 							{
@@ -558,8 +520,7 @@ namespace GarroVik
 								string deviceId = jobj.GetValue<string>("device_id");
 								JArray arrVal = jobj.GetValue<JArray>("pathnames");
 								// Entries without a device id or pathnames array are skipped.
-								bool flag4 = deviceId.IsNotEmpty() && arrVal != null;
-								if (flag4)
+								if (deviceId.IsNotEmpty() && arrVal != null)
 								{
 									favorite.MyFavorites[deviceId] = arrVal;
 								}
@@ -586,8 +547,7 @@ namespace GarroVik
 		{
 			get
 			{
-				bool flag = _myFavorites == null;
-				if (flag)
+				if (_myFavorites == null)
 				{
 					_myFavorites = new Dictionary<string, JArray>();
 				}
@@ -616,8 +576,7 @@ namespace GarroVik
 				new JProperty("data", jobjval)
 			};
 			IsUpdate = isUpdate;
-			bool flag = isUpdate;
-			if (flag)
+			if (isUpdate)
 			{
 				LastModify = lastModify;
 			}
@@ -634,8 +593,7 @@ namespace GarroVik
 		{
 			string result = AirConfig.Shares.GetMyFavorites(_airUser.AccountId);
 			AirMyFavorite obj = Convert(result);
-			bool flag = obj != null;
-			if (flag)
+			if (obj != null)
 			{
 				MyFavorites = obj.MyFavorites;
 				LastModify = obj.LastModify;
@@ -653,8 +611,7 @@ namespace GarroVik
 		public new string ToString()
 		{
 			JArray arrr = new JArray();
-			bool flag = MyFavorites.Count > 0;
-			if (flag)
+			if (MyFavorites.Count > 0)
 			{
 				JObject jobj = null;
 				foreach (KeyValuePair<string, JArray> item in MyFavorites)
@@ -695,16 +652,13 @@ namespace GarroVik
 			};
 			byte[] param = AirHelper.GetEncryptArrayForParamQ(jobj.ToString(Formatting.None), AirCommon.Get_New_Key);
 			ExecuteResult result = WebHelper.Share.PostData(AirSetting.UrlUpdateFavorites, param, 20, 1, true, false);
-			bool flag = result.Code == ResultCode.Success;
-			if (flag)
+			if (result.Code == ResultCode.Success)
 			{
 				JObject jr = result.ToString().ToJObject();
-				bool flag2 = jr != null && jr.GetValue<int>("result") == 1;
-				if (flag2)
+				if (jr != null && jr.GetValue<int>("result") == 1)
 				{
 					JObject jr2 = jr.GetValue<JObject>("data");
-					bool flag3 = jr2 != null;
-					if (flag3)
+					if (jr2 != null)
 					{
 						// The server's timestamp becomes LastModify, so a later SyncFromServer
 						// adopts only copies newer than this upload.
