@@ -76,8 +76,7 @@ namespace quameVik.CoreFoundation
 			{
 				int result = 0;
 				// Guards the division, so an unknown or zero size reports 0 percent.
-				bool flag = this.resourceSize > 0L;
-				if (flag)
+				if (this.resourceSize > 0L)
 				{
 					// Multiplies before dividing so integer math keeps the percentage, e.g. 512 of
 					// 2048 bytes gives 51200 / 2048 = 25. Overflows only past about 92 petabytes
