@@ -422,7 +422,7 @@ namespace GarroVik
 				NSMutableParagraphStyle paragraphStyle = new NSMutableParagraphStyle ();
 				paragraphStyle.LineBreakMode = NSLineBreakMode.TruncatingMiddle;
 				paragraphStyle.Alignment = NSTextAlignment.Left;
-				mutableAttrStr.AddAttribute (NSStringAttributeKey.ParagraphStyle, (NSObject)paragraphStyle, new NSRange (0, mutableAttrStr.Length));
+				mutableAttrStr.AddAttribute (NSStringAttributeKey.ParagraphStyle, paragraphStyle, new NSRange (0, mutableAttrStr.Length));
 				mutableAttrStr.EndEditing ();
 				lblSearchStatus.AttributedStringValue = mutableAttrStr;
 				// Both native objects are disposed right away because the label already holds the

@@ -160,7 +160,7 @@ namespace GarroVik
 					// view again before the listing arrives.
 					if (e.Operate == AirFileOperateEnum.Refresh && e.Target != null && e.Target.Root != null && e.Target.Root.Tag != null)
 					{
-						AirFileNode node = e.Target.Root.Tag as AirFileNode;
+						AirFileNode node = e.Target.Root.Tag;
 						if (node != null) {
 							if (node.FullName.Compare(AirFileAdapter.RootPath) || node.FullName.Compare(_fileAdapter.SDCard_Path))
 								showviewContent(true, false, _currCatalogNode, true);
@@ -467,7 +467,7 @@ namespace GarroVik
 
 					if (e.Operate == AirFileOperateEnum.Refresh && e.Target != null && e.Target.Root != null && e.Target.Root.Tag != null)
 					{
-						AirFileNode node = e.Target.Root.Tag as AirFileNode;
+						AirFileNode node = e.Target.Root.Tag;
 						if (node != null) {
 							if (node.FullName.Compare(AirFileAdapter.RootPath) || node.FullName.Compare(_fileAdapter.SDCard_Path))
 								showviewContent(true, false, _currCatalogNode, true);

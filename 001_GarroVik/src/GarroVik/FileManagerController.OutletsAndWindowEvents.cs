@@ -471,7 +471,7 @@ namespace GarroVik
                 btnRefresh.ToolTip = "File_Refresh_MenuItem_Title".LocalString();
                 btnViewModel.ToolTip = "File_ShowMode_Button_Tip".LocalString();
                 btnLeft.ToolTip = "File_ReturnTop_MenuItem_Title".LocalString();
-                ((NSTextFieldCell)txtSearch.Cell).PlaceholderString = "File_SearchText_Placeholder_Title".LocalString();
+                txtSearch.Cell.PlaceholderString = "File_SearchText_Placeholder_Title".LocalString();
                 btnStartTrans.ToolTip = "File_StartTrans_Tip".LocalString();
                 btnStopTrans.ToolTip = "File_StopTrans_Tip".LocalString();
                 btnDeleteTrans.ToolTip = "File_DeleteTrans_Tip".LocalString();

@@ -126,7 +126,7 @@ public partial class FileManagerController : NSViewController, ICWindow
             }
             else if (count <= (int)index && index > 0)
             {
-                toIndex = (int)count - 1;
+                toIndex = count - 1;
             }
 			browserPhoto.ScrollIndexToVisible(toIndex);
 

@@ -715,7 +715,7 @@ namespace GarroVik
             NSButton closeButon = window.StandardWindowButton(NSWindowButton.CloseButton);
             if (closeButon != null)
             {
-                ((NSControl)closeButon).Activated += (sender, e) =>
+                closeButon.Activated += (sender, e) =>
                 {
                     photoView.DisposeMe();
                     window.Close();
@@ -725,7 +725,7 @@ namespace GarroVik
             NSButton fullScreenButton = window.StandardWindowButton(NSWindowButton.FullScreenButton) ?? window.StandardWindowButton(NSWindowButton.ZoomButton);
             if (fullScreenButton != null)
             {
-                ((NSControl)fullScreenButton).Activated += (sender, e) =>
+                fullScreenButton.Activated += (sender, e) =>
                 {
                     window.ToggleFullScreen(this);
                 };

@@ -824,7 +824,7 @@ namespace GarroVik
 			{
 				return;
 			}
-			var currCatalog = fileNode.Root.Tag as AirFileNode;
+			var currCatalog = fileNode.Root.Tag;
 			if (currCatalog.FullName.StartsWith("#catalog#", StringComparison.OrdinalIgnoreCase)) // 【目录树是系统目录】
 			{
 				return;
