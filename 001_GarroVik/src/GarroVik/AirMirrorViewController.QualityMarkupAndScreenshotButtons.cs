@@ -560,7 +560,7 @@ namespace GarroVik
                         // the call returns.
                         this.showViewOperateTip(msg, 60, AirMirrorTipActionCodeEnum.None);
 
-                        var success = Device.AirMirror.SwitchIme((int)state);
+                        var success = Device.AirMirror.SwitchIme(state);
 
                         this.BeginInvokeOnMainThread(() =>
                         {
