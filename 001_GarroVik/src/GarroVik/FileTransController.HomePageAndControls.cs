@@ -315,7 +315,7 @@ namespace GarroVik
             txtContentDelegate.InsertNewLine -= txtContent_InsertNewLine;
             txtContentDelegate.InsertNewLine += txtContent_InsertNewLine;
 
-            (txtContent as NSText).Font = ThemeFont.SystemFontRegular;
+            txtContent.Font = ThemeFont.SystemFontRegular;
             txtContent.UsesFontPanel = false;
             
             (btnAddFriend as tbButton).ButtonName = "btnAddFriend";

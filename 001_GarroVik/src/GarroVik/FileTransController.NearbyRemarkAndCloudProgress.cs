@@ -296,7 +296,7 @@ namespace GarroVik
 						{
 							// Percent of items done, e.g. 30 of 120 gives 25; zero progress is
 							// skipped.
-							int progressvalue = (int)(e.Progress * 100 / e.TotalCount);
+							int progressvalue = e.Progress * 100 / e.TotalCount;
 							refreshDeviceImage(e.Sender.Device, progressvalue);
 						}
 
