@@ -514,7 +514,7 @@ namespace GarroVik
                         (imgError as tbDrawItemsImage).RebindCursor();
                         if (ShowPushFailedView)
                         {
-                            AppDelegate.Share.MCController.SendAction("resizePushFailedView", (object)(float)contactSplitView.Subviews[0].Frame.Width);
+                            AppDelegate.Share.MCController.SendAction("resizePushFailedView", (float)contactSplitView.Subviews[0].Frame.Width);
                         }
                     };
                 }
@@ -1297,7 +1297,7 @@ namespace GarroVik
                 {
                     case "insertNewline:":
                         // With Shift, Return always inserts a newline.
-                        if (currEvent != null && (((NSEvent)currEvent).ModifierFlags & NSEventModifierMask.ShiftKeyMask) == NSEventModifierMask.ShiftKeyMask)
+                        if (currEvent != null && (currEvent.ModifierFlags & NSEventModifierMask.ShiftKeyMask) == NSEventModifierMask.ShiftKeyMask)
                         {
                             txtContent.InsertText((NSString)"\n");
                             return;
@@ -1313,7 +1313,7 @@ namespace GarroVik
                         txtContent.InsertText((NSString)"\n");
                         break;
                     case "insertLineBreak:":
-                        if (currEvent != null && (((NSEvent)currEvent).ModifierFlags & NSEventModifierMask.ControlKeyMask) == NSEventModifierMask.ControlKeyMask && AirConfig.Share.SendTextType == 1)
+                        if (currEvent != null && (currEvent.ModifierFlags & NSEventModifierMask.ControlKeyMask) == NSEventModifierMask.ControlKeyMask && AirConfig.Share.SendTextType == 1)
                         {
                             string content2 = txtContent.Value.TrimEnd();
                             sendSMS(content2);
