@@ -908,10 +908,10 @@ namespace GarroVik {
 							OnCallBackForLogin(AirMsgType.UnsupportTwoStepAuth , req);
 							break;
                         case -1130008:
-                            OnCallBackForLogin(AirMsgType.LoginAbnormal, msg.Value ?? (object)req);
+                            OnCallBackForLogin(AirMsgType.LoginAbnormal, msg.Value ?? req);
 		                    break;
                         case -99999:
-                            OnCallBackForLogin(AirMsgType.ServicesError, msg.Value ?? (object)req);
+                            OnCallBackForLogin(AirMsgType.ServicesError, msg.Value ?? req);
                             break;
 						default:
 							// Codes already at or below -1100000 pass through as is; smaller ones

@@ -647,7 +647,7 @@ namespace GarroVik
 				// A max mid of "0" means none was stored; the start is then one hour before server
 				// time, scaled by 1000 (a server time of 3,600,000 gives "0").
 				if (midmax.Compare("0")) {
-					midmax = ((long)((AirConfig.Shares.ServerTimeStamp - 3600000) * 1000)).ToString();
+					midmax = ((AirConfig.Shares.ServerTimeStamp - 3600000) * 1000).ToString();
 				}
 				string acctKey = GetAcctKey();
 				string url = string.Format (AirSetting.UrlOffLineMsg, 
