@@ -836,13 +836,13 @@ namespace GarroVik
         /// A cloud file pushed to this account (AddCloudTask): the device it comes from and its
         /// task.
         /// </summary>
-        class gr
+        class PushedCloudTask
         {
             public string strDeviceId;
 
             public TaskInfo task;
 
-            public bool agc(AirFriend friend)
+            public bool IsSendingDevice(AirFriend friend)
             {
                 return friend.FriendID == strDeviceId;
             }
@@ -850,7 +850,7 @@ namespace GarroVik
             /// <summary>
             /// Shows the new download (main thread).
             /// </summary>
-            public void agd()
+            public void ShowNewDownload()
             {
                 Shares.OnCallBack(AirMsgType.SocketFileTransfer, task, task.Device);
             }
