@@ -449,14 +449,14 @@ namespace GarroVik
 		{
 			string extension = Path.GetExtension(FileName).ToLower().TrimStart('.');
 			string text = string.Empty;
-			string text2 = "";
-			bool flag = true;
+			string extensionIconName = "";
+			bool canUseFile = true;
 			NSImage nSImage = null;
 			// An unfinished download has no complete local file to preview, so the file itself is
 			// never used as its icon.
 			if (IsDownload && Status != TaskStatusEnum.Completed)
 			{
-				flag = false;
+				canUseFile = false;
 			}
 			if (IsDirectory)
 			{
@@ -464,13 +464,13 @@ namespace GarroVik
 			}
 			else
 			{
-				text2 = $"file_{extension}.tiff";
+				extensionIconName = $"file_{extension}.tiff";
 				// A bundled icon named after the extension, such as "file_pdf.tiff", takes
 				// priority over the generic icon for its group.
-				nSImage = NSImage_Extension.LocalImage(text2);
+				nSImage = NSImage_Extension.LocalImage(extensionIconName);
 				if (extension == "bmp" || extension == "png" || extension == "jpg" || extension == "gif" || extension == "jpeg" || extension == "tif" || extension == "tiff")
 				{
-					if (realPath && flag)
+					if (realPath && canUseFile)
 					{
 						if (File.Exists(FilePath))
 						{
@@ -489,7 +489,7 @@ namespace GarroVik
 						}
 						else
 						{
-							text = ResourcesHelper.GetImageFile(text2, true);
+							text = ResourcesHelper.GetImageFile(extensionIconName, true);
 						}
 					}
 				}
@@ -501,10 +501,10 @@ namespace GarroVik
 						if (nSImage != null)
 						{
 							// The converted image is written to a fresh temporary file each call.
-							string text4 = $"{Folder.TempFolder}/{Common.NewGuid()}.png";
-							if (nSImage.SaveAsJpg(text4))
+							string convertedImagePath = $"{Folder.TempFolder}/{Common.NewGuid()}.png";
+							if (nSImage.SaveAsJpg(convertedImagePath))
 							{
-								text = text4;
+								text = convertedImagePath;
 							}
 							else
 							{
@@ -523,31 +523,31 @@ namespace GarroVik
 				}
 				else if (extension == "zip" || extension == "rar" || extension == "7z" || extension == "gz" || extension == "tar" || extension == "tzb" || extension == "bz2")
 				{
-					text = ((!realPath) ? "file_zip" : ResourcesHelper.GetImageFile((nSImage != null) ? text2 : "file_zip.tiff", true));
+					text = ((!realPath) ? "file_zip" : ResourcesHelper.GetImageFile((nSImage != null) ? extensionIconName : "file_zip.tiff", true));
 				}
 				else if (extension == "mp3" || extension == "m4r" || extension == "wav" || extension == "wma" || extension == "ogg" || extension == "m4a" || extension == "mid")
 				{
-					text = ((!realPath) ? "file_music" : ResourcesHelper.GetImageFile((nSImage != null) ? text2 : "file_music.tiff", true));
+					text = ((!realPath) ? "file_music" : ResourcesHelper.GetImageFile((nSImage != null) ? extensionIconName : "file_music.tiff", true));
 				}
 				else if (extension == "mov" || extension == "mp4" || extension == "avi" || extension == "flv" || extension == "mkv" || extension == "3gp" || extension == "wmv" || extension == "f4v" || extension == "rmvb" || extension == "rm")
 				{
-					text = ((!realPath) ? "file_video" : ResourcesHelper.GetImageFile((nSImage != null) ? text2 : "file_video.tiff", true));
+					text = ((!realPath) ? "file_video" : ResourcesHelper.GetImageFile((nSImage != null) ? extensionIconName : "file_video.tiff", true));
 				}
 				else if (extension == "txt" || extension == "rtf" || extension == "epub" || extension == "pdf" || extension == "doc" || extension == "docx" || extension == "ppt" || extension == "pptx" || extension == "xls" || extension == "xlsx")
 				{
-					text = ((!realPath) ? "file_file" : ResourcesHelper.GetImageFile((nSImage != null) ? text2 : "file_file.tiff", true));
+					text = ((!realPath) ? "file_file" : ResourcesHelper.GetImageFile((nSImage != null) ? extensionIconName : "file_file.tiff", true));
 				}
 				else if (extension == "app")
 				{
-					text = ((!realPath) ? "file_files" : ResourcesHelper.GetImageFile((nSImage != null) ? text2 : "file_files.tiff", true));
+					text = ((!realPath) ? "file_files" : ResourcesHelper.GetImageFile((nSImage != null) ? extensionIconName : "file_files.tiff", true));
 				}
 				else if (extension == "apk")
 				{
-					text = ((!realPath) ? "file_apk" : ResourcesHelper.GetImageFile((nSImage != null) ? text2 : "file_apk.tiff", true));
+					text = ((!realPath) ? "file_apk" : ResourcesHelper.GetImageFile((nSImage != null) ? extensionIconName : "file_apk.tiff", true));
 				}
 				else
 				{
-					text = ((!realPath) ? "file_other" : ResourcesHelper.GetImageFile((nSImage != null) ? text2 : "file_other.tiff", true));
+					text = ((!realPath) ? "file_other" : ResourcesHelper.GetImageFile((nSImage != null) ? extensionIconName : "file_other.tiff", true));
 				}
 				nSImage.DisposeEx();
 			}
