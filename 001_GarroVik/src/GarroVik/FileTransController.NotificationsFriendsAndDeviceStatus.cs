@@ -115,8 +115,8 @@ namespace GarroVik
 									body = contentJson["body"] as JsonObject;
 									if (body.ContainsKey("datas"))
 									{
-										var array = body["datas"] as JsonArray;
-										foreach (var aitem in array)
+										var alertEntries = body["datas"] as JsonArray;
+										foreach (var aitem in alertEntries)
 										{
 											JsonObject jItem = aitem as JsonObject;
 											var alertNotify = _socket.AnalyseAlertNotify(jItem, item.PType);

@@ -45,11 +45,11 @@ namespace GarroVik
                 // The localized title holds pipe-separated column names. Index 1 is used for the
                 // modified date and index 2 for the size. With fewer than three parts, the labels
                 // keep their nib text.
-                var array = ("File_Outline_Table_Title").LocalString().Split('|');
-                if (array.Length >= 3)
+                var columnTitles = ("File_Outline_Table_Title").LocalString().Split('|');
+                if (columnTitles.Length >= 3)
                 {
-                    lblSizeTitle.StringValue = array[2] + ":";
-                    lblModifiedTitle.StringValue = array[1] + ":";
+                    lblSizeTitle.StringValue = columnTitles[2] + ":";
+                    lblModifiedTitle.StringValue = columnTitles[1] + ":";
                 }
                 
                 lblSizeTitle.TextColor = ThemeColor.GrayTextColor;

@@ -64,8 +64,8 @@ namespace GarroVik
         {
             if (identifier.IndexOf(",") != -1)
             {
-                string[] array = identifier.Split(new char[] { ',' });
-                return array[0].ToLower();
+                string[] identifierParts = identifier.Split(new char[] { ',' });
+                return identifierParts[0].ToLower();
             }
             else
             {

@@ -42,49 +42,49 @@ namespace GarroVik
 
         private static byte[] UrlEncodeBytesToBytesInternal(byte[] arrData, int offset, int count, bool alwaysCreateReturnValue)
         {
-            var num = 0;
-            var num2 = 0;
+            var spaceCount = 0;
+            var unsafeCount = 0;
             for (var i = 0; i < count; i++)
             {
                 var ch = (char)arrData[offset + i];
                 if (ch == ' ')
                 {
-                    num++;
+                    spaceCount++;
                 }
                 else if (!IsSafe(ch))
                 {
-                    num2++;
+                    unsafeCount++;
                 }
             }
 
-            if (!alwaysCreateReturnValue && num == 0 && num2 == 0)
+            if (!alwaysCreateReturnValue && spaceCount == 0 && unsafeCount == 0)
             {
                 return arrData;
             }
 
-            byte[] array = new byte[count + num2 * 2];
-            var num3 = 0;
+            byte[] encodedBytes = new byte[count + unsafeCount * 2];
+            var writeIndex = 0;
             for (var j = 0; j < count; j++)
             {
                 byte b = arrData[offset + j];
                 var c = (char)b;
                 if (IsSafe(c))
                 {
-                    array[num3++] = b;
+                    encodedBytes[writeIndex++] = b;
                 }
                 else if (c == ' ')
                 {
-                    array[num3++] = 43;
+                    encodedBytes[writeIndex++] = 43;
                 }
                 else
                 {
-                    array[num3++] = 37;
-                    array[num3++] = (byte)IntToHex((b >> 4) & 15);
-                    array[num3++] = (byte)IntToHex(b & 15);
+                    encodedBytes[writeIndex++] = 37;
+                    encodedBytes[writeIndex++] = (byte)IntToHex((b >> 4) & 15);
+                    encodedBytes[writeIndex++] = (byte)IntToHex(b & 15);
                 }
             }
 
-            return array;
+            return encodedBytes;
         }
 
         private static byte[] UrlEncodeToBytes(string str, Encoding e)

@@ -202,14 +202,14 @@ namespace GarroVik
 				if (_describeTitleAttr == null) {
 					_describeTitleAttr = getTextAttrible (DescribeTitleFont, DescribeTitleColor);
 				}
-				NSString str2 = new NSString (DescribeTitle);
-				CGSize size2 = str2.StringSize (_describeTitleAttr);
+				NSString describeText = new NSString (DescribeTitle);
+				CGSize size2 = describeText.StringSize (_describeTitleAttr);
 				// The describe text is centred in the right half of that block and lines up with
 				// the title's baseline; with width 80, TitleWidth 48 and text width 10 it starts
 				// at x = 16 + 24 + 7 = 47.
 				titleP = new CGPoint ((Bounds.Width - TitleWidth) / 2 + TitleWidth / 2 + (TitleWidth / 2 - size2.Width) / 2, titleP.Y + (size.Height - size2.Height)).ToInt ();
-				str2.DrawAtPoint (titleP, _describeTitleAttr);
-				str2.Dispose ();
+				describeText.DrawAtPoint (titleP, _describeTitleAttr);
+				describeText.Dispose ();
 			}
 		}
 	}
