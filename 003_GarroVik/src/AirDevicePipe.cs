@@ -888,11 +888,11 @@ namespace GarroVik
             var strBytes = SeldeVia.Common.FromHexString(str1);
             var str2Bytes = SeldeVia.Common.FromHexString(str2);
             //遍历数组，与遍历的到的值异或
-            var num = 0;
+            var keyIndex = 0;
             for (var i = 0; i < strBytes.Length; i++)
             {
-                strBytes[i] = (byte)(strBytes[i] ^ str2Bytes[num % str2Bytes.Length]);
-                num = num + 1;
+                strBytes[i] = (byte)(strBytes[i] ^ str2Bytes[keyIndex % str2Bytes.Length]);
+                keyIndex = keyIndex + 1;
             }
 
             return strBytes;

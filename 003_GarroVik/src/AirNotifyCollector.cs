@@ -175,7 +175,7 @@ namespace GarroVik
 			// fields.
 			string str = $"{AirSocket.Shares.User.AccountId}|{AirSocket.Shares.DeviceID}";
 			DataTable table = null;
-			string str2;
+			string notifyJsonText;
 			DataRow dataRow;
 			DataRow[] source;
 			// Under updateLock, so Send never enumerates the tables while one is added.
@@ -196,10 +196,10 @@ namespace GarroVik
 					dataTable.Columns.Add("jsonstr", Type.GetType("System.String"));
 					statData.Tables.Add(dataTable);
 				}
-				str2 = JsonParser.SaveString(notifyJson);
+				notifyJsonText = JsonParser.SaveString(notifyJson);
 				table = statData.Tables[str];
 				dataRow = table.NewRow();
-				dataRow["jsonstr"] = str2;
+				dataRow["jsonstr"] = notifyJsonText;
 				source = new DataRow[1] { dataRow };
 				UpdateRows(table, source, add: true);
 			}
@@ -207,12 +207,12 @@ namespace GarroVik
 
 		public DataRow[] GetSendRows(DataTable dt)
 		{
-			int num = 50;
+			int maxRows = 50;
 			List<DataRow> list = new List<DataRow>();
 			lock (updateLock)
 			{
 				int count = dt.Rows.Count;
-				for (int i = 0; i < num && i < count; i++)
+				for (int i = 0; i < maxRows && i < count; i++)
 				{
 					list.Add(dt.Rows[i]);
 				}
@@ -247,11 +247,11 @@ namespace GarroVik
 						{
 							// Scans from the end so RemoveAt does not shift indexes still to be
 							// visited; the break removes at most one row per sent id.
-							for (int num = table.Rows.Count - 1; num >= 0; num--)
+							for (int rowIndex = table.Rows.Count - 1; rowIndex >= 0; rowIndex--)
 							{
-								if (table.Rows[num]["c"].ToString() == rows[i]["c"].ToString())
+								if (table.Rows[rowIndex]["c"].ToString() == rows[i]["c"].ToString())
 								{
-									table.Rows.RemoveAt(num);
+									table.Rows.RemoveAt(rowIndex);
 									break;
 								}
 							}
@@ -385,17 +385,17 @@ namespace GarroVik
 			{
 				string text = "0";
 				AirSocket shares = AirSocket.Shares;
-				string text2 = Convert.ToInt32(model).ToString();
+				string modelCode = Convert.ToInt32(model).ToString();
 				// A model code of more than two digits that starts with "51" has that prefix
 				// replaced by a minus sign; for example 5103 becomes "-03".
-				if (text2.IsNotEmpty() && text2.Length > 2 && text2.Substring(0, 2) == "51")
+				if (modelCode.IsNotEmpty() && modelCode.Length > 2 && modelCode.Substring(0, 2) == "51")
 				{
-					text2 = "-" + text2.Substring(2);
+					modelCode = "-" + modelCode.Substring(2);
 				}
 				airOperateActionInfo.fromtype = "0";
 				airOperateActionInfo.deviceid = "0";
 				airOperateActionInfo.sourceModel = Convert.ToInt32(sourceModel).ToString();
-				airOperateActionInfo.model = text2;
+				airOperateActionInfo.model = modelCode;
 				airOperateActionInfo.dataType = Convert.ToInt32(dataType).ToString();
 				airOperateActionInfo.operateTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
 				if (device != null)
@@ -412,8 +412,8 @@ namespace GarroVik
 					airOperateActionInfo.pcDeviceId = shares.DeviceID;
 					airOperateActionInfo.userId = shares.User.AccountId;
 				}
-				string text3 = ((int)funcResult).ToString();
-				airOperateActionInfo.succeed = text3;
+				string succeedCode = ((int)funcResult).ToString();
+				airOperateActionInfo.succeed = succeedCode;
 				// An empty error message or value is stored as "-" so the field is never blank in
 				// the record.
 				if (errorMsg.IsEmpty())
