@@ -329,8 +329,8 @@ namespace GarroVik
 				{
 					foreach (JToken src in arrr)
 					{
-						bool flag2 = src.ToString().Compare(item);
-						isExists = flag2;
+						bool samePath = src.ToString().Compare(item);
+						isExists = samePath;
 						if (isExists)
 						{
 							break;
@@ -363,8 +363,8 @@ namespace GarroVik
 			{
 				foreach (JToken src in arrr)
 				{
-					bool flag2 = src.ToString().Compare(pathName);
-					isExists = flag2;
+					bool samePath = src.ToString().Compare(pathName);
+					isExists = samePath;
 					if (isExists)
 					{
 						break;
@@ -392,8 +392,8 @@ namespace GarroVik
 			bool isExists = false;
 			foreach (string pathNameSrc in GetFavorites(deviceId, false))
 			{
-				bool flag = pathNameSrc.Compare(pathName);
-				isExists = flag;
+				bool samePath = pathNameSrc.Compare(pathName);
+				isExists = samePath;
 				if (isExists)
 				{
 					break;
