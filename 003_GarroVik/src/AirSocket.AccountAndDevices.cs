@@ -617,13 +617,13 @@ namespace GarroVik {
 					{
 						// The list passed in is sorted in place and stored as is, not copied.
 						value.Sort(AirSort.Instance.SortForDevice);
-						var array = value.ToList();
+						var newDevices = value.ToList();
 						if (arrayClone != null && arrayClone.Count > 0)
 						{
 							// Remove uses AirDevice equality, so the DeviceID check below keeps a
 							// device that came back as a new object with the same ID from being
 							// reported as removed.
-							array.ForEach(a => arrayClone.Remove(a));
+							newDevices.ForEach(a => arrayClone.Remove(a));
 							foreach (var item in arrayClone)
 							{
 								// Setting null raises no DeviceRemoved events.

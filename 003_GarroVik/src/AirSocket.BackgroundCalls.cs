@@ -29,10 +29,10 @@ namespace GarroVik
         {
             // Each Android device gets its own startup link job, named from a fixed prefix plus
             // its DeviceID, so jobs for different devices never share a name.
-            var array = UpdateArrayDevice();
-            var arrayClone = array.ToList();
+            var deviceList = UpdateArrayDevice();
+            var arrayClone = deviceList.ToList();
             var currAccountID = user?.AccountId;
-            array.ForEach((aitem) =>
+            deviceList.ForEach((aitem) =>
             {
                 //不是 IOS 设备
                 if ((arrayClone.Find((aa) => aa.DeviceID.Compare(aitem.DeviceID)) == aitem) && aitem.DeviceType == AirDeviceType.Android)

@@ -318,7 +318,7 @@ namespace GarroVik
 
 		private bool TryRegisterPC(out string a, out string b)
 		{
-			bool flag = false;
+			bool registered = false;
             b = "";
             a = "";
             try
@@ -326,13 +326,13 @@ namespace GarroVik
                 string text = "";
                 string strMacAddress = SeldeVia.Common.GetMacAddress();
                 string strIpAddress = SeldeVia.Common.GetIPAddress();
-                string text3 = WebHelper.Share.UrlEncode(SeldeVia.Common.GetComputerName());
-                string text4 = WebHelper.Share.UrlEncode(SeldeVia.Common.GetMacOSVersion());
+                string computerName = WebHelper.Share.UrlEncode(SeldeVia.Common.GetComputerName());
+                string osVersion = WebHelper.Share.UrlEncode(SeldeVia.Common.GetMacOSVersion());
                 string sSoftVersion = SeldeVia.Common.GetSoftVersion();
-                string text5 = WebHelper.Share.UrlEncode(SeldeVia.Common.GetChannelID());
+                string channelId = WebHelper.Share.UrlEncode(SeldeVia.Common.GetChannelID());
                 string url = string.Format(AirSetting.UrlRegPC, 
-					         text3, user?.AccountId??"", strMacAddress, AirHelper.Device_Type, strMacAddress, strIpAddress, 
-					         AirFileServer.FILE_SERVER_PORT, text4, sSoftVersion, text5);
+					         computerName, user?.AccountId??"", strMacAddress, AirHelper.Device_Type, strMacAddress, strIpAddress, 
+					         AirFileServer.FILE_SERVER_PORT, osVersion, sSoftVersion, channelId);
 
 				ExecuteResult executeResult = WebHelper.Share.GetString(url, token);
 				// On a failed request the error text is returned through b and an empty string is
@@ -346,25 +346,25 @@ namespace GarroVik
 					text = executeResult.ToString();
 				}
                 a = text;
-                JsonObject obj2 = JsonParser.ParseString(text);
+                JsonObject resultJson = JsonParser.ParseString(text);
                 // The registration key is taken from "result"; when that is present but empty,
                 // registration fails whatever the status says.
-                if (obj2 != null && obj2.ContainsKey("result"))
+                if (resultJson != null && resultJson.ContainsKey("result"))
 				{
-                    KGarroVikID = obj2.GetString("result", false);
+                    KGarroVikID = resultJson.GetString("result", false);
 					if (string.IsNullOrEmpty(KGarroVikID))
 					{
                         Log.Information("RegisterPC string is null! {0}", text);
 						return false;
 					}
 				}
-				flag = CheckStatSuccess(text, "RegisterPC");
+				registered = CheckStatSuccess(text, "RegisterPC");
             }
             catch (Exception exception)
 			{
                 Log.Warning (exception, "RegisterPC");
 			}
-			return flag;
+			return registered;
 		}
 
 		private void OnWsOpened(object a, EventArgs b)
@@ -663,10 +663,10 @@ namespace GarroVik
 				if (json != null && json.ContainsKey ("result")) {
 					JsonObject objResult = json.GetObject ("result");
 					if (objResult != null) {
-						JsonArray array = objResult.GetArray ("data");
-						if (array != null && array.Count > 0) {
+						JsonArray offlineMessages = objResult.GetArray ("data");
+						if (offlineMessages != null && offlineMessages.Count > 0) {
 							long maxMid = -1;
-							foreach (IJsonType t in array) {
+							foreach (IJsonType t in offlineMessages) {
 								JsonObject obj = (t as JsonObject);
 								if (obj != null && obj.ContainsKey ("mid")) {
 									Log.Debug ("OfflineGCM: {0}", obj.ToSaveString ());
