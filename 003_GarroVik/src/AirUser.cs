@@ -919,10 +919,10 @@ namespace GarroVik
         //Download image from server .
         private void DownloadImage(object state)
         {
-            // state must be a two-element string array: download URL, then local path.
-            var array = state as string[];
-            var strDownloadURL = array[0];
-            var strPath = array[1];
+            // state must be a two-element string downloadArgs: download URL, then local path.
+            var downloadArgs = state as string[];
+            var strDownloadURL = downloadArgs[0];
+            var strPath = downloadArgs[1];
 
             WebHelper.Share.DownloadFileForSync(strDownloadURL, strPath);
         }

@@ -62,8 +62,8 @@ namespace GarroVik
                 // a slow handler delays every other Register, Unregister and Post.
                 lock (Shares._listeners)
                 {
-                    var array = Shares._listeners.ToArray();
-                    foreach (var item in array)
+                    var listenersSnapshot = Shares._listeners.ToArray();
+                    foreach (var item in listenersSnapshot)
                     {
                         MethodInfo[] methods = item.Methods.ToArray();
                         foreach (var method in methods)
@@ -229,21 +229,21 @@ namespace GarroVik
         {
             if (!SendHeartBeat(0))
             {
-                bool flag = false;
+                bool retrySucceeded = false;
                 // Attempt 0 is the regular ping, and retries are numbered from 1 to PingFailTry;
                 // with PingFailTry at 0 a single failure restarts listening.
                 for (int i = 0; i < _config.PingFailTry; i++)
                 {
                     if (SendHeartBeat(i + 1))
                     {
-                        flag = true;
+                        retrySucceeded = true;
                         break;
                     }
                     // The wait follows each failed retry, including the last one, before giving
                     // up.
                     Utility.WaitSeconds(_config.PingFailTryInterval);
                 }
-                if (!flag)
+                if (!retrySucceeded)
                 {
                     // Stopping first clears the timer, so the restart below is not scheduled and
                     // listening is restarted instead.

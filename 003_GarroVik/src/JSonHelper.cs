@@ -26,21 +26,21 @@ namespace GarroVik
 
         public static bool IsStatSuccess(string strResult)
         {
-            bool flag = false;
+            bool success = false;
             try
             {
                 JsonObject jsonObject = JsonParser.ParseString(strResult);
                 if (jsonObject != null)
                 {
                     if (jsonObject.ContainsKey("stat"))
-                        flag = jsonObject.GetBool("stat");
+                        success = jsonObject.GetBool("stat");
                 }
             }
             catch (System.Exception ex)
             {
                 Log.Warning(ex, "WebHelper.IsStatSuccess Json Parse Error", Array.Empty<object>());
             }
-            return flag;
+            return success;
         }
 
         public static string GetJsonError(string strJson, AirDevice dev)

@@ -738,16 +738,16 @@ namespace GarroVik
         /// </summary>
         public static bool HasEmojiChar(this string str)
         {
-            bool flag = false;
+            bool hasSurrogate = false;
             foreach (char ch in str)
             {
                 if (Char.IsSurrogate(ch))
                 {
-                    flag = true;
+                    hasSurrogate = true;
                     break;
                 }
             }
-            return flag;
+            return hasSurrogate;
         }
 
         /// <summary>
@@ -756,7 +756,7 @@ namespace GarroVik
         /// </summary>
         public static bool DeleteFile(this string filename)
         {
-            bool flag = false;
+            bool deleted = false;
             try
             {
                 if (filename.IsEmpty())
@@ -768,13 +768,13 @@ namespace GarroVik
                     System.IO.File.Delete(filename);
                 }
 
-                flag = true;
+                deleted = true;
             }
             catch (System.IO.IOException err)
             {
                 Log.Warning(err, "delete file failed.");
             }
-            return flag;
+            return deleted;
         }
 
         /// <summary>
@@ -784,18 +784,18 @@ namespace GarroVik
         /// </summary>
         public static bool MoveTo(this string sourceFile, string destFile)
         {
-            bool flag = false;
+            bool moved = false;
             try
             {
                 destFile.DeleteFile();
                 System.IO.File.Move(sourceFile, destFile);
-                flag = true;
+                moved = true;
             }
             catch (Exception err)
             {
                 Log.Warning(err, "move file failed.");
             }
-            return flag;
+            return moved;
         }
 
         /// <summary>
