@@ -424,23 +424,23 @@ namespace GarroVik
 
             // Works on a snapshot, because RemoveFromSuperview changes Subviews while the loop
             // runs.
-            var array = view.Subviews.ToArray();
+            var subviewSnapshot = view.Subviews.ToArray();
 
-            foreach (NSView subView in array)
+            foreach (NSView subView in subviewSnapshot)
             {
                 subView.RemoveFromSuperview();
             }
             
-            Array.Clear(array, 0, array.Length);
-            array = null;
+            Array.Clear(subviewSnapshot, 0, subviewSnapshot.Length);
+            subviewSnapshot = null;
         }
         public static void ClearSubView(this NSView view , params string[] identifiers)
         {
             if (view.Subviews.Length <= 0)
                 return;
 
-            var array = view.Subviews.ToArray();
-            foreach (NSView subView in array)
+            var subviewSnapshot = view.Subviews.ToArray();
+            foreach (NSView subView in subviewSnapshot)
             {
                 // Subviews whose Identifier matches any of the given identifiers are kept. With no
                 // identifiers, every subview is removed.
@@ -465,8 +465,8 @@ namespace GarroVik
                     subView.RemoveFromSuperview();
                 }
             }
-            Array.Clear(array, 0, array.Length);
-            array = null;
+            Array.Clear(subviewSnapshot, 0, subviewSnapshot.Length);
+            subviewSnapshot = null;
         }
 
         public static void ClearSubView(this NSView view, params NSView[] paras)
@@ -484,8 +484,8 @@ namespace GarroVik
             if (view.Subviews.Length <= 0)
                 return;
 
-            var array = view.Subviews.ToArray();
-            foreach (NSView subView in array)
+            var subviewSnapshot = view.Subviews.ToArray();
+            foreach (NSView subView in subviewSnapshot)
             {
                 if (paras != null && paras.Length > 0)
                 {
@@ -509,8 +509,8 @@ namespace GarroVik
                     subView.RemoveFromSuperview();
                 }
             }
-            Array.Clear(array, 0, array.Length);
-            array = null;
+            Array.Clear(subviewSnapshot, 0, subviewSnapshot.Length);
+            subviewSnapshot = null;
         }
 
         public static void AddSubViewEx(this NSView view , NSView subView)

@@ -163,10 +163,10 @@ namespace GarroVik
 				string text = string.IsNullOrEmpty(file) ? Path.Combine(SeldeVia.Folder.ExtendResourceFolder, "version") : file;
 				if (File.Exists(text))
 				{
-					string[] array = File.ReadAllLines(text);
-					if (array.Length != 0)
+					string[] lines = File.ReadAllLines(text);
+					if (lines.Length != 0)
 					{
-						result = array[0];
+						result = lines[0];
 					}
 				}
 			}
@@ -184,14 +184,14 @@ namespace GarroVik
 				try
 				{
 					string text = Path.Combine(SeldeVia.Folder.ResourceCacheFolder, "web_extend.zip");
-					string text2 = "";
+					string packageHash = "";
 					if (!File.Exists(text))
 					{
 						text = ResourcesHelper.GetFile("Resources", "web_extend.zip");
 					}
 					if (File.Exists(text))
 					{
-						text2 = FileHelper.GetFileHash(text);
+						packageHash = FileHelper.GetFileHash(text);
 					}
 					string url = string.Format(AirSetting.UrlUpgradeWebPackage, SeldeVia.Common.GetVersionNumber(), SeldeVia.Common.GetSoftVersion(), AirHelper.Device_Type);
 					ExecuteResult stringFromUrl = WebHelper.Share.GetString(url);
@@ -203,7 +203,7 @@ namespace GarroVik
 							JsonObject @object = jsonObject.GetObject("content");
 							string @string = @object.GetString("digest", false);
 							url = @object.GetString("url", false);
-							if ((text2.IsEmpty() || !text2.Compare(@string)) && !url.IsEmpty())
+							if ((packageHash.IsEmpty() || !packageHash.Compare(@string)) && !url.IsEmpty())
 							{
 								text = Path.Combine(SeldeVia.Folder.ResourceCacheFolder, "web_extend.zip");
 								Log.Information("web_extend.zip file is older. Begin downloading...", Array.Empty<object>());
@@ -212,8 +212,8 @@ namespace GarroVik
 									File.Delete(text);
 									if (WebHelper.Share.DownloadFileForSync(url, text) && File.Exists(text))
 									{
-										text2 = FileHelper.GetFileHash(text);
-										if (text2.Compare(@string))
+										packageHash = FileHelper.GetFileHash(text);
+										if (packageHash.Compare(@string))
 										{
 											Log.Information("web_extend.zip file download OK. Start uncompress it...", Array.Empty<object>());
 											if (callBack != null)

@@ -89,14 +89,14 @@ namespace GarroVik
 			this.Bottom = 0f;
 			if (split != null)
 			{
-				string[] array = split.Split(new char[]
+				string[] edges = split.Split(new char[]
 				{
 					','
 				});
-				this.Left = float.Parse(array[0]);
-				this.Top = float.Parse(array[1]);
-				this.Right = float.Parse(array[2]);
-				this.Bottom = float.Parse(array[3]);
+				this.Left = float.Parse(edges[0]);
+				this.Top = float.Parse(edges[1]);
+				this.Right = float.Parse(edges[2]);
+				this.Bottom = float.Parse(edges[3]);
 			}
 		}
 
@@ -108,14 +108,14 @@ namespace GarroVik
 			this.Bottom = 0f;
 			if (split != null)
 			{
-				string[] array = split.Split(new char[]
+				string[] edges = split.Split(new char[]
 				{
 					','
 				});
-				this.Left = float.Parse(array[0]);
-				this.Top = float.Parse(array[1]);
-				this.Right = float.Parse(array[2]);
-				this.Bottom = float.Parse(array[3]);
+				this.Left = float.Parse(edges[0]);
+				this.Top = float.Parse(edges[1]);
+				this.Right = float.Parse(edges[2]);
+				this.Bottom = float.Parse(edges[3]);
 				this.imageRects = new CGRect[9];
 				this.drawRects = new CGRect[9];
 				this.ImageRects[0] = new CGRect(0f, 0f, this.Left, this.Bottom);

@@ -79,10 +79,10 @@ namespace GarroVik
                 snapshot = LSSharedFileListCopySnapshot(that, IntPtr.Zero);
 
                 // The snapshot is wrapped as an NSArray so its items can be enumerated.
-                var array = NSArray.ArrayFromHandle<NSObject>(snapshot);
-                for (uint i = 0; i < array.Length; ++i)
+                var loginItems = NSArray.ArrayFromHandle<NSObject>(snapshot);
+                for (uint i = 0; i < loginItems.Length; ++i)
                 {
-                    NSObject nsObject = array[i];
+                    NSObject nsObject = loginItems[i];
                     // Matching is a substring test of the item's description against App_Name, so
                     // every matching item is removed and the result is true if at least one was.
                     if (nsObject.Description.Contains(SeldeVia.Common.App_Name))

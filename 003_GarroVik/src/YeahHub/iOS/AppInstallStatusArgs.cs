@@ -329,7 +329,7 @@ namespace GarroVik.YeahHub.iOS
                         // Trimming always removes index 1, never index 0, so the oldest entry
                         // survives and the newest nine follow it. With 15 entries, 5 removals
                         // leave entries 0 and 6 through 14, ten in all.
-                        for (int num = jsonArray.Count - 10, i = 0; i < num; i++)
+                        for (int excessLoads = jsonArray.Count - 10, i = 0; i < excessLoads; i++)
                         {
                             jsonArray.RemoveAt(1);
                         }
@@ -358,7 +358,7 @@ namespace GarroVik.YeahHub.iOS
                     {
                         // Same trimming as for load: index 0 is kept with the last nine install
                         // entries. With 12 entries, 2 removals leave entries 0 and 3 through 11.
-                        for (int num2 = jsonArray.Count - 10, j = 0; j < num2; j++)
+                        for (int excessInstalls = jsonArray.Count - 10, j = 0; j < excessInstalls; j++)
                         {
                             jsonArray.RemoveAt(1);
                         }
