@@ -21,26 +21,26 @@ namespace GarroVik
     {
         void AddCloudTask(JsonObject JObject)
         {
-            AirSocket.PushedCloudTask cloudTask = new AirSocket.PushedCloudTask();
+            AirSocket.PushedCloudTask b = new AirSocket.PushedCloudTask();
 
             int cloudID = LocalizationExtensions.ToInt32(LocalizationExtensions.GetString(JObject, HiddenStrings.Get(46232), false));
-            cloudTask.strDeviceId = LocalizationExtensions.GetString(JObject, "deviceId", false);
+            b.strDeviceId = LocalizationExtensions.GetString(JObject, "deviceId", false);
             string fileName = AirHelper.GetDecryptString(LocalizationExtensions.GetString(JObject, "fileName", false), (byte[])null);
             // A cloud ID of zero skips the duplicate check, so such tasks are always queued again.
             // Duplicates are looked up both in the live transfer list and in the stored transfer
             // history.
             if (cloudID != 0
-                && (TransferManager.Shares.CheckExistsCloudTask(cloudTask.strDeviceId, cloudID) || AirFileTransferDB.Shares.ExistsCloudID(cloudTask.strDeviceId, cloudID.ToString())))
+                && (TransferManager.Shares.CheckExistsCloudTask(b.strDeviceId, cloudID) || AirFileTransferDB.Shares.ExistsCloudID(b.strDeviceId, cloudID.ToString())))
             {
                 Log.Information(HiddenStrings.Get(456752), fileName, cloudID);
                 return;
             }
 
-            cloudTask.task = new TaskInfo
+            b.task = new TaskInfo
             {
                 FileName = fileName,
             };
-            string receivePath = GetReceivePath(AirConfig.Shares.ReceivedFilePath, cloudTask.task.FileName);
+            string receivePath = GetReceivePath(AirConfig.Shares.ReceivedFilePath, b.task.FileName);
             // A null path means the sender's name would land outside the receive folder; the task
             // is dropped rather than written elsewhere.
             if (receivePath == null)
@@ -48,20 +48,20 @@ namespace GarroVik
                 Log.Warning("cloud file name not accepted: {0} {1}", fileName, cloudID);
                 return;
             }
-            cloudTask.task.FilePath = FileHelper.GetFileName(receivePath);
-            cloudTask.task.Url = LocalizationExtensions.GetString(JObject, "url", false);
-            cloudTask.task.FileSize = LocalizationExtensions.GetLong(JObject, "size");
-            cloudTask.task.CloudKey = LocalizationExtensions.GetString(JObject, "securityId", false);
-            cloudTask.task.CloudID = cloudID;
-            cloudTask.task.ExpireTime = DateTimeHelper.ToLocaltimeFromSeconds(LocalizationExtensions.GetLong(JObject, "expire"));
-            cloudTask.task.IsCloud = true;
-            cloudTask.task.IsDownload = true;
+            b.task.FilePath = FileHelper.GetFileName(receivePath);
+            b.task.Url = LocalizationExtensions.GetString(JObject, "url", false);
+            b.task.FileSize = LocalizationExtensions.GetLong(JObject, "size");
+            b.task.CloudKey = LocalizationExtensions.GetString(JObject, "securityId", false);
+            b.task.CloudID = cloudID;
+            b.task.ExpireTime = DateTimeHelper.ToLocaltimeFromSeconds(LocalizationExtensions.GetLong(JObject, "expire"));
+            b.task.IsCloud = true;
+            b.task.IsDownload = true;
 
-            AirDevice device = user?.GetDevice(cloudTask.strDeviceId);
+            AirDevice device = user?.GetDevice(b.strDeviceId);
             if (device == null)
             {
                 // Falls back to the friend list when the device is not one of the user's own.
-                device = Friends.Find(cloudTask.IsSendingDevice);
+                device = Friends.Find(b.IsSendingDevice);
                 if (device == null)
                 {
                     // Only this account type creates a friend on the fly from the message's email;
@@ -70,7 +70,7 @@ namespace GarroVik
                     {
                         device = new AirFriend()
                         {
-                            FriendID = cloudTask.strDeviceId,
+                            FriendID = b.strDeviceId,
                             NickName = LocalizationExtensions.GetString(JObject, "email", false),
                             IsValid = true,
                             IsRefuse = false
@@ -79,43 +79,43 @@ namespace GarroVik
                     }
                 }
             }
-            Log.Information(HiddenStrings.Get(456872), cloudTask.task.FileName);
+            Log.Information(HiddenStrings.Get(456872), b.task.FileName);
             if (device == null)
             {
                 return;
             }
 
-            cloudTask.task.Device = device;
-            cloudTask.task.TransferFrom = device.TransferFrom;
+            b.task.Device = device;
+            b.task.TransferFrom = device.TransferFrom;
 
             // UI work is posted to the main thread; the task is still added to the transfer list
             // on the current thread right after.
-            invoker.BeginInvokeOnMainThread(cloudTask.ShowNewDownload);
+            invoker.BeginInvokeOnMainThread(b.ShowNewDownload);
 
-            SaveGarroVikTeamMsg(cloudTask.task);
+            SaveGarroVikTeamMsg(b.task);
             //将任务添加到任务列表中
-            TransferManager.Shares.Add(cloudTask.task);
+            TransferManager.Shares.Add(b.task);
 
             // The server is told the download started (status 1) in the background, whether or not
             // the download itself begins below.
-            AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(ResponseCloudDownload), new object[] { cloudTask.task.CloudKey, 1, cloudTask.task.CloudID });
+            AirDataCollector.Instance.AddTask(new AirDataCollectorTaskHandler(ResponseCloudDownload), new object[] { b.task.CloudKey, 1, b.task.CloudID });
 
             // Expired tasks stay listed but are never started automatically.
-            if (cloudTask.task.ExpireTime > DateTime.Now)
+            if (b.task.ExpireTime > DateTime.Now)
             {
                 if (AirConfig.Shares.AutoDownloadClound)
                 {
                     // The quota check applies only to free accounts and non-friend transfers.
                     // Example: total 1000, used 900, file 200 bytes means 100 < 200, so the user
                     // is told and nothing starts.
-                    if (cloudTask.task.TransferFrom != AirTransferFrom.Friend
+                    if (b.task.TransferFrom != AirTransferFrom.Friend
                         && User.AccountType == AirAccountType.Free
-                        && User.TotalDataFlow - User.UsedDataFlow < cloudTask.task.FileSize)
+                        && User.TotalDataFlow - User.UsedDataFlow < b.task.FileSize)
                     {
                         OnCallBack(AirMsgType.DataFlowInsufficient);
                         return;
                     }
-                    TransferManager.Shares.StartDownload(cloudTask.task);
+                    TransferManager.Shares.StartDownload(b.task);
                 }
             }
         }
