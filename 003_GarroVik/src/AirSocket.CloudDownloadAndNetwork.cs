@@ -21,7 +21,7 @@ namespace GarroVik
     {
         void AddCloudTask(JsonObject JObject)
         {
-            AirSocket.gr b = new AirSocket.gr();
+            AirSocket.PushedCloudTask b = new AirSocket.PushedCloudTask();
 
             int cloudID = LocalizationExtensions.ToInt32(LocalizationExtensions.GetString(JObject, HiddenStrings.Get(46232), false));
             b.strDeviceId = LocalizationExtensions.GetString(JObject, "deviceId", false);
@@ -61,7 +61,7 @@ namespace GarroVik
             if (device == null)
             {
                 // Falls back to the friend list when the device is not one of the user's own.
-                device = Friends.Find(b.agc);
+                device = Friends.Find(b.IsSendingDevice);
                 if (device == null)
                 {
                     // Only this account type creates a friend on the fly from the message's email;
@@ -90,7 +90,7 @@ namespace GarroVik
 
             // UI work is posted to the main thread; the task is still added to the transfer list
             // on the current thread right after.
-            invoker.BeginInvokeOnMainThread(b.agd);
+            invoker.BeginInvokeOnMainThread(b.ShowNewDownload);
 
             SaveGarroVikTeamMsg(b.task);
             //将任务添加到任务列表中
