@@ -661,10 +661,10 @@ namespace GarroVik {
 				var count = 0;
                 // Zero when no account or device list exists. When limited types are set, only
                 // devices of those types count; a type listed twice is counted twice.
-                if (user != null && user.Devices != null)
+                if (DgkBzU7APgZ != null && DgkBzU7APgZ.Devices != null)
                 {
-					if (user.NeedLimitDeviceType != null) {
-	                	foreach (IJsonType item in user.NeedLimitDeviceType) {
+					if (DgkBzU7APgZ.NeedLimitDeviceType != null) {
+	                	foreach (IJsonType item in DgkBzU7APgZ.NeedLimitDeviceType) {
 	                		var type = item.ToInt();
 	                		count += this.UserDevices.Count(p => p.DevicesType == type);
 	                	}

@@ -121,11 +121,11 @@ namespace GarroVik
 					}
 					else if (dev.Status == AirDeviceStatus.Wan)
 					{
-						if (user != null)
+						if (DgkBzU7APgZ != null)
 						{
-							if (user?.AccountType == AirAccountType.Free)
+							if (DgkBzU7APgZ?.AccountType == AirAccountType.Free)
 							{
-								if (user?.TotalDataFlow > 0 && user?.UsedDataFlow >= user?.TotalDataFlow)
+								if (DgkBzU7APgZ?.TotalDataFlow > 0 && DgkBzU7APgZ?.UsedDataFlow >= DgkBzU7APgZ?.TotalDataFlow)
 								{
 									OnCallBack(AirMsgType.DataFlowInsufficient);
 								}
@@ -190,10 +190,10 @@ namespace GarroVik
 						// request leaves no wait entry behind.
 						WaittingLoginResultLocker.Remove(id);
 
-						// The data flow is refreshed only when wanRequestCount is a multiple of 10.
-						if (wanRequestCount % 10 == 0)
+						// The data flow is refreshed only when YZkBzakavUy is a multiple of 10.
+						if (YZkBzakavUy % 10 == 0)
 						{
-							user?.GetDataFlow(null);
+							DgkBzU7APgZ?.GetDataFlow(null);
 						}
 					}
 

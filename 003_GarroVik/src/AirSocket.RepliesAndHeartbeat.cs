@@ -593,7 +593,7 @@ namespace GarroVik
                             return;
 
                         case "fw_proto/change_flow":
-                            user.ConvertDataFlow(dict);
+                            DgkBzU7APgZ.ConvertDataFlow(dict);
                             return;
 
                         case "fw_proto/tunnel_notify":

@@ -35,7 +35,7 @@ namespace GarroVik
 
         void refreshUserFile()
         {
-            user?.GetDataFlow(null);
+            DgkBzU7APgZ?.GetDataFlow(null);
         }
 
         void checkDeviceStatus()

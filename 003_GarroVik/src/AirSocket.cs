@@ -148,11 +148,16 @@ namespace GarroVik
 
         Action<AirMsgType, AirSMS> smsChanged;
 
+        // The user under the name that the account's limits read (the free account's data allowance
+        // and its refreshes, the count of devices against the plan's maximum); those lines stay as
+        // they were.
+        AirUser DgkBzU7APgZ { get { return user; } }
+
         // Fields that the other pieces use and that have no twin above.
         string mAcct = string.Empty;
         string mPwd = string.Empty;
         int nearbyDeviceCount;
-        int wanRequestCount;
+        int YZkBzakavUy;
         int _tipCountOfSystem;
         bool isNearbyDeviceCountScheduled;
         bool mHasShowNoNotificationGuide;
