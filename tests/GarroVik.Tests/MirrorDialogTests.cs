@@ -49,7 +49,8 @@ namespace GarroVik.Tests
 				var mirror = AirMirrorManager.Shares.GetItem (phone, "", false);
 				var shot = System.IO.Path.Combine (AirConfig.Share.ScreenshotPath, string.Format ("{0}_ScreenShot_{1}.png", phone.Name, DateTime.Now.ToString ("yyyyMMdd"))).GetFileName ();
 				Click (mirror, "btnScreenshot");
-				Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return System.IO.File.Exists (shot); }, 15000));
+				// The file is there before its bytes are all written, so the wait is for an image that reads.
+				Assert.True (SpinWait.SpinUntil (() => { PhoneJobsTests.RunMainLoop (); return System.IO.File.Exists (shot) && new NSImage (shot).Size.Width > 0; }, 15000));
 				Assert.Equal (new CoreGraphics.CGSize (1080, 2400), new NSImage (shot).Size);
 			});
 		}
