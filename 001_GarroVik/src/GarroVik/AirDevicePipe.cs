@@ -156,7 +156,7 @@ namespace GarroVik
 					 System.Security.Cryptography.X509Certificates.X509Chain chain,
 					 SslPolicyErrors sslPolicyErrors
 					) => sslPolicyErrors == SslPolicyErrors.None
-						|| (sender is HttpWebRequest request && IPAddress.TryParse(request.RequestUri.Host, out _));
+						|| (sender is HttpWebRequest request && airSocket.UserDevices.Exists(d => d.NetOption.IPAddress == request.RequestUri.Host));
 
 			if (_wsStatus == AirDeviceStatus.Wan)
 			{
