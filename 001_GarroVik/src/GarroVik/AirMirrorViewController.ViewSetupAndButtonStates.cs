@@ -549,6 +549,9 @@ namespace GarroVik
             }
             try
             {
+                // The counter marks a layout in progress and is always dropped in finally, even
+                // when the layout throws or the resize is ignored below.
+                isProgressing++;
                 if (isResizeWithOldSuperviewSize && !IsInline)
                 {
                     return;
@@ -558,9 +561,6 @@ namespace GarroVik
                     return;
                 }
                 _guidTip?.Resize();
-                // The counter marks a layout in progress and is always dropped in finally, even
-                // when the layout throws.
-                isProgressing++;
                 if (IsScreenshotView)
                 {
                     // The live view is laid out for the last known display rectangle, or the
