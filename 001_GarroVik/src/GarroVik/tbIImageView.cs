@@ -40,10 +40,12 @@ namespace GarroVik
         bool _mouseDown = false;
 
         /// <summary>
-        /// Remembers the last frame so the nine-part background is rebuilt only when the size
-        /// changes.
+        /// Remembers the last frame, image and split so the nine-part background is rebuilt only
+        /// when one of them changes.
         /// </summary>
         CGRect _oldFrame = CGRect.Empty;
+        NSImage _oldImage;
+        string _oldImageSplit;
         NSImage _selectedBackgroundImage;
 
 
@@ -395,13 +397,15 @@ namespace GarroVik
                 CGRect destRect = CGRect.Empty;
                 NSImage bgImage = null;
 
-                // Reuses the cached nine-part image only while the frame is unchanged. Any resize
-                // rebuilds it.
-                if (frame.Equals(_oldFrame))
+                // Reuses the cached nine-part image only while the frame, Image and ImageSplit are
+                // unchanged. Any change rebuilds it.
+                if (frame.Equals(_oldFrame) && Image == _oldImage && ImageSplit == _oldImageSplit)
                 {
                     bgImage = this._selectedBackgroundImage;
                 }
                 _oldFrame = frame;
+                _oldImage = Image;
+                _oldImageSplit = ImageSplit;
 
                 if (bgImage == null)
                 {
