@@ -60,7 +60,7 @@ namespace GarroVik
             if (_owner.AllowNewWindows)
             {
                 WebView view = null;
-                createWebViewWithRequestHandler(view, request);
+                view = createWebViewWithRequestHandler(sender, request);
                 return view;
             }
             return null;
