@@ -950,8 +950,8 @@ namespace GarroVik
         /// <summary>
         /// The state is read before it is overwritten with Terminate. Mirroring is closed and
         /// logout runs only if the socket was Connected at that moment. Whatever the state, the
-        /// databases and config are disposed and the terminate time is stamped, and the reply is
-        /// always Now.
+        /// terminate time is stamped, the databases and config are disposed (the config saved with
+        /// the stamp), and the reply is always Now.
         /// </summary>
         public override NSApplicationTerminateReply ApplicationShouldTerminate(NSApplication sender)
         {
@@ -963,16 +963,14 @@ namespace GarroVik
                 GarroVik.AirSocket.Shares.Logout();
             }
 
+            // TerminateTime is written before AirConfig.Share.Dispose(), which saves it.
+            AirConfig.Share.TerminateTime = DateTimeHelper.CurrentUnixMilliseconds;
             AirConfig.Share.Dispose();
             AirFileTransferDB.Shares.Dispose();
             AirMsgDB.Instance.Dispose();
             AirNotifyDB.Instance.Dispose();
             TaskCommit.Shares.Disopse();
             AirLogDB.Shares.SaveDataTable();
-
-            // TerminateTime is written to AirConfig after AirConfig.Share.Dispose() has already
-            // run.
-            AirConfig.Share.TerminateTime = DateTimeHelper.CurrentUnixMilliseconds;
 
             return NSApplicationTerminateReply.Now;
         }
