@@ -373,6 +373,7 @@ namespace GarroVik
                 this.stopTask();
 				AirNotify airNotify = notify as AirNotify;
                 var dev = airNotify.Device;
+                var previous = this._airNotify as AirNotify;
                 this._airNotify = notify;
                 // Resetting hasRead lets a refreshed notification be counted as read again. This
                 // runs after _airNotify is replaced, so the read callback and the counter
@@ -384,8 +385,9 @@ namespace GarroVik
                 {
                     try
                     {
+                        // The previous notification's content is kept above the new one's.
                         var notify2 = this._airNotify as AirNotify;
-                        notify2.Content = notify2.Content + "\r" + airNotify.Content;
+                        notify2.Content = previous.Content + "\r" + airNotify.Content;
                         this.setlblMessageStringValue(notify2);
                         this.txtMessage.Value = notify2.Content;
                         this.txtMessage.ScrollRangeToVisible(new NSRange(notify2.Content.Length - 1, 1));
