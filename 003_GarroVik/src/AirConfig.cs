@@ -2626,11 +2626,11 @@ namespace GarroVik
                     case "pt-br":
                         break;
                     case "pt_br":
-                        languageName = "es";
+                        languageName = "pt-br";
                         break;
                     case "es-419":
                     case "es_419":
-                        languageName = "pt-br";
+                        languageName = "es";
                         break;
                     default:
                         languageName = "en";

@@ -73,6 +73,9 @@ namespace GarroVik.Tests
 				var next = new AirConfig ();
 				Assert.Equal (1, next.TurnVoicePrompts);
 				Assert.Equal (CloseNotifyTimeEnum.t15, next.CloseSMSNotifyTime);
+				// A saved Brazilian Portuguese names its web pages pt-br at the next start.
+				next.Language = LanguageEnum.PT_BR;
+				Assert.Equal ("pt-br", new AirConfig ().FilterLanguageName);
 			} finally {
 				config.TurnVoicePrompts = sound;
 				config.CloseSMSNotifyTime = closeSms;
