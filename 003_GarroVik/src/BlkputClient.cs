@@ -39,8 +39,7 @@ namespace GarroVik
             this.useMongolia = false;
             this.mTask = task;
 
-            // An unrecognised CloudType marks the task Failed, and BlockSize stays at its 4 MB
-            // default.
+            // An unrecognised CloudType marks the task Failed; Start reports it and uploads nothing.
             switch (mTask.CloudType)
             {
                 case "huaweiOBS":
@@ -67,6 +66,12 @@ namespace GarroVik
         /// </summary>
         public void Start()
         {
+            if (mTask.Status == TaskStatusEnum.Failed)
+            {
+                TaskUpdate?.Invoke(mTask, EventArgs.Empty);
+                return;
+            }
+
             //计算分片总数
             string filepath = mTask.FilePath;
             var size = mTask.FileSize;
