@@ -36,15 +36,17 @@ namespace GarroVik
 
         private static IntPtr kLSSharedFileListItemHiddenKey;
         private static IntPtr kLSSharedFileListItemLast;
+        private static IntPtr kLSSharedFileListSessionLoginItems;
 
         //在初始化该类时，可以把一些私用变量在静态初始化，如从另一个动态库中获取函数句柄。
         static Startup()
         {
-            // The two constants are exported data symbols, not functions, so their values are read
-            // from CoreServices once at type initialization; every method below passes them on.
+            // The constants are exported data symbols, not functions, so their values are read
+            // from CoreServices once at type initialization.
             IntPtr hLib = Dlfcn.dlopen("/System/Library/Frameworks/CoreServices.framework/CoreServices", 0);
             kLSSharedFileListItemHiddenKey = Dlfcn.GetIntPtr(hLib, "kLSSharedFileListItemHidden");
             kLSSharedFileListItemLast = Dlfcn.GetIntPtr(hLib, "kLSSharedFileListItemLast");
+            kLSSharedFileListSessionLoginItems = Dlfcn.GetIntPtr(hLib, "kLSSharedFileListSessionLoginItems");
         }
         public static void EnableLogInItem()
         {
@@ -52,7 +54,7 @@ namespace GarroVik
             {
                 // The list handle follows the Core Foundation create rule, so it is owned here and
                 // released below.
-                var that = LSSharedFileListCreate(IntPtr.Zero, kLSSharedFileListItemHiddenKey, IntPtr.Zero);//添加登陆启动项的话，这里设为kLSSharedFileListSessionLoginItems
+                var that = LSSharedFileListCreate(IntPtr.Zero, kLSSharedFileListSessionLoginItems, IntPtr.Zero);
                 // Appends the main bundle URL after the last item, with no display name, icon or
                 // properties set.
                 IntPtr itemRef = LSSharedFileListInsertItemURL(that, kLSSharedFileListItemLast, IntPtr.Zero, IntPtr.Zero, NSBundle.MainBundle.BundleUrl.Handle, IntPtr.Zero, IntPtr.Zero);
@@ -75,7 +77,7 @@ namespace GarroVik
             {
                 var that = IntPtr.Zero;
                 var snapshot = IntPtr.Zero;
-                that = LSSharedFileListCreate(IntPtr.Zero, kLSSharedFileListItemHiddenKey, IntPtr.Zero);
+                that = LSSharedFileListCreate(IntPtr.Zero, kLSSharedFileListSessionLoginItems, IntPtr.Zero);
                 snapshot = LSSharedFileListCopySnapshot(that, IntPtr.Zero);
 
                 // The snapshot is wrapped as an NSArray so its items can be enumerated.
