@@ -410,7 +410,7 @@ namespace quameVik.CoreFoundation
         }
         private bool SetLocalDBVersion(Version version)
         {
-            return UpdateDBInfo(DBInfoKey.key_Version, version.ToString(2));
+            return UpdateDBInfo(DBInfoKey.key_Version, version.ToString());
         }
         /// <summary>
         /// 插入DBInfo值
@@ -462,7 +462,7 @@ namespace quameVik.CoreFoundation
         }
         private bool SetLocalDBVersion(Version version, SqliteConnection conn)
         {
-            return InsertDBInfo(DBInfoKey.key_Version, version.ToString(2), conn);
+            return InsertDBInfo(DBInfoKey.key_Version, version.ToString(), conn);
         }
 
         /// <summary>
