@@ -12,8 +12,8 @@ namespace GarroVik
 
         public long BlockSize = 4194304L;
         /// <summary>
-        /// An unknown cloud type marks the task failed straight away, and BlockSize keeps its 4 MiB
-        /// default. Start still runs afterwards and uses the Qiniu client.
+        /// An unknown cloud type marks the task failed straight away; Start then reports it and
+        /// uploads nothing.
         /// </summary>
         public BlkputClient(TaskInfo task, TaskActionDelegate taskUpdate = null)
         {
@@ -48,6 +48,11 @@ namespace GarroVik
         /// </summary>
         public void Start()
         {
+            if (_task.Status == TaskStatusEnum.Failed)
+            {
+                TaskUpdate?.Invoke(_task, EventArgs.Empty);
+                return;
+            }
             var localFile = _task.FilePath;
             var fsize = _task.FileSize;
             int nBlocks = block_count(fsize);
