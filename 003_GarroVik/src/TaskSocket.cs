@@ -75,16 +75,24 @@ namespace GarroVik
                     int length = 0;
 
                     int receive = 0;
-                    byte[] recData = new byte[totalLength];
+                    byte[] recData = new byte[Math.Min(totalLength, 65536)];
                     while (receive < totalLength)
                     {
+                        if (receive == recData.Length)
+                        {
+                            Array.Resize(ref recData, (int)Math.Min(recData.Length * 2L, totalLength));
+                        }
                         Log.Information("Client Transfer Task Socket Receive:{0}/{1}", receive, totalLength - receive);
-                        length = _clientSocket.Receive(recData, receive, totalLength - receive, SocketFlags.None);
+                        length = _clientSocket.Receive(recData, receive, recData.Length - receive, SocketFlags.None);
                         Log.Information("Client Transfer Task Socket Length:{0}", length);
+                        if (length <= 0)
+                        {
+                            break;
+                        }
                         receive += length;
                     }
 
-                    if (receive <= 0)
+                    if (receive < totalLength)
                     {
                         Log.Information("Client Transfer Task Socket Receive Length Empty");
                         break;

@@ -82,6 +82,12 @@ namespace GarroVik.Tests
 				// The received file, once complete, leaves the list of files still coming in.
 				var got = listed.First (t => t.FileName == Path.GetFileName (photo));
 				Assert.True (Until (() => TransferManager.Shares.GetReceiveTask (got.Identify) == null));
+				// A phone that stops sending inside a header has its connection closed by the app's file server.
+				using (var drop = new System.Net.Sockets.TcpClient (SeldeVia.Common.GetIPAddress (), int.Parse (AirFileServer.FILE_SERVER_PORT))) {
+					drop.GetStream ().Write (new byte [] { 0, 0, 0, 64, (byte)'{' }, 0, 5);
+					drop.Client.Shutdown (System.Net.Sockets.SocketShutdown.Send);
+					Assert.True (drop.Client.Poll (15000000, System.Net.Sockets.SelectMode.SelectRead) && drop.Client.Available == 0);
+				}
 				// The history is read back from AirFileTransfer05.db, as the next start opens it.
 				var db = quameVik.Android.AirFileTransferDB.Shares;
 				db.Dispose ();
