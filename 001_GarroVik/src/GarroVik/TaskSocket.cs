@@ -47,12 +47,16 @@ namespace GarroVik
                     int intHeaderReadLength = 0;
                     int intHeaderCurrentLength = 0;
                     //接收头部
-                    byte[] header = new byte[intHeaderLength];
+                    byte[] header = new byte[Math.Min(intHeaderLength, 65536)];
                     
                     while (intHeaderCurrentLength < intHeaderLength)
                     {
+                        if (intHeaderCurrentLength == header.Length)
+                        {
+                            Array.Resize(ref header, (int)Math.Min(header.Length * 2L, intHeaderLength));
+                        }
                         Log.Information("TaskSocket->socket reader == intHeaderCurrentLength : {0}, intHeaderLength : {1}", intHeaderCurrentLength, intHeaderLength - intHeaderCurrentLength);
-                        intHeaderReadLength = _client.Receive(header, intHeaderCurrentLength, intHeaderLength - intHeaderCurrentLength,0);
+                        intHeaderReadLength = _client.Receive(header, intHeaderCurrentLength, header.Length - intHeaderCurrentLength,0);
 
                         Log.Information("TaskSocket->socket reader == intHeaderReadLength : {0}", intHeaderReadLength);
                         if (intHeaderReadLength <= 0)
