@@ -62,8 +62,11 @@ namespace GarroVik
             {
                 // Returns false, after logging, if any task in the list throws during the
                 // comparison.
-                int iIndex = _tasks.Values.ToList().FindIndex(aa => { return string.Compare(aa.Task.CloudKey, cloudKey) == 0; });
-                result = iIndex !=  -1;
+                lock (_tasks)
+                {
+                    int iIndex = _tasks.Values.ToList().FindIndex(aa => { return string.Compare(aa.Task.CloudKey, cloudKey) == 0; });
+                    result = iIndex !=  -1;
+                }
             }
             catch ( Exception ex )
             {
@@ -78,14 +81,17 @@ namespace GarroVik
         /// </summary>
         private void add2Tasks(TaskInfo task)
         {
-            if (!_tasks.ContainsKey(task.Identify))
+            lock (_tasks)
             {
-                TaskAction action = new TaskAction(task);
-                action.Socket = this.Socket;
-                // Every action reports back through taskUpdate, which persists status and releases
-                // the device slot.
-                action.TaskUpdate += new TaskActionDelegate(taskUpdate);
-                _tasks.Add(task.Identify, action);
+                if (!_tasks.ContainsKey(task.Identify))
+                {
+                    TaskAction action = new TaskAction(task);
+                    action.Socket = this.Socket;
+                    // Every action reports back through taskUpdate, which persists status and releases
+                    // the device slot.
+                    action.TaskUpdate += new TaskActionDelegate(taskUpdate);
+                    _tasks.Add(task.Identify, action);
+                }
             }
         }
 
@@ -144,9 +150,12 @@ namespace GarroVik
         {
             // A busy task already holds a device slot; giving it back before Clear keeps TaskCount
             // from leaking.
-            if (task.IsBusy)
+            lock (_tasks)
             {
-                task.Device.TaskCount--;
+                if (task.IsBusy)
+                {
+                    task.Device.TaskCount--;
+                }
             }
             task.Clear();
             task.Status = TaskStatusEnum.Start;
@@ -208,16 +217,19 @@ namespace GarroVik
             {
                 // Downloads are excluded; they start directly through StartDownload, not through
                 // this queue.
-                var noPostTasks = _tasks.Values.Where(aa => { return aa.Task.IsDownload == false && aa.Task.IsBusy == false && aa.Task.Device.TaskCount < this._deviceMaxTaskCount; });
-
-                if (noPostTasks.Count() > 0)
+                lock (_tasks)
                 {
-                    var task = noPostTasks.ToArray()[0];
-                    // IsBusy and TaskCount are set before Start so the next tick sees the slot as
-                    // taken.
-                    task.Task.IsBusy = true;
-                    task.Task.Device.TaskCount++;
-                    task.Start();
+                    var noPostTasks = _tasks.Values.Where(aa => { return aa.Task.IsDownload == false && aa.Task.IsBusy == false && aa.Task.Device.TaskCount < this._deviceMaxTaskCount; });
+
+                    if (noPostTasks.Count() > 0)
+                    {
+                        var task = noPostTasks.ToArray()[0];
+                        // IsBusy and TaskCount are set before Start so the next tick sees the slot as
+                        // taken.
+                        task.Task.IsBusy = true;
+                        task.Task.Device.TaskCount++;
+                        task.Start();
+                    }
                 }
             }
             catch (Exception ex)
@@ -242,11 +254,14 @@ namespace GarroVik
                 case TaskStatusEnum.Completed:
                 case TaskStatusEnum.Cancel:
                     {
-                        if (_tasks.ContainsKey(task.Identify))
+                        lock (_tasks)
                         {
-                            // Only finished or cancelled tasks leave the dictionary; failed ones
-                            // stay and can be restarted by ReSet.
-                            _tasks.Remove(task.Identify);
+                            if (_tasks.ContainsKey(task.Identify))
+                            {
+                                // Only finished or cancelled tasks leave the dictionary; failed ones
+                                // stay and can be restarted by ReSet.
+                                _tasks.Remove(task.Identify);
+                            }
                         }
 
                         releaseDevice(task);
@@ -284,9 +299,12 @@ namespace GarroVik
         {
             // Only tasks started by the timer incremented TaskCount, so only busy ones decrement
             // it.
-            if (task.IsBusy)
+            lock (_tasks)
             {
-                task.Device.TaskCount--;
+                if (task.IsBusy)
+                {
+                    task.Device.TaskCount--;
+                }
             }
         }
 
