@@ -391,9 +391,8 @@ namespace GarroVik
 
         private void OperateTriggerNavigating(TBWebView webView, string actStr)
         {
-            // Everything after "url=" is passed whole, '&' included, but lowercased, so letter
-            // case in the target URL is lost.
-            string url = actStr.ToLowerInvariant().Substring("url=".Length);
+            // Everything after "url=" is passed whole, '&' included, in its original case.
+            string url = actStr.Substring("url=".Length);
             webView.TriggerNavigatingOperate(url);
         }
 
