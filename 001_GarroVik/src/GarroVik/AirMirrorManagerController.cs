@@ -80,9 +80,9 @@ namespace GarroVik
 		#endregion
 
 		//strongly typed window accessor
-		public new AirMirrorManager Window {
+		public new NSWindow Window {
 			get {
-				return (AirMirrorManager)base.Window;
+				return (NSWindow)base.Window;
 			}
 		}
 
