@@ -236,8 +236,7 @@ namespace GarroVik
 
 		public override string ToString()
 		{
-			// Throws if Device is null, which the parameterless constructor leaves it as.
-			return string.Format("Device={3};FileName={2};Status={0};CompletedTime={1}", Status, CompletedTime, FileName, Device.Info);
+			return string.Format("Device={3};FileName={2};Status={0};CompletedTime={1}", Status, CompletedTime, FileName, Device?.Info);
 		}
 
 		public bool CanDelete
