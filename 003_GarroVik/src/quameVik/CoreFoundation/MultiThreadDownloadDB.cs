@@ -366,7 +366,7 @@ namespace quameVik.CoreFoundation
         private string GetDBInfoValue(string term)
         {
             string _result = string.Empty;
-            DataTable dtResult = SQLiteClass.ExecuteSQL(string.Format("SELECT {0} FROM DBINFO", term), m_myconnection);
+            DataTable dtResult = SQLiteClass.ExecuteSQL(string.Format("SELECT sql AS {0} FROM sqlite_master WHERE type='table' AND name='download'", term), m_myconnection);
             if (dtResult != null && dtResult.Rows.Count > 0)
             {
                 _result = Common.GetValue<string>(dtResult.Rows[0]["strValue"], string.Empty);
