@@ -1144,12 +1144,13 @@ and status!=5
             {
                 int temp = 0;
                 transaction = conn.BeginTransaction();
+                long newID = Get_Task_NewID();
                 foreach (MultiThreadDownloadItemInfo tmpTask in list)
                 {
                     sbCols.Length = 0;
                     sbVals.Length = 0;
 
-                    tmpTask.TaskID = Get_Task_NewID();
+                    tmpTask.TaskID = newID++;
                     tmpTask.Sort = tmpTask.TaskID * 1000;
                     sbCols.Append("resourceSize ,");
                     sbVals.Append(string.Format(@"'{0}',", tmpTask.ResourceSize));
