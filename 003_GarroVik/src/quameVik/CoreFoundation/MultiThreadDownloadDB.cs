@@ -1262,10 +1262,14 @@ and status!=5
                 {
                     SQLiteClass.ExecuteNoneQuery(strSql, conn, null, transaction, ref errMsg);
                 }
-                transaction.Commit();
+                if (errMsg.Length == 0)
+                {
+                    transaction.Commit();
+                }
             }
             catch (Exception ex)
             {
+                errMsg = ex.ToString();
                 Common.LogException(ex.ToString(), "insert_task");
             }
             finally
