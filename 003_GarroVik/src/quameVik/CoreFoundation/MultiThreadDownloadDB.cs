@@ -648,13 +648,18 @@ and ((case when instr(replace(folder,'\','/'),'/')>0 then replace(folder,'\','/'
         {
             MultiThreadDownloadItemInfo task = null;
             string url = newInfo.Url;
-            var sql = string.Format(@"select * from download where url = '{0}'", SQLiteClass.ReplaceSqlStr(url));
+            var sql = string.Format(@"select * from download where (url = '{0}'", SQLiteClass.ReplaceSqlStr(url));
             if (newInfo.Source != TaskSource.AppleDownload)
             {
                 if (newInfo.SourceUrl.Length > 0)
                 {
                     sql += string.Format(@" or sourceUrl = '{0}'", SQLiteClass.ReplaceSqlStr(newInfo.SourceUrl));
                 }
+                if (string.IsNullOrEmpty(url) && newInfo.Identifier.Length > 0 && newInfo.ItemId.Length > 0)
+                {
+                    sql += string.Format(@" or (itemid='{0}' and version='{1}' and identifier='{2}')", SqlClass.ReplaceSqlStr(newInfo.ItemId), SqlClass.ReplaceSqlStr(newInfo.Version), SqlClass.ReplaceSqlStr(newInfo.Identifier));
+                }
+                sql += ")";
                 if (source != TaskSource.All)
                 {
                     sql += string.Format(" and source={0}", Convert.ToInt32(source));
@@ -666,10 +671,6 @@ and ((case when instr(replace(folder,'\','/'),'/')>0 then replace(folder,'\','/'
                 }
 
 
-                if (string.IsNullOrEmpty(url) && newInfo.Identifier.Length > 0 && newInfo.ItemId.Length > 0)
-                {
-                    sql += string.Format(@" or (itemid='{0}' and version='{1}' and identifier='{2}')", SqlClass.ReplaceSqlStr(newInfo.ItemId), SqlClass.ReplaceSqlStr(newInfo.Version), SqlClass.ReplaceSqlStr(newInfo.Identifier));
-                }
                 if (!string.IsNullOrEmpty(saveFile))
                 {
                     sql += string.Format(@"
