@@ -971,12 +971,11 @@ order by case when status<>5 then -1 else 1 end,createTime desc,sort desc;
 {0}
 ;";
             string errMsg = string.Empty;
-            TimeSpan ts = DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            long lTimeStamp = Convert.ToInt64(ts.TotalSeconds);
+            long lTimeStamp = this.ConvertDateTimeInt(DateTime.Now);
 
             var sqlwhere = new StringBuilder(100);
             sqlwhere.Append(string.Format(" and (case when instr(replace(folder,'\\','/'),'/')>0 then replace(folder,'\\','/') else folder end) like '%{0}%'", SQLiteClass.ReplaceSqlStr(strDeviceID)));
-            sqlwhere.Append(string.Format(" and taskid >'{0}'", lTimeStamp));
+            sqlwhere.Append(string.Format(" and createTime <='{0}'", lTimeStamp));
             sqlwhere.Append(string.Format(""));
 
             SQLiteClass.ExecuteNoneQuery(string.Format(sql, sqlwhere.ToString()), m_myconnection, null, null, ref errMsg);
