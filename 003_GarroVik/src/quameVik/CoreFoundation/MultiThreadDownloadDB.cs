@@ -1222,7 +1222,7 @@ and status!=5
                     sbVals.Append(@" '" + SQLiteClass.ReplaceSqlStr(tmpTask.ServerIP) + "',");
 
                     sbCols.Append("AppleMetadata , ");
-                    sbVals.Append(@" '" + HttpUtility.UrlEncode(SQLiteClass.ReplaceSqlStr(tmpTask.AppleMetadata)) + "',");
+                    sbVals.Append(@" '" + SQLiteClass.ReplaceSqlStr(HttpUtility.UrlEncode(tmpTask.AppleMetadata)) + "',");
                     sbCols.Append("AppleId , ");
                     sbVals.Append(@" '" + SQLiteClass.ReplaceSqlStr(tmpTask.AppleId) + "',");
                     sbCols.Append("ItemId , ");
