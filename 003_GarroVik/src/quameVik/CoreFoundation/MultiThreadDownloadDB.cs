@@ -937,7 +937,7 @@ order by case when status<>5 then -1 else 1 end,createTime desc,sort desc;
             DataTable dt = SQLiteClass.ExecuteSQL("select max(taskID) from download;", m_myconnection);
             if ((dt != null) && (dt.Rows.Count > 0))
             {
-                newID = Common.GetValue<long>(dt.Rows[0][0], 1L) + 1L;
+                newID = Common.GetValue<long>(dt.Rows[0][0], 0L) + 1L;
             }
             return newID;
         }
