@@ -501,8 +501,8 @@ namespace quameVik.CoreFoundation
                 task.Class = ((ResourceClass)Common.GetValue<long>(dr["class"], 0));
                 task.Type = ((ResourceType)Common.GetValue<long>(dr["type"], 0));
                 task.Status = ((TaskState)Common.GetValue<long>(dr["status"], 0));
-                task.FileCreate = Common.GetValue<bool>(dr["fileCreate"], false);
-                task.IsDeleted = Common.GetValue<bool>(dr["isDeleted"], false);
+                task.FileCreate = Common.GetValue<long>(dr["fileCreate"], 0) != 0;
+                task.IsDeleted = Common.GetValue<long>(dr["isDeleted"], 0) != 0;
                 task.CreateTime = ConvertIntDateTime(Common.GetValue<long>(dr["createTime"], 0));
                 task.ModifyTime = ConvertIntDateTime(Common.GetValue<long>(dr["modifyTime"], 0));
                 task.DeleteTime = ConvertIntDateTime(Common.GetValue<long>(dr["deleteTime"], 0));
@@ -527,10 +527,10 @@ namespace quameVik.CoreFoundation
                 task.UrlId = Common.GetValue<string>(dr["urlId"], string.Empty);
                 task.LoadId = Common.GetValue<string>(dr["loadId"], string.Empty);
                 task.Source = ((TaskSource)Common.GetValue<int>(dr["source"], 1));
-                task.NeedCookie = Common.GetValue<bool>(dr["needCookie"], false);
+                task.NeedCookie = Common.GetValue<long>(dr["needCookie"], 0) != 0;
                 task.UploadUrl = Common.GetValue<string>(dr["uploadUrl"], string.Empty);
                 task.AverageSpeed = Common.GetValue<long>(dr["averageSpeed"], 0);
-                task.IsRepair = Common.GetValue<bool>(dr["IsRepair"], false);
+                task.IsRepair = Common.GetValue<long>(dr["IsRepair"], 0) != 0;
                 if (!isOld)
                 {
                     task.AppleMetadata = HttpUtility.UrlDecode(Common.GetValue<string>(dr["AppleMetadata"], string.Empty));
