@@ -154,7 +154,7 @@ namespace quameVik.CoreFoundation
 
         private bool CreateTable_Download(SqliteConnection conn)
         {
-            string query = "CREATE TABLE IF NOT EXISTS `download` (\r\n\t`taskID`\tINTEGER NOT NULL,\r\n\t`resourceSize`\tINTEGER NOT NULL DEFAULT 0,\r\n\t`receiveSize`\tINTEGER NOT NULL DEFAULT 0,\r\n\t`class`\tINTEGER NOT NULL,\r\n\t`type`\tINTEGER NOT NULL,\r\n\t`status`\tINTEGER NOT NULL,\r\n\t`fileCreate`\tTEXT NOT NULL,\r\n\t`isDeleted`\tTEXT NOT NULL,\r\n\t`createTime`\tINTEGER NOT NULL,\r\n\t`modifyTime`\tINTEGER NOT NULL,\r\n\t`deleteTime`\tINTEGER NOT NULL,\r\n\t`completedTime`\tINTEGER NOT NULL,\r\n\t`updateTime`\tINTEGER NOT NULL,\r\n\t`sort`\tINTEGER NOT NULL,\r\n\t`name`\tTEXT NOT NULL,\r\n\t`folder`\tTEXT NOT NULL,\r\n\t`url`\tTEXT NOT NULL,\r\n\t`referenceUrl`\tTEXT NOT NULL,\r\n\t`sourceUrl`\tTEXT NOT NULL,\r\n\t`appleUrl`\tTEXT NOT NULL,\r\n\t`version`\tTEXT NOT NULL,\r\n\t`identifier`\tTEXT NOT NULL,\r\n\t`requirements`\tTEXT NOT NULL,\r\n\t`developer`\tTEXT NOT NULL,\r\n\t`description`\tTEXT NOT NULL,\r\n\t`urlId`\tTEXT NOT NULL,\r\n\t`loadId`\tTEXT NOT NULL,\r\n\t`category`\tTEXT NOT NULL,\r\n\t`source`\tINTEGER NOT NULL,\r\n\t`needCookie`\tTEXT NOT NULL,\r\n\t`uploadUrl`\tTEXT NOT NULL,\r\n\t`serverIP`\tTEXT NOT NULL,\r\n\t`averageSpeed`\tINTEGER NOT NULL,\r\n\t`AppleMetadata`\tTEXT NOT NULL,\r\n\t`AppleId`\tTEXT NOT NULL,\r\n\t`ItemId`\tTEXT NOT NULL,\r\n\t`Company`\tTEXT NOT NULL,\r\n\t`Price`\tTEXT NOT NULL,\r\n\t`Cookies`\tTEXT NOT NULL,\r\n\t`IsRepair`\tTEXT NOT NULL,\r\n\t`VersionId`\tINTEGER NOT NULL,\r\n\tPRIMARY KEY(`taskID`)\r\n);";
+            string query = "CREATE TABLE IF NOT EXISTS `download` (\r\n\t`taskID`\tINTEGER NOT NULL,\r\n\t`resourceSize`\tINTEGER NOT NULL DEFAULT 0,\r\n\t`receiveSize`\tINTEGER NOT NULL DEFAULT 0,\r\n\t`class`\tINTEGER NOT NULL,\r\n\t`type`\tINTEGER NOT NULL,\r\n\t`status`\tINTEGER NOT NULL,\r\n\t`fileCreate`\tTEXT NOT NULL,\r\n\t`isDeleted`\tTEXT NOT NULL,\r\n\t`createTime`\tINTEGER NOT NULL,\r\n\t`modifyTime`\tINTEGER NOT NULL,\r\n\t`deleteTime`\tINTEGER NOT NULL,\r\n\t`completedTime`\tINTEGER NOT NULL,\r\n\t`updateTime`\tINTEGER NOT NULL,\r\n\t`sort`\tINTEGER NOT NULL,\r\n\t`name`\tTEXT NOT NULL,\r\n\t`folder`\tTEXT NOT NULL,\r\n\t`url`\tTEXT NOT NULL,\r\n\t`referenceUrl`\tTEXT NOT NULL,\r\n\t`sourceUrl`\tTEXT NOT NULL,\r\n\t`appleUrl`\tTEXT NOT NULL,\r\n\t`version`\tTEXT NOT NULL,\r\n\t`identifier`\tTEXT NOT NULL,\r\n\t`requirements`\tTEXT NOT NULL,\r\n\t`developer`\tTEXT NOT NULL,\r\n\t`description`\tTEXT NOT NULL,\r\n\t`urlId`\tTEXT NOT NULL,\r\n\t`loadId`\tTEXT NOT NULL,\r\n\t`category`\tTEXT NOT NULL,\r\n\t`source`\tINTEGER NOT NULL,\r\n\t`needCookie`\tTEXT NOT NULL,\r\n\t`uploadUrl`\tTEXT NOT NULL,\r\n\t`serverIP`\tTEXT NOT NULL,\r\n\t`averageSpeed`\tINTEGER NOT NULL,\r\n\t`AppleMetadata`\tTEXT NOT NULL,\r\n\t`AppleId`\tTEXT NOT NULL,\r\n\t`ItemId`\tTEXT NOT NULL,\r\n\t`Company`\tTEXT NOT NULL,\r\n\t`Price`\tTEXT NOT NULL,\r\n\t`Cookies`\tTEXT NOT NULL,\r\n\t`Jailbreak`\tTEXT NOT NULL,\r\n\t`IsRepair`\tTEXT NOT NULL,\r\n\t`VersionId`\tINTEGER NOT NULL,\r\n\tPRIMARY KEY(`taskID`)\r\n);";
             try
             {
                 string errMsg = string.Empty;
@@ -366,7 +366,7 @@ namespace quameVik.CoreFoundation
         private string GetDBInfoValue(string term)
         {
             string _result = string.Empty;
-            DataTable dtResult = SQLiteClass.ExecuteSQL(string.Format("SELECT {0} FROM DBINFO", term), m_myconnection);
+            DataTable dtResult = SQLiteClass.ExecuteSQL(string.Format("SELECT sql AS {0} FROM sqlite_master WHERE type='table' AND name='download'", term), m_myconnection);
             if (dtResult != null && dtResult.Rows.Count > 0)
             {
                 _result = Common.GetValue<string>(dtResult.Rows[0]["strValue"], string.Empty);
@@ -501,8 +501,8 @@ namespace quameVik.CoreFoundation
                 task.Class = ((ResourceClass)Common.GetValue<long>(dr["class"], 0));
                 task.Type = ((ResourceType)Common.GetValue<long>(dr["type"], 0));
                 task.Status = ((TaskState)Common.GetValue<long>(dr["status"], 0));
-                task.FileCreate = Common.GetValue<bool>(dr["fileCreate"], false);
-                task.IsDeleted = Common.GetValue<bool>(dr["isDeleted"], false);
+                task.FileCreate = Common.GetValue<long>(dr["fileCreate"], 0) != 0;
+                task.IsDeleted = Common.GetValue<long>(dr["isDeleted"], 0) != 0;
                 task.CreateTime = ConvertIntDateTime(Common.GetValue<long>(dr["createTime"], 0));
                 task.ModifyTime = ConvertIntDateTime(Common.GetValue<long>(dr["modifyTime"], 0));
                 task.DeleteTime = ConvertIntDateTime(Common.GetValue<long>(dr["deleteTime"], 0));
@@ -527,10 +527,10 @@ namespace quameVik.CoreFoundation
                 task.UrlId = Common.GetValue<string>(dr["urlId"], string.Empty);
                 task.LoadId = Common.GetValue<string>(dr["loadId"], string.Empty);
                 task.Source = ((TaskSource)Common.GetValue<int>(dr["source"], 1));
-                task.NeedCookie = Common.GetValue<bool>(dr["needCookie"], false);
+                task.NeedCookie = Common.GetValue<long>(dr["needCookie"], 0) != 0;
                 task.UploadUrl = Common.GetValue<string>(dr["uploadUrl"], string.Empty);
                 task.AverageSpeed = Common.GetValue<long>(dr["averageSpeed"], 0);
-                task.IsRepair = Common.GetValue<bool>(dr["IsRepair"], false);
+                task.IsRepair = Common.GetValue<long>(dr["IsRepair"], 0) != 0;
                 if (!isOld)
                 {
                     task.AppleMetadata = HttpUtility.UrlDecode(Common.GetValue<string>(dr["AppleMetadata"], string.Empty));
@@ -648,13 +648,18 @@ and ((case when instr(replace(folder,'\','/'),'/')>0 then replace(folder,'\','/'
         {
             MultiThreadDownloadItemInfo task = null;
             string url = newInfo.Url;
-            var sql = string.Format(@"select * from download where url = '{0}'", SQLiteClass.ReplaceSqlStr(url));
+            var sql = string.Format(@"select * from download where (url = '{0}'", SQLiteClass.ReplaceSqlStr(url));
             if (newInfo.Source != TaskSource.AppleDownload)
             {
                 if (newInfo.SourceUrl.Length > 0)
                 {
                     sql += string.Format(@" or sourceUrl = '{0}'", SQLiteClass.ReplaceSqlStr(newInfo.SourceUrl));
                 }
+                if (string.IsNullOrEmpty(url) && newInfo.Identifier.Length > 0 && newInfo.ItemId.Length > 0)
+                {
+                    sql += string.Format(@" or (itemid='{0}' and version='{1}' and identifier='{2}')", SqlClass.ReplaceSqlStr(newInfo.ItemId), SqlClass.ReplaceSqlStr(newInfo.Version), SqlClass.ReplaceSqlStr(newInfo.Identifier));
+                }
+                sql += ")";
                 if (source != TaskSource.All)
                 {
                     sql += string.Format(" and source={0}", Convert.ToInt32(source));
@@ -666,10 +671,6 @@ and ((case when instr(replace(folder,'\','/'),'/')>0 then replace(folder,'\','/'
                 }
 
 
-                if (string.IsNullOrEmpty(url) && newInfo.Identifier.Length > 0 && newInfo.ItemId.Length > 0)
-                {
-                    sql += string.Format(@" or (itemid='{0}' and version='{1}' and identifier='{2}')", SqlClass.ReplaceSqlStr(newInfo.ItemId), SqlClass.ReplaceSqlStr(newInfo.Version), SqlClass.ReplaceSqlStr(newInfo.Identifier));
-                }
                 if (!string.IsNullOrEmpty(saveFile))
                 {
                     sql += string.Format(@"
@@ -936,7 +937,7 @@ order by case when status<>5 then -1 else 1 end,createTime desc,sort desc;
             DataTable dt = SQLiteClass.ExecuteSQL("select max(taskID) from download;", m_myconnection);
             if ((dt != null) && (dt.Rows.Count > 0))
             {
-                newID = Common.GetValue<long>(dt.Rows[0][0], 1L) + 1L;
+                newID = Common.GetValue<long>(dt.Rows[0][0], 0L) + 1L;
             }
             return newID;
         }
@@ -970,12 +971,11 @@ order by case when status<>5 then -1 else 1 end,createTime desc,sort desc;
 {0}
 ;";
             string errMsg = string.Empty;
-            TimeSpan ts = DateTime.Now.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, 0);
-            long lTimeStamp = Convert.ToInt64(ts.TotalSeconds);
+            long lTimeStamp = this.ConvertDateTimeInt(DateTime.Now);
 
             var sqlwhere = new StringBuilder(100);
             sqlwhere.Append(string.Format(" and (case when instr(replace(folder,'\\','/'),'/')>0 then replace(folder,'\\','/') else folder end) like '%{0}%'", SQLiteClass.ReplaceSqlStr(strDeviceID)));
-            sqlwhere.Append(string.Format(" and taskid >'{0}'", lTimeStamp));
+            sqlwhere.Append(string.Format(" and createTime <='{0}'", lTimeStamp));
             sqlwhere.Append(string.Format(""));
 
             SQLiteClass.ExecuteNoneQuery(string.Format(sql, sqlwhere.ToString()), m_myconnection, null, null, ref errMsg);
@@ -1144,12 +1144,13 @@ and status!=5
             {
                 int temp = 0;
                 transaction = conn.BeginTransaction();
+                long newID = Get_Task_NewID();
                 foreach (MultiThreadDownloadItemInfo tmpTask in list)
                 {
                     sbCols.Length = 0;
                     sbVals.Length = 0;
 
-                    tmpTask.TaskID = Get_Task_NewID();
+                    tmpTask.TaskID = newID++;
                     tmpTask.Sort = tmpTask.TaskID * 1000;
                     sbCols.Append("resourceSize ,");
                     sbVals.Append(string.Format(@"'{0}',", tmpTask.ResourceSize));
@@ -1221,7 +1222,7 @@ and status!=5
                     sbVals.Append(@" '" + SQLiteClass.ReplaceSqlStr(tmpTask.ServerIP) + "',");
 
                     sbCols.Append("AppleMetadata , ");
-                    sbVals.Append(@" '" + HttpUtility.UrlEncode(SQLiteClass.ReplaceSqlStr(tmpTask.AppleMetadata)) + "',");
+                    sbVals.Append(@" '" + SQLiteClass.ReplaceSqlStr(HttpUtility.UrlEncode(tmpTask.AppleMetadata)) + "',");
                     sbCols.Append("AppleId , ");
                     sbVals.Append(@" '" + SQLiteClass.ReplaceSqlStr(tmpTask.AppleId) + "',");
                     sbCols.Append("ItemId , ");
@@ -1261,10 +1262,14 @@ and status!=5
                 {
                     SQLiteClass.ExecuteNoneQuery(strSql, conn, null, transaction, ref errMsg);
                 }
-                transaction.Commit();
+                if (errMsg.Length == 0)
+                {
+                    transaction.Commit();
+                }
             }
             catch (Exception ex)
             {
+                errMsg = ex.ToString();
                 Common.LogException(ex.ToString(), "insert_task");
             }
             finally
