@@ -117,10 +117,10 @@ namespace GarroVik
             }
             set
             {
-                // The cached text attributes are not cleared here, so a changed font only applies
-                // after DisplayTextColor changes.
+                // Drops the cached text attributes so the new font takes effect, and redraws.
                 _DisplayTextFont = value;
-
+                _displayTextAttr = null;
+                NeedsDisplay = true;
             }
         }
 
