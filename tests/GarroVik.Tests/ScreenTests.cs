@@ -131,6 +131,19 @@ namespace GarroVik.Tests
 			Assert.Equal ("one\ntwo~three", Outlet<NSTextField> (controller, "lblMessage").StringValue);
 		}
 
+		// A click on the message of a custom pop-up with a callback runs the callback and closes the pop-up.
+		[Fact]
+		public void NotifyMessageClickRunsTheCallback ()
+		{
+			int called = 0;
+			var notify = new AirNotify { Title = "Done", Content = "Saved", NotifyType = AirNotifyType.Custom, Action = () => called++ };
+			var controller = PopUp<NotifyController> (() => AirSocket.Shares.OnCallBack (AirMsgType.SocketNotify, notify));
+			var window = controller.Window;
+			WithAppDelegate (() => Outlet<NSTextField> (controller, "lblMessage").MouseDown (null));
+			Assert.Equal (1, called);
+			Assert.False (window.IsVisible);
+		}
+
 		[Fact]
 		public void MissedCallShowsTheCaller ()
 		{

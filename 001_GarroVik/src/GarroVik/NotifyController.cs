@@ -978,6 +978,12 @@ namespace GarroVik
                             break;
                         case AirNotifyType.Custom:
                             {
+                                if (airNotify.Action != null)
+                                {
+                                    airNotify.Action();
+                                    blnClose = true;
+                                    break;
+                                }
                                 if (airNotify.LinkUrl.IsNotEmpty())
                                 {
                                     AirHelper.OpenUrl(airNotify.ExtraLinkUrl);
