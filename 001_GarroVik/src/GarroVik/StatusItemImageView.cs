@@ -205,8 +205,7 @@ namespace GarroVik
 
         public void setHighlighted (bool flag)
         {
-            // The flag is ignored, and this always clears the highlight.
-            IsHighlighted = false;
+            IsHighlighted = flag;
         }
     }
 }
