@@ -110,15 +110,14 @@ namespace GarroVik
 
         public void Login(string acct, string pwd, bool useToken, bool isThirdLogin)
         {
-            this.mAcct = acct;
-            this.mPwd = pwd;
-
-            // Only one login thread runs at a time; a second call still overwrites the stored
-            // account and password but starts no new request.
+            // Only one login thread runs at a time; a second call starts no new request and leaves
+            // the running thread's account and password as they are.
             if (ThreadManager.Shares.IsAlive("login"))
             {
                 return;
             }
+            this.mAcct = acct;
+            this.mPwd = pwd;
 
             this.SocketState = GarroVikStateEnum.Login;
             // A failure is raised once this thread has ended, so that a sign-in clicked as soon as the failure

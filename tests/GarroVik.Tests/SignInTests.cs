@@ -73,6 +73,64 @@ namespace GarroVik.Tests
 			}
 		}
 
+		// A sign-in started while the first still waits for the server's answer (here the auto sign-in's call, with
+		// another account) starts nothing: the first sign-in keeps its own account, in the session and as saved.
+		[Fact]
+		public void ASecondSignInWhileTheFirstWaitsKeepsTheFirstAccount ()
+		{
+			StandIns.Start ();
+			var previous = WebRequest.DefaultWebProxy;
+			var asked = new ManualResetEvent (false);
+			var answer = new ManualResetEvent (false);
+			// A proxy that passes each connection on to the server's once answer is set.
+			var proxy = Proxy (client => {
+				asked.Set ();
+				answer.WaitOne ();
+				var server = new TcpClient ("127.0.0.1", StandIns.ServerPort).GetStream ();
+				server.CopyToAsync (client);
+				client.CopyTo (server);
+			});
+			try {
+				SignIn ((login, main) => {
+					Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
+					Type (login, StandIns.Account, StandIns.Password);
+					Assert.True (asked.WaitOne (20000));
+					AirSocket.Shares.Login ("nobody@example.com", "other", true, false);
+					answer.Set ();
+					Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
+					Assert.Equal (StandIns.Account, AirSocket.Shares.User.Account);
+					Assert.Equal (StandIns.Account, AirConfig.Share.UserAccount);
+				});
+			} finally {
+				answer.Set ();
+				proxy.Stop ();
+				WebRequest.DefaultWebProxy = previous;
+			}
+		}
+
+		// A proxy on a free port, made this process's proxy, whose connections are each served on a thread of their own.
+		static TcpListener Proxy (Action<NetworkStream> serve)
+		{
+			var listener = new TcpListener (IPAddress.Loopback, 0);
+			listener.Start ();
+			ThreadPool.QueueUserWorkItem (_ => {
+				try {
+					while (true) {
+						var client = listener.AcceptTcpClient ();
+						ThreadPool.QueueUserWorkItem (__ => {
+							try {
+								serve (client.GetStream ());
+							} catch (Exception) {
+							}
+						});
+					}
+				} catch (Exception) {
+				}
+			});
+			WebRequest.DefaultWebProxy = new WebProxy ("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+			return listener;
+		}
+
 		// Each text after the first is the answer to a sign-in for an unknown account, clicked as soon as the one
 		// before has shown its text.
 		static void Fails (string password, params string [] texts)
