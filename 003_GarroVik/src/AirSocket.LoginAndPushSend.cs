@@ -43,7 +43,7 @@ namespace GarroVik
                     if (!s.IsEmpty())
                     {
                         JsonObject result = JsonParser.ParseString(s);
-                        if (result.ContainsKey(Key.CODE))
+                        if (result != null && result.ContainsKey(Key.CODE))
                         {
                             switch ((AirErrorCode)result.GetInt(Key.CODE))
                             {

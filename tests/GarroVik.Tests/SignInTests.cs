@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using AppKit;
 using Xunit;
@@ -103,6 +105,38 @@ namespace GarroVik.Tests
 				});
 			} finally {
 				answer.Set ();
+				proxy.Stop ();
+				WebRequest.DefaultWebProxy = previous;
+			}
+		}
+
+		// A token refresh answered with a body that is not JSON (a proxy's error page) fails, and so does the next
+		// one: a failed refresh is not taken for one made in the last 20 seconds.
+		[Fact]
+		public void ARefreshAnsweredWithoutJsonFails ()
+		{
+			StandIns.Start ();
+			SignIn ((login, main) => {
+				Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
+				Type (login, StandIns.Account, StandIns.Password);
+				Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login") && AirSocket.Shares.User?.Account == StandIns.Account, 30000));
+			});
+			// The sign-in's own refresh time is over 20 seconds old.
+			AirSocket.Shares.User.LastJTokenTime = 0;
+			var previous = WebRequest.DefaultWebProxy;
+			var proxy = Proxy (client => {
+				var reader = new StreamReader (client);
+				while (reader.ReadLine () != "") {
+				}
+				var page = "<html><body>502 Bad Gateway</body></html>";
+				var bytes = Encoding.ASCII.GetBytes ("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page);
+				client.Write (bytes, 0, bytes.Length);
+				client.Close ();
+			});
+			try {
+				Assert.False (AirSocket.Shares.RefreshJToken ());
+				Assert.False (AirSocket.Shares.RefreshJToken ());
+			} finally {
 				proxy.Stop ();
 				WebRequest.DefaultWebProxy = previous;
 			}
