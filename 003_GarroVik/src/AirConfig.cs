@@ -3724,6 +3724,7 @@ namespace GarroVik
 
 		#region 联系人数据方案2
 		private long _latestContactTimestamp = -1;
+		private string _latestContactDeviceId = null;
 
 		/// <summary>
 		/// 最新的数据时间戳
@@ -3731,9 +3732,10 @@ namespace GarroVik
 		/// <value>The latest contact time.</value>
 		public long GetLatestContactTime(string deviceId)
 		{
-			if (_latestContactTimestamp == -1)
+			if (_latestContactTimestamp == -1 || _latestContactDeviceId != deviceId)
 			{
 				long r = 0;
+				_latestContactDeviceId = deviceId;
 				string str = Shares.Read(AirConfigKey.LatestContactKey, deviceId);
 				if (!str.IsEmpty())
 				{
@@ -3746,6 +3748,7 @@ namespace GarroVik
 
 		public void SetLatestContactTime(string deviceId, string value)
 		{
+			_latestContactDeviceId = deviceId;
 			long.TryParse(value, out _latestContactTimestamp);
 			Shares.Write(AirConfigKey.LatestContactKey, deviceId, value);
 		}

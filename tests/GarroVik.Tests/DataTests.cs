@@ -23,6 +23,21 @@ namespace GarroVik.Tests
 			Assert.Equal (new[] { "[MirrorOptions]", "fps=60", "quality=2", "[Setting]", "UniqueID=abc" }, File.ReadAllLines (ini));
 		}
 
+		// The contacts' latest time, as the contact sync reads and sets it for each of the account's phones, is
+		// each phone's own: a second phone's is not the one read for the first.
+		[Fact]
+		public void LatestContactTimeIsEachPhones ()
+		{
+			var config = new AirConfig ();
+			string first = Path.GetRandomFileName (), second = Path.GetRandomFileName ();
+			Assert.Equal (0, config.GetLatestContactTime (first));
+			config.SetLatestContactTime (first, "1000");
+			Assert.Equal (0, config.GetLatestContactTime (second));
+			config.SetLatestContactTime (second, "500");
+			Assert.Equal (1000, config.GetLatestContactTime (first));
+			Assert.Equal (500, config.GetLatestContactTime (second));
+		}
+
 		// The phone's label numbers, as GarrovikContact reads them, become the app's labels;
 		// an unknown number reads as Other, an unknown IM protocol as Custom.
 		[Fact]
