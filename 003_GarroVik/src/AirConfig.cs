@@ -1091,10 +1091,11 @@ namespace GarroVik
 				ScreenshotPath   = SeldeVia.Folder.DocFolder;
 
 				var culture = NSLocale.CurrentLocale.LocaleIdentifier.ToLower();
-				var information = culture.Split('_');
+				// The parts keep their case, as the script and region cases below (Hans, Hant, TW, BR) are written.
+				var information = NSLocale.CurrentLocale.LocaleIdentifier.Split('_');
 				if (culture != "zh-cn" && culture != "zh-hans-cn" && culture != "pt_br")
 				{
-					culture = information[0];
+					culture = information[0].ToLower();
 				}
 				switch (culture)
 				{

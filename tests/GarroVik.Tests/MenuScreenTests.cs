@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -79,6 +80,26 @@ namespace GarroVik.Tests
 			} finally {
 				config.TurnVoicePrompts = sound;
 				config.CloseSMSNotifyTime = closeSms;
+				config.SaveSetting ();
+			}
+		}
+
+		// The first start (AirConfig.Initial's Default) takes the language of the Mac's locale, whose script or
+		// region is written in capitals, and the next start reads it back.
+		[Fact]
+		public void FirstStartTakesTheLanguageOfTheLocale ()
+		{
+			var config = AirConfig.Share;
+			config.SaveSetting ();
+			var culture = CultureInfo.CurrentCulture;
+			try {
+				foreach (var locale in new [] { "zh-TW", "zh-Hans" }) {
+					CultureInfo.CurrentCulture = new CultureInfo (locale);
+					new AirConfig ().Default ();
+					Assert.Equal (locale == "zh-TW" ? LanguageEnum.zh_TW : LanguageEnum.zh_CN, new AirConfig ().Language);
+				}
+			} finally {
+				CultureInfo.CurrentCulture = culture;
 				config.SaveSetting ();
 			}
 		}
