@@ -1031,6 +1031,7 @@ namespace GarroVik
 		public void Reset()
 		{
 			LocalizationExtensions.DeleteFile(_homeFolderUserDefaultSuitName);
+			_configDictionary = null;
 
 			Default();
 		}
