@@ -158,6 +158,14 @@ namespace GarroVik
         }
 
         /// <summary>
+        /// The hash of MessageRowID as Equals compares it, trimmed and with case ignored, so equal messages hash alike.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode((MessageRowID ?? "").Trim());
+        }
+
+        /// <summary>
         /// Gets the identity.
         /// </summary>
         /// <value>The identity.</value>

@@ -254,6 +254,13 @@ namespace GarroVik
             }
         }
 
+        public override int GetHashCode()
+        {
+            // The hash of MessageRowID as Equals compares it, trimmed and with case ignored, so
+            // equal messages hash alike.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode((MessageRowID ?? "").Trim());
+        }
+
         public string Identity
         {
             get
