@@ -107,6 +107,8 @@ namespace GarroVik.Tests
 				answer.Set ();
 				proxy.Stop ();
 				WebRequest.DefaultWebProxy = previous;
+				// Signed out, so that the phone's tests sign in anew, as they link the phone.
+				AirSocket.Shares.Logout ();
 			}
 		}
 
@@ -139,6 +141,7 @@ namespace GarroVik.Tests
 			} finally {
 				proxy.Stop ();
 				WebRequest.DefaultWebProxy = previous;
+				AirSocket.Shares.Logout ();
 			}
 		}
 
