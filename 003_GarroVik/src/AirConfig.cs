@@ -1031,6 +1031,7 @@ namespace GarroVik
 		public void Reset()
 		{
 			LocalizationExtensions.DeleteFile(_homeFolderUserDefaultSuitName);
+			_configDictionary = null;
 
 			Default();
 		}
@@ -1091,10 +1092,11 @@ namespace GarroVik
 				ScreenshotPath   = SeldeVia.Folder.DocFolder;
 
 				var culture = NSLocale.CurrentLocale.LocaleIdentifier.ToLower();
-				var information = culture.Split('_');
+				// The parts keep their case, as the script and region cases below (Hans, Hant, TW, BR) are written.
+				var information = NSLocale.CurrentLocale.LocaleIdentifier.Split('_');
 				if (culture != "zh-cn" && culture != "zh-hans-cn" && culture != "pt_br")
 				{
-					culture = information[0];
+					culture = information[0].ToLower();
 				}
 				switch (culture)
 				{
@@ -3724,6 +3726,7 @@ namespace GarroVik
 
 		#region 联系人数据方案2
 		private long _latestContactTimestamp = -1;
+		private string _latestContactDeviceId = null;
 
 		/// <summary>
 		/// 最新的数据时间戳
@@ -3731,9 +3734,10 @@ namespace GarroVik
 		/// <value>The latest contact time.</value>
 		public long GetLatestContactTime(string deviceId)
 		{
-			if (_latestContactTimestamp == -1)
+			if (_latestContactTimestamp == -1 || _latestContactDeviceId != deviceId)
 			{
 				long r = 0;
+				_latestContactDeviceId = deviceId;
 				string str = Shares.Read(AirConfigKey.LatestContactKey, deviceId);
 				if (!str.IsEmpty())
 				{
@@ -3746,6 +3750,7 @@ namespace GarroVik
 
 		public void SetLatestContactTime(string deviceId, string value)
 		{
+			_latestContactDeviceId = deviceId;
 			long.TryParse(value, out _latestContactTimestamp);
 			Shares.Write(AirConfigKey.LatestContactKey, deviceId, value);
 		}

@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using AppKit;
 using Xunit;
@@ -71,6 +73,99 @@ namespace GarroVik.Tests
 			} finally {
 				WebRequest.DefaultWebProxy = proxy;
 			}
+		}
+
+		// A sign-in started while the first still waits for the server's answer (here the auto sign-in's call, with
+		// another account) starts nothing: the first sign-in keeps its own account, in the session and as saved.
+		[Fact]
+		public void ASecondSignInWhileTheFirstWaitsKeepsTheFirstAccount ()
+		{
+			StandIns.Start ();
+			var previous = WebRequest.DefaultWebProxy;
+			var asked = new ManualResetEvent (false);
+			var answer = new ManualResetEvent (false);
+			// A proxy that passes each connection on to the server's once answer is set.
+			var proxy = Proxy (client => {
+				asked.Set ();
+				answer.WaitOne ();
+				var server = new TcpClient ("127.0.0.1", StandIns.ServerPort).GetStream ();
+				server.CopyToAsync (client);
+				client.CopyTo (server);
+			});
+			try {
+				SignIn ((login, main) => {
+					Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
+					Type (login, StandIns.Account, StandIns.Password);
+					Assert.True (asked.WaitOne (20000));
+					AirSocket.Shares.Login ("nobody@example.com", "other", true, false);
+					answer.Set ();
+					Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
+					Assert.Equal (StandIns.Account, AirSocket.Shares.User.Account);
+					Assert.Equal (StandIns.Account, AirConfig.Share.UserAccount);
+				});
+			} finally {
+				answer.Set ();
+				proxy.Stop ();
+				WebRequest.DefaultWebProxy = previous;
+				// Signed out, so that the phone's tests sign in anew, as they link the phone.
+				AirSocket.Shares.Logout ();
+			}
+		}
+
+		// A token refresh answered with a body that is not JSON (a proxy's error page) fails, and so does the next
+		// one: a failed refresh is not taken for one made in the last 20 seconds.
+		[Fact]
+		public void ARefreshAnsweredWithoutJsonFails ()
+		{
+			StandIns.Start ();
+			SignIn ((login, main) => {
+				Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
+				Type (login, StandIns.Account, StandIns.Password);
+				Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login") && AirSocket.Shares.User?.Account == StandIns.Account, 30000));
+			});
+			// The sign-in's own refresh time is over 20 seconds old.
+			AirSocket.Shares.User.LastJTokenTime = 0;
+			var previous = WebRequest.DefaultWebProxy;
+			var proxy = Proxy (client => {
+				var reader = new StreamReader (client);
+				while (reader.ReadLine () != "") {
+				}
+				var page = "<html><body>502 Bad Gateway</body></html>";
+				var bytes = Encoding.ASCII.GetBytes ("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + page.Length + "\r\nConnection: close\r\n\r\n" + page);
+				client.Write (bytes, 0, bytes.Length);
+				client.Close ();
+			});
+			try {
+				Assert.False (AirSocket.Shares.RefreshJToken ());
+				Assert.False (AirSocket.Shares.RefreshJToken ());
+			} finally {
+				proxy.Stop ();
+				WebRequest.DefaultWebProxy = previous;
+				AirSocket.Shares.Logout ();
+			}
+		}
+
+		// A proxy on a free port, made this process's proxy, whose connections are each served on a thread of their own.
+		static TcpListener Proxy (Action<NetworkStream> serve)
+		{
+			var listener = new TcpListener (IPAddress.Loopback, 0);
+			listener.Start ();
+			ThreadPool.QueueUserWorkItem (_ => {
+				try {
+					while (true) {
+						var client = listener.AcceptTcpClient ();
+						ThreadPool.QueueUserWorkItem (__ => {
+							try {
+								serve (client.GetStream ());
+							} catch (Exception) {
+							}
+						});
+					}
+				} catch (Exception) {
+				}
+			});
+			WebRequest.DefaultWebProxy = new WebProxy ("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+			return listener;
 		}
 
 		// Each text after the first is the answer to a sign-in for an unknown account, clicked as soon as the one
