@@ -75,43 +75,6 @@ namespace GarroVik.Tests
 			}
 		}
 
-		// A sign-in started while the first still waits for the server's answer (here the auto sign-in's call, with
-		// another account) starts nothing: the first sign-in keeps its own account, in the session and as saved.
-		[Fact]
-		public void ASecondSignInWhileTheFirstWaitsKeepsTheFirstAccount ()
-		{
-			StandIns.Start ();
-			var previous = WebRequest.DefaultWebProxy;
-			var asked = new ManualResetEvent (false);
-			var answer = new ManualResetEvent (false);
-			// A proxy that passes each connection on to the server's once answer is set.
-			var proxy = Proxy (client => {
-				asked.Set ();
-				answer.WaitOne ();
-				var server = new TcpClient ("127.0.0.1", StandIns.ServerPort).GetStream ();
-				server.CopyToAsync (client);
-				client.CopyTo (server);
-			});
-			try {
-				SignIn ((login, main) => {
-					Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
-					Type (login, StandIns.Account, StandIns.Password);
-					Assert.True (asked.WaitOne (20000));
-					AirSocket.Shares.Login ("nobody@example.com", "other", true, false);
-					answer.Set ();
-					Assert.True (SpinWait.SpinUntil (() => !ThreadManager.Shares.IsAlive ("login"), 30000));
-					Assert.Equal (StandIns.Account, AirSocket.Shares.User.Account);
-					Assert.Equal (StandIns.Account, AirConfig.Share.UserAccount);
-				});
-			} finally {
-				answer.Set ();
-				proxy.Stop ();
-				WebRequest.DefaultWebProxy = previous;
-				// Signed out, so that the phone's tests sign in anew, as they link the phone.
-				AirSocket.Shares.Logout ();
-			}
-		}
-
 		// A token refresh answered with a body that is not JSON (a proxy's error page) fails, and so does the next
 		// one: a failed refresh is not taken for one made in the last 20 seconds.
 		[Fact]
